@@ -1,0 +1,8 @@
+namespace SelvaNo.Common
+{
+    public enum PanSchemaUploadType : int
+    {
+        Reports = 0,
+        MainModel = 1,
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+
+namespace VelnoNor.Utils
+{
+    /// <summary>
+    /// 实体辅助类
+    /// </summary>
+    public static class DomainObjectUtil
+    {
+        private const string DOMAINOBJECT_ASSEMBLY = "VelnoNor.DomainObject";
+        private const string DOMAINOBJECT_NAMESPACE = "VelnoNor.DomainObject";
+        private static Dictionary<string, Type> dic = new Dictionary<string, Type>();
+        /// <summary>
+        /// 根据类名字，创建对象
+        /// </summary>
+        /// <param name="cardName">名字</param>
+        /// <returns>类</returns>
+        public static Type GetCardType(string cardName)
+        {
+            if (String.IsNullOrEmpty(cardName))
+            {
+                return null;
+            }
+            if (dic.ContainsKey(cardName))
+            {
+                return dic[cardName];
+            }
+            String cardNamespace = DOMAINOBJECT_NAMESPACE + "." + cardName;
+            Type type = Type.GetType(cardNamespace + "," + DOMAINOBJECT_ASSEMBLY, false, true);
+            if (type == null)
+            {
+                throw new ArgumentException("Not Exist This Card:" + cardName);
+            }
+            else
+            {
+                dic.Add(cardName, type);
+                return type;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace VelnoNor.Utils.SqlParser
+{
+	public interface IDataPurviewSqlBuilder
+	{
+        string GetPurviewSql(string role, string sql);
+	}
+}

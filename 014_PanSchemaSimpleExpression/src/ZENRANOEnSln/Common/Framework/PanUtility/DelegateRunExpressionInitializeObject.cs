@@ -1,0 +1,4 @@
+namespace PanSchemaSimpleExpression
+{
+    public delegate void DelegateRunExpressionInitializeObject(RunExpression runExp, object instanceObj);
+}

@@ -1,0 +1,10 @@
+namespace PanSchemaSimpleExpression
+{
+    public enum PanExpressionRunType
+    {
+        DB,
+        DBWhere,
+        Client,
+        Server
+    }
+}

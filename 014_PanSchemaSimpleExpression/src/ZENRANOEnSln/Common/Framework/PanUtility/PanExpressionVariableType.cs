@@ -1,0 +1,15 @@
+namespace PanSchemaSimpleExpression
+{
+    public enum PanExpressionVariableType
+    {
+        Parameter,
+        FieldAlias,
+        Field,
+        Field_Xid,
+        Global,
+        Function,
+        Operator,
+        Exective,
+        Other
+    }
+}
