@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="VelnoNor.WebApplication.Global" Language="C#" %>
