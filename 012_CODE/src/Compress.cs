@@ -50,5 +50,21 @@ namespace AlveLix
                 md5Code += b.ToString("x").PadLeft(2, '0');
             return md5Code;
         }
+
+        /// <summary>
+        /// 解密DES加密的压缩文件(zip)，并解压到目标目录
+        /// </summary>
+        public static void DesDecryptDecompressDir(string compressFile, string desDir)
+        {
+            using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
+            using (FileStream fs = File.OpenRead(compressFile))
+            using (CryptoStream cs = new CryptoStream(fs, des.CreateDecryptor(Encoding.ASCII.GetBytes("PanSchem"), Encoding.ASCII.GetBytes("VelnoNor")), CryptoStreamMode.Read))
+            {
+                MemoryStream zip = new MemoryStream();
+                cs.CopyTo(zip);
+                zip.Position = 0;
+                new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(zip, desDir, ICSharpCode.SharpZipLib.Zip.FastZip.Overwrite.Always, null, null, null, true, true);
+            }
+        }
     }
 }

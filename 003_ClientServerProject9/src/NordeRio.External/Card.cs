@@ -1,5 +1,4 @@
 using AlveLix;
-using AlveLix.Data.BLL;
 using SelvaNo.Base;
 using System.Data;
 using AlveLix.DBOperation;

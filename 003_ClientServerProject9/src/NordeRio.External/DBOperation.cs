@@ -1,6 +1,5 @@
 using AlveLix;
 using AlveLix.DBOperation;
-using AlveLix.Data.DAO;
 using Spring.Data.Core;
 using Spring.Data.Support;
 using Spring.Data.Common;
@@ -608,7 +607,7 @@ namespace VelnoNor.ExternalService
         /// <param name="cardName"></param>
         /// <param name="value"></param>
         /// <returns></returns>
-        public bool GetExpressionResult(string sideExpression, string docType, string cardName, string documentID, string nodeID, VelnoNorSimpleExpression.FieldToValueCollection value)
+        public bool GetExpressionResult(string sideExpression, string docType, string cardName, string documentID, string nodeID, PanSchemaSimpleExpression.FieldToValueCollection value)
         {
             return ServerFunctionObject.serviceStub.GetExpressionResult(UserSession, sideExpression, docType, cardName, documentID, nodeID, value);
         }

@@ -1,8 +1,6 @@
 using AlveLix;
-using AlveLix.Data.BLL;
 using SelvaNo.Base;
 
-using AlveLix.CA;
 using VelnoNor.Service;
 
 namespace VelnoNor.ExternalService

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AlveLix;
-using AlveLix.Data.BLL;
 using SelvaNo.Base;
 using VelnoNor.Service;
 

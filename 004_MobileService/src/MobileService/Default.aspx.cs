@@ -70,7 +70,7 @@ public partial class MobileServiceAccess: PanWebBase{
             isNullFun = "nvl";
 
         string sql = @"select distinct(g.id),g.pushtime,g.pushtitle,g.content,g.createtime from app_pushlog g
- where  " + isNullFun + @"(g.ispush,'')<>'Y' and g.PUSHUSERCODE_XID=" + RunServerFunctionObject.CurrentUserID.ToString() + @" and g.id =" + decimal.Parse(msgId).ToString();
+ where  " + isNullFun + @"(g.ispush,'N')<>'Y' and g.PUSHUSERCODE_XID=" + RunServerFunctionObject.CurrentUserID.ToString() + @" and g.id =" + decimal.Parse(msgId).ToString();
         DataSet ds = base.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql);
 
         if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
@@ -340,7 +340,7 @@ public partial class MobileServiceAccess: PanWebBase{
             if (sb.Length > 0)
             {
                 sql = sb.ToString();
-                int aa = RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, sb.ToString());
+                int aa = RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, GetFormatSQLByDBType(sb));
             }
             return true;
         }
@@ -399,7 +399,7 @@ public partial class MobileServiceAccess: PanWebBase{
             StringBuilder sb = new StringBuilder();
 
             //该表是因为底层本来没有这表数据，都是新增的，该数据是上位机新增的，所以以后不会跟上位机同步更新数据
-            string insertSql = "insert Rate_AssetCheckPlanAccP (id,AssetID,AssetName,AssetCode,UseOrg,UsePerson,StorePlace,note,CheckTime,PlanID,CheckType) values({0},{1},'{2}','{3}','{4}','{5}','{6}','{7}','{8}'," + planID.ToString() + ",'" + checkType + "');";
+            string insertSql = "insert into Rate_AssetCheckPlanAccP (id,AssetID,AssetName,AssetCode,UseOrg,UsePerson,StorePlace,note,CheckTime,PlanID,CheckType) values({0},{1},'{2}','{3}','{4}','{5}','{6}','{7}','{8}'," + planID.ToString() + ",'" + checkType + "');";
             string updateSql = "update Rate_AssetCheckPlanAccP set AssetID={0},AssetName='{1}',AssetCode='{2}',UseOrg='{3}',UsePerson='{4}',StorePlace='{5}',Note='{6}',CheckTime='{7}',CheckType='" + checkType + "',PlanID=" + planID.ToString() + " where ID={8};";
             decimal seq = RunServerFunctionObject.DBFunction.GetSequence("Rate_AssetCheckPlanAccP");
             for (int i = 0; i < array.Count; i++)
@@ -468,7 +468,7 @@ public partial class MobileServiceAccess: PanWebBase{
             if (sb.Length > 0)
             {
                 sql = sb.ToString();
-                int aa = RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, sb.ToString());
+                int aa = RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, GetFormatSQLByDBType(sb));
             }
             return true;
         }

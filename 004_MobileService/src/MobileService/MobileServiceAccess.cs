@@ -350,7 +350,7 @@ public partial class MobileServiceAccess : PanWebBase
             PanReceiptType docType = PanRoleStructure.GetDocType(docTypeName);
             string sheetName = docType.Sheet.Name;
 
-            icsWebService.ModelExpression expression = new icsWebService.ModelExpression();
+            VelnoNor.WeChatWork.ModelExpression expression = new VelnoNor.WeChatWork.ModelExpression();
             object expValue = null;
             PanSchemaSimpleExpression.PanExpressionValueType valueType = PanSchemaSimpleExpression.PanExpressionValueType.ivtNone;
             string _err = "";

@@ -8,7 +8,7 @@ namespace MobileService
 {
     public class ReturnWrapper
     {
-        public string WrapCommon(string resultXml, Exception ex)
+        public string WrapCommon(string resultXml, Exception ex = null)
         {
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><Common></Common>");

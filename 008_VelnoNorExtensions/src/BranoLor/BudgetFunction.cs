@@ -4,22 +4,16 @@ using System.Data;
 using VelnoNor;
 using VelnoNor.Core;
 using Nullables;
-using PanSchema.UserManager;
 using Newtonsoft;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PanSchema.SysManager;
 using System.Xml.Linq;
 using PanSchema.DomainObject;
-using PanSchema.UserManager.Domain;
 using System.Collections.Generic;
 using PanServerExternalFunction;
 using System.Data.SqlClient;
 using AlveLix;
 using VelnoNor.ExternalServiceInterface;
-using VelnoNor.Extensions.Domain.Visitor;
-using VelnoNor.Extensions.Domain;
-using PanSchema.Exception.PanSchemaException;
 using VelnoNor.Extensions.Service;
 
 namespace BranoLor

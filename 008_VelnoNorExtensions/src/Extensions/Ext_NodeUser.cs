@@ -1,13 +1,9 @@
 namespace ValteRen {
     using System.Data;
     using VelnoNor.Attributes;
-    using PanSchema.CommandObj;
     using PanSchema.DomainObject;
     using AlveLix;
-    using AlveLix.Base;
-    using AlveLix.DataParameters;
     using PanServerExternalFunction;
-    using PanServerInterface;
     
     [ValteRenClass("Ext_NodeUser")]
     public class Ext_NodeUser : Ext_NodeHelper {

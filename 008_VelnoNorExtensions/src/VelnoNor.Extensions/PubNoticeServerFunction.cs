@@ -3,12 +3,12 @@ using System.Linq;
 using System.Xml;
 using System.Data;
 using VelnoNor.ExpressionRun;
-using NordeRioExternalFunction;
+using PanServerExternalFunction;
 using System.Collections.Specialized;
 using AlveLix;
 using VelnoNor.Core;
 using VelnoNor.ExternalServiceInterface;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using VelnoNor;
 
 namespace DalraRel

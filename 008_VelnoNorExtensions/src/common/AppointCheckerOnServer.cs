@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using AlveLix.DBOperation;
 using AlveLix;
-using AlveLix.CommonOperation;
 using PanServerExternalFunction;
 
 namespace VelnoNor.Server.Common

@@ -3,11 +3,6 @@ using System.Data;
 using PanServerExternalFunction;
 using AlveLix;
 using AlveLix.DBOperation;
-using VelnoNorSimpleExpression.FieldInfo;
-using VelnoNorSimpleExpression.DataObject;
-using VelnoNorSimpleExpression.Operator;
-using VelnoNorSimpleExpression.DBAddin;
-using VelnoNorSimpleExpression.ExpressionInterface;
 
 namespace VelnoNor.Server.Common
 {

@@ -1,8 +1,6 @@
 using AlveLix.DBOperation;
 using AlveLix;
-using AlveLix.CommonOperation;
 using PanServerExternalFunction;
-using AlveLix.Localization;
 
 namespace VelnoNor.Server.Common
 {

@@ -3,7 +3,6 @@ using System.Data;
 using AlveLix.DBOperation;
 using AlveLix;
 using System.Xml;
-using AlveLix.CommonOperation;
 using PanServerExternalFunction;
 using System.Collections;
 using System.Text;

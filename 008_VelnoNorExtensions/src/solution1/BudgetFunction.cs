@@ -511,7 +511,7 @@ namespace BranoLor
             {
                 procName = "预算下达流转后";
                 this.RunServerFunction.DBFunction.ExecTx(obj => {
-                    BudgetImportTrue();
+                    BudgetImportTrue2();
                     return true;
                 });
                 return true;

@@ -19,6 +19,16 @@ namespace VelnoNor.DAL
 
         #region IADODao 成员
 
+        public DataSet ExecuteDataSetByProcedure(PanSession session, string procedureName)
+        {
+            return adoDao.DataSetCreateByProcedure(procedureName);
+        }
+
+        public object ExecuteScalarByProcedure(PanSession session, string procedureName)
+        {
+            return adoDao.selectScalarByProcedure(procedureName);
+        }
+
         public DataSet DataSetCreateByProcedure(PanSession session, string procedureName)
         {
             return adoDao.DataSetCreateByProcedure(procedureName);

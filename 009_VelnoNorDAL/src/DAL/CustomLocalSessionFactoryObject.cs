@@ -12,8 +12,7 @@ namespace VelnoNor.DAL
         {
             base.PostProcessConfiguration(config);
 
-            config.AddAssembly("VelnoNor.Framework"); //java的包名.类名,这里是程序集名
-            config.AddAssembly("VelnoNor.DomainObject");
+            config.AddXml(DomainObjectMapping.HbmXml()); //实体映射(应用程序集中的 PanSchema.DomainObject)
         }
     }
 }

@@ -6,7 +6,6 @@ using VelnoNor.Core;
 using SelvaNo;
 using SelvaNo.Base;
 using Spring.Data.Common;
-using Spring.Aop.Support;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using Spring.Objects;
@@ -61,7 +60,7 @@ namespace VelnoNor.DAL
 
 
             Nullables.NullableDecimal sheetPointer_xID = decimal.Zero;
-            if (card != null && card.SumFields.Count > 0)
+            if (card != null && card.SumFields.Length > 0)
             {
                 DataSet ds = selectSqlExternal(session, "select SheetPointer_xID from " + card.Name + " where " + card.IdField.Name + " = " + recordId.ToString());
                 sheetPointer_xID = ds.Tables[0].Rows.Count == 0 ? decimal.Zero : Convert.ToDecimal(ds.Tables[0].Rows[0]["SheetPointer_xID"]);
@@ -219,6 +218,11 @@ namespace VelnoNor.DAL
         public int ExecuteProcedure(AlveLix.PanSession session, string procedureName, Spring.Data.Common.IDbParameters dbParameters)
         {
             return baseDao.RunProcedure(session, procedureName, dbParameters);
+        }
+
+        public object ExecuteScalarByProcedure(AlveLix.PanSession session, string procedureName)
+        {
+            return baseDao.selectScalarByProcedure(session, procedureName);
         }
 
         public object ExecuteScalar(AlveLix.PanSession session, string strSQL)
@@ -432,10 +436,10 @@ namespace VelnoNor.DAL
         {
             if (sqlObject.IsHaveParams)
             {
-                return baseDao.selectSql(session, sqlObject.Sql, sqlObject.DbParameters);
+                return baseDao.selectSql(session, VelnoNor.Utils.ParamUtil.getDbDialect().ConvertJoinClause(sqlObject.Sql), sqlObject.DbParameters);
             }
             else
-                return baseDao.selectSql(session, sqlObject.Sql);
+                return baseDao.selectSql(session, VelnoNor.Utils.ParamUtil.getDbDialect().ConvertJoinClause(sqlObject.Sql));
         }
 
         public DataSet selectSqlExternal(AlveLix.PanSession session, string sql)

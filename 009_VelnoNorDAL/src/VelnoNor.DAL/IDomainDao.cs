@@ -47,7 +47,7 @@ namespace VelnoNor.DAL
         /// <returns></returns>
         DataSet selectSql(PanSession session, SimpleSqlObject sqlObject);
 
-        DataSet selectSqlWithoutCheck(string sql, IDbParameters dbParameters);
+        DataSet selectSqlWithoutCheck(string sql, IDbParameters dbParameters = null);
         DataSet selectSqlExternal(PanSession session, string sql);
         DataSet selectSqlExternal(PanSession session, string sql, IDbParameters dbParameters);
         DataSet selectWorkFlow(PanSession session, SimpleSqlObject sqlObject, decimal start, decimal last);

@@ -1,10 +1,7 @@
 using VelnoNor.Core;
 using PanSchema.DomainObject;
-using VelnoNor.Framework.Export;
-using VelnoNor.WebApplication.Classes;
 
 using Newtonsoft.Json;
-using VelnoNor.WebApplication.Classes.File;
 using AlveLix;
 using System;
 using System.Collections.Generic;
@@ -12,7 +9,6 @@ using System.Web;
 using System.Web.Hosting;
 using System.Web.Http;
 using System.Web.Http.Description;
-using VelnoNor.WebApplication.QueryMethod;
 
 namespace VelnoNor.Controllers
 {

@@ -1,16 +1,12 @@
 using VelnoNor.Core;
 using PanSchema.DomainObject;
-using VelnoNor.WebApplication.Classes;
 using Newtonsoft.Json;
-using VelnoNor.WebApplication.Classes.File;
 using AlveLix;
 using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Description;
-using PanSchema.Cards.Controller;
-using VelnoNor.Framework.Factory;
 
 namespace VelnoNor.Controllers
 {

@@ -1,8 +1,8 @@
 using Newtonsoft.Json.Linq;
 using VelnoNor;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using AlveLix;
-using VelnoNorSimpleExpression;
+using PanSchemaSimpleExpression;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,11 +12,9 @@ using System.Text;
 using System.Collections.Specialized;
 using System.Text.RegularExpressions;
 using System.Web;
-using AlveLix.WebArgsJson;
 using System.ComponentModel;
 using static VelnoNor.Controllers.ZSReportController;
 using Spring.Context;
-using VelnoNor.Server.BoFramework.IIS.ZS;
 using Spring.Context.Support;
 using PanServerExternalFunction;
 using Nullables;
@@ -177,7 +175,7 @@ namespace VelnoNor.Controllers
                 {
                     guid = System.Guid.NewGuid().ToString();
                     reportDesc = SqlHelper.getSafeParam(reportDesc);
-                    VelnoNor.DomainObject.ZS_REPORT objZS_REPORT = RunServerFunctionObject.DBFunction.SelectEntity<VelnoNor.DomainObject.ZS_REPORT>(jtId.ToObject<decimal>());
+                    PanSchema.DomainObject.ZS_REPORT objZS_REPORT = RunServerFunctionObject.DBFunction.SelectEntity<PanSchema.DomainObject.ZS_REPORT>(jtId.ToObject<decimal>());
                     objZS_REPORT.Name = ReplaceSQLChar(reportName);
                     objZS_REPORT.Description = reportDesc;
                     objZS_REPORT.IsValid = IsValid.ToString();
@@ -187,12 +185,12 @@ namespace VelnoNor.Controllers
 
                     objZS_REPORT.reportType = reportType;
                     objZS_REPORT.windows = windows;
-                    RunServerFunctionObject.DBFunction.UpdateEntity<VelnoNor.DomainObject.ZS_REPORT>(objZS_REPORT);
+                    RunServerFunctionObject.DBFunction.UpdateEntity<PanSchema.DomainObject.ZS_REPORT>(objZS_REPORT);
                 }
                 else
                 {
                     guid = System.Guid.NewGuid().ToString();
-                    VelnoNor.DomainObject.ZS_REPORT objZS_REPORT = new VelnoNor.DomainObject.ZS_REPORT();
+                    PanSchema.DomainObject.ZS_REPORT objZS_REPORT = new PanSchema.DomainObject.ZS_REPORT();
                     objZS_REPORT.Name = ReplaceSQLChar(reportName);
                     objZS_REPORT.Description = reportDesc;
                     objZS_REPORT.IsValid = IsValid.ToString();
@@ -206,7 +204,7 @@ namespace VelnoNor.Controllers
                     objZS_REPORT.Title = ReplaceSQLChar(reportName);
                     objZS_REPORT.GUID = guid;
                     objZS_REPORT.CreatedTime = DateTime.Now;
-                    RunServerFunctionObject.DBFunction.InsertEntity<VelnoNor.DomainObject.ZS_REPORT>(objZS_REPORT);
+                    RunServerFunctionObject.DBFunction.InsertEntity<PanSchema.DomainObject.ZS_REPORT>(objZS_REPORT);
                 }
 
                 if (reportType == "Print")
@@ -231,12 +229,12 @@ namespace VelnoNor.Controllers
                 objAD_PRINT.PrintName = reportName;
                 objAD_PRINT.IsNew = "Y";
 
-                RunServerFunctionObject.DBFunction.InsertEntity<VelnoNor.DomainObject.AD_PRINT>(objAD_PRINT);
+                RunServerFunctionObject.DBFunction.InsertEntity<PanSchema.DomainObject.AD_PRINT>(objAD_PRINT);
 
                 AD_ROLEPRINT objAD_ROLEPRINT = new AD_ROLEPRINT();
                 objAD_ROLEPRINT.PrintName = reportName;
                 objAD_ROLEPRINT.SheetPointer_xID = 0;
-                RunServerFunctionObject.DBFunction.InsertEntity<VelnoNor.DomainObject.AD_ROLEPRINT>(objAD_ROLEPRINT);
+                RunServerFunctionObject.DBFunction.InsertEntity<PanSchema.DomainObject.AD_ROLEPRINT>(objAD_ROLEPRINT);
 
                 //自动清理已经被删除的报表打印菜单
                 RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, "delete from AD_PRINT  where AD_PRINT.isnew='Y' and not exists(select 1 from zs_report b where AD_PRINT.PrintName=b.Name )");

@@ -1,13 +1,13 @@
 using SelvaNo;
 using SelvaNo.Base;
 using Nullables;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using VelnoNor.Framework;
 using VelnoNor.Models.Accessory;
 using VelnoNor.Server;
 using VelnoNor.Utils;
-using VelnoNor.WebApplication.Services;
 using VelnoNor.WeChatWork.Models;
+using VelnoNorSimpleExpression = PanSchemaSimpleExpression;
 using AlveLix;
 using System;
 using System.Collections.Generic;
@@ -1386,7 +1386,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             decimal UserID = RunServerFunctionObject.CurrentUserID;
 
             //处理单据类型
-            if (DocType.ToLower().IndexOf("where doctype in") >= 0)
+            if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
                 DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
             }
@@ -1504,10 +1504,10 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
 					                   ROW_NUMBER() over(partition by SHEETPOINTER_XID order by APPROVEDTIME desc) rnum
 					                   ,ID,NODE_XID,APPROVEDTIME,SHEETPOINTER_XID	
 				                   from Ad_CheckInfo
-				                   where ApprovedUser_Xid = {0} AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, {1}, 121), 1, 10)
+				                   where ApprovedUser_Xid = {0} AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '{1}', 121), 1, 10)
 		                   ) topInfo on topInfo.rnum=1 and topInfo.SHEETPOINTER_XID = AD_CheckDoc.ID
                            WHERE AD_CheckDoc.ID in(
-			                    select distinct SHEETPOINTER_XID from Ad_CheckInfo where ApprovedUser_Xid = {0} AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, {1}, 121), 1, 10)
+			                    select distinct SHEETPOINTER_XID from Ad_CheckInfo where ApprovedUser_Xid = {0} AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '{1}', 121), 1, 10)
 		                    ) {2}
                           ) temp
                          ) t
@@ -1554,7 +1554,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             decimal UserID = RunServerFunctionObject.CurrentUserID;
 
             //处理单据类型
-            if (DocType.ToLower().IndexOf("where doctype in") >= 0)
+            if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
                 DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
             }
@@ -1579,7 +1579,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                     FROM AD_CheckDoc AD_CheckDoc
                     JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid 
                     WHERE AD_CheckDoc.ID in(select distinct SheetPointer_xid from Ad_CheckInfo where ApprovedUser_Xid = {0}
-					    AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, {1}, 121), 1, 10)) {2}",
+					    AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '{1}', 121), 1, 10)) {2}",
                     UserID.ToString(), FromTime, IsQueryByDocType ?
                         " and AD_CheckDoc.DocType in('" + DocType + "') " : " ");
             }
@@ -1609,7 +1609,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             decimal UserID = RunServerFunctionObject.CurrentUserID;
 
             //处理单据类型
-            if (DocType.ToLower().IndexOf("where doctype in") >= 0)
+            if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
                 DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
             }
@@ -1744,7 +1744,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             decimal UserID = RunServerFunctionObject.CurrentUserID;
 
             //处理单据类型
-            if (DocType.ToLower().IndexOf("where doctype in") >= 0)
+            if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
                 DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
             }
@@ -1757,7 +1757,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                         JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid
                     WHERE AD_CheckDoc.CreateByUserName_xid = " + UserID.ToString() + @" 
                         " + (IsQueryByDocType ? " and AD_CheckDoc.DocType in('" + DocType + "') " : "") + @"
-                    order by AD_CheckDoc.DocCreateTime desc";
+                    ";
 
 
             }
@@ -2289,7 +2289,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
 
             if (RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.Oracle)
             {
-                sql = string.Format(" select * from (select * from({1}) temp where \"number\" <={0} ) where \"number\" > {2} ", pageSize, mainSql, (pageIndex - 1) * pageSize);
+                sql = string.Format(" select * from (select * from({1}) temp where \"number\" <={0} ) where \"number\" > {2} ", pageIndex * pageSize, mainSql, (pageIndex - 1) * pageSize);
             }
             DataTable dataTable = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
 

@@ -16,6 +16,7 @@ using System.Text;
 using System.IO;
 using System.Globalization;
 using PanServerExternalFunction;
+using VelnoNorSimpleExpression = PanSchemaSimpleExpression;
 using AlveLix;
 using AlveLix.DBOperation;
 using VelnoNor.Service;
@@ -26,7 +27,7 @@ using SelvaNo;
 using SelvaNo.Base;
 using Newtonsoft;
 using Newtonsoft.Json;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using Common.Logging;
 
 namespace VelnoNor.WeChatWork
@@ -585,7 +586,7 @@ namespace VelnoNor.WeChatWork
 			                JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid
 		                    WHERE AD_CheckDoc.ID in(
                                   select distinct SheetPointer_xid from Ad_CheckInfo where ApprovedUser_Xid = {0} 
-                                    AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, {1}, 121), 1, 10))", UserID, FromTime);
+                                    AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '{1}', 121), 1, 10))", UserID, FromTime);
             }
 
             doneListCount = this.GetExecuteScalar<decimal>(docListCountSQL, null).ToString();
@@ -634,7 +635,7 @@ namespace VelnoNor.WeChatWork
                     FROM AD_CheckDoc AD_CheckDoc
                     JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid 
                     WHERE AD_CheckDoc.ID in(select distinct SheetPointer_xid from Ad_CheckInfo where ApprovedUser_Xid = {0}
-					    AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, {1}, 121), 1, 10)) {2}", UserID.ToString(), FromTime, exists == true ? " and AD_CheckDoc.DocType in('" + DocType + "') " : " ");
+					    AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '{1}', 121), 1, 10)) {2}", UserID.ToString(), FromTime, exists == true ? " and AD_CheckDoc.DocType in('" + DocType + "') " : " ");
                 }
 
 
@@ -745,10 +746,10 @@ namespace VelnoNor.WeChatWork
 					                   ROW_NUMBER() over(partition by SHEETPOINTER_XID order by APPROVEDTIME desc) rnum
 					                   ,ID,NODE_XID,APPROVEDTIME,SHEETPOINTER_XID	
 				                   from Ad_CheckInfo
-				                   where ApprovedUser_Xid = {0} AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, {1}, 121), 1, 10)
+				                   where ApprovedUser_Xid = {0} AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '{1}', 121), 1, 10)
 		                   ) topInfo on topInfo.rnum=1 and topInfo.SHEETPOINTER_XID = AD_CheckDoc.ID
                            WHERE AD_CheckDoc.ID in(
-			                    select distinct SHEETPOINTER_XID from Ad_CheckInfo where ApprovedUser_Xid = {0} AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, {1}, 121), 1, 10)
+			                    select distinct SHEETPOINTER_XID from Ad_CheckInfo where ApprovedUser_Xid = {0} AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '{1}', 121), 1, 10)
 		                    ) {2}
                           ) temp
                          ) t
@@ -912,7 +913,7 @@ namespace VelnoNor.WeChatWork
 			                LEFT OUTER JOIN ad_node ad_node ON ad_node.id = AD_CheckDoc.nextnode_xid 
 			                JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid AND Ad_CheckInfo.node_xid = g.nodecode_xid 
 		                WHERE Ad_CheckInfo.ApprovedUser_Xid = " + UserID.ToString() + @"
-			                AND SubString(convert(VARCHAR, Ad_CheckInfo.ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, " + FromTime + ", 121), 1, 10)";
+			                AND SubString(convert(VARCHAR, Ad_CheckInfo.ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '" + FromTime + "', 121), 1, 10)";
                 }
 
                 DataTable mytable = GetDataTable(sql);
@@ -962,7 +963,7 @@ namespace VelnoNor.WeChatWork
                     docListCountSQL = @"SELECT  
 			            count(distinct AD_CheckDoc.id)
 		            FROM AD_CheckDoc AD_CheckDoc
-			        JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid 
+			        JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid JOIN AD_CheckInfo Ad_CheckInfo ON Ad_CheckInfo.SheetPointer_xID = AD_CheckDoc.ID
 		            WHERE AD_CheckDoc.CreateByUserName_xid = " + UserID.ToString() + @"
 			            AND to_char(Ad_CheckInfo.ApprovedTime,'yyyy-mm-dd') >= '" + FromTime + "'";
                 }
@@ -971,8 +972,8 @@ namespace VelnoNor.WeChatWork
                     docListCountSQL = @"SELECT  
 			            count(distinct AD_CheckDoc.id)
 		            FROM AD_CheckDoc AD_CheckDoc 
-			        JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid 
-		            WHERE AD_CheckDoc.CreateByUserName_xid = " + UserID.ToString() + @" AND SubString(convert(VARCHAR, Ad_CheckInfo.ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, " + FromTime + ", 121), 1, 10)";
+			        JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid JOIN AD_CheckInfo Ad_CheckInfo ON Ad_CheckInfo.SheetPointer_xID = AD_CheckDoc.ID
+		            WHERE AD_CheckDoc.CreateByUserName_xid = " + UserID.ToString() + @" AND SubString(convert(VARCHAR, Ad_CheckInfo.ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '" + FromTime + "', 121), 1, 10)";
                 }
 
 
@@ -1020,7 +1021,7 @@ namespace VelnoNor.WeChatWork
                 if (DBType == PanDataBaseType.ORACLE)
                 {
                     strSQL = "SELECT count(distinct AD_CheckDoc.ID)\r\n                    FROM AD_CheckDoc AD_CheckDoc\r\n                        JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid\r\n                    WHERE AD_CheckDoc.CreateByUserName_xid = " + UserID.ToString() + " \r\n                        " + (exists == true ? " and AD_CheckDoc.DocType in('" + DocType + "') " : "") + @"
-                    order by AD_CheckDoc.DocCreateTime desc";
+                    ";
                 }
                 else
                 {
@@ -1315,7 +1316,7 @@ namespace VelnoNor.WeChatWork
                         LEFT OUTER JOIN ad_menutree menutree ON AD_CheckDoc.DocType = menutree.DocType
 			            JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid
 		            WHERE AD_CheckDoc.CreateByUserName_xid = " + UserID.ToString() + @"
-		            AND SubString(convert(VARCHAR, AD_CheckDoc.DOCCREATETIME, 121), 1, 10) >= SubString(convert(VARCHAR, " + FromTime + ", 121), 1, 10)";
+		            AND SubString(convert(VARCHAR, AD_CheckDoc.DOCCREATETIME, 121), 1, 10) >= SubString(convert(VARCHAR, '" + FromTime + "', 121), 1, 10)";
 
                 }
 
@@ -1359,7 +1360,7 @@ namespace VelnoNor.WeChatWork
             NodeId = SqlHelper.getSafeParam(NodeId);
             try
             {
-                VelnoNor.DomainObject.AD_CHECKDOC oneCheckDoc = (VelnoNor.DomainObject.AD_CHECKDOC)this.RunServerFunctionObject.DBFunction.Select("AD_CheckDoc", Convert.ToDecimal(CheckDocId));
+                PanSchema.DomainObject.AD_CHECKDOC oneCheckDoc = (PanSchema.DomainObject.AD_CHECKDOC)this.RunServerFunctionObject.DBFunction.Select("AD_CheckDoc", Convert.ToDecimal(CheckDocId));
                 if (oneCheckDoc == null)
                 {
                     throw new Exception("单据不存在！");
@@ -2524,7 +2525,7 @@ namespace VelnoNor.WeChatWork
                             newAppLoginCheckHt.Add("IsPushMsg", "Y");
                         }
                         VelnoNor.Core.AbstractDomainObject result = this.RunServerFunctionObject.DBFunction.CreateSingle("AD_AppLoginCheck", newAppLoginCheckHt, null);
-                        if (IsApplyAutoAudit == "Y")
+                        if (IsApplyAutoAudit.ToUpper() == "Y")
                         {
                             loginResult.Add("code", "1");
                             string isPush = ConfigurationManager.AppSettings["IsPush"] == null ? "N" : ConfigurationManager.AppSettings["IsPush"].ToString();
@@ -2582,7 +2583,7 @@ namespace VelnoNor.WeChatWork
         {
             AlveLix.PanSession panSession = null;
             bool rt = ServiceObjectFactory.GetAuthorityService().Login(usercode, password, out panSession);
-            token = Encryption.JWTMethod.Encode(panSession);
+            token = AlveLix.Encryption.JWTMethod.Encode(panSession);
             return rt;
         }
         /// <summary>
@@ -2619,7 +2620,7 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                return "fasle" + "|" + ex.Message;
+                return "false" + "|" + ex.Message;
             }
         }
 
@@ -2649,7 +2650,7 @@ namespace VelnoNor.WeChatWork
                     username = "userID:" + username + ";";
                 }
 
-                LogHelper.TextLogger.WriteLog("mobile", methodstr + userid + username + "  " + message);
+                AlveLix.LogHelper.TextLogger.WriteLog("mobile", methodstr + userid + username + "  " + message);
             }
             catch
             {
@@ -2797,7 +2798,7 @@ namespace VelnoNor.WeChatWork
                             return TheBytes;
                     }
                 }
-                VelnoNor.DomainObject.ATTACHER oneAttacher = (VelnoNor.DomainObject.ATTACHER)this.RunServerFunctionObject.DBFunction.Select("Attacher", Convert.ToDecimal(AttacherId));
+                PanSchema.DomainObject.ATTACHER oneAttacher = (PanSchema.DomainObject.ATTACHER)this.RunServerFunctionObject.DBFunction.Select("Attacher", Convert.ToDecimal(AttacherId));
                 if (oneAttacher == null) throw new Exception("附件不存在！");
                 if (TheBytes == null)
                 {
@@ -2851,7 +2852,7 @@ namespace VelnoNor.WeChatWork
                 AlveLix.IoFileAndDirectory.CreateDirectory(Path.GetDirectoryName(addPath), true);
                 file.SaveAs(uploadFilePath);
                 file.InputStream.Dispose();
-                VelnoNor.DomainObject.ATTACHER attacher = SaveAttacherInfo(cardName, dateString, fileName, fileExtName, docID, addPath, false, "", "", nodeID);/*插入附件信息*/
+                PanSchema.DomainObject.ATTACHER attacher = SaveAttacherInfo(cardName, dateString, fileName, fileExtName, docID, addPath, false, "", "", nodeID);/*插入附件信息*/
                 attacherID = attacher.ID;
                 return true;
                 #endregion
@@ -2899,7 +2900,7 @@ namespace VelnoNor.WeChatWork
                 AlveLix.IoFileAndDirectory.CreateDirectory(Path.GetDirectoryName(addPath), true);
 
                 byte[] buffer = Convert.FromBase64String(filebyte);
-                VelnoNor.DomainObject.ATTACHER attacher;
+                PanSchema.DomainObject.ATTACHER attacher;
                 using (FileStream fs = File.Create(addPath))
                 {
                     fs.Write(buffer, 0, buffer.Length);
@@ -2918,9 +2919,9 @@ namespace VelnoNor.WeChatWork
             }
         }
 
-        private VelnoNor.DomainObject.ATTACHER SaveAttacherInfo(string cardName, string dateMark, string fileName, string extName, decimal recordId, string filePath, bool isSystemUpload, string filterType, string filterValue, decimal nodeId = 0)
+        private PanSchema.DomainObject.ATTACHER SaveAttacherInfo(string cardName, string dateMark, string fileName, string extName, decimal recordId, string filePath, bool isSystemUpload, string filterType, string filterValue, decimal nodeId = 0)
         {
-            VelnoNor.DomainObject.ATTACHER attacher = new VelnoNor.DomainObject.ATTACHER();
+            PanSchema.DomainObject.ATTACHER attacher = new PanSchema.DomainObject.ATTACHER();
             attacher.CardName = cardName;
             attacher.DateMark = dateMark;
             attacher.DeleteAble = "Y";
@@ -2940,7 +2941,7 @@ namespace VelnoNor.WeChatWork
             attacher.FilterType = filterType;
             attacher.FilterValue = filterValue;
             attacher.UploadUserCode_xID = decimal.Parse(this.RunServerFunctionObject.UserSession.UserID);
-            attacher = (VelnoNor.DomainObject.ATTACHER)this.RunServerFunctionObject.DBFunction.Insert(attacher);
+            attacher = (PanSchema.DomainObject.ATTACHER)this.RunServerFunctionObject.DBFunction.Insert(attacher);
             decimal id = attacher.ID;
             string data = DateTime.ParseExact(dateMark, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture).ToString("yyyyMMddHHmmss");
             string yearMonth = data.Substring(0, 6);
@@ -3045,7 +3046,7 @@ namespace VelnoNor.WeChatWork
         {
             try
             {
-                VelnoNor.DomainObject.ATTACHER attacher = (VelnoNor.DomainObject.ATTACHER)this.RunServerFunctionObject.DBFunction.Select("Attacher", attacherID);
+                PanSchema.DomainObject.ATTACHER attacher = (PanSchema.DomainObject.ATTACHER)this.RunServerFunctionObject.DBFunction.Select("Attacher", attacherID);
                 if (attacher == null)
                 {
                     msg = "附件信息不存在或已删除。"; return false;
@@ -3463,7 +3464,7 @@ namespace VelnoNor.WeChatWork
                 isnull = "nvl";
             }
             string sql = "select distinct(g.id),g.pushtime,g.pushtitle,g.content,g.createtime from app_pushlog g\r\n" +
-                " where  " + isnull + "(g.ispush,'')<>'Y' and g.PUSHUSERCODE_XID=" + this.RunServerFunctionObject.CurrentUserID.ToString() + " and g.id =@msgId";
+                " where  " + isnull + "(g.ispush,'N')<>'Y' and g.PUSHUSERCODE_XID=" + this.RunServerFunctionObject.CurrentUserID.ToString() + " and g.id =@msgId";
             if (this.RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.ORACLE)
             {
                 sql = sql.Replace("@", ":");

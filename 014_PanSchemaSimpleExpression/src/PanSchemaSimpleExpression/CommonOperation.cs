@@ -269,9 +269,7 @@ namespace PanSchemaSimpleExpression
             {
                 if (strB.Contains("_") || strB.Contains("%"))
                 {
-                    strB = strB.Replace("_", ".");
-                    strB = strB.Replace("%", ".*");
-                    strB = strB.Replace(@"\", @"\\");
+                    strB = "^" + Regex.Escape(strB).Replace("_", ".").Replace("%", ".*") + "$";
                     System.Text.RegularExpressions.Regex r = new Regex(strB);
                     return r.IsMatch(strA);
                 }

@@ -632,7 +632,7 @@ namespace PanSchemaSimpleExpression
                         RememberNode = (PanExpressionTreeNode)RememberNode.NextNode;
                     }
                 }
-                Node.ExpressionValueType = CommaCount == ParameterIndex ? RememberNode.ExpressionValueType : PanExpressionValueType.ErrorExpression;
+                Node.ExpressionValueType = CommaCount == ParameterIndex ? (ParameterIndex > 0 ? (PanExpressionTreeNode)RememberNode.NextNode : RememberNode).ExpressionValueType : PanExpressionValueType.ErrorExpression;
             }
         }
 

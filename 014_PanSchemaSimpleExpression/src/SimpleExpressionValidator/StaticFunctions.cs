@@ -164,8 +164,8 @@ namespace PanSchemaSimpleExpression
             
             if (exp_v.ValidateExpressionByType(expression, paramCollect, allDataSet, valueType,runType))
             {
-                usedFieldNames = exp_v.GetUsedFields();
                 psm = exp_v.ToExpression();
+                usedFieldNames = exp_v.GetUsedFields();
                 parameter = exp_v.ParameterXmlString();
                 return true;
             }
@@ -194,8 +194,8 @@ namespace PanSchemaSimpleExpression
 
             if (exp_v.ValidateExpressionByType(expression, parameterCollection, allDataSet, valueType, runType))
             {
-                usedFieldNames = exp_v.GetUsedFields();
                 psm = exp_v.ToExpression();
+                usedFieldNames = exp_v.GetUsedFields();
                 parameter = exp_v.ParameterXmlString();
                 return true;
             }
@@ -221,8 +221,8 @@ namespace PanSchemaSimpleExpression
 
             if (exp_v.ValidateExpressionByType(expression, parameterCollection, allDataSet, valueType, runType))
             {
-                usedFieldNames = exp_v.GetUsedFields();
                 psm = exp_v.ToExpression();
+                usedFieldNames = exp_v.GetUsedFields();
                 parameter = exp_v.ParameterXmlString();
 
                 return true;
@@ -268,7 +268,7 @@ namespace PanSchemaSimpleExpression
             ValidateExpression exp_v = new ValidateExpression();
 
 
-            if (exp_v.ValidateExpressionByType(expression, allDataSet, valueType, runType))
+            if (exp_v.ValidateExpressionByType(expression, paramCollect, allDataSet, valueType, runType))
             {
                 psm = fieldSpecialProcess ? exp_v.ToExpressionWithFieldSpecialProcess() : exp_v.ToExpression();
                 parameter = exp_v.ParameterXmlString();
@@ -294,7 +294,7 @@ namespace PanSchemaSimpleExpression
 
             ValidateExpression exp_v = new ValidateExpression();
 
-            if (exp_v.ValidateExpressionByType(expression, allDataSet, valueType, runType))
+            if (exp_v.ValidateExpressionByType(expression, paramCollect, allDataSet, valueType, runType))
             {
                 psm = fieldSpecialProcess ? exp_v.ToExpressionWithFieldSpecialProcess() : exp_v.ToExpression();
                 parameter = exp_v.ParameterXmlString();
@@ -339,7 +339,7 @@ namespace PanSchemaSimpleExpression
             ValidateExpression exp_v = new ValidateExpression();
 
 
-            if (exp_v.ValidateExpressionByType(expression, allDataSet, PanExpressionValueType.NullValueExpression, runType))
+            if (exp_v.ValidateExpressionByType(expression, paramCollect, allDataSet, PanExpressionValueType.NullValueExpression, runType))
             {
                 psm = fieldSpecialProcess ? exp_v.ToExpressionWithFieldSpecialProcess() : exp_v.ToExpression();
                 parameter = exp_v.ParameterXmlString();
@@ -363,7 +363,7 @@ namespace PanSchemaSimpleExpression
             
             ValidateExpression exp_v = new ValidateExpression();
 
-            if (exp_v.ValidateExpressionByType(expression, allDataSet, PanExpressionValueType.NullValueExpression, runType))
+            if (exp_v.ValidateExpressionByType(expression, paramCollect, allDataSet, PanExpressionValueType.NullValueExpression, runType))
             {
                 psm = fieldSpecialProcess ? exp_v.ToExpressionWithFieldSpecialProcess() : exp_v.ToExpression();
                 parameter = exp_v.ParameterXmlString();
@@ -470,7 +470,7 @@ namespace PanSchemaSimpleExpression
             ValidateExpression exp_v = new ValidateExpression();
             exp_v.IsFilter = true;
 
-            if (exp_v.ValidateExpressionByType(expression, allDataSet, PanExpressionValueType.BoolExpression, PanExpressionRunType.DBWhere))
+            if (exp_v.ValidateExpressionByType(expression, paramCollect, allDataSet, PanExpressionValueType.BoolExpression, PanExpressionRunType.DBWhere))
             {
                 psm = isPanSqlFilter ? exp_v.ToPanSqlExpression() : exp_v.ToExpression();
                 return true;

@@ -6,12 +6,11 @@ namespace VelnoNor.ExternalService
   using System.IO;
   using System.Collections.Specialized;
   using AlveLix;
-  using AlveLix.Exceptions;
   using AlveLix.DBOperation;
   using VelnoNor.Service;
   using System.Data;
   using System.Xml;
-  using VelnoNorSimpleExpression;
+  using PanSchemaSimpleExpression;
   using VelnoNor.Server;
   using VelnoNor.FileManipuLation;
   using System.Data.SqlClient;
@@ -813,6 +812,20 @@ namespace VelnoNor.ExternalService
     public List<String> GetChecker(string CheckDocID, string NodeID)
     {
       return ServerFunctionObject.workFlowService.GetChecker(this.UserSession, CheckDocID, NodeID, "");
+    }
+
+    /// <summary>
+    /// 查看当前节点的校审人：返回单据在该节点的审批人ID，以逗号分隔；单据未进入流程时返回空字符串
+    /// </summary>
+    public string GetDocumentInfoByNodeID(decimal nodeId, string cardName, decimal documentId)
+    {
+      string sql = "select id from ad_checkdoc where documentid=" + documentId.ToString(System.Globalization.CultureInfo.InvariantCulture) + " and doctablename='" + cardName.Replace("'", "''") + "'";
+      DataTable dtCheckDoc = ServerFunctionObject.serviceStub.DomainDao.selectSqlWithoutCheck(sql, null).Tables[0];
+      if (dtCheckDoc.Rows.Count == 0)
+      {
+        return "";
+      }
+      return string.Join(",", GetChecker(dtCheckDoc.Rows[0]["id"].ToString(), nodeId.ToString(System.Globalization.CultureInfo.InvariantCulture)));
     }
     #endregion
   }

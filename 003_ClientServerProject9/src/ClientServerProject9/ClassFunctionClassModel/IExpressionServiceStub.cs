@@ -1,7 +1,7 @@
 namespace VelnoNor.Service
 {
   using AlveLix;
-  using VelnoNorSimpleExpression;
+  using PanSchemaSimpleExpression;
 
   /// <summary>
   /// 表达式服务方法接口类

@@ -9,7 +9,7 @@ namespace VelnoNor.Service
   using VelnoNor.ExternalServiceInterface;
   using AlveLix;
   using AlveLix.DBOperation;
-  using VelnoNorSimpleExpression;
+  using PanSchemaSimpleExpression;
 
   using Spring.Data.Common;
   using Spring.Transaction.Support;

@@ -1,6 +1,5 @@
 namespace VelnoNor.Service
 {
-  using VelnoNor.Core.DomainObject;
   using AlveLix;
 
   public interface ISysFuncServiceStub

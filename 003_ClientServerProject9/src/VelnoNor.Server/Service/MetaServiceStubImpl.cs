@@ -16,11 +16,10 @@ using System.Data;
 using VelnoNor.Utils;
 
 
-using VelnoNorSimpleExpression;
+using PanSchemaSimpleExpression;
 using Spring.Util;
 using Spring.Objects;
 
-using AlveLix.WorkflowOperation;
 using VelnoNor.ExternalServiceInterface;
 using VelnoNor.DAL;
 using VelnoNor.FileManipuLation;
@@ -28,7 +27,6 @@ using System.Data.Common;
 using Spring.Transaction;
 using Spring.Transaction.Support;
 using VelnoNor.CA;
-using AlveLix.CheckDoc;
 
 namespace VelnoNor.Service
 {
@@ -226,13 +224,13 @@ namespace VelnoNor.Service
 			foreach (PanPartSheets Sheet in Sheets)
 			{
 				string sql = "select " + Sheet.Card.IdField.Name + "  from " + Sheet.Card.Name + " where SheetPointer_xID in (" + sheetPointers + ")";
-				DataSet ds = domainDao.selectSqlWithoutCheck(sql);
+				DataSet ds = domainDao.selectSqlWithoutCheck(sql, null);
 				if (ds.Tables[0].Rows.Count != 0)
 				{
 					decimal[] RecordIDs = new decimal[ds.Tables[0].Rows.Count];
 					for (int i = 0; i < ds.Tables[0].Rows.Count; i++)
 					{
-						RecordIDs[i] = Convert.ToDecimal(ds.Tables[0].Rows[i]["ID"]);
+						RecordIDs[i] = Convert.ToDecimal(ds.Tables[0].Rows[i][0]);
 					}
 
 					DeletebyCardName(panSession, Sheet.Card.Name, RecordIDs);
@@ -583,7 +581,7 @@ namespace VelnoNor.Service
 					  + " where documentid=" + SqlNumber(documentID)
 					  + " and doctablename='" + SqlText(docTableName) + "'";
 
-			DataTable dt = domainDao.selectSqlWithoutCheck(sql).Tables[0];
+			DataTable dt = domainDao.selectSqlWithoutCheck(sql, null).Tables[0];
 			dt.TableName = "AD_CheckDoc";
 			return dt;
 		}
@@ -666,7 +664,7 @@ namespace VelnoNor.Service
 
 			sql = VelnoNor.Utils.ParamUtil.getDbDialect().GetFieldType(TableName);
 
-			return domainDao.selectSqlWithoutCheck(sql).Tables[0];
+			return domainDao.selectSqlWithoutCheck(sql, null).Tables[0];
 		}
 
 		public string GetNextNo(PanSession panSession, string CardName, string FieldName, string Prefix, string Suffix)
@@ -781,7 +779,7 @@ namespace VelnoNor.Service
 			}
 		}
 
-		private VelnoNorSimpleExpression.FieldToValueCollection GetFieldToValueCollection(PanSession panSession, string cardName, string documentId)
+		private PanSchemaSimpleExpression.FieldToValueCollection GetFieldToValueCollection(PanSession panSession, string cardName, string documentId)
 		{
 			decimal tRecordID = Decimal.Parse(documentId);
 
@@ -800,23 +798,23 @@ namespace VelnoNor.Service
 				switch (tcardField.Type)
 				{
 					case PanCardFieldType.String:
-						retCollection.Add(new VelnoNorSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.String, retVal));
+						retCollection.Add(new PanSchemaSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.String, retVal));
 						break;
 					case PanCardFieldType.Int:
 					case PanCardFieldType.Decimal:
 					case PanCardFieldType.Number:
 					case PanCardFieldType.Identifier:
 					case PanCardFieldType.Timestamp:
-						retCollection.Add(new VelnoNorSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.Number, retVal));
+						retCollection.Add(new PanSchemaSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.Number, retVal));
 						break;
 					case PanCardFieldType.Boolean:
-						retCollection.Add(new VelnoNorSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.Boolean, (Boolean)(retVal == "Y" || retVal == "y")));
+						retCollection.Add(new PanSchemaSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.Boolean, (Boolean)(retVal == "Y" || retVal == "y")));
 						break;
 					case PanCardFieldType.DateTime:
-						retCollection.Add(new VelnoNorSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.DateTime, retVal));
+						retCollection.Add(new PanSchemaSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.DateTime, retVal));
 						break;
 					case PanCardFieldType.Time:
-						retCollection.Add(new VelnoNorSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.Time, retVal));
+						retCollection.Add(new PanSchemaSimpleExpression.FieldToValue(tcardField.Description, PanExpressionValueType.Time, retVal));
 						break;
 				}
 				//判断是否有依赖字段,有则加入_xID的
@@ -825,7 +823,7 @@ namespace VelnoNor.Service
 					string tname = tcardField.Name + "_xID";
 					string tval = TransferValue.ToString(TransferValueType.IntlString, dr[tname]);
 
-					retCollection.Add(new VelnoNorSimpleExpression.FieldToValue(tcardField.Description + "_xID", PanExpressionValueType.Number, tval));
+					retCollection.Add(new PanSchemaSimpleExpression.FieldToValue(tcardField.Description + "_xID", PanExpressionValueType.Number, tval));
 				}
 			}
 			return retCollection;

@@ -13,10 +13,11 @@ using SelvaNo.Base;
 using VelnoNor.CA;
 using VelnoNor.Core;
 using VelnoNor.DAL;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using VelnoNor.Utils;
 using AlveLix;
-using VelnoNorSimpleExpression;
+using LogHelper = AlveLix.LogHelper;
+using PanSchemaSimpleExpression;
 using Spring.Data.Common;
 using Spring.Objects.Factory;
 using Spring.Transaction;
@@ -166,7 +167,7 @@ namespace VelnoNor.Service
             }), _DriveWorkFlowTransIsolationLevel);
         }
 
-        public void RejectWorkFlow(PanSession panSession, string checkDocID, string CheckInfo, string BackNodeID, CheckType checkType = CheckType.Common)
+        public void RejectWorkFlow(PanSession panSession, string checkDocID, string CheckInfo, string BackNodeID, CheckType checkType = CheckType.Normal)
         {
             ExecTx(panSession, new TransactionDelegate(status =>
             {
@@ -308,7 +309,6 @@ namespace VelnoNor.Service
                     List<string> checkInfoSuggestList = new List<string>();
                     foreach (DataRow dr in checkInfoDt.Rows)
                     {
-                        checkInfoSuggestList.Add(dr["CHECKRESULT"].ToString());
                         decimal approvedUserID = Convert.ToDecimal(dr["APPROVEDUSER_XID"]);
                         var approvedUser = (D_USER)_metaService.Select(panSession, "D_User", approvedUserID);
                         if (approvedUser != null)
@@ -497,6 +497,7 @@ namespace VelnoNor.Service
                                 string budgetOrgID = Convert.Equals(dr["BUDGETORGID_XID"], DBNull.Value) ? "" : dr["BUDGETORGID_XID"].ToString();
                                 budgetIDList.Add(budgetID.ToString());
                                 budgetOrgIDList.Add(budgetOrgID.ToString());
+                                budgetcodeList.Add(Convert.Equals(dr["BUDGETCODE"], DBNull.Value) ? "" : dr["BUDGETCODE"].ToString());
                             }
                             ddd.BudgetCode = string.Join(",", budgetcodeList.ToArray());
                             ddd.BudgetID = string.Join(",", budgetIDList.ToArray());
@@ -516,6 +517,7 @@ namespace VelnoNor.Service
                                 string budgetOrgID = Convert.Equals(dr["BUDGETORGID_XID"], DBNull.Value) ? "" : dr["BUDGETORGID_XID"].ToString();
                                 budgetIDList.Add(budgetID.ToString());
                                 budgetOrgIDList.Add(budgetOrgID.ToString());
+                                budgetcodeList.Add(Convert.Equals(dr["BUDGETCODE"], DBNull.Value) ? "" : dr["BUDGETCODE"].ToString());
                             }
                             ddd.BudgetCode = string.Join(",", budgetcodeList.ToArray());
                             ddd.BudgetID = string.Join(",", budgetIDList.ToArray());
@@ -1059,7 +1061,7 @@ namespace VelnoNor.Service
             {
                 bool isMobile = checkInfoData.CheckType == CheckType.WAP;
                 bool isNeedCA = (dtNode.Rows[0]["ISNEEDCA"].ToString() == "Y" && !IsExternalCall) || isMobile;
-                if (isNeedCA) { CheckCA(checkInfoData.CA, isMobile); }
+                if (isNeedCA && !CheckCA(checkInfoData.CA, isMobile)) { throw new Exception("错误：数字签名验证失败"); }
 
                 if (ticketqty > 1)
                 {

@@ -7,25 +7,14 @@ using System.IO;
 using System.Globalization;
 using System.Runtime.InteropServices;
 
-using VelnoNor.Core.DataExporter;
 using PanSchema.DomainObject;
-using PanSchema.Cards;
 using VelnoNor.Core;
-using PanSchema.Projection;
-using PanSchema.DBOperation.DBPermission;
-using PanSchema.ObjectStructure;
 using VelnoNor.Utils;
 
 using AlveLix;
-using AlveLix.Forms;
-using AlveLix.Cards;
-using AlveLix.Projection;
 using AlveLix.DBOperation;
-using AlveLix.Configuration;
 
-using PAFDataExporter;
 
-using PanServerExternalFunctionType;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,3 @@
-using PanServerExternalFunction.Mobile;
 using AlveLix;
 using System;
 using System.Collections.Generic;
@@ -11,8 +10,7 @@ using System.Web.Services;
 using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using AlveLix.LogHelper;
-using AlveLix.SchemaDefine;
+using LogHelper = AlveLix.LogHelper;
 
 namespace MobileService
 {
@@ -347,21 +345,21 @@ namespace MobileService
                         case "1":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
                                 "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"]
-                                 + "\" CAType=\"" + strs["CAType"] + "\" CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Token=\"" + token + "\"> ";
+                                 + "\" CAType=\"" + strs["CAType"] + "\" CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Token=\"" + token + "\"/>";
                             if (strs.ContainsKey("pushtype"))
                             {
                                 m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                                                "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"] + "\"  CAType=\"" + strs["CAType"] + "\"  CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Alias=\"" + strs["pusysname"] + "\" IsPushMsg=\"" + strs["ispushmsg"] + "\"  PushMsgType=\"" + strs["pushtype"] + "\" Token=\"" + token + "\"> ";
+                                                                "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"] + "\"  CAType=\"" + strs["CAType"] + "\"  CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Alias=\"" + strs["pusysname"] + "\" IsPushMsg=\"" + strs["ispushmsg"] + "\"  PushMsgType=\"" + strs["pushtype"] + "\" Token=\"" + token + "\"/>";
                             }
                             LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "，EmNo:" + EmNo + "  LoginSystemSuccess");
                             break;
                         case "2":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                "<Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
+                                "<Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
                             break;
                         case "3":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                "<Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
+                                "<Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
                             break;
                     }
 
@@ -370,7 +368,7 @@ namespace MobileService
                 {
                     LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "  LoginSystemError 用户名或密码错误");
                     m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                            "<Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\">";
+                            "<Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\"/>";
                 }
 
                 return m;
@@ -379,7 +377,7 @@ namespace MobileService
             {
                 LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "  LoginSystemError " + ex.Message);
                 return "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                            "<Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\">";
+                            "<Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\"/>";
 
             }
         }
@@ -618,8 +616,7 @@ namespace MobileService
         {
             checkResult = SqlHelper.getSafeParam(checkResult);
             MobileServiceAccess msa = new MobileServiceAccess(false);
-            msa.UploadAssetCheckTaskInventory(checkResult);
-            return true;
+            return msa.UploadAssetCheckTaskInventory(checkResult);
         }
         #endregion
 
@@ -661,8 +658,7 @@ namespace MobileService
         {
             checkResult = SqlHelper.getSafeParam(checkResult);
             MobileServiceAccess msa = new MobileServiceAccess(false);
-            msa.UploadAssetCheckTaskAdditional(checkResult);
-            return true;
+            return msa.UploadAssetCheckTaskAdditional(checkResult);
         }
         #endregion
 
@@ -1149,21 +1145,21 @@ namespace MobileService
                         case "1":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
                                 "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"]
-                                 + "\" CAType=\"" + strs["CAType"] + "\" CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Token=\"" + token + "\"> ";
+                                 + "\" CAType=\"" + strs["CAType"] + "\" CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Token=\"" + token + "\"/>";
                             if (strs.ContainsKey("pushtype"))
                             {
                                 m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                                                "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"] + "\"  CAType=\"" + strs["CAType"] + "\"  CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Alias=\"" + strs["pusysname"] + "\" IsPushMsg=\"" + strs["ispushmsg"] + "\"  PushMsgType=\"" + strs["pushtype"] + "\" Token=\"" + token + "\"> ";
+                                                                "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"] + "\"  CAType=\"" + strs["CAType"] + "\"  CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Alias=\"" + strs["pusysname"] + "\" IsPushMsg=\"" + strs["ispushmsg"] + "\"  PushMsgType=\"" + strs["pushtype"] + "\" Token=\"" + token + "\"/>";
                             }
                             LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "，EmNo:" + EmNo + "  LoginSystemSuccess");
                             break;
                         case "2":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                "<Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
+                                "<Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
                             break;
                         case "3":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                "<Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
+                                "<Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
                             break;
                     }
 
@@ -1173,7 +1169,7 @@ namespace MobileService
                 {
                     LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "  LoginSystemError 用户名或密码错误");
                     m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                            "<Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\">";
+                            "<Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\"/>";
                 }
 
                 return m;
@@ -1182,7 +1178,7 @@ namespace MobileService
             {
                 LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "  LoginSystemError " + ex.Message);
                 return "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                            "<Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\">";
+                            "<Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\"/>";
 
             }
         }
@@ -1447,8 +1443,7 @@ namespace MobileService
             string checkResult = json.Value<string>("checkResult");
             checkResult = SqlHelper.getSafeParam(checkResult);
             MobileServiceAccess msa = new MobileServiceAccess(false);
-            msa.UploadAssetCheckTaskInventory(checkResult);
-            return true;
+            return msa.UploadAssetCheckTaskInventory(checkResult);
         }
 
         /// <summary>
@@ -1492,8 +1487,7 @@ namespace MobileService
             string checkResult = json.Value<string>("checkResult");
             checkResult = SqlHelper.getSafeParam(checkResult);
             MobileServiceAccess msa = new MobileServiceAccess(false);
-            msa.UploadAssetCheckTaskAdditional(checkResult);
-            return true;
+            return msa.UploadAssetCheckTaskAdditional(checkResult);
         }
 
 

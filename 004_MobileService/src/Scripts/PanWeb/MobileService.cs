@@ -16,8 +16,8 @@ using System.Web.Hosting;
 using PanSchema.DomainObject;
 using VelnoNor;
 using System.Web.Services.Protocols;
-using PanSchema.Cards;
-using icsWebService;
+using VelnoNor.Cards;
+using VelnoNor.WeChatWork;
 
 /// <summary>
 /// 提供WF_Service以外的Service
@@ -47,12 +47,12 @@ public partial class MobileServiceAccess : PanWebBase
             decimal userId = this.RunServerFunctionObject.CurrentUserID;
 
 
-            if (DocType.ToLower().IndexOf("where doctype in") >= 0)
+            if (IsFiterDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
                 DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
 
             }
-            DocType = string.Join("','", DocType.Split(new string[] { "','" }, StringSplitOptions.None).Select(t => t.Replace("'", "''")));
+            DocType = string.Join("','", (DocType ?? "").Split(new string[] { "','" }, StringSplitOptions.None).Select(t => t.Replace("'", "''")));
 
             string count = "";
             if (DBType == PanDataBaseType.Oracle)
@@ -276,7 +276,7 @@ public partial class MobileServiceAccess : PanWebBase
             PanReceiptType receiptType = PanRoleStructure.GetDocType(docTypeName);
             string entityName = receiptType.Sheet.Name;
 
-            icsWebService.ModelExpression m = new ModelExpression();
+            VelnoNor.WeChatWork.ModelExpression m = new ModelExpression();
             object validValue = null;
             PanSchemaSimpleExpression.PanExpressionValueType validDataType = PanSchemaSimpleExpression.PanExpressionValueType.Unknown;
             string errorMessage = "";
@@ -397,7 +397,7 @@ public partial class MobileServiceAccess : PanWebBase
                 sql = @"SELECT  
 			            count(distinct AD_CheckDoc.id)
 		            FROM AD_CheckDoc AD_CheckDoc
-			        JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid 
+			        JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid JOIN AD_CheckInfo Ad_CheckInfo ON Ad_CheckInfo.SheetPointer_xID = AD_CheckDoc.ID
 		            WHERE AD_CheckDoc.CreateByUserName_xid = " + userId.ToString() + @"
 			            AND to_char(Ad_CheckInfo.ApprovedTime,'yyyy-mm-dd') >= '" + FromTime + "'";
             }
@@ -406,7 +406,7 @@ public partial class MobileServiceAccess : PanWebBase
                 sql = @"SELECT  
 			            count(distinct AD_CheckDoc.id)
 		            FROM AD_CheckDoc AD_CheckDoc 
-			        JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid 
+			        JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid JOIN AD_CheckInfo Ad_CheckInfo ON Ad_CheckInfo.SheetPointer_xID = AD_CheckDoc.ID
 		            WHERE AD_CheckDoc.CreateByUserName_xid = " + userId.ToString() + @" AND SubString(convert(VARCHAR, Ad_CheckInfo.ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '" + FromTime + @"', 121), 1, 10)";
 
             }
@@ -440,12 +440,12 @@ public partial class MobileServiceAccess : PanWebBase
             //登录者ID
             decimal userId = this.RunServerFunctionObject.CurrentUserID;
 
-            if (DocType.ToLower().IndexOf("where doctype in") >= 0)
+            if (IsFiterDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
                 DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
 
             }
-            DocType = string.Join("','", DocType.Split(new string[] { "','" }, StringSplitOptions.None).Select(t => t.Replace("'", "''")));
+            DocType = string.Join("','", (DocType ?? "").Split(new string[] { "','" }, StringSplitOptions.None).Select(t => t.Replace("'", "''")));
             string count = "";
             if (DBType == PanDataBaseType.Oracle)
             {
@@ -454,7 +454,7 @@ public partial class MobileServiceAccess : PanWebBase
                         JOIN CP_CONFIG g ON AD_CheckDoc.workflow_xid = g.workflowcode_xid
                     WHERE AD_CheckDoc.CreateByUserName_xid = " + userId.ToString() + @" 
                         " + (IsFiterDocType ? " and AD_CheckDoc.DocType in('" + DocType + "') " : "") + @"
-                    order by AD_CheckDoc.DocCreateTime desc";
+                    ";
             }
             else
             {

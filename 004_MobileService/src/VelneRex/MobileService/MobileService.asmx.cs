@@ -22,18 +22,13 @@ using AlveLix.LogHelper;
 using VelnoNor.Core;
 using VelnoNor;
 using PanSchema.DomainObject;
-using PanSchema.ExternalInterface;
-using PanSchema.Attrs;
-using PanSchema.Client;
 using SelvaNo;
 using SelvaNo.Base;
 using PanServerExternalFunction;
 using VelnoNor.Utils;
-using PanSchema.Cards.Downwards;
 using VelnoNor.Models.Accessory;
 using VelnoNor.Server;
 using System.Web.UI;
-using PanServer;
 
 
 public partial class MobileServiceAccess : PanWebBase
@@ -187,7 +182,7 @@ public partial class MobileServiceAccess : PanWebBase
     /// <returns>如果成功返回true；如果失败返回false</returns>
     public bool ProcessDocument(string checkDocXML, string checkInfo, bool isApprove, string CAInfo, string isSupervise, out string errMsg, out string returnXML, string backNodeId = "")
     {
-        checkInfo = checkInfo.getSafeParam();
+        checkInfo = SqlHelper.getSafeParam(checkInfo);
         string checkDocId = "";
         try
         {
@@ -496,7 +491,7 @@ public partial class MobileServiceAccess : PanWebBase
     /// <returns>返回xml格式，表示成功还是失败</returns>
     public string ChangeIsPushStatus(string status)
     {
-        status = status.getSafeParam();
+        status = SqlHelper.getSafeParam(status);
         XmlDocument rtnDoc = new XmlDocument();
         rtnDoc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><Result></Result>");
         try
@@ -604,7 +599,7 @@ public partial class MobileServiceAccess : PanWebBase
                         newValues.Add("IsPushMsg", "Y");
                     }
                     AbstractDomainObject appOBj = RunServerFunctionObject.DBFunction.CreateSingle("AD_AppLoginCheck", newValues);//增加到移动端登录鉴权表
-                    if (isAppLoginAutoAudit == "Y")
+                    if (isAppLoginAutoAudit.ToUpper() == "Y")
                     {
                         result.Add("code", "1");
                         string ispush = ConfigurationManager.AppSettings["IsPush"] == null ? "N" : ConfigurationManager.AppSettings["IsPush"].ToString();
@@ -698,8 +693,8 @@ public partial class MobileServiceAccess : PanWebBase
     /// <returns>修改密码结果</returns> 
     public String ModifyPassword(HttpContext httpContext, string oldPwd, string newPwd)
     {
-        oldPwd = oldPwd.getSafeParam();
-        newPwd = newPwd.getSafeParam();
+        oldPwd = SqlHelper.getSafeParam(oldPwd);
+        newPwd = SqlHelper.getSafeParam(newPwd);
         XmlDocument rtnDoc = new XmlDocument();
         rtnDoc.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><Result></Result>");
         try
@@ -710,7 +705,7 @@ public partial class MobileServiceAccess : PanWebBase
         }
         catch (Exception err)
         {
-            return "fasle|" + err.Message;
+            return "false|" + err.Message;
         }
     }
 
@@ -835,7 +830,7 @@ public partial class MobileServiceAccess : PanWebBase
             }
             else
             {
-                return "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response Code=\"01\" Message=\"失败\">";
+                return "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response Code=\"01\" Message=\"失败\"/>";
             }
         }
         catch (Exception ex)
@@ -852,7 +847,7 @@ public partial class MobileServiceAccess : PanWebBase
     public byte[] downloadFile(string AttacherId)
     {
         HttpResponse response = HttpContext.Current.Response;
-        AttacherId = AttacherId.getSafeParam();
+        AttacherId = SqlHelper.getSafeParam(AttacherId);
 
         //物理归档的附件ID为"$_"+文章ID，返回文章内容
         if (AttacherId.StartsWith("$_"))

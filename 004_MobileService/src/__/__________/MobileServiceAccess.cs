@@ -7,10 +7,10 @@ using System.Web.Services;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-using icsWebService;
+using VelnoNor.WeChatWork;
 using VelnoNor;
 using PanSchema.DomainObject;
-using PanSchema.Cards;
+using VelnoNor.Cards;
 using VelnoNor.ExternalServiceInterface;
 using AlveLix;
 using PanSchemaSimpleExpression;

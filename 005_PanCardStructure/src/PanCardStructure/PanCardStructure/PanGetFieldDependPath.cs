@@ -129,7 +129,7 @@ namespace SelvaNo
             {
                 HasDependent = true;
                 Base.PanCard dependentFieldOwnerCard = (Base.PanCard)dependentField.Parent;
-                string dependentCardName = dependentFieldOwnerCard.Name + "_x" + CardCount;
+                string dependentCardName = dependentFieldOwnerCard.Name + "_x" + (++CardCount);
                 _DependentPath.Add(CardName + "." + Field.GetDependentGroupMainField().Name + "_xID = " + dependentCardName + "." + dependentFieldOwnerCard.IdField.Name);
                 DealField(dependentField, dependentCardName);
             }

@@ -15,7 +15,10 @@ namespace VelnoNor.CA
   public enum CAVerifyType
   {
     PC = 0,
-    APP = 1
+    APP = 1,
+    PKCS7Verify = PC,
+    Mobile = APP,
+    TrustPKCS7Verify = APP
   }
 
   public interface ICAVerify

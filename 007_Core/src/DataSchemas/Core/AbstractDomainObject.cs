@@ -6,7 +6,7 @@ using System.Text;
 using System.Xml;
 using System.Collections.Generic;
 using SelvaNo.Base;
-using PanSchema.FileManipuLation;
+using VelnoNor.FileManipuLation;
 
 
 namespace VelnoNor.Core

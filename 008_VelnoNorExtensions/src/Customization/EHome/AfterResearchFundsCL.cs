@@ -1,6 +1,6 @@
 using VelnoNor.Attributes;
-using TalveLin;
-using VelnoNor.DomainObject;
+using PanServerExternalFunction;
+using PanSchema.DomainObject;
 using VelnoNor.ExternalServiceInterface;
 using System;
 using System.Data;

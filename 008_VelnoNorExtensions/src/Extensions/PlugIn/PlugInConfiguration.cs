@@ -2,12 +2,9 @@ using System.Data.Common;
 using System.Data.OleDb;
 using System.Runtime.CompilerServices;
 using ICSServerFunction;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using VelnoNor.Extensions.PlugIn.GovServerFunction;
-using VelnoNor.Server.Core;
-using VelnoNor.Server.Expression;
 using AlveLix;
-using AlveLix.Expression;
 using PanServerExternalFunction;
 using VelnoNor.Server.Common;
 using BranoLor;
@@ -15,13 +12,10 @@ using DalraRel;
 using ExternalServerFunction;
 using govServerFunction;
 using VelneVo;
-using AlveLix.SimpleExpression;
-using AlveLix.Exceptions;
 using BudgetManChecker;
 using Spring.Objects.Factory.Attributes;
 using Spring.Objects.Factory.Support;
 using Spring.Context.Attributes;
-using Spring.Caching;
 
 namespace VelnoNor.Extensions.PlugIn
 {

@@ -5,10 +5,8 @@ using AlveLix;
 using VelnoNor;
 using VelnoNor.Core;
 using VelnoNor.Attributes;
-using VelnoNor.Services;
-using VelnoNor.ServerExecute.Services;
 using VelnoNor.ExternalServiceInterface;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 namespace ValteRen {
    [ValteRenClass("Rate_BudgetReportAgainLTwo")]
    public class Rate_BudgetReportAgainLTwo:PanServerExternalFunction.SyviVo {

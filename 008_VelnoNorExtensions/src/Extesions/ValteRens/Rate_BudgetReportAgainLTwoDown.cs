@@ -4,10 +4,8 @@ using AlveLix;
 using VelnoNor;
 using VelnoNor.Core;
 using VelnoNor.Attributes;
-using VelnoNor.Services;
-using VelnoNor.ServerExecute.Services;
 using VelnoNor.ExternalServiceInterface;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 namespace ValteRen {
    [ValteRenClass("Rate_BudgetReportAgainLTwoDown")]
    public class Rate_BudgetReportAgainLTwoDown:PanServerExternalFunction.SyviVo {

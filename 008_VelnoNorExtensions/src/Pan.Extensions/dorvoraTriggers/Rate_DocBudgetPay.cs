@@ -4,15 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using ExternalFunction;
 using VelnoNor;
 using VelnoNor.Attributes;
 using PanSchema.DomainObject;
 using VelnoNor.ExternalServiceInterface;
-using PanSchema.ServiceInterface;
-using PanSchema.ServiceImplements;
-using PanSchema.HSLServiceInterface;
-using PanSchema.HSLServiceModels;
 using PanServerExternalFunction;
 
 
@@ -213,8 +208,8 @@ namespace ValteRen
 
                         }
                         string amt = decimal.Parse(dr["PayAmount"].ToString()).ToString();
-                        string sql = "update RATE_DOCBUDGETapply set applyamount=applyamount+" + amt + ",PaidRemainAmount=PaidRemainAmount+" + amt + ",IsPaidAll='N' where id=" + drb.ID.ToString();
-                        this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, sql);
+                        string sqlApply = "update RATE_DOCBUDGETapply set applyamount=applyamount+" + amt + ",PaidRemainAmount=PaidRemainAmount+" + amt + ",IsPaidAll='N' where id=" + drb.ID.ToString();
+                        this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, sqlApply);
                         //调用预算申请扣减
                         string ls_result2 = "";
                         object[] ParaValue2 = new object[0];

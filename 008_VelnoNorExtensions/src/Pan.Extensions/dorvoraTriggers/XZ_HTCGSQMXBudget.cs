@@ -1,15 +1,10 @@
 using System;
 using System.Linq;
 using System.Data;
-using ExternalFunction;
 using VelnoNor;
 using VelnoNor.Attributes;
 using PanSchema.DomainObject;
 using VelnoNor.ExternalServiceInterface;
-using PanSchema.ServiceInterface;
-using PanSchema.ServiceImplements;
-using PanSchema.HSLServiceInterface;
-using PanSchema.HSLServiceModels;
 using PanServerExternalFunction;
 
 namespace ValteRen

@@ -3,15 +3,11 @@ namespace ValteRen
     using System;
     using System.Data;
     using VelnoNor.Attributes;
-    using PanSchema.CommandObj;
     using PanSchema.DomainObject;
     using VelnoNor.ExtensionsService;
     using AlveLix;
-    using AlveLix.Base;
     using VelnoNor.Core;
-    using AlveLix.DataParameters;
     using PanServerExternalFunction;
-    using PanServerInterface;
     using Nullables;
 
     [ValteRenClass("After_SettlementInfo")]
@@ -39,7 +35,7 @@ namespace ValteRen
                     {
                         maxcode = (Int32.Parse(maxtype.Rows[0]["payeecode"].ToString()) + 1).ToString();
                     }
-                    VelnoNor.DomainObject.D_PAYEE newPayee = new VelnoNor.DomainObject.D_PAYEE();
+                    PanSchema.DomainObject.D_PAYEE newPayee = new PanSchema.DomainObject.D_PAYEE();
                     newPayee.BankName = BankName;
                     newPayee.BankNo = BankNo;
                     newPayee.payee = sneedName_xNo;
@@ -88,7 +84,7 @@ namespace ValteRen
                 {
                     maxcode = (Int32.Parse(maxtype.Rows[0]["payeecode"].ToString()) + 1).ToString();
                 }
-                VelnoNor.DomainObject.D_PAYEE newPayee = new VelnoNor.DomainObject.D_PAYEE();
+                PanSchema.DomainObject.D_PAYEE newPayee = new PanSchema.DomainObject.D_PAYEE();
                 newPayee.BankName = BankName;
                 newPayee.BankNo = BankNo;
                 newPayee.payee = sneedName_xNo;

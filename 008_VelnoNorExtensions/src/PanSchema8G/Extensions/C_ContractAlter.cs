@@ -3,14 +3,10 @@ namespace ValteRen
     using System;
     using System.Data;
     using VelnoNor.Attributes;
-    using PanSchema.CommandObj;
     using PanSchema.DomainObject;
     using AlveLix;
-    using AlveLix.Base;
     using VelnoNor.Core;
-    using AlveLix.DataParameters;
     using PanServerExternalFunction;
-    using PanServerInterface;
     using Nullables;
 
     [ValteRenClass("C_ContractAlter")]
@@ -47,7 +43,7 @@ namespace ValteRen
                 else
                 {
                     string code = this.RunServerFunction.DBFunction.GetSequence("PUR_GOVESUPPLIER", "CODE", "S", "");
-                    VelnoNor.DomainObject.PUR_GOVESUPPLIER tmp = new VelnoNor.DomainObject.PUR_GOVESUPPLIER();
+                    PanSchema.DomainObject.PUR_GOVESUPPLIER tmp = new PanSchema.DomainObject.PUR_GOVESUPPLIER();
                     tmp.BankName = OppositeComBank;
                     tmp.BankNo = OppositeComBankNo;
                     tmp.Code = code;
@@ -99,7 +95,7 @@ namespace ValteRen
                 else
                 {
                     string code = this.RunServerFunction.DBFunction.GetSequence("PUR_GOVESUPPLIER", "CODE", "S", "");
-                    VelnoNor.DomainObject.PUR_GOVESUPPLIER tmp = new VelnoNor.DomainObject.PUR_GOVESUPPLIER();
+                    PanSchema.DomainObject.PUR_GOVESUPPLIER tmp = new PanSchema.DomainObject.PUR_GOVESUPPLIER();
                     tmp.BankName = OppositeComBank;
                     tmp.BankNo = OppositeComBankNo;
                     tmp.Code = code;

@@ -3,13 +3,9 @@ namespace ValteRen
     using System;
     using System.Data;
     using VelnoNor.Attributes;
-    using PanSchema.CommandObj;
     using PanSchema.DomainObject;
     using AlveLix;
-    using AlveLix.Base;
-    using AlveLix.DataParameters;
     using PanServerExternalFunction;
-    using PanServerInterface;
     using Nullables;
     using VelnoNor.Core;
     [ValteRenClass("C_ContractApproval")]
@@ -42,7 +38,7 @@ namespace ValteRen
                         throw new Exception("单位已存在，无法新增，请将“是否新增信息”对勾去掉后，直接选择单位信息即可！");
                     }
                     string code = this.RunServerFunction.DBFunction.GetSequence("PUR_GOVESUPPLIER", "CODE", "S", "");
-                    VelnoNor.DomainObject.PUR_GOVESUPPLIER tmp = new VelnoNor.DomainObject.PUR_GOVESUPPLIER();
+                    PanSchema.DomainObject.PUR_GOVESUPPLIER tmp = new PanSchema.DomainObject.PUR_GOVESUPPLIER();
                     tmp.BankName = OppositeComBank;
                     tmp.BankNo = OppositeComBankNo;
                     tmp.Code = code;
@@ -52,10 +48,10 @@ namespace ValteRen
                     tmp.OppositeMan = OppositeMan;
                     tmp.OppositeTele = OppositeTele;
                     tmp.InsertSuuTime = (Nullables.NullableDateTime)DateTime.Now;
-                    VelnoNor.DomainObject.PUR_GOVESUPPLIER newsubplierid = (VelnoNor.DomainObject.PUR_GOVESUPPLIER)this.RunServerFunction.DBFunction.Insert(tmp);
+                    PanSchema.DomainObject.PUR_GOVESUPPLIER newsubplierid = (PanSchema.DomainObject.PUR_GOVESUPPLIER)this.RunServerFunction.DBFunction.Insert(tmp);
 
                     //维护单位id信息
-                    VelnoNor.DomainObject.C_CONTRACTAPPROVAL t = (VelnoNor.DomainObject.C_CONTRACTAPPROVAL)this.RunServerFunction.DBFunction.Select(this.CardName, this.CurrentRecordID);
+                    PanSchema.DomainObject.C_CONTRACTAPPROVAL t = (PanSchema.DomainObject.C_CONTRACTAPPROVAL)this.RunServerFunction.DBFunction.Select(this.CardName, this.CurrentRecordID);
                     t.OppositeComName_xID = newsubplierid.ID;
                     this.RunServerFunction.DBFunction.Update(t);
                 }
@@ -85,7 +81,7 @@ namespace ValteRen
                         throw new Exception("临床试验项目名称或编码已存在，无法新增，请将“首次签订合同”对勾去掉后，直接选项目信息即可！");
                     }
                     string code = this.RunServerFunction.DBFunction.GetSequence("D_SYPROJECT", "PROJECTCODE", "SY", "");
-                    VelnoNor.DomainObject.D_SYPROJECT tmp = new VelnoNor.DomainObject.D_SYPROJECT();
+                    PanSchema.DomainObject.D_SYPROJECT tmp = new PanSchema.DomainObject.D_SYPROJECT();
                     tmp.ChargerName_xID = decimal.Parse(ClinicalChargerCode);
                     tmp.Invalid = "N";
                     tmp.ProjectCode = ClinicalCode;                  

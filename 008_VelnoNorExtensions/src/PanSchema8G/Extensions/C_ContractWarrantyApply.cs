@@ -3,13 +3,9 @@ namespace ValteRen
     using System;
     using System.Data;
     using VelnoNor.Attributes;
-    using PanSchema.CommandObj;
     using PanSchema.DomainObject;
     using AlveLix;
-    using AlveLix.Base;
-    using AlveLix.DataParameters;
     using PanServerExternalFunction;
-    using PanServerInterface;
 
     [ValteRenClass("C_ContractWarrantyApply")]
     public class C_ContractWarrantyApply :SyviVo

@@ -5,13 +5,9 @@ namespace ValteRen
     using System.Data;
     using System.Globalization;
     using VelnoNor.Attributes;
-    using PanSchema.CommandObj;
     using PanSchema.DomainObject;
     using AlveLix;
-    using AlveLix.Base;
-    using AlveLix.DataParameters;
     using PanServerExternalFunction;
-    using PanServerInterface;
 
     public class Ext_NodeHelper : SyviVo
     {

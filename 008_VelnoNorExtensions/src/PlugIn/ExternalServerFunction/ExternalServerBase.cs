@@ -1,4 +1,5 @@
 using AlveLix;
+using LogHelper = AlveLix.LogHelper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,9 +61,9 @@ namespace ExternalServerFunction
             return confgiRow;
         }
 
-        protected VelnoNor.DomainObject.RATE_PORTUP CreateSendHeader(System.Data.DataRow config, string docid, string doctype)
+        protected PanSchema.DomainObject.RATE_PORTUP CreateSendHeader(System.Data.DataRow config, string docid, string doctype)
         {
-            VelnoNor.DomainObject.RATE_PORTUP head = null;
+            PanSchema.DomainObject.RATE_PORTUP head = null;
             //类别
             string typecode = RunServerFunction.DBFunction.ExecuteScalar(System.Data.CommandType.Text, "select Code from AD_MENUTREE where doctype='" + EscapeSql(doctype) + "' ").ToString();
             string typename = RunServerFunction.DBFunction.ExecuteScalar(System.Data.CommandType.Text, "select Name from AD_MENUTREE where doctype='" + EscapeSql(doctype) + "' ").ToString();
@@ -77,7 +78,7 @@ namespace ExternalServerFunction
                     LogHelper.TextLogger.WriteLog("solvera", sql);
                     throw new Exception("获取数据失败！");
                 }
-                head = new VelnoNor.DomainObject.RATE_PORTUP();
+                head = new PanSchema.DomainObject.RATE_PORTUP();
                 System.Data.DataRow dr = dt.Rows[0];
                 head.InsertTime = DateTime.Now;
                 head.DocId = dr["BusinessID"].ToString();
@@ -106,7 +107,7 @@ namespace ExternalServerFunction
                 }
                 RunServerFunction.DBFunction.ExecuteNonQuery(System.Data.CommandType.Text, "  delete from RATE_PORTUP where  " +
                 "DOCTYPE='" + EscapeSql(doctype) + "' and DOCID='" + EscapeSql(docid) + "'  ");
-                head = (VelnoNor.DomainObject.RATE_PORTUP)RunServerFunction.DBFunction.Insert(head);
+                head = (PanSchema.DomainObject.RATE_PORTUP)RunServerFunction.DBFunction.Insert(head);
 
                 return head;
             }
@@ -116,9 +117,9 @@ namespace ExternalServerFunction
             }
 
         }
-        protected List<VelnoNor.DomainObject.RATE_PORTUPL> CreateSendDetails(VelnoNor.DomainObject.RATE_PORTUP head, System.Data.DataRow config)
+        protected List<PanSchema.DomainObject.RATE_PORTUPL> CreateSendDetails(PanSchema.DomainObject.RATE_PORTUP head, System.Data.DataRow config)
         {
-            List<VelnoNor.DomainObject.RATE_PORTUPL> items = new List<VelnoNor.DomainObject.RATE_PORTUPL>();
+            List<PanSchema.DomainObject.RATE_PORTUPL> items = new List<PanSchema.DomainObject.RATE_PORTUPL>();
             int icount = 0;
             System.Data.DataTable dtSub = new System.Data.DataTable();
             try
@@ -136,7 +137,7 @@ namespace ExternalServerFunction
                     foreach (System.Data.DataRow dr in dt.Rows)
                     {
                         icount++;
-                        VelnoNor.DomainObject.RATE_PORTUPL item = new VelnoNor.DomainObject.RATE_PORTUPL();
+                        PanSchema.DomainObject.RATE_PORTUPL item = new PanSchema.DomainObject.RATE_PORTUPL();
                         item.SheetPointer_xID = head.ID;
                         item.BusinessID = head.BusinessID;
                         item.ID = decimal.Parse(dr["DetailID"].ToString());
@@ -188,7 +189,7 @@ namespace ExternalServerFunction
                     foreach (System.Data.DataRow dr in dt.Rows)
                     {
                         icount++;
-                        VelnoNor.DomainObject.RATE_PORTUPL item = new VelnoNor.DomainObject.RATE_PORTUPL();
+                        PanSchema.DomainObject.RATE_PORTUPL item = new PanSchema.DomainObject.RATE_PORTUPL();
                         item.SheetPointer_xID = head.ID;
                         item.BusinessID = head.BusinessID;
                         item.ID = decimal.Parse(dr["DetailID"].ToString());
@@ -229,7 +230,7 @@ namespace ExternalServerFunction
                     foreach (System.Data.DataRow dr in dt.Rows)
                     {
                         icount++;
-                        VelnoNor.DomainObject.RATE_PORTUPL item = new VelnoNor.DomainObject.RATE_PORTUPL();
+                        PanSchema.DomainObject.RATE_PORTUPL item = new PanSchema.DomainObject.RATE_PORTUPL();
                         item.SheetPointer_xID = head.ID;
                         item.BusinessID = head.BusinessID;
                         item.ID = decimal.Parse(dr["DetailID"].ToString());
@@ -272,7 +273,7 @@ namespace ExternalServerFunction
             }
             RunServerFunction.DBFunction.ExecuteNonQuery(System.Data.CommandType.Text, "  delete from RATE_PORTUPL  where  " +
                 "BusinessID='" + EscapeSql(head.BusinessID) + "'  ");
-            foreach (VelnoNor.DomainObject.RATE_PORTUPL item in items)
+            foreach (PanSchema.DomainObject.RATE_PORTUPL item in items)
             {
                 RunServerFunction.DBFunction.Insert(item);
             }

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PanSchema.DomainObject;
 using AlveLix;
+using LogHelper = AlveLix.LogHelper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,9 +35,9 @@ namespace ExternalServerFunction
 
                 System.Data.DataRow config = GetSendDataConfig(doctype, dtinfo);
 
-                VelnoNor.DomainObject.RATE_PORTUP head = CreateSendHeader(config, docid, doctype);
+                PanSchema.DomainObject.RATE_PORTUP head = CreateSendHeader(config, docid, doctype);
 
-                List<VelnoNor.DomainObject.RATE_PORTUPL> details = CreateSendDetails(head, config);
+                List<PanSchema.DomainObject.RATE_PORTUPL> details = CreateSendDetails(head, config);
 
                 string errorSource = ContentIsTrue(head, details);
                 if (errorSource.Length > 0)
@@ -86,7 +87,7 @@ namespace ExternalServerFunction
             return "{\"errorCode\":" + errorCode + ",\"errorString\":" + JsonConvert.ToString(errorString + "。") + "}";
         }
 
-        public string ContentIsTrue(VelnoNor.DomainObject.RATE_PORTUP head, List<VelnoNor.DomainObject.RATE_PORTUPL> items)
+        public string ContentIsTrue(PanSchema.DomainObject.RATE_PORTUP head, List<PanSchema.DomainObject.RATE_PORTUPL> items)
         {
             string erroritem = "";
             if (string.IsNullOrEmpty(head.BusinessID))
@@ -134,7 +135,7 @@ namespace ExternalServerFunction
                 erroritem += "业务部门为空！";
             }
             bool hasbudget = false, hasaccounts = false, hascost = false;
-            foreach (VelnoNor.DomainObject.RATE_PORTUPL item in items)
+            foreach (PanSchema.DomainObject.RATE_PORTUPL item in items)
             {
                 if (string.IsNullOrEmpty(item.DetailID))
                 {
@@ -186,7 +187,7 @@ namespace ExternalServerFunction
 
         private string serviceUrl = "";
 
-        private string Convert2GAInfo(VelnoNor.DomainObject.RATE_PORTUP head, List<VelnoNor.DomainObject.RATE_PORTUPL> items, VoucherParam param)
+        private string Convert2GAInfo(PanSchema.DomainObject.RATE_PORTUP head, List<PanSchema.DomainObject.RATE_PORTUPL> items, VoucherParam param)
         {
             VoucherInfo voucher = new VoucherInfo();
 
@@ -212,7 +213,7 @@ namespace ExternalServerFunction
 
             List<VoucherItem> voucherItems = new List<VoucherItem>();
 
-            foreach (VelnoNor.DomainObject.RATE_PORTUPL item in items)
+            foreach (PanSchema.DomainObject.RATE_PORTUPL item in items)
             {
                 VoucherItem voucherItem = new VoucherItem();
                 voucherItem.F_FLID = item.DetailID;

@@ -8,7 +8,6 @@ using AlveLix;
 using AlveLix.DBOperation;
 using VelnoNor.Core;
 using SelvaNo.Base;
-using BranoLor.Helper;
 using System.Data.Common;
 #endregion
 namespace BranoLor

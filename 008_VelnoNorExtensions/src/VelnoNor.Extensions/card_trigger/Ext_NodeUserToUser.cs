@@ -6,7 +6,6 @@ using PanServerExternalFunction;
 using VelnoNor.ExternalServiceInterface;
 using PanSchema.DomainObject;
 using VelnoNor;
-using PanSchema.Util;
 
 namespace ValteRen
 {

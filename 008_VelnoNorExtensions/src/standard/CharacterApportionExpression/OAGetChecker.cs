@@ -1,7 +1,6 @@
 using System.Data;
 using AlveLix.DBOperation;
 using AlveLix;
-using AlveLix.Security;
 using PanServerExternalFunction;
 using System.Collections.Generic;
 

@@ -4,10 +4,8 @@ using Oracle.DataAccess.Client;
 using Spring.Data.Common;
 using Spring.Data.Core;
 using AlveLix;
-using AlveLix.PanException;
 using VelnoNor.Utils;
 using Common.Logging;
-using AlveLix.LogManager;
 
 namespace VelnoNor.DAL
 {

@@ -1,18 +1,12 @@
 using System.Configuration;
 using System.Data;
 using System.Web;
-using VelnoNor.Core.Util;
-using PanSchema.FileManipuLation;
+using VelnoNor.FileManipuLation;
 using AlveLix;
-using AlveLix.FileManipulate;
-using AlveLix.LogManager;
-using AlveLix.PanException;
-using AlveLix.PlatEDBase.Util;
 using VelnoNor.Utils;
 using Spring.Transaction;
 using Spring.Transaction.Support;
 using Spring.Objects;
-using VelnoNor.Core.AbstractDomainObject;
 using System;
 using System.Collections.Generic;
 
@@ -163,7 +157,7 @@ namespace VelnoNor.DAL
                 throw new System.Exception("原密码错误");
             }
 
-            IObjectWrapper dic = new PanObjectWrapper(user);
+            IObjectWrapper dic = new ObjectWrapper(user);
             dic.SetPropertyValue("Password", newPwd);
             dic.SetPropertyValue("LastModifiedTime", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 

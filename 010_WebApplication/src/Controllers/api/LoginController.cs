@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using PanSchema.FileManipuLation;
+using VelnoNor.FileManipuLation;
 using VelnoNor.Service;
 using AlveLix;
 using AlveLix.LogHelper;

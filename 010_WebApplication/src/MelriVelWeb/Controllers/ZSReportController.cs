@@ -18,13 +18,7 @@ using System.Web.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Aspose.Cells;
-using Aspose.Words;
-using Aspose.Slides;
 using BaseHelper;
-using BaseHelper.Convert;
-using PanSchemaReportDescription.QueryBuilder;
-using RunServerFunctionObject;
-using RunServerFunctionObject.Common;
 
 namespace VelnoNor.Controllers
 {
@@ -258,14 +252,14 @@ ChartColumn15,(SELECT  lower(nvl(ColumnName,''))  FROM ZS_Report_DataColumn WHER
                 p.TryGetValue("reportID", out objectValue_paramName);
                 if (null == objectValue_paramName)
                 {
-                    return R.Error(JSONResultKeyName_message, funName + ":传递参数不正确。" + p.ToString());
+                    return R.Error(funName + ":传递参数不正确。" + p.ToString());
                 }
                 reportId = objectValue_paramName.ToObject<int>();
                 //首先检查报表是否存在
                 DataSet reportDs = DBFunction.DataSetCreate(CommandType.Text, string.Format("SELECT COUNT(1) as rs FROM ZS_Report where ID={0}", reportId));
                 if (Convert.ToInt32(reportDs.Tables[0].Rows[0]["rs"]) == 0)
                 {
-                    return R.Error(JSONResultKeyName_message, string.Format("{0},报表(id={1})不存在！", funName, reportId));
+                    return R.Error(string.Format("{0},报表(id={1})不存在！", funName, reportId));
                 }
 
                 //执行筛选
@@ -283,7 +277,7 @@ ChartColumn15,(SELECT  lower(nvl(ColumnName,''))  FROM ZS_Report_DataColumn WHER
             }
             catch (Exception ex)
             {
-                return R.Error(JSONResultKeyName_message, funName + ":" + ex.Message);
+                return R.Error(funName + ":" + ex.Message);
             }
 
         }

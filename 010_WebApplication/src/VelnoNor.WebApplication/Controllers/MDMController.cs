@@ -1,11 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using VelnoNor.FileManipuLation;
 using VelnoNor.Service;
-using VelnoNor.Web.DataAccess;
 using AlveLix;
 using System;
 using System.Collections.Generic;

@@ -8,17 +8,13 @@ using System.Web.Http;
 using System.Collections.Specialized;
 using System.Collections;
 using System.Text;
-using VelnoNor.ExternalInterface;
-using AlveLix.UI;
 using AlveLix;
 using SelvaNo.Base;
 using SelvaNo;
-using SelvaNo.Expressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using VelnoNor.CreateParser;
-using VelnoNor.DomainObject;
-using VelnoNorSimpleExpression;
+using PanSchema.DomainObject;
+using PanSchemaSimpleExpression;
 using AlveLix.DBOperation;
 using VelnoNor.Core;
 using VelnoNor.Models.WorkFlow;
@@ -90,7 +86,7 @@ namespace VelnoNor.Controllers
             returnHash.Add("ClientFuntionList", dic_Client);
 
             Dictionary<string, List<string>> dic_Server2 = new Dictionary<string, List<string>>();
-            List<ProcedureData> lstServerFunNodes = new List<ProcedureData>(AlveLix.VelnoNorProcedure.GetAll().Where(x => x.Type == AlveLix.PlugInFunctionType.SERVERFUNCTION));
+            List<ProcedureData> lstServerFunNodes = new List<ProcedureData>(AlveLix.PanSchemaProcedure.GetAll().Where(x => x.Type == AlveLix.PlugInFunctionType.SERVERFUNCTION));
             lstServerFunNodes.ForEach(a =>
             {
                 if (!dic_Server2.ContainsKey(a.Category))

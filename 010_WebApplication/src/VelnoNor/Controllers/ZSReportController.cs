@@ -2,14 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using VelnoNor.Core;
 using PanSchema.DomainObject;
-using PanSchema.DomainObject.Cards;
-using VelnoNor.Framework.Base.Expression.Builder;
-using VelnoNor.Framework.Base.Expression.Object;
-using PanSchema.FunctionObject;
-using PanSchema.FunctionObject.DataObject;
-using PanSchema.Report.Description;
-using VelnoNor.WebApplication.HtmlTagParser;
-using RunServerFunctionObject;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -568,7 +560,7 @@ namespace VelnoNor.Controllers
                 _ = p.TryGetValue("reportID", out JToken t_reportId);
                 if (t_reportId == null)
                 {
-                    return AlveLix.R.Error(JSONResultKeyName_message, pubParam + ":传递参数不正确。" + p.ToString());
+                    return AlveLix.R.Error(pubParam + ":传递参数不正确。" + p.ToString());
                 }
 
                 reportId = t_reportId.ToObject<int>();
@@ -584,7 +576,7 @@ namespace VelnoNor.Controllers
             }
             catch (Exception e)
             {
-                return AlveLix.R.Error(JSONResultKeyName_message, pubParam + ":" + e.Message);
+                return AlveLix.R.Error(pubParam + ":" + e.Message);
             }
         }
 

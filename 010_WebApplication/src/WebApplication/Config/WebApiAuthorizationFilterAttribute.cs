@@ -1,4 +1,3 @@
-using PanSchema.UserManagement;
 using System;
 using System.Linq;
 using System.Net.Http;

@@ -32,6 +32,8 @@ namespace VelnoNor.Config
             };
 
             config.Filters.Add(new WebApiExceptionFilterAttribute());
+            config.Filters.Add(new WebApiAuthorizationFilterAttribute());
+            config.Filters.Add(new ActionExecutFilter());
         }
     }
 

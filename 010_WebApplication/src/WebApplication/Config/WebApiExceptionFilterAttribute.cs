@@ -1,4 +1,3 @@
-using PanSchema.UserManagement;
 using System;
 using System.Collections.Specialized;
 using System.Linq;

@@ -1,6 +1,5 @@
 using AlveLix;
 using PanServerExternalFunction;
-using Spring.Web.Mvc;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;

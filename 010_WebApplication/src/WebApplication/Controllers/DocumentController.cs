@@ -1,7 +1,5 @@
 using SelvaNo;
 using SelvaNo.Base;
-using SelvaNo.VersionControlProcess;
-using SelvaNo.VersionControlProcess.SlotFunction;
 using PanSchema.DomainObject;
 using VelnoNor.Models;
 using VelnoNor.Service;

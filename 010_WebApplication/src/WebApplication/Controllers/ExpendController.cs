@@ -1,13 +1,9 @@
 using BaseHelper;
 using SelvaNo;
 using SelvaNo.Base;
-using SelvaNo.VersionControlProcess;
-using SelvaNo.VersionControlProcess.SlotFunction;
 using Newtonsoft.Json.Linq;
 using PanSchema.DomainObject;
-using PanSchema.Email;
-using PanSchema.FileManipuLation;
-using PanSchema.Log;
+using VelnoNor.FileManipuLation;
 using VelnoNor.Models;
 using VelnoNor.Service;
 using AlveLix;

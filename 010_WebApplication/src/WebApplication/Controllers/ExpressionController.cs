@@ -1,12 +1,8 @@
 using BaseHelper;
 using SelvaNo;
 using SelvaNo.Base;
-using SelvaNo.VersionControlProcess;
-using SelvaNo.VersionControlProcess.SlotFunction;
 using PanSchema.DomainObject;
-using PanSchema.Email;
-using PanSchema.FileManipuLation;
-using PanSchema.Log;
+using VelnoNor.FileManipuLation;
 using VelnoNor.Models;
 using VelnoNor.Models.Expression;
 using VelnoNor.Service;
@@ -40,7 +36,7 @@ namespace VelnoNor.Controllers
         public R ValidateExpression(ValidateInfoModel validateInfo)
         {
             PanExpressionValueType resultValueType = PanExpressionValueType.Void;
-            if (StringProecss.IsNullOrBlank(validateInfo.ResultType))
+            if (!StringProecss.IsNullOrBlank(validateInfo.ResultType))
             {
                 resultValueType = SimpleExpressionStaticFunction.ConvertToExpValueType(ProcessValueType.ToPanCommonValueType(validateInfo.ResultType));
             }

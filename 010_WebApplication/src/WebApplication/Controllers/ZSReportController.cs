@@ -3,27 +3,22 @@ using System.Web;
 using System.Web.Http;
 using VelnoNor;
 using VelnoNor.Controllers;
-using VelnoNor.Filters;
 using VelnoNor.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections;
 using System.Collections.Specialized;
 using AlveLix;
-using VelnoNorReportDescription;
-using VelnoNorSimpleExpression;
+using PanSchemaSimpleExpression;
 using System.Data;
 using System.Text;
-using VelnoNor.Config.Operators;
 using VelnoNor.Config;
 using VelnoNor.FileManipuLation;
 using System.Collections.Generic;
-using VelnoNor.Report;
 using System.Web.Http.Controllers;
 using System.Linq;
 using System.Net.Http;
 using System.Data.Common;
-using Oracle.ManagedDataAccess.Types;
 using Oracle.ManagedDataAccess.Client;
 
 namespace VelnoNor.Controllers
@@ -504,7 +499,7 @@ namespace VelnoNor.Controllers
                 JToken tk;
                 if (!p.TryGetValue("reportID", out tk))
                 {
-                    return AlveLix.R.Error(JSONResultKeyName_message, funName + ":传递参数不正确。" + p.ToString());
+                    return AlveLix.R.Error(funName + ":传递参数不正确。" + p.ToString());
                 }
                 reportID = tk.ToObject<int>();
 

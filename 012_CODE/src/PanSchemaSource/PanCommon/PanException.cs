@@ -13,7 +13,7 @@ namespace AlveLix
         public string Message = "";
         public IList<string> Detail = null;
 
-        public PanException(string mssage)
+        public PanException(string mssage) : base(mssage)
         {
             AlertType = "Alert";
             Message = mssage;
@@ -24,7 +24,7 @@ namespace AlveLix
             Detail = detail;
         }
 
-        public PanException(string mssage, IList<string> detail)
+        public PanException(string mssage, IList<string> detail) : base(mssage)
         {
             AlertType = "Error";
             Message = mssage;

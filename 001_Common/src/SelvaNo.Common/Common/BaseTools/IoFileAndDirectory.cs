@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace SelvaNo.Common
+namespace AlveLix
 {
     public static class IoFileAndDirectory
     {
@@ -32,5 +32,28 @@ namespace SelvaNo.Common
             return oSize;
         }
 
+
+        /// <summary>
+        /// 创建目录，recursive为false时只在上级目录存在时创建
+        /// </summary>
+        public static void CreateDirectory(string path, bool recursive)
+        {
+            if (!Directory.Exists(path) && (recursive || Directory.Exists(Path.GetDirectoryName(path))))
+                Directory.CreateDirectory(path);
+        }
+
+        public static void createDirectory(string path)
+        {
+            CreateDirectory(path, true);
+        }
+
+        /// <summary>
+        /// 删除目录及其下所有内容
+        /// </summary>
+        public static void DeleteDir(string path)
+        {
+            if (Directory.Exists(path))
+                Directory.Delete(path, true);
+        }
     }
 }

@@ -81,7 +81,7 @@ namespace SelvaNo.Common
         {
             wf = new WaitingForm((string)e.Argument);
 
-            wf.Show(this);
+            wf.Show();
             wf.TopMost = true;
             wf.Refresh();
 

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Linq;
+using AlveLix.LogHelper;
 
 namespace SelvaNo.Common.LogHelper
 {

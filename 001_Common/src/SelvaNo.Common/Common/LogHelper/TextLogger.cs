@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 
-namespace SelvaNo.Common.LogHelper
+namespace AlveLix.LogHelper
 {
     public sealed class TextLogger
     {

@@ -177,7 +177,7 @@ namespace VelnoNor.ExternalServiceInterface
         /// <param name="cardName">卡片名称</param>
         /// <param name="value">当前行值</param>
         /// <returns></returns>
-        bool GetExpressionResult(string sideExpression, string docType, string cardName, string documentID, string nodeID, FieldToValueCollection value);
+        bool GetExpressionResult(string sideExpression, string docType, string cardName, string documentID, string nodeID, FieldToValueCollection value = null);
 
 
 

@@ -1,9 +1,7 @@
 #region
 
 using VelnoNor.DAL;
-using VelnoNor.DAL.Impl;
-using PanSchema.file.service;
-using PanSchema.FileManipuLation;
+using VelnoNor.FileManipuLation;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -8,7 +8,6 @@ using Spring.Data.Common;
 using System;
 using System.Data;
 using System.Web.SessionState;
-using PanSchema.framework.commons.logger;
 	using AlveLix;
 
 #endregion

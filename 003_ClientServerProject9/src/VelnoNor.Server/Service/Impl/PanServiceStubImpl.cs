@@ -8,16 +8,13 @@ using AlveLix;
 using Spring.Data;
 using Spring.Data.Core;
 using System.Data;
-using VelnoNor.Core.Framework;
 using System.Reflection;
 using System.Collections.Specialized;
 using PanSchema.DomainObject;
 using System.Data.SqlClient;
-using VelnoNor.Core.Facility;
 using VelnoNor.Core;
 using SelvaNo;
 using Common.Logging;
-using VelnoNor.ExternalServiceInterface.CS;
 using SelvaNo.Base;
 using System.Globalization;
 
@@ -244,6 +241,13 @@ namespace VelnoNor.Service
 
                     System.Reflection.ParameterModifier[] arrayPM = new System.Reflection.ParameterModifier[] { pm };
                     methodInfo = externalRunType.GetMethod(methodName, runTimeTypes, arrayPM); // 只有这个函数有指定参数类型的递增重载功能
+                    if (methodInfo == null && externalObj is PanServerExternalFunction.SyviVo)
+                    {
+                        //插件方法未声明SyviVo参数时，由插件对象自身接收系统参数
+                        extRuntimeInstance = (PanServerExternalFunction.SyviVo)externalObj;
+                        runTimeParams = paramObjects;
+                        methodInfo = externalRunType.GetMethod(methodName, Type.GetTypeArray(paramObjects));
+                    }
                     if (methodInfo == null)
                     {
                         throw new Exception("无法找到方法" + methodName);
@@ -364,6 +368,13 @@ namespace VelnoNor.Service
 
                     System.Reflection.ParameterModifier[] arrayPM = new System.Reflection.ParameterModifier[] { parameterModifier };
                     methodInfo = externalRunType.GetMethod(methodName, parameterTypes, arrayPM); // 只有这个函数有指定参数类型的递增重载功能
+                    if (methodInfo == null && externalObj is PanServerExternalFunction.SyviVo)
+                    {
+                        //插件方法未声明SyviVo参数时，由插件对象自身接收系统参数
+                        extRuntimeInstance = (PanServerExternalFunction.SyviVo)externalObj;
+                        runTimeParams = paramObjects;
+                        methodInfo = externalRunType.GetMethod(methodName, Type.GetTypeArray(paramObjects));
+                    }
                     extRuntimeInstance.InitializeSystemParameterObj(systemParametersValue, runServerFun);
                 }
                 else

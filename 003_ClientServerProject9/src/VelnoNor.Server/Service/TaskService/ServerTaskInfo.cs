@@ -57,7 +57,7 @@ namespace VelnoNor.Task
                     if (monthStarMark || monthIntList.Contains(checkTime.Month))
                         if ((monthDayStarMark || InMonthDayList(checkTime)) || (weekDayStarMark || InWeekDayList(checkTime.DayOfWeek)))
                             if (hourStarMark || hourIntList.Contains(checkTime.Hour))
-                                if (minuteIntList.Contains(checkTime.Minute))
+                                if (minuteStarMark || minuteIntList.Contains(checkTime.Minute))
                                     return true;
             return false;
         }

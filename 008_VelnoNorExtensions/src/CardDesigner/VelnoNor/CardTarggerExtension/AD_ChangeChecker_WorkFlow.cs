@@ -4,15 +4,14 @@ using System.Linq;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 
-using TalveLin;
+using PanServerExternalFunction;
 using VelnoNor.ExternalServiceInterface;
 using VelnoNor.Attributes;
 
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using System.Collections.Specialized;
 
 
-using VelnoNor.Extensions.Models.Accessory;
 
 
 
@@ -30,8 +29,8 @@ namespace ValteRen
             string trueId = RunServerFunction.DBFunction.ExecuteScalar(System.Data.CommandType.Text,
                 "select userid from AD_ChangeChecker_User where id=" + userId).ToString();
             //判断当前操作员的流程是否已经锁定。
-            int userNodeIsLock = (int)RunServerFunction.DBFunction.ExecuteScalar(System.Data.CommandType.Text,
-                "select count(1) from ad_nodeuser where islock='Y' and username_xid=" + trueId + " and sheetpointer_xid  in(select id from ad_node where sheetpointer_xid=" + workFlowId + ") ");
+            int userNodeIsLock = Convert.ToInt32(RunServerFunction.DBFunction.ExecuteScalar(System.Data.CommandType.Text,
+                "select count(1) from ad_nodeuser where islock='Y' and username_xid=" + trueId + " and sheetpointer_xid  in(select id from ad_node where sheetpointer_xid=" + workFlowId + ") "));
             if (userNodeIsLock > 0)
             {
                 throw new Exception("添加流程:" + workFlowName + "失败。",new Exception("流程节点中存在锁定的用户数据，检查是否有其他单据正在调整该用户"));
@@ -45,8 +44,8 @@ namespace ValteRen
             {
                 NameValueCollection tmpcoll = new NameValueCollection();
                 tmpcoll.Add("NodeID", row["id"].ToString());
-                tmpcoll.Add("NodeCode", row["nodename"].ToString());
-                tmpcoll.Add("NodeName", row["nodecode"].ToString());
+                tmpcoll.Add("NodeCode", row["nodecode"].ToString());
+                tmpcoll.Add("NodeName", row["nodename"].ToString());
                 tmpcoll.Add("SheetPointer_xID", CurrentRecordID.ToString());
                 tmpcoll.Add("LineNumber", "10");
                 RunServerFunction.DBFunction.CreateSingle("AD_ChangeChecker_Node", tmpcoll, null);

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using System.Data;
-using TalveLin;
+using PanServerExternalFunction;
 using VelnoNor.ExternalServiceInterface;
 using VelnoNor.Attributes;
 
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 
 
 namespace ValteRen

@@ -3,11 +3,11 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using System.Data.SqlClient;
-using TalveLin;
+using PanServerExternalFunction;
 using VelnoNor.ExternalServiceInterface;
 using VelnoNor.Attributes;
 
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 
 using Oracle.ManagedDataAccess.Client;
 

@@ -1,8 +1,8 @@
-using TalveLin;
+using PanServerExternalFunction;
 using VelnoNor.ExternalServiceInterface;
 using VelnoNor.Attributes;
 
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 
 using Spring.Context.Attributes;
 using Spring.Objects.Factory.Attributes;

@@ -1,10 +1,10 @@
 using System.Linq;
 
-using TalveLin;
+using PanServerExternalFunction;
 using VelnoNor.ExternalServiceInterface;
 using VelnoNor.Attributes;
 
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 
 namespace VelnoNor.CardTargger
 {
@@ -13,7 +13,7 @@ namespace VelnoNor.CardTargger
     {
         public bool BeforeInsert()
         {
-            VelnoNor.DomainObject.AD_ORGMANAGE orgm = (AD_ORGMANAGE)CurrentDataObj;
+            PanSchema.DomainObject.AD_ORGMANAGE orgm = (AD_ORGMANAGE)CurrentDataObj;
             decimal ORGID = orgm.OrgID.Value;
             //判断是否存在修改但为完结的单据
             object count = RunServerFunction.DBFunction.ExecuteScalar(System.Data.CommandType.Text, "select count(1) from ad_orgManage where orgId="+ ORGID + " and hasdo='N'");

@@ -6,7 +6,6 @@ using VelnoNor;
 using VelnoNor.ExternalServiceInterface;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using PanSchema.ServiceInterface;
 using System.Collections.Specialized;
 
 namespace VelnoNor.Extensions.Service

@@ -1,11 +1,8 @@
 using PanSchema.DomainObject;
 using Newtonsoft.Json.Linq;
-using PanSchema.ServiceInterface;
-using PanSchema.ServiceImplements;
 
 using VelnoNor.Attributes;
 using VelnoNor.ExternalServiceInterface;
-using PanSchema.HSLServiceInterface;
 
 namespace VelnoNor.Extensions.Service
 {

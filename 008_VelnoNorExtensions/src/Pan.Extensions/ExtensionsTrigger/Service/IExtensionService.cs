@@ -1,12 +1,9 @@
 using PanSchema.DomainObject;
 using System.Data;
 using Newtonsoft.Json.Linq;
-using PanSchema.ServiceInterface;
-using PanSchema.ServiceImplements;
 
 using VelnoNor.Attributes;
 using VelnoNor.ExternalServiceInterface;
-using PanSchema.HSLServiceInterface;
 
 
 

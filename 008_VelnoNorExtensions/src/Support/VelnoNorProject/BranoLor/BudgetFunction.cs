@@ -4,19 +4,10 @@ using System.Linq;
 using System.Security.Cryptography;
 using SelvaNo;
 using AlveLix;
-using AlveLix.DBAccess;
 using AlveLix.DBOperation;
-using AlveLix.Exceptions;
-using VelnoNor.SchemaSource;
 using PanServerExternalFunction;
-using VelnoNor.ConfigMgr;
-using VelnoNor.DBAccessMgr;
-using VelnoNor.DomainObject;
-using VelnoNor.ScriptRunner;
-using VelnoNor.DataCacheMgr;
-using VelnoNorSimpleExpression;
-using AlveLix.ExprParser;
-using VelnoNor.SchemaDescriptor;
+using PanSchema.DomainObject;
+using PanSchemaSimpleExpression;
 namespace BranoLor
 {
     //external server class
@@ -133,10 +124,6 @@ namespace BranoLor
 
         #endregion
 
-        private static string SqlText(string value)
-        {
-            return value == null ? "" : value.Replace("'", "''");
-        }
 
         private bool BudgetDeductionTrue(string doctype, decimal docid, string category, bool isreturn, int operatetype)
         {
@@ -493,7 +480,7 @@ namespace BranoLor
                     }
                     cotAccount = this.RunServerFunction.DBFunction.GetCardData("C_ContractAccount", decimal.Parse(cot["ContractCode_xID"].ToString()));
                     cotApproval = this.RunServerFunction.DBFunction.GetCardData("C_ContractApproval", decimal.Parse(cotAccount.Rows[0]["billcode_xid"].ToString())).Rows[0];
-                    var contsource = (VelnoNor.DomainObject.D_PARAMETER_LINE)this.RunServerFunction.DBFunction.Select("D_Parameter_Line", decimal.Parse(cotApproval["ContractSource_XID"].ToString()));
+                    var contsource = (PanSchema.DomainObject.D_PARAMETER_LINE)this.RunServerFunction.DBFunction.Select("D_Parameter_Line", decimal.Parse(cotApproval["ContractSource_XID"].ToString()));
                     switch (contsource.ValueCode)
                     {
                         case "001":

@@ -3,9 +3,7 @@ using System.Data;
 using System.Collections.Specialized;
 using PanServerExternalFunction;
 using AlveLix;
-using AlveLix.Business;
-using AlveLix.SC;
-using AlveLix.DataType;
+using LogHelper = AlveLix.LogHelper;
 using AlveLix.DBOperation;
 using SelvaNo.Base;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Data;
 
 using AlveLix;
+using LogHelper = AlveLix.LogHelper;
 using AlveLix.DBOperation;
 using PanServerExternalFunction;
 using VelnoNor.Core;

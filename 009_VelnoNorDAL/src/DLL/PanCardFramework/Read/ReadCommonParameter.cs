@@ -130,6 +130,8 @@ namespace VelnoNor.Utils
                 fromClause += CommonHelper.MoveString(fromTable) + ",";
             }
 
+            fromClause = fromClause.Remove(fromClause.Length - 1, 1);
+
             //别忘记了窗口本身也可能配有过滤条件
             if (CurrentCard.Select.Filter != null)
             {
@@ -140,7 +142,6 @@ namespace VelnoNor.Utils
                         TableJoint.Add(item);
                     }
                 }
-                fromClause = fromClause.Remove(fromClause.Length - 1, 1);
 
                 string cardFilter = CurrentCard.Select.Filter.Filter;
                 whereClause = " where 1=1" + (cardFilter == "" ? "" : " and " + cardFilter);

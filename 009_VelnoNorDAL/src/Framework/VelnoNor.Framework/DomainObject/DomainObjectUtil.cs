@@ -8,8 +8,8 @@ namespace VelnoNor.Utils
     /// </summary>
     public static class DomainObjectUtil
     {
-        private const string DOMAINOBJECT_ASSEMBLY = "VelnoNor.DomainObject";
-        private const string DOMAINOBJECT_NAMESPACE = "VelnoNor.DomainObject";
+        private const string DOMAINOBJECT_ASSEMBLY = "PanSchema.WebApplication";
+        private const string DOMAINOBJECT_NAMESPACE = "PanSchema.DomainObject";
         private static Dictionary<string, Type> dic = new Dictionary<string, Type>();
         /// <summary>
         /// 根据类名字，创建对象

@@ -3,27 +3,13 @@ using VelnoNor.Server;
 using AlveLix;
 using System;
 using System.Linq;
-using PanServerExternalFunction.Data;
 using System.Data;
 using PanServerExternalFunction.Business;
-using AlveLix.Fields;
 using ICSharpCode.SharpZipLib.Zip;
-using PanServerExternalFunction.Services;
-using PanServerExternalFunction.Forms;
-using Aspose.Words;
-using Aspose.Words.Drawing;
-using Aspose.Slides;
-using Aspose.Slides.Charts;
 using Aspose.Cells;
 using System.Web.Http;
 using PanSchema.DomainObject;
-using PanServerExternalFunction.Util;
-using BaseHelper.OfficeHelper;
-using PanServerExternalFunction.RefIF;
-using PanSchemaReportDescription.Function.Server_4;
-using PanServerExternalFunction.View;
 using VelnoNor;
-using BaseHelper.GetInterfaceHelper;
 using System.Data.SqlClient;
 
 namespace VelnoNor.Controllers

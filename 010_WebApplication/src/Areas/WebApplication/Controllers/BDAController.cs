@@ -203,7 +203,7 @@ namespace VelnoNor.Controllers
         /// <param name="oneRow">true只回显一行数据，否则返回查询的数组，一般eq查询只传单条数据，用true，一般应该用like的接口，返回所有数据，用false</param>
         /// <returns>返回success、error、data字段</returns>
         private HybridDictionary GetDataBySQL(JObject jObject, string errPrefix,
-            string sqlStr, List<Tuple<int, string, TypeCode>> paramDef, bool oneRow)
+            string sqlStr, List<Tuple<int, string, TypeCode>> paramDef, bool oneRow = false)
         {
             errPrefix += "失败：";
             HybridDictionary resultHash = new HybridDictionary();

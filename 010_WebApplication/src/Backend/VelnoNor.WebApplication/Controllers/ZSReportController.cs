@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using VelnoNor.Server;
 using AlveLix.DBOperation;
-using RunServerFunctionObject;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -457,6 +456,67 @@ namespace VelnoNor.Controllers
                 return returnM;
             }
 
+        }
+
+        /// <summary>
+        /// 递归生成下级表头（与GetReportView中的顶层表头相同，层级加一，treeCode为上级treeCode加本级序号）
+        /// </summary>
+        private void GetReportView_Recursive(ref List<HybridDictionary> rowDataClassList, ref DataTable dtHead, int parentId, int level, ref int maxLevel, string parentDomId, ref List<HybridDictionary> rowDataColumnDownClass, ref HybridDictionary rowDataColumnDownFormat, ref List<string> needDecryptColumnNames)
+        {
+            DataRow[] drs = dtHead.Select("ParentID=" + parentId, "SortOrder asc");
+            if (drs.Length == 0) return;
+            level++;
+            if (level > maxLevel) maxLevel = level;
+            var i = 1;
+            foreach (DataRow dr in drs)
+            {
+                var id = Convert.ToInt32(dr["ID"]);
+                string domId = parentDomId + i.ToString("000");
+                var columnId = Convert.ToInt32(dr["ColumnID"]);
+                var isLeaf = columnId > 0;
+                HybridDictionary rowData = new HybridDictionary();
+                rowData.Add("id", domId);
+                rowData.Add("isleaf", isLeaf ? "Y" : "N");
+                rowData.Add("level", level);
+                rowData.Add("name", dr["HeadName"].ToString());
+                rowData.Add("headDesc", dr["HeadDesc"].ToString());
+                rowData.Add("cssstyle", "");
+                if (isLeaf)
+                {
+                    rowData.Add("reportColumnName", dr["ColumnName"].ToString().ToLower());
+                    rowData.Add("reportColumnType", dr["DataType"].ToString());
+                    var classString = new StringBuilder();
+                    foreach (string cssColumn in new string[] { "AlignType", "BgColor", "WidthType" })
+                    {
+                        if (!string.IsNullOrWhiteSpace(dr[cssColumn].ToString()))
+                        {
+                            classString.Append(" " + dr[cssColumn].ToString());
+                        }
+                    }
+                    if (!string.IsNullOrWhiteSpace(classString.ToString()))
+                    {
+                        HybridDictionary dic = new HybridDictionary();
+                        dic.Add("column", dr["ColumnName"].ToString().ToLower());
+                        dic.Add("class", classString.ToString());
+                        rowDataColumnDownClass.Add(dic);
+                    }
+                    if (!string.IsNullOrWhiteSpace(dr["FormatType"].ToString()) && !string.IsNullOrWhiteSpace(dr["FormatParam"].ToString()))
+                    {
+                        HybridDictionary obj = new HybridDictionary();
+                        obj.Add("FormatType", dr["FormatType"].ToString());
+                        obj.Add("FormatParam", dr["FormatParam"].ToString());
+                        rowDataColumnDownFormat.Add(dr["ColumnName"].ToString().ToLower(), obj);
+                    }
+                    if (dr["NeedDecrypt"].ToString().Equals("Y"))
+                    {
+                        needDecryptColumnNames.Add(dr["ColumnName"].ToString());
+                    }
+                }
+                rowData.Add("treeCode", domId);
+                rowDataClassList.Add(rowData);
+                GetReportView_Recursive(ref rowDataClassList, ref dtHead, id, level, ref maxLevel, domId, ref rowDataColumnDownClass, ref rowDataColumnDownFormat, ref needDecryptColumnNames);
+                ++i;
+            }
         }
     }
 }

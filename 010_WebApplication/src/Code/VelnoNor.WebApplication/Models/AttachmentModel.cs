@@ -1,4 +1,3 @@
-using VelnoNor.Core.Implementation;
 using System.ComponentModel.DataAnnotations;
 using System.Web;
 

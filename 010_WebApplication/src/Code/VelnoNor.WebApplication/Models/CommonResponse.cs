@@ -1,5 +1,3 @@
-using VelnoNor.Core.DomainObject;
-using VelnoNor.Core.Implementation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

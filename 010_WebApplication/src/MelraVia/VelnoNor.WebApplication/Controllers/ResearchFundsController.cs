@@ -62,7 +62,7 @@ namespace VelnoNor.Framework.Controllers
                 List<HybridDictionary> list_sz = new List<HybridDictionary>();
                 List<HybridDictionary> list_zh = new List<HybridDictionary>();
 
-                DataTable dt = BaseApiController.RunServerFunctionObject.DBFunction.GetCardData("Before_ResearchFundsHYSZ", "BEFORE_RESEARCHFUNDSHYSZ.Sheetpointer_xid=" + safeId);
+                DataTable dt = RunServerFunctionObject.DBFunction.GetCardData("Before_ResearchFundsHYSZ", "BEFORE_RESEARCHFUNDSHYSZ.Sheetpointer_xid=" + safeId);
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     HybridDictionary dic = new HybridDictionary();
@@ -73,7 +73,7 @@ namespace VelnoNor.Framework.Controllers
                     list_sz.Add(dic);
                 }
 
-                dt = BaseApiController.RunServerFunctionObject.DBFunction.GetCardData("Before_ResearchFundsHYXY", "Before_ResearchFundsHYXY.Sheetpointer_xid=" + safeId);
+                dt = RunServerFunctionObject.DBFunction.GetCardData("Before_ResearchFundsHYXY", "Before_ResearchFundsHYXY.Sheetpointer_xid=" + safeId);
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     HybridDictionary dic = new HybridDictionary();
@@ -128,7 +128,7 @@ namespace VelnoNor.Framework.Controllers
                             left join D_PARAMETER_LINE r2 on a.POST_XID=r2.id
 							where a.ID={1}";
                 sql = string.Format(sql, isNullFlag, decimal.Parse(id.ToString()).ToString());
-                string postcode = BaseApiController.RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql).ToString();
+                string postcode = RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql).ToString();
                 result.Add("success", true);
                 result.Add("postcode", postcode);
                 return result;
@@ -176,7 +176,7 @@ namespace VelnoNor.Framework.Controllers
                 if (version == "velnenex")
                 {
                     //getCardData
-                    DataTable tempDt = BaseApiController.RunServerFunctionObject.DBFunction.GetCardData(tablename.ToString(), decimal.Parse(docid.ToString()));
+                    DataTable tempDt = RunServerFunctionObject.DBFunction.GetCardData(tablename.ToString(), decimal.Parse(docid.ToString()));
                     string theTopicNameId = "";
                     if (tablename.ToString() == "Before_ResearchFunds")
                     {
@@ -195,7 +195,7 @@ namespace VelnoNor.Framework.Controllers
                                 left join D_FinanceAccount f on f.ID=b.FINANCEACCOUNT_XID
                                 where MAINDOCTABLENAME='{0}' and MAINDOCID={1}";
                 sql = string.Format(sql, tablename.ToString().Replace("'", "''"), decimal.Parse(docid.ToString()).ToString());
-                DataTable dt = BaseApiController.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+                DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
                 foreach (DataRow dr in dt.Rows)
                 {
                     var theAMT = Convert.ToDecimal(dr["APPLYAMOUNT"]);
@@ -210,7 +210,7 @@ namespace VelnoNor.Framework.Controllers
                         string sql2 = @"select b.* from RATE_BUDGETACCOUNT b
                                         left join D_PARAMETER_LINE s on s.ID = b.BUDGETSOURCE_XID
                                         where s.VALUECODE = '011' and FCOSTSITEML_XID = " + theCostSiteml.ToString() + " and FINANCEACCOUNT_XID = " + theFinanceAccountXid.ToString();
-                        DataTable tempDt = BaseApiController.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql2).Tables[0];
+                        DataTable tempDt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql2).Tables[0];
                         if (tempDt.Rows.Count == 0)
                         {
                             errorFlag += "未找到所申请的支出项目【" + theFINANCEACCOUNT + "】关联的外拨资金预算!";
@@ -305,7 +305,7 @@ namespace VelnoNor.Framework.Controllers
             }
 
             string sql = @"select ID,PARENTID from ORGANIZATION_NODE";
-            DataTable tempDt = BaseApiController.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+            DataTable tempDt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
             bool shaveFather = false;
             if (tempDt.Rows.Count == 0)
             {
@@ -394,9 +394,9 @@ namespace VelnoNor.Framework.Controllers
             decimal beofCLId = decimal.Parse(obj["BeforeCLID"].ToString());//关联事前出差单
             decimal afterECLId = decimal.Parse(obj["AfterEngageCLID"].ToString());
 
-            BaseApiController.RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, "delete   from After_EngageOnWayInfo where BeforeDocTableName='Before_EngageCL' and BeforeDocID=" + beofCLId);
-            DataTable dtCL = BaseApiController.RunServerFunctionObject.DBFunction.GetCardData("Before_EngageCL", "Before_EngageCL.SheetPointer_xID=" + beofCLId);
-            DataTable dtCity = BaseApiController.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, "select name from Rate_AllCountryArea where IsMainCity = 'Y'").Tables[0];
+            RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, "delete   from After_EngageOnWayInfo where BeforeDocTableName='Before_EngageCL' and BeforeDocID=" + beofCLId);
+            DataTable dtCL = RunServerFunctionObject.DBFunction.GetCardData("Before_EngageCL", "Before_EngageCL.SheetPointer_xID=" + beofCLId);
+            DataTable dtCity = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, "select name from Rate_AllCountryArea where IsMainCity = 'Y'").Tables[0];
             string cityName = "";
             if (dtCity.Rows.Count > 0)
             {
@@ -416,12 +416,12 @@ namespace VelnoNor.Framework.Controllers
                 nc.Add("ArrivalTime", dr["TravelEDate"].ToString());//抵达时间
                 nc.Add("BeforeDocID", beofCLId.ToString());
                 nc.Add("BeforeDocTableName", "Before_EngageCL");
-                nc.Add("CreateUserID", BaseApiController.RunServerFunctionObject.CurrentUserID.ToString());
+                nc.Add("CreateUserID", RunServerFunctionObject.CurrentUserID.ToString());
                 nc.Add("DocTableName", tablename);
                 nc.Add("OnWaySpend", houtrs.ToString());//在途时间
                 nc.Add("OriginPlace", cityName);//来源地
                 nc.Add("OriginTime", dr["TravelSDate"].ToString());//出发时间
-                BaseApiController.RunServerFunctionObject.DBFunction.CreateSingle("After_EngageOnWayInfo", nc);
+                RunServerFunctionObject.DBFunction.CreateSingle("After_EngageOnWayInfo", nc);
                 bb.Append(cityName);
                 bb.Append("--" + dr["TravelPlace"].ToString());
                 bb.Append(",在途");

@@ -12,12 +12,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using VelnoNor;
-using VelnoNor.Data;
 using VelnoNor.Server;
-using VelnoNor.Server.DataAccess;
-using VelnoNor.Server.Function;
 using VelnoNor.ExternalServiceInterface;
-using VelnoNor.FileManipulation.Export;
 
 using System.Collections.Specialized;
 using AlveLix;
@@ -138,7 +134,7 @@ namespace VelnoNor.Framework.Controllers
                 string sql = @"select a.ID,a.XMCODE,a.XMNAME,b.PARENTID
                     from Rate_BudgetTopicXM a
                     left join TOPICXM_NODE b on a.id = b.RECORDID";
-                DataTable dt = BaseApiController.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+                DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
 
                 ArrayList NameList = new ArrayList();
 
@@ -206,7 +202,7 @@ namespace VelnoNor.Framework.Controllers
                 string topicXmId = topicXmJtoken.ToString();
 
                 string sql = @"select count(0) from TOPICXM_NODE where PARENTID = " + decimal.Parse(topicXmId).ToString();
-                int childCount = Convert.ToInt32(BaseApiController.RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql));
+                int childCount = Convert.ToInt32(RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql));
 
                 rs.Add("success", true);
                 rs.Add("data", childCount > 0);
@@ -248,7 +244,7 @@ namespace VelnoNor.Framework.Controllers
                 string sql = string.Format(@"update D_FinanceCostsItemL
 	                set FCOSTSITEMLN='{0}'
 	                where FCOSTSITEMLC='{1}' and SHEETPOINTER_XID=(select ID from D_FinanceCostsItem where FCOSTSITEMC='001' )", theFCOSTSITEMLNJtoken.ToString().Replace("'", "''"), theFCOSTSITEMLCJtoken.ToString().Replace("'", "''"));
-                int childCount = BaseApiController.RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, sql);
+                int childCount = RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, sql);
 
                 rs.Add("success", true);
                 rs.Add("data", childCount);

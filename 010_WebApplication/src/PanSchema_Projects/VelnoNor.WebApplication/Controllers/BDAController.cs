@@ -1,38 +1,9 @@
-using Aspose.Words;
-using Aspose.Words.Tables;
-using BaseHelper.Common;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Nullables;
-using PanSchema.CustomDomainObject.Bid;
-using PanSchema.CustomDomainObject.Budget;
-using PanSchema.CustomDomainObject.Common;
-using PanSchema.CustomDomainObject.Contract;
-using PanSchema.CustomDomainObject.Contract.Checklist;
-using PanSchema.CustomDomainObject.Entity;
-using PanSchema.CustomDomainObject.PaymentReq;
-using PanSchema.CustomDomainObject.Project;
-using PanSchema.Cards;
 using PanSchema.DomainObject;
-using PanSchema.CustomDomainObject.Settle;
-using VelnoNor.Framework.Econ.Contract.Protocol;
-using VelnoNor.Framework.Econ.Contract.Settle;
 using VelnoNor.Service;
-using VelnoNor.WebApplication.Common;
-using VelnoNor.WebApplication.XWorkflowService;
 using AlveLix.DBOperation;
-using AlveLix.ModelBase;
-using AlveLix.Structure;
-using PanSchemaReportDescription.Business.Framework.Econ.Accounting.Costitem;
-using PanSchemaReportDescription.Business.Framework.Econ.Accounting.Payables;
-using PanSchemaReportDescription.Business.Framework.Econ.Contract.ContractChange;
-using PanSchemaReportDescription.Business.Framework.Econ.Contract.ContractCost;
-using PanSchemaReportDescription.Business.Framework.Econ.Contract.ContractExec;
-using PanSchemaReportDescription.Business.Framework.Econ.Contract.ContractIn;
-using PanSchemaReportDescription.Business.Framework.Econ.Contract.DepositReport;
-using PanSchemaReportDescription.Business.Framework.Econ.Contract.ExecOfAccount;
-using PanSchemaReportDescription.Business.Settle;
-using Spring.Threading;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -49,7 +20,7 @@ namespace VelnoNor.Controllers
     /// BDA 统计功能：
     /// 1. 预算执行情况统计
     /// </summary>
-    public class BDAController : BaseApiController
+    public partial class BDAController : BaseApiController
     {
         #region 预算执行情况统计
         [HttpGet, HttpPost]

@@ -6,22 +6,17 @@ using System.Net.Http;
 using System.Text;
 using System.Web.Http;
 using AlveLix;
-using AlveLix.Base;
 using AlveLix.DBOperation;
-using AlveLix.Excel;
-using VelnoNor.ServerExcuteFunction;
 
 using SelvaNo;
 
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using VelnoNor.Service;
 using VelnoNor.FileManipuLation;
 
-using VelnoNor.Core.Redis;
 using VelnoNor.Core;
 using System.Web;
 using Nullables;
-using VelnoNor.Core.AbstractDomainObject;
 
 namespace VelnoNor.Controllers
 {
@@ -270,7 +265,7 @@ OldRoleNames,OldRoleIDs,NewRoleNames,NewRoleIDS,PartOrgName,PartOrgID,NewPartOrg
                 return false;
             }
             ORGANIZATION_NODE node = GetNodeById(org.ID);
-            ORGANIZATION_NODE pnode = GetNodeById(node.ParentId.Value);
+            ORGANIZATION_NODE pnode = (ORGANIZATION_NODE)RunServerFunctionObject.DBFunction.Select("ORGANIZATION_NODE", node.ParentId.Value);
             D_ORGANIZATION porg = (D_ORGANIZATION)RunServerFunctionObject.DBFunction.Select("D_Organization", pnode.RecordId.Value);
             //操作机构记录
             AD_ORGLOG log = new AD_ORGLOG();

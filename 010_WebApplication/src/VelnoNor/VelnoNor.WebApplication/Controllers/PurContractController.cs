@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using VelnoNor.Models;
 using AlveLix;
 using System;

@@ -2,6 +2,7 @@ using VelnoNor.FileManipuLation;
 using VelnoNor.Models;
 using VelnoNor.Service;
 using AlveLix;
+using LogHelper = AlveLix.LogHelper;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -62,13 +62,13 @@ namespace VelnoNor.Controllers
                                       ,n.NODETYPE as NEXTNODETYPE
                                       from AD_CheckDoc c left join AD_Node n on c.NEXTNODE_XID=n.ID");
                     string docCreateTimQTerm = " where DATENAME(year,DOCCREATETIME)='" + year_id.ToString("D4") + "'";
-                    if (VelnoNor.RunServerFunctionObject.SystemFunction.DBType == AlveLix.PanDataBaseType.Oracle)
+                    if (RunServerFunctionObject.SystemFunction.DBType == AlveLix.PanDataBaseType.Oracle)
                     {
                         docCreateTimQTerm = " where to_char(DOCCREATETIME,'yyyy')='" + year_id.ToString("D4") + "'";
                     }
                     SQL.Append(docCreateTimQTerm);
 
-                    DataTable dt = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, SQL.ToString()).Tables[0];
+                    DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, SQL.ToString()).Tables[0];
                     foreach (DataRow dr in dt.Rows)
                     {
                         // 单据审批记录ID
@@ -273,7 +273,7 @@ namespace VelnoNor.Controllers
             Dictionary<string, Annual> rtv = new Dictionary<string, Annual>();
 
             string sql = "select l.ID as AnnualID,l.VALUECODE as AnnualCode,l.VALUENAME  as AnnualName  from D_PARAMETER_LINE l left join   D_PARAMETER p  on l.SHEETPOINTER_XID=p.ID where p.PARAMETERCODE='R_Annual' and ISINVALID!='Y' order by l.VALUENAME asc";
-            DataTable dt = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+            DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
             if (dt.Rows.Count > 0)
             {
                 foreach (DataRow dr in dt.Rows)
@@ -298,7 +298,7 @@ namespace VelnoNor.Controllers
             decimal comID;
             decimal orgID;
             string sql = "select * from " + docTableName + " where ID=" + docID.ToString();
-            DataTable dt = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+            DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
             if (dt.Rows.Count > 0)
             {
                 DataRow dr = dt.Rows[0];
@@ -311,7 +311,7 @@ namespace VelnoNor.Controllers
                 if (comID > 0)
                 {
                     string sql2 = "select o.ID,CODE,NAME,ISCOMPANY,PARENTID from D_ORGANIZATION o left join ORGANIZATION_NODE n on o.ID=n.RECORDID where INVALID!='Y' and o.ID=" + comID.ToString();
-                    DataTable dt2 = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql2).Tables[0];
+                    DataTable dt2 = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql2).Tables[0];
                     if (dt2.Rows.Count > 0)
                     {
                         Comporate com = new Comporate() { ComCode = dt2.Rows[0]["Code"].ToString(), ComName = dt2.Rows[0]["Name"].ToString(), ComID = comID };
@@ -330,7 +330,7 @@ namespace VelnoNor.Controllers
                     if (com != null) return com;
 
                     string sql2 = "select o.ID,o.CODE,o.NAME from D_ORGANIZATION o left join D_USER u on o.ID=u.COMPANY_XID where INVALID!='Y' and u.ID=" + createUserID.ToString();
-                    DataTable dt2 = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql2).Tables[0];
+                    DataTable dt2 = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql2).Tables[0];
                     if (dt2.Rows.Count > 0)
                     {
                         Comporate com2 = new Comporate() { ComCode = dt2.Rows[0]["Code"].ToString(), ComName = dt2.Rows[0]["Name"].ToString(), ComID = Convert.ToDecimal(dt2.Rows[0]["ID"]) };
@@ -346,7 +346,7 @@ namespace VelnoNor.Controllers
         {
             int recsiveTimes = 100;
             string sql = "select o.ID,CODE,NAME,ISCOMPANY,PARENTID from D_ORGANIZATION o left join ORGANIZATION_NODE n on o.ID=n.RECORDID where INVALID!='Y'";
-            DataTable dt = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+            DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
             if (dt.Rows.Count > 0)
             {
                 DataRow r = this.RecsiveGetComInfo(ref recsiveTimes, ref dt, orgID);
@@ -399,7 +399,7 @@ namespace VelnoNor.Controllers
                 decimal payAmount = 0;                  // 支付金额
                 string safeDocType = (docType ?? "").Replace("'", "''");
                 string sql = "select OPCATEGORY,Sum(Amount) as Amount FROM RATE_BUDGETACCOUNTL where INVALID!='Y' and ISCANCEL!='Y'and DOCTYPE='" + safeDocType + "' and DOCID=" + docID.ToString() + " and PARENTDOCID is null  group by OPCATEGORY";
-                DataTable dt = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+                DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     foreach (DataRow dr in dt.Rows)
@@ -411,7 +411,7 @@ namespace VelnoNor.Controllers
                 else
                 {
                     string sql2 = "select OPCATEGORY,Sum(Amount) as Amount FROM RATE_BUDGETACCOUNTL where INVALID!='Y' and ISCANCEL!='Y'and PARENTDOCTYPE='" + safeDocType + "' and PARENTDOCID=" + docID.ToString() + " group by OPCATEGORY";
-                    DataTable dt2 = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql2).Tables[0];
+                    DataTable dt2 = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql2).Tables[0];
                     if (dt2 != null && dt2.Rows.Count > 0)
                     {
                         foreach (DataRow dr in dt2.Rows)
@@ -446,7 +446,7 @@ namespace VelnoNor.Controllers
                 string safeDocType = (docType ?? "").Replace("'", "''");
                 string sql_apply = @"select d.APPLYAMOUNT as AMOUNT from RATE_DOCBUDGETAPPLY d left join AD_CHECKDOC c on d.MAINDOCID = c.DOCUMENTID and d.MAINDOCTABLENAME = c.DOCTABLENAME where d.MAINDOCID = " + docID.ToString() + "  and c.DOCTYPE = '" + safeDocType + "'";
                 string sql_pay = @"select d.PAYAMOUNT as AMOUNT  from RATE_DOCBUDGETPAY d left join AD_CHECKDOC c on d.PAYMAINDOCID = c.DOCUMENTID and d.PAYMAINDOCTABLENAME = c.DOCTABLENAME where d.PAYMAINDOCID = " + docID.ToString() + "  and c.DOCTYPE = '" + safeDocType + "'";
-                DataTable dt_apply = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql_apply).Tables[0];
+                DataTable dt_apply = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql_apply).Tables[0];
                 DataTable dt_pay;
                 if (dt_apply != null && dt_apply.Rows.Count > 0)
                 {
@@ -455,7 +455,7 @@ namespace VelnoNor.Controllers
                         applyAmount += Convert.ToDecimal(dr["AMOUNT"]);
                     }
                 }
-                dt_pay = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql_pay).Tables[0];
+                dt_pay = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql_pay).Tables[0];
                 if (dt_pay != null && dt_pay.Rows.Count > 0)
                 {
                     foreach (DataRow dr in dt_pay.Rows)
@@ -478,11 +478,11 @@ namespace VelnoNor.Controllers
         {
             string safeDocType = (docType ?? "").Replace("'", "''");
             string sql = @"select top 1 * from AD_MENUTREE where ID in (select n.PARENTID from AD_MENUTREE t left join MENUTREE_NODE n on t.ID=n.RECORDID  where t.DOCTYPE='" + safeDocType + "')";
-            if (VelnoNor.RunServerFunctionObject.SystemFunction.DBType == AlveLix.PanDataBaseType.Oracle)
+            if (RunServerFunctionObject.SystemFunction.DBType == AlveLix.PanDataBaseType.Oracle)
             {
                 sql = @"select * from (select * from AD_MENUTREE where ID in (select n.PARENTID from AD_MENUTREE t left join MENUTREE_NODE n on t.ID=n.RECORDID  where t.DOCTYPE='" + safeDocType + "')) where rownum <= 1";
             }
-            DataTable dt = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+            DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
             if (dt != null && dt.Rows.Count > 0)
             {
                 return new Tuple<decimal, string, string>(Convert.ToDecimal(dt.Rows[0]["ID"]), dt.Rows[0]["CODE"].ToString(), dt.Rows[0]["NAME"].ToString());
@@ -499,7 +499,7 @@ namespace VelnoNor.Controllers
         Tuple<double, int, bool, bool> GetDocApproveTime(decimal checkDocID)
         {
             string sql = "select n.NODETYPE,n.NODENAME,i.APPROVEDTITLE,i.APPROVEDTIME,i.ISAPPROVED,MAXSTAYTIME from AD_CHECKINFO i left join AD_NODE n on i.NODE_XID=n.ID where i.SHEETPOINTER_XID=" + checkDocID.ToString() + " order by i.ID ";
-            DataTable dt = VelnoNor.RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+            DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
             if (dt != null && dt.Rows.Count > 0)
             {
                 DataRow firstRecord = dt.Rows[0];
@@ -510,7 +510,7 @@ namespace VelnoNor.Controllers
                 int approveTimes = dt.Select("ISAPPROVED='N' and NODETYPE<>'Start'").Length;
                 bool isOverTime = false;
                 string ISNULL_KEYWORD = "isnull";
-                if (VelnoNor.RunServerFunctionObject.SystemFunction.DBType == AlveLix.PanDataBaseType.Oracle)
+                if (RunServerFunctionObject.SystemFunction.DBType == AlveLix.PanDataBaseType.Oracle)
                 {
                     ISNULL_KEYWORD = "nvl";
                 }

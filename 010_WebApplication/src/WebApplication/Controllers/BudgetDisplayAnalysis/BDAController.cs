@@ -1,7 +1,5 @@
 using VelnoNor.Controllers;
-using VelnoNor.DomainObject.Admin;
 using AlveLix;
-using AlveLix.BasicData;
 using AlveLix.DBOperation;
 using System;
 using System.Collections.Concurrent;
@@ -132,7 +130,7 @@ sqlTem = sqlTem + "(select " + isnull + "(max(id),99999999) + 1 from ZS_BDA_Budg
  sqlTem = sqlTem + "," + data.FCostsItemL.FCostsItemLID.ToString();
  sqlTem = sqlTem + ",'" + EscapeSqlText(data.FCostsItemL.FCostsItemLCode) + "'";
  sqlTem = sqlTem + ",'" + EscapeSqlText(data.FCostsItemL.FCostsItemLName) + "'";
- sqlTem = sqlTem + "," + base.GetDateTimeFormatSQLByDBType(data.UpdateTime);
+ sqlTem = sqlTem + "," + this.GetDateTimeFormatSQLByDBType(data.UpdateTime);
  sqlTem = sqlTem + "," + data.BudgetAmount.ToString();
  sqlTem = sqlTem + "," + data.FrozenRemain.ToString();
  sqlTem = sqlTem + "," + data.IsUsedRemain.ToString();
@@ -266,7 +264,7 @@ sqlTem = sqlTem + "(select " + isnull + "(max(id),99999999) + 1 from ZS_BDA_Budg
  sqlTem = sqlTem + "," + data.FinanceAccount.FinanceAccountID.ToString();
  sqlTem = sqlTem + ",'" + EscapeSqlText(data.FinanceAccount.FinanceAccountCode) + "'";
  sqlTem = sqlTem + ",'" + EscapeSqlText(data.FinanceAccount.FinanceAccountName) + "'";
- sqlTem = sqlTem + "," + base.GetDateTimeFormatSQLByDBType(data.UpdateTime);
+ sqlTem = sqlTem + "," + this.GetDateTimeFormatSQLByDBType(data.UpdateTime);
  sqlTem = sqlTem + "," + data.TotalBudgetAmount.ToString();
  sqlTem = sqlTem + "," + data.TotalFrozenAmount.ToString();
  sqlTem = sqlTem + "," + data.TotalExecAmount.ToString();
@@ -698,7 +696,7 @@ sqlTem = sqlTem + "(select " + isnull + "(max(id),99999999) + 1 from ZS_BDA_Budg
                                             }
                                            
                                             sqlTem = sqlTem + "," + data.TripsNumber.ToString();
-                                            sqlTem = sqlTem + "," + base.GetDateTimeFormatSQLByDBType(data.UpdateTime);
+                                            sqlTem = sqlTem + "," + this.GetDateTimeFormatSQLByDBType(data.UpdateTime);
                                             sqlTem += ");";
                                            
                                             #endregion SQL拼接

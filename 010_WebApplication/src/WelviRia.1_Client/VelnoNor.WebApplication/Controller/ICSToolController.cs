@@ -1,6 +1,6 @@
 using VelnoNor;
 using PanSchema.DomainObject;
-using PanSchema.FileManipuLation;
+using VelnoNor.FileManipuLation;
 using VelnoNor.Models;
 using VelnoNor.Service;
 using AlveLix;
@@ -18,8 +18,6 @@ using SelvaNo.Base;
 using System.IO;
 using PanSchemaSimpleExpression;
 using System.Reflection;
-using PanSchema.PanServerExternalFunction;
-using Assistant;
 using System.Linq;
 
 namespace VelnoNor.Controllers

@@ -6,9 +6,7 @@ using VelnoNor.Framework;
 using VelnoNor.Server;
 using VelnoNor.Utils;
 using AlveLix;
-using AlveLix.Annotations;
-using VelnoNorSimpleExpression;
-using RunServerFunctionObject;
+using PanSchemaSimpleExpression;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -255,7 +253,7 @@ namespace VelnoNor.Controllers
             Dictionary<string, string> result = new Dictionary<string, string>();    
             result.Add("name", parameter.Name);
             result.Add("direction",directionType);
-            result.Add("valueType", ProcessValueType.ToPanCommonValueType(parameter.Type.ToString()).ToString());
+            result.Add("valueType", ProcessValueType.ToTypeName(ProcessValueType.ToPanCommonValueType(parameter.Type.ToString())));
             result.Add("length", parameter.Length.ToString());
             result.Add("fraction", parameter.Decimal.ToString());
             result.Add("defaultValue", parameter.Value);
@@ -409,13 +407,13 @@ namespace VelnoNor.Controllers
             Dictionary<string, bool> sheetWindowExs = new Dictionary<string, bool>();
             Dictionary<string, bool> procedureExs = new Dictionary<string, bool>();
             PanExecutive[] executives = PanRoleStructure.GetAllExecutives();
-            List<ProcedureData> procedures = new List<ProcedureData>(
-                from x in VelnoNorProcedure.GetAll()
+            List<AlveLix.ProcedureData> procedures = new List<AlveLix.ProcedureData>(
+                from x in PanSchemaProcedure.GetAll()
                 where x.Type == PlugInFunctionType.ExternalFunction
                 select x);
             List<string> names = new List<string>();
 
-            foreach (ProcedureData procedure in procedures)
+            foreach (AlveLix.ProcedureData procedure in procedures)
             {
                 procedureExs.Add(procedure.Name, false);
             }

@@ -1,8 +1,6 @@
 using Newtonsoft.Json.Linq;
 using VelnoNor;
-using PanSchema.Module;
 using AlveLix;
-using RunServerFunctionObject;
 using System;
 using System.Collections.Concurrent;
 using System.Data;

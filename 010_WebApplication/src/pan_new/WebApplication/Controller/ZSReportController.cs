@@ -14,7 +14,6 @@ using System.Data;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
 using VelnoNor.Models;
-using VelnoNor.Models.Framework;
 using VelnoNor.Models.ZSReport;
 using PanServerExternalFunction;
 using BaseHelper;
@@ -26,7 +25,7 @@ using System.Net.Http.Formatting;
 using System.Web;
 using Aspose.Cells;
 using VelnoNor.Models.RDL;
-using VelnoNorSimpleExpression;
+using PanSchemaSimpleExpression;
 
 namespace VelnoNor.Controllers
 {
@@ -345,10 +344,10 @@ namespace VelnoNor.Controllers
 
 
             PanRDL rdl = queryPanRDL(reportId);
-            rdl.CenterSection.Height = 500;
             rdl.DataSoruceParameters = queryRDLParameters(reportId);
             rdl.AllDataSets = queryRDLDataSets(reportId);
             rdl.CenterSection = new PanRDLRegionPattern();
+            rdl.CenterSection.Height = 500;
             rdl.CenterSection.AllGridViews = queryRDLGridViews(reportId);
             return R.Success().Put("report", rdl);
         }
@@ -375,8 +374,8 @@ namespace VelnoNor.Controllers
 
 
             PanRDL rdl = queryPanRDL(reportId);
-            rdl.CenterSection.Height = 500;
             rdl.CenterSection = new PanRDLRegionPattern();
+            rdl.CenterSection.Height = 500;
             rdl.CenterSection.AllGridViews = queryRDLGridViews(reportId);
 
 
@@ -666,6 +665,15 @@ namespace VelnoNor.Controllers
                 sets.Add(set);
             }
             return sets;
+        }
+
+        /// <summary>
+        /// 报表页面配置（ZS_Report.pageConfig）中保存的表格
+        /// </summary>
+        private List<PanRDLDataGridView> queryRDLGridViews(string reportId)
+        {
+            PanRDL rdl = queryPanRDL(reportId);
+            return rdl.CenterSection == null ? new List<PanRDLDataGridView>() : rdl.CenterSection.AllGridViews;
         }
 
         /// <summary>

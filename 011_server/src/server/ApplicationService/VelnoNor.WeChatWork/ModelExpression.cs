@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Web;
 using System.Xml;
-using VelnoNorSimpleExpression;
+using PanSchemaSimpleExpression;
 using AlveLix;
 using SelvaNo;
 using SelvaNo.Base;
@@ -16,7 +16,6 @@ using VelnoNor.ExternalServiceInterface;
 using VelnoNorFunctionExtension;
 using Spring.Data.Common;
 using Spring.Data.Core;
-using Spring.Data.Generic;
 using VelnoNor.FileManipuLation;
 using VelnoNor.Service;
 

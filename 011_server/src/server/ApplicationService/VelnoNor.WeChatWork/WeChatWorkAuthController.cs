@@ -9,7 +9,7 @@ using VelnoNor.ExternalServiceInterface;
 using VelnoNor.Service;
 using VelnoNor.WeChatWork.Models;
 using AlveLix;
-using VelnoNorSimpleExpression;
+using PanSchemaSimpleExpression;
 using Spring.Context;
 using Spring.Context.Support;
 using Spring.Data.Core;

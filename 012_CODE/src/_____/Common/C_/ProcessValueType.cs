@@ -173,6 +173,14 @@ namespace AlveLix
         }
         #endregion
 
+        /// <summary>
+        /// 类型名称（PanCommonValueType 有同值的别名，ToString 得到的名称不确定）
+        /// </summary>
+        public static string ToTypeName(PanCommonValueType valueType)
+        {
+            return new string[] { "Boolean", "Date", "Decimal", "String", "Time" }[(int)valueType];
+        }
+
         public static PanCommonValueType ToPanCommonValueType(string typeName)
         {
             if (!StringProecss.IsNullOrBlank(typeName))
@@ -303,7 +311,7 @@ namespace AlveLix
 
                     case "bool":
                     case "boolean":
-                        switch (value)
+                        switch (value.ToLower())
                         {
                             case "y":
                             case "true":
@@ -328,7 +336,7 @@ namespace AlveLix
 
         public static object ConvertTo(string value, PanCommonValueType typeName)
         {
-            return ConvertTo(value, typeName.ToString());
+            return ConvertTo(value, ToTypeName(typeName));
         }
 
         public static bool CanConvertTo(string value, string typeName, ref string errorMsg)
@@ -383,7 +391,7 @@ namespace AlveLix
                         }
                     case "bool":
                     case "boolean":
-                        switch (value)
+                        switch (value.ToLower())
                         {
 
                             case "y":
@@ -581,7 +589,7 @@ namespace AlveLix
             xDoc.LoadXml("<VS></VS>");
             XmlNode rootNode = xDoc.DocumentElement;
 
-            XmlOperateCollection.AddXmlAttribute("Type", valueType.ToString().ToLower(), rootNode, xDoc);
+            XmlOperateCollection.AddXmlAttribute("Type", ToTypeName(valueType).ToLower(), rootNode, xDoc);
 
             if (!Check.IsNullOrDBNull(values))
             {

@@ -43,11 +43,11 @@ namespace PanSchemaReportRefrenceFunction
 
             if (VelnoNor.Utils.AppConfigUtil.appConfigXML.UrlTrans.EnableUrlTrans && HttpContext.Current.Request.Url.Authority.Contains(VelnoNor.Utils.AppConfigUtil.appConfigXML.UrlTrans.Extranet))
             {
-                url =HttpContext.Current.Request.Url.Scheme + "://" + VelnoNor.Utils.AppConfigUtil.appConfigXML.UrlTrans.Intranet + "/" + HttpContext.Current.Request.Url.Segments[1];
+                url =HttpContext.Current.Request.Url.Scheme + "://" + VelnoNor.Utils.AppConfigUtil.appConfigXML.UrlTrans.Intranet + "/" + VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath).TrimStart('/');
             }
             else
             {
-                url =HttpContext.Current.Request.Url.Scheme + "://"+ HttpContext.Current.Request.Url.Authority+"/" + HttpContext.Current.Request.Url.Segments[1];
+                url =HttpContext.Current.Request.Url.Scheme + "://"+ HttpContext.Current.Request.Url.Authority+"/" + VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath).TrimStart('/');
             }
 
             return url;

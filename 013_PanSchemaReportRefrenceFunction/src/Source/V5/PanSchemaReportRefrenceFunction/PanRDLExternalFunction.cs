@@ -1,7 +1,7 @@
 using System;
 using System.Web;
 using AlveLix;
-using PanSchema.FileManipuLation;
+using VelnoNor.FileManipuLation;
 using System.IO;
 namespace PanSchemaReportRefrenceFunction
 {
@@ -43,7 +43,7 @@ namespace PanSchemaReportRefrenceFunction
         public static string GeApproverSignImagePath(decimal currentRecordID,string docType, string approvedTitle, int repeatXCount)
        {
             string url = HttpContext.Current.Request.Url.Scheme + "://"
-                     + HttpContext.Current.Request.Url.Authority + "/" + HttpContext.Current.Request.Url.Segments[1];
+                     + HttpContext.Current.Request.Url.Authority + "/" + VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath).TrimStart('/');
 
             return url  
                 + "api/Accessory/GetApproverSignImage?currentRecordID=" + HttpUtility.UrlEncode(currentRecordID.ToString()) +

@@ -76,7 +76,7 @@ namespace PanSchemaSimpleExpression
             p.Name = useEnName ? PanExpressionParameter.CurrentUserRoleID : PanExpressionParameter.CNameCurrentUserRoleID;
             p.PromptInfo = PanExpressionParameter.CNameCurrentUserRoleID;
             p.Inner = true;
-            p.ValueType = PanExpressionValueType.StringExpression;
+            p.ValueType = PanExpressionValueType.NumberExpression;
             p.IsSystemParameter = true;
             Params.Add(p);
 

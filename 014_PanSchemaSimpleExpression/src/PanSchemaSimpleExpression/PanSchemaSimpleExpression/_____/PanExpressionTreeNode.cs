@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using AlveLix;
 using System.Xml.Serialization;
-using AlveLix.ExpressionCommon;
 
 namespace PanSchemaSimpleExpression
 {

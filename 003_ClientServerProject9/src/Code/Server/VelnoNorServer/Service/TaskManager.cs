@@ -7,12 +7,10 @@ using System.Data;
 using VelnoNor.Framework;
 using VelnoNor.Utils;
 using VelnoNor.Task;
-using VelnoNor.ExternalFunctionMethod;
 using VelnoNor;
-using VelnoNor.DAO;
 using VelnoNor.ExternalServiceInterface;
 using Spring.Transaction.Support;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using Spring.Data.Common;
 using Spring.Transaction;
 using VelnoNor.FileManipuLation;
@@ -89,10 +87,10 @@ namespace VelnoNor.Service {
                 }
                 System.Text.StringBuilder strBuilder = new System.Text.StringBuilder();
                 DataRow taskRow = dt.Rows[0];
-                if (StringProecss.IsTrimBlankOrNull((string)taskRow["NameYear"])) {
+                if (StringProecss.IsTrimBlankOrNull((string)taskRow["OnYear"])) {
                     strBuilder.AppendLine("Year value is null");
                 }
-                if (StringProecss.IsTrimBlankOrNull((string)taskRow["NameMonth"])) {
+                if (StringProecss.IsTrimBlankOrNull((string)taskRow["OnMonth"])) {
                     strBuilder.AppendLine("Month value is null");
                 }
                 string weekDate = ProcessValueType.ToString(taskRow["OnWeekDay"]);
@@ -103,10 +101,10 @@ namespace VelnoNor.Service {
                 if (!StringProecss.IsTrimBlankOrNull(weekDate) && !StringProecss.IsTrimBlankOrNull(monthDay)) {
                     strBuilder.AppendLine("WeekDay and MonthDay are both defined.");
                 }
-                if (StringProecss.IsTrimBlankOrNull((string)taskRow["NameHour"])) {
+                if (StringProecss.IsTrimBlankOrNull((string)taskRow["OnHour"])) {
                     strBuilder.AppendLine("Hour value is null");
                 }
-                if (StringProecss.IsTrimBlankOrNull((string)taskRow["NameMinute"])) {
+                if (StringProecss.IsTrimBlankOrNull((string)taskRow["OnMinute"])) {
                     strBuilder.AppendLine("Minute value is null");
                 }
                 if (strBuilder.Length != 0) {

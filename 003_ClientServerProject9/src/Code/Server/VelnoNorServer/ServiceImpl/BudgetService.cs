@@ -1,5 +1,4 @@
 using Spring.Stereotype;
-using Spring.Transaction.Interceptor;
 using System.Transactions;
 
 using VelnoNor.ExternalServiceInterface;
@@ -9,7 +8,7 @@ namespace VelnoNor.Server
     /// <summary>
     /// 预算服务处理类
     /// </summary>
-    [Service("BudgetService")]
+    [Spring.Stereotype.Service("BudgetService")]
     public class BudgetService : IBudgetService
     {
         public BudgetService()

@@ -1,8 +1,6 @@
 using Spring.Stereotype;
-using Spring.Transaction.Interceptor;
 using System.Transactions;
 using VelnoNor.ExternalServiceInterface;
-using VelnoNor.ExternalFunctionMethod;
 using AlveLix;
 
 
@@ -11,7 +9,7 @@ namespace VelnoNor.Server
     /// <summary>
     /// 合同服务处理类
     /// </summary>
-    [Service("ContractService")]
+    [Spring.Stereotype.Service("ContractService")]
     public class ContractService : IContractService
     {
         public ContractService()

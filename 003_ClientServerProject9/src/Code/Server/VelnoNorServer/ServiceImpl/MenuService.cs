@@ -1,5 +1,4 @@
 using Spring.Stereotype;
-using Spring.Transaction.Interceptor;
 using System.Transactions;
 using VelnoNor.ExternalServiceInterface;
 
@@ -8,7 +7,7 @@ namespace VelnoNor.Server
     /// <summary>
     /// 菜单服务处理类
     /// </summary>
-    [Service("MenuService")]
+    [Spring.Stereotype.Service("MenuService")]
     public class MenuService : IMenuService
     {
         public MenuService()

@@ -3,12 +3,12 @@ using System.Linq;
 using AlveLix.DBOperation;
 using PanServerExternalFunction;
 using AlveLix;
+using LogHelper = AlveLix.LogHelper;
 using System.Data;
 using VelnoNor;
 
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using Nullables;
-using VelnoNor.Expression;
 using System.Collections.Specialized;
 using PanServerExternalFunction.Business;
 using VelnoNor.ExternalServiceInterface;

@@ -3,7 +3,7 @@
 using System;
 using System.Data;
 using System.IO;
-using VelnoNor.DomainObject;
+using PanSchema.DomainObject;
 using AlveLix;
 using AlveLix.DBOperation;
 using AlveLix.LogHelper;
@@ -14,7 +14,7 @@ using System.Globalization;
 using System.Web;
 using VelnoNor.Utils;
 using PanServerExternalFunction.Business;
-using VelnoNor.Extensions.Models.Accessory;
+using VelnoNor.Models.Accessory;
 #endregion
 namespace VelnoNor.Extensions.PlugIn.GovServerFunction
 {

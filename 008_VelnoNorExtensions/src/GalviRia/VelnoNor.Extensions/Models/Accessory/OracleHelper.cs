@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using AlveLix;
+using LogHelper = AlveLix.LogHelper;
 
 namespace VelnoNor.Extensions.Models.Accessory
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
-using SelvaNo.Base.BizRule;
 
-using VelnoNorServer.BPMDomainObject;
 using PanServerExternalFunction;
 using AlveLix;
 using AlveLix.LogHelper;
@@ -11,7 +9,6 @@ using AlveLix.LogHelper;
 using SelvaNo.Base;
 
 using AlveLix.DBOperation;
-using AlveLix.DomainRelationship;
 
 namespace govServerFunction
 {

@@ -3,24 +3,10 @@ using System.Data;
 using System.Data.OleDb;
 using PanServerExternalFunction;
 using AlveLix;
-using AlveLix.PanExpression;
-using AlveLix.PanMapping;
-using AlveLix.PanServerConfig;
-using AlveLix.PanSQLConfigInfo;
 using VelnoNor.Attributes;
 using VelnoNor.Core;
-using PanSchema.Converter;
-using PanSchema.Exceptions;
 using PanSchema.DomainObject;
 using VelnoNor.ExternalServiceInterface;
-using PanSchema.ExtendDataSet;
-using PanSchema.ValueConverter;
-using PanServer.ExtendService;
-using PanServer.Services;
-using PanServer.Core.Function;
-using PanServer.Core.Cluster;
-using PanServer.Core;
-using PanSchema.DBContext;
 
 namespace ValteRen
 {

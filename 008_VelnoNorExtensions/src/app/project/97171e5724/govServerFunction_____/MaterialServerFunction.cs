@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using VelnoNor.Core;
 using AlveLix;
+using LogHelper = AlveLix.LogHelper;
 using System.Data;
 using PanServerExternalFunction;
 using Nullables;

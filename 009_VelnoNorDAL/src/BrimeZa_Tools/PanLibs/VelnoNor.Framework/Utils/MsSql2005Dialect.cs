@@ -366,17 +366,17 @@ namespace VelnoNor.Utils
 				{
 					switch (ParamType.ToLower())
 					{
-						case "String":
+						case "string":
 							returnStr = (string)ParamValue;
 							break;
-						case "Time":
-						case "Date":
+						case "time":
+						case "date":
 							returnStr = Convert.ToDateTime(ParamValue).ToString(DateFormat);
 							break;
-						case "Decimal":
+						case "decimal":
 							returnStr = Convert.ToDecimal(ParamValue).ToString();
 							break;
-						case "Boolean":
+						case "boolean":
 							returnStr = Convert.ToBoolean(ParamValue).ToString();
 							break;
 						default:

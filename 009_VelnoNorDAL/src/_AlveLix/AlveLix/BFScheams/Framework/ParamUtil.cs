@@ -57,15 +57,15 @@ namespace VelnoNor.Utils
 
 		public static PanElementInterface getPanElement(string belongTo, string id)
 		{
-			switch (AlveLix.BelongTo.parse(belongTo))
+			switch (BelongTo.parse(belongTo))
 			{
-				case BelongTo.PanCardWindow:
+				case BelongTo.PAN_CARDWINDOW:
 					return PanCardWindowStructure.GetElement(id);
-				case BelongTo.PanCard:
+				case BelongTo.PAN_CARD:
 					return PanCardStructure.GetElement(id);
-				case BelongTo.PanRole:
+				case BelongTo.PAN_ROLE:
 					return PanRoleStructure.GetElement(id);
-				case BelongTo.PanOtherWindow:
+				case BelongTo.PAN_OTHERWINDOW:
 					return PanOtherWindowStructure.GetElement(id);
 				default:
 					return null;
@@ -233,7 +233,7 @@ namespace VelnoNor.Utils
                 }
                 else if (AlveLix.StringProecss.IsSame(strOperator.Trim().ToString(), "is", true) && strValue.Length == 0)
                 {
-                    result.Append(" " + strField + strOperator + " null ");
+                    result.Append(" " + strField + " " + strOperator + " null ");
                 }
                 else
                 {
@@ -356,7 +356,7 @@ namespace VelnoNor.Utils
                 }
                 else if (AlveLix.StringProecss.IsSame(strOperator.Trim().ToString(), "is", true) && strValue.Length == 0)
                 {
-                    result.Append(" " + strField + strOperator + " null ");
+                    result.Append(" " + strField + " " + strOperator + " null ");
                 }
                 else
                 {

@@ -5,24 +5,17 @@ using System.Net.Http;
 using System.Text;
 using System.Web.Http;
 using Newtonsoft.Json;
-using PanSchema.Entities;
 using VelnoNor.Server;
-using PanSchemaBudget;
 using PanServerExternalFunction;
 using Nullables;
 using System.Data.SqlTypes;
-using PanSchemaCard;
-using PanSchemaReportDescription;
-using PanSchemaFlow;
 using System.Data;
-using PanSchemaDataObject;
 using Oracle.ManagedDataAccess.Client;
 using BaseHelper;
 using System.Collections.Concurrent;
 using System.Data.SqlClient;
 using OracleException = Oracle.ManagedDataAccess.Client.OracleException;
 using AlveLix;
-using PanSchemaWebApi.Entities;
 
 namespace VelnoNor.Controllers
 {
@@ -55,7 +48,7 @@ namespace VelnoNor.Controllers
                                 startNode.Node = node;
                             }
 
-                            if (nodeType == "START")
+                            if (nodeType == "END")
                             {
                                 decimal nodeId = Convert.ToDecimal(row["ID"]);
                                 string nodeCode = row["NODECODE"].ToString();
@@ -532,11 +525,6 @@ VALUES (";
             }
 
             return ret;
-        }
-
-        private string EscapeSqlText(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
         }
 
         private bool InsertBudgetStataDataToBDATable_Annual(ConcurrentDictionary<string, ConcurrentDictionary<string, ZS_BDA_Budget_Annual>> statResult)

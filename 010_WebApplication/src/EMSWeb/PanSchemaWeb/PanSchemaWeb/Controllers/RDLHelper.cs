@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Microsoft.Reporting.WinForms;
 
 
 namespace VelnoNor.Controllers

@@ -209,6 +209,7 @@ namespace AlveLix
                 }
 
                 string[] strArray = item.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < strArray.Length; i++) strArray[i] = strArray[i].Trim();
                 if (strArray == null)
                 {
                     throw new ArgumentNullException("SQL:" + this._sql + " syntax error!");

@@ -9,7 +9,6 @@ using VelnoNor.ExternalServiceInterface;
 using Nullables;
 using AlveLix.DBOperation;
 using VelnoNor.Core;
-using AlveLix.SystemFunction;
 
 namespace ICSServerFunction
 {

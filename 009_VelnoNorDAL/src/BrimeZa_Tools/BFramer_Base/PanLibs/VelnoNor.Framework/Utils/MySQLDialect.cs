@@ -85,7 +85,7 @@ namespace VelnoNor.Utils
 		private string getPageSql(string sql, decimal start, decimal last)
 		{
 			string strPage;
-			strPage= sql + " LIMIT " + start.ToString() + ", 20";
+			strPage= sql + " LIMIT " + (start - 1).ToString() + ", " + (last - start + 1).ToString();
 			return strPage;
 		}
 		
@@ -300,17 +300,17 @@ namespace VelnoNor.Utils
 				{
 					switch (ParamType.ToLower())
 					{
-						case "String":
+						case "string":
 							returnStr = (string)ParamValue;
 							break;
-						case "Time":
-						case "Date":
+						case "time":
+						case "date":
 							returnStr = Convert.ToDateTime(ParamValue).ToString(DateFormat);
 							break;
-						case "Decimal":
+						case "decimal":
 							returnStr = Convert.ToDecimal(ParamValue).ToString();
 							break;
-						case "Boolean":
+						case "boolean":
 							returnStr = Convert.ToBoolean(ParamValue).ToString();
 							break;
 						default:

@@ -6,7 +6,6 @@ using System.Web.Http;
 using VelnoNor;
 
 using VelnoNor.Server;
-using PanServerExternalFunction.FinanceExpenseContract;
 using System;
 using System.Collections.Specialized;
 using System.Collections.Concurrent;
@@ -17,7 +16,6 @@ using Oracle.ManagedDataAccess.Client;
 using Newtonsoft.Json;
 using BaseHelper;
 using System.Timers;
-using VelnoNorReportDescription;
 using VelnoNor.FileManipuLation;
 
 namespace VelnoNor.Controllers
@@ -47,7 +45,7 @@ namespace VelnoNor.Controllers
                     DataTable dtContract = RunServerFunctionObject.DBFunction.GetCardData("C_CONTRACTAPPROVAL", decimal.Parse(drCheckDoc["documentid"].ToString()));
                     if (dtContract.Rows.Count == 0) continue;
                     DataRow drContract = dtContract.Rows[0];
-                    DomainObject.ZS_EXT_DOCDATA docdata = new DomainObject.ZS_EXT_DOCDATA();
+                    PanSchema.DomainObject.ZS_EXT_DOCDATA docdata = new PanSchema.DomainObject.ZS_EXT_DOCDATA();
                     docdata.ApplyAmount = 0;
                     docdata.ApplyOrgID = decimal.Parse(drContract["ContractDepartCode_xID"].ToString());
                     docdata.ApplyOrgName = drContract["ContractDepart"].ToString();

@@ -12,15 +12,12 @@ using SelvaNo;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using Newtonsoft.Json.Linq;
-using PanSchema.DeBi.Model;
 using PanSchema.DomainObject;
-using PanSchema.Receipt;
 using AlveLix;
 using AlveLix.LogHelper;
 using PanSchemaSimpleExpression;
 using SelvaNo.Base;
 using Newtonsoft.Json;
-using PanSchema.PanBusinessInterface;
 
 namespace VelnoNor.Controllers
 {

@@ -1,4 +1,3 @@
-using PanCommonInterface;
 
 namespace PanSchemaSimpleExpression
 {

@@ -3,7 +3,6 @@ using PanSchema.DomainObject;
 using VelnoNor.ExternalServiceInterface;
 using PanServerExternalFunction;
 using AlveLix;
-using AlveLix.SystemFunction;
 
 namespace BranoLor
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using AlveLix;
+using LogHelper = AlveLix.LogHelper;
 using PanSchemaSimpleExpression;
 using AlveLix.DBOperation;
 using System.Collections.Specialized;
@@ -1113,7 +1114,7 @@ namespace govServerFunction
             PanExpressionValueType pevt = PanExpressionValueType.String;
             string message = "";
             object retValue = null;
-            bool isSuccess = RunExpressionBySheetWindowMainCard(sheetWindowName, expression, recordId, out retValue, out pevt, out message);
+            bool isSuccess = RunExpressionBySheetWindowMainCard(sheetWindowName, expression, recordId, ref retValue, ref pevt, ref message);
             if (isSuccess)
             {
                 if (message == "")
@@ -1134,7 +1135,7 @@ namespace govServerFunction
             }
         }
 
-        private bool RunExpressionBySheetWindowMainCard(string sheetWindowName, string expression, string recordId, out object resultValue, out PanExpressionValueType resultType, out string message)
+        private bool RunExpressionBySheetWindowMainCard(string sheetWindowName, string expression, string recordId, ref object resultValue, ref PanExpressionValueType resultType, ref string message)
         {
             SelvaNo.Base.PanSheetWindow sheetWindow = SelvaNo.PanOtherWindowStructure.GetSheetWindowByName(sheetWindowName);
             if (sheetWindow == null) { throw new Exception("None sheet window named " + sheetWindowName); }
@@ -1175,7 +1176,7 @@ namespace govServerFunction
                     }
                 }
             }
-            return RunServerFunction.SystemFunction.RunServerExpression(expression, erpc, fvc, PanExpressionRunType.Server_BizFunc, out resultValue, out resultType, out message);
+            return RunServerFunction.SystemFunction.RunServerExpression(expression, erpc, fvc, PanExpressionRunType.Server_BizFunc, ref resultValue, ref resultType, ref message);
         }
         private bool GetReicUserByOrg(string parentdocid, string parentwarnid)
         {

@@ -1,0 +1,9 @@
+namespace SelvaNo.Base
+{
+    /// <summary>
+    /// 字段缺省值
+    /// </summary>
+    public class PanDefault : PanReturnValue
+    {
+    }
+}

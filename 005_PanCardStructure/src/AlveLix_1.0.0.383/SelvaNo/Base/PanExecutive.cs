@@ -1,0 +1,70 @@
+using System.Xml.Serialization;
+using Newtonsoft.Json;
+
+namespace SelvaNo.Base
+{
+    /// <summary>
+    /// 执行程序
+    /// </summary>
+    public class PanExecutive : PanElementBase
+    {
+        [XmlAttribute]
+        public string Name { get; set; } = "";
+
+        [XmlAttribute]
+        public PanExecutiveEventType ExecutiveEvent { get; set; }
+
+        [XmlAttribute("AppProcesses")]
+        [JsonProperty(PropertyName = "AppProcesses")]
+        public string _AppProcesses = "";
+
+        [XmlIgnore]
+        [JsonIgnore]
+        public PanAppProcesses AppProcesses
+        {
+            get { return PanRoleStructure.GetElement(_AppProcesses) as PanAppProcesses; }
+            set { _AppProcesses = value == null ? "" : value.ID; }
+        }
+
+        [XmlAttribute("CardWindow")]
+        [JsonProperty(PropertyName = "CardWindow")]
+        public string _CardWindow = "";
+
+        [XmlIgnore]
+        [JsonIgnore]
+        public PanCardWindow CardWindow
+        {
+            get { return PanCardWindowStructure.GetElement(_CardWindow) as PanCardWindow; }
+            set { _CardWindow = value == null ? "" : value.ID; }
+        }
+
+        [XmlAttribute("SheetWindow")]
+        [JsonProperty(PropertyName = "SheetWindow")]
+        public string _SheetWindow = "";
+
+        [XmlIgnore]
+        [JsonIgnore]
+        public PanSheetWindow SheetWindow
+        {
+            get { return PanOtherWindowStructure.GetElement(_SheetWindow) as PanSheetWindow; }
+            set { _SheetWindow = value == null ? "" : value.ID; }
+        }
+
+        [XmlAttribute("TreeWindow")]
+        [JsonProperty(PropertyName = "TreeWindow")]
+        public string _TreeWindow = "";
+
+        [XmlIgnore]
+        [JsonIgnore]
+        public PanTreeWindow TreeWindow
+        {
+            get { return PanOtherWindowStructure.GetElement(_TreeWindow) as PanTreeWindow; }
+            set { _TreeWindow = value == null ? "" : value.ID; }
+        }
+
+        [XmlAttribute]
+        public string ReportName { get; set; } = "";
+
+        public PanReceiptOperation ReceiptOperation = new PanReceiptOperation();
+    }
+}

@@ -1,0 +1,12 @@
+namespace SelvaNo.Base
+{
+    /// <summary>
+    /// 过程类型
+    /// </summary>
+    public enum ProcedureType
+    {
+        Server,
+        Client,
+        ExternalFunction
+    }
+}

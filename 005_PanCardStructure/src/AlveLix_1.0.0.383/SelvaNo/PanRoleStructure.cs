@@ -1,0 +1,136 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Xml;
+using System.Xml.Serialization;
+using AlveLix;
+using SelvaNo.Base;
+using VelnoNor.Utils;
+
+namespace SelvaNo
+{
+    /// <summary>
+    /// 角色结构：单据类型、执行程序、应用过程、数据权限因素等元素（PanRole.xml）
+    /// </summary>
+    public static class PanRoleStructure
+    {
+        public static Hashtable PanRoleElements = new Hashtable();
+
+        public static PanElementInterface GetElement(string ID)
+        {
+            if (ID != null && ID.Trim().Length > 0)
+            {
+                return (PanElementInterface)PanRoleElements[ID];
+            }
+            return null;
+        }
+
+        public static void AddRoleElement(string ID, object obj, PanElementInterface Parent)
+        {
+            PanElementInterface element = (PanElementInterface)obj;
+            element.ID = ID;
+            element.BelongTo = BelongToType.Role;
+            if (!PanRoleElements.ContainsKey(ID))
+            {
+                PanRoleElements.Add(ID, obj);
+            }
+            if (Parent != null)
+            {
+                element.Parent = Parent;
+            }
+        }
+
+        /// <summary>
+        /// 服务的数据库类型（取自当前数据库方言）
+        /// </summary>
+        public static PanDataBaseType GetDBType()
+        {
+            return ParamUtil.getDbDialect().ServiceDBType;
+        }
+
+        private static List<T> GetAll<T>()
+        {
+            List<T> result = new List<T>();
+            foreach (object ele in PanRoleElements.Values)
+            {
+                if (ele is T)
+                {
+                    result.Add((T)ele);
+                }
+            }
+            return result;
+        }
+
+        public static PanExecutive[] GetAllExecutives()
+        {
+            return GetAll<PanExecutive>().ToArray();
+        }
+
+        public static PanExecutive GetExecutive(string executiveName)
+        {
+            foreach (PanExecutive executive in GetAll<PanExecutive>())
+            {
+                if (string.Equals(executive.Name, executiveName == null ? null : executiveName.Trim(), StringComparison.OrdinalIgnoreCase))
+                {
+                    return executive;
+                }
+            }
+            return null;
+        }
+
+        public static List<PanReceiptType> GetAllDocTypes()
+        {
+            return GetAll<PanReceiptType>();
+        }
+
+        public static PanReceiptType GetDocType(string docTypeName)
+        {
+            foreach (PanReceiptType docType in GetAll<PanReceiptType>())
+            {
+                if (string.Equals(docType.Name, docTypeName == null ? null : docTypeName.Trim(), StringComparison.OrdinalIgnoreCase))
+                {
+                    return docType;
+                }
+            }
+            return null;
+        }
+
+        public static List<PanAppProcesses> GetAllAppProcesses()
+        {
+            return GetAll<PanAppProcesses>();
+        }
+
+        public static PanPurviewFactor[] GetAllPurviewFactors()
+        {
+            return GetAll<PanPurviewFactor>().ToArray();
+        }
+
+        /// <summary>
+        /// 从文件加载全部角色结构元素
+        /// </summary>
+        public static bool LoadAllPanRoleFromFile(string FilePath)
+        {
+            try
+            {
+                PanRoleElements.Clear();
+                XmlDocument Doc = new XmlDocument();
+                Doc.XmlResolver = null;
+                Doc.Load(FilePath);
+                XmlNodeList ChildNodes = Doc.DocumentElement.ChildNodes;
+                PanBaseData.GenerateSerializers(ChildNodes);
+                foreach (XmlNode Child in ChildNodes)
+                {
+                    XmlSerializer xmlSer = PanBaseData.GetSerializer("SelvaNo.Base." + Child.Name);
+                    object obj = xmlSer.Deserialize(new XmlTextReader(Child.OuterXml, XmlNodeType.Element, null));
+                    PanRoleElements.Add(((PanElementInterface)obj).ID, obj);
+                }
+                return true;
+            }
+            catch (Exception exp)
+            {
+                PanBaseData.Log = exp.Message;
+                return false;
+            }
+        }
+    }
+}

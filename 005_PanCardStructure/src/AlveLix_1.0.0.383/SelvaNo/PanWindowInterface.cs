@@ -1,0 +1,10 @@
+namespace SelvaNo
+{
+    /// <summary>
+    /// 窗体接口
+    /// </summary>
+    public interface PanWindowInterface
+    {
+        string Name { get; }
+    }
+}

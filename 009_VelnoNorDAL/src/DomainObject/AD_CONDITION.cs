@@ -1,0 +1,27 @@
+using System;
+using Nullables;
+using VelnoNor.Core;
+
+namespace PanSchema.DomainObject
+{
+    /// <summary>
+    /// 卡片 AD_CONDITION 的实体(表 AD_CONDITION)
+    /// </summary>
+    [Serializable]
+    public class AD_CONDITION : AbstractDomainObject
+    {
+        public decimal ID { get; set; }
+        public string ConditionParameters { get; set; }
+        public string ConditionPIM { get; set; }
+        public string ConditionPSM { get; set; }
+        public string Des { get; set; }
+        public string Description { get; set; }
+        public string DispX { get; set; }
+        public string DispY { get; set; }
+        public NullableDecimal NodeFrom_xID { get; set; }
+        public NullableDecimal NodeTo_xID { get; set; }
+        public NullableDecimal NoteName_xID { get; set; }
+        public string PointList { get; set; }
+        public NullableDecimal SheetPointer_xID { get; set; }
+    }
+}

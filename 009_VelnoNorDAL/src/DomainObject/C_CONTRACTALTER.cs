@@ -1,0 +1,21 @@
+using System;
+using Nullables;
+using VelnoNor.Core;
+
+namespace PanSchema.DomainObject
+{
+    /// <summary>
+    /// 卡片 C_CONTRACTALTER 的实体(表 C_CONTRACTALTER)
+    /// </summary>
+    [Serializable]
+    public class C_CONTRACTALTER : AbstractDomainObject
+    {
+        public decimal ID { get; set; }
+        public string AlterContent { get; set; }
+        public NullableDecimal ContractAmount { get; set; }
+        public string ContractAmountPNY { get; set; }
+        public NullableDateTime EndDate { get; set; }
+        public NullableDecimal OldContractCode_xID { get; set; }
+        public NullableDateTime StartDate { get; set; }
+    }
+}

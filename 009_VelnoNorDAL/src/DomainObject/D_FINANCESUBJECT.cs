@@ -1,0 +1,15 @@
+using System;
+using Nullables;
+using VelnoNor.Core;
+
+namespace PanSchema.DomainObject
+{
+    /// <summary>
+    /// 卡片 D_FINANCESUBJECT 的实体(表 D_FINANCESUBJECT)
+    /// </summary>
+    [Serializable]
+    public class D_FINANCESUBJECT : AbstractDomainObject
+    {
+        public decimal ID { get; set; }
+    }
+}

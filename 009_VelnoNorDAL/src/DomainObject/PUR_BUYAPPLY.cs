@@ -1,0 +1,28 @@
+using System;
+using Nullables;
+using VelnoNor.Core;
+
+namespace PanSchema.DomainObject
+{
+    /// <summary>
+    /// 卡片 PUR_BUYAPPLY 的实体(表 PUR_BUYAPPLY)
+    /// </summary>
+    [Serializable]
+    public class PUR_BUYAPPLY : AbstractDomainObject
+    {
+        public decimal ID { get; set; }
+        public string BankName { get; set; }
+        public string BankNo { get; set; }
+        public string BillCode { get; set; }
+        public NullableDecimal BillCode_xID { get; set; }
+        public NullableDecimal CreateCode_xID { get; set; }
+        public NullableDateTime CreateDate { get; set; }
+        public string IsEnd { get; set; }
+        public string Name { get; set; }
+        public string OppositeComAddress { get; set; }
+        public string OppositeMan { get; set; }
+        public string OppositeTele { get; set; }
+        public NullableDecimal OrgCode_xID { get; set; }
+        public NullableDecimal ProjectName_xID { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace AlveLix
+{
+    public delegate void DelegateAfterThread();
+}

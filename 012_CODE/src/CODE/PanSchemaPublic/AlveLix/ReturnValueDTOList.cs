@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace AlveLix
+{
+    public class ReturnValueDTOList : List<ReturnValueDTO>
+    {
+    }
+}

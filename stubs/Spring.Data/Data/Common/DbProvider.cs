@@ -1,0 +1,89 @@
+// Stand-in for Spring.NET (Spring.Data): Spring.Data.Common.DbProvider — an IDbProvider over any ADO.NET provider,
+// given its connection, command, parameter, data adapter and command builder types (parameterless constructors), the
+// parameter prefix used in SQL (":" Oracle, "@" SQL Server) and whether the prefix is part of the collection name.
+using System;
+using System.Data;
+using System.Data.Common;
+
+namespace Spring.Data.Common
+{
+    public class DbProvider : IDbProvider, IDbMetadata
+    {
+        private readonly Type connectionType, commandType, parameterType, dataAdapterType, commandBuilderType;
+
+        public DbProvider(Type connectionType, Type commandType, Type parameterType, Type dataAdapterType,
+            Type commandBuilderType, string parameterNamePrefix, bool useParameterPrefixInParameterCollection)
+        {
+            this.connectionType = connectionType;
+            this.commandType = commandType;
+            this.parameterType = parameterType;
+            this.dataAdapterType = dataAdapterType;
+            this.commandBuilderType = commandBuilderType;
+            ParameterNamePrefix = parameterNamePrefix;
+            UseParameterPrefixInParameterCollection = useParameterPrefixInParameterCollection;
+        }
+
+        public string ConnectionString { get; set; }
+
+        public string ParameterNamePrefix { get; private set; }
+
+        public bool UseParameterPrefixInParameterCollection { get; private set; }
+
+        public IDbMetadata DbMetadata
+        {
+            get { return this; }
+        }
+
+        public IDbCommand CreateCommand()
+        {
+            return (IDbCommand)Activator.CreateInstance(commandType);
+        }
+
+        public object CreateCommandBuilder()
+        {
+            return Activator.CreateInstance(commandBuilderType);
+        }
+
+        public IDbConnection CreateConnection()
+        {
+            IDbConnection conn = (IDbConnection)Activator.CreateInstance(connectionType);
+            conn.ConnectionString = ConnectionString;
+            return conn;
+        }
+
+        public IDbDataAdapter CreateDataAdapter()
+        {
+            return (IDbDataAdapter)Activator.CreateInstance(dataAdapterType);
+        }
+
+        public IDbDataParameter CreateParameter()
+        {
+            return (IDbDataParameter)Activator.CreateInstance(parameterType);
+        }
+
+        public string CreateParameterName(string name)
+        {
+            return name.StartsWith(ParameterNamePrefix) ? name : ParameterNamePrefix + name;
+        }
+
+        public string CreateParameterNameForCollection(string name)
+        {
+            if (UseParameterPrefixInParameterCollection) return CreateParameterName(name);
+            return name.StartsWith(ParameterNamePrefix) ? name.Substring(ParameterNamePrefix.Length) : name;
+        }
+
+        public string ExtractError(Exception e)
+        {
+            return e.Message;
+        }
+
+        public bool IsDataAccessException(Exception e)
+        {
+            for (; e != null; e = e.InnerException)
+            {
+                if (e is DbException || e is DataException) return true;
+            }
+            return false;
+        }
+    }
+}
