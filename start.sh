@@ -3,7 +3,7 @@
 # 127.0.0.1:9000 and nginx on http://127.0.0.1:8080/ . `bash start.sh stop` stops fastcgi and nginx.
 set -e
 cd "$(dirname "$0")"
-TOP=$(pwd); RUN=/tmp/panschema-run; HTTPPORT=${HTTPPORT:-8080}; FCGIPORT=${FCGIPORT:-9000}
+TOP=$(pwd); RUN=${RUN:-/tmp/panschema-run}; HTTPPORT=${HTTPPORT:-8080}; FCGIPORT=${FCGIPORT:-9000}
 mkdir -p $RUN
 [ -f $RUN/nginx.pid ] && nginx -c $RUN/nginx.conf -s quit 2>/dev/null || true
 [ -f $RUN/fastcgi.pid ] && kill $(cat $RUN/fastcgi.pid) 2>/dev/null || true

@@ -1,15 +1,75 @@
 using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
 using System.Web;
 using System.Web.Http;
+using System.Web.Http.WebHost;
+using System.Web.Routing;
+using System.Web.SessionState;
+using AlveLix;
+using SelvaNo;
+using Spring.Context.Support;
+using VelnoNor;
+using VelnoNor.Config;
+using VelnoNor.Context;
 
 namespace VelnoNor.WebApplication
 {
     /// <summary>
-    /// 应用程序启动：环境参数、Spring上下文、数据库方言、卡片元数据、Web API路由
+    /// 应用程序启动：环境参数、卡片元数据、Spring上下文（数据库方言、服务、插件、卡片触发器）、Web API路由
     /// </summary>
     public class Global : HttpApplication
     {
         protected void Application_Start(object sender, EventArgs e)
+        {
+            // 环境参数（appSettings）
+            var settings = ConfigurationManager.AppSettings;
+            PanEnvironment.SystemName = settings["SystemName"] ?? PanEnvironment.SystemName;
+            PanEnvironment.GrpCorpName = settings["GrpCorpName"] ?? "";
+            PanEnvironment.CompanyName = settings["CompanyName"] ?? "";
+            PanEnvironment.LogStyle = settings["LogStyle"] ?? PanEnvironment.LogStyle;
+            PanEnvironment.DefaultPassword = settings["DefaultPassword"];
+            PanEnvironment.UploadsPath = Server.MapPath(settings["UploadsPath"] ?? "~/Uploads");
+
+            // 卡片、窗口、菜单、角色元数据
+            string project = PanEnvironment.ProjectPath;
+            PanCardStructure.LoadAllPanCardFromFile(Path.Combine(project, "PanCard.xml"));
+            PanCardWindowStructure.LoadAllPanCardWindowFromFile(Path.Combine(project, "PanCardWindow.xml"));
+            PanOtherWindowStructure.LoadAllPanOtherWindowFromFile(Path.Combine(project, "PanOtherWindow.xml"));
+            PanMenuStructure.LoadAllPanMenuFromFile(Path.Combine(project, "PanMenu.xml"));
+            PanRoleStructure.LoadAllPanRoleFromFile(Path.Combine(project, "PanRole.xml"));
+
+            // Spring上下文：各[Configuration]类（DAL、服务、插件、卡片触发器）
+            var context = new CodeConfigApplicationContext();
+            context.ScanAllAssemblies(new AppExcludeTypeFilter());
+            context.Refresh();
+            ContextRegistry.RegisterContext(context);
+            PanEnvironment.GetObjectDef = name => context.ContainsObject(name) ? context.GetObject(name) : null;
+
+            GlobalConfiguration.Configure(WebApiConfig.Register);
+            // Web API 使用Session（登录验证码等）
+            foreach (Route route in RouteTable.Routes.OfType<Route>())
+            {
+                route.RouteHandler = new SessionRouteHandler();
+            }
+        }
+    }
+
+    /// <summary>
+    /// 带Session的Web API处理程序
+    /// </summary>
+    public class SessionRouteHandler : IRouteHandler
+    {
+        public IHttpHandler GetHttpHandler(RequestContext requestContext)
+        {
+            return new SessionControllerHandler(requestContext.RouteData);
+        }
+    }
+
+    public class SessionControllerHandler : HttpControllerHandler, IRequiresSessionState
+    {
+        public SessionControllerHandler(RouteData routeData) : base(routeData)
         {
         }
     }

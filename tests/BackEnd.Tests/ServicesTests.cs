@@ -5,8 +5,6 @@ using System.IO;
 using System.Threading;
 using AlveLix;
 using PanServerExternalFunction;
-using Spring.Context;
-using Spring.Context.Attributes;
 using Spring.Context.Support;
 using VelnoNor.Service;
 using VelnoNor.Task;
@@ -38,16 +36,6 @@ namespace BackEnd.Tests
             }
         }
 
-        [Configuration]
-        public class ServicesTestConfiguration
-        {
-            [ObjectDef]
-            public virtual ServicesTestPlugIn ServicesTestPlugIn()
-            {
-                return new ServicesTestPlugIn();
-            }
-        }
-
         /// <summary>需要数据库的测试：未设置 PANSCHEMA_DB 时跳过</summary>
         public sealed class DbFactAttribute : FactAttribute
         {
@@ -60,32 +48,19 @@ namespace BackEnd.Tests
             }
         }
 
-        private static readonly object Sync = new object();
-
-        /// <summary>应用上下文：已有(启动代码建立的)则沿用，否则登记服务与测试插件（有数据库时加数据访问层，连接串 connectionStrings["PanSchema"]）</summary>
+        /// <summary>应用上下文（与 MobileTests 共用，有 PANSCHEMA_DB 时含数据访问层），并登记测试插件（单例）</summary>
         private static void EnsureContext()
         {
-            lock (Sync)
+            MobileTests.EnsureContext();
+            lock (typeof(ServicesTestPlugIn))
             {
-                IApplicationContext context = null;
-                try { context = ContextRegistry.GetContext(); } catch (InvalidOperationException) { }
-                if (context == null)
+                if (!ContextRegistry.GetContext().ContainsObject("ServicesTestPlugIn"))
                 {
-                    CodeConfigApplicationContext ctx = new CodeConfigApplicationContext();
-                    ctx.Register(typeof(ServiceConfiguration), typeof(ServicesTestConfiguration));
-                    if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PANSCHEMA_DB")))
-                    {
-                        ctx.Register(typeof(VelnoNor.DAL.DalConfiguration));
-                    }
-                    ctx.Refresh();
-                    ContextRegistry.RegisterContext(ctx);
+                    ((Spring.Objects.Factory.Support.IObjectDefinitionRegistry)ContextRegistry.GetContext()).RegisterObjectDefinition("ServicesTestPlugIn",
+                        new Spring.Objects.Factory.Support.RootObjectDefinition(typeof(ServicesTestPlugIn), true));
                 }
-                if (PanEnvironment.GetObjectDef == null)
-                {
-                    PanEnvironment.GetObjectDef = ServiceObjectFactory.GetObject;
-                }
-                ExternalFunctionInit.initPlugInFunction(typeof(ServicesTestPlugIn));
             }
+            ExternalFunctionInit.initPlugInFunction(typeof(ServicesTestPlugIn));
         }
 
         private static PanSession Session(DateTime loginTime)
@@ -165,6 +140,83 @@ namespace BackEnd.Tests
             run.CreateAnonymousSession();
             string path = run.AccessoryFunction.GetFilePath("D_User", "2024-03-05 06:07:08", "a.txt");
             Assert.Equal(Path.Combine(PanEnvironment.UploadsPath, "D_User", "202403", "a.txt_20240305060708"), path);
+        }
+
+        [Fact]
+        public void ServerExpressionRunsOverFieldsAndSessionParameters()
+        {
+            EnsureContext();
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (dir != null && !File.Exists(Path.Combine(dir, "014_PanSchemaSimpleExpression", "PanExpressionOperatorXML.xml")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            PanSchemaSimpleExpression.ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir ?? "/work/main", "014_PanSchemaSimpleExpression");
+            RunServerFunctionClass run = new RunServerFunctionClass();
+            run.UserSession = Session(DateTime.Now);
+            PanSchemaSimpleExpression.FieldToValueCollection fields = new PanSchemaSimpleExpression.FieldToValueCollection("Order");
+            fields.Add(new PanSchemaSimpleExpression.FieldToValue("Amount", PanSchemaSimpleExpression.PanExpressionValueType.NumberExpression, 100m));
+            PanSchemaSimpleExpression.ExpressionRunParameterCollection parameters = new PanSchemaSimpleExpression.ExpressionRunParameterCollection();
+            parameters.InitializeCommonParametersByCnName("u001", 5, "测试用户", "r01", 7, "测试角色", 9, "", "");
+            object value = null;
+            PanSchemaSimpleExpression.PanExpressionValueType type = PanSchemaSimpleExpression.PanExpressionValueType.NullExpression;
+            string message = "";
+
+            bool ok = run.SystemFunction.RunServerExpression("Order.Amount * 2 + 当前用户ID", parameters, fields,
+                PanSchemaSimpleExpression.PanExpressionRunType.Server, ref value, ref type, ref message);
+
+            Assert.True(ok, message);
+            Assert.Equal(205m, value);
+        }
+
+        [DbFact]
+        public void WorkFlowIsTakenFromNearestOrganizationUpTheTree()
+        {
+            EnsureContext();
+            RunServerFunctionClass run = new RunServerFunctionClass();
+            run.CreateAnonymousSession();
+            try
+            {
+                Exec(run, "insert into organization_node(id,parentid,recordid,cardname) values(990000011,null,990000111,'D_Organization')");
+                Exec(run, "insert into organization_node(id,parentid,recordid,cardname) values(990000012,990000011,990000112,'D_Organization')");
+                Exec(run, "insert into d_user(id,code,name,orgname_xid) values(990000211,'svc_wf','流程测试',990000112)");
+                Exec(run, "insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,organization_xid) values(990000311,'svc','服务测试流程','服务测试单','Y','N',990000111)");
+
+                Assert.Equal("990000311", run.WorkFlowFunction.GetWorkFlowIDByUserID("990000211", "服务测试单"));
+                Exception ex = Assert.Throws<Exception>(() => run.WorkFlowFunction.GetWorkFlowIDByUserID("990000211", "没有流程的单据"));
+                Assert.Equal("没有找到可用流程", ex.Message);
+            }
+            finally
+            {
+                Exec(run, "delete from ad_workflow where id=990000311");
+                Exec(run, "delete from d_user where id=990000211");
+                Exec(run, "delete from organization_node where id in (990000011,990000012)");
+            }
+        }
+
+        [DbFact]
+        public void AccessoryIsFoundByIdAndFilterUntilDeleted()
+        {
+            EnsureContext();
+            PanEnvironment.UploadsPath = Path.Combine(Path.GetTempPath(), "uploads");
+            RunServerFunctionClass run = new RunServerFunctionClass();
+            run.CreateAnonymousSession();
+            string expected = Path.Combine(PanEnvironment.UploadsPath, "D_User", "202403", "a.txt_20240305060708");
+            try
+            {
+                Exec(run, "insert into attacher(id,cardname,recordid,docname,datemark,filtertype,filtervalue,discard) values(990000401,'D_User',990000501,'a.txt','2024-03-05 06:07:08','DocType','合同','N')");
+
+                Assert.Equal(expected, run.AccessoryFunction.GetFilePath(990000401m));
+                Assert.Equal(new[] { expected }, run.AccessoryFunction.GetFilePath(990000501m, "D_User", "DocType", "合同"));
+                Assert.Equal(1, run.AccessoryFunction.GetTotalAttacher(990000501m, "D_User"));
+
+                run.AccessoryFunction.DeleteAccessory(990000401m);
+                Assert.Empty(run.AccessoryFunction.GetFilePath(990000501m, "D_User", "DocType", "合同"));
+            }
+            finally
+            {
+                Exec(run, "delete from attacher where id=990000401");
+            }
         }
 
         [DbFact]

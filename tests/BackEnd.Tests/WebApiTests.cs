@@ -22,14 +22,23 @@ namespace BackEnd.Tests
     /// </summary>
     public class WebApiTests
     {
-        private static readonly object Sync = new object();
+        /// <summary>前台加密参数用的密钥对（私钥写入 appSettings RSAPrivateKey）</summary>
+        private static readonly RSACryptoServiceProvider Rsa = new RSACryptoServiceProvider(1024);
 
-        /// <summary>改写本测试进程配置文件中的 appSettings（控制器和过滤器从 ConfigurationManager.AppSettings 读取）</summary>
-        private static void SetAppSetting(string key, string value)
+        static WebApiTests()
+        {
+            SetAppSettings("nengzhuce", "false", "bEncrypt", "true", "serviceBaseUrl", "http://127.0.0.1:8080/", "RSAPrivateKey", Rsa.ToXmlString(true));
+        }
+
+        /// <summary>改写本测试进程配置文件中的 appSettings（控制器和过滤器从 ConfigurationManager.AppSettings 读取），键值成对给出，一次保存</summary>
+        private static void SetAppSettings(params string[] keyValues)
         {
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            config.AppSettings.Settings.Remove(key);
-            config.AppSettings.Settings.Add(key, value);
+            for (int i = 0; i < keyValues.Length; i += 2)
+            {
+                config.AppSettings.Settings.Remove(keyValues[i]);
+                config.AppSettings.Settings.Add(keyValues[i], keyValues[i + 1]);
+            }
             config.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("appSettings");
         }
@@ -51,66 +60,45 @@ namespace BackEnd.Tests
         [Fact]
         public void DecryptoParamRestoresTheRsaEncryptedParameters()
         {
-            lock (Sync)
+            // 前台：参数 JSON 按 117 字节分段用公钥加密，密文拼接后 base64，以 {"data":密文} 提交
+            string json = "{\"reportID\":12,\"condition\":\"" + new string('x', 200) + "\",\"name\":\"报表\"}";
+            byte[] plain = Encoding.UTF8.GetBytes(json);
+            MemoryStream cipher = new MemoryStream();
+            for (int i = 0; i < plain.Length; i += 117)
             {
-                using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024))
-                {
-                    SetAppSetting("bEncrypt", "true");
-                    SetAppSetting("RSAPrivateKey", rsa.ToXmlString(true));
-                    try
-                    {
-                        // 前台：参数 JSON 按 117 字节分段用公钥加密，密文拼接后 base64
-                        string json = "{\"reportID\":12,\"condition\":\"" + new string('x', 200) + "\",\"name\":\"报表\"}";
-                        byte[] plain = Encoding.UTF8.GetBytes(json);
-                        MemoryStream cipher = new MemoryStream();
-                        for (int i = 0; i < plain.Length; i += 117)
-                        {
-                            byte[] block = rsa.Encrypt(plain.Skip(i).Take(117).ToArray(), false);
-                            cipher.Write(block, 0, block.Length);
-                        }
-                        JObject sent = new JObject(new JProperty("data", Convert.ToBase64String(cipher.ToArray())));
-
-                        HttpActionContext context = new HttpActionContext();
-                        context.ActionArguments["p"] = sent;
-                        new DecryptoParamAttribute().OnActionExecuting(context);
-
-                        JObject p = (JObject)context.ActionArguments["p"];
-                        Assert.Equal(12, (int)p["reportID"]);
-                        Assert.Equal("报表", (string)p["name"]);
-                        Assert.Equal(200, ((string)p["condition"]).Length);
-
-                        // 不能解密的参数：过滤器报错，控制器内 DecryptoParam(p, false) 原样返回
-                        JObject bad = new JObject(new JProperty("data", Convert.ToBase64String(new byte[128])));
-                        context.ActionArguments["p"] = bad;
-                        Exception ex = Assert.Throws<Exception>(() => new DecryptoParamAttribute().OnActionExecuting(context));
-                        Assert.Equal("参数解密失败", ex.Message);
-                        Assert.Same(bad, DecryptoParamAttribute.Decrypto(bad, false));
-                    }
-                    finally
-                    {
-                        SetAppSetting("bEncrypt", "false");
-                    }
-                }
+                byte[] block = Rsa.Encrypt(plain.Skip(i).Take(117).ToArray(), false);
+                cipher.Write(block, 0, block.Length);
             }
+            HttpActionContext context = new HttpActionContext();
+            context.ActionArguments["p"] = new JObject(new JProperty("data", Convert.ToBase64String(cipher.ToArray())));
+
+            new DecryptoParamAttribute().OnActionExecuting(context);
+
+            JObject p = (JObject)context.ActionArguments["p"];
+            Assert.Equal(12, (int)p["reportID"]);
+            Assert.Equal("报表", (string)p["name"]);
+            Assert.Equal(200, ((string)p["condition"]).Length);
+
+            // 不能解密的参数：过滤器报错，控制器内 DecryptoParam(p, false) 原样返回；未加密的参数原样通过
+            JObject bad = new JObject(new JProperty("data", Convert.ToBase64String(new byte[128])));
+            context.ActionArguments["p"] = bad;
+            Exception ex = Assert.Throws<Exception>(() => new DecryptoParamAttribute().OnActionExecuting(context));
+            Assert.Equal("参数解密失败", ex.Message);
+            Assert.Same(bad, DecryptoParamAttribute.Decrypto(bad, false));
+            JObject open = new JObject(new JProperty("reportID", 3));
+            Assert.Same(open, DecryptoParamAttribute.Decrypto(open, true));
         }
 
         [Fact]
         public void DefaultSettingAnswersTheLoginPageSettings()
         {
-            lock (Sync)
-            {
-                SetAppSetting("nengzhuce", "false");
-                SetAppSetting("bEncrypt", "false");
-                SetAppSetting("serviceBaseUrl", "http://127.0.0.1:8080/");
+            R r = new LoginController().getDefaultSetting();
 
-                R r = new LoginController().getDefaultSetting();
-
-                Assert.Equal("S", r["Code"]);
-                System.Collections.Hashtable ht = (System.Collections.Hashtable)r["Result"];
-                Assert.Equal(false, ht["nengzhuce"]);
-                Assert.Equal(false, ht["bEncrypt"]);
-                Assert.Equal("http://127.0.0.1:8080/", ht["serviceBaseUrl"]);
-            }
+            Assert.Equal("S", r["Code"]);
+            System.Collections.Hashtable ht = (System.Collections.Hashtable)r["Result"];
+            Assert.Equal(false, ht["nengzhuce"]);
+            Assert.Equal(true, ht["bEncrypt"]);
+            Assert.Equal("http://127.0.0.1:8080/", ht["serviceBaseUrl"]);
         }
 
         [Fact]
@@ -140,9 +128,3 @@ namespace BackEnd.Tests
         }
     }
 }
-namespace BackEnd.Tests { public class TmpDbg { [Xunit.Fact] public void Dbg() {
-var c = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
-c.AppSettings.Settings.Remove("bEncrypt"); c.AppSettings.Settings.Add("bEncrypt","true"); c.Save(System.Configuration.ConfigurationSaveMode.Modified); System.Configuration.ConfigurationManager.RefreshSection("appSettings");
-var j = new Newtonsoft.Json.Linq.JObject(new Newtonsoft.Json.Linq.JProperty("data", "AAAA"));
-string r; try { r = VelnoNor.DecryptoParamAttribute.Decrypto(j, true).ToString(); } catch (System.Exception e) { r = "EX " + e.Message; }
-throw new System.Exception(System.Configuration.ConfigurationManager.AppSettings.Get("bEncrypt") + " | " + r); } } }

@@ -63,8 +63,7 @@ namespace VelnoNor.ExternalService
 
         private string GetFilePath(DataRow attacher)
         {
-            object dateMark = attacher["datemark"];
-            return GetFilePath(attacher["cardname"].ToString(), dateMark is DateTime ? ((DateTime)dateMark).ToString(DateMarkFormat, CultureInfo.InvariantCulture) : dateMark.ToString(), attacher["docname"].ToString());
+            return GetFilePath(attacher["cardname"].ToString(), attacher["datemark"].ToString(), attacher["docname"].ToString());
         }
 
         public void DeleteAccessory(decimal accessoryId)

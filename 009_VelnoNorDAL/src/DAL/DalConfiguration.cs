@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Configuration;
-using NHibernate;
 using Oracle.ManagedDataAccess.Client;
 using Spring.Context.Attributes;
 using Spring.Data.Common;

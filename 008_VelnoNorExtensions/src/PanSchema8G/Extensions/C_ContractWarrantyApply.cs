@@ -67,9 +67,9 @@ namespace ValteRen
             {
                 DataRow dr = this.RunServerFunction.DBFunction.GetCardData(this.CardName, this.CurrentRecordID).Rows[0];
                 string ContractCode_XID = dr["ContractCode_XID"].ToString();
-                string sql="update C_ContractAccount set IsSelected='N' where BILLCODE_XID='" + SqlText.Escape(ContractCode_XID) + "'";
+                string sql="update C_ContractAccount set IsSelected='Y' where BILLCODE_XID='" + SqlText.Escape(ContractCode_XID) + "'";
                 if (this.RunServerFunction.SystemFunction.DBType == PanDataBaseType.Oracle)
-                    sql = "update C_ContractAccount set IsSelected='N' where BILLCODE_XID = '" + SqlText.Escape(ContractCode_XID) + "'";
+                    sql = "update C_ContractAccount set IsSelected='Y' where BILLCODE_XID = '" + SqlText.Escape(ContractCode_XID) + "'";
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, sql);
                 return true;
             }

@@ -315,7 +315,7 @@ namespace BranoLor
                         DataRow dr = dtY.Rows[i];
 
                         sql_yl = sql_yl + "update rate_budgetaccount set ForwardType='" + forwardtype + "',IsForward='Y',ToBudgetID=" + dr["NewBudgetID"].ToString() + ",ToBudgetOrgID=" + (dr["NewBudgetOrgID"].ToString() == "" ? "NULL" : dr["NewBudgetOrgID"].ToString()) + " where id=" + dr["BudgetID"].ToString() + ";";
-                        sql_yl = sql_yl + "update Rate_BudgetResolveL set ForwardType='" + forwardtype + "',IsForward='Y',ToBudgetID=" + dr["NewBudgetID"].ToString() + ",ToBudgetOrgID=" + (dr["NewBudgetOrgID"].ToString() == "" ? "NULL" : dr["NewBudgetOrgID"].ToString()) + "  where id=" + dr["BudgetID"].ToString() + ";";
+                        sql_yl = sql_yl + "update Rate_BudgetResolveL set ForwardType='" + forwardtype + "',IsForward='Y',ToBudgetID=" + dr["NewBudgetID"].ToString() + ",ToBudgetOrgID=" + (dr["NewBudgetOrgID"].ToString() == "" ? "NULL" : dr["NewBudgetOrgID"].ToString()) + "  where id=" + dr["BudgetOrgID"].ToString() + ";";
                     }
                     if (RunServerFunction.SystemFunction.DBType == PanDataBaseType.Oracle)
                     {

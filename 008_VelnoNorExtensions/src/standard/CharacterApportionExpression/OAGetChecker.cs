@@ -9,6 +9,7 @@ namespace VelnoNor.Server.Common
     /// <summary>
     /// 指定审批人-OA
     /// </summary>
+    [PanExpressionClassAttr]
     public class OAGetChecker : SyviVo
     {
         /// <summary>

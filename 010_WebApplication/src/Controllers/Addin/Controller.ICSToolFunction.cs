@@ -82,10 +82,11 @@ namespace VelnoNor.Controllers
             }
             else
             {
+                value = "";
                 for (int i = 0; i < dtRet.Rows.Count; i++)
                 {
                     string fs = (i == dtRet.Rows.Count - 1) ? " " : ",";
-                    value = dtRet.Rows[i][retFieldStr].ToString() + fs;
+                    value += dtRet.Rows[i][retFieldStr].ToString() + fs;
                 }
             }
         }

@@ -39,7 +39,7 @@ namespace VelnoNor.Controllers
         {
             try
             {
-                ((RunServerFunctionClass)RunServerFunctionObject).Logout(httpContext);
+                ((RunServerFunctionClass)RunServerFunctionObject).Logout(httpContext ?? System.Web.HttpContext.Current);
                 GC.Collect();
             }
             catch (Exception)
@@ -1125,7 +1125,7 @@ order by lastchecktime asc", RunServerFunctionObject.CurrentUserID, SqlText(crdN
                                                 where u.touser_xid={0} or (
                                                 n.nodetype='Start' and d.createbyusername_xid={0} and 
                                                 (select isapproved from(select isapproved,sheetpointer_xid from ad_checkinfo order by approvedtime desc) where sheetpointer_xid=d.id and rownum <= 1)='N'
-                                                ) order by d.lastchecktime desc; ", RunServerFunctionObject.CurrentUserID);
+                                                ) order by d.lastchecktime desc ", RunServerFunctionObject.CurrentUserID);
                 }
                 DataTable dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
                 List<Hashtable> lTable = new List<Hashtable>();

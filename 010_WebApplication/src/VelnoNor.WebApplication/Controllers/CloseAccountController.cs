@@ -165,7 +165,7 @@ namespace VelnoNor.Controllers
             string strWhere = string.Format(@"CLOSEORGNAME_XID = {0} and ISJUNIOR='Y' and [BEGINDATE] <= '{2}' and  [ENDDATE] >= '{1}'", orgId, EscapeFilterLiteral(beginDate), EscapeFilterLiteral(endDate));
             if (RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.Oracle)
             {
-                strWhere = string.Format(@"CLOSEORGNAME_XID = {0} and ISJUNIOR='Y' and BEGINDATE <= to_date('{2}','yyyy/mm/dd') and  ENDDATE >= to_date('{1}','yyyy/mm/dd')", orgId, EscapeFilterLiteral(beginDate), EscapeFilterLiteral(endDate));
+                strWhere = string.Format(@"CLOSEORGNAME_XID = {0} and ISJUNIOR='Y' and BEGINDATE <= '{2}' and  ENDDATE >= '{1}'", orgId, EscapeFilterLiteral(beginDate), EscapeFilterLiteral(endDate));
             }
             //1、找下级列表。如果存在相同的且isJunior为Y，则返回。否则（没有找到对应记录或isJunior为N）：
             //2、继续找该结构树中上级是否存在。
@@ -203,7 +203,7 @@ namespace VelnoNor.Controllers
             string strWhere = string.Format(@"CLOSEORGNAME_XID = {0} and [BEGINDATE] <= '{2}' and  [ENDDATE] >= '{1}'", orgId, EscapeFilterLiteral(beginDate), EscapeFilterLiteral(endDate));
             if (RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.Oracle)
             {
-                strWhere = string.Format(@"CLOSEORGNAME_XID = {0} and BEGINDATE <= to_date('{2}','yyyy/mm/dd') and ENDDATE >= to_date('{1}','yyyy/mm/dd')", orgId, EscapeFilterLiteral(beginDate), EscapeFilterLiteral(endDate));
+                strWhere = string.Format(@"CLOSEORGNAME_XID = {0} and BEGINDATE <= '{2}' and ENDDATE >= '{1}'", orgId, EscapeFilterLiteral(beginDate), EscapeFilterLiteral(endDate));
             }
             //1、自身存在封账单，则返回。否则：
             //2、继续找该结构树中下级是否存在。

@@ -70,7 +70,7 @@ namespace VelnoNor.Controllers
                     ",(select staff_status from d_user a where a.code = m.STAFF_CODE and IsVisiable = 'Y' and rownum<=1) USERSTATUS " +
 
                     "from MDM_USER_MANNUAL m where OTYPE = '{0}' and staff_name like '%{3}%' and rownum<= {1}) " +
-                    "where rn>= {2}";
+                    "where rn> {2}";
                     sql = string.Format(strSql, SqlEscape(Otype), currentPage * pageSize, pageIndex, SqlEscape(keyWord));
                 }
                 DataTable dataTable = DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
@@ -312,17 +312,14 @@ namespace VelnoNor.Controllers
                 {
                     //外层 rownum 用于限制大于 中间 rownum 用于小于 
                     strSql = "select* from" +
-    "(select rownum rn, ISOPERATION, m.ID ID, m.STAFF_CODE CODE, (select name from d_user a where a.code = m.STAFF_CODE and IsVisiable = 'Y' and rownum<=1) NAME" +
-    ",(select name from D_ORGANIZATION b where id = (select orgname_xid from d_user c where c.code = m.STAFF_CODE and IsVisiable = 'Y' and rownum<=1) ) ORGNAME" +
-    ",  (select code from D_ORGANIZATION b where id = (select orgname_xid from d_user c where c.code = m.STAFF_CODE and IsVisiable = 'Y' and rownum<=1) ) ORGCODE" +
-    ",  m.STAFF_NAME NNAME, m.SUBOR_DEPT_NAME NORGNAME" +
-    ",(select code from D_ORGANIZATION b where id = (select orgname_xid from d_user c where c.code = m.STAFF_CODE and IsVisiable = 'Y' and rownum<=1) ) NORGCODE" +
-    ",m.OTYPE OPTYPE, m.UPDATE_DATE DODATE, m.ISOPERATION ISDO, m.notes DOINFO" +
-    ",m.STAFF_CATEG_NAME NUSERTYPE" +
-    ",(select staff_nature from d_user a where a.code = m.STAFF_CODE and IsVisiable = 'Y' and rownum<=1) USERTYPE" +
-    ",m.STAFF_CLASSIFY_NAME NUSERSTATUS" +
-    ",(select staff_status from d_user a where a.code = m.STAFF_CODE and IsVisiable = 'Y' and rownum<=1) USERSTATUS" +
-    " from MDM_USER_MANNUAL m where OTYPE = '{0}' and staff_name like '%{3}%' and rownum<= {1}) where rn>= {2}";
+    "(select rownum rn, m.ID ID,(select name from D_ORGANIZATION where D_ORGANIZATION.PLATFORMCODE=m.dept_code and rownum<=1) NAME" +
+    ",(select a.name from D_ORGANIZATION a,ORGANIZATION_node b where a.id=b.RECORDID and  b.id=(select PARENTID from ORGANIZATION_node c,D_ORGANIZATION d where c.RECORDID=d.id and d.PLATFORMCODE=m.dept_code and rownum<=1)) PNAME" +
+    ",SUPERIOR_DEPT_NAME XPNAME" +
+    ",DEPT_NAME XNAME" +
+    ",m.ISOPERATION ISDO" +
+    ",m.notes DOINFO" +
+    ",m.UPDATE_DATE DODATE " +
+    " from MDM_DEPT_MANNUAL m where OTYPE = '{0}' and dept_name like '%{3}%' and rownum<= {1}) where rn> {2}";
                     sql = string.Format(strSql, SqlEscape(Otype), currentPage * pageSize, pageIndex, SqlEscape(keyWord));
                 }
                 DataTable dataTable = DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Data;
 using System.Web;
+using System.Web.Http;
 using System.Web.Http.Controllers;
 using AlveLix;
 using Newtonsoft.Json;
@@ -20,6 +21,7 @@ namespace VelnoNor.Controllers
         /// </summary>
         /// <param name="operation">操作名称</param>
         /// <param name="actionContext">本次请求</param>
+        [NonAction]
         public void InsertLog(string operation, HttpActionContext actionContext)
         {
             RunServerFunctionClass rf = new RunServerFunctionClass(HttpContext.Current);

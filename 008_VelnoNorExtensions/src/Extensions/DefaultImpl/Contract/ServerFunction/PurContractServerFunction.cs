@@ -680,7 +680,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
                     {
                         //减少金额，判断未支付金额
                         var PaidRemainAmount = decimal.Parse(applyRow["PaidRemainAmount"].ToString());
-                        if (diffAmount > PaidRemainAmount)
+                        if (-diffAmount > PaidRemainAmount)
                         {
                             throw new Exception("未支付金额不足");
                         }

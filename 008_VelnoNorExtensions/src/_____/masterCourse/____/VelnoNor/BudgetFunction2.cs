@@ -1585,7 +1585,7 @@ namespace BranoLor
                 }
                 else
                 {
-                    remain = Extend.GetValue(GetBudgetInfo(budgetID).IsUsedRemain);
+                    remain = Extend.GetValue(GetBudgetInfo(toBudgetID).IsUsedRemain);
                 }
 
                 if (payAmount > remain)

@@ -357,7 +357,7 @@ UpateTime,TotalNumber,AddedNumber,DisposedNumber,FoundNumber,MissedNumber,Change
                             ,sum(IsUsedAmount) IsUsedAmount
                             ,sum(AccumulatePlanAmount) AccumulatePlanAmount
                             ,sum(AccumulateApplyAmount)	AccumulateApplyAmount
-                            ,sum(AccumulatePayAmount)  AccumulateApplyAmount
+                            ,sum(AccumulatePayAmount)  AccumulatePayAmount
                             from ZS_BDA_Budget_FCostsItemL 
                             where ComCode='{0}' and AnnualCode='{1}' 
                             group by FCosstItem_xID,FCostsItemCode,FCostsItemName";

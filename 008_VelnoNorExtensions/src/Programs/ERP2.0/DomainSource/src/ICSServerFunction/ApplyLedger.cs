@@ -66,7 +66,7 @@ namespace ICSServerFunction
         [PanPlugInFunctionAttr("事前申请台帐作废", "支出管理", PlugInFunctionType.InnerFunction, new string[] { })]
         public bool UpdateAccountUsed()
         {
-            string sql = "select b.DOCTYPE,a.RELATIONFIELD from Rate_FundDocType a  left join AD_MenuTree b on a.CODE_XID = b.id where PAYCARDNAME = '"+ EscapeSqlValue(this.CardName) + "';";
+            string sql = "select b.DOCTYPE,a.RELATIONFIELD from Rate_FundDocType a  left join AD_MenuTree b on a.CODE_XID = b.id where PAYCARDNAME = '"+ EscapeSqlValue(this.CardName) + "'";
             DataTable dtBudget = RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
             if (dtBudget.Rows.Count == 0)
             {

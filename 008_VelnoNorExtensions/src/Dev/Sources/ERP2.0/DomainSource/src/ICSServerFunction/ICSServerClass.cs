@@ -60,7 +60,7 @@ namespace ICSServerFunction
                 throw new Exception("当前单据履约历史已经存在，请检查台账数据表！");
             }
 
-            if ((contractapproval.ContractAmount.Value - paidtotalmoney - decimal.Parse(dtNew.Rows[0]["PaymentAmount"].ToString())) == 0)
+            if ((contractmoney - paidtotalmoney - decimal.Parse(dtNew.Rows[0]["PaymentAmount"].ToString())) == 0)
             {
                 C_CONTRACTACCOUNT contractcode = (C_CONTRACTACCOUNT)RunServerFunction.DBFunction.Select("C_ContractAccount", decimal.Parse(mk));
                 contractcode.IsEnd = "Y";

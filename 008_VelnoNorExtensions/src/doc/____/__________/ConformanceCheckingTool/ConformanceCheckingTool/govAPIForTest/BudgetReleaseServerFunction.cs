@@ -250,7 +250,7 @@ namespace govServerFunction
                 if (billAmount > 0 && string.IsNullOrWhiteSpace(Topicid) == false)
                 {
                     sql = string.Format("update RATE_BUDGETTOPIC set WBIsUsed += {0} where ID = {1}", billAmount, Topicid);
-                    if (RunServerFunction.SystemFunction.DBType == PanDataBaseType.SqlServer)
+                    if (RunServerFunction.SystemFunction.DBType != PanDataBaseType.SqlServer)
                     {
                         sql = string.Format("update RATE_BUDGETTOPIC set WBIsUsed = WBIsUsed + {0} where ID = {1}", billAmount, Topicid);
                     }
@@ -294,7 +294,7 @@ namespace govServerFunction
                 if (billAmount > 0 && string.IsNullOrWhiteSpace(Topicid) == false)
                 {
                     sql = string.Format("update RATE_BUDGETTOPIC set PTIsUsed += {0} where ID = {1}", billAmount, Topicid);
-                    if (RunServerFunction.SystemFunction.DBType == PanDataBaseType.SqlServer)
+                    if (RunServerFunction.SystemFunction.DBType != PanDataBaseType.SqlServer)
                     {
                         sql = string.Format("update RATE_BUDGETTOPIC set PTIsUsed = PTIsUsed + {0} where ID = {1}", billAmount, Topicid);
                     }

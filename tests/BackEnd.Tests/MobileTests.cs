@@ -1,0 +1,225 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
+using System.Web;
+using System.Web.Hosting;
+using System.Xml;
+using AlveLix;
+using Newtonsoft.Json.Linq;
+using Spring.Context;
+using Spring.Context.Support;
+using VelnoNor.DAL;
+using VelnoNor.FileManipuLation;
+using VelnoNor.Service;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// 移动审批SOAP服务（004，MobileService.MobileService）；标 [MobileDbFact] 的需数据库(PANSCHEMA_DB)
+    /// </summary>
+    public class MobileTests
+    {
+        /// <summary>需要数据库的测试：未设置 PANSCHEMA_DB 时跳过</summary>
+        public sealed class MobileDbFactAttribute : FactAttribute
+        {
+            public MobileDbFactAttribute()
+            {
+                if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PANSCHEMA_DB")))
+                {
+                    Skip = "PANSCHEMA_DB not set";
+                }
+            }
+        }
+
+        /// <summary>请求：头 token 为登录令牌</summary>
+        private class TokenRequest : SimpleWorkerRequest
+        {
+            private readonly string token;
+
+            public TokenRequest(string token)
+                : base("/", AppDomain.CurrentDomain.BaseDirectory, "MobileService.asmx", "", new StringWriter())
+            {
+                this.token = token;
+            }
+
+            public override string[][] GetUnknownRequestHeaders()
+            {
+                return token == null ? new string[0][] : new[] { new[] { "token", token } };
+            }
+
+            public override string MapPath(string virtualPath)
+            {
+                return Path.Combine(AppRoot, (virtualPath ?? "").TrimStart('~', '/'));
+            }
+        }
+
+        private static readonly object Sync = new object();
+
+        private static readonly string AppRoot = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
+
+        /// <summary>
+        /// 应用上下文：已有(启动代码建立的)则沿用，否则登记服务与数据访问（连接串取 PANSCHEMA_DB）
+        /// </summary>
+        internal static void EnsureContext()
+        {
+            lock (Sync)
+            {
+                IApplicationContext context = null;
+                try { context = ContextRegistry.GetContext(); } catch (InvalidOperationException) { }
+                if (context == null)
+                {
+                    CodeConfigApplicationContext ctx = new CodeConfigApplicationContext();
+                    ctx.Register(typeof(ServiceConfiguration));
+                    string db = Environment.GetEnvironmentVariable("PANSCHEMA_DB");
+                    if (!string.IsNullOrEmpty(db))
+                    {
+                        ConnectionStringSettingsCollection settings = ConfigurationManager.ConnectionStrings;
+                        if (settings["PanSchema"] == null)
+                        {
+                            FieldInfo readOnly = typeof(ConfigurationElementCollection).GetField("bReadOnly", BindingFlags.NonPublic | BindingFlags.Instance)
+                                ?? typeof(ConfigurationElement).GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance);
+                            readOnly.SetValue(settings, false);
+                            settings.Add(new ConnectionStringSettings("PanSchema", db));
+                        }
+                        ctx.Register(typeof(DalConfiguration));
+                    }
+                    ctx.Refresh();
+                    ContextRegistry.RegisterContext(ctx);
+                }
+                if (PanEnvironment.GetObjectDef == null)
+                {
+                    PanEnvironment.GetObjectDef = ServiceObjectFactory.GetObject;
+                }
+            }
+        }
+
+        /// <summary>以指定会话（null为未登录）建立当前请求</summary>
+        internal static void Request(PanSession session)
+        {
+            // 测试进程中没有ASP.NET宿主：给出应用虚拟路径和物理路径，配置和MapPath才可用
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppRoot);
+            HttpContext.Current = null;
+            string token = session == null ? null : AlveLix.Encryption.JWTMethod.Encode(session);
+            HttpContext.Current = new HttpContext(new TokenRequest(token));
+            // Mono 建立 HttpContext 后改用 web.config 配置系统（此处无宿主，取不到 appSettings），恢复为程序配置文件
+            FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            if (configSystem != null && configSystem.GetValue(null).GetType().Name == "HttpConfigurationSystem")
+            {
+                configSystem.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
+            }
+        }
+
+        internal static PanSession Admin()
+        {
+            return new PanSession("admin", "100000001", "管理员", "admin", "100000001", "系统管理员", "127.0.0.1", DateTime.Now);
+        }
+
+        internal static void Exec(string sql)
+        {
+            RunServerFunctionClass run = new RunServerFunctionClass();
+            run.CreateAnonymousSession();
+            run.DBFunction.ExecuteNonQuery(System.Data.CommandType.Text, sql);
+        }
+
+        private static XmlElement Response(string wrapped)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(wrapped);
+            return (XmlElement)doc.DocumentElement.SelectSingleNode("Response");
+        }
+
+        [Fact]
+        public void DownoadCAReturnsTheUsersCertificateOnlyWhenLoggedIn()
+        {
+            EnsureContext();
+            string dir = AppDomain.CurrentDomain.BaseDirectory + "MobileApp/CA/";
+            Directory.CreateDirectory(dir);
+            byte[] pfx = { 0x30, 0x82, 0x01, 0x02 };
+            File.WriteAllBytes(Path.Combine(dir, "mobile_u1.pfx"), pfx);
+
+            Request(Admin());
+            Assert.Equal(pfx, new MobileService.MobileService().DownoadCA("mobile_u1"));
+            Assert.Null(new MobileService.MobileService().DownoadCA("mobile_nobody"));
+
+            Request(null);
+            string refused = System.Text.Encoding.ASCII.GetString(new MobileService.MobileService().DownoadCA("mobile_u1"));
+            Assert.Equal("01", Response(refused).GetAttribute("Code"));
+        }
+
+        [Fact]
+        public void EncryptedParameterMethodDecryptsItsJson()
+        {
+            EnsureContext();
+            Request(Admin());
+            string data = StringDesEncryptDecrypt.DesEncrypt("{\"type\":\"ExcludeDocType\"}");
+            string result = new MobileService.MobileService().GetGlobalVar_E(data);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(result);
+            Assert.Equal("00", Response(result).GetAttribute("Code"));
+            Assert.Equal("<Table></Table>", ((XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet")).GetAttribute("GetGlobalVar"));
+        }
+
+        [MobileDbFact]
+        public void LoginRegistersTheDeviceAndReturnsAToken()
+        {
+            EnsureContext();
+            Request(null);
+            string emNo = "mobile-test-" + Guid.NewGuid().ToString("N");
+            try
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(new MobileService.MobileService().LoginNewApp("admin", "123456", emNo, "Android"));
+                XmlElement response = doc.DocumentElement;
+                // 未配置 IsAppLoginAutoAudit=Y 时新设备待审核(03)，否则直接登录(00)并返回令牌
+                bool autoAudit = (ConfigurationManager.AppSettings["IsAppLoginAutoAudit"] ?? "N").ToUpper() == "Y";
+                Assert.Equal(autoAudit ? "00" : "03", response.GetAttribute("CheckCode"));
+                Assert.Equal(autoAudit, response.GetAttribute("Token").Length > 0);
+
+                doc.LoadXml(new MobileService.MobileService().LoginNewApp("admin", "wrong", emNo, "Android"));
+                Assert.Equal("01", doc.DocumentElement.GetAttribute("CheckCode"));
+            }
+            finally
+            {
+                Exec("delete from AD_AppLoginCheck where EmNo='" + emNo + "'");
+            }
+        }
+
+        [MobileDbFact]
+        public void SearchUserListFindsVisibleUsersByName()
+        {
+            EnsureContext();
+            Request(Admin());
+            string result = new MobileService.MobileService().SearchUserList("管理");
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(result);
+            JArray users = JArray.Parse(doc.DocumentElement.SelectSingleNode("UserList").InnerText);
+            Assert.Contains(users, u => (string)u["id"] == "admin");
+        }
+
+        [MobileDbFact]
+        public void ToDoListCountCountsDocumentsAddressedToMe()
+        {
+            EnsureContext();
+            Request(Admin());
+            try
+            {
+                Exec("insert into CP_CONFIG(ID,WORKFLOWCODE_XID,NODECODE_XID) values(990100001,990100011,990100021)");
+                Exec("insert into AD_CHECKDOC(ID,WORKFLOW_XID,NEXTNODE_XID,DOCTYPE,DOCUMENTID,CREATEBYUSERNAME_XID) values(990100031,990100011,990100021,'移动测试单',1,100000001)");
+                Exec("insert into AD_CHECKUSER(ID,CHECKDOCID_XID,TOUSER_XID) values(990100041,990100031,100000001)");
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(new MobileService.MobileService().GetToDoListCount());
+                int count = int.Parse(((XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet")).GetAttribute("MobileToDoListCount"));
+                Assert.True(count >= 1);
+            }
+            finally
+            {
+                Exec("delete from AD_CHECKUSER where ID=990100041");
+                Exec("delete from AD_CHECKDOC where ID=990100031");
+                Exec("delete from CP_CONFIG where ID=990100001");
+            }
+        }
+    }
+}
