@@ -79,6 +79,7 @@ create table AD_CHECKWINDOWFACTOR (
 );
 create table AD_CONDITION (
   ID numeric primary key,
+  CONDITIONNAME varchar(4000),
   CONDITIONPARAMETERS varchar(4000),
   CONDITIONPIM varchar(4000),
   CONDITIONPSM varchar(4000),
@@ -142,14 +143,7 @@ create table AD_NODE (
   SUBWORKFLOWCODE_XID numeric,
   TICKETQTY numeric,
   TITLEDESCRIPTION varchar(4000),
-  AD_CHECKDOC varchar(4000),
-  AD_WORKFLOW varchar(4000),
-  APPOINTBYUSEREXPRESSION varchar(4000),
-  COMCODE_XID numeric,
-  CREATEBYUSERNAME_XID numeric,
-  DOCTYPENAME varchar(4000),
-  NEXTNODE_XID numeric,
-  ORGANIZATION_XID numeric
+  APPOINTBYUSEREXPRESSION varchar(4000)
 );
 create table AD_NODEUSER (
   ID numeric primary key,
@@ -179,7 +173,9 @@ create table AD_NOTICE (
   SIGN varchar(4000),
   THEME varchar(4000),
   MONTH varchar(4000),
-  RECORDID numeric
+  RECORDID numeric,
+  EVENTNAME varchar(4000),
+  EVENTTYPE varchar(4000)
 );
 create table AD_NOTICEPUBLISH (
   ID numeric primary key,
@@ -296,7 +292,21 @@ create table AD_SERVERTASK (
   ID numeric primary key,
   EDITTIME timestamp,
   ENABLERUN varchar(4000),
-  RUNEXPRESSION varchar(4000)
+  RUNEXPRESSION varchar(4000),
+  NAME varchar(4000),
+  ONYEAR varchar(4000),
+  ONMONTH varchar(4000),
+  ONWEEKDAY varchar(4000),
+  ONMONTHDAY varchar(4000),
+  ONHOUR varchar(4000),
+  ONMINUTE varchar(4000),
+  ONSECOND varchar(4000),
+  RERUNONERROR varchar(4000),
+  RERUNNOSTOP varchar(4000),
+  RERUNTIMESPAN numeric,
+  RERUNTYPE varchar(4000),
+  TASKSOURCE varchar(4000),
+  TASKSOURCEIDMARK varchar(4000)
 );
 create table AD_SERVERTASKLOG (
   ID numeric primary key,
@@ -706,7 +716,6 @@ create table D_FINANCEACCOUNT (
   FCZAMOUNT numeric,
   NAME varchar(4000),
   SHEETPOINTER_XID numeric,
-  FINANCEACCOUNT_XID numeric,
   RATE_BUDGETTOPICXM varchar(4000),
   XMCODE varchar(4000),
   XMCODE_XID numeric,
@@ -859,7 +868,8 @@ create table D_USER (
   CAEQUIPNO varchar(4000),
   CHECKDOCID_XID numeric,
   D_USERCUMORG varchar(4000),
-  YPZC_XID numeric
+  YPZC_XID numeric,
+  EMAIL varchar(4000)
 );
 create table MDM_DEPT_MANNUAL (
   ID numeric primary key,
@@ -1531,7 +1541,8 @@ create table AD_OPERATIONPURVIEW (
   PRINTABLE varchar(4000),
   REPORTABLE varchar(4000),
   ROLEID_XID numeric,
-  UPDATEABLE varchar(4000)
+  UPDATEABLE varchar(4000),
+  "window" varchar(4000)
 );
 create table AD_OVERALLCONTROLORG (
   ID numeric,
@@ -1801,7 +1812,8 @@ create table D_CLOSEACCOUNTSPCRY (
 );
 create table D_DOCTYPE (
   ID numeric,
-  CARDNAME varchar(4000)
+  CARDNAME varchar(4000),
+  DOCTYPE varchar(4000)
 );
 create table D_NEWYEARPAYCONTROL (
   ID numeric,
@@ -1820,7 +1832,14 @@ create table D_STOREDPLACE (
 );
 create table D_USERCUMORG (
   ID numeric,
-  ORGNAME_XID numeric
+  ORGNAME_XID numeric,
+  COMPANY_XID numeric,
+  SHEETPOINTER_XID numeric
+);
+create table AD_RELATEDLINKS (
+  ID numeric primary key,
+  NAME varchar(4000),
+  URL varchar(4000)
 );
 create table D_WAREHOUSE (
   ID numeric,
@@ -2002,13 +2021,14 @@ create table RATE_ASSETCLASSCHECKPLAN (
 );
 create table RATE_ASSETINFO (
   ID numeric,
-  ACCUMULATEDDEPRECIATION varchar(4000),
+  NUM numeric,
+  ACCUMULATEDDEPRECIATION numeric,
   ASSETCARDTYPE_XID numeric,
   ASSETCLASSNAME_XID numeric,
   ASSETNAME varchar(4000),
   ASSETNO varchar(4000),
   ASSETSTATE_XID numeric,
-  ASSETVALUE varchar(4000),
+  ASSETVALUE numeric,
   BRANDMODEL varchar(4000),
   BUILDINGSTRUCTURE_XID numeric,
   CREATECODE_XID numeric,
@@ -2056,15 +2076,20 @@ create table RATE_ASSETORGCHECKPLAN (
   STARTDATE timestamp
 );
 create table RATE_ASSETPUTIN (
-  ID numeric
+  ID numeric,
+  COMCODE_XID numeric,
+  CREATEDATE timestamp
 );
 create table RATE_ASSETPUTINL (
   ID numeric,
   AMOUNT numeric,
+  NUM numeric,
   SHEETPOINTER_XID numeric
 );
 create table RATE_ASSETSCRAP (
-  ID numeric
+  ID numeric,
+  COMCODE_XID numeric,
+  CREATEDATE timestamp
 );
 create table RATE_ASSETSCRAPL (
   ID numeric,
@@ -2461,7 +2486,7 @@ create table TOPICXM_NODE (
 create table WECHATWORK_USERRELATED (
   ID numeric,
   USERCODE_XID numeric,
-  WECHATWORKUSERID numeric
+  WECHATWORKUSERID varchar(4000)
 );
 create table ZS_BDA_ASSET (
   ID numeric,
@@ -2496,7 +2521,7 @@ create table ZS_BDA_BUDGET_ANNUAL (
   COMCODE varchar(4000),
   COMNAME varchar(4000),
   COM_XID numeric,
-  OVERTIMEALARMCOUNT timestamp,
+  OVERTIMEALARMCOUNT numeric,
   PAYPERCENTAGE varchar(4000),
   PLANEXECALARMCOUNT varchar(4000),
   TOTALBUDGETAMOUNT numeric,
@@ -2522,13 +2547,73 @@ create table ZS_BDA_BUDGET_FCOSTSITEML (
   FROZENAMOUNT numeric,
   FROZENREMAIN numeric,
   ISUSEDAMOUNT numeric,
-  ISUSEDREMAIN numeric
+  ISUSEDREMAIN numeric,
+  ANNUAL_XID numeric,
+  ANNUALNAME varchar(4000),
+  UPDATETIME timestamp,
+  COM_XID numeric,
+  COMNAME varchar(4000),
+  M01_PLANAMOUNT numeric,
+  M02_PLANAMOUNT numeric,
+  M03_PLANAMOUNT numeric,
+  M04_PLANAMOUNT numeric,
+  M05_PLANAMOUNT numeric,
+  M06_PLANAMOUNT numeric,
+  M07_PLANAMOUNT numeric,
+  M08_PLANAMOUNT numeric,
+  M09_PLANAMOUNT numeric,
+  M10_PLANAMOUNT numeric,
+  M11_PLANAMOUNT numeric,
+  M12_PLANAMOUNT numeric,
+  M01_APPLYAMOUNT numeric,
+  M02_APPLYAMOUNT numeric,
+  M03_APPLYAMOUNT numeric,
+  M04_APPLYAMOUNT numeric,
+  M05_APPLYAMOUNT numeric,
+  M06_APPLYAMOUNT numeric,
+  M07_APPLYAMOUNT numeric,
+  M08_APPLYAMOUNT numeric,
+  M09_APPLYAMOUNT numeric,
+  M10_APPLYAMOUNT numeric,
+  M11_APPLYAMOUNT numeric,
+  M12_APPLYAMOUNT numeric,
+  M01_PAYAMOUNT numeric,
+  M02_PAYAMOUNT numeric,
+  M03_PAYAMOUNT numeric,
+  M04_PAYAMOUNT numeric,
+  M05_PAYAMOUNT numeric,
+  M06_PAYAMOUNT numeric,
+  M07_PAYAMOUNT numeric,
+  M08_PAYAMOUNT numeric,
+  M09_PAYAMOUNT numeric,
+  M10_PAYAMOUNT numeric,
+  M11_PAYAMOUNT numeric,
+  M12_PAYAMOUNT numeric
 );
 create table ZS_BDA_BUDGET_FINANCEACC (
   ID numeric,
   ANNUALCODE varchar(4000),
   COMCODE varchar(4000),
-  FCOSTSITEMLCODE varchar(4000)
+  FCOSTSITEMLCODE varchar(4000),
+  ANNUAL_XID numeric,
+  ANNUALNAME varchar(4000),
+  COM_XID numeric,
+  COMNAME varchar(4000),
+  FCOSSTITEM_XID numeric,
+  FCOSTSITEMCODE varchar(4000),
+  FCOSTSITEMNAME varchar(4000),
+  FCOSTSITEML_XID numeric,
+  FCOSTSITEMLNAME varchar(4000),
+  FINANCEACCOUNT_XID numeric,
+  FINANCEACCOUNTCODE varchar(4000),
+  FINANCEACCOUNTNAME varchar(4000),
+  UPDATETIME timestamp,
+  TOTALBUDGETAMOUNT numeric,
+  TOTALFROZENAMOUNT numeric,
+  TOTALEXECAMOUNT numeric,
+  TOTALREMAINAMOUNT numeric,
+  APPLYPERCENTAGE numeric,
+  PAYPERCENTAGE numeric
 );
 create table ZS_BDA_CONTRACT (
   ID numeric,
@@ -2547,9 +2632,9 @@ create table ZS_BDA_DOC_APPROVE (
   APPLYAMOUNT numeric,
   APPROVALTIMES_AVG numeric,
   APPROVEDDOCNUMBER numeric,
-  APPROVETIME_AVG timestamp,
-  APPROVETIME_MAX timestamp,
-  APPROVETIME_MIN timestamp,
+  APPROVETIME_AVG numeric,
+  APPROVETIME_MAX numeric,
+  APPROVETIME_MIN numeric,
   BLOCKEDDOCNUMBER numeric,
   CATEGORY varchar(4000),
   COMCODE varchar(4000),
@@ -2615,7 +2700,7 @@ create table ZS_BDA_DOC_APPROVER (
   ANNUALNAME varchar(4000),
   ANNUAL_XID numeric,
   APPROVEDTIMES varchar(4000),
-  APPROVEDTIME_AVG timestamp,
+  APPROVEDTIME_AVG numeric,
   APPROVERCODE varchar(4000),
   APPROVERNAME varchar(4000),
   APPROVER_XID numeric,
@@ -2637,7 +2722,7 @@ create table ZS_BDA_DOC_APPROVE_NODE (
   ANNUALNAME varchar(4000),
   ANNUAL_XID numeric,
   APPROVEDTIMES varchar(4000),
-  APPROVEDTIME_AVG timestamp,
+  APPROVEDTIME_AVG numeric,
   COMCODE varchar(4000),
   COMNAME varchar(4000),
   COM_XID numeric,
@@ -2673,7 +2758,15 @@ create table ZS_BDA_TRAVEL (
   PROVINCECODE varchar(4000),
   PROVINCENAME varchar(4000),
   TRIPSNUMBER numeric,
-  VALUE varchar(4000)
+  VALUE varchar(4000),
+  ANNUAL_XID numeric,
+  ANNUALNAME varchar(4000),
+  CITY_XID numeric,
+  COM_XID numeric,
+  COMNAME varchar(4000),
+  COUNTY_XID numeric,
+  PROVINCE_XID numeric,
+  UPATETIME timestamp
 );
 create table ZS_BDA_VEHICLE (
   ID numeric,
@@ -2704,7 +2797,14 @@ create table ZS_DOCMIDDLETABLE (
 create table ZS_EXT_DOC_FCONTRAST (
   ID numeric,
   APPLYORGIDFIELD varchar(4000),
-  DOCTYPE varchar(4000)
+  DOCTYPE varchar(4000),
+  CAUSEFIELD varchar(4000),
+  DOCCONTENTLISTFIELD varchar(4000),
+  BUDGETIDFIELD varchar(4000),
+  BUDGETORGIDFIELD varchar(4000),
+  APPLYAMOUNTFIELD varchar(4000),
+  PAYAMOUNTFIELD varchar(4000),
+  DOCKEYNAME varchar(4000)
 );
 create table ZS_INSTREPO_ARTICLE (
   ID numeric,
@@ -2727,69 +2827,39 @@ create table ZS_REPORT_CATEGORY (
 );
 create table ZS_REPORT_DATACOLUMN (
   ID numeric,
-  CHARTCOLUMN1 varchar(4000),
-  CHARTCOLUMN10 varchar(4000),
-  CHARTCOLUMN11 varchar(4000),
-  CHARTCOLUMN12 varchar(4000),
-  CHARTCOLUMN13 varchar(4000),
-  CHARTCOLUMN14 varchar(4000),
-  CHARTCOLUMN15 varchar(4000),
-  CHARTCOLUMN2 varchar(4000),
-  CHARTCOLUMN3 varchar(4000),
-  CHARTCOLUMN4 varchar(4000),
-  CHARTCOLUMN5 varchar(4000),
-  CHARTCOLUMN6 varchar(4000),
-  CHARTCOLUMN7 varchar(4000),
-  CHARTCOLUMN8 varchar(4000),
-  CHARTCOLUMN9 varchar(4000),
-  CHARTCOLUMNX varchar(4000),
-  CHARTCOLUMNY varchar(4000),
-  CHARTHEIGHT varchar(4000),
-  CHARTNAME varchar(4000),
-  CHARTTYPE varchar(4000),
-  COLUMN10HEADNAME varchar(4000),
-  COLUMN10NAME varchar(4000),
-  COLUMN11HEADNAME varchar(4000),
-  COLUMN11NAME varchar(4000),
-  COLUMN12HEADNAME varchar(4000),
-  COLUMN12NAME varchar(4000),
-  COLUMN13HEADNAME varchar(4000),
-  COLUMN13NAME varchar(4000),
-  COLUMN14HEADNAME varchar(4000),
-  COLUMN14NAME varchar(4000),
-  COLUMN15HEADNAME varchar(4000),
-  COLUMN15NAME varchar(4000),
-  COLUMN1HEADNAME varchar(4000),
-  COLUMN1NAME varchar(4000),
-  COLUMN2HEADNAME varchar(4000),
-  COLUMN2NAME varchar(4000),
-  COLUMN3HEADNAME varchar(4000),
-  COLUMN3NAME varchar(4000),
-  COLUMN4HEADNAME varchar(4000),
-  COLUMN4NAME varchar(4000),
-  COLUMN5HEADNAME varchar(4000),
-  COLUMN5NAME varchar(4000),
-  COLUMN6HEADNAME varchar(4000),
-  COLUMN6NAME varchar(4000),
-  COLUMN7HEADNAME varchar(4000),
-  COLUMN7NAME varchar(4000),
-  COLUMN8HEADNAME varchar(4000),
-  COLUMN8NAME varchar(4000),
-  COLUMN9HEADNAME varchar(4000),
-  COLUMN9NAME varchar(4000),
   COLUMNID numeric,
   COLUMNNAME varchar(4000),
-  COLUMNXHEADNAME varchar(4000),
-  COLUMNXNAME varchar(4000),
   DATASOURCEID numeric,
   DATATYPE varchar(4000),
   FORMATTER varchar(4000),
   HEADNAME varchar(4000),
-  R varchar(4000),
   REPORTID numeric,
-  SORTORDER numeric,
-  ZS_REPORT_CHART varchar(4000),
-  ZS_REPORT_HEADER varchar(4000)
+  SORTORDER numeric
+);
+create table ZS_REPORT_CHART (
+  ID numeric,
+  CHARTNAME varchar(4000),
+  CHARTTYPE varchar(4000),
+  REPORTID numeric,
+  CHARTCOLUMNY varchar(4000),
+  CHARTHEIGHT varchar(4000),
+  CHARTCOLUMNX numeric,
+  CHARTCOLUMN1 numeric,
+  CHARTCOLUMN2 numeric,
+  CHARTCOLUMN3 numeric,
+  CHARTCOLUMN4 numeric,
+  CHARTCOLUMN5 numeric,
+  CHARTCOLUMN6 numeric,
+  CHARTCOLUMN7 numeric,
+  CHARTCOLUMN8 numeric,
+  CHARTCOLUMN9 numeric,
+  CHARTCOLUMN10 numeric,
+  CHARTCOLUMN11 numeric,
+  CHARTCOLUMN12 numeric,
+  CHARTCOLUMN13 numeric,
+  CHARTCOLUMN14 numeric,
+  CHARTCOLUMN15 numeric,
+  SORTORDER numeric
 );
 create table ZS_REPORT_DATASOURCE (
   ID numeric,
@@ -2834,7 +2904,9 @@ create table ZS_REPORT_RESTRICTION (
   REPORTPARAMID numeric,
   RESTRICTIONNAME varchar(4000),
   SQLSTRING varchar(4000),
-  TYPE varchar(4000)
+  TYPE numeric,
+  COLUMNID numeric,
+  SORTORDER numeric
 );
 
 -- 拼音首字母(ParamUtil 的 pylike 运算符): 汉字按GBK编码区间取声母首字母，其它字符原样(大写)
@@ -2867,3 +2939,54 @@ begin
   end loop;
   return result;
 end $$;
+
+-- ==== ext helper (part 008 plug-ins): columns the budget plug-ins read and write ====
+set client_min_messages = warning;
+alter table C_BUDGETCONFIG add column if not exists ISCTLBUDGETPSM varchar(4000), add column if not exists ISCTLBUDGETPIM varchar(4000),
+  add column if not exists ISCTLBUDGETPARAM varchar(4000);
+alter table RATE_BUDGETACCOUNTORGL add column if not exists AJUSTAMOUNT numeric, add column if not exists AMOUNT numeric,
+  add column if not exists BUDGETID numeric, add column if not exists CANCELTIME timestamp, add column if not exists DOCID numeric,
+  add column if not exists DOCTYPE varchar(4000), add column if not exists FROZENREMAIN numeric, add column if not exists INSERTTIME timestamp,
+  add column if not exists INVALID varchar(4000), add column if not exists ISCANCEL varchar(4000), add column if not exists OPCATEGORY varchar(4000),
+  add column if not exists PARENTDOCID numeric, add column if not exists PARENTDOCTYPE varchar(4000);
+-- ==== end ext helper ====
+
+-- ==== ext helper (part 008 plug-ins): tables and columns of the entities the plug-ins create by card name ====
+create table if not exists AD_CHANGECHECKER_NODE (ID numeric primary key);
+alter table AD_CHANGECHECKER_NODE add column if not exists LINENUMBER numeric, add column if not exists NODECODE varchar(4000), add column if not exists NODEID numeric, add column if not exists NODENAME varchar(4000), add column if not exists SHEETPOINTER_XID numeric;
+create table if not exists AD_CHANGENODECHECKER_LOG (ID numeric primary key);
+alter table AD_CHANGENODECHECKER_LOG add column if not exists DOCID numeric, add column if not exists NODEID numeric, add column if not exists RELCODE varchar(4000), add column if not exists RELID numeric, add column if not exists RELNAME varchar(4000), add column if not exists TYPENAME varchar(4000), add column if not exists USERCODE varchar(4000), add column if not exists USERID numeric, add column if not exists USERNAME varchar(4000);
+create table if not exists RATE_BUDGETCHANGEACCOUNT (ID numeric primary key);
+alter table RATE_BUDGETCHANGEACCOUNT add column if not exists BILLCODE varchar(4000), add column if not exists BUDGETID numeric, add column if not exists BUDGETORGID numeric, add column if not exists CHANGEAMOUNT numeric, add column if not exists CHANGETIME timestamp;
+create table if not exists RATE_BUDGETCHANGEL (ID numeric primary key);
+alter table RATE_BUDGETCHANGEL add column if not exists AMOUNT numeric, add column if not exists APPLYTYPE_XID numeric, add column if not exists BILLCODE_XID numeric, add column if not exists CBILL_XID numeric, add column if not exists CHANGETYPE_XID numeric, add column if not exists INVALID varchar(4000);
+create table if not exists RATE_BUDGETCHANGEORGL (ID numeric primary key);
+alter table RATE_BUDGETCHANGEORGL add column if not exists AMOUNT numeric, add column if not exists BILLCODE_XID numeric, add column if not exists BUDGETORG_XID numeric, add column if not exists CBILL_XID numeric, add column if not exists CHANGETYPE_XID numeric, add column if not exists INVALID varchar(4000);
+create table if not exists RATE_COMMODIT (ID numeric primary key);
+alter table RATE_COMMODIT add column if not exists AMOUNT numeric, add column if not exists NUM numeric, add column if not exists PRODUCT_NAME_XID numeric, add column if not exists SHEETPOINTER_XID numeric, add column if not exists TAX numeric;
+create table if not exists RATE_FUNDAGEACCOUNT (ID numeric primary key);
+alter table RATE_FUNDAGEACCOUNT add column if not exists BILLCODE varchar(4000), add column if not exists BUDGETCODE varchar(4000), add column if not exists BUDGETDOCTYPE varchar(4000), add column if not exists CREATEMAN_XID numeric, add column if not exists INSERTDATE timestamp, add column if not exists PAYDATE timestamp, add column if not exists PAYMENTAMOUNT numeric, add column if not exists STATUS varchar(4000);
+create table if not exists RATE_FUNDAGEHISTORY (ID numeric primary key);
+alter table RATE_FUNDAGEHISTORY add column if not exists BILLCODE varchar(4000), add column if not exists CREATEMAN_XID numeric, add column if not exists LINENUMBER numeric, add column if not exists PAYDATE timestamp, add column if not exists PAYMENTAMOUNT numeric, add column if not exists SHEETPOINTER_XID numeric;
+create table if not exists RATE_GOVBUYINFO (ID numeric primary key);
+alter table RATE_GOVBUYINFO add column if not exists ANNUAL_XID numeric, add column if not exists BUDGETID_XID numeric, add column if not exists PURAGENTORGCODE_XID numeric, add column if not exists PURAMOUNT numeric, add column if not exists PURFORM_XID numeric, add column if not exists PURMODE_XID numeric, add column if not exists PURPAIDAMOUNT numeric, add column if not exists PURPLACE_XID numeric, add column if not exists PURPMCODE_XID numeric, add column if not exists PURPOLICY varchar(4000), add column if not exists PURPROJECTNAME varchar(4000), add column if not exists PURSUPPLIERNATURE_XID numeric;
+create table if not exists RATE_OPERTYPEDICLINE (ID numeric primary key);
+alter table RATE_OPERTYPEDICLINE add column if not exists ANNUAL_XID numeric, add column if not exists FCOSTITEMNAME_XID numeric, add column if not exists FCOSTSCATEGORY_XID numeric, add column if not exists FINANCEACCOUNT_XID numeric, add column if not exists SHEETPOINTER_XID numeric, add column if not exists SUBJECT_XID numeric, add column if not exists SUBJECTL_XID numeric;
+create table if not exists RATE_YSBBSJDZB (ID numeric primary key);
+alter table RATE_YSBBSJDZB add column if not exists BBID numeric, add column if not exists BILLCODE varchar(4000), add column if not exists CONTENH varchar(4000), add column if not exists CONTENQ varchar(4000), add column if not exists MAN_XID numeric, add column if not exists TABLENAME varchar(4000), add column if not exists TYPE varchar(4000), add column if not exists XGDATE timestamp;
+-- ==== end ext helper ====
+
+-- ==== trymobile (parts 004/011): device approval state, attachment bytes, message inbox ====
+alter table AD_APPLOGINCHECK add column if not exists STATUS varchar(4000), add column if not exists CONFIRMDATE timestamp;
+create table if not exists ATTACHERBYTE (ID numeric primary key, DOCTYPE varchar(4000), DOCNAME varchar(4000), DOCDATA bytea);
+create table if not exists D_ATTACHERNMAN (ID numeric primary key, CODE varchar(4000), NAME varchar(4000));
+-- 移动端消息列表(分页，PageIndex 从1起)：OUT PageCount 为页数，msgs 游标为本页消息
+create or replace function GetMobileMessageList(userId text, PageIndex integer, PageSize integer, out PageCount numeric, out msgs refcursor)
+language plpgsql as $$
+begin
+  select ceil(count(*)::numeric / greatest(PageSize, 1)) into PageCount from APP_PUSHLOG where PUSHUSERCODE_XID = userId::numeric;
+  open msgs for select ID as "msgId", PUSHTIME as "pushtime", PUSHTITLE as "msgTitle", CONTENT as "msgInfo" from APP_PUSHLOG
+    where PUSHUSERCODE_XID = userId::numeric order by PUSHTIME desc nulls last, ID desc
+    limit greatest(PageSize, 1) offset (greatest(PageIndex, 1) - 1) * greatest(PageSize, 1);
+end $$;
+-- ==== end trymobile ====

@@ -1,7 +1,7 @@
 // Stand-in for ODP.NET (Oracle.ManagedDataAccess) over Npgsql: runs SQL text (translated by OracleSql) and stored
 // procedures. A procedure is a PostgreSQL function called with its IN parameters in order; its OUT parameters come back
-// as the columns of the row it returns (by name, else by position), and each refcursor among them is fetched as one
-// result set.
+// as the columns of the row it returns (by name, else by position), and each refcursor in that row (an OUT parameter or an
+// implicit result) is fetched as one result set.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -123,9 +123,11 @@ namespace Oracle.ManagedDataAccess.Client
                             for (int j = 0; j < r.FieldCount; j++)
                                 if (string.Equals(r.GetName(j), outs[i].BareName, StringComparison.OrdinalIgnoreCase)) k = j;
                             outs[i].Value = k < r.FieldCount ? r.GetValue(k) : DBNull.Value;
-                            if (k < r.FieldCount && r.GetDataTypeName(k) == "refcursor" && outs[i].Value is string)
-                                cursors.Add((string)outs[i].Value);
                         }
+                        // 游标：OUT 参数的，以及过程隐式返回的结果集（行中其它游标列）
+                        for (int j = 0; j < r.FieldCount; j++)
+                            if (r.GetDataTypeName(j) == "refcursor" && !r.IsDBNull(j))
+                                cursors.Add(r.GetString(j));
                     }
                 }
                 DataSet ds = new DataSet();

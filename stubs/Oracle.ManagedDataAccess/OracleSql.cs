@@ -1,22 +1,35 @@
 // Stand-in for ODP.NET (Oracle.ManagedDataAccess) over Npgsql: the one place where the Oracle SQL the program sends is
 // made runnable on PostgreSQL 15 + orafce (which already gives dual, nvl, decode, to_char, to_date, trunc, add_months
 // and Oracle date arithmetic).
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace Oracle.ManagedDataAccess.Client
 {
     internal static class OracleSql
     {
-        // rownum paging as 009 OracleDialect.getPageSql writes it
-        private static readonly Regex Page = new Regex(
-            @"^\s*select \* from \(select tmp_table\.\*,rownum as tmp_rownum from\((.*)\) tmp_table where rownum <=([\d.]+)\) where tmp_rownum >=(-?[\d.]+)\s*$",
-            RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        // rownum, which PostgreSQL lacks: "where/and rownum <=|<|= N" → limit N on that select; any other rownum →
+        // row_number() over (); an UPDATE … set … rownum (no where) takes rownum from a row_number() list of the table
+        private static readonly Regex RowLimit = new Regex(@"(?:\b(where)|\band)\s+rownum\s*(<=|<|=)\s*(\d+(?:\.\d+)?)(\s+and\b)?",
+            RegexOptions.IgnoreCase);
+        private static readonly Regex RowNum = new Regex(@"(?<![.\w]|\)\s*|\bas\s+)rownum\b(\s*(?:,|from\b))?", RegexOptions.IgnoreCase);
+        private static readonly Regex RowUpdate = new Regex(@"^(?![\s\S]*\bwhere\b)\s*update\s+(\w+)\s+set\b[\s\S]*\brownum\b",
+            RegexOptions.IgnoreCase);
+
+        // a subquery in FROM/JOIN without alias (PostgreSQL 15 requires one): gets one
+        private static readonly Regex SubQuery = new Regex(@"\b(?:from|join)\s*(\()\s*select\b", RegexOptions.IgnoreCase);
+        private static readonly Regex Alias = new Regex(
+            @"\G\s*(?!(?:where|order|group|having|union|intersect|except|minus|left|right|inner|full|cross|join|on|connect|start|limit)\b)\w",
+            RegexOptions.IgnoreCase);
 
         // bare sysdate: the database server's local time to the second (orafce's sysdate() is GMT unless configured);
         // varchar2 / nvarchar2 in DDL (Npgsql cannot read orafce's varchar2 columns): varchar;
+        // window, a column name in Oracle (AD_OPERATIONPURVIEW) but reserved in PostgreSQL: "window";
         // quoted text and comments are left alone
         private static readonly Regex Words = new Regex(
-            @"'(?:[^']|'')*'|""[^""]*""|--[^\n]*|/\*.*?\*/|\bsysdate\b(?!\s*\()|\bn?varchar2\b",
+            @"'(?:[^']|'')*'|""[^""]*""|--[^\n]*|/\*.*?\*/|\bsysdate\b(?!\s*\()|\bn?varchar2\b|\bwindow\b",
             RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
         // PL/SQL anonymous block (begin … end; / declare … begin … end;): run as a PL/pgSQL DO block
@@ -26,14 +39,55 @@ namespace Oracle.ManagedDataAccess.Client
         public static string Translate(string sql)
         {
             if (string.IsNullOrEmpty(sql)) return sql;
-            Match page = Page.Match(sql);
-            if (page.Success)
-                sql = "select * from (select tmp_table.*,row_number() over () as tmp_rownum from(" + page.Groups[1].Value
-                    + ") tmp_table limit " + page.Groups[2].Value + ") tmp_page where tmp_rownum >=" + page.Groups[3].Value;
+            Match update = RowUpdate.Match(Mask(sql));
+            if (update.Success)
+                sql += " from (select ctid as tmp_ctid, row_number() over () as rownum from " + update.Groups[1].Value
+                    + ") tmp_rn where " + update.Groups[1].Value + ".ctid = tmp_rn.tmp_ctid";
+            else
+            {
+                sql = Rewrite(sql, RowLimit, (m, mask) => new[] {
+                    Tuple.Create(m.Index, m.Length, m.Groups[4].Success ? (m.Groups[1].Success ? "where" : "and") : ""),
+                    Tuple.Create(Close(mask, m.Index), 0, " limit " + m.Groups[3].Value + (m.Groups[2].Value == "<" ? "-1" : "")) });
+                sql = Rewrite(sql, RowNum, (m, mask) => new[] {
+                    Tuple.Create(m.Index, 6, "row_number() over ()" + (m.Groups[1].Success ? " as rownum" : "")) });
+            }
+            sql = Rewrite(sql, SubQuery, (m, mask) =>
+            {
+                int close = Close(mask, m.Groups[1].Index + 1);
+                return close == mask.Length || Alias.IsMatch(mask, close + 1)
+                    ? new Tuple<int, int, string>[0] : new[] { Tuple.Create(close + 1, 0, " tmp_sub" + close) };
+            });
             sql = Words.Replace(sql, m => Word(m.Value));
             if (Block.IsMatch(sql))
                 sql = "do $ora$ " + sql + " $ora$";
             return sql;
+        }
+
+        // text edits found on the SQL with its quoted text and comments masked, applied from the end
+        private static string Rewrite(string sql, Regex find, Func<Match, string, IEnumerable<Tuple<int, int, string>>> edits)
+        {
+            string mask = Mask(sql);
+            foreach (Tuple<int, int, string> e in find.Matches(mask).Cast<Match>().SelectMany(m => edits(m, mask))
+                .OrderByDescending(x => x.Item1).ToList())
+                sql = sql.Substring(0, e.Item1) + e.Item3 + sql.Substring(e.Item1 + e.Item2);
+            return sql;
+        }
+
+        private static string Mask(string sql)
+        {
+            return Words.Replace(sql, m => m.Value[0] == '\'' || m.Value[0] == '"' ? new string('x', m.Length)
+                : m.Value[0] == '-' || m.Value[0] == '/' ? new string(' ', m.Length) : m.Value);
+        }
+
+        // position of the ')' closing the parenthesis open at i (or the end of the text)
+        private static int Close(string mask, int i)
+        {
+            for (int depth = 0; i < mask.Length; i++)
+            {
+                if (mask[i] == '(') depth++;
+                else if (mask[i] == ')' && depth-- == 0) return i;
+            }
+            return mask.Length;
         }
 
         private static string Word(string token)
@@ -43,6 +97,7 @@ namespace Oracle.ManagedDataAccess.Client
                 case 's': return "localtimestamp(0)";
                 case 'v':
                 case 'n': return "varchar";
+                case 'w': return "\"window\"";
                 default: return token;
             }
         }

@@ -1,14 +1,19 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Reflection;
+using System.Xml;
 using AlveLix;
 using Oracle.ManagedDataAccess.Client;
 using PanSchema.DomainObject;
 using PanServerExternalFunction;
+using SelvaNo;
+using SelvaNo.Base;
 using Spring.Context;
 using Spring.Context.Attributes;
 using Spring.Context.Support;
 using Spring.Data.Common;
+using Spring.Objects.Factory.Support;
 using VelnoNor.Attributes;
 using VelnoNor.Context;
 using VelnoNor.DAL;
@@ -18,27 +23,27 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
+    /// <summary>扩展部件测试用的数据访问层对象，连接串取 PANSCHEMA_DB（程序中取 connectionStrings["PanSchema"]）；顶层类，容器才为它生成配置代理</summary>
+    [Configuration]
+    public class ExtDalConfiguration : DalConfiguration
+    {
+        [ObjectDef]
+        public override IDbProvider DbProvider()
+        {
+            DbProvider provider = new DbProvider(typeof(OracleConnection), typeof(OracleCommand), typeof(OracleParameter), typeof(OracleDataAdapter), null, ":", false);
+            provider.ConnectionString = Environment.GetEnvironmentVariable("PANSCHEMA_DB");
+            AdoDbProviderImpl adoDbProvider = new AdoDbProviderImpl();
+            adoDbProvider.dBProvider = provider;
+            PanNpgsqlDriver.DbProvider = adoDbProvider;
+            return adoDbProvider;
+        }
+    }
+
     /// <summary>
     /// 扩展部件(008 PanSchema.Extensions)：服务函数插件经插件调度运行、卡片触发器经数据访问层触发；需数据库(PANSCHEMA_DB)
     /// </summary>
     public class ExtensionsTests
     {
-        /// <summary>数据访问层对象，连接串取 PANSCHEMA_DB（程序中取 connectionStrings["PanSchema"]）</summary>
-        [Configuration]
-        public class ExtDalConfiguration : DalConfiguration
-        {
-            [ObjectDef]
-            public override IDbProvider DbProvider()
-            {
-                DbProvider provider = new DbProvider(typeof(OracleConnection), typeof(OracleCommand), typeof(OracleParameter), typeof(OracleDataAdapter), null, ":", false);
-                provider.ConnectionString = Environment.GetEnvironmentVariable("PANSCHEMA_DB");
-                AdoDbProviderImpl adoDbProvider = new AdoDbProviderImpl();
-                adoDbProvider.dBProvider = provider;
-                PanNpgsqlDriver.DbProvider = adoDbProvider;
-                return adoDbProvider;
-            }
-        }
-
         private static readonly object Sync = new object();
         private static bool joined;
 
@@ -61,31 +66,74 @@ namespace BackEnd.Tests
                 IApplicationContext existing = null;
                 try { existing = ContextRegistry.GetContext(); } catch (InvalidOperationException) { }
                 CodeConfigApplicationContext ctx = existing as CodeConfigApplicationContext ?? new CodeConfigApplicationContext();
-                if (existing == null)
+                if (existing == null || !ctx.ContainsObject("DomainDao"))
                 {
-                    ctx.Register(typeof(ServiceConfiguration));
-                }
-                if (!ctx.ContainsObject("DomainDao"))
-                {
+                    if (existing == null) ctx.Register(typeof(ServiceConfiguration));
                     ctx.Register(typeof(ExtDalConfiguration));
+                    ctx.Refresh();
+                    if (existing == null) ContextRegistry.RegisterContext(ctx);
                 }
-                ctx.Register(typeof(PlugInConfiguration), typeof(CardTargetPostProcessor));
-                ctx.Refresh();
-                if (existing == null)
+                // PlugInConfiguration 的对象：名称、作用域取其 [ObjectDef] 方法（方法体只是 new 对象）
+                foreach (MethodInfo m in typeof(PlugInConfiguration).GetMethods(BindingFlags.Public | BindingFlags.Instance))
                 {
-                    ContextRegistry.RegisterContext(ctx);
+                    if (!m.IsDefined(typeof(ObjectDefAttribute), true)) continue;
+                    ScopeAttribute scope = m.GetCustomAttribute<ScopeAttribute>(true);
+                    ctx.RegisterObjectDefinition(m.Name, new RootObjectDefinition(m.ReturnType, scope == null || scope.ObjectScope == ObjectScope.Singleton));
                 }
+                new CardTargetPostProcessor().PostProcessObjectDefinitionRegistry(ctx);
                 if (PanEnvironment.GetObjectDef == null)
                 {
                     PanEnvironment.GetObjectDef = ServiceObjectFactory.GetObject;
                 }
-                foreach (string name in ctx.GetObjectDefinitionNames())
+                // 像 PanSchemaHttpModule 那样登记插件函数与触发器的触发时机
+                foreach (Type type in typeof(PlugInConfiguration).Assembly.GetTypes())
                 {
-                    Type type = ctx.GetObject(name).GetType();
-                    if (Attribute.IsDefined(type, typeof(PanPluginClassAttr))) ExternalFunctionInit.initPlugInFunction(type);
+                    if (Attribute.IsDefined(type, typeof(PanPluginClassAttr)) && ctx.ContainsObject(type.Name)) ExternalFunctionInit.initPlugInFunction(type);
                     if (Attribute.IsDefined(type, typeof(ValteRenClassAttribute))) ExternalFunctionInit.initCardTarggerFunction(type);
                 }
+                MetadataTests.LoadSample();
+                AddMetadata(PanCardStructure.PanCardElements, CardXml);
+                PanCardStructure.ClearElementDictionary();
+                AddMetadata(PanRoleStructure.PanRoleElements, RoleXml);
                 joined = true;
+            }
+        }
+
+        /// <summary>
+        /// 测试用的卡片(新增实体时数据访问层按卡片取编号字段；预算插件按单据类型取主表、读单据预算申请记录)，加在示例元数据之上
+        /// </summary>
+        private const string CardXml = @"<PanCards>
+  <PanCard ID=""C_EXT_BBTZ"" BelongTo=""Card"" Name=""BEFORE_BORROWMONEYTZ"" Description=""借款申请台账"" IdField=""F_C_EXT_BBTZ_ID""><CardFields><ID>F_C_EXT_BBTZ_ID</ID></CardFields></PanCard>
+  <PanCardField ID=""F_C_EXT_BBTZ_ID"" BelongTo=""Card"" ParentID=""C_EXT_BBTZ"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
+  <PanCard ID=""C_EXT_FEA"" BelongTo=""Card"" Name=""Fund_ExpendApply"" Description=""支出申请"" IdField=""F_C_EXT_FEA_ID""><CardFields><ID>F_C_EXT_FEA_ID</ID></CardFields></PanCard>
+  <PanCardField ID=""F_C_EXT_FEA_ID"" BelongTo=""Card"" ParentID=""C_EXT_FEA"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
+  <PanSheets ID=""S_EXT_FEA"" BelongTo=""Card"" Name=""支出申请单""><PartSheets><ID>P_EXT_FEA</ID></PartSheets></PanSheets>
+  <PanPartSheets ID=""P_EXT_FEA"" BelongTo=""Card"" ParentID=""S_EXT_FEA"" Name=""支出申请"" Card=""C_EXT_FEA"" />
+  <PanCard ID=""C_EXT_RDBA"" BelongTo=""Card"" Name=""Rate_DocBudgetApply"" Description=""单据预算申请"" IdField=""F_C_EXT_RDBA_ID"" Select=""SEL_EXT_RDBA""><CardFields><ID>F_C_EXT_RDBA_ID</ID></CardFields></PanCard>
+  <PanCardField ID=""F_C_EXT_RDBA_ID"" BelongTo=""Card"" ParentID=""C_EXT_RDBA"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
+  <PanSelect ID=""SEL_EXT_RDBA"" BelongTo=""Card"" Filter=""FLT_EXT_RDBA""><SelectField><Field>Rate_DocBudgetApply.ID as ID</Field><Field>Rate_DocBudgetApply.ApplyAmount as ApplyAmount</Field><Field>Rate_DocBudgetApply.BudgetAmount as BudgetAmount</Field><Field>Rate_DocBudgetApply.BudgetID_xID as BudgetID_xID</Field><Field>Rate_DocBudgetApply.BudgetOrgID_xID as BudgetOrgID_xID</Field><Field>Rate_DocBudgetApply.CheckDocID as CheckDocID</Field><Field>Rate_DocBudgetApply.DetailDocID as DetailDocID</Field><Field>Rate_DocBudgetApply.DetailDocTableName as DetailDocTableName</Field><Field>Rate_DocBudgetApply.FrozenAmount as FrozenAmount</Field><Field>Rate_DocBudgetApply.FrozenRemain as FrozenRemain</Field><Field>Rate_DocBudgetApply.IsApplyApprovalled as IsApplyApprovalled</Field><Field>Rate_DocBudgetApply.IsDeductedFrozen as IsDeductedFrozen</Field><Field>Rate_DocBudgetApply.IsPaidAll as IsPaidAll</Field><Field>Rate_DocBudgetApply.IsPriorApply as IsPriorApply</Field><Field>Rate_DocBudgetApply.IsUsedAmount as IsUsedAmount</Field><Field>Rate_DocBudgetApply.IsUsedRemain as IsUsedRemain</Field><Field>Rate_DocBudgetApply.MainDocID as MainDocID</Field><Field>Rate_DocBudgetApply.MainDocTableName as MainDocTableName</Field><Field>Rate_DocBudgetApply.PaidAmount as PaidAmount</Field><Field>Rate_DocBudgetApply.PaidRemainAmount as PaidRemainAmount</Field></SelectField></PanSelect>
+  <PanFilter ID=""FLT_EXT_RDBA"" BelongTo=""Card""><FromTables><Table>Rate_DocBudgetApply</Table></FromTables></PanFilter>
+  <PanCard ID=""C_EXT_RDBAA"" BelongTo=""Card"" Name=""Rate_DocBudgetApplyAccount"" Description=""预算申请台账"" IdField=""F_C_EXT_RDBAA_ID""><CardFields><ID>F_C_EXT_RDBAA_ID</ID></CardFields></PanCard>
+  <PanCardField ID=""F_C_EXT_RDBAA_ID"" BelongTo=""Card"" ParentID=""C_EXT_RDBAA"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
+  <PanCard ID=""C_EXT_RBAL"" BelongTo=""Card"" Name=""Rate_BudgetAccountL"" Description=""预算执行台账"" IdField=""F_C_EXT_RBAL_ID""><CardFields><ID>F_C_EXT_RBAL_ID</ID></CardFields></PanCard>
+  <PanCardField ID=""F_C_EXT_RBAL_ID"" BelongTo=""Card"" ParentID=""C_EXT_RBAL"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
+  <PanCard ID=""C_EXT_CSA"" BelongTo=""Card"" Name=""C_ContractSettleApply"" Description=""合同履约"" IdField=""F_C_EXT_CSA_ID"" Select=""SEL_EXT_CSA""><CardFields><ID>F_C_EXT_CSA_ID</ID></CardFields></PanCard>
+  <PanCardField ID=""F_C_EXT_CSA_ID"" BelongTo=""Card"" ParentID=""C_EXT_CSA"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
+  <PanSelect ID=""SEL_EXT_CSA"" BelongTo=""Card"" Filter=""FLT_EXT_CSA""><SelectField><Field>C_ContractSettleApply.ID as ID</Field><Field>C_ContractSettleApply.ContractCode_xID as ContractCode_xID</Field></SelectField></PanSelect>
+  <PanFilter ID=""FLT_EXT_CSA"" BelongTo=""Card""><FromTables><Table>C_ContractSettleApply</Table></FromTables></PanFilter>
+</PanCards>";
+
+        private const string RoleXml = @"<PanRoles><PanReceiptType ID=""R_EXT_FEA"" BelongTo=""Role"" Name=""测试支出申请"" Sheet=""S_EXT_FEA"" /></PanRoles>";
+
+        private static void AddMetadata(System.Collections.Hashtable elements, string xml)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
+            foreach (XmlNode child in doc.DocumentElement.ChildNodes)
+            {
+                object element = PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
+                elements[((PanElementInterface)element).ID] = element;
             }
         }
 
@@ -114,6 +162,84 @@ namespace BackEnd.Tests
             ServiceObjectFactory.GetpanService().RunServerFunction(Session(), plugInName, cardName, null, recordId, null, docType, -1m, null,
                 ref paramObjects, ref flag, ref message);
             return flag;
+        }
+
+        [ServicesTests.DbFact]
+        public void BudgetApplicationFreezesTheBudgetAndIsRefusedAboveItsRemain()
+        {
+            JoinExtensions();
+            string message;
+            try
+            {
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880000201,'测试支出申请','测试支出申请')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(880000202,880000201)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(880000208,'测试项目')");
+                Exec("insert into D_FINANCEACCOUNT(ID,NAME) values(880000209,'测试资金')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,FCOSTSITEML_XID,FINANCEACCOUNT_XID,BUDGETAMOUNT,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN)"
+                    + " values(880000203,'EXT-0001',880000208,880000209,1000,0,1000,0,1000)");
+                foreach (string apply in new[] { "880000204,300,880000205", "880000206,800,880000207" })
+                {
+                    Exec("insert into RATE_DOCBUDGETAPPLY(ID,APPLYAMOUNT,MAINDOCID,BUDGETAMOUNT,BUDGETID_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN,PAIDAMOUNT,PAIDREMAINAMOUNT,"
+                        + "MAINDOCTABLENAME,ISAPPLYAPPROVALLED,ISDEDUCTEDFROZEN,ISPAIDALL,ISPRIORAPPLY) values(" + apply + ",1000,880000203,0,0,0,0,0,0,'Fund_ExpendApply','N','N','N','N')");
+                }
+
+                Assert.True(Run("预算申请扣减2", "Fund_ExpendApply", 880000205m, "测试支出申请", out message), message);
+                DataTable budget = Query("select FROZENAMOUNT,FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880000203");
+                Assert.Equal(300m, Convert.ToDecimal(budget.Rows[0]["FROZENAMOUNT"]));
+                Assert.Equal(700m, Convert.ToDecimal(budget.Rows[0]["FROZENREMAIN"]));
+                Assert.Equal(1, Query("select ID from RATE_DOCBUDGETAPPLYACCOUNT where DOCBUDGETAPPLYID_XID=880000204 and ISCANCELLED='N'").Rows.Count);
+                Assert.Equal(300m, Convert.ToDecimal(Query("select AMOUNT from RATE_BUDGETACCOUNTL where DOCID=880000205 and OPCATEGORY='申请'").Rows[0][0]));
+
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算申请扣减2", "Fund_ExpendApply", 880000207m, "测试支出申请", out message));
+                Assert.Contains("已超出当前可用余额【700】", refused.Message);
+                Assert.Equal(700m, Convert.ToDecimal(Query("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880000203").Rows[0][0]));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETACCOUNTL where DOCID in (880000205,880000207)");
+                Exec("delete from RATE_DOCBUDGETAPPLYACCOUNT where DOCBUDGETAPPLYID_XID in (880000204,880000206)");
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID in (880000204,880000206)");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880000203");
+                Exec("delete from D_FINANCEACCOUNT where ID=880000209");
+                Exec("delete from D_FINANCECOSTSITEML where ID=880000208");
+                Exec("delete from C_BUDGETCONFIG where ID=880000202");
+                Exec("delete from AD_MENUTREE where ID=880000201");
+            }
+        }
+
+        [ServicesTests.DbFact]
+        public void ContractEndMarksTheLedgerEndedAndReturnsTheUnpaidBudget()
+        {
+            JoinExtensions();
+            string message;
+            try
+            {
+                Exec("insert into C_CONTRACTAPPROVAL(ID,BILLCODE) values(880000301,'HT-EXT-1')");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID,ISEND) values(880000302,880000301,'N')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,FROZENAMOUNT,FROZENREMAIN) values(880000303,'EXT-0002',500,500)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,MAINDOCID,MAINDOCTABLENAME,BUDGETID_XID,PAIDREMAINAMOUNT) values(880000304,880000301,'C_CONTRACTAPPROVAL',880000303,200)");
+                Exec("insert into RATE_BUDGETACCOUNTL(ID,OPCATEGORY,DOCTYPE,DOCID,BUDGETID,ISCANCEL,INVALID) values(880000305,'申请','合同审批',880000301,880000303,'N','N')");
+                Exec("insert into C_CONTRACTSETTLEAPPLY(ID,CONTRACTCODE_XID) values(880000306,880000302)");
+
+                Assert.True(Run("合同终结", "C_ContractSettleApply", 880000306m, "合同终结", out message), message);
+                Assert.Equal("Y", Query("select ISEND from C_CONTRACTACCOUNT where ID=880000302").Rows[0][0].ToString());
+                DataTable budget = Query("select FROZENAMOUNT,FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880000303");
+                Assert.Equal(300m, Convert.ToDecimal(budget.Rows[0]["FROZENAMOUNT"]));
+                Assert.Equal(700m, Convert.ToDecimal(budget.Rows[0]["FROZENREMAIN"]));
+                Assert.Equal("合同终结返还剩余未付金额200元", Query("select NOTES from RATE_BUDGETACCOUNTL where ID=880000305").Rows[0][0].ToString());
+
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("合同终结", "C_ContractSettleApply", 880000306m, "合同终结", out message));
+                Assert.Contains("该合同已被终结!", refused.Message);
+            }
+            finally
+            {
+                Exec("delete from C_CONTRACTSETTLEAPPLY where ID=880000306");
+                Exec("delete from RATE_BUDGETACCOUNTL where ID=880000305");
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID=880000304");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880000303");
+                Exec("delete from C_CONTRACTACCOUNT where ID=880000302");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=880000301");
+            }
         }
 
         [ServicesTests.DbFact]
@@ -150,21 +276,27 @@ namespace BackEnd.Tests
         }
 
         [ServicesTests.DbFact]
-        public void DeletingAnEnabledServerTaskRunsItsTriggerAndSucceeds()
+        public void SecondUnprocessedOrgManagementDocumentIsRefusedBeforeInsert()
         {
             JoinExtensions();
-            Assert.True(PanEnvironment.CardTrigger.ContainsKey("AD_ServerTaskAfterDelete"));
             try
             {
-                Exec("insert into AD_SERVERTASK(ID,ENABLERUN,RUNEXPRESSION) values(880000010,'Y','合同期限预警')");
-                IDomainDao dao = ServiceObjectFactory.GetMetaService().DomainDao;
-                AD_SERVERTASK task = (AD_SERVERTASK)dao.get(Session(), typeof(AD_SERVERTASK), 880000010m);
-                dao.deleteWithTrigger(Session(), task, new SelvaNo.Base.PanCard { Name = "AD_ServerTask" }, 880000010m, true, true);
-                Assert.Equal(0, Query("select ID from AD_SERVERTASK where ID=880000010").Rows.Count);
+                AD_ORGMANAGE document = new AD_ORGMANAGE();
+                document.OrgID = 880000031m;
+                document.Name = "测试科室";
+                bool flag = false;
+                string message = "";
+                ServiceObjectFactory.GetpanService().RunCardTrigger(Session(), "BeforeInsert", "AD_OrgManage", -1m, document, ref flag, ref message);
+                Assert.True(flag, message);
+
+                Exec("insert into AD_ORGMANAGE(ID,ORGID,NAME,HASDO) values(880000030,880000031,'测试科室','N')");
+                ServiceObjectFactory.GetpanService().RunCardTrigger(Session(), "BeforeInsert", "AD_OrgManage", -1m, document, ref flag, ref message);
+                Assert.False(flag);
+                Assert.Equal("已存在名称为:测试科室 的未处理数据，无法再次添加。", message);
             }
             finally
             {
-                Exec("delete from AD_SERVERTASK where ID=880000010");
+                Exec("delete from AD_ORGMANAGE where ID=880000030");
             }
         }
 

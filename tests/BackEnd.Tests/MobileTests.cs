@@ -19,6 +19,7 @@ namespace BackEnd.Tests
     /// <summary>
     /// 移动审批SOAP服务（004，MobileService.MobileService）；标 [MobileDbFact] 的需数据库(PANSCHEMA_DB)
     /// </summary>
+    [Collection("HttpContext")]
     public class MobileTests
     {
         /// <summary>需要数据库的测试：未设置 PANSCHEMA_DB 时跳过</summary>
@@ -114,7 +115,9 @@ namespace BackEnd.Tests
 
         internal static PanSession Admin()
         {
-            return new PanSession("admin", "100000001", "管理员", "admin", "100000001", "系统管理员", "127.0.0.1", DateTime.Now);
+            PanSession session = new PanSession("admin", "100000001", "管理员", "admin", "100000001", "系统管理员", "127.0.0.1", DateTime.Now);
+            session.RoleList.Add(new RoleClass { RoleId = "100000001", RoleCode = "admin", RoleName = "系统管理员" });
+            return session;
         }
 
         internal static void Exec(string sql)
@@ -219,6 +222,195 @@ namespace BackEnd.Tests
                 Exec("delete from AD_CHECKUSER where ID=990100041");
                 Exec("delete from AD_CHECKDOC where ID=990100031");
                 Exec("delete from CP_CONFIG where ID=990100001");
+            }
+        }
+
+        [Fact]
+        public void AppVersionComesFromTheConfigFile()
+        {
+            EnsureContext();
+            string dir = Path.Combine(AppRoot, "MobileApp", "Config");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "AppVersion.xml"), "<APP><Path>MobileApp/app.apk</Path><Version>2.3.4</Version></APP>");
+            Request(null);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(new MobileService.MobileService().GetAppVersion());
+            XmlElement version = (XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet");
+            Assert.Equal("MobileApp/app.apk", version.GetAttribute("Path"));
+            Assert.Equal("2.3.4", version.GetAttribute("Version"));
+        }
+
+        [Fact]
+        public void ListsRefuseCallersWithoutToken()
+        {
+            EnsureContext();
+            Request(null);
+            string result = new MobileService.MobileService().GetToDoListCount();
+            Assert.Equal("01", Response(result).GetAttribute("Code"));
+            Assert.Equal("登录超时", Response(result).GetAttribute("DetailMessage"));
+        }
+
+        [MobileDbFact]
+        public void ModifyPasswordRefusesAWrongOldPassword()
+        {
+            EnsureContext();
+            Request(Admin());
+            Assert.StartsWith("false", new MobileService.MobileService().ModifyPassword("not-the-password", "654321"));
+        }
+
+        [MobileDbFact]
+        public void MessageInfoShowsMyUnpushedMessage()
+        {
+            EnsureContext();
+            Request(Admin());
+            try
+            {
+                Exec("insert into APP_PUSHLOG(ID,PUSHTITLE,CONTENT,PUSHUSERCODE_XID,PUSHTIME) values(990100101,'移动测试消息','内容',100000001,localtimestamp(0))");
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(new MobileService.MobileService().GetMessageInfo("990100101"));
+                XmlElement msg = (XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet/MsgData");
+                Assert.Equal("移动测试消息", msg.GetAttribute("msgTitle"));
+            }
+            finally
+            {
+                Exec("delete from APP_PUSHLOG where ID=990100101");
+            }
+        }
+
+        [MobileDbFact]
+        public void DoneListCountCountsDocumentsIApprovedSinceTheDate()
+        {
+            EnsureContext();
+            Request(Admin());
+            try
+            {
+                Exec("insert into CP_CONFIG(ID,WORKFLOWCODE_XID,NODECODE_XID) values(990100201,990100211,990100221)");
+                Exec("insert into AD_CHECKDOC(ID,WORKFLOW_XID,NEXTNODE_XID,DOCTYPE,DOCUMENTID,CREATEBYUSERNAME_XID) values(990100231,990100211,990100221,'移动测试单',1,100000001)");
+                Exec("insert into AD_CHECKINFO(ID,SHEETPOINTER_XID,APPROVEDUSER_XID,APPROVEDTIME,ISAPPROVED) values(990100241,990100231,100000001,localtimestamp(0),'Y')");
+                Func<string, int> count = from =>
+                {
+                    XmlDocument doc = new XmlDocument();
+                    doc.LoadXml(new MobileService.MobileService().GetDoneListCount(from));
+                    return int.Parse(((XmlElement)doc.DocumentElement.FirstChild).Attributes[0].Value);
+                };
+                Assert.True(count(DateTime.Now.ToString("yyyy-MM-dd")) >= 1);
+                Assert.Equal(0, count(DateTime.Now.AddDays(1).ToString("yyyy-MM-dd")));
+            }
+            finally
+            {
+                Exec("delete from AD_CHECKINFO where ID=990100241");
+                Exec("delete from AD_CHECKDOC where ID=990100231");
+                Exec("delete from CP_CONFIG where ID=990100201");
+            }
+        }
+
+        [MobileDbFact]
+        public void MyDocListOfAnEmptyDocTypeIsAnEmptyTable()
+        {
+            EnsureContext();
+            Request(Admin());
+            string result = new MobileService.MobileService().GetMyDocList(1, 10, "", "没有的单据");
+            Assert.Equal("00", Response(result).GetAttribute("Code"));
+        }
+
+        [MobileDbFact]
+        public void MyAssetCheckTasksAreTheLoggedInUsers()
+        {
+            EnsureContext();
+            Request(Admin());
+            try
+            {
+                Exec("insert into RATE_ASSETCHECKPLAN(ID,BILLPREFIX,BILLCODE) values(990100301,'PD','0001')");
+                Exec("insert into RATE_ASSETCLASSCHECKPLAN(ID,SHEETPOINTER_XID,RESPONSABLEPERSON_XID,RANGECODE,CHECKRANGE,CHECKNUMBER) values(990100311,990100301,100000001,'01','办公设备',3)");
+                Exec("insert into RATE_ASSETCHECKPLANACC(ID,PLANID,CHECKTYPE,ISEND) values(990100321,990100311,'AP001','N')");
+                JObject result = JObject.Parse(new MobileService.MobileService().GetMyAssetCheckTask());
+                Assert.Equal("Y", (string)result["Success"]);
+                // 列名大小写随数据库（Oracle为大写）
+                Assert.Contains(result["Result"], t => (string)((JObject)t).GetValue("PlanID", StringComparison.OrdinalIgnoreCase) == "990100311"
+                    && (string)((JObject)t).GetValue("BillCode", StringComparison.OrdinalIgnoreCase) == "PD0001");
+            }
+            finally
+            {
+                Exec("delete from RATE_ASSETCHECKPLANACC where ID=990100321");
+                Exec("delete from RATE_ASSETCLASSCHECKPLAN where ID=990100311");
+                Exec("delete from RATE_ASSETCHECKPLAN where ID=990100301");
+            }
+        }
+
+        [MobileDbFact]
+        public void NoticeListShowsNoticesPublishedToAll()
+        {
+            EnsureContext();
+            Request(Admin());
+            try
+            {
+                Exec("insert into AD_NOTICE(ID,THEME,NOTICE,NOTICETYPE) values(990100401,'移动测试通知','内容','tz')");
+                Exec("insert into AD_NOTICEPUBLISH(ID,SHEETPOINTER_XID,TOALLUSER) values(990100411,990100401,'Y')");
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(new MobileService.MobileService().GetMyNoticeList("tz", "移动测试", 1, 15));
+                JObject list = JObject.Parse(doc.DocumentElement.SelectSingleNode("List").InnerText);
+                Assert.Equal(1, (int)list["recordCount"]);
+                Assert.Equal("移动测试通知", (string)list["dataList"][0]["theme"]);
+            }
+            finally
+            {
+                Exec("delete from AD_NOTICEPUBLISH where ID=990100411");
+                Exec("delete from AD_NOTICE where ID=990100401");
+            }
+        }
+
+        [MobileDbFact]
+        public void AttachmentUploadedAsBase64CanBeDownloadedAndDeleted()
+        {
+            EnsureContext();
+            if (!File.Exists(VelnoNor.Utils.AppConfigUtil.ConfigFile))
+            {
+                File.WriteAllText(VelnoNor.Utils.AppConfigUtil.ConfigFile, "<AppConfig><AttacheManager><AttacherByte>true</AttacherByte><AttacherByteInExtraDB>false</AttacherByteInExtraDB></AttacheManager></AppConfig>");
+            }
+            if (string.IsNullOrEmpty(PanEnvironment.UploadsPath))
+            {
+                PanEnvironment.UploadsPath = Path.Combine(Path.GetTempPath(), "uploads");
+            }
+            Request(Admin());
+            MobileService.MobileService ws = new MobileService.MobileService();
+            string fileData = "data:text/plain;base64," + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("移动附件"));
+            string uploaded = ws.UploadAttacherBase64("D_USER", 100000001m, 0m, "mobile-test.txt", fileData);
+            Assert.Equal("00", Response(uploaded).GetAttribute("Code"));
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(uploaded);
+            decimal id = decimal.Parse(((XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet")).GetAttribute("AttacherID"));
+            try
+            {
+                Assert.Equal("移动附件", System.Text.Encoding.UTF8.GetString(ws.GetAttachForApp(id.ToString())));
+            }
+            finally
+            {
+                Assert.Equal("00", Response(ws.DeleteAttacher(id, true)).GetAttribute("Code"));
+            }
+        }
+
+        [MobileDbFact]
+        public void AssetCheckResultUploadUpdatesItemsAndReportsFailure()
+        {
+            EnsureContext();
+            Request(Admin());
+            try
+            {
+                Exec("insert into RATE_ASSETCHECKPLANACC(ID,PLANID,CHECKTYPE,ISEND) values(990100501,990100511,'AP001','N')");
+                Exec("insert into RATE_ASSETCHECKPLANACCL(ID,PLANID,ISCHECKED) values(990100521,990100511,'N')");
+                MobileService.MobileService ws = new MobileService.MobileService();
+                Assert.True(ws.UploadAssetCheckTaskInventory("{\"mainPlanID\":990100500,\"planID\":990100511,\"checkType\":\"AP001\",\"isEnd\":\"Y\"," +
+                    "\"checkList\":[{\"id\":990100521,\"isChecked\":\"Y\",\"isSuccessful\":\"Y\",\"checkTime\":\"2026-01-02 03:04:05\"}]}"));
+                RunServerFunctionClass run = new RunServerFunctionClass();
+                run.CreateAnonymousSession();
+                Assert.Equal("Y", run.DBFunction.ExecuteScalar(System.Data.CommandType.Text, "select ISCHECKED from RATE_ASSETCHECKPLANACCL where ID=990100521"));
+                Assert.Equal("Y", run.DBFunction.ExecuteScalar(System.Data.CommandType.Text, "select ISEND from RATE_ASSETCHECKPLANACC where ID=990100501"));
+                Assert.False(ws.UploadAssetCheckTaskInventory("{\"planID\":990100511}"));
+            }
+            finally
+            {
+                Exec("delete from RATE_ASSETCHECKPLANACCL where ID=990100521");
+                Exec("delete from RATE_ASSETCHECKPLANACC where ID=990100501");
             }
         }
     }

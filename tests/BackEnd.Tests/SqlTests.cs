@@ -1,6 +1,9 @@
 using AlveLix;
 using Xunit;
 
+// 元数据注册表、PanEnvironment与Spring上下文是静态的：测试依次运行
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BackEnd.Tests
 {
     public class SqlTests

@@ -22,25 +22,12 @@ namespace BackEnd.Tests
     /// </summary>
     public class WebApiTests
     {
-        /// <summary>前台加密参数用的密钥对（私钥写入 appSettings RSAPrivateKey）</summary>
-        private static readonly RSACryptoServiceProvider Rsa = new RSACryptoServiceProvider(1024);
+        /// <summary>前台加密参数用的密钥对（私钥在测试配置 appSettings RSAPrivateKey 中）</summary>
+        private static readonly RSACryptoServiceProvider Rsa = new RSACryptoServiceProvider();
 
         static WebApiTests()
         {
-            SetAppSettings("nengzhuce", "false", "bEncrypt", "true", "serviceBaseUrl", "http://127.0.0.1:8080/", "RSAPrivateKey", Rsa.ToXmlString(true));
-        }
-
-        /// <summary>改写本测试进程配置文件中的 appSettings（控制器和过滤器从 ConfigurationManager.AppSettings 读取），键值成对给出，一次保存</summary>
-        private static void SetAppSettings(params string[] keyValues)
-        {
-            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            for (int i = 0; i < keyValues.Length; i += 2)
-            {
-                config.AppSettings.Settings.Remove(keyValues[i]);
-                config.AppSettings.Settings.Add(keyValues[i], keyValues[i + 1]);
-            }
-            config.Save(ConfigurationSaveMode.Modified);
-            ConfigurationManager.RefreshSection("appSettings");
+            Rsa.FromXmlString(ConfigurationManager.AppSettings["RSAPrivateKey"]);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for Spring.NET (Spring.Core): Spring.Objects.ObjectWrapper — property access by name (case-insensitive),
-// converting the value to the property type (IConvertible or an implicit operator, e.g. decimal → NullableDecimal).
+// converting the value to the property type (IConvertible, an implicit operator, e.g. decimal → NullableDecimal, or
+// the type's static Parse(string), e.g. string → NullableDateTime).
 using System;
 using System.Linq;
 using System.Reflection;
@@ -53,6 +54,11 @@ namespace Spring.Objects
             if (op != null)
             {
                 return op.Invoke(null, new object[] { val });
+            }
+            MethodInfo parse = val is string ? target.GetMethod("Parse", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(string) }, null) : null;
+            if (parse != null && parse.ReturnType == target)
+            {
+                return parse.Invoke(null, new[] { val });
             }
             Type t = Nullable.GetUnderlyingType(target) ?? target;
             return System.Convert.ChangeType(val, t);

@@ -1,5 +1,4 @@
 using PanSchemaSimpleExpression;
-using SelvaNo;
 using SelvaNo.Base;
 
 namespace VelnoNorFunctionExtension

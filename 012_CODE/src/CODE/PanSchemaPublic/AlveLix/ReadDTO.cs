@@ -10,7 +10,7 @@ namespace AlveLix
         public BaseElementDTO Select;
         public ReturnValueDTOList Filter;
         public List<QueryFieldData> Query;
-        public IList<UserOrderByDTO> UserOrderBy;
+        public IList<UserOrderByDTO> UserOrderBy = new List<UserOrderByDTO>();
         public OrderByDTO OrderBy;
         public List<string> EncryptFields = new List<string>();
         public List<string> DataPurviewFields = new List<string>();
