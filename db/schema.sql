@@ -175,7 +175,9 @@ create table AD_NOTICE (
   MONTH varchar(4000),
   RECORDID numeric,
   EVENTNAME varchar(4000),
-  EVENTTYPE varchar(4000)
+  EVENTTYPE varchar(4000),
+  ISZD varchar(4000),
+  SORT numeric
 );
 create table AD_NOTICEPUBLISH (
   ID numeric primary key,
@@ -863,13 +865,17 @@ create table D_USER (
   SEX_XID numeric,
   SHEETPOINTER_XID numeric,
   USERNAME_XID numeric,
-  AD_CHECKUSER varchar(4000),
   CADRERANK_XID numeric,
   CAEQUIPNO varchar(4000),
-  CHECKDOCID_XID numeric,
-  D_USERCUMORG varchar(4000),
   YPZC_XID numeric,
-  EMAIL varchar(4000)
+  EMAIL varchar(4000),
+  STAFF_NATURE varchar(4000),
+  STAFF_STATUS varchar(4000)
+);
+create table D_EMPLOYNAME (
+  ID numeric primary key,
+  OLDEMPLOYNAME varchar(4000),
+  YPZC_XID numeric
 );
 create table MDM_DEPT_MANNUAL (
   ID numeric primary key,
@@ -1493,7 +1499,8 @@ create table AD_LOG (
   IP varchar(100),
   OPERATINGDATE timestamp,
   OPERATION varchar(4000),
-  USERID numeric
+  USERID numeric,
+  OPERATIONDETAIL text
 );
 create table AD_LOGININFORMATION (
   ID numeric,
@@ -1563,7 +1570,8 @@ create table AD_SEQUENCE (
   VFORMAT varchar(100),
   INCREMENTNO numeric,
   STARTNO numeric,
-  CURRENTNEXT numeric
+  CURRENTNEXT numeric,
+  PREFIX varchar(200)
 );
 create table AD_USERMODIFY (
   ID numeric,
@@ -2894,6 +2902,10 @@ create table ZS_REPORT_HEADER (
   SORTORDER numeric,
   WIDTHTYPE varchar(4000)
 );
+create table ZS_REPORT_STATCOLUMN (
+  ID numeric,
+  REPORTID numeric
+);
 create table ZS_REPORT_RESTRICTION (
   ID numeric,
   DATASOURCESISVALID varchar(4000),
@@ -2980,6 +2992,7 @@ alter table RATE_YSBBSJDZB add column if not exists BBID numeric, add column if 
 alter table AD_APPLOGINCHECK add column if not exists STATUS varchar(4000), add column if not exists CONFIRMDATE timestamp;
 create table if not exists ATTACHERBYTE (ID numeric primary key, DOCTYPE varchar(4000), DOCNAME varchar(4000), DOCDATA bytea);
 create table if not exists D_ATTACHERNMAN (ID numeric primary key, CODE varchar(4000), NAME varchar(4000));
+alter table ZS_INSTREPO_ARTICLE add column if not exists ISPUBLISH numeric, add column if not exists FLOWIDS varchar(4000);
 -- 移动端消息列表(分页，PageIndex 从1起)：OUT PageCount 为页数，msgs 游标为本页消息
 create or replace function GetMobileMessageList(userId text, PageIndex integer, PageSize integer, out PageCount numeric, out msgs refcursor)
 language plpgsql as $$
@@ -2990,3 +3003,12 @@ begin
     limit greatest(PageSize, 1) offset (greatest(PageIndex, 1) - 1) * greatest(PageSize, 1);
 end $$;
 -- ==== end trymobile ====
+-- ==== tryflow (parts 002/003): plainest workflow document card Rate_FlowApply ====
+create table RATE_FLOWAPPLY (
+  ID numeric primary key,
+  BILLCODE varchar(4000),
+  CAUSE varchar(4000),
+  AMOUNT numeric,
+  ATTACHER numeric
+);
+-- ==== end tryflow ====

@@ -27,9 +27,10 @@ namespace Oracle.ManagedDataAccess.Client
         // bare sysdate: the database server's local time to the second (orafce's sysdate() is GMT unless configured);
         // varchar2 / nvarchar2 in DDL (Npgsql cannot read orafce's varchar2 columns): varchar;
         // window, a column name in Oracle (AD_OPERATIONPURVIEW) but reserved in PostgreSQL: "window";
+        // a number run into the next word ("id=1and …", read by Oracle as "1 and"; PostgreSQL 15 refuses it): a space between;
         // quoted text and comments are left alone
         private static readonly Regex Words = new Regex(
-            @"'(?:[^']|'')*'|""[^""]*""|--[^\n]*|/\*.*?\*/|\bsysdate\b(?!\s*\()|\bn?varchar2\b|\bwindow\b",
+            @"'(?:[^']|'')*'|""[^""]*""|--[^\n]*|/\*.*?\*/|\bsysdate\b(?!\s*\()|\bn?varchar2\b|\bwindow\b|\b\d+(?:\.\d+)?(?=(?!e\d)[a-z_])",
             RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
         // PL/SQL anonymous block (begin … end; / declare … begin … end;): run as a PL/pgSQL DO block
@@ -98,7 +99,7 @@ namespace Oracle.ManagedDataAccess.Client
                 case 'v':
                 case 'n': return "varchar";
                 case 'w': return "\"window\"";
-                default: return token;
+                default: return char.IsDigit(token[0]) ? token + " " : token;
             }
         }
     }

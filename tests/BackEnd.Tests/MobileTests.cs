@@ -93,7 +93,41 @@ namespace BackEnd.Tests
                 {
                     PanEnvironment.GetObjectDef = ServiceObjectFactory.GetObject;
                 }
+                if (!CardsLoaded)
+                {
+                    LoadShippedCards();
+                    CardsLoaded = true;
+                }
             }
+        }
+
+        private static bool CardsLoaded;
+
+        /// <summary>
+        /// 加载随应用发布的卡片(Web/WebPage/Project/PanSchema/PanCard.xml)，已登记的元素(示例元数据)保留
+        /// </summary>
+        private static void LoadShippedCards()
+        {
+            MetadataTests.LoadSample();
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            string file = null;
+            while (dir != null && !File.Exists(file = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanCard.xml")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+            }
+            XmlDocument doc = new XmlDocument();
+            doc.Load(file);
+            SelvaNo.PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
+            foreach (XmlNode child in doc.DocumentElement.ChildNodes)
+            {
+                object element = SelvaNo.PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
+                string id = ((SelvaNo.PanElementInterface)element).ID;
+                if (!SelvaNo.PanCardStructure.PanCardElements.ContainsKey(id))
+                {
+                    SelvaNo.PanCardStructure.PanCardElements[id] = element;
+                }
+            }
+            SelvaNo.PanCardStructure.ClearElementDictionary();
         }
 
         /// <summary>以指定会话（null为未登录）建立当前请求</summary>

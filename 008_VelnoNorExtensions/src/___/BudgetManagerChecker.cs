@@ -1325,7 +1325,7 @@ namespace BudgetManChecker
             Sql1 += " left join D_FinanceCostsItem b on a.FCostsItem_xID=b.id ";
             Sql1 += " left join D_FinanceCostsItemL c on a.FCostsItemL_xID=c.id ";
             Sql1 += " left join D_FinanceAccount d on a.FinanceAccount_xID=d.id ";
-            Sql1 += " where b.FCostsItemN='" + FCostsItemN + "' and c.FCostsItemLN='" + FCostsItemLN + "' and c.Name='" + name + "'";
+            Sql1 += " where b.FCostsItemN='" + FCostsItemN + "' and c.FCostsItemLN='" + FCostsItemLN + "' and d.Name='" + name + "'";
             DataTable dtBudget = RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, Sql1).Tables[0];
             string BudgetID = dtBudget.Rows[0]["id"].ToString();
             //查询出制单人

@@ -1,0 +1,187 @@
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Xml;
+using AlveLix;
+using SelvaNo;
+using VelnoNor.Service;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// 表单数据服务、审批流程、插件调度与卡片触发器（002/003），用随应用发布的元数据(流程申请 Rate_FlowApply)和种子流程(db/seed.sql tryflow)；需数据库(PANSCHEMA_DB)
+    /// </summary>
+    public class FlowTests
+    {
+        private static readonly object Sync = new object();
+        private static bool joined;
+
+        /// <summary>程序上下文和发布的卡片（MobileTests），008 插件与触发器（ExtensionsTests），再加上发布的单据类型(PanRole.xml)</summary>
+        private static void EnsureFlow()
+        {
+            MobileTests.EnsureContext();
+            lock (Sync)
+            {
+                if (joined)
+                {
+                    return;
+                }
+                typeof(ExtensionsTests).GetMethod("JoinExtensions", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                string dir = AppDomain.CurrentDomain.BaseDirectory, file;
+                while (!File.Exists(file = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanRole.xml")))
+                {
+                    dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+                }
+                XmlDocument doc = new XmlDocument();
+                doc.Load(file);
+                PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
+                Hashtable roles = PanRoleStructure.PanRoleElements;
+                foreach (XmlNode child in doc.DocumentElement.ChildNodes)
+                {
+                    object element = PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
+                    string id = ((PanElementInterface)element).ID;
+                    if (!roles.ContainsKey(id))
+                    {
+                        roles[id] = element;
+                    }
+                }
+                joined = true;
+            }
+        }
+
+        private static IMetaServiceStub Meta
+        {
+            get { return ServiceObjectFactory.GetMetaService(); }
+        }
+
+        private static object Scalar(string sql)
+        {
+            return Meta.DomainDao.selectScalar(MobileTests.Admin(), sql);
+        }
+
+        private static void Exec(string sql)
+        {
+            Meta.DomainDao.exec_sql(MobileTests.Admin(), sql);
+        }
+
+        private static decimal NewApply(string billCode, string amount)
+        {
+            NameValueCollection values = new NameValueCollection();
+            values.Add("BillCode", billCode);
+            values.Add("Cause", "出差");
+            values.Add("Amount", amount);
+            return decimal.Parse(Meta.CreateSingle(MobileTests.Admin(), "Rate_FlowApply", values).GetIdValue());
+        }
+
+        [ServicesTests.DbFact]
+        public void CardRecordIsSavedReadByPageAndDeleted()
+        {
+            EnsureFlow();
+            PanSession admin = MobileTests.Admin();
+            decimal first = NewApply("FT-C1", "10"), second = NewApply("FT-C2", "20"), third = NewApply("FT-C3", "30");
+            try
+            {
+                NameValueCollection change = new NameValueCollection();
+                change.Add("ID", second.ToString());
+                change.Add("Cause", "培训");
+                Meta.UpdateSingle(admin, "Rate_FlowApply", change);
+                Assert.Equal("培训", Meta.GetCardData(admin, "Rate_FlowApply", second).Rows[0]["Cause"]);
+
+                DataTable page = Meta.GetCardData(admin, "Rate_FlowApply", "Rate_FlowApply.BillCode like 'FT-C%'", 2, 3, "order by Rate_FlowApply.BillCode");
+                Assert.Equal("3", page.ExtendedProperties["TotalCount"]);
+                Assert.Equal(new object[] { "FT-C2", "FT-C3" }, new object[] { page.Rows[0]["BillCode"], page.Rows[1]["BillCode"] });
+
+                Assert.Equal(1, Meta.Delete(admin, "Rate_FlowApply", new[] { first }));
+                Assert.Equal(0, Meta.GetCardData(admin, "Rate_FlowApply", first).Rows.Count);
+            }
+            finally
+            {
+                Exec("delete from Rate_FlowApply where BillCode like 'FT-C%'");
+            }
+        }
+
+        [ServicesTests.DbFact]
+        public void DocumentIsStartedDrivenByEdgeExpressionAndFinished()
+        {
+            EnsureFlow();
+            PanSession admin = MobileTests.Admin();
+            IWorkFlowService flow = ServiceObjectFactory.GetWorkFlowService();
+            decimal apply = NewApply("FT-W1", "2000");
+            string checkDoc = null;
+            try
+            {
+                checkDoc = flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
+                Assert.Equal(180000012m, Scalar("select NextNode_xID from AD_CheckDoc where id=" + checkDoc));
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from AD_CheckUser where CheckDocID_xID=" + checkDoc + " and ToUser_xID=" + admin.UserID)));
+
+                CheckInfoData approve = new CheckInfoData { IsApproved = true, CheckResult = "同意", CheckType = CheckType.IsApproved };
+                flow.DriveWorkFlow(admin, admin.UserID, checkDoc, approve);
+                // 金额 2000 > 1000 走"大额复核"边；部门审批的审批后过程(插件)把附件张数写回单据
+                Assert.Equal(180000013m, Scalar("select NextNode_xID from AD_CheckDoc where id=" + checkDoc));
+                Assert.Equal(0m, Scalar("select Attacher from Rate_FlowApply where id=" + apply));
+
+                flow.DriveWorkFlow(admin, admin.UserID, checkDoc, approve);
+                Assert.Equal(180000014m, Scalar("select NextNode_xID from AD_CheckDoc where id=" + checkDoc));
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from AD_CheckUser where CheckDocID_xID=" + checkDoc)));
+                Assert.Equal("End", Scalar("select CurrentNodeType from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc));
+            }
+            finally
+            {
+                if (checkDoc != null)
+                {
+                    Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
+                    Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
+                    Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
+                    Exec("delete from AD_CheckDoc where id=" + checkDoc);
+                }
+                Exec("delete from Rate_FlowApply where id=" + apply);
+            }
+        }
+
+        [ServicesTests.DbFact]
+        public void PlugInOf008RunsByItsName()
+        {
+            EnsureFlow();
+            decimal apply = NewApply("FT-P1", "5");
+            try
+            {
+                Exec("insert into Attacher(ID, CardName, RecordID, DocName, SystemUpload, Discard) values(880000991, 'Rate_FlowApply', " + apply + ", 'a.pdf', 'N', 'N')");
+                object[] parameters = new object[0];
+                bool flag = false;
+                string message = "";
+                ServiceObjectFactory.GetpanService().RunServerFunction(MobileTests.Admin(), "更新单据附件数量值到附件张数", "Rate_FlowApply", null, apply, null,
+                    "流程申请", -1m, null, ref parameters, ref flag, ref message);
+                Assert.True(flag, message);
+                Assert.Equal(1m, Scalar("select Attacher from Rate_FlowApply where id=" + apply));
+            }
+            finally
+            {
+                Exec("delete from Attacher where id=880000991");
+                Exec("delete from Rate_FlowApply where id=" + apply);
+            }
+        }
+
+        [ServicesTests.DbFact]
+        public void CardTriggerOf008FiresOnInsert()
+        {
+            EnsureFlow();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("EnableRun", "N");
+            decimal id = decimal.Parse(Meta.CreateSingle(admin, "AD_ServerTask", values).GetIdValue());
+            try
+            {
+                // AD_ServerTask 触发器：新增前写修改时间，新增后按 EnableRun 停用任务
+                Assert.IsType<DateTime>(Scalar("select EditTime from AD_ServerTask where id=" + id));
+            }
+            finally
+            {
+                Exec("delete from AD_ServerTask where id=" + id);
+            }
+        }
+    }
+}
