@@ -39,6 +39,7 @@ namespace VelnoNor.WebApplication
             PanOtherWindowStructure.LoadAllPanOtherWindowFromFile(Path.Combine(project, "PanOtherWindow.xml"));
             PanMenuStructure.LoadAllPanMenuFromFile(Path.Combine(project, "PanMenu.xml"));
             PanRoleStructure.LoadAllPanRoleFromFile(Path.Combine(project, "PanRole.xml"));
+            PanEnvironment.PanReportFile = Path.Combine(project, "ReportDescription.xml");
 
             // Spring上下文：各[Configuration]类（DAL、服务、插件、卡片触发器）
             var context = new CodeConfigApplicationContext();

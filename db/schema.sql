@@ -2107,7 +2107,10 @@ create table RATE_ASSETSCRAPL (
 create table RATE_BILLPREFIX (
   ID numeric,
   DOCPREFIX varchar(4000),
-  TYPENAME_XID numeric
+  TYPENAME_XID numeric,
+  CUSTOMIZEDEXPRESSION varchar(4000),
+  CUSTOMIZEDEXPRESSIONPSM varchar(4000),
+  CUSTOMIZEDEXPRESSIONPARAM varchar(4000)
 );
 create table RATE_BUDGETACCOUNTL (
   ID numeric,

@@ -27,6 +27,7 @@ namespace Oracle.ManagedDataAccess.Client
         // bare sysdate: the database server's local time to the second (orafce's sysdate() is GMT unless configured);
         // varchar2 / nvarchar2 in DDL (Npgsql cannot read orafce's varchar2 columns): varchar;
         // window, a column name in Oracle (AD_OPERATIONPURVIEW) but reserved in PostgreSQL: "window";
+        // a quoted upper-case name ("NUM"), in Oracle the same as the plain name, which PostgreSQL keeps in lower case: lower case;
         // a number run into the next word ("id=1and …", read by Oracle as "1 and"; PostgreSQL 15 refuses it): a space between;
         // quoted text and comments are left alone
         private static readonly Regex Words = new Regex(
@@ -99,6 +100,7 @@ namespace Oracle.ManagedDataAccess.Client
                 case 'v':
                 case 'n': return "varchar";
                 case 'w': return "\"window\"";
+                case '"': return Regex.IsMatch(token, "^\"[A-Z][A-Z0-9_$#]*\"$") ? token.ToLowerInvariant() : token;
                 default: return char.IsDigit(token[0]) ? token + " " : token;
             }
         }

@@ -29,6 +29,9 @@ namespace BackEnd.Tests
             Assert.Equal(PanCommonValueType.Time, ProcessValueType.ToPanCommonValueType("DateTime"));
             Assert.Equal(typeof(decimal), ProcessValueType.GetRuntimeType(PanCommonValueType.NumberExpression, false, false));
             Assert.Throws<Exception>(() => ProcessValueType.ToPanCommonValueType("blob"));
+            // 卡片字段类型的名称：ToString可能得到同值的其它写法
+            Assert.Equal(PanCommonValueType.String, ProcessValueType.ToPanCommonValueType(SelvaNo.Base.PanCardFieldType.String.ToString()));
+            Assert.Equal(PanCommonValueType.Decimal, ProcessValueType.ToPanCommonValueType("XidField"));
         }
 
         [Fact]

@@ -13,11 +13,11 @@ namespace BackEnd.Tests
         {
             // 运算符/函数目录随 014 提供
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (dir != null && !File.Exists(Path.Combine(dir, "014_PanSchemaSimpleExpression", "PanExpressionOperatorXML.xml")))
+            while (dir != null && !File.Exists(Path.Combine(dir, "Web", "PanExpressionOperatorXML.xml")))
             {
                 dir = Path.GetDirectoryName(dir);
             }
-            ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir, "014_PanSchemaSimpleExpression");
+            ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir, "Web");
         }
 
         private static object Run(string expression, out bool ok, out string message)

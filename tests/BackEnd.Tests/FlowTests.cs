@@ -36,6 +36,7 @@ namespace BackEnd.Tests
                 {
                     dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
                 }
+                PanSchemaSimpleExpression.ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir, "Web");
                 XmlDocument doc = new XmlDocument();
                 doc.Load(file);
                 PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
@@ -66,6 +67,14 @@ namespace BackEnd.Tests
         private static void Exec(string sql)
         {
             Meta.DomainDao.exec_sql(MobileTests.Admin(), sql);
+        }
+
+        /// <summary>登录后的管理员会话（带所属部门）</summary>
+        private static PanSession Admin()
+        {
+            PanSession session = MobileTests.Admin();
+            session.OrgId = "100000002";
+            return session;
         }
 
         private static decimal NewApply(string billCode, string amount)
@@ -108,7 +117,7 @@ namespace BackEnd.Tests
         public void DocumentIsStartedDrivenByEdgeExpressionAndFinished()
         {
             EnsureFlow();
-            PanSession admin = MobileTests.Admin();
+            PanSession admin = Admin();
             IWorkFlowService flow = ServiceObjectFactory.GetWorkFlowService();
             decimal apply = NewApply("FT-W1", "2000");
             string checkDoc = null;
@@ -166,21 +175,25 @@ namespace BackEnd.Tests
         }
 
         [ServicesTests.DbFact]
-        public void CardTriggerOf008FiresOnInsert()
+        public void CardTriggerOf008RefusesSecondInsert()
         {
             EnsureFlow();
             PanSession admin = MobileTests.Admin();
             NameValueCollection values = new NameValueCollection();
-            values.Add("EnableRun", "N");
-            decimal id = decimal.Parse(Meta.CreateSingle(admin, "AD_ServerTask", values).GetIdValue());
+            values.Add("OrgID", "880000931");
+            values.Add("Name", "测试科室");
+            values.Add("HasDo", "N");
             try
             {
-                // AD_ServerTask 触发器：新增前写修改时间，新增后按 EnableRun 停用任务
-                Assert.IsType<DateTime>(Scalar("select EditTime from AD_ServerTask where id=" + id));
+                Meta.CreateSingle(admin, "AD_OrgManage", values);
+                // AD_OrgManage 新增前触发器：同一机构已有未处理的申请时拒绝
+                Exception refused = Assert.ThrowsAny<Exception>(() => Meta.CreateSingle(admin, "AD_OrgManage", values));
+                Assert.Equal("新增前触发器验证错误:已存在名称为:测试科室 的未处理数据，无法再次添加。", refused.Message);
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from AD_OrgManage where OrgID=880000931")));
             }
             finally
             {
-                Exec("delete from AD_ServerTask where id=" + id);
+                Exec("delete from AD_OrgManage where OrgID=880000931");
             }
         }
     }

@@ -110,21 +110,24 @@ namespace BackEnd.Tests
         {
             MetadataTests.LoadSample();
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            string file = null;
-            while (dir != null && !File.Exists(file = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanCard.xml")))
+            while (dir != null && !File.Exists(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanCard.xml")))
             {
                 dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
             }
-            XmlDocument doc = new XmlDocument();
-            doc.Load(file);
-            SelvaNo.PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
-            foreach (XmlNode child in doc.DocumentElement.ChildNodes)
+            foreach (string name in new[] { "PanCard.xml", "PanRole.xml" })
             {
-                object element = SelvaNo.PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
-                string id = ((SelvaNo.PanElementInterface)element).ID;
-                if (!SelvaNo.PanCardStructure.PanCardElements.ContainsKey(id))
+                System.Collections.Hashtable elements = name == "PanCard.xml" ? SelvaNo.PanCardStructure.PanCardElements : SelvaNo.PanRoleStructure.PanRoleElements;
+                XmlDocument doc = new XmlDocument();
+                doc.Load(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", name));
+                SelvaNo.PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
+                foreach (XmlNode child in doc.DocumentElement.ChildNodes)
                 {
-                    SelvaNo.PanCardStructure.PanCardElements[id] = element;
+                    object element = SelvaNo.PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
+                    string id = ((SelvaNo.PanElementInterface)element).ID;
+                    if (!elements.ContainsKey(id))
+                    {
+                        elements[id] = element;
+                    }
                 }
             }
             SelvaNo.PanCardStructure.ClearElementDictionary();
@@ -308,6 +311,28 @@ namespace BackEnd.Tests
             finally
             {
                 Exec("delete from APP_PUSHLOG where ID=990100101");
+            }
+        }
+
+        [MobileDbFact]
+        public void MessageListPagesMyMessagesNewestFirst()
+        {
+            EnsureContext();
+            Request(Admin());
+            try
+            {
+                Exec("insert into APP_PUSHLOG(ID,PUSHTITLE,CONTENT,PUSHUSERCODE_XID,PUSHTIME) values(990100601,'移动旧消息','内容1',100000001,localtimestamp(0)-interval '1 day')");
+                Exec("insert into APP_PUSHLOG(ID,PUSHTITLE,CONTENT,PUSHUSERCODE_XID,PUSHTIME) values(990100602,'移动新消息','内容2',100000001,localtimestamp(0)+interval '1 day')");
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(new MobileService.MobileService().GetMessageList(1, 1));
+                XmlElement rows = (XmlElement)doc.DocumentElement.SelectSingleNode("MsgRows");
+                Assert.True(int.Parse(rows.GetAttribute("pageCount")) >= 2);
+                Assert.Contains("移动新消息", rows.GetAttribute("content"));
+                Assert.DoesNotContain("移动旧消息", rows.GetAttribute("content"));
+            }
+            finally
+            {
+                Exec("delete from APP_PUSHLOG where ID in (990100601,990100602)");
             }
         }
 

@@ -147,11 +147,11 @@ namespace BackEnd.Tests
         {
             EnsureContext();
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (dir != null && !File.Exists(Path.Combine(dir, "014_PanSchemaSimpleExpression", "PanExpressionOperatorXML.xml")))
+            while (dir != null && !File.Exists(Path.Combine(dir, "Web", "PanExpressionOperatorXML.xml")))
             {
                 dir = Path.GetDirectoryName(dir);
             }
-            PanSchemaSimpleExpression.ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir ?? "/work/main", "014_PanSchemaSimpleExpression");
+            PanSchemaSimpleExpression.ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir ?? "/work/main", "Web");
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.UserSession = Session(DateTime.Now);
             PanSchemaSimpleExpression.FieldToValueCollection fields = new PanSchemaSimpleExpression.FieldToValueCollection("Order");

@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using System.Configuration;
 using Oracle.ManagedDataAccess.Client;
+using Spring.Aop.Framework;
 using Spring.Context.Attributes;
 using Spring.Data.Common;
 using Spring.Data.Core;
 using Spring.Objects.Factory.Attributes;
 using Spring.Transaction;
+using VelnoNor.Aspects;
 using VelnoNor.Utils;
 
 namespace VelnoNor.DAL
@@ -106,7 +108,11 @@ namespace VelnoNor.DAL
         {
             DomainDaoImpl dao = new DomainDaoImpl();
             dao.setBaseDao(BaseDao());
-            return dao;
+            // 切面：操作日志、数据访问异常
+            ProxyFactory factory = new ProxyFactory(dao);
+            factory.AddAdvice(new LogBeforeAdvice());
+            factory.AddAdvice(new DataAccessThrowsAdvice());
+            return (IDomainDao)factory.GetProxy();
         }
     }
 }

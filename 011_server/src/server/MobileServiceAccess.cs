@@ -3012,7 +3012,7 @@ namespace VelnoNor.WeChatWork
                         IPanExternalDbParameters dbParameters = this.RunServerFunctionObject.DBFunction.CreateParameters();
                         dbParameters.AddWithValue("DocData", byteArray);
                         object result = this.RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql_cs);
-                        if ((int)result == 0)
+                        if (Convert.ToInt32(result) == 0)
                             this.RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, sql_insert, dbParameters);
                         return true;
                     }

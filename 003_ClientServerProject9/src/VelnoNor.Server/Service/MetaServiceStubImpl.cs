@@ -429,7 +429,7 @@ namespace VelnoNor.Service
 			if (VelnoNor.Utils.ParamUtil.getDbDialect().ServiceDBType == PanDataBaseType.Oracle)
 			{
 				StringCollection strSelectField = Card.Select.SelectField;
-				for (int i = 0; i < ds.Tables[0].Columns.Count; i++)
+				for (int i = 0; i < strSelectField.Count; i++)
 				{
 					ds.Tables[0].Columns[i].ColumnName = strSelectField[i].Split(' ')[2];
 				}

@@ -1814,7 +1814,7 @@ namespace VelnoNor.Service
             {
                 query = "select node_xid from(select node_xid from ad_checkinfo where  node_xid <>" + NodeID
                     + " and isusing='Y' and sheetpointer_xid=" + CheckDocID
-                    + "  and checktype=0  order by id desc) where  rownum <= 1";
+                    + "  and checktype='0'  order by id desc) where  rownum <= 1";
             }
             else
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using System.Collections;
 
@@ -214,6 +215,16 @@ namespace AlveLix
                 }
             }
 
+            // 卡片字段类型的其它写法（同值，ToString可能得到其中任一个）按其首个声明的名称识别
+            Type fieldType = typeof(SelvaNo.Base.PanCardFieldType);
+            if (typeName != null && Enum.IsDefined(fieldType, typeName))
+            {
+                string name = fieldType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).First(f => f.GetValue(null).Equals(Enum.Parse(fieldType, typeName))).Name;
+                if (name != typeName)
+                {
+                    return ToPanCommonValueType(name);
+                }
+            }
            throw new Exception("Unrecognized Type: '" + typeName + "' /r/n " + "should be " + "'string','longinteger','integer','int','decimal','double','float','long','double','size','time','datatime','date','bool','boolean'.");
         }
 
