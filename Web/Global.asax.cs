@@ -13,6 +13,7 @@ using Spring.Context.Support;
 using VelnoNor;
 using VelnoNor.Config;
 using VelnoNor.Context;
+using VelnoNor.Service;
 
 namespace VelnoNor.WebApplication
 {
@@ -47,6 +48,8 @@ namespace VelnoNor.WebApplication
             context.Refresh();
             ContextRegistry.RegisterContext(context);
             PanEnvironment.GetObjectDef = name => context.ContainsObject(name) ? context.GetObject(name) : null;
+            // 服务器计划任务（AppConfig.xml ProjectInfo/TaskEnable）
+            ((ITaskManager)context.GetObject("TaskManager")).ExectueTasks();
 
             GlobalConfiguration.Configure(WebApiConfig.Register);
             // Web API 使用Session（登录验证码等）
