@@ -26,12 +26,13 @@ namespace Oracle.ManagedDataAccess.Client
 
         // bare sysdate: the database server's local time to the second (orafce's sysdate() is GMT unless configured);
         // varchar2 / nvarchar2 in DDL (Npgsql cannot read orafce's varchar2 columns): varchar;
+        // number(p,s) (CAST(x AS NUMBER(10,2))): numeric(p,s);
         // window, a column name in Oracle (AD_OPERATIONPURVIEW) but reserved in PostgreSQL: "window";
         // a quoted upper-case name ("NUM"), in Oracle the same as the plain name, which PostgreSQL keeps in lower case: lower case;
         // a number run into the next word ("id=1and …", read by Oracle as "1 and"; PostgreSQL 15 refuses it): a space between;
         // quoted text and comments are left alone
         private static readonly Regex Words = new Regex(
-            @"'(?:[^']|'')*'|""[^""]*""|--[^\n]*|/\*.*?\*/|\bsysdate\b(?!\s*\()|\bn?varchar2\b|\bwindow\b|\b\d+(?:\.\d+)?(?=(?!e\d)[a-z_])",
+            @"'(?:[^']|'')*'|""[^""]*""|--[^\n]*|/\*.*?\*/|\bsysdate\b(?!\s*\()|\bn?varchar2\b|\bnumber(?=\s*\()|\bwindow\b|\b\d+(?:\.\d+)?(?=(?!e\d)[a-z_])",
             RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
         // PL/SQL anonymous block (begin … end; / declare … begin … end;): run as a PL/pgSQL DO block
@@ -97,8 +98,8 @@ namespace Oracle.ManagedDataAccess.Client
             switch (char.ToLowerInvariant(token[0]))
             {
                 case 's': return "localtimestamp(0)";
-                case 'v':
-                case 'n': return "varchar";
+                case 'v': return "varchar";
+                case 'n': return token.Length == 6 ? "numeric" : "varchar";
                 case 'w': return "\"window\"";
                 case '"': return Regex.IsMatch(token, "^\"[A-Z][A-Z0-9_$#]*\"$") ? token.ToLowerInvariant() : token;
                 default: return char.IsDigit(token[0]) ? token + " " : token;

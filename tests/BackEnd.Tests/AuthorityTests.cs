@@ -7,10 +7,10 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    /// <summary>权限服务（003 AuthorityServiceStub → 009 AuthorityDaoImpl）；需数据库(PANSCHEMA_DB)</summary>
+    /// <summary>权限服务（003 AuthorityServiceStub → 009 AuthorityDaoImpl）；需数据库(TestDb)</summary>
     public class AuthorityTests
     {
-        [ServicesTests.DbFact]
+        [Fact]
         public void ChangePasswordNeedsTheOldPasswordAndStampsTheChange()
         {
             MobileTests.EnsureContext();

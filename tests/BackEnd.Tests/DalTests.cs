@@ -80,12 +80,12 @@ namespace BackEnd.Tests
             }
         }
 
-        // ---- need the database: PANSCHEMA_DB = Npgsql connection string of a database made with db/schema.sql + db/seed.sql ----
+        // ---- need the database (TestDb): made with db/schema.sql + db/seed.sql ----
 
         private static IDbProvider Provider()
         {
             DbProvider provider = new DbProvider(typeof(OracleConnection), typeof(OracleCommand), typeof(OracleParameter), typeof(OracleDataAdapter), null, ":", false);
-            provider.ConnectionString = System.Environment.GetEnvironmentVariable("PANSCHEMA_DB");
+            provider.ConnectionString = TestDb.ConnectionString;
             PanNpgsqlDriver.DbProvider = provider;
             return provider;
         }

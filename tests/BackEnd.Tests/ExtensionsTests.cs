@@ -23,7 +23,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    /// <summary>扩展部件测试用的数据访问层对象，连接串取 PANSCHEMA_DB（程序中取 connectionStrings["PanSchema"]）；顶层类，容器才为它生成配置代理</summary>
+    /// <summary>扩展部件测试用的数据访问层对象，连接串取 TestDb（程序中取 connectionStrings["PanSchema"]）；顶层类，容器才为它生成配置代理</summary>
     [Configuration]
     public class ExtDalConfiguration : DalConfiguration
     {
@@ -31,7 +31,7 @@ namespace BackEnd.Tests
         public override IDbProvider DbProvider()
         {
             DbProvider provider = new DbProvider(typeof(OracleConnection), typeof(OracleCommand), typeof(OracleParameter), typeof(OracleDataAdapter), null, ":", false);
-            provider.ConnectionString = Environment.GetEnvironmentVariable("PANSCHEMA_DB");
+            provider.ConnectionString = TestDb.ConnectionString;
             AdoDbProviderImpl adoDbProvider = new AdoDbProviderImpl();
             adoDbProvider.dBProvider = provider;
             PanNpgsqlDriver.DbProvider = adoDbProvider;
@@ -40,7 +40,7 @@ namespace BackEnd.Tests
     }
 
     /// <summary>
-    /// 扩展部件(008 PanSchema.Extensions)：服务函数插件经插件调度运行、卡片触发器经数据访问层触发；需数据库(PANSCHEMA_DB)
+    /// 扩展部件(008 PanSchema.Extensions)：服务函数插件经插件调度运行、卡片触发器经数据访问层触发；需数据库(TestDb)
     /// </summary>
     public class ExtensionsTests
     {
@@ -164,7 +164,7 @@ namespace BackEnd.Tests
             return flag;
         }
 
-        [ServicesTests.DbFact]
+        [Fact]
         public void BudgetApplicationFreezesTheBudgetAndIsRefusedAboveItsRemain()
         {
             JoinExtensions();
@@ -207,7 +207,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [ServicesTests.DbFact]
+        [Fact]
         public void ContractEndMarksTheLedgerEndedAndReturnsTheUnpaidBudget()
         {
             JoinExtensions();
@@ -242,7 +242,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [ServicesTests.DbFact]
+        [Fact]
         public void BorrowingLedgerIsWrittenAndRepaymentsMayNotExceedTheLoan()
         {
             JoinExtensions();
@@ -275,7 +275,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [ServicesTests.DbFact]
+        [Fact]
         public void SecondUnprocessedOrgManagementDocumentIsRefusedBeforeInsert()
         {
             JoinExtensions();
@@ -300,7 +300,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [ServicesTests.DbFact]
+        [Fact]
         public void NoticeForAllUsersIsPublishedToEveryVisibleUser()
         {
             JoinExtensions();

@@ -13,7 +13,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 表单数据服务、审批流程、插件调度与卡片触发器（002/003），用随应用发布的元数据(流程申请 Rate_FlowApply)和种子流程(db/seed.sql tryflow)；需数据库(PANSCHEMA_DB)
+    /// 表单数据服务、审批流程、插件调度与卡片触发器（002/003），用随应用发布的元数据(流程申请 Rate_FlowApply)和种子流程(db/seed.sql tryflow)；需数据库(TestDb)
     /// </summary>
     public class FlowTests
     {
@@ -86,7 +86,7 @@ namespace BackEnd.Tests
             return decimal.Parse(Meta.CreateSingle(MobileTests.Admin(), "Rate_FlowApply", values).GetIdValue());
         }
 
-        [ServicesTests.DbFact]
+        [Fact]
         public void CardRecordIsSavedReadByPageAndDeleted()
         {
             EnsureFlow();
@@ -113,7 +113,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [ServicesTests.DbFact]
+        [Fact]
         public void DocumentIsStartedDrivenByEdgeExpressionAndFinished()
         {
             EnsureFlow();
@@ -151,7 +151,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [ServicesTests.DbFact]
+        [Fact]
         public void PlugInOf008RunsByItsName()
         {
             EnsureFlow();
@@ -174,7 +174,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [ServicesTests.DbFact]
+        [Fact]
         public void CardTriggerOf008RefusesSecondInsert()
         {
             EnsureFlow();

@@ -17,23 +17,11 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 移动审批SOAP服务（004，MobileService.MobileService）；标 [MobileDbFact] 的需数据库(PANSCHEMA_DB)
+    /// 移动审批SOAP服务（004，MobileService.MobileService）；多数需数据库(TestDb)
     /// </summary>
     [Collection("HttpContext")]
     public class MobileTests
     {
-        /// <summary>需要数据库的测试：未设置 PANSCHEMA_DB 时跳过</summary>
-        public sealed class MobileDbFactAttribute : FactAttribute
-        {
-            public MobileDbFactAttribute()
-            {
-                if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PANSCHEMA_DB")))
-                {
-                    Skip = "PANSCHEMA_DB not set";
-                }
-            }
-        }
-
         /// <summary>请求：头 token 为登录令牌</summary>
         private class TokenRequest : SimpleWorkerRequest
         {
@@ -61,7 +49,7 @@ namespace BackEnd.Tests
         private static readonly string AppRoot = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
 
         /// <summary>
-        /// 应用上下文：已有(启动代码建立的)则沿用，否则登记服务与数据访问（连接串取 PANSCHEMA_DB）
+        /// 应用上下文：已有(启动代码建立的)则沿用，否则登记服务与数据访问（连接串取 TestDb）
         /// </summary>
         internal static void EnsureContext()
         {
@@ -73,19 +61,15 @@ namespace BackEnd.Tests
                 {
                     CodeConfigApplicationContext ctx = new CodeConfigApplicationContext();
                     ctx.Register(typeof(ServiceConfiguration));
-                    string db = Environment.GetEnvironmentVariable("PANSCHEMA_DB");
-                    if (!string.IsNullOrEmpty(db))
+                    ConnectionStringSettingsCollection settings = ConfigurationManager.ConnectionStrings;
+                    if (settings["PanSchema"] == null)
                     {
-                        ConnectionStringSettingsCollection settings = ConfigurationManager.ConnectionStrings;
-                        if (settings["PanSchema"] == null)
-                        {
-                            FieldInfo readOnly = typeof(ConfigurationElementCollection).GetField("bReadOnly", BindingFlags.NonPublic | BindingFlags.Instance)
-                                ?? typeof(ConfigurationElement).GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance);
-                            readOnly.SetValue(settings, false);
-                            settings.Add(new ConnectionStringSettings("PanSchema", db));
-                        }
-                        ctx.Register(typeof(DalConfiguration));
+                        FieldInfo readOnly = typeof(ConfigurationElementCollection).GetField("bReadOnly", BindingFlags.NonPublic | BindingFlags.Instance)
+                            ?? typeof(ConfigurationElement).GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance);
+                        readOnly.SetValue(settings, false);
+                        settings.Add(new ConnectionStringSettings("PanSchema", TestDb.ConnectionString));
                     }
+                    ctx.Register(typeof(DalConfiguration));
                     ctx.Refresh();
                     ContextRegistry.RegisterContext(ctx);
                 }
@@ -202,7 +186,7 @@ namespace BackEnd.Tests
             Assert.Equal("<Table></Table>", ((XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet")).GetAttribute("GetGlobalVar"));
         }
 
-        [MobileDbFact]
+        [Fact]
         public void LoginRegistersTheDeviceAndReturnsAToken()
         {
             EnsureContext();
@@ -227,7 +211,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileDbFact]
+        [Fact]
         public void SearchUserListFindsVisibleUsersByName()
         {
             EnsureContext();
@@ -239,7 +223,7 @@ namespace BackEnd.Tests
             Assert.Contains(users, u => (string)u["id"] == "admin");
         }
 
-        [MobileDbFact]
+        [Fact]
         public void ToDoListCountCountsDocumentsAddressedToMe()
         {
             EnsureContext();
@@ -287,7 +271,7 @@ namespace BackEnd.Tests
             Assert.Equal("登录超时", Response(result).GetAttribute("DetailMessage"));
         }
 
-        [MobileDbFact]
+        [Fact]
         public void ModifyPasswordRefusesAWrongOldPassword()
         {
             EnsureContext();
@@ -295,7 +279,7 @@ namespace BackEnd.Tests
             Assert.StartsWith("false", new MobileService.MobileService().ModifyPassword("not-the-password", "654321"));
         }
 
-        [MobileDbFact]
+        [Fact]
         public void MessageInfoShowsMyUnpushedMessage()
         {
             EnsureContext();
@@ -314,7 +298,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileDbFact]
+        [Fact]
         public void MessageListPagesMyMessagesNewestFirst()
         {
             EnsureContext();
@@ -336,7 +320,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileDbFact]
+        [Fact]
         public void DoneListCountCountsDocumentsIApprovedSinceTheDate()
         {
             EnsureContext();
@@ -363,7 +347,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileDbFact]
+        [Fact]
         public void MyDocListOfAnEmptyDocTypeIsAnEmptyTable()
         {
             EnsureContext();
@@ -372,7 +356,7 @@ namespace BackEnd.Tests
             Assert.Equal("00", Response(result).GetAttribute("Code"));
         }
 
-        [MobileDbFact]
+        [Fact]
         public void MyAssetCheckTasksAreTheLoggedInUsers()
         {
             EnsureContext();
@@ -396,7 +380,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileDbFact]
+        [Fact]
         public void NoticeListShowsNoticesPublishedToAll()
         {
             EnsureContext();
@@ -418,7 +402,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileDbFact]
+        [Fact]
         public void AttachmentUploadedAsBase64CanBeDownloadedAndDeleted()
         {
             EnsureContext();
@@ -448,7 +432,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileDbFact]
+        [Fact]
         public void AssetCheckResultUploadUpdatesItemsAndReportsFailure()
         {
             EnsureContext();

@@ -13,7 +13,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 服务器端服务（002/003）：插件调度、定时任务、令牌会话、附件路径；组织机构与报表需数据库(PANSCHEMA_DB)
+    /// 服务器端服务（002/003）：插件调度、定时任务、令牌会话、附件路径；组织机构与报表需数据库(TestDb)
     /// </summary>
     public class ServicesTests
     {
@@ -36,19 +36,7 @@ namespace BackEnd.Tests
             }
         }
 
-        /// <summary>需要数据库的测试：未设置 PANSCHEMA_DB 时跳过</summary>
-        public sealed class DbFactAttribute : FactAttribute
-        {
-            public DbFactAttribute()
-            {
-                if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PANSCHEMA_DB")))
-                {
-                    Skip = "PANSCHEMA_DB not set";
-                }
-            }
-        }
-
-        /// <summary>应用上下文（与 MobileTests 共用，有 PANSCHEMA_DB 时含数据访问层），并登记测试插件（单例）</summary>
+        /// <summary>应用上下文（与 MobileTests 共用，含数据访问层），并登记测试插件（单例）</summary>
         private static void EnsureContext()
         {
             MobileTests.EnsureContext();
@@ -169,7 +157,7 @@ namespace BackEnd.Tests
             Assert.Equal(205m, value);
         }
 
-        [DbFact]
+        [Fact]
         public void WorkFlowIsTakenFromNearestOrganizationUpTheTree()
         {
             EnsureContext();
@@ -194,7 +182,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [DbFact]
+        [Fact]
         public void AccessoryIsFoundByIdAndFilterUntilDeleted()
         {
             EnsureContext();
@@ -219,7 +207,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [DbFact]
+        [Fact]
         public void OrganizationFindsChildAndParentDepartments()
         {
             EnsureContext();
@@ -245,7 +233,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [DbFact]
+        [Fact]
         public void ReportQueryFillsRowsAndBindsGivenParameter()
         {
             EnsureContext();

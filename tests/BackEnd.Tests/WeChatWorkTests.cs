@@ -12,7 +12,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 企业微信/移动 Web API（011：api/Mobile/*、api/WeChatWorkAuth/*）；标 [MobileTests.MobileDbFact] 的需数据库(PANSCHEMA_DB)
+    /// 企业微信/移动 Web API（011：api/Mobile/*、api/WeChatWorkAuth/*）；多数需数据库(TestDb)
     /// </summary>
     [Collection("HttpContext")]
     public class WeChatWorkTests
@@ -51,7 +51,7 @@ namespace BackEnd.Tests
             Assert.Equal("MobileApp/app.apk", version["path"]);
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void ToDoListCountCountsDocumentsAddressedToMe()
         {
             WeChatWorkAuthController controller = Controller();
@@ -70,7 +70,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void NoticeListSecondPageHoldsTheRest()
         {
             WeChatWorkAuthController controller = Controller();
@@ -94,7 +94,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void MobileApiUploadedAttachmentCanBeDownloaded()
         {
             MobileTests.EnsureContext();
@@ -124,7 +124,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void RejectAndBringBackReturnDocumentsToTheStartNode()
         {
             WeChatWorkAuthController controller = Controller();
@@ -161,7 +161,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void BindUserH5BindsTheCurrentUser()
         {
             WeChatWorkAuthController controller = Controller();

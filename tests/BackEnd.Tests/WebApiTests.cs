@@ -134,7 +134,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void LoginGivesATokenOnlyForTheRightPassword()
         {
             MobileTests.EnsureContext();
@@ -145,7 +145,7 @@ namespace BackEnd.Tests
             Assert.Equal("", new LoginController().Login(JObject.Parse("{\"account\":\"admin\",\"password\":\"bad\"}"))["token"]);
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void ReportDefinedBySqlListsTheRowsOfItsDataSource()
         {
             MobileTests.EnsureContext();
@@ -167,7 +167,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void SubmittedDocumentWaitsForTheNodeApproverUntilDriven()
         {
             MobileTests.EnsureContext();
@@ -212,7 +212,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void BudgetStatisticsSumTheBudgetLinesAndMonthlyApplications()
         {
             MobileTests.EnsureContext();
@@ -249,7 +249,7 @@ namespace BackEnd.Tests
             }
         }
 
-        [MobileTests.MobileDbFact]
+        [Fact]
         public void NewDepartmentRecordBecomesAChildOfItsSuperiorWithTheNextCode()
         {
             MobileTests.EnsureContext();
