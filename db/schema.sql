@@ -3015,3 +3015,22 @@ create table RATE_FLOWAPPLY (
   ATTACHER numeric
 );
 -- ==== end tryflow ====
+-- ==== modelsql: model elements kept in the database (IModelService, ModelController.getCardWindow): a row per card window /
+-- sheet window / document type, MODELXML holding its elements as PanCardWindow.xml / PanOtherWindow.xml / PanRole.xml do ====
+create table AD_CARDWINDOW (ID numeric primary key, NAME varchar(4000), DESCRIPTION varchar(4000), MODELXML text);
+create table AD_SHEETWINDOW (ID numeric primary key, NAME varchar(4000), DESCRIPTION varchar(4000), MODELXML text);
+create table AD_DOCTYPE (ID numeric primary key, NAME varchar(4000), DESCRIPTION varchar(4000), MODELXML text);
+-- company and date of the asset-change documents (BDAController.updBDAStatsDataAsset counts them per company and year)
+alter table RATE_ASSETCHANGE add column if not exists COMCODE_XID numeric, add column if not exists CREATEDATE timestamp;
+-- Oracle's implicit conversion where text meets a number in a comparison (to_char(d,'yyyy') = 2026, varchar column = 0):
+-- the text is read as a number, as Oracle does
+do $$ declare op text; n int := 0; begin
+  foreach op in array array['=', '<>', '<', '>', '<=', '>='] loop
+    n := n + 1;
+    execute format('create function ora_text_num%s(text, numeric) returns boolean language sql immutable as ''select $1::numeric %s $2''', n, op);
+    execute format('create function ora_num_text%s(numeric, text) returns boolean language sql immutable as ''select $1 %s $2::numeric''', n, op);
+    execute format('create operator %s (leftarg = text, rightarg = numeric, function = ora_text_num%s)', op, n);
+    execute format('create operator %s (leftarg = numeric, rightarg = text, function = ora_num_text%s)', op, n);
+  end loop;
+end $$;
+-- ==== end modelsql ====

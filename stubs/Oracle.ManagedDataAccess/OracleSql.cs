@@ -24,6 +24,11 @@ namespace Oracle.ManagedDataAccess.Client
             @"\G\s*(?!(?:where|order|group|having|union|intersect|except|minus|left|right|inner|full|cross|join|on|connect|start|limit)\b)\w",
             RegexOptions.IgnoreCase);
 
+        // year / month as a column alias without AS ("to_char(d,'yyyy') year,"), which PostgreSQL takes only after AS: AS added
+        private static readonly Regex BareAlias = new Regex(
+            @"(?<=[\w)]\s+)(?<!\b(?:select|distinct|all|as|by|and|or|not|where|on|when|then|else|having|set|in|is|like|between|into|values)\s+)"
+            + @"\b(?:year|month)\b(?=\s*(?:,|\bfrom\b|$))", RegexOptions.IgnoreCase);
+
         // bare sysdate: the database server's local time to the second (orafce's sysdate() is GMT unless configured);
         // varchar2 / nvarchar2 in DDL (Npgsql cannot read orafce's varchar2 columns): varchar;
         // number(p,s) (CAST(x AS NUMBER(10,2))): numeric(p,s);
@@ -60,6 +65,7 @@ namespace Oracle.ManagedDataAccess.Client
                 return close == mask.Length || Alias.IsMatch(mask, close + 1)
                     ? new Tuple<int, int, string>[0] : new[] { Tuple.Create(close + 1, 0, " tmp_sub" + close) };
             });
+            sql = Rewrite(sql, BareAlias, (m, mask) => new[] { Tuple.Create(m.Index, 0, "as ") });
             sql = Words.Replace(sql, m => Word(m.Value));
             if (Block.IsMatch(sql))
                 sql = "do $ora$ " + sql + " $ora$";

@@ -146,6 +146,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void SessionValuesAreRefusedWithoutLicenceInformation()
+        {
+            MobileTests.EnsureContext();
+            MobileTests.Request(null);
+            string token = (string)new LoginController().Login(JObject.Parse("{\"account\":\"admin\",\"password\":\"123456\"}"))["token"];
+            MobileTests.Request(AlveLix.Encryption.JWTMethod.Decode<PanSession>(token, out string message));
+            PanEnvironment.DefaultPassword = "123456";
+            Exception ex = Assert.ThrowsAny<Exception>(() => new MainPageController().GetSessionValue());
+            Assert.Equal("授权信息不完整，请联系管理员！", ex.Message);
+        }
+
+        [Fact]
         public void ReportDefinedBySqlListsTheRowsOfItsDataSource()
         {
             MobileTests.EnsureContext();

@@ -222,12 +222,19 @@ namespace SelvaNo
 		/// <returns></returns>
 		private static bool LoadAllPanOtherWindow(string FilePath)
 		{
+			XmlDocument xmlDoc = new XmlDocument();
+			xmlDoc.XmlResolver = null;
+			xmlDoc.Load(FilePath);
+			return LoadPanOtherWindow(xmlDoc);
+		}
+
+		/// <summary>
+		/// 加载XML文档（文件或数据库中的模型）中的 PanOtherWindow 节点，同ID的元素被替换
+		/// </summary>
+		public static bool LoadPanOtherWindow(XmlDocument xmlDoc)
+		{
 			try
 			{
-				
-				XmlDocument xmlDoc = new XmlDocument();
-				xmlDoc.XmlResolver = null;
-				xmlDoc.Load(FilePath);
 				XmlNode nodeElements = xmlDoc.DocumentElement;
 				XmlNodeList ChildNodeList = nodeElements.ChildNodes;
 				PanBaseData.GenerateSerializers(ChildNodeList);
@@ -240,7 +247,7 @@ namespace SelvaNo
 					object obj = serializer.Deserialize(reader);
 
 					PanElementInterface elementObject = (PanElementInterface)obj;
-					  PanOtherWindowElements.Add(elementObject.ID, obj);
+					  PanOtherWindowElements[elementObject.ID] = obj;
 				}
 				ClearElementDictionary();
 				return true;

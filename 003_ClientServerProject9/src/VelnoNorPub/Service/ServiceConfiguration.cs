@@ -62,5 +62,11 @@ namespace VelnoNor.Service
         {
             return new WorkFlowService();
         }
+
+        [ObjectDef]
+        public virtual VelnoNor.Server.ModelService ModelService()
+        {
+            return new VelnoNor.Server.ModelService();
+        }
     }
 }

@@ -153,12 +153,20 @@ namespace SelvaNo
 
         private static bool LoadAllPanCardWindow(string FilePath)
         {
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.Load(FilePath);
+            return LoadPanCardWindow(doc);
+        }
+
+        /// <summary>
+        /// 加载XML文档（文件或数据库中的模型）中的卡片窗口元素，同ID的元素被替换
+        /// </summary>
+        public static bool LoadPanCardWindow(XmlDocument doc)
+        {
             string ID = "";
             try
             {
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                doc.Load(FilePath);
                 XmlNode root = doc.DocumentElement;
 
                 XmlNodeList NodeList = root.ChildNodes;
@@ -174,13 +182,13 @@ namespace SelvaNo
 
                     PanElementInterface PanBase = (PanElementInterface)value;
                     ID = PanBase.ID;
-                    PanCardWindowElements.Add(PanBase.ID, value);
+                    PanCardWindowElements[PanBase.ID] = value;
 
                     if (PanBase is SelvaNo.Base.PanCardWindow)
                     {
                         SelvaNo.Base.PanCardWindow _cardWindow = (SelvaNo.Base.PanCardWindow)(PanBase);
                         //PanBase为通过从XML文件秒序列化获取的PanCardWindow的对象
-                        AllCardWindowDictionary.Add(_cardWindow.Name.ToLower(), _cardWindow);
+                        AllCardWindowDictionary[_cardWindow.Name.ToLower()] = _cardWindow;
                     }
                 }
 

@@ -116,21 +116,29 @@ namespace SelvaNo
                 XmlDocument Doc = new XmlDocument();
                 Doc.XmlResolver = null;
                 Doc.Load(FilePath);
-                XmlNodeList ChildNodes = Doc.DocumentElement.ChildNodes;
-                PanBaseData.GenerateSerializers(ChildNodes);
-                foreach (XmlNode Child in ChildNodes)
-                {
-                    XmlSerializer xmlSer = PanBaseData.GetSerializer("SelvaNo.Base." + Child.Name);
-                    object obj = xmlSer.Deserialize(new XmlTextReader(Child.OuterXml, XmlNodeType.Element, null));
-                    PanRoleElements.Add(((PanElementInterface)obj).ID, obj);
-                }
-                return true;
+                return LoadPanRole(Doc);
             }
             catch (Exception exp)
             {
                 PanBaseData.Log = exp.Message;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// 加载XML文档（文件或数据库中的模型）中的角色结构元素，同ID的元素被替换
+        /// </summary>
+        public static bool LoadPanRole(XmlDocument Doc)
+        {
+            XmlNodeList ChildNodes = Doc.DocumentElement.ChildNodes;
+            PanBaseData.GenerateSerializers(ChildNodes);
+            foreach (XmlNode Child in ChildNodes)
+            {
+                XmlSerializer xmlSer = PanBaseData.GetSerializer("SelvaNo.Base." + Child.Name);
+                object obj = xmlSer.Deserialize(new XmlTextReader(Child.OuterXml, XmlNodeType.Element, null));
+                PanRoleElements[((PanElementInterface)obj).ID] = obj;
+            }
+            return true;
         }
     }
 }
