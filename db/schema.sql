@@ -98,7 +98,9 @@ create table AD_MENUITEM (
   ITEMNAME varchar(4000),
   PARENTITEMNAME_XID numeric,
   EXECUTIVEID numeric,
-  ITEMCODE varchar(4000)
+  ITEMCODE varchar(4000),
+  IMAGENAME varchar(4000),
+  SORTBY numeric
 );
 create table AD_NODE (
   ID numeric primary key,
@@ -1219,6 +1221,22 @@ create table RATE_FUNDACCOUNT (
   INSERTDATE timestamp,
   ISPAID varchar(4000)
 );
+-- Voucher push (GA): send definitions (header statement; detail statements by type budget/cost/settlement)
+create table RATE_SYSTEMALL (
+  ID numeric primary key,
+  DOCTYPE_XID numeric,
+  ISUSE varchar(4000),
+  EXPREPIM varchar(4000),
+  EXPREPSM varchar(4000),
+  EXPREPARAM varchar(4000),
+  STATEMENT varchar(4000)
+);
+create table RATE_SYSTEMALLM (
+  ID numeric primary key,
+  SHEETPOINTER_XID numeric,
+  NUMBERTYPE_XID numeric,
+  STATEMENT varchar(4000)
+);
 create table RATE_PORTUP (
   ID numeric primary key,
   BUSINESSCODE varchar(4000),
@@ -1419,7 +1437,7 @@ create table AD_APPLOGINCHECK (
 );
 create table AD_CALDEFINE (
   ID numeric,
-  HOLIDAY varchar(4000),
+  HOLIDAY timestamp,
   MODIFYTIME timestamp,
   TYPE varchar(4000)
 );

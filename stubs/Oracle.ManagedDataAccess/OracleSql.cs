@@ -24,6 +24,12 @@ namespace Oracle.ManagedDataAccess.Client
             @"\G\s*(?!(?:where|order|group|having|union|intersect|except|minus|left|right|inner|full|cross|join|on|connect|start|limit)\b)\w",
             RegexOptions.IgnoreCase);
 
+        // hierarchical query over comma-joined tables, "select … from T a, U start with S connect by … prior a.x …" (up to
+        // the closing parenthesis or the end): a recursive CTE carrying each table's whole row, prior a.x read from the parent row
+        private static readonly Regex ConnectBy = new Regex(
+            @"\bselect\s+((?:(?!\bselect\b).)+?)\s+from\s+([\w\s,]+?)\s+start\s+with\s+(.+?)\s+connect\s+by\s+",
+            RegexOptions.Singleline | RegexOptions.IgnoreCase);
+
         // year / month as a column alias without AS ("to_char(d,'yyyy') year,"), which PostgreSQL takes only after AS: AS added
         private static readonly Regex BareAlias = new Regex(
             @"(?<=[\w)]\s+)(?<!\b(?:select|distinct|all|as|by|and|or|not|where|on|when|then|else|having|set|in|is|like|between|into|values)\s+)"
@@ -39,6 +45,9 @@ namespace Oracle.ManagedDataAccess.Client
         private static readonly Regex Words = new Regex(
             @"'(?:[^']|'')*'|""[^""]*""|--[^\n]*|/\*.*?\*/|\bsysdate\b(?!\s*\()|\bn?varchar2\b|\bnumber(?=\s*\()|\bwindow\b|\b\d+(?:\.\d+)?(?=(?!e\d)[a-z_])",
             RegexOptions.Singleline | RegexOptions.IgnoreCase);
+
+        // DELETE without FROM ("delete T where …"), which Oracle allows and PostgreSQL does not: FROM added
+        private static readonly Regex DeleteFrom = new Regex(@"(?:^|;|\bbegin\b)\s*delete\s+(?!from\b)(?=\w)", RegexOptions.IgnoreCase);
 
         // PL/SQL anonymous block (begin … end; / declare … begin … end;): run as a PL/pgSQL DO block
         private static readonly Regex Block = new Regex(@"^\s*(begin|declare)\s.*\bend\s*;\s*$",
@@ -59,12 +68,26 @@ namespace Oracle.ManagedDataAccess.Client
                 sql = Rewrite(sql, RowNum, (m, mask) => new[] {
                     Tuple.Create(m.Index, 6, "row_number() over ()" + (m.Groups[1].Success ? " as rownum" : "")) });
             }
+            sql = Rewrite(sql, ConnectBy, (m, mask) =>
+            {
+                int close = Close(mask, m.Index);
+                string[] tables = m.Groups[2].Value.Split(',').Select(t => Regex.Match(t, @"\w+\s*$").Value.Trim()).ToArray();
+                string rows = string.Join(", ", tables), from = " from " + m.Groups[2].Value + " where ";
+                string connect = Regex.Replace(sql.Substring(m.Index + m.Length, close - m.Index - m.Length), @"\bprior\s+(?:(\w+)\.)?", p => "(tmp_cb.c_"
+                    + (p.Groups[1].Success ? Array.FindIndex(tables, t => t.Equals(p.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) : 0) + ").",
+                    RegexOptions.IgnoreCase);
+                return new[] { Tuple.Create(m.Index, close - m.Index, "with recursive tmp_cb(" + string.Join(", ", tables.Select((t, i) => "c_" + i))
+                    + ") as (select " + rows + from + sql.Substring(m.Groups[3].Index, m.Groups[3].Length) + " union all select " + rows
+                    + " from tmp_cb," + from.Substring(6) + connect + ") select " + sql.Substring(m.Groups[1].Index, m.Groups[1].Length)
+                    + " from tmp_cb" + string.Concat(tables.Select((t, i) => ", lateral (select (tmp_cb.c_" + i + ").*) " + t))) };
+            });
             sql = Rewrite(sql, SubQuery, (m, mask) =>
             {
                 int close = Close(mask, m.Groups[1].Index + 1);
                 return close == mask.Length || Alias.IsMatch(mask, close + 1)
                     ? new Tuple<int, int, string>[0] : new[] { Tuple.Create(close + 1, 0, " tmp_sub" + close) };
             });
+            sql = Rewrite(sql, DeleteFrom, (m, mask) => new[] { Tuple.Create(m.Index + m.Length, 0, "from ") });
             sql = Rewrite(sql, BareAlias, (m, mask) => new[] { Tuple.Create(m.Index, 0, "as ") });
             sql = Words.Replace(sql, m => Word(m.Value));
             if (Block.IsMatch(sql))

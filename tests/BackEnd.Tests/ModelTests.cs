@@ -80,5 +80,25 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from d_parameter where id=990700001");
             }
         }
+
+        [Fact]
+        public void WindowRightTakenFromARoleIsTakenFromItsChildRolesToo()
+        {
+            MobileTests.EnsureContext();
+            MobileTests.Request(MobileTests.Admin());
+            try
+            {
+                MobileTests.Exec("insert into RolesTree(RoleID,RoleCode,RoleName,FatherID_xID) values (990800001,'t1','子角色',100000002),(990800002,'t2','孙角色',990800001)");
+                MobileTests.Exec("insert into AD_OperationPurview(ID,RoleID_xID,\"window\") values (990800011,100000002,'测试窗口'),(990800012,990800002,'测试窗口'),(990800013,990800002,'其他窗口'),(990800014,100000001,'测试窗口')");
+
+                ServiceObjectFactory.GetsysFuncService().SaveOperationPurview(MobileTests.Admin(), "<Rows><Row ID=\"990800011\" ADD=\"N\" ROLEID=\"100000002\" WINDOW=\"测试窗口\" /></Rows>");
+                Assert.Equal("990800013,990800014", Scalar("select string_agg(ID::text, ',' order by ID) from AD_OperationPurview where ID between 990800011 and 990800014"));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from AD_OperationPurview where ID between 990800011 and 990800014");
+                MobileTests.Exec("delete from RolesTree where RoleID in (990800001,990800002)");
+            }
+        }
     }
 }

@@ -256,24 +256,26 @@ namespace VelnoNor.Controllers
                 List<string> info = new List<string>();
 
                 string isnull = "isnull";
+                string dbmonth = "month(l.inserttime)";
                 if (SystemFunction.DBType == PanDataBaseType.ORACLE)
                 {
                     isnull = "nvl";
+                    dbmonth = "to_number(to_char(l.inserttime,'mm'))";
                 }
                 string sql = @"select name,datamonth,sum(amount) amount from (
-            select m.name,l.amount,month(l.inserttime) datamonth from rate_budgetaccountl l
+            select m.name,l.amount,{dbmonth} datamonth from rate_budgetaccountl l
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
             left join ad_menutree m on m.doctype = l.doctype
             where i.comcode_xid = {0} and d.valuename = '{1}'  and {isnull}(l.parentdoctype,'')='' and l.opcategory = '支付'
                 union all
-            select m.name,l.amount amount,month(l.inserttime) mon from rate_budgetaccountl l
+            select m.name,l.amount amount,{dbmonth} mon from rate_budgetaccountl l
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
             left join ad_menutree m on m.doctype = l.parentdoctype
             where i.comcode_xid = {0} and d.valuename = '{1}'  and {isnull}(l.parentdoctype,'')!=''  and l.opcategory = '支付') t where name='{2}' group by name,datamonth";
 
-                string sqlStr = string.Format(sql.Replace("{isnull}", isnull), ToSqlNumber(comid), year, ToSqlText(name));
+                string sqlStr = string.Format(sql.Replace("{isnull}", isnull).Replace("{dbmonth}", dbmonth), ToSqlNumber(comid), year, ToSqlText(name));
                 DataTable dataTable = DBFunction.DataSetCreate(CommandType.Text, sqlStr).Tables[0];
                 List<string> cc = new List<string>();
                 for (int i = 0; i < monthlydistribution.Count; i++)

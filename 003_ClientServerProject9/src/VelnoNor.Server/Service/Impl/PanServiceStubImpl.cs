@@ -246,7 +246,7 @@ namespace VelnoNor.Service
                         //插件方法未声明SyviVo参数时，由插件对象自身接收系统参数
                         extRuntimeInstance = (PanServerExternalFunction.SyviVo)externalObj;
                         runTimeParams = paramObjects;
-                        methodInfo = externalRunType.GetMethod(methodName, Type.GetTypeArray(paramObjects));
+                        methodInfo = externalRunType.GetMethod(methodName, parameterTypesList.GetRange(0, i).ToArray());
                     }
                     if (methodInfo == null)
                     {

@@ -28,12 +28,12 @@ namespace AlveLix
         }
 
         /// <summary>
-        /// 按分隔串拆分，空串返回null
+        /// 按分隔串拆分（去掉空段，keepEmpty 时保留），空串返回null
         /// </summary>
-        public static string[] SplitBy(string str, string separator, bool removeEmpty)
+        public static string[] SplitBy(string str, string separator, bool keepEmpty)
         {
             if (IsNullOrBlank(str)) return null;
-            return str.Split(new string[] { separator }, removeEmpty ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
+            return str.Split(new string[] { separator }, keepEmpty ? StringSplitOptions.None : StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
