@@ -32,6 +32,7 @@ namespace VelnoNor.WebApplication
             PanEnvironment.LogStyle = settings["LogStyle"] ?? PanEnvironment.LogStyle;
             PanEnvironment.DefaultPassword = settings["DefaultPassword"];
             PanEnvironment.UploadsPath = Server.MapPath(settings["UploadsPath"] ?? "~/Uploads");
+            PanEnvironment.TaskTime = Convert.ToDecimal(settings["TaskTime"] ?? PanEnvironment.TaskTime.ToString());
 
             // 卡片、窗口、菜单、角色元数据
             string project = PanEnvironment.ProjectPath;

@@ -278,6 +278,7 @@ create table AD_OVERALLCONTROL (
   ID numeric primary key,
   BUDGETTHRESHOLD numeric,
   ISALERT varchar(4000),
+  ISCHECKPRINT varchar(4000),
   ISCREATEPRINT varchar(4000),
   ISNOLCXS varchar(4000),
   ISNOTCREATEPRINT varchar(4000)
@@ -870,6 +871,7 @@ create table D_USER (
   CADRERANK_XID numeric,
   CAEQUIPNO varchar(4000),
   YPZC_XID numeric,
+  JSZC_XID numeric,
   EMAIL varchar(4000),
   STAFF_NATURE varchar(4000),
   STAFF_STATUS varchar(4000)
@@ -1708,8 +1710,34 @@ create table APP_PUSHLOG (
   PUSHTITLE varchar(4000),
   PUSHUSERCODE_XID numeric
 );
+create table RATE_BUDGETTMP (
+  ID numeric primary key,
+  BUDGETAMOUNT numeric,
+  BUDGETFROZEN numeric,
+  ISUSEDREMAIN numeric,
+  FROZENREMAIN numeric,
+  BUDGETUSED numeric,
+  DOCTYPE varchar(4000),
+  BUDGET_XID numeric,
+  ORGBUDGETID numeric,
+  FCOSTSITEML_XID numeric,
+  FINANCEACCOUNT_XID numeric,
+  ORGNAME_XID numeric,
+  USERNAME_XID numeric,
+  UPORGNAME_XID numeric
+);
 create table BEFORE_ENGAGE (
-  ID numeric
+  ID numeric,
+  BILLCODE varchar(4000)
+);
+create table BEFORE_ENGAGECL (
+  ID numeric,
+  SHEETPOINTER_XID numeric,
+  TRAVELERIDS varchar(4000),
+  TRAVELSDATE timestamp,
+  TRAVELEDATE timestamp,
+  TRAVELPLACE_CODE varchar(4000),
+  TRAVELPLACE varchar(4000)
 );
 create table BEFORE_ENGAGECHANGE (
   ID numeric
@@ -1832,8 +1860,15 @@ create table D_CLOSEACCOUNTSDOC (
   CONTAINDOC_XID numeric,
   SHEETPOINTER_XID numeric
 );
+-- Period closing: included doc types (D_CLOSEACCOUNTSDOCBH) beside the excluded ones (D_CLOSEACCOUNTSDOC); exempt people by user
+create table D_CLOSEACCOUNTSDOCBH (
+  ID numeric,
+  CONTAINDOC_XID numeric,
+  SHEETPOINTER_XID numeric
+);
 create table D_CLOSEACCOUNTSPCRY (
   ID numeric,
+  CODE_XID numeric,
   SHEETPOINTER_XID numeric
 );
 create table D_DOCTYPE (
@@ -2806,7 +2841,7 @@ create table ZS_CLOSEACCOUNTCATCH (
   ID numeric,
   BEGINDATE timestamp,
   BILLCODE varchar(4000),
-  DOCXID numeric,
+  DOCXID varchar(4000),
   ENDDATE timestamp,
   NOPEOPLE varchar(4000),
   ORGID numeric,
@@ -3052,3 +3087,26 @@ do $$ declare op text; n int := 0; begin
   end loop;
 end $$;
 -- ==== end modelsql ====
+-- Oracle's USER_TAB_COLUMNS (the user's own tables, names in upper case), read by the Oracle SQL to see whether a column
+-- exists (print count ISPRINTUP, the DAL's column list); orafce's view is not granted and keeps lower-case names
+create view user_tab_columns as select upper(table_name)::varchar as table_name, upper(column_name)::varchar as column_name,
+  upper(data_type)::varchar as data_type, coalesce(character_maximum_length, numeric_precision) as data_length
+  from information_schema.columns where table_schema = 'public';
+-- ==== jobs5 (part 009 stored procedures, exec_sp): SysFuncServiceStubImpl.SaveDataPurview deletes / updates the data-permission rows
+-- listed in the table the caller made (TempTableName), matched by ID and role; OUT flag 'Y' done, 'N' failed (message = the error) ====
+create or replace function DeleteDataPurview(TempTableName text, out flag varchar, out message varchar) language plpgsql as $$
+begin
+  execute 'delete from AD_DATAPURVIEW d using ' || TempTableName || ' t where d.ID = t.ID and d.ROLEID_XID = t.RoleID';
+  flag := 'Y'; message := '';
+exception when others then
+  flag := 'N'; message := SQLERRM;
+end $$;
+create or replace function UpdateDataPurview(TempTableName text, out flag varchar, out message varchar) language plpgsql as $$
+begin
+  execute 'update AD_DATAPURVIEW d set FEATURE = t.FEATURE, FACTOR = t.FACTOR, TYPE = t.TYPE, CARD = t.CARD, VALUE = t.VALUE,'
+    || ' MINVALUE = t.MINVALUE, MAXVALUE = t.MAXVALUE from ' || TempTableName || ' t where d.ID = t.ID and d.ROLEID_XID = t.RoleID';
+  flag := 'Y'; message := '';
+exception when others then
+  flag := 'N'; message := SQLERRM;
+end $$;
+-- ==== end jobs5 ====

@@ -34,7 +34,6 @@ namespace BackEnd.Tests
                 }
                 MethodInfo add = typeof(ExtensionsTests).GetMethod("AddMetadata", BindingFlags.NonPublic | BindingFlags.Static);
                 add.Invoke(null, new object[] { PanCardStructure.PanCardElements, "<PanCards>"
-                    + Card("RFA", "Rate_FundAccount", "ID", "DocID", "BudgetCode", "BudgetDoctype", "IsPaid")
                     + Card("CSL", "C_ContractSettleLedger", "ID", "BillCode_xID", "ContractCode_xID")
                     + Card("CCA", "C_ContractAccount", "ID", "BillCode_xID", "IsEnd")
                     + Card("CAP", "C_ContractApproval", "ID", "ContractAmount", "IsAudit", "AuditMoney", "IsOutline")
@@ -50,7 +49,17 @@ namespace BackEnd.Tests
                 add.Invoke(null, new object[] { PanRoleStructure.PanRoleElements, "<PanRoles>"
                     + Executive("CSL", "合同履约台账写入", "ICSServerClass", "InsertContractSettleLedger", new string[0], new string[0])
                     + Executive("GA", "凭证推送GA", "GA_ExternalServer", "SendData2GA", new[] { "doctype", "docid" }, new[] { "responseXml" })
+                    + Executive("WP", "EJ运行流程存储过程", "DBProcess", "RunWorkflowProcedure", new[] { "procedureName" }, new string[0])
+                    + Executive("PE", "EJ运行执行体", "ProcessExecutive", "RunServerExecutive", new[] { "executiveName", "paramter" }, new string[0])
                     + "</PanRoles>" });
+                // 像 PanSchemaHttpModule 那样登记 008 的表达式函数(审批人选择等)
+                foreach (Type type in typeof(VelnoNor.Extensions.PlugIn.PlugInConfiguration).Assembly.GetTypes())
+                {
+                    if (Attribute.IsDefined(type, typeof(PanExpressionClassAttr)) && ServiceObjectFactory.ApplicationContext.ContainsObject(type.Name))
+                    {
+                        PanServerExternalFunction.ExternalFunctionInit.initExpressionFunction(type);
+                    }
+                }
                 joined = true;
             }
         }
@@ -223,12 +232,199 @@ namespace BackEnd.Tests
             }
         }
 
+        private static bool Trigger(string when, string cardName, decimal recordId, VelnoNor.Core.AbstractDomainObject data, out string message)
+        {
+            bool flag = false;
+            message = "";
+            ServiceObjectFactory.GetpanService().RunCardTrigger(MobileTests.Admin(), when, cardName, recordId, data, ref flag, ref message);
+            return flag;
+        }
+
+        [Fact]
+        public void ChangeNodeCheckerSnapshotsTheNormalNodesAndTheirApprovers()
+        {
+            Join();
+            object nodeNext = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='EXT_NODE'"), userNext = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='EXT_NODEUSER'");
+            string message;
+            try
+            {
+                // 种子流程 tryflow：两个普通节点(部门审批、复核)，审批人都是 admin
+                Exec("insert into AD_CHANGENODECHECKER(ID,WORKFLOWID) values(880001041,180000001)");
+                PanSchema.DomainObject.AD_CHANGENODECHECKER doc = new PanSchema.DomainObject.AD_CHANGENODECHECKER { ID = 880001041m, WorkFlowID = 180000001m };
+                Assert.True(Trigger("AfterInsert", "AD_ChangeNodeChecker", 880001041m, doc, out message), message);
+                DataTable nodes = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ID,NODEID,NODENAME,LINENUMBER from Ext_Node where SHEETPOINTER_XID=880001041 order by LINENUMBER").Tables[0];
+                Assert.Equal(new object[] { "部门审批", "复核" }, new object[] { nodes.Rows[0]["NODENAME"], nodes.Rows[1]["NODENAME"] });
+                Assert.Equal(180000012m, Convert.ToDecimal(nodes.Rows[0]["NODEID"]));
+                Assert.Equal("admin", Scalar("select USERCODE from Ext_NodeUser where SHEETPOINTER_XID=" + nodes.Rows[1]["ID"]));
+                Assert.True(Convert.ToDecimal(Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='EXT_NODE'")) > Convert.ToDecimal(nodes.Rows[1]["ID"]));
+
+                Assert.True(Trigger("AfterDelete", "AD_ChangeNodeChecker", 880001041m, doc, out message), message);
+            }
+            finally
+            {
+                Exec("delete from Ext_NodeUser where SHEETPOINTER_XID in (select ID from Ext_Node where SHEETPOINTER_XID=880001041)");
+                Exec("delete from Ext_Node where SHEETPOINTER_XID=880001041");
+                Exec("delete from AD_CHANGENODECHECKER where ID=880001041");
+                Exec("update AD_SEQUENCE set CURRENTNEXT=" + nodeNext + " where NAME='EXT_NODE'");
+                Exec("update AD_SEQUENCE set CURRENTNEXT=" + userNext + " where NAME='EXT_NODEUSER'");
+            }
+        }
+
+        [Fact]
+        public void AssetAllotLineMarksTheAssetTransferredAndRestoresItOnDelete()
+        {
+            Join();
+            string message;
+            try
+            {
+                Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(880001051,'D_AstState')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(880001052,880001051,'01','在用')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(880001053,880001051,'02','调拨')");
+                Exec("insert into RATE_ASSETINFO(ID,ASSETSTATE_XID) values(880001054,880001052)");
+                Exec("insert into RATE_ASSETALLOTL(ID,ASSETNO_XID) values(880001055,880001054)");
+
+                Assert.True(Trigger("AfterInsert", "Rate_AssetAllotL", 880001055m, null, out message), message);
+                Assert.Equal(880001053m, Scalar("select ASSETSTATE_XID from RATE_ASSETINFO where ID=880001054"));
+                Assert.True(Trigger("BeforeDelete", "Rate_AssetAllotL", 880001055m, null, out message), message);
+                Assert.Equal(880001052m, Scalar("select ASSETSTATE_XID from RATE_ASSETINFO where ID=880001054"));
+
+                // 明细未指向资产时拒绝保存
+                Assert.False(Trigger("AfterInsert", "Rate_AssetAllotL", 880001056m, null, out message));
+                Assert.Equal("更新数据状态失败(i)！", message);
+            }
+            finally
+            {
+                Exec("delete from RATE_ASSETALLOTL where ID=880001055");
+                Exec("delete from RATE_ASSETINFO where ID=880001054");
+                Exec("delete from D_PARAMETER_LINE where SHEETPOINTER_XID=880001051");
+                Exec("delete from D_PARAMETER where ID=880001051");
+            }
+        }
+
+        /// <summary>像审批流程选审批人那样在服务器端运行表达式(会话用户为 userId)</summary>
+        private static object Expression(string expression, string userId, out bool ok, out string message)
+        {
+            PanSession session = MobileTests.Admin();
+            session.UserID = userId;
+            RunServerFunctionClass run = new RunServerFunctionClass();
+            run.UserSession = session;
+            PanSchemaSimpleExpression.ExpressionRunParameterCollection parameters = new PanSchemaSimpleExpression.ExpressionRunParameterCollection();
+            object value = null;
+            PanSchemaSimpleExpression.PanExpressionValueType type = PanSchemaSimpleExpression.PanExpressionValueType.NullExpression;
+            message = "";
+            ok = run.SystemFunction.RunServerExpression(expression, parameters, (PanSchemaSimpleExpression.FieldToValueCollection)null,
+                PanSchemaSimpleExpression.PanExpressionRunType.ServerExp, ref value, ref type, ref message);
+            return value;
+        }
+
+        [Fact]
+        public void ApproverFunctionsReturnTheDepartmentManagers()
+        {
+            Join();
+            bool ok;
+            string message;
+            try
+            {
+                Exec("insert into D_ORGANIZATION(ID,NAME,MANAGER_XID,ISCOMPANY,INVALID) values(880001061,'EJ科室一',880001064,'N','N')");
+                Exec("insert into D_ORGANIZATION(ID,NAME,MANAGER_XID,ISCOMPANY,INVALID) values(880001062,'EJ科室二',880001065,'N','N')");
+                Exec("insert into D_ORGANIZATION(ID,NAME,ISCOMPANY,INVALID) values(880001063,'EJ科室三','N','N')");
+                Exec("insert into D_USER(ID,CODE,NAME,ORGNAME_XID) values(880001066,'ej1','EJ用户',880001062)");
+
+                // 预算：按部门id找部门负责人(指定审批人表达式)
+                Assert.Equal("880001064,880001065", Expression("BMDeptManager('880001061,880001062')", "100000001", out ok, out message));
+                Assert.True(ok, message);
+                Expression("BMDeptManager('880001063')", "100000001", out ok, out message);
+                Assert.False(ok);
+                Assert.Contains("未找到880001063部门负责人", message);
+
+                // OA：本部门负责人(按会话用户所在部门)、全部部门负责人
+                Assert.Equal("880001065", Expression("GetMyOrgManager()", "880001066", out ok, out message));
+                Assert.True(ok, message);
+                string all = (string)Expression("GetALLManager()", "100000001", out ok, out message);
+                Assert.Contains("880001064", all.Split(','));
+                Assert.Contains("880001065", all.Split(','));
+            }
+            finally
+            {
+                Exec("delete from D_USER where ID=880001066");
+                Exec("delete from D_ORGANIZATION where ID between 880001061 and 880001063");
+            }
+        }
+
+        [Fact]
+        public void WorkflowProcedureRunsThroughAnExecutiveAndItsRefusalFailsTheStep()
+        {
+            Join();
+            string message;
+            try
+            {
+                Exec("create or replace function ej_wf_proc(id numeric, usercode text, doctype text, cardname text, out flag text, out message text) as "
+                    + "'begin if id > 0 then flag := ''Y''; message := usercode || ''/'' || doctype || ''/'' || cardname || ''/'' || id; else flag := ''N''; message := ''EJ拒绝''; end if; end;' language plpgsql");
+                // 执行体(ProcessExecutive)再按名称运行执行程序"EJ运行流程存储过程"(DBProcess)，参数为存储过程名
+                object[] parameters = new object[] { "EJ运行流程存储过程", "ej_wf_proc" };
+                Assert.True(Run("EJ运行执行体", "Rate_FlowApply", 880001071m, "流程申请", ref parameters, out message), message);
+                Assert.Equal("admin/流程申请/Rate_FlowApply/880001071", message);
+
+                parameters = new object[] { "EJ运行流程存储过程", "ej_wf_proc" };
+                Assert.False(Run("EJ运行执行体", "Rate_FlowApply", -5m, "流程申请", ref parameters, out message));
+                Assert.Equal("EJ拒绝", message);
+            }
+            finally
+            {
+                Exec("drop function if exists ej_wf_proc(numeric, text, text, text)");
+            }
+        }
+
+        [Fact]
+        public void PeriodClosingTaskEnablesCurrentClosingsAndRebuildsTheCatch()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into D_ORGANIZATION(ID,NAME,ISCOMPANY,INVALID) values(880001081,'EJ单位','Y','N')");
+                // 当前期间内未启用的封账 → 启用；已过期的 → 停用并记开启人
+                Exec("insert into D_CLOSEACCOUNTS(ID,BILLCODE,CLOSEORGNAME_XID,ENABLE,ISALLCLOSE,ISJUNIOR,ISPARTCONTAIN,ISPARTDEBAR,BEGINDATE,ENDDATE)"
+                    + " values(880001082,'EJ-FZ-1',880001081,'N','Y','N','N','N',trunc(sysdate)-1,trunc(sysdate)+1)");
+                Exec("insert into D_CLOSEACCOUNTS(ID,BILLCODE,CLOSEORGNAME_XID,ENABLE,ISALLCLOSE,ISJUNIOR,ISPARTCONTAIN,ISPARTDEBAR,BEGINDATE,ENDDATE)"
+                    + " values(880001083,'EJ-FZ-2',880001081,'Y','Y','N','N','N',trunc(sysdate)-5,trunc(sysdate)-2)");
+
+                // 程序在中文区域设置下运行(Web.config globalization)，日期按 yyyy/M/d H:mm:ss 拼进 SQL
+                System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("zh-CN");
+                try
+                {
+                    Assert.True(Run("封账的定时任务", "", 0m, "", ref none, out message), message);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+                Assert.Equal("Y", Scalar("select ENABLE from D_CLOSEACCOUNTS where ID=880001082"));
+                Assert.Equal("N", Scalar("select ENABLE from D_CLOSEACCOUNTS where ID=880001083"));
+                Assert.Equal(100000001m, Scalar("select OPENMANCODE_XID from D_CLOSEACCOUNTS where ID=880001083"));
+                // 整个单位封禁全部单据(不含下级)：缓存表一行，期间到结束日当天末
+                DataTable catchRows = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select TYPE,DOCXID,BILLCODE,to_char(ENDDATE,'yyyy-mm-dd hh24:mi:ss') ENDDATE from ZS_CLOSEACCOUNTCATCH where ORGID=880001081").Tables[0];
+                Assert.Equal(1, catchRows.Rows.Count);
+                Assert.Equal("EJ-FZ-1", catchRows.Rows[0]["BILLCODE"]);
+                Assert.Equal("0", catchRows.Rows[0]["TYPE"].ToString());
+                Assert.Equal(DateTime.Today.AddDays(1).ToString("yyyy-MM-dd") + " 23:59:59", catchRows.Rows[0]["ENDDATE"]);
+            }
+            finally
+            {
+                Exec("delete from ZS_CLOSEACCOUNTCATCH where ORGID=880001081");
+                Exec("delete from D_CLOSEACCOUNTS where ID between 880001082 and 880001083");
+                Exec("delete from D_ORGANIZATION where ID=880001081");
+            }
+        }
+
         [Fact]
         public void VoucherIsPostedToTheConfiguredUrlAndItsAnswerKept()
         {
             Join();
             decimal apply = NewApply("EJ-GA-1", "260");
-            string project = PanEnvironment.ProjectPublicPath, plugIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlugIn", "ExternalServerFunction");
+            string project = PanEnvironment.ProjectPublicPath, plugIn = AppDomain.CurrentDomain.BaseDirectory + "PlugIn/ExternalServerFunction"; // 超时设置按程序的拼法取(程序目录带结尾分隔符)
             Directory.CreateDirectory(project);
             Directory.CreateDirectory(plugIn);
             // 远端(GA 内控凭证接口)的替身，在 127.0.0.1 上；地址经 Configs.xml 的 Url 配置
@@ -265,7 +461,7 @@ namespace BackEnd.Tests
                 string message;
                 object[] parameters = new object[] { "流程申请", apply.ToString(), "" };
                 Assert.True(Run("凭证推送GA", "", 0m, "", ref parameters, out message), message);
-                Assert.True(standIn.Join(10000));
+                Assert.True(standIn.Join(10000), (string)parameters[2]);
                 Assert.Contains("\"F_NKID\":\"U01-LCSQ-" + apply + "\"", received);
                 Assert.Contains("\"F_GUID\":\"G-1\"", received);
                 Assert.Contains("\"F_FLLX\":\"acc\"", received);
@@ -282,7 +478,7 @@ namespace BackEnd.Tests
             {
                 listener.Close();
                 File.Delete(Path.Combine(project, "Configs.xml"));
-                File.Delete(Path.Combine(plugIn, "Configs.xml"));
+                Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + "PlugIn", true);
                 Exec("delete from RATE_PORTUPL where BUSINESSID='U01-LCSQ-" + apply + "'");
                 Exec("delete from RATE_PORTUP where DOCID='" + apply + "'");
                 Exec("delete from RATE_SYSTEMALLM where SHEETPOINTER_XID=880001022");

@@ -59,15 +59,14 @@ namespace BackEnd.Tests
             return decimal.Parse(Meta.CreateSingle(MobileTests.Admin(), "Rate_FlowApply", values).GetIdValue());
         }
 
-        private static void DropFlow(string checkDoc, decimal apply)
+        /// <summary>删除单据及其全部流转记录（含子流程单据、提交失败时留下的流转单据）</summary>
+        private static void DropFlow(decimal apply)
         {
-            if (checkDoc != null)
-            {
-                Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
-                Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
-                Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
-                Exec("delete from AD_CheckDoc where id=" + checkDoc);
-            }
+            string checkDocs = "(select id from AD_CheckDoc where DocumentID=" + apply + " and DocType='流程申请')";
+            Exec("delete from ZS_EXT_DOCDATA where CheckDocID in " + checkDocs);
+            Exec("delete from AD_CheckInfo where SheetPointer_xID in " + checkDocs);
+            Exec("delete from AD_CheckUser where CheckDocID_xID in " + checkDocs);
+            Exec("delete from AD_CheckDoc where id in " + checkDocs);
             Exec("delete from Rate_FlowApply where id=" + apply);
         }
 
@@ -82,10 +81,9 @@ namespace BackEnd.Tests
             EnsureFlow();
             PanSession admin = Admin();
             decimal apply = NewApply("SJ-W1", "2000");
-            string checkDoc = null;
             try
             {
-                checkDoc = Flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
+                string checkDoc = Flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
                 Assert.True(Flow.CheckCanFetchWorkFlowDocument(admin, checkDoc));
                 Flow.FetchWorkFlow(admin, checkDoc);
                 Assert.Equal(180000011m, NextNode(checkDoc));
@@ -101,7 +99,78 @@ namespace BackEnd.Tests
             }
             finally
             {
-                DropFlow(checkDoc, apply);
+                DropFlow(apply);
+            }
+        }
+
+        [Fact]
+        public void CreatorAndRepeatCheckerAreApprovedAutomatically()
+        {
+            EnsureFlow();
+            PanSession admin = Admin();
+            decimal apply = NewApply("SJ-A1", "2000");
+            try
+            {
+                // 部门审批：制单人是审批人时自动通过；复核：已审批过的审批人自动通过
+                Exec("update AD_Node set AutoCheckOwnDoc='Y' where id=180000012");
+                Exec("update AD_Node set CanAutoCheck='Y' where id=180000013");
+
+                string checkDoc = Flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
+
+                Assert.Equal(180000014m, NextNode(checkDoc));
+                Assert.Equal("同意|审批人即制单人时自动通过|二次审批自动通过", string.Join("|", Array.ConvertAll(
+                    Meta.DomainDao.selectSqlWithoutCheck("select CheckResult from AD_CheckInfo where SheetPointer_xID=" + checkDoc + " order by id", null).Tables[0].Select(),
+                    r => r[0].ToString())));
+            }
+            finally
+            {
+                Exec("update AD_Node set AutoCheckOwnDoc=null where id=180000012");
+                Exec("update AD_Node set CanAutoCheck=null where id=180000013");
+                DropFlow(apply);
+            }
+        }
+
+        [Fact]
+        public void SubWorkflowNodeWaitsForTheChildDocumentToEnd()
+        {
+            EnsureFlow();
+            PanSession admin = Admin();
+            PanSession user = new PanSession("svc_sub", "990000241", "子流程测试", "r01", "7", "测试角色", "127.0.0.1", DateTime.Now);
+            user.OrgId = "990000121";
+            decimal apply = NewApply("SJ-S1", "10");
+            try
+            {
+                Exec("insert into organization_node(id,parentid,recordid,cardname) values(990000021,null,990000121,'D_Organization')");
+                Exec("insert into d_user(id,code,name,orgname_xid) values(990000241,'svc_sub','子流程测试',990000121)");
+                Exec("insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,notusing,organization_xid) values (990000901,'SJS','子流程','流程申请','Y','Y','N',990000121),"
+                    + "(990000902,'SJM','主流程','流程申请','Y','N','N',990000121)");
+                Exec("insert into ad_node(id,sheetpointer_xid,nodecode,nodename,nodetype,ticketqty,subworkflowcode_xid) values (990000911,990000901,'S1','子开始','Start',0,null),"
+                    + "(990000912,990000901,'S2','子结束','End',0,null),(990000921,990000902,'M1','开始','Start',0,null),(990000922,990000902,'M2','会签','SubWorkFlow',0,990000901),"
+                    + "(990000923,990000902,'M3','结束','End',0,null)");
+                Exec("insert into ad_condition(id,sheetpointer_xid,nodefrom_xid,nodeto_xid) values (990000931,990000901,990000911,990000912),(990000932,990000902,990000921,990000922),"
+                    + "(990000933,990000902,990000922,990000923)");
+                Exec("insert into ad_nodeuser(id,sheetpointer_xid,username_xid) values (990000941,990000922,100000001)");
+
+                string checkDoc = Flow.CreateWorkFlow(user, user.UserID, "流程申请", apply.ToString(), true);
+                Assert.Equal(990000922m, NextNode(checkDoc));
+                object sub = Scalar("select id from AD_CheckDoc where MainCheckDocID=" + checkDoc);
+                Assert.Equal(990000911m, NextNode(sub.ToString()));
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from AD_CheckUser where CheckDocID_xID=" + sub + " and ToUser_xID=100000001")));
+
+                Flow.DriveWorkFlow(admin, admin.UserID, sub.ToString(), new CheckInfoData { IsApproved = true, CheckResult = "同意", CheckType = CheckType.IsApproved });
+
+                Assert.Equal(990000912m, NextNode(sub.ToString()));
+                Assert.Equal(990000923m, NextNode(checkDoc));
+            }
+            finally
+            {
+                DropFlow(apply);
+                Exec("delete from ad_nodeuser where id=990000941");
+                Exec("delete from ad_condition where id between 990000931 and 990000933");
+                Exec("delete from ad_node where id between 990000911 and 990000923");
+                Exec("delete from ad_workflow where id in (990000901, 990000902)");
+                Exec("delete from d_user where id=990000241");
+                Exec("delete from organization_node where id=990000021");
             }
         }
 
@@ -111,10 +180,9 @@ namespace BackEnd.Tests
             EnsureFlow();
             PanSession admin = Admin();
             decimal apply = NewApply("SJ-Q1", "2000");
-            string checkDoc = null;
             try
             {
-                checkDoc = Flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
+                string checkDoc = Flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
 
                 Assert.Equal(4, Flow.GetWorkFlowDataSetInfo(admin, "180000001").Tables["AD_Node"].Rows.Count);
                 Assert.Equal("180000013", Flow.GetNextNodeID(admin, checkDoc, "180000012"));
@@ -135,7 +203,7 @@ namespace BackEnd.Tests
             }
             finally
             {
-                DropFlow(checkDoc, apply);
+                DropFlow(apply);
             }
         }
 
@@ -145,13 +213,12 @@ namespace BackEnd.Tests
             EnsureFlow();
             PanSession admin = Admin();
             decimal apply = NewApply("SJ-E1", "5");
-            string checkDoc = null;
             try
             {
                 Exec("insert into Attacher(ID, CardName, RecordID, DocName, SystemUpload, Discard) values(990000601, 'Rate_FlowApply', " + apply + ", 'a.pdf', 'N', 'N')");
                 WorkFlowEventManager.evAfterSubmitWorkFlowEvent = id => "更新单据附件数量值到附件张数";
 
-                checkDoc = Flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
+                Flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
 
                 Assert.Equal(1m, Scalar("select Attacher from Rate_FlowApply where id=" + apply));
             }
@@ -159,7 +226,65 @@ namespace BackEnd.Tests
             {
                 WorkFlowEventManager.evAfterSubmitWorkFlowEvent = null;
                 Exec("delete from Attacher where id=990000601");
-                DropFlow(checkDoc, apply);
+                DropFlow(apply);
+            }
+        }
+
+        [Fact]
+        public void DocumentListsShowWaitingAndApprovedDocumentsWithTheirCheckDocs()
+        {
+            EnsureFlow();
+            PanSession admin = Admin();
+            decimal apply = NewApply("SJ-L1", "2000");
+            try
+            {
+                string checkDoc = Flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
+                DataTable page = null;
+                DataSet checkDocs = null;
+                string tree = "", thisStart = "", thisCount = "", totalCount = "";
+
+                // 待我审批
+                Meta.ReadLimitedDataReturnTotalDataSet(admin, VelnoNor.Utils.ParameterHelper.GetReadParameter("Rate_FlowApply"), ref page, ref tree, "Check", 1, 50, "流程申请",
+                    new DocLimitData { OperateType = "ReAudit" }, ref checkDocs, ref thisStart, ref thisCount, ref totalCount);
+                DataRow[] mine = page.Select("CheckDocID=" + checkDoc);
+                Assert.Single(mine);
+                Assert.Equal(180000012m, Convert.ToDecimal(mine[0]["NodeID"]));
+                Assert.Single(checkDocs.Tables["AD_CheckDoc"].Select("ID=" + checkDoc));
+
+                // 今天经我审批（提交）
+                page = null;
+                Meta.ReadLimitedDataReturnTotalDataSet(admin, VelnoNor.Utils.ParameterHelper.GetReadParameter("Rate_FlowApply"), ref page, ref tree, "Review", 1, 50, "流程申请",
+                    new DocLimitData { OperateType = "Audit", DatePeriod = "Today" }, ref checkDocs, ref thisStart, ref thisCount, ref totalCount);
+                Assert.Single(page.Select("CheckDocID=" + checkDoc));
+            }
+            finally
+            {
+                DropFlow(apply);
+            }
+        }
+
+        [Fact]
+        public void DeletingAWorkflowDeletesItsNodesEdgesAndNodeUsers()
+        {
+            EnsureFlow();
+            try
+            {
+                Exec("insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,notusing,organization_xid) values (990000801,'SJD','删除测试','其他申请','Y','N','N',100000001)");
+                Exec("insert into ad_node(id,sheetpointer_xid,nodecode,nodename,nodetype,ticketqty) values (990000811,990000801,'N1','提交','Start',0)");
+                Exec("insert into ad_condition(id,sheetpointer_xid,nodefrom_xid,nodeto_xid) values (990000821,990000801,990000811,990000811)");
+                Exec("insert into ad_nodeuser(id,sheetpointer_xid,username_xid) values (990000831,990000811,100000001)");
+
+                Assert.Equal(1, Meta.DeletebyCardName(MobileTests.Admin(), "AD_WorkFlow", new[] { 990000801m }));
+
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select (select count(1) from ad_workflow where id=990000801) + (select count(1) from ad_node where id=990000811)"
+                    + " + (select count(1) from ad_condition where id=990000821) + (select count(1) from ad_nodeuser where id=990000831)")));
+            }
+            finally
+            {
+                Exec("delete from ad_nodeuser where id=990000831");
+                Exec("delete from ad_condition where id=990000821");
+                Exec("delete from ad_node where id=990000811");
+                Exec("delete from ad_workflow where id=990000801");
             }
         }
 
@@ -201,6 +326,32 @@ namespace BackEnd.Tests
             finally
             {
                 Exec("delete from Rate_FlowApply where BillCode='SJ-T1'");
+            }
+        }
+
+        [Fact]
+        public void ServerTaskIsEnabledOnlyWithACompleteSchedule()
+        {
+            EnsureFlow();
+            PanSession admin = MobileTests.Admin();
+            ITaskManager tasks = ServiceObjectFactory.GetTaskManagerService();
+            try
+            {
+                Exec("insert into AD_ServerTask(ID,Name,EnableRun,RunExpression,OnYear,OnMonth,OnMonthDay,OnHour,OnMinute) values (990001001,'服务测试任务','N','服务测试插件','*','*','*','3','')");
+                Exception refused = Assert.ThrowsAny<Exception>(() => tasks.EnableTask(admin, 990001001m, true));
+                Assert.Contains("Minute value is null", refused.Message);
+
+                Exec("update AD_ServerTask set OnMinute='30' where id=990001001");
+                Assert.True(tasks.EnableTask(admin, 990001001m, true));
+                Assert.Equal("Y", Scalar("select EnableRun from AD_ServerTask where id=990001001"));
+                Assert.NotNull(tasks.GetTask("990001001"));
+
+                tasks.EnableTask(admin, 990001001m, false);
+                Assert.Null(tasks.GetTask("990001001"));
+            }
+            finally
+            {
+                Exec("delete from AD_ServerTask where id=990001001");
             }
         }
 

@@ -330,7 +330,8 @@ namespace PanSchemaSimpleExpression
 
         private object GetFieldValue(string fieldAlias)
         {
-            return AliasToValues[fieldAlias];
+            // 数据行中的空值(DBNull)按 null 参与运算
+            return AliasToValues[fieldAlias] is DBNull ? null : AliasToValues[fieldAlias];
         }
 
         private object GetParameterValue(string paramName)
@@ -552,6 +553,9 @@ namespace PanSchemaSimpleExpression
                                     case PanExpressionValueType.NumberExpression:
                                         resultValue = CommonProcess.MoreThan(GetDecimal(runPartList[I - 1].ReturnValue), GetDecimal(runPartList[I + 1].ReturnValue), false);
                                         break;
+                                    case PanExpressionValueType.StringExpression:
+                                        resultValue = CommonProcess.MoreThan(CompareString(runPartList[I - 1].ReturnValue, runPartList[I + 1].ReturnValue), 0, false);
+                                        break;
                                 }
                                 haveValue = true;
                                 valueType = PanExpressionValueType.BoolExpression;
@@ -565,6 +569,9 @@ namespace PanSchemaSimpleExpression
                                         break;
                                     case PanExpressionValueType.NumberExpression:
                                         resultValue = CommonProcess.MoreThan(GetDecimal(runPartList[I - 1].ReturnValue), GetDecimal(runPartList[I + 1].ReturnValue), true);
+                                        break;
+                                    case PanExpressionValueType.StringExpression:
+                                        resultValue = CommonProcess.MoreThan(CompareString(runPartList[I - 1].ReturnValue, runPartList[I + 1].ReturnValue), 0, true);
                                         break;
                                 }
                                 haveValue = true;
@@ -580,6 +587,9 @@ namespace PanSchemaSimpleExpression
                                     case PanExpressionValueType.NumberExpression:
                                         resultValue = CommonProcess.LessThan(GetDecimal(runPartList[I - 1].ReturnValue), GetDecimal(runPartList[I + 1].ReturnValue), false);
                                         break;
+                                    case PanExpressionValueType.StringExpression:
+                                        resultValue = CommonProcess.LessThan(CompareString(runPartList[I - 1].ReturnValue, runPartList[I + 1].ReturnValue), 0, false);
+                                        break;
                                 }
                                 haveValue = true;
                                 valueType = PanExpressionValueType.BoolExpression;
@@ -593,6 +603,9 @@ namespace PanSchemaSimpleExpression
                                         break;
                                     case PanExpressionValueType.NumberExpression:
                                         resultValue = CommonProcess.LessThan(GetDecimal(runPartList[I - 1].ReturnValue), GetDecimal(runPartList[I + 1].ReturnValue), true);
+                                        break;
+                                    case PanExpressionValueType.StringExpression:
+                                        resultValue = CommonProcess.LessThan(CompareString(runPartList[I - 1].ReturnValue, runPartList[I + 1].ReturnValue), 0, true);
                                         break;
                                 }
                                 haveValue = true;
@@ -751,6 +764,14 @@ namespace PanSchemaSimpleExpression
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// 字符串按序号比较，结果与0比较；有空值时为空
+        /// </summary>
+        private decimal? CompareString(object valueA, object valueB)
+        {
+            return valueA == null || valueB == null ? (decimal?)null : string.CompareOrdinal((string)valueA, (string)valueB);
         }
 
         private decimal? GetDecimal(object value)

@@ -245,6 +245,7 @@ namespace VelnoNor.Service
                     {
                         //插件方法未声明SyviVo参数时，由插件对象自身接收系统参数
                         extRuntimeInstance = (PanServerExternalFunction.SyviVo)externalObj;
+                        extRuntimeInstance.Message = ""; //单例插件对象每次运行前清除上次的消息，同每次新建的SyviVo
                         runTimeParams = paramObjects;
                         methodInfo = externalRunType.GetMethod(methodName, parameterTypesList.GetRange(0, i).ToArray());
                     }
@@ -372,6 +373,7 @@ namespace VelnoNor.Service
                     {
                         //插件方法未声明SyviVo参数时，由插件对象自身接收系统参数
                         extRuntimeInstance = (PanServerExternalFunction.SyviVo)externalObj;
+                        extRuntimeInstance.Message = ""; //单例插件对象每次运行前清除上次的消息，同每次新建的SyviVo
                         runTimeParams = paramObjects;
                         methodInfo = externalRunType.GetMethod(methodName, Type.GetTypeArray(paramObjects));
                     }

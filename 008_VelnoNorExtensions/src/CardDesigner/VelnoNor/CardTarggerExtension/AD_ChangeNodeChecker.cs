@@ -53,8 +53,8 @@ namespace ValteRen
                 node++;
             }
 
-            RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, "update ad_sequence set currentnext=" + node.ToString() + " where name='Ext_Node'");
-            RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, "update ad_sequence set currentnext=" + nodeser.ToString() + " where name='Ext_NodeUser'");
+            RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, "update ad_sequence set currentnext=" + node.ToString() + " where lower(name)=lower('Ext_Node')");
+            RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, "update ad_sequence set currentnext=" + nodeser.ToString() + " where lower(name)=lower('Ext_NodeUser')");
 
             return true;
             

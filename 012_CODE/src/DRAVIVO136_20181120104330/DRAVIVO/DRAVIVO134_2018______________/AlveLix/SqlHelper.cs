@@ -60,7 +60,11 @@ namespace AlveLix
 
         public static string convertToOracleSql(string sql)
         {
-            return sql.Replace("isnull", "nvl").Replace("@", ":").Replace("len(", "length(").Replace("getdate()", "sysdate");
+            // 只转换引号外的部分，字符串常量保持原样
+            string[] parts = sql.Split('\'');
+            for (int i = 0; i < parts.Length; i += 2)
+                parts[i] = parts[i].Replace("isnull", "nvl").Replace("@", ":").Replace("len(", "length(").Replace("getdate()", "sysdate");
+            return string.Join("'", parts);
         }
 
         /// <summary>

@@ -1,0 +1,28 @@
+using System;
+using Nullables;
+using VelnoNor.Core;
+
+namespace PanSchema.DomainObject
+{
+    /// <summary>
+    /// 卡片 Rate_BudgetTmp 的实体(表 RATE_BUDGETTMP，预算选择临时表)
+    /// </summary>
+    [Serializable]
+    public class RATE_BUDGETTMP : AbstractDomainObject
+    {
+        public decimal ID { get; set; }
+        public NullableDecimal BudgetAmount { get; set; }
+        public NullableDecimal BudgetFrozen { get; set; }
+        public NullableDecimal IsUsedRemain { get; set; }
+        public NullableDecimal FrozenRemain { get; set; }
+        public NullableDecimal BudgetUsed { get; set; }
+        public string Doctype { get; set; }
+        public NullableDecimal Budget_xID { get; set; }
+        public NullableDecimal OrgBudgetID { get; set; }
+        public NullableDecimal FCostsItemL_xID { get; set; }
+        public NullableDecimal FinanceAccount_xID { get; set; }
+        public NullableDecimal OrgName_xID { get; set; }
+        public NullableDecimal UserName_xID { get; set; }
+        public NullableDecimal UpOrgName_XID { get; set; }
+    }
+}

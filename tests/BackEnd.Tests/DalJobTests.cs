@@ -1,0 +1,271 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using AlveLix;
+using PanSchema.DomainObject;
+using PanServerExternalFunction;
+using SelvaNo;
+using SelvaNo.Base;
+using Spring.Context.Support;
+using Spring.Dao;
+using Spring.Data.Common;
+using VelnoNor;
+using VelnoNor.DAL;
+using VelnoNor.ExternalServiceInterface;
+using VelnoNor.Service;
+using VelnoNor.Utils;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// 数据访问层（009）的作业，经启动时登记的 DomainDao（切面代理）与服务：触发器事务、按模型分页查询、存储过程、边参数、数据权限、
+    /// 方言日期区间、数据访问异常切面；需数据库(TestDb)
+    /// </summary>
+    public class DalJobTests
+    {
+        /// <summary>测试用卡片触发器(原型对象)：新增后读出刚存的记录，再拒绝</summary>
+        public class DalJobTrigger : SyviVo
+        {
+            public bool AfterInsert()
+            {
+                Message = "已见" + RunServerFunction.DBFunction.GetCardData(CardName, CurrentRecordID).Rows.Count + "条";
+                return false;
+            }
+        }
+
+        private static IDomainDao Dao
+        {
+            get { return ServiceObjectFactory.GetMetaService().DomainDao; }
+        }
+
+        private static void Exec(string sql)
+        {
+            Dao.exec_sql(MobileTests.Admin(), sql);
+        }
+
+        private static object Scalar(string sql)
+        {
+            return Dao.selectScalar(MobileTests.Admin(), sql);
+        }
+
+        [Fact]
+        public void RefusingAfterInsertTriggerSeesTheRecordAndRollsItBack()
+        {
+            MobileTests.EnsureContext();
+            if (!ContextRegistry.GetContext().ContainsObject("DalJobTrigger"))
+            {
+                ((Spring.Objects.Factory.Support.IObjectDefinitionRegistry)ContextRegistry.GetContext()).RegisterObjectDefinition("DalJobTrigger",
+                    new Spring.Objects.Factory.Support.RootObjectDefinition(typeof(DalJobTrigger), false));
+            }
+            object next = Scalar("select CURRENTNEXT from ad_sequence where name='RATE_FLOWAPPLY'");
+            PanEnvironment.CardTrigger["Rate_FlowApplyAfterInsert"] = "DalJobTrigger";
+            try
+            {
+                Exception refused = Assert.ThrowsAny<Exception>(() => Dao.insert(MobileTests.Admin(), new RATE_FLOWAPPLY { BillCode = "DJ-T1", Cause = "触发器" }));
+                Assert.Equal("新增后触发器验证错误:已见1条", refused.Message);
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from Rate_FlowApply where BillCode='DJ-T1'")));
+                Assert.Equal(Convert.ToString(next), Convert.ToString(Scalar("select CURRENTNEXT from ad_sequence where name='RATE_FLOWAPPLY'")));
+            }
+            finally
+            {
+                PanEnvironment.CardTrigger.Remove("Rate_FlowApplyAfterInsert");
+                Exec("delete from Rate_FlowApply where BillCode='DJ-T1'");
+            }
+        }
+
+        [Fact]
+        public void TransactionAtAnIsolationLevelCommitsItsWorkOrRollsItBack()
+        {
+            MobileTests.EnsureContext();
+            PanSession admin = MobileTests.Admin();
+            try
+            {
+                Assert.Throws<InvalidOperationException>(() => Dao.exec_tx(admin, delegate(Spring.Transaction.ITransactionStatus status)
+                {
+                    Exec("insert into Rate_FlowApply(ID,BillCode) values (990500051,'DJ-X1')");
+                    throw new InvalidOperationException("回滚");
+                }, IsolationLevel.ReadUncommitted));
+                Dao.exec_tx(admin, delegate(Spring.Transaction.ITransactionStatus status)
+                {
+                    return Dao.exec_sql(admin, "insert into Rate_FlowApply(ID,BillCode) values (990500052,'DJ-X2')");
+                }, IsolationLevel.ReadUncommitted);
+                Assert.Equal("DJ-X2", Scalar("select string_agg(BillCode, ',') from Rate_FlowApply where ID between 990500051 and 990500052"));
+            }
+            finally
+            {
+                Exec("delete from Rate_FlowApply where ID between 990500051 and 990500052");
+            }
+        }
+
+        [Fact]
+        public void CardQueryBuiltFromTheModelIsReadByPageWithItsCounts()
+        {
+            MobileTests.EnsureContext();
+            try
+            {
+                Exec("insert into Rate_FlowApply(ID,BillCode,Cause) values (990500011,'DJ-P1','a'),(990500012,'DJ-P2','b'),(990500013,'DJ-P3','c'),(990500014,'DJ-P4','d')");
+                ReadDTO read = ParameterHelper.GetReadParameter("Rate_FlowApply");
+                read.Query = new List<QueryFieldData>
+                {
+                    new QueryFieldData { Name = "Rate_FlowApply.BillCode", Type = "String", Operator = "like", Value = "DJ-P%" },
+                    new QueryFieldData { Name = "Rate_FlowApply.ID", Type = "Integer", Operator = "notin", Value = "select ID from Rate_FlowApply where BillCode='DJ-P4'" }
+                };
+                read.UserOrderBy.Add(new UserOrderByDTO { Field = "Rate_FlowApply.BillCode", Order = "asc" });
+                DataTable page = null;
+                string tree = "", thisStart = "", thisCount = "", totalCount = "";
+                ServiceObjectFactory.GetMetaService().ReadReturnTotalDataSet(MobileTests.Admin(), read, ref page, ref tree, 2, 3, ref thisStart, ref thisCount, ref totalCount);
+
+                Assert.Equal(new[] { "2", "2", "3" }, new[] { thisStart, thisCount, totalCount });
+                Assert.Equal(new object[] { "DJ-P2", "DJ-P3" }, new[] { page.Rows[0]["BillCode"], page.Rows[1]["BillCode"] });
+            }
+            finally
+            {
+                Exec("delete from Rate_FlowApply where ID between 990500011 and 990500014");
+            }
+        }
+
+        [Fact]
+        public void CardSavedWithASequencedFieldDrawsTheNextNumberOfItsPrefix()
+        {
+            MobileTests.EnsureContext();
+            PanCardField billCode = PanCardStructure.GetCardFieldByName("Rate_FlowApply.BillCode");
+            PanSequence sequence = new PanSequence { ID = "SEQ_DJ_BILLCODE" };
+            PanCardStructure.PanCardElements[sequence.ID] = sequence;
+            billCode.Sequence = sequence;
+            try
+            {
+                Exec("insert into ad_sequence(id,name,vformat,incrementno,startno,currentnext) values('SEQ_DJ_BILLCODE','SEQ_DJ_BILLCODE','****',1,1,1)");
+                SequenceValueList numbers = new SequenceValueList();
+                numbers.Add(new SequenceValue { FieldName = "BillCode", PreValue = "DJ-" });
+                for (int i = 0; i < 2; i++)
+                {
+                    NameValueCollection values = new NameValueCollection();
+                    values.Add("Cause", "编号");
+                    ServiceObjectFactory.GetMetaService().CreateSingle(MobileTests.Admin(), "Rate_FlowApply", values, numbers);
+                }
+                Assert.Equal("DJ-0001,DJ-0002", Scalar("select string_agg(BillCode, ',' order by BillCode) from Rate_FlowApply where BillCode like 'DJ-0%'"));
+            }
+            finally
+            {
+                billCode.Sequence = null;
+                PanCardStructure.PanCardElements.Remove(sequence.ID);
+                Exec("delete from Rate_FlowApply where BillCode like 'DJ-0%'");
+                Exec("delete from ad_sequence where name like 'SEQ_DJ_BILLCODE%'");
+            }
+        }
+
+        [Fact]
+        public void DataPurviewRowsAreDeletedAndUpdatedByTheirStoredProcedures()
+        {
+            MobileTests.EnsureContext();
+            try
+            {
+                Exec("insert into AD_DATAPURVIEW(ID,CARD,ROLEID_XID,FACTOR,FEATURE,TYPE,VALUE) values (990500021,'Rate_FlowApply',100000002,'事由','List','String','出差'),"
+                    + "(990500022,'Rate_FlowApply',100000002,'金额','Segment','Integer','')");
+                string attrs = " ROLEID_XID=\"100000002\" FEATURE=\"List\" TYPE=\"String\" CARD=\"Rate_FlowApply\" MINVALUE=\"\" MAXVALUE=\"\"";
+                ServiceObjectFactory.GetsysFuncService().SaveDataPurview(MobileTests.Admin(), "<Rows>"
+                    + "<Row ID=\"990500021\" FLAG=\"UPDATE\" FACTOR=\"事由\" VALUE=\"培训\"" + attrs + " />"
+                    + "<Row ID=\"990500022\" FLAG=\"DEL\" FACTOR=\"金额\" VALUE=\"\"" + attrs + " /></Rows>");
+
+                Assert.Equal("培训", Scalar("select VALUE from AD_DATAPURVIEW where ID=990500021"));
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from AD_DATAPURVIEW where ID=990500022")));
+            }
+            finally
+            {
+                Exec("delete from AD_DATAPURVIEW where ID between 990500021 and 990500022");
+            }
+        }
+
+        [Fact]
+        public void FailedProcedureAnswersNAndNamedCursorsComeBackAsTables()
+        {
+            MobileTests.EnsureContext();
+            IDbParameters missing = ParamUtil.getDbParameters();
+            missing.AddWithValue("TempTableName", "no_such_temp_table").DbType = DbType.String;
+            string result = Dao.exec_sp(MobileTests.Admin(), "DeleteDataPurview", missing);
+            Assert.StartsWith("N&", result);
+            Assert.Contains("no_such_temp_table", result);
+
+            try
+            {
+                Exec("insert into APP_PUSHLOG(ID,PUSHUSERCODE_XID,PUSHTITLE,PUSHTIME) values (990500031,990500030,'一',sysdate-1),(990500032,990500030,'二',sysdate)");
+                IDbParameters parameters = ParamUtil.getDbParameters();
+                parameters.AddWithValue("userId", "990500030").DbType = DbType.String;
+                parameters.AddWithValue("PageIndex", 1).DbType = DbType.Int32;
+                parameters.AddWithValue("PageSize", 10).DbType = DbType.Int32;
+                DataSet ds = Dao.selectPro(MobileTests.Admin(), "GetMobileMessageList", parameters, new[] { "msgs" });
+                Assert.Equal(new object[] { "二", "一" }, new[] { ds.Tables[0].Rows[0]["msgTitle"], ds.Tables[0].Rows[1]["msgTitle"] });
+            }
+            finally
+            {
+                Exec("delete from APP_PUSHLOG where ID between 990500031 and 990500032");
+            }
+        }
+
+        [Fact]
+        public void SideParametersFromTheDocumentAndTheSessionFillTheCondition()
+        {
+            MobileTests.EnsureContext();
+            DataTable doc = new DataTable();
+            doc.Columns.Add("Amount", typeof(decimal));
+            doc.Rows.Add(2000m);
+            string parameters = "<Parameters><Parameter Name=\"Field_Amount\" FieldName=\"Amount\" Type=\"Decimal\" />"
+                + "<Parameter Name=\"paramete_currentusercode\" FieldName=\"\" Type=\"String\" /></Parameters>";
+            IMetaServiceStub meta = ServiceObjectFactory.GetMetaService();
+            Assert.True(meta.GetBoolExpressionValue(MobileTests.Admin(), doc, ":Field_Amount > 1000 and :paramete_currentusercode = 'admin'", parameters));
+            Assert.False(meta.GetBoolExpressionValue(MobileTests.Admin(), doc, ":Field_Amount > 3000", parameters));
+            Exception changed = Assert.ThrowsAny<Exception>(() => meta.GetBoolExpressionValue(MobileTests.Admin(), doc, "1=1",
+                "<Parameters><Parameter Name=\"Field_Cause\" FieldName=\"Cause\" Type=\"String\" /></Parameters>"));
+            Assert.Equal("模型已改动:不存在字段Cause", changed.Message);
+        }
+
+        [Fact]
+        public void RoleDataPurviewBecomesAFilterAndARoleWithoutGrantIsRefused()
+        {
+            MobileTests.EnsureContext();
+            PanPurviewFactor cause = new PanPurviewFactor { Name = "事由" };
+            cause.Cards = PanCardStructure.GetCardByName("Rate_FlowApply");
+            cause.CardField = PanCardStructure.GetCardFieldByName("Rate_FlowApply.Cause");
+            PanPurviewFactor amount = new PanPurviewFactor { Name = "金额" };
+            amount.Cards = cause.Cards;
+            amount.CardField = PanCardStructure.GetCardFieldByName("Rate_FlowApply.Amount");
+            try
+            {
+                Exec("insert into AD_DATAPURVIEW(ID,CARD,ROLEID_XID,FACTOR,FEATURE,TYPE,VALUE,MINVALUE,MAXVALUE) values "
+                    + "(990500041,'Rate_FlowApply',100000002,'事由','List','String','出差',null,null),"
+                    + "(990500042,'Rate_FlowApply',100000002,'金额','Segment','Integer',null,'10','1000')");
+                Assert.Equal(" and (a.Cause='出差') and (a.Amount<=1000 and a.Amount>=10) ",
+                    DataPurviewHelper.checkDataPurview("user", "Rate_FlowApply", "a", new ArrayList { cause, amount }));
+                Assert.Null(DataPurviewHelper.checkDataPurview("admin", "Rate_FlowApply", "a", new ArrayList { cause }));
+            }
+            finally
+            {
+                Exec("delete from AD_DATAPURVIEW where ID between 990500041 and 990500042");
+            }
+        }
+
+        [Fact]
+        public void DocumentDatePeriodsCountBackFromToday()
+        {
+            MobileTests.EnsureContext();
+            IDbDialect dialect = ParamUtil.getDbDialect();
+            DateTime today = DateTime.Today;
+            Assert.Equal(today, Convert.ToDateTime(Scalar("select " + dialect.GetDocDatePeriodSql(DatePeriodType.Today) + " from dual")));
+            Assert.Equal(today.AddDays(-3), Convert.ToDateTime(Scalar("select " + dialect.GetDocDatePeriodSql(DatePeriodType.Last3DaysLK) + " from dual")));
+        }
+
+        [Fact]
+        public void DataAccessErrorsThroughDomainDaoAreReportedByKind()
+        {
+            MobileTests.EnsureContext();
+            Exception duplicate = Assert.ThrowsAny<Exception>(() => Exec("insert into d_user(id,code) values(100000001,'dup')"));
+            Assert.StartsWith("数据完整性约束:", duplicate.Message);
+            Assert.IsType<DataIntegrityViolationException>(duplicate.InnerException);
+            Exception other = Assert.ThrowsAny<Exception>(() => Scalar("select no_such_column from d_user"));
+            Assert.StartsWith("数据操作错误:", other.Message);
+        }
+    }
+}

@@ -1,0 +1,330 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using System.IO;
+using System.Xml;
+using AlveLix;
+using Newtonsoft.Json.Linq;
+using VelnoNor.Service;
+using VelnoNor.WeChatWork;
+using VelnoNor.WeChatWork.Controllers;
+using VelnoNor.WeChatWork.Models;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// 移动审批的其余作业：SOAP服务(004)与 api/Mobile、api/WeChatWorkAuth(011)；
+    /// 读 db/seed.sql 的示例单据 QT0001(190000201，待 admin 在"部门审批"190000012审批)，自建单据用 9908900xx-9908903xx
+    /// </summary>
+    [Collection("HttpContext")]
+    public class MobileJobTests
+    {
+        private const string Signature = "<CA B64Signature=\"c2ln\" B64Certificate=\"Y2VydA==\" B64Input=\"aW4=\"/>";
+
+        /// <summary>登录会话（带部门，单据中间表按会话记录申请部门）</summary>
+        private static PanSession Admin()
+        {
+            PanSession session = MobileTests.Admin();
+            session.OrgId = "100000002";
+            session.CompanyId = "100000001";
+            return session;
+        }
+
+        /// <summary>其他申请流程(190000001)中待 admin 审批的单据：RATE_OTHERAPPLY id=base+n，AD_CHECKDOC id=base+10+n</summary>
+        private static void SubmittedDocuments(int first, params int[] ns)
+        {
+            foreach (int n in ns)
+            {
+                MobileTests.Exec("insert into RATE_OTHERAPPLY(ID,BILLCODE) values(" + (first + n) + ",'MJ" + n + "')");
+                MobileTests.Exec("insert into AD_CHECKDOC(ID,WORKFLOW_XID,NEXTNODE_XID,DOCTYPE,DOCTABLENAME,DOCUMENTID,CREATEBYUSERNAME_XID,CHECKTICKET,ISPAUSED,DOCCREATETIME) values("
+                    + (first + 10 + n) + ",190000001,190000012,'其他申请','Rate_OtherApply'," + (first + n) + ",100000001,'1','N',localtimestamp(0))");
+                MobileTests.Exec("insert into AD_CHECKUSER(ID,CHECKDOCID_XID,FROMNODEID_XID,TOUSER_XID,CHECKTYPE) values(" + (first + 20 + n) + "," + (first + 10 + n) + ",190000012,100000001,'Normal')");
+            }
+        }
+
+        private static void DeleteDocuments(int first)
+        {
+            string docs = " between " + (first + 10) + " and " + (first + 19);
+            MobileTests.Exec("delete from ZS_EXT_DOCDATA where CHECKDOCID" + docs);
+            MobileTests.Exec("delete from AD_CHECKINFO where SHEETPOINTER_XID" + docs);
+            MobileTests.Exec("delete from AD_CHECKUSER where CHECKDOCID_XID" + docs);
+            MobileTests.Exec("delete from AD_CHECKDOC where ID" + docs);
+            MobileTests.Exec("delete from RATE_OTHERAPPLY where ID between " + first + " and " + (first + 9));
+        }
+
+        private static decimal NextNode(int checkDocId)
+        {
+            RunServerFunctionClass run = new RunServerFunctionClass();
+            run.CreateAnonymousSession();
+            return Convert.ToDecimal(run.DBFunction.ExecuteScalar(CommandType.Text, "select NEXTNODE_XID from AD_CHECKDOC where ID=" + checkDocId));
+        }
+
+        private static XmlDocument Xml(string xml)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            return doc;
+        }
+
+        /// <summary>包装结果中 NewDataSet 某属性里的XML</summary>
+        private static XmlDocument Payload(string wrapped, string attribute)
+        {
+            return Xml(((XmlElement)Xml(wrapped).DocumentElement.SelectSingleNode("NewDataSet")).GetAttribute(attribute));
+        }
+
+        private static string Code(string wrapped)
+        {
+            return ((XmlElement)Xml(wrapped).DocumentElement.SelectSingleNode("Response")).GetAttribute("Code");
+        }
+
+        /// <summary>列表中 QT0001 行的摘要</summary>
+        private static string SeededSummary(XmlDocument list)
+        {
+            XmlElement content = (XmlElement)list.SelectSingleNode("//Row[CheckDocId/@Name='190000201']/Content");
+            return content == null ? null : content.GetAttribute("Name").Trim();
+        }
+
+        private static bool WindowsLoaded;
+
+        /// <summary>
+        /// 上下文加随应用发布的表达式函数目录、卡片窗口和单据窗口(同ID替换，如 Global.asax 启动时)：列表摘要在单据窗口主卡片上计算
+        /// </summary>
+        private static void EnsureContext()
+        {
+            MobileTests.EnsureContext();
+            if (!WindowsLoaded)
+            {
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanOtherWindow.xml")))
+                {
+                    dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+                }
+                PanSchemaSimpleExpression.ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir, "Web");
+                string project = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema");
+                SelvaNo.PanCardWindowStructure.LoadPanCardWindow(Xml(File.ReadAllText(Path.Combine(project, "PanCardWindow.xml"))));
+                SelvaNo.PanOtherWindowStructure.LoadPanOtherWindow(Xml(File.ReadAllText(Path.Combine(project, "PanOtherWindow.xml"))));
+                WindowsLoaded = true;
+            }
+        }
+
+        private static WeChatWorkAuthController WeChat()
+        {
+            EnsureContext();
+            RunServerFunctionClass run = new RunServerFunctionClass();
+            run.UserSession = Admin();
+            WeChatWorkAuthController controller = new WeChatWorkAuthController();
+            controller.RunServerFunctionObject = run;
+            return controller;
+        }
+
+        [Fact]
+        public void PushSwitchSetsTheFlagOnMyDevices()
+        {
+            EnsureContext();
+            MobileTests.Request(Admin());
+            try
+            {
+                MobileTests.Exec("insert into AD_APPLOGINCHECK(ID,EMNO,EMTYPE,ISPUSHMSG,USERCODE_XID,STATUS) values(990890001,'mj-dev','Android','Y',100000001,'Y')");
+                Assert.Equal("00", Code(new MobileService.MobileService().ChangeIsPushStatus("admin", "N")));
+                RunServerFunctionClass run = new RunServerFunctionClass();
+                run.CreateAnonymousSession();
+                Assert.Equal("N", run.DBFunction.ExecuteScalar(CommandType.Text, "select ISPUSHMSG from AD_APPLOGINCHECK where ID=990890001"));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from AD_APPLOGINCHECK where ID=990890001");
+            }
+        }
+
+        [Fact]
+        public void ToDoDoneAndMyDocumentListsShowTheSubmittedDocumentWithItsSummary()
+        {
+            EnsureContext();
+            MobileTests.Request(Admin());
+            MobileService.MobileService ws = new MobileService.MobileService();
+            // 摘要 = 节点配置(CP_CONFIG)的提示表达式 '单据编号：'+其他申请.单据编号，在单据主卡片上计算
+            Assert.Equal("单据编号：QT0001", SeededSummary(Payload(ws.GetToDoList(1, 100, ""), "MobileToDoList")));
+            Assert.Equal("单据编号：QT0001", SeededSummary(Payload(ws.GetDoneList(1, 100, "2000-01-01", "其他申请"), "MobileDoneList")));
+            Assert.Equal("单据编号：QT0001", SeededSummary(Payload(ws.GetMyDocList(1, 100, "", "其他申请"), "MobileMyDocList")));
+        }
+
+        [Fact]
+        public void DocDetailShowsTheNodeFieldsAndTheCheckHistory()
+        {
+            EnsureContext();
+            MobileTests.Request(Admin());
+            string detail = new MobileService.MobileService().GetDocDetail("190000201", "190000012", true);
+            Assert.Equal("00", Code(detail));
+            XmlNode row = Payload(detail, "DocContent").SelectSingleNode("//Row[ContentHead='单据编号']/ContentValue");
+            Assert.Equal("QT0001", row.InnerText);
+            Assert.NotNull(Payload(detail, "CheckInfo").SelectSingleNode("//Row[CheckTitle='本人提交']"));
+        }
+
+        [Fact]
+        public void MobileApprovalNeedsASignatureAndRejectionGoesToTheChosenBackNode()
+        {
+            EnsureContext();
+            MobileTests.Request(Admin());
+            MobileService.MobileService ws = new MobileService.MobileService();
+            try
+            {
+                SubmittedDocuments(990890100, 1, 2);
+                Func<int, string> checkDoc = id => "<CheckDoc><CheckDocId>" + id + "</CheckDocId><NodeId>190000012</NodeId><DocTableName>Rate_OtherApply</DocTableName></CheckDoc>";
+                Assert.Contains("\"NodeId\":\"190000011\"", ws.GetCanBackNodes("990890112"));
+
+                // 手机审批(CheckType 4)必须带数字签名
+                Assert.Equal("01", Code(ws.ProcessDocumentNew(checkDoc(990890111), "同意", true, "", "N")));
+                Assert.Equal(190000012m, NextNode(990890111));
+                Assert.Equal("00", Code(ws.ProcessDocumentNew(checkDoc(990890111), "同意", true, Signature, "N")));
+                Assert.Equal(190000013m, NextNode(990890111));
+
+                Assert.Equal("00", Code(ws.ProcessDocumentNew2(checkDoc(990890112), "请补充", false, "", "N", "190000011")));
+                Assert.Equal(190000011m, NextNode(990890112));
+            }
+            finally
+            {
+                DeleteDocuments(990890100);
+            }
+        }
+
+        [Fact]
+        public void BatchApprovalDrivesEveryListedDocument()
+        {
+            EnsureContext();
+            MobileTests.Request(Admin());
+            try
+            {
+                SubmittedDocuments(990890200, 1, 2);
+                string rows = "<Rows><Row><CheckDocId>990890211</CheckDocId><NodeId>190000012</NodeId></Row><Row><CheckDocId>990890212</CheckDocId><NodeId>190000012</NodeId></Row></Rows>";
+                Assert.Equal("00", Code(new MobileService.MobileService().BatchProcessDocumentNew(rows, "同意", true, Signature)));
+                Assert.Equal(190000013m, NextNode(990890211));
+                Assert.Equal(190000013m, NextNode(990890212));
+            }
+            finally
+            {
+                DeleteDocuments(990890200);
+            }
+        }
+
+        [Fact]
+        public void BarCodeFindsTheDocumentInMyToDoList()
+        {
+            EnsureContext();
+            MobileTests.Request(Admin());
+            Assert.Equal("单据编号：QT0001", SeededSummary(Xml(new MobileService.MobileService().GetDocListByBarCode("QT0001", "todolist"))));
+        }
+
+        [Fact]
+        public void MobileApiLoginChecksThePasswordAndRegistersTheDevice()
+        {
+            EnsureContext();
+            MobileTests.Request(null);
+            string emNo = "mj-" + Guid.NewGuid().ToString("N");
+            try
+            {
+                Func<string, string> login = password => Xml((string)new MobileController().LoginApp(JObject.FromObject(new { UserCode = "admin", PassWord = password, EmNo = emNo, EmType = "iOS" }))["Result"])
+                    .DocumentElement.GetAttribute("CheckCode");
+                Assert.Equal("01", login("wrong"));
+                // 新设备：未自动审核(IsAppLoginAutoAudit=N)时登记待审(03)
+                Assert.Equal("03", login("123456"));
+                RunServerFunctionClass run = new RunServerFunctionClass();
+                run.CreateAnonymousSession();
+                Assert.Equal(1m, Convert.ToDecimal(run.DBFunction.ExecuteScalar(CommandType.Text, "select count(1) from AD_APPLOGINCHECK where EMNO='" + emNo + "' and USERCODE_XID=100000001")));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from AD_APPLOGINCHECK where EMNO='" + emNo + "'");
+            }
+        }
+
+        [Fact]
+        public void MobileApiListsAndCountsIncludeTheSubmittedDocument()
+        {
+            EnsureContext();
+            MobileTests.Request(Admin());
+            R todo = new MobileController().GetToDoList(JObject.Parse("{\"PageIndex\":1,\"PageSize\":100,\"DocType\":\"\"}"));
+            Assert.Equal("单据编号：QT0001", SeededSummary(Xml(((XmlElement)Xml((string)todo["Result"]).DocumentElement).GetAttribute("MobileToDoList"))));
+            R count = new MobileController().GetMyDocListCount(JObject.Parse("{\"FromTime\":\"2000-01-01\"}"));
+            Assert.True(int.Parse(Xml((string)count["Result"]).DocumentElement.GetAttribute("MobileMyDocListCount")) >= 1);
+        }
+
+        [Fact]
+        public void WeChatListsShowTheSubmittedDocumentWithItsSummary()
+        {
+            WeChatWorkAuthController controller = WeChat();
+            Func<R, string> summary = r =>
+            {
+                foreach (HybridDictionary row in (List<HybridDictionary>)r["list"])
+                {
+                    if ((string)row["CheckDocId"] == "190000201")
+                    {
+                        return ((string)row["Content"]).Trim();
+                    }
+                }
+                return null;
+            };
+            Assert.Equal("单据编号：QT0001", summary(controller.GetToDoList(JObject.Parse("{\"pageIndex\":1,\"pageSize\":100,\"docType\":\"\"}"))));
+            Assert.Equal("单据编号：QT0001", summary(controller.GetDoneList(JObject.Parse("{\"pageIndex\":1,\"pageSize\":100,\"docType\":\"其他申请\",\"fromTime\":\"2000-01-01\"}"))));
+            Assert.Equal("单据编号：QT0001", summary(controller.GetMyDocList(JObject.Parse("{\"pageIndex\":1,\"pageSize\":100,\"docType\":\"其他申请\",\"fromTime\":\"2000-01-01\"}"))));
+        }
+
+        [Fact]
+        public void PageRecordShowsTheMainCardByTheNodeFieldList()
+        {
+            PageRecord record = (PageRecord)WeChat().GetPageRecord(JObject.Parse("{\"CheckDocId\":\"190000201\",\"IsTodoList\":\"Y\"}"))["data"];
+            Assert.Equal("单据编号", record.PageDoc.main.cols["BillCode"]);
+            Assert.Equal("QT0001", record.PageDoc.main.list.First.Value["BillCode"]);
+        }
+
+        [Fact]
+        public void DriveAndBatchApproveMoveDocumentsToTheEnd()
+        {
+            WeChatWorkAuthController controller = WeChat();
+            MobileTests.Request(Admin());
+            try
+            {
+                SubmittedDocuments(990890300, 1, 2, 3);
+                R driven = controller.DriveDocument(JObject.Parse("{\"CheckDocId\":\"990890311\",\"DocTableName\":\"Rate_OtherApply\",\"IsSupervise\":\"N\",\"CheckResult\":\"同意\",\"AssignUsers\":\"\",\"TargetNodeID\":\"\"}"));
+                Assert.True((bool)((Dictionary<string, object>)driven["Result"])["Succeed"]);
+                R batch = controller.BatchApproveDocument(JObject.Parse("{\"CheckDocIds\":\"990890312;990890313\"}"));
+                Assert.True((bool)((Dictionary<string, object>)batch["Result"])["Succeed"]);
+                foreach (int id in new[] { 990890311, 990890312, 990890313 })
+                {
+                    Assert.Equal(190000013m, NextNode(id));
+                }
+            }
+            finally
+            {
+                DeleteDocuments(990890300);
+            }
+        }
+
+        [Fact]
+        public void AccountIsBoundByUserIdAndUnbound()
+        {
+            WeChatWorkAuthController controller = WeChat();
+            Func<string[]> bound = () =>
+            {
+                List<string> ids = new List<string>();
+                foreach (DataRow r in ((DataTable)controller.getWorkWechatUserRelated()["list"]).Rows)
+                {
+                    ids.Add((string)r["weChatWorkUserId"]);
+                }
+                return ids.ToArray();
+            };
+            try
+            {
+                controller.bindUser(JObject.Parse("{\"wechatuserid\":\"mj-wx-1\",\"userid\":100000001}"));
+                Assert.Contains("mj-wx-1", bound());
+                controller.autoUnBindUser(JObject.Parse("{\"wechatuserid\":\"mj-wx-1\"}"));
+                Assert.DoesNotContain("mj-wx-1", bound());
+            }
+            finally
+            {
+                MobileTests.Exec("delete from WeChatWork_UserRelated where weChatWorkUserId like 'mj-wx-%'");
+            }
+        }
+    }
+}

@@ -1,0 +1,512 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Web;
+using System.Web.SessionState;
+using System.Xml;
+using AlveLix;
+using Newtonsoft.Json.Linq;
+using VelnoNor.Controllers;
+using VelnoNor.Service;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// Web API 2 后端（010）各项工作：经控制器调用，数据用 9917xxxxx 号段，结束时删除
+    /// </summary>
+    [Collection("HttpContext")]
+    public class WebApiJobTests
+    {
+        private static DataTable Query(string sql)
+        {
+            return new RunServerFunctionClass(HttpContext.Current).DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
+        }
+
+        private static void Admin()
+        {
+            MobileTests.EnsureContext();
+            PanSession admin = MobileTests.Admin();
+            admin.OrgId = "100000002";
+            admin.CompanyId = "100000001";
+            MobileTests.Request(admin);
+        }
+
+        /// <summary>测试流程：提交 → 审批 → 结束，审批节点可退回，节点可取回；单据停在提交节点</summary>
+        private static void CreateFlow()
+        {
+            MergeShippedRoles();
+            MobileTests.Exec("insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,notusing,organization_xid) values (991700001,'WFJ7','测试流程','其他申请','Y','N','N',100000001)");
+            MobileTests.Exec("insert into ad_node(id,sheetpointer_xid,nodecode,nodename,nodetype,ticketqty,groupindex,canreverse,allowuncheck) values (991700011,991700001,'N1','提交','Start',0,1,'Y','N'),(991700012,991700001,'N2','审批','Normal',0,1,'Y','N'),(991700013,991700001,'N3','结束','End',0,1,'Y','N')");
+            MobileTests.Exec("insert into ad_condition(id,sheetpointer_xid,nodefrom_xid,nodeto_xid,conditionpim) values (991700021,991700001,991700011,991700012,''),(991700022,991700001,991700012,991700013,'')");
+            MobileTests.Exec("insert into ad_nodeuser(id,sheetpointer_xid,username_xid) values (991700031,991700012,100000001)");
+            MobileTests.Exec("insert into rate_otherapply(id,billcode) values (991700041,'QT-J7')");
+            MobileTests.Exec("insert into zs_ext_doc_fcontrast(id,doctype) values (991700051,'其他申请')");
+            MobileTests.Exec("insert into ad_checkdoc(id,doctype,workflow_xid,nextnode_xid,documentid,createbyusername_xid,checkticket,ispaused,doctablename,doccreatetime,lastchecktime) values (991700061,'其他申请',991700001,991700011,991700041,100000001,'1','N','Rate_OtherApply',localtimestamp(0),localtimestamp(0))");
+        }
+
+        /// <summary>随应用发布的单据类型(PanRole.xml)并入已加载的角色元数据（示例元数据另有单据类型）</summary>
+        private static void MergeShippedRoles()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanRole.xml")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+            }
+            XmlDocument doc = new XmlDocument();
+            doc.Load(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanRole.xml"));
+            SelvaNo.PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
+            foreach (XmlNode child in doc.DocumentElement.ChildNodes)
+            {
+                object element = SelvaNo.PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
+                SelvaNo.PanRoleStructure.PanRoleElements[((SelvaNo.PanElementInterface)element).ID] = element;
+            }
+        }
+
+        private static void DropFlow()
+        {
+            MobileTests.Exec("delete from zs_ext_docdata where checkdocid=991700061");
+            MobileTests.Exec("delete from ad_checkinfo where sheetpointer_xid=991700061");
+            MobileTests.Exec("delete from ad_checkuser where checkdocid_xid=991700061");
+            MobileTests.Exec("delete from ad_checkdoc where id=991700061");
+            MobileTests.Exec("delete from zs_ext_doc_fcontrast where id=991700051");
+            MobileTests.Exec("delete from rate_otherapply where id=991700041");
+            MobileTests.Exec("delete from ad_nodeuser where id=991700031");
+            MobileTests.Exec("delete from ad_condition where sheetpointer_xid=991700001");
+            MobileTests.Exec("delete from ad_node where sheetpointer_xid=991700001");
+            MobileTests.Exec("delete from ad_workflow where id=991700001");
+        }
+
+        private static string NextNode()
+        {
+            return Query("select nextnode_xid from ad_checkdoc where id=991700061").Rows[0][0].ToString();
+        }
+
+        private static object Succeed(R r)
+        {
+            return ((Dictionary<string, object>)r["Result"])["Succeed"];
+        }
+
+        [Fact]
+        public void CaptchaImageKeepsItsCodeInTheSessionForLogin()
+        {
+            MobileTests.EnsureContext();
+            MobileTests.Request(null);
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("j7", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+
+            HttpResponseMessage image = new VerificationCodeController().getCodeImg();
+            byte[] jpeg = image.Content.ReadAsByteArrayAsync().Result;
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2));
+            string code = (string)HttpContext.Current.Session["VerificationCode"];
+            Assert.Equal(4, code.Length);
+            Assert.Equal(true, new LoginController().isNeedVerificationCode()["Result"]);
+
+            Exception ex = Assert.ThrowsAny<Exception>(() => new LoginController().Login2(JObject.FromObject(new { userCode = "admin", password = "123456", vCode = "####" })));
+            Assert.Equal("验证码错误!", ex.Message);
+            R ok = new LoginController().Login2(JObject.FromObject(new { userCode = "admin", password = "123456", vCode = code.ToLower() }));
+            Assert.Equal("S", ok["Code"]);
+            Assert.Null(HttpContext.Current.Session["VerificationCode"]);
+        }
+
+        [Fact]
+        public void DesktopShortcutIsAddedListedAndDeleted()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into ad_menuitem(id,itemcode,itemname,executiveid) values (991700201,'J7-M1','测试菜单',1)");
+                Hashtable added = new MainPageController().AddHelper(JObject.FromObject(new { id = "991700201", code = "J7-M1", executiveid = "1" }));
+                Assert.True((bool)added["success"], (string)added["message"]);
+                List<Hashtable> list = (List<Hashtable>)new MainPageController().GetHelperList(new JObject())["data"];
+                Assert.Equal("测试菜单", list.Single(h => (string)h["code"] == "J7-M1")["name"]);
+
+                Assert.Equal(true, new MainPageController().DeleteHelper(JObject.FromObject(new { code = "J7-M1" }))["success"]);
+                Assert.DoesNotContain((List<Hashtable>)new MainPageController().GetHelperList(new JObject())["data"], h => (string)h["code"] == "J7-M1");
+            }
+            finally
+            {
+                MobileTests.Exec("delete from workhelpinfo where menucode='J7-M1'");
+                MobileTests.Exec("delete from ad_menuitem where id=991700201");
+            }
+        }
+
+        [Fact]
+        public void CalendarHolidaysOfAPeriodAreReplaced()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into ad_caldefine(id,type,holiday) values (991700301,'1',date '2031-10-05')");
+                string data = "{\"start\":\"2031-10-01\",\"end\":\"2031-10-07\",\"list\":\"{\\\"2031-10-01\\\":1,\\\"2031-10-06\\\":2}\"}";
+                new MainPageController().UpdateCaldeFine(JObject.FromObject(new { data }));
+
+                HybridDictionary days = (HybridDictionary)new MainPageController().GetCaldeFine(JObject.FromObject(new { start = "2031-10-01", end = "2031-10-31" }))["Result"];
+                Assert.Equal(new[] { "2031-10-01", "2031-10-06" }, days.Keys.Cast<string>().OrderBy(k => k));
+                Assert.Equal(2, days["2031-10-06"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_caldefine where holiday between date '2031-10-01' and date '2031-10-31'");
+            }
+        }
+
+        [Fact]
+        public void SavingAWorkflowIsRefusedBeyondTheLicensedCount()
+        {
+            Admin();
+            JObject graph = JObject.FromObject(new
+            {
+                WorkFlowInfo = "{\"Code\":\"WFJ7S\",\"Name\":\"授权测试\",\"DocTypeName\":\"其他申请\",\"Organization_xID\":\"100000001\"}",
+                NodeList = "[]",
+                ConditionList = "[]",
+                WorkFlowNoteList = "[]"
+            });
+            try
+            {
+                MobileTests.Exec("insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,notusing,organization_xid) values (991700401,'WFJ7A','在用流程','其他申请','Y','N','N',100000001)");
+                // 无授权信息：保存被拒绝
+                Assert.ThrowsAny<Exception>(() => new WorkFlowController().SaveWorkFlow(graph));
+                PanEnvironment.AuthInfo = new PanAuthInfo { WorkflowNum = 0 };
+                R refused = new WorkFlowController().SaveWorkFlow(graph);
+                Assert.Equal("已超出授权的0个可用流程数，操作被终止", refused["Message"]);
+                Assert.Equal(0, Query("select id from ad_workflow where code='WFJ7S'").Rows.Count);
+            }
+            finally
+            {
+                PanEnvironment.AuthInfo = null;
+                MobileTests.Exec("delete from ad_workflow where id=991700401 or code='WFJ7S'");
+            }
+        }
+
+        [Fact]
+        public void WorkflowProgressShowsTheCurrentNodeAndTheRouteOnward()
+        {
+            Admin();
+            try
+            {
+                CreateFlow();
+                Assert.Equal(true, Succeed(new WorkFlowController().SubmitDocument(JObject.FromObject(new { CheckDocId = "991700061", AssignUsers = "" }))));
+
+                Dictionary<string, object> show = new WorkFlowController().GetWorkFlowForShow(JObject.FromObject(new { WorkFlowID = "", CheckdocID = "991700061" }));
+                List<HybridDictionary> nodes = (List<HybridDictionary>)show["NodeList"];
+                Assert.Equal("审批", nodes.Single(n => (string)n["Current"] == "Y")["NodeName"]);
+                Assert.Equal("Y", ((List<HybridDictionary>)show["ConditionList"]).Single(c => (string)c["DBID"] == "991700021")["Pass"]);
+
+                List<HybridDictionary> route = new WorkFlowController().GetWokFlowRoute(JObject.FromObject(new { CheckDocID = "991700061", NodeID = "991700012" }));
+                Assert.Equal("End", route.Single()["NodeType"]);
+            }
+            finally
+            {
+                DropFlow();
+            }
+        }
+
+        [Fact]
+        public void ApprovalActionsRejectFetchBackUrgeAndBatchApprove()
+        {
+            Admin();
+            try
+            {
+                CreateFlow();
+                WorkFlowController flow = new WorkFlowController();
+                JObject submit = JObject.FromObject(new { CheckDocId = "991700061", AssignUsers = "" });
+                Assert.Equal(true, Succeed(flow.SubmitDocument(submit)));
+
+                // 节点不允许退回
+                R refused = flow.RejectDocument(JObject.FromObject(new { CheckDocId = "991700061", CheckInfo = "退回", BackNodeId = "" }));
+                Assert.Equal("节点:审批不支持退回", ((Dictionary<string, object>)refused["Result"])["Message"]);
+                MobileTests.Exec("update ad_node set allowuncheck='Y' where id=991700012");
+                Assert.Equal(true, Succeed(flow.RejectDocument(JObject.FromObject(new { CheckDocId = "991700061", CheckInfo = "退回", BackNodeId = "" }))));
+                Assert.Equal("991700011", NextNode());
+
+                // 制单人取回
+                flow.SubmitDocument(submit);
+                Assert.Equal(true, flow.CheckCanBringBack(JObject.FromObject(new { checkDocId = "991700061" }))["Result"]);
+                Assert.Equal(true, Succeed(flow.BringBackDocument(JObject.FromObject(new { CheckDocId = "991700061" }))));
+                Assert.Equal("991700011", NextNode());
+
+                flow.SubmitDocument(submit);
+                Assert.Equal(true, flow.SetUrge(JObject.FromObject(new { checkdocid = "991700061" }))["success"]);
+                Assert.Equal("Y", Query("select isurge from ad_checkdoc where id=991700061").Rows[0][0]);
+
+                Dictionary<string, object> batch = (Dictionary<string, object>)flow.BatchApproveDocument(JObject.FromObject(new { CheckDocIds = "991700061;991700069", CaInfo = "", CheckInfo = "同意" }))["Result"];
+                Assert.Equal(false, batch["Succeed"]);
+                Assert.StartsWith("第2条：", ((List<string>)batch["CheckNullable"]).Single());
+                Assert.Equal("991700013", NextNode());
+            }
+            finally
+            {
+                DropFlow();
+            }
+        }
+
+        [Fact]
+        public void ExcelExportOfAReportAnswersTheRefusedAsposeLicence()
+        {
+            Admin();
+            string name = "导出测试" + Guid.NewGuid().ToString("N");
+            new ZSReportController().Save_ZS_Report(JObject.FromObject(new { ID = 0, GUID = "", Name = name, Description = "", IsValid = 1, CategoryID = 0, reportType = "", windows = "" }));
+            string id = Query("select id from zs_report where name='" + name + "'").Rows[0][0].ToString();
+            try
+            {
+                new ZSReportController().SaveDataSource(JObject.FromObject(new { DataSourceType = 1, SQLString = "select code, name from d_user", ReportID = int.Parse(id) }));
+                Exception ex = Assert.ThrowsAny<Exception>(() => new ZSReportController().ExportReportToExcel(JObject.FromObject(new { ReportId = id, ReportName = "" })));
+                Assert.Equal("Cannot find license 'Aspose.Total.lic'.", ex.Message);
+            }
+            finally
+            {
+                new ZSReportController().DeleteReport(JObject.FromObject(new { reportIDList = id }));
+            }
+        }
+
+        [Fact]
+        public void HistoryDocumentsAreBackFilledIntoTheMiddleTable()
+        {
+            Admin();
+            try
+            {
+                CreateFlow();
+                HybridDictionary result = new BDAController().CreateHistoryDocToMiddleTable();
+                Assert.True((bool)result["success"], (string)result["error"]);
+                Assert.Equal(1, Query("select checkdocid from zs_ext_docdata where checkdocid=991700061").Rows.Count);
+            }
+            finally
+            {
+                DropFlow();
+            }
+        }
+
+        [Fact]
+        public void PrintCountIsRecordedPerDocument()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into rate_otherapply(id,billcode) values (991700501,'QT-P7')");
+                MobileTests.Exec("insert into ad_overallcontrol(id,ischeckprint) values (991700502,'Y')");
+                Assert.Equal(true, new NkController().CheckPrint(new JObject())["Result"]);
+                JObject doc = JObject.FromObject(new { DocType = "其他申请", docid = "991700501" });
+                Assert.Equal(false, new NkController().CheckPrintTime(doc)["Result"]);
+
+                JObject print = JObject.FromObject(new { docid = "991700501", doctablename = "Rate_OtherApply", doctype = "其他申请" });
+                new NkController().InsertPrintTime(print);
+                new NkController().InsertPrintTime(print);
+                Assert.Equal(true, new NkController().CheckPrintTime(doc)["Result"]);
+                DataTable records = Query("select currenttimes, totalnum, billcode from d_printrecord where documentid='991700501' order by currenttimes");
+                Assert.Equal(new[] { "第1次打印", "第2次打印" }, records.Rows.Cast<DataRow>().Select(r => (string)r[0]));
+                Assert.All(records.Rows.Cast<DataRow>(), r => Assert.Equal(new object[] { "2", "QT-P7" }, new[] { r[1], r[2] }));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from d_printrecord where documentid='991700501'");
+                MobileTests.Exec("delete from ad_overallcontrol where id=991700502");
+                MobileTests.Exec("delete from rate_otherapply where id=991700501");
+            }
+        }
+
+        [Fact]
+        public void ClosingPeriodOverlapIsFoundUntilTheClosingIsOpened()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into d_closeaccounts(id,billcode,begindate,enddate,closeorgname_xid,isjunior) values (991700601,'FZ-J7',date '2031-01-01',date '2031-01-31',100000001,'N')");
+                JObject check = JObject.FromObject(new { orgId = "100000001", beginDate = "2031/01/15", endDate = "2031/02/15", isJunior = "N", currentCloseAccId = "0" });
+                HybridDictionary found = new CloseAccountController().ExistSameTime(check);
+                Assert.Equal(new object[] { true, "FZ-J7" }, new[] { found["existOne"], found["existBillCode"] });
+
+                Assert.Equal(true, new CloseAccountController().OpenCloseAccount(JObject.FromObject(new { id = "991700601" }))["success"]);
+                Assert.Equal(false, new CloseAccountController().ExistSameTime(check)["existOne"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from d_closeaccounts where id=991700601");
+            }
+        }
+
+        [Fact]
+        public void ContractCodesAreNumberedPerTypeAndYear()
+        {
+            Admin();
+            string prefix = "J7" + DateTime.Now.ToString("yyyy");
+            try
+            {
+                MobileTests.Exec("insert into ad_sequence(id,name,prefix,currentnext) values ('J7-HT','C_CONTRACTAPPROVAL_CONTRACTCODE','" + prefix + "',7)");
+                Assert.Equal(prefix + "0007", new PurContractController().CreateContractCode(JObject.FromObject(new { htlb = "J7" }))["code"]);
+                Assert.Equal(prefix + "0008", new PurContractController().CreateContractCode(JObject.FromObject(new { htlb = "J7" }))["code"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_sequence where id='J7-HT'");
+            }
+        }
+
+        [Fact]
+        public void ExchangeReturnsTheRecordOfACardByCode()
+        {
+            Admin();
+            ExchangeController exchange = new ExchangeController { Request = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/api/Exchange/GetMessage?cardName=D_ORGANIZATION&code=001001") };
+            exchange.Request.SetConfiguration(new System.Web.Http.HttpConfiguration());
+            HttpResponseMessage response = exchange.GetMessage();
+            Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
+            R r = (R)((ObjectContent)response.Content).Value;
+            Assert.Equal(100000002m, ((List<Dictionary<string, object>>)r["Result"]).Single()["ID"]);
+        }
+
+        [Fact]
+        public void ExpressionIsValidatedAgainstTheCardFields()
+        {
+            Admin();
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Web", "PanExpressionOperatorXML.xml")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+            }
+            PanSchemaSimpleExpression.ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir, "Web");
+            R ok = new ExpressionController().ValidateExpression(new VelnoNor.Models.Expression.ValidateInfoModel { Expression = "用户.姓名 = 'x'", ResultType = "bool", CardName = "D_USER", RunOnServer = true });
+            IDictionary data = (IDictionary)ok["data"];
+            Assert.Equal(true, data["Succeed"]);
+            Assert.Equal(new[] { "D_USER.Name" }, (List<string>)data["UsedFields"]);
+            Assert.Equal(" :Field_Name = 'x'", data["PSM"]);
+
+            R bad = new ExpressionController().ValidateExpression(new VelnoNor.Models.Expression.ValidateInfoModel { Expression = "用户.姓名 > 3", ResultType = "bool", CardName = "D_USER", RunOnServer = true });
+            Assert.Equal(false, ((IDictionary)bad["data"])["Succeed"]);
+        }
+
+        [Fact]
+        public void UserToolFindsUsersWithDecryptedPassword()
+        {
+            Admin();
+            R r = new ICSToolController().FindUser(JObject.FromObject(new { usercode = "admin", username = "", orgname_xid = "" }));
+            HybridDictionary admin = ((List<HybridDictionary>)r["data"]).Single();
+            Assert.Equal("123456", admin["password"]);
+            Assert.Equal("系统管理员", ((List<HybridDictionary>)new ICSToolController().GetRoleAll(JObject.FromObject(new { id = "100000001" }))["data"])[0]["rolename"]);
+        }
+
+        [Fact]
+        public void OrgTreeTestFindsTheAncestor()
+        {
+            Admin();
+            Assert.Equal(true, new VelnoNor.Framework.Controllers.ResearchFundsController().IsBothInOneOrgTree(JObject.FromObject(new { youngerOrgId = "100000002", elderOrgId = "100000001" }))["ishave"]);
+        }
+
+        [Fact]
+        public void MaintenanceMenuListReadsTheMenusOfTheRole()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into ad_menuitem(id,itemcode,itemname,executiveid,sortby) values (991700701,'J7-M2','报销单',1,1)");
+                MobileTests.Exec("insert into ad_rolemenu(id,menuitemname_xid,rolename_xid) values (991700702,991700701,0)");
+                HybridDictionary menus = new TestController().GetMenus();
+                Assert.True((bool)menus["success"], (string)menus["message"]);
+                VelnoNor.Models.Menu menu = ((List<VelnoNor.Models.Menu>)menus["data"]).Single(m => m.code == "J7-M2");
+                Assert.Equal("bxd", menu.zjm);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_rolemenu where id=991700702");
+                MobileTests.Exec("delete from ad_menuitem where id=991700701");
+            }
+        }
+        [Fact]
+        public void RetiredOrgIsRenamedAndDetachedAndRetiredWorkflowCanBeDeleted()
+        {
+            Admin();
+            object logNext = Query("select currentnext from ad_sequence where name='AD_LOG'").Rows[0][0];
+            try
+            {
+                MobileTests.Exec("insert into d_organization(id,code,name,shotname,iscompany,invalid) values (991700801,'J7O','测试处','测试处','N','N')");
+                MobileTests.Exec("insert into organization_node(id,cardname,parentid,recordid) values (991700802,'D_Organization',100000001,991700801)");
+                MobileTests.Exec("insert into ad_orgmanage(id,orgid,hasdo) values (991700803,991700801,'N'),(991700804,100000002,'N')");
+                // 机构下有用户：不允许作废
+                Exception refused = Assert.ThrowsAny<Exception>(() => new NkController().InvalidOrg("991700804"));
+                Assert.Equal("该机构下存在用户，不允许作废！", refused.Message);
+
+                new NkController().InvalidOrg("991700803");
+                Assert.Equal(new object[] { "测试处_作废", "Y" }, Query("select name, invalid from d_organization where id=991700801").Rows[0].ItemArray);
+                Assert.Equal(-1m, Query("select parentid from organization_node where id=991700802").Rows[0][0]);
+                Assert.Equal("Y", Query("select hasdo from ad_orgmanage where id=991700803").Rows[0][0]);
+
+                MobileTests.Exec("insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,notusing,organization_xid) values (991700901,'WFJ7D','待作废流程','其他申请','Y','N','N',100000001)");
+                MobileTests.Exec("insert into ad_workflowdisable(id,flowid,hasdo) values (991700902,991700901,'N')");
+                Exception notRetired = Assert.ThrowsAny<Exception>(() => new NkController().DeleteWorkFlow("991700902"));
+                Assert.Equal("该流程未作废，请先停用后再执行删除操作！", notRetired.Message);
+                new NkController().InvalidWorkFlow("991700902");
+                Assert.Equal("Y", Query("select notusing from ad_workflow where id=991700901").Rows[0][0]);
+                new NkController().DeleteWorkFlow("991700902");
+                Assert.Equal(0, Query("select id from ad_workflow where id=991700901").Rows.Count);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_workflowdisablelog where billid=991700902");
+                MobileTests.Exec("delete from ad_workflowdisable where id=991700902");
+                MobileTests.Exec("delete from ad_workflow where id=991700901");
+                MobileTests.Exec("delete from ad_orglog where billid in (991700803,991700804)");
+                MobileTests.Exec("delete from ad_orgmanage where id in (991700803,991700804)");
+                MobileTests.Exec("delete from organization_node where id=991700802");
+                MobileTests.Exec("delete from d_organization where id=991700801");
+                MobileTests.Exec("delete from ad_log where id>=" + logNext);
+                MobileTests.Exec("update ad_sequence set currentnext=" + logNext + " where name='AD_LOG'");
+            }
+        }
+
+        [Fact]
+        public void OverlappingTripsAndClaimedChildCareMonthsAreReported()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into before_engage(id,billcode) values (991701001,'CC-J7')");
+                MobileTests.Exec("insert into before_engagecl(id,sheetpointer_xid,travelerids,travelsdate,traveledate,travelplace_code,travelplace) values (991701002,991701001,'100000001',date '2031-03-01',date '2031-03-05','110000','北京')");
+                R overlap = new DocumentController().CheckBusinessPeo(JObject.FromObject(new { peoIDs = "100000001", sDate = "2031-03-04", eDate = "2031-03-08", placeCode = "110000", placeName = "北京", docID = "0" }));
+                Assert.Equal(true, overlap["isHas"]);
+                Assert.Contains("CC-J7", (string)overlap["msg"]);
+                Assert.Equal(false, new DocumentController().CheckBusinessPeo(JObject.FromObject(new { peoIDs = "100000001", sDate = "2031-03-06", eDate = "2031-03-08", placeCode = "110000", placeName = "北京", docID = "0" }))["isHas"]);
+
+                MobileTests.Exec("insert into after_childcarefee(id,billcode,createcode_xid) values (991701011,'BR-J7',100000001)");
+                MobileTests.Exec("insert into after_childcarefeel(id,paymonth,sheetpointer_xid) values (991701012,'2031-03',991701011)");
+                R months = new DocumentController().CheckTEFBX(JObject.Parse("{\"month\":[\"2031-03\",\"2031-04\"],\"id\":\"0\",\"userid\":\"100000001\"}"));
+                Assert.Equal(new[] { "您所申请报销的月份[2031-03]已经存在报销数据，请勿重复申请。" }, (List<string>)months["msg"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from after_childcarefeel where id=991701012");
+                MobileTests.Exec("delete from after_childcarefee where id=991701011");
+                MobileTests.Exec("delete from before_engagecl where id=991701002");
+                MobileTests.Exec("delete from before_engage where id=991701001");
+            }
+        }
+
+        [Fact]
+        public void ContractValueForTheBidSystemLeavesOutTheCurrentSettlement()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into c_contractapproval(id,contractcode,contractamount,isaudit) values (991701101,'HT-J7',1000,'N')");
+                MobileTests.Exec("insert into c_contractaccount(id,billcode_xid) values (991701102,991701101)");
+                MobileTests.Exec("insert into c_contractsettleapply(id,billcode,applicationamount) values (991701103,'JS-1',300),(991701104,'JS-2',200)");
+                MobileTests.Exec("insert into c_contractsettleledger(id,billcode_xid,contractcode_xid) values (991701105,991701103,991701102),(991701106,991701104,991701102)");
+                Hashtable value = (Hashtable)new NkController().GetContractVal(JObject.FromObject(new { id = "991701104", contractId = "991701102" }))["Result"];
+                Assert.Equal(new object[] { 1000m, 300m, 700m }, new[] { value["amount"], value["paid"], value["unpaid"] });
+
+                MobileTests.Exec("update c_contractapproval set isaudit='Y', auditmoney=900 where id=991701101");
+                Assert.Equal(600m, ((Hashtable)new NkController().GetContractVal(JObject.FromObject(new { id = "991701104", contractId = "991701102" }))["Result"])["unpaid"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from c_contractsettleledger where id in (991701105,991701106)");
+                MobileTests.Exec("delete from c_contractsettleapply where id in (991701103,991701104)");
+                MobileTests.Exec("delete from c_contractaccount where id=991701102");
+                MobileTests.Exec("delete from c_contractapproval where id=991701101");
+            }
+        }
+    }
+}
