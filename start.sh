@@ -12,7 +12,7 @@ rm -f $RUN/nginx.pid $RUN/fastcgi.pid
 bash db/load.sh
 dotnet build -v q -nologo 008_VelnoNorExtensions/PanSchema.Extensions.csproj
 sed "s|RUN|$RUN|g; s|WEBROOT|$TOP/Web|; s|HTTPPORT|$HTTPPORT|; s|FCGIPORT|$FCGIPORT|" deploy/nginx.conf > $RUN/nginx.conf
-MONO_IOMAP=all nohup fastcgi-mono-server4 --applications=/:$TOP/Web --socket=tcp:127.0.0.1:$FCGIPORT \
+MONO_IOMAP=all MONO_EVENTLOG_TYPE=local:$RUN/eventlog nohup fastcgi-mono-server4 --applications=/:$TOP/Web --socket=tcp:127.0.0.1:$FCGIPORT \
   --logfile=$RUN/fastcgi.log --loglevels=Standard > $RUN/fastcgi.out 2>&1 &
 echo $! > $RUN/fastcgi.pid
 nginx -c $RUN/nginx.conf

@@ -1080,7 +1080,8 @@ create table RATE_BUDGETRESOLVEL (
   AJUSTAMOUNT numeric,
   BUDGETAMOUNT numeric,
   ORGCODE_XID numeric,
-  REMAINAMOUNT numeric
+  REMAINAMOUNT numeric,
+  CHILDCANUSE varchar(4000)
 );
 create table RATE_BUDGETSPLITACCOUNT (
   ID numeric primary key,
@@ -1199,6 +1200,7 @@ create table RATE_DOCBUDGETAPPLY (
 create table RATE_DOCBUDGETAPPLYACCOUNT (
   ID numeric primary key,
   CREATETIME timestamp,
+  CANCELTIME timestamp,
   DOCBUDGETAPPLYID_XID numeric,
   ISCANCELLED varchar(4000),
   ISINVALID varchar(4000),
@@ -1451,6 +1453,10 @@ create table AD_CHANGECHECKER (
 );
 create table AD_CHANGECHECKER_NODE (
   ID numeric,
+  LINENUMBER numeric,
+  NODECODE varchar(4000),
+  NODEID numeric,
+  NODENAME varchar(4000),
   SHEETPOINTER_XID numeric
 );
 create table AD_CHANGECHECKER_USER (
@@ -1464,7 +1470,8 @@ create table AD_CHANGECHECKER_USER (
 create table AD_CHANGECHECKER_WORKFLOW (
   ID numeric,
   SHEETPOINTER_XID numeric,
-  WORKFLOWID numeric
+  WORKFLOWID numeric,
+  WORKFLOWNAME varchar(4000)
 );
 create table AD_CHANGENODECHECKER (
   ID numeric,
@@ -2193,7 +2200,12 @@ create table RATE_BUDGETCHANGE (
 );
 create table RATE_BUDGETCHANGEA (
   ID numeric,
-  BUDGETCODE_XID numeric
+  BUDGETCODE_XID numeric,
+  SHEETPOINTER_XID numeric,
+  TYPE_XID numeric,
+  FCOSTSITEM_XID numeric,
+  FCOSTSITEML varchar(4000),
+  AMOUNT numeric
 );
 create table RATE_BUDGETCHANGEADD (
   ID numeric,
@@ -2206,7 +2218,12 @@ create table RATE_BUDGETCHANGEL (
 );
 create table RATE_BUDGETCHANGEM (
   ID numeric,
-  BUDGETCODE_XID numeric
+  BUDGETCODE_XID numeric,
+  SHEETPOINTER_XID numeric,
+  TYPE_XID numeric,
+  FCOSTSITEM_XID numeric,
+  FCOSTSITEML varchar(4000),
+  AMOUNT numeric
 );
 create table RATE_BUDGETCHANGEMINUS (
   ID numeric,
@@ -2359,10 +2376,26 @@ create table RATE_EQUIPMENTAPPLY (
   ORGID numeric,
   ORGNAME varchar(4000)
 );
+-- Accrual payment (SelnoTia): payables per accrual and their payment history
 create table RATE_FUNDAGEACCOUNT (
   ID numeric,
+  BILLCODE varchar(4000),
   BUDGETCODE varchar(4000),
+  BUDGETDOCTYPE varchar(4000),
+  CREATEMAN_XID numeric,
+  INSERTDATE timestamp,
+  PAYDATE timestamp,
+  PAYMENTAMOUNT numeric,
   STATUS varchar(4000)
+);
+create table RATE_FUNDAGEHISTORY (
+  ID numeric,
+  BILLCODE varchar(4000),
+  CREATEMAN_XID numeric,
+  LINENUMBER numeric,
+  PAYDATE timestamp,
+  PAYMENTAMOUNT numeric,
+  SHEETPOINTER_XID numeric
 );
 create table RATE_FUNDDOCTYPE (
   ID numeric,

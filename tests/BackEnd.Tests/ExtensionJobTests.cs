@@ -44,6 +44,15 @@ namespace BackEnd.Tests
                     + Card("RSAM", "Rate_SystemAllM", "ID", "Sheetpointer_xID", "NUMBERTYPE_XID", "Statement")
                     + Card("RPU", "RATE_PORTUP", "ID")
                     + Card("RPUL", "RATE_PORTUPL", "ID")
+                    + Card("ADN", "AD_NOTICE", "ID")
+                    + Card("CCN", "AD_ChangeChecker_Node", "ID", "NodeID", "NodeName", "SheetPointer_xID")
+                    // 预算申请台账卡片已由 ExtensionsTests 加上(无查询)；返还时按卡片查询台账，给它补上查询
+                    + "<PanCard ID=\"C_EXT_RDBAA\" BelongTo=\"Card\" Name=\"Rate_DocBudgetApplyAccount\" Description=\"预算申请台账\" IdField=\"F_C_EXT_RDBAA_ID\" Select=\"SEL_EJ_RDBAA\"><CardFields><ID>F_C_EXT_RDBAA_ID</ID></CardFields></PanCard>"
+                    + "<PanSelect ID=\"SEL_EJ_RDBAA\" BelongTo=\"Card\" Filter=\"FLT_EJ_RDBAA\"><SelectField><Field>Rate_DocBudgetApplyAccount.ID as ID</Field></SelectField></PanSelect>"
+                    + "<PanFilter ID=\"FLT_EJ_RDBAA\" BelongTo=\"Card\"><FromTables><Table>Rate_DocBudgetApplyAccount</Table></FromTables></PanFilter>"
+                    + Card("FAA", "Rate_FundAgeAccount", "ID", "BillCode", "BudgetCode", "Status")
+                    + Card("FAH", "Rate_FundAgeHistory", "ID", "BillCode", "SheetPointer_xID")
+                    + Card("ADNP", "AD_NOTICEPUBLISH", "ID")
                     + "</PanCards>" });
                 PanCardStructure.ClearElementDictionary();
                 add.Invoke(null, new object[] { PanRoleStructure.PanRoleElements, "<PanRoles>"
@@ -51,15 +60,11 @@ namespace BackEnd.Tests
                     + Executive("GA", "凭证推送GA", "GA_ExternalServer", "SendData2GA", new[] { "doctype", "docid" }, new[] { "responseXml" })
                     + Executive("WP", "EJ运行流程存储过程", "DBProcess", "RunWorkflowProcedure", new[] { "procedureName" }, new string[0])
                     + Executive("PE", "EJ运行执行体", "ProcessExecutive", "RunServerExecutive", new[] { "executiveName", "paramter" }, new string[0])
+                    + Executive("InsertFKTZ", "EJ计提InsertFKTZ", "SelnoTiaServerFunction", "InsertFKTZ", new[] { "requestxml" }, new[] { "responsexml" })
+                    + Executive("IsHaveFkOn", "EJ计提IsHaveFkOn", "SelnoTiaServerFunction", "IsHaveFkOn", new[] { "requestxml" }, new[] { "responsexml" })
+                    + Executive("FQFKAccountOver", "EJ计提FQFKAccountOver", "SelnoTiaServerFunction", "FQFKAccountOver", new[] { "requestxml" }, new[] { "responsexml" })
+                    + Executive("GetFKLSData", "EJ计提GetFKLSData", "SelnoTiaServerFunction", "GetFKLSData", new[] { "requestxml" }, new[] { "responsexml" })
                     + "</PanRoles>" });
-                // 像 PanSchemaHttpModule 那样登记 008 的表达式函数(审批人选择等)
-                foreach (Type type in typeof(VelnoNor.Extensions.PlugIn.PlugInConfiguration).Assembly.GetTypes())
-                {
-                    if (Attribute.IsDefined(type, typeof(PanExpressionClassAttr)) && ServiceObjectFactory.ApplicationContext.ContainsObject(type.Name))
-                    {
-                        PanServerExternalFunction.ExternalFunctionInit.initExpressionFunction(type);
-                    }
-                }
                 joined = true;
             }
         }
@@ -67,6 +72,10 @@ namespace BackEnd.Tests
         /// <summary>测试用卡片：编号字段、查询字段(单表)</summary>
         private static string Card(string key, string name, params string[] fields)
         {
+            if (PanCardStructure.GetCardByName(name) != null)
+            {
+                return ""; // 已由发布的元数据或其它测试加上
+            }
             StringBuilder select = new StringBuilder();
             foreach (string field in fields)
             {
@@ -271,6 +280,82 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ApproverChangeLocksTheUsersNodesOnceAndUnlocksThemOnDelete()
+        {
+            Join();
+            string message;
+            try
+            {
+                // 调整审批人单：用户 admin 在种子流程 tryflow 的两个节点上审批
+                Exec("insert into AD_CHANGECHECKER_USER(ID,USERID,USERNAME) values(880001121,100000001,'管理员')");
+                Exec("insert into AD_CHANGECHECKER_WORKFLOW(ID,SHEETPOINTER_XID,WORKFLOWID,WORKFLOWNAME) values(880001122,880001121,180000001,'流程申请流程')");
+                PanSchema.DomainObject.AD_CHANGECHECKER_WORKFLOW flow = new PanSchema.DomainObject.AD_CHANGECHECKER_WORKFLOW { ID = 880001122m, SheetPointer_xID = 880001121m, WorkFlowID = 180000001m, WorkFlowName = "流程申请流程" };
+                Assert.True(Trigger("AfterInsert", "AD_ChangeChecker_WorkFlow", 880001122m, flow, out message), message);
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from AD_CHANGECHECKER_NODE where SHEETPOINTER_XID=880001122 and NODEID in (180000012,180000013)")));
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from AD_NODEUSER where ID in (180000031,180000032) and ISLOCK='Y'")));
+
+                // 节点已被锁定时不能再调整同一流程
+                Exception refused = Assert.ThrowsAny<Exception>(() => Trigger("AfterInsert", "AD_ChangeChecker_WorkFlow", 880001122m, flow, out message));
+                Assert.Contains("添加流程:流程申请流程失败。", refused.Message);
+
+                Assert.True(Trigger("BeforeDelete", "AD_ChangeChecker_WorkFlow", 880001122m, flow, out message), message);
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from AD_NODEUSER where ID in (180000031,180000032) and ISLOCK='N'")));
+            }
+            finally
+            {
+                Exec("update AD_NODEUSER set ISLOCK=null where ID in (180000031,180000032)");
+                Exec("delete from AD_CHANGECHECKER_NODE where SHEETPOINTER_XID=880001122");
+                Exec("delete from AD_CHANGECHECKER_WORKFLOW where ID=880001122");
+                Exec("delete from AD_CHANGECHECKER_USER where ID=880001121");
+            }
+        }
+
+        [Fact]
+        public void ChangingABudgetLineOfADocumentInApprovalReleasesAndRefreezesIt()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 预算 1000；支出申请(ExtensionsTests 的单据类型"测试支出申请")申请 300 已冻结，单据停在普通审批节点
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880001131,'测试支出申请','测试支出申请')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(880001132,880001131)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(880001138,'EJ项目')");
+                Exec("insert into D_FINANCEACCOUNT(ID,NAME) values(880001139,'EJ资金')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,FCOSTSITEML_XID,FINANCEACCOUNT_XID,BUDGETAMOUNT,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN)"
+                    + " values(880001133,'EJ-0001',880001138,880001139,1000,0,1000,0,1000)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,APPLYAMOUNT,MAINDOCID,BUDGETAMOUNT,BUDGETID_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN,PAIDAMOUNT,PAIDREMAINAMOUNT,"
+                    + "MAINDOCTABLENAME,ISAPPLYAPPROVALLED,ISDEDUCTEDFROZEN,ISPAIDALL,ISPRIORAPPLY) values(880001134,300,880001135,1000,880001133,0,0,0,0,0,0,'Fund_ExpendApply','N','N','N','N')");
+                Exec("insert into AD_NODE(ID,NODENAME,NODETYPE) values(880001136,'部门审批','Normal')");
+                Exec("insert into AD_CHECKDOC(ID,DOCTYPE,DOCTABLENAME,DOCUMENTID,NEXTNODE_XID) values(880001137,'测试支出申请','Fund_ExpendApply',880001135,880001136)");
+                Assert.True(Run("预算申请扣减2", "Fund_ExpendApply", 880001135m, "测试支出申请", ref none, out message), message);
+                Assert.Equal(700m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880001133"));
+
+                // 审批中改预算行：修改前返还，修改后按新金额重新冻结
+                Assert.True(Trigger("BeforeUpdate", "Rate_DocBudgetApply", 880001134m, null, out message), message);
+                Assert.Equal(1000m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880001133"));
+                Exec("update RATE_DOCBUDGETAPPLY set APPLYAMOUNT=450 where ID=880001134");
+                Assert.True(Trigger("AfterUpdate", "Rate_DocBudgetApply", 880001134m, null, out message), message);
+                Assert.Equal(550m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880001133"));
+                Assert.Equal(450m, Scalar("select FROZENAMOUNT from RATE_BUDGETACCOUNT where ID=880001133"));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETACCOUNTL where DOCID=880001135");
+                Exec("delete from RATE_DOCBUDGETAPPLYACCOUNT where DOCBUDGETAPPLYID_XID=880001134");
+                Exec("delete from AD_CHECKDOC where ID=880001137");
+                Exec("delete from AD_NODE where ID=880001136");
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID=880001134");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880001133");
+                Exec("delete from D_FINANCEACCOUNT where ID=880001139");
+                Exec("delete from D_FINANCECOSTSITEML where ID=880001138");
+                Exec("delete from C_BUDGETCONFIG where ID=880001132");
+                Exec("delete from AD_MENUTREE where ID=880001131");
+            }
+        }
+
+        [Fact]
         public void AssetAllotLineMarksTheAssetTransferredAndRestoresItOnDelete()
         {
             Join();
@@ -304,6 +389,22 @@ namespace BackEnd.Tests
         /// <summary>像审批流程选审批人那样在服务器端运行表达式(会话用户为 userId)</summary>
         private static object Expression(string expression, string userId, out bool ok, out string message)
         {
+            // 像 PanSchemaHttpModule 那样登记 008 的表达式函数(审批人选择等)；其它测试可能重新载入了函数目录，每次登记
+            foreach (Type functionClass in typeof(VelnoNor.Extensions.PlugIn.PlugInConfiguration).Assembly.GetTypes())
+            {
+                if (Attribute.IsDefined(functionClass, typeof(PanExpressionClassAttr)) && ServiceObjectFactory.ApplicationContext.ContainsObject(functionClass.Name))
+                {
+                    PanServerExternalFunction.ExternalFunctionInit.initExpressionFunction(functionClass);
+                }
+            }
+            if (PanSchemaSimpleExpression.ValidateExpression.FunctionCollection.GetFunction("BMDeptManager") == null)
+            {
+                // 函数目录在程序里是登记之后才载入的；先前的测试已载入时清掉缓存，重新载入
+                foreach (string cache in new[] { "_FunctionCollection", "_BracketFunctions" })
+                {
+                    typeof(PanSchemaSimpleExpression.ValidateExpression).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                }
+            }
             PanSession session = MobileTests.Admin();
             session.UserID = userId;
             RunServerFunctionClass run = new RunServerFunctionClass();
@@ -331,8 +432,9 @@ namespace BackEnd.Tests
                 Exec("insert into D_USER(ID,CODE,NAME,ORGNAME_XID) values(880001066,'ej1','EJ用户',880001062)");
 
                 // 预算：按部门id找部门负责人(指定审批人表达式)
-                Assert.Equal("880001064,880001065", Expression("BMDeptManager('880001061,880001062')", "100000001", out ok, out message));
+                object managers = Expression("BMDeptManager('880001061,880001062')", "100000001", out ok, out message);
                 Assert.True(ok, message);
+                Assert.Equal("880001064,880001065", managers);
                 Expression("BMDeptManager('880001063')", "100000001", out ok, out message);
                 Assert.False(ok);
                 Assert.Contains("未找到880001063部门负责人", message);
@@ -416,6 +518,76 @@ namespace BackEnd.Tests
                 Exec("delete from ZS_CLOSEACCOUNTCATCH where ORGID=880001081");
                 Exec("delete from D_CLOSEACCOUNTS where ID between 880001082 and 880001083");
                 Exec("delete from D_ORGANIZATION where ID=880001081");
+            }
+        }
+
+        [Fact]
+        public void OverdueInvoiceNoticeGoesToTheCreatorOfEachDocumentWaitingForInvoices()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into AD_NODE(ID,NODENAME,NODETYPE) values(880001091,'交回并上传发票','Normal')");
+                Exec("insert into AD_NODE(ID,NODENAME,NODETYPE) values(880001092,'财务审核','Normal')");
+                Exec("insert into AFTER_PAYEE(ID,BILLCODE,ISYFK) values(880001093,'EJ-SK-1','Y')");
+                Exec("insert into AFTER_PAYEE(ID,BILLCODE,ISYFK) values(880001094,'EJ-SK-2','Y')");
+                Exec("insert into AD_CHECKDOC(ID,DOCTABLENAME,DOCUMENTID,NEXTNODE_XID,CREATEBYUSERNAME_XID,DOCCREATETIME) values(880001095,'After_Payee',880001093,880001091,100000001,sysdate-40)");
+                Exec("insert into AD_CHECKDOC(ID,DOCTABLENAME,DOCUMENTID,NEXTNODE_XID,CREATEBYUSERNAME_XID,DOCCREATETIME) values(880001096,'After_Payee',880001094,880001092,100000001,sysdate-40)");
+
+                Assert.True(Run("非科研收款入账定时任务", "", 0m, "", ref none, out message), message);
+                // 只有停在"交回并上传发票"节点的单据发通知，发给制单人
+                DataTable notices = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select n.ID,n.THEME,n.NOTICE,p.TO_USERCODE_XID,p.TOALLUSER from AD_NOTICE n join AD_NOTICEPUBLISH p on p.SHEETPOINTER_XID=n.ID where n.NOTICE like '%EJ-SK-%'").Tables[0];
+                Assert.Equal(1, notices.Rows.Count);
+                Assert.Contains("非科研收款入账报销-EJ-SK-1", notices.Rows[0]["NOTICE"].ToString());
+                Assert.Equal(100000001m, Convert.ToDecimal(notices.Rows[0]["TO_USERCODE_XID"]));
+                Assert.Equal("N", notices.Rows[0]["TOALLUSER"]);
+            }
+            finally
+            {
+                Exec("delete from AD_NOTICEPUBLISH where SHEETPOINTER_XID in (select ID from AD_NOTICE where NOTICE like '%EJ-SK-%')");
+                Exec("delete from AD_NOTICE where NOTICE like '%EJ-SK-%'");
+                Exec("delete from AD_CHECKDOC where ID between 880001095 and 880001096");
+                Exec("delete from AFTER_PAYEE where ID between 880001093 and 880001094");
+                Exec("delete from AD_NODE where ID between 880001091 and 880001092");
+            }
+        }
+
+        private static bool Accrual(string function, string request, out string response)
+        {
+            string message;
+            object[] parameters = new object[] { "<Root>" + request + "</Root>", null };
+            bool ok = Run("EJ计提" + function, "", 0m, "", ref parameters, out message);
+            response = (string)parameters[1];
+            return ok;
+        }
+
+        [Fact]
+        public void AccrualPayableIsWrittenFinishedAndItsPaymentsSummed()
+        {
+            Join();
+            string response;
+            try
+            {
+                Assert.True(Accrual("InsertFKTZ", "<BudgetCode>EJ-JT-1</BudgetCode><DocType>计提</DocType><BillCode>EJ-FK-1</BillCode><UserID>100000001</UserID>"
+                    + "<PayDate>2026-12-01 00:00:00</PayDate><PaymentAmount>300</PaymentAmount>", out response));
+                Assert.Contains("IsSuccess=\"Y\"", response);
+                Assert.True(Accrual("IsHaveFkOn", "<BudgetCode>EJ-JT-1</BudgetCode>", out response));
+
+                // 付款结束：应付置为已完成，再查"有无付款"为否；付款履历按已完成的应付汇总
+                Assert.True(Accrual("FQFKAccountOver", "<BillCode>EJ-FK-1</BillCode>", out response));
+                Assert.False(Accrual("IsHaveFkOn", "<BudgetCode>EJ-JT-1</BudgetCode>", out response));
+                Assert.Contains("IsSuccess=\"N\"", response);
+                Assert.True(Accrual("GetFKLSData", "<BudgetCode>EJ-JT-1</BudgetCode><BudgetName>计提</BudgetName><BillCode>EJ-JT-1</BillCode><UserID>100000001</UserID><ID>880001111</ID>", out response));
+                Assert.Contains("IsSuccess=\"Y\"", response);
+                Assert.Contains("PaidAmount=\"300\"", response);
+                Assert.Equal(300m, Convert.ToDecimal(Scalar("select PAYMENTAMOUNT from RATE_FUNDAGEHISTORY where SHEETPOINTER_XID=880001111 and BILLCODE='EJ-FK-1'")));
+            }
+            finally
+            {
+                Exec("delete from RATE_FUNDAGEHISTORY where SHEETPOINTER_XID=880001111");
+                Exec("delete from RATE_FUNDAGEACCOUNT where BUDGETCODE='EJ-JT-1'");
             }
         }
 

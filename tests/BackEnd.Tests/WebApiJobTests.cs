@@ -100,18 +100,28 @@ namespace BackEnd.Tests
             SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("j7", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
 
-            HttpResponseMessage image = new VerificationCodeController().getCodeImg();
-            byte[] jpeg = image.Content.ReadAsByteArrayAsync().Result;
-            Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2));
-            string code = (string)HttpContext.Current.Session["VerificationCode"];
-            Assert.Equal(4, code.Length);
-            Assert.Equal(true, new LoginController().isNeedVerificationCode()["Result"]);
+            object logNext = Query("select currentnext from ad_sequence where name='AD_LOG'").Rows[0][0];
+            try
+            {
+                HttpResponseMessage image = new VerificationCodeController().getCodeImg();
+                byte[] jpeg = image.Content.ReadAsByteArrayAsync().Result;
+                Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2));
+                string code = (string)HttpContext.Current.Session["VerificationCode"];
+                Assert.Equal(4, code.Length);
+                Assert.Equal(true, new LoginController().isNeedVerificationCode()["Result"]);
 
-            Exception ex = Assert.ThrowsAny<Exception>(() => new LoginController().Login2(JObject.FromObject(new { userCode = "admin", password = "123456", vCode = "####" })));
-            Assert.Equal("验证码错误!", ex.Message);
-            R ok = new LoginController().Login2(JObject.FromObject(new { userCode = "admin", password = "123456", vCode = code.ToLower() }));
-            Assert.Equal("S", ok["Code"]);
-            Assert.Null(HttpContext.Current.Session["VerificationCode"]);
+                Exception ex = Assert.ThrowsAny<Exception>(() => new LoginController().Login2(JObject.FromObject(new { userCode = "admin", password = "123456", vCode = "####" })));
+                Assert.Equal("验证码错误!", ex.Message);
+                R ok = new LoginController().Login2(JObject.FromObject(new { userCode = "admin", password = "123456", vCode = code.ToLower() }));
+                Assert.Equal("S", ok["Code"]);
+                Assert.Null(HttpContext.Current.Session["VerificationCode"]);
+            }
+            finally
+            {
+                // 登录记录日志(ad_log)
+                MobileTests.Exec("delete from ad_log where id>=" + logNext);
+                MobileTests.Exec("update ad_sequence set currentnext=" + logNext + " where name='AD_LOG'");
+            }
         }
 
         [Fact]
@@ -269,6 +279,8 @@ namespace BackEnd.Tests
         public void HistoryDocumentsAreBackFilledIntoTheMiddleTable()
         {
             Admin();
+            // 回填涉及库中全部单据：原有中间表行先留底，结束时恢复
+            DataTable before = Query("select * from zs_ext_docdata");
             try
             {
                 CreateFlow();
@@ -279,6 +291,13 @@ namespace BackEnd.Tests
             finally
             {
                 DropFlow();
+                MobileTests.Exec("delete from zs_ext_docdata");
+                foreach (DataRow row in before.Rows)
+                {
+                    MobileTests.Exec("insert into zs_ext_docdata(" + string.Join(",", before.Columns.Cast<DataColumn>().Select(c => c.ColumnName)) + ") values ("
+                        + string.Join(",", row.ItemArray.Select(v => v == DBNull.Value ? "null" : v is DateTime ? "timestamp '" + ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss.ffffff") + "'"
+                            : v is decimal ? ((decimal)v).ToString(System.Globalization.CultureInfo.InvariantCulture) : "'" + v.ToString().Replace("'", "''") + "'")) + ")");
+                }
             }
         }
 
@@ -506,6 +525,92 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from c_contractsettleapply where id in (991701103,991701104)");
                 MobileTests.Exec("delete from c_contractaccount where id=991701102");
                 MobileTests.Exec("delete from c_contractapproval where id=991701101");
+            }
+        }
+        [Fact]
+        public void BudgetSelectionTableHoldsTheUsersChargeableBudgetLines()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into d_parameter(id,parametercode,parametername) values (991701201,'R_Annual','年度')");
+                MobileTests.Exec("insert into d_parameter_line(id,sheetpointer_xid,valuecode,valuename,isinvalid) values (991701202,991701201,'2031','2031','N')");
+                MobileTests.Exec("insert into d_financecostsitem(id,annual_xid,comname_xid,fcostsitemc,fcostsitemn,isusing) values (991701203,991701202,100000001,'J7','测试经费','Y')");
+                MobileTests.Exec("insert into d_financecostsiteml(id,sheetpointer_xid,fcostsitemlc,fcostsitemln) values (991701204,991701203,'J701','测试项目')");
+                MobileTests.Exec("insert into d_financeaccount(id,code,name) values (991701205,'J7302','测试科目')");
+                MobileTests.Exec("insert into rate_budgettype(id,name,code) values (991701206,'按总额控制','zekz')");
+                MobileTests.Exec("insert into ad_menutree(id,doctype,name) values (991701207,'其他申请','其他申请')");
+                MobileTests.Exec("insert into rate_opertypedic(id,code_xid,comname_xid) values (991701208,991701207,100000001)");
+                MobileTests.Exec("insert into rate_opertypedicline(id,sheetpointer_xid,financeaccount_xid,annual_xid) values (991701209,991701208,991701205,991701202)");
+                // 一条可用（冻结余额800），一条冻结余额为0（不列出）
+                MobileTests.Exec("insert into rate_budgetaccount(id,annual_xid,comcode_xid,fcostsitem_xid,fcostsiteml_xid,financeaccount_xid,budgetype_xid,budgetamount,frozenamount,frozenremain,isusedamount,isusedremain) values "
+                    + "(991701210,991701202,100000001,991701203,991701204,991701205,991701206,1000,200,800,100,900),(991701211,991701202,100000001,991701203,991701204,991701205,991701206,500,500,0,0,500)");
+                JObject select = JObject.FromObject(new { userid = "100000001", doctype = "其他申请", year = "2031", bussinesstype = "", subject = "", subjectl = "", orgid = "100000001", gkselect = "N", gkorg = "" });
+
+                Assert.Equal(true, new NkController().CreateBudgetSelectData(select)["Result"]);
+                new NkController().CreateBudgetSelectData(select);
+                DataTable rows = Query("select budget_xid, budgetamount, frozenremain, orgname_xid from rate_budgettmp where username_xid=100000001 and doctype='其他申请'");
+                Assert.Equal(new object[] { 991701210m, 1000m, 800m, 100000001m }, rows.Rows.Cast<DataRow>().Single().ItemArray);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from rate_budgettmp where budget_xid in (991701210,991701211)");
+                MobileTests.Exec("delete from rate_budgetaccount where id in (991701210,991701211)");
+                MobileTests.Exec("delete from rate_opertypedicline where id=991701209");
+                MobileTests.Exec("delete from rate_opertypedic where id=991701208");
+                MobileTests.Exec("delete from ad_menutree where id=991701207");
+                MobileTests.Exec("delete from rate_budgettype where id=991701206");
+                MobileTests.Exec("delete from d_financeaccount where id=991701205");
+                MobileTests.Exec("delete from d_financecostsiteml where id=991701204");
+                MobileTests.Exec("delete from d_financecostsitem where id=991701203");
+                MobileTests.Exec("delete from d_parameter_line where id=991701202");
+                MobileTests.Exec("delete from d_parameter where id=991701201");
+            }
+        }
+        [Fact]
+        public void BudgetChangeNamesTheNewProjectsThatAlreadyExist()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into d_financecostsitem(id,comname_xid,fcostsitemc,fcostsitemn,isusing) values (991701203,100000001,'J7','测试经费','Y')");
+                MobileTests.Exec("insert into d_financecostsiteml(id,sheetpointer_xid,fcostsitemlc,fcostsitemln) values (991701204,991701203,'J701','测试项目')");
+                MobileTests.Exec("insert into d_parameter(id,parametercode,parametername) values (991701301,'R_BudgetChange','调整类型')");
+                MobileTests.Exec("insert into d_parameter_line(id,sheetpointer_xid,valuecode,valuename) values (991701302,991701301,'1','追调预算'),(991701303,991701301,'2','新增')");
+                MobileTests.Exec("insert into rate_budgetchange(id,changetype_xid) values (991701305,991701302)");
+                MobileTests.Exec("insert into rate_budgetchangea(id,sheetpointer_xid,type_xid,fcostsitem_xid,fcostsiteml,amount) values (991701306,991701305,991701303,991701203,'测试项目',100),(991701307,991701305,991701303,991701203,'新项目',50)");
+
+                HybridDictionary check = new NkController().BudgetChangeCheck(JObject.FromObject(new { id = "991701305" }));
+                Assert.Equal(new object[] { true, "测试项目" }, new[] { check["isHas"], check["xmmc"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from rate_budgetchangea where sheetpointer_xid=991701305");
+                MobileTests.Exec("delete from rate_budgetchange where id=991701305");
+                MobileTests.Exec("delete from d_parameter_line where sheetpointer_xid=991701301");
+                MobileTests.Exec("delete from d_parameter where id=991701301");
+                MobileTests.Exec("delete from d_financecostsiteml where id=991701204");
+                MobileTests.Exec("delete from d_financecostsitem where id=991701203");
+            }
+        }
+        [Fact]
+        public void NoticeToTheUserIsListedUntilConfirmed()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into ad_notice(id,theme,sign,begindate,enddate,noticetype) values (991701401,'测试通知','Y',date '2020-01-01',date '2099-01-01','通知'),(991701403,'过期通知','Y',date '2020-01-01',date '2020-12-31','通知')");
+                MobileTests.Exec("insert into ad_noticepublish(id,sheetpointer_xid,to_usercode_xid,confirmsign) values (991701402,991701401,100000001,'N'),(991701404,991701403,100000001,'N')");
+                List<Hashtable> notices = (List<Hashtable>)new MainPageController().GetNoticeList()["data"];
+                Assert.Equal(new[] { "测试通知" }, notices.Where(n => ((string)n["ID"]).StartsWith("9917")).Select(n => (string)n["THEME"]));
+
+                new NkController().UpdateRemindStatus(JObject.FromObject(new { id = "991701401" }));
+                Assert.DoesNotContain((List<Hashtable>)new MainPageController().GetNoticeList()["data"], n => (string)n["ID"] == "991701401");
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_noticepublish where id in (991701402,991701404)");
+                MobileTests.Exec("delete from ad_notice where id in (991701401,991701403)");
             }
         }
     }
