@@ -937,7 +937,7 @@ create table PUR_BUYAPPLY (
   OPPOSITETELE varchar(4000),
   ORGCODE_XID numeric,
   PROJECTNAME_XID numeric,
-  ISNEEDBID numeric,
+  ISNEEDBID varchar(4000),
   ISPREBUY varchar(4000)
 );
 create table PUR_GOVESUPPLIER (
@@ -964,7 +964,21 @@ create table PUR_GOVESUPPLIER (
   PROJECTCODE varchar(4000),
   PROJECTNAME varchar(4000),
   PROJECTNAME_XID numeric,
-  UPDATESUUTIME timestamp
+  UPDATESUUTIME timestamp,
+  CHARTERCODE varchar(4000),
+  POSTCODE varchar(4000)
+);
+-- Purchase application bid lines (supplier as entered; trigger links or creates PUR_GOVESUPPLIER)
+create table PUR_BUYAPPLYBID (
+  ID numeric primary key,
+  SHEETPOINTER_XID numeric,
+  SUPPLIERNAME varchar(4000),
+  SUPPLIERMAN varchar(4000),
+  SUPPLIERADDR varchar(4000),
+  SUPPLIERCONTRACT varchar(4000),
+  SUPPLIERBANK varchar(4000),
+  SUPPLIERBANKNO varchar(4000),
+  SUPPLIERCODE_XID numeric
 );
 create table RATE_BUDGETACCOUNT (
   ID numeric primary key,
@@ -1330,7 +1344,8 @@ create table XZ_HTCGSQMXBUDGET (
   PURBUYAPPLYLID_XID numeric,
   REMAINCONTRACTAMOUNT numeric,
   SHEETPOINTER_XID numeric,
-  XZ_HTCGSQMX varchar(4000)
+  XZ_HTCGSQMX varchar(4000),
+  ISSJWC varchar(4000)
 );
 create table ZS_EXT_DOCDATA (
   ID numeric primary key,
@@ -1496,6 +1511,9 @@ create table AD_DATAPURVIEW (
 );
 create table AD_EARLYWARNING (
   ID numeric,
+  WARNINGTITLE varchar(4000),
+  WARNINGCONTENT varchar(4000),
+  DEADLINE varchar(4000),
   DOCUMENTTYPE varchar(4000),
   OPERATORCODE_XID numeric,
   SHEETWINDOWNAME varchar(4000),
@@ -2205,7 +2223,8 @@ create table RATE_BUDGETCHANGEA (
   TYPE_XID numeric,
   FCOSTSITEM_XID numeric,
   FCOSTSITEML varchar(4000),
-  AMOUNT numeric
+  AMOUNT numeric,
+  ISMODIFY varchar(4000)
 );
 create table RATE_BUDGETCHANGEADD (
   ID numeric,
@@ -2214,6 +2233,11 @@ create table RATE_BUDGETCHANGEADD (
 );
 create table RATE_BUDGETCHANGEL (
   ID numeric,
+  AMOUNT numeric,
+  APPLYTYPE_XID numeric,
+  BILLCODE_XID numeric,
+  CBILL_XID numeric,
+  CHANGETYPE_XID numeric,
   INVALID varchar(4000)
 );
 create table RATE_BUDGETCHANGEM (
@@ -2223,7 +2247,8 @@ create table RATE_BUDGETCHANGEM (
   TYPE_XID numeric,
   FCOSTSITEM_XID numeric,
   FCOSTSITEML varchar(4000),
-  AMOUNT numeric
+  AMOUNT numeric,
+  ISMODIFY varchar(4000)
 );
 create table RATE_BUDGETCHANGEMINUS (
   ID numeric,
@@ -2249,10 +2274,15 @@ create table RATE_BUDGETCHANGERSVM (
 create table RATE_BUDGETFORWARD (
   ID numeric,
   ANNUAL_XID numeric,
+  COMCODE_XID numeric,
   FORWARDTYPE_XID numeric
 );
 create table RATE_BUDGETFORWARDL (
   ID numeric,
+  BUDGETID numeric,
+  BUDGETORGID numeric,
+  NEWBUDGETID numeric,
+  NEWBUDGETORGID numeric,
   SHEETPOINTER_XID numeric
 );
 create table RATE_BUDGETREPORTAGAINLTWO (
@@ -2292,6 +2322,7 @@ create table RATE_BUDGETREPORTTWODOWN (
 );
 create table RATE_BUDGETSPLIT (
   ID numeric,
+  AFTERTAXAMOUNT numeric,
   FUNDSCODE varchar(4000),
   FUNDSNATURE_XID numeric,
   FUNDSTYPELINE_XID numeric,
@@ -2530,6 +2561,7 @@ create table RATE_MATERIALPLANACCOUNT (
 );
 create table RATE_MATERIALPLANL (
   ID numeric,
+  MATERIALID_XID numeric,
   SHEETPOINTER_XID numeric
 );
 create table RATE_MATERIALPUTINL (

@@ -52,13 +52,13 @@ namespace AlveLix
         }
 
         /// <summary>
-        /// 解密DES加密的压缩文件(zip)，并解压到目标目录
+        /// 解密DES加密(同 StringDesEncryptDecrypt 的密钥)的压缩文件(zip)，并解压到目标目录
         /// </summary>
         public static void DesDecryptDecompressDir(string compressFile, string desDir)
         {
             using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
             using (FileStream fs = File.OpenRead(compressFile))
-            using (CryptoStream cs = new CryptoStream(fs, des.CreateDecryptor(Encoding.ASCII.GetBytes("PanSchem"), Encoding.ASCII.GetBytes("VelnoNor")), CryptoStreamMode.Read))
+            using (CryptoStream cs = new CryptoStream(fs, des.CreateDecryptor(VelnoNor.FileManipuLation.StringDesEncryptDecrypt.Key, VelnoNor.FileManipuLation.StringDesEncryptDecrypt.IV), CryptoStreamMode.Read))
             {
                 MemoryStream zip = new MemoryStream();
                 cs.CopyTo(zip);

@@ -34,10 +34,6 @@ namespace Nullables
 
         public static bool operator ==(NullableDateTime x, NullableDateTime y) { return x.Equals(y); }
         public static bool operator !=(NullableDateTime x, NullableDateTime y) { return !x.Equals(y); }
-        public static bool operator <(NullableDateTime x, NullableDateTime y) { return x._hasValue && y._hasValue && x._value < y._value; }
-        public static bool operator >(NullableDateTime x, NullableDateTime y) { return x._hasValue && y._hasValue && x._value > y._value; }
-        public static bool operator <=(NullableDateTime x, NullableDateTime y) { return x._hasValue && y._hasValue && x._value <= y._value; }
-        public static bool operator >=(NullableDateTime x, NullableDateTime y) { return x._hasValue && y._hasValue && x._value >= y._value; }
 
         /// <summary>空串得到无值</summary>
         public static NullableDateTime Parse(string s)

@@ -34,15 +34,9 @@ namespace Nullables
 
         public static bool operator ==(NullableDecimal x, NullableDecimal y) { return x.Equals(y); }
         public static bool operator !=(NullableDecimal x, NullableDecimal y) { return !x.Equals(y); }
-        public static bool operator <(NullableDecimal x, NullableDecimal y) { return x._hasValue && y._hasValue && x._value < y._value; }
-        public static bool operator >(NullableDecimal x, NullableDecimal y) { return x._hasValue && y._hasValue && x._value > y._value; }
-        public static bool operator <=(NullableDecimal x, NullableDecimal y) { return x._hasValue && y._hasValue && x._value <= y._value; }
-        public static bool operator >=(NullableDecimal x, NullableDecimal y) { return x._hasValue && y._hasValue && x._value >= y._value; }
 
         public static NullableDecimal operator +(NullableDecimal x, NullableDecimal y) { return x._hasValue && y._hasValue ? x._value + y._value : Default; }
         public static NullableDecimal operator -(NullableDecimal x, NullableDecimal y) { return x._hasValue && y._hasValue ? x._value - y._value : Default; }
-        public static NullableDecimal operator *(NullableDecimal x, NullableDecimal y) { return x._hasValue && y._hasValue ? x._value * y._value : Default; }
-        public static NullableDecimal operator /(NullableDecimal x, NullableDecimal y) { return x._hasValue && y._hasValue ? x._value / y._value : Default; }
 
         /// <summary>空串得到无值</summary>
         public static NullableDecimal Parse(string s)

@@ -21,13 +21,9 @@ namespace Oracle.ManagedDataAccess.Client
             CommandType = CommandType.Text;
         }
 
-        public OracleCommand(string cmdText) : this()
+        public OracleCommand(string cmdText, OracleConnection conn) : this()
         {
             CommandText = cmdText;
-        }
-
-        public OracleCommand(string cmdText, OracleConnection conn) : this(cmdText)
-        {
             Connection = conn;
         }
 

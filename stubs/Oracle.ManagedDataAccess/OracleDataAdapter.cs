@@ -6,13 +6,5 @@ namespace Oracle.ManagedDataAccess.Client
 {
     public sealed class OracleDataAdapter : DbDataAdapter
     {
-        public OracleDataAdapter()
-        {
-        }
-
-        public OracleDataAdapter(OracleCommand selectCommand)
-        {
-            SelectCommand = selectCommand;
-        }
     }
 }

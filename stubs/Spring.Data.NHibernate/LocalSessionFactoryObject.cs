@@ -1,5 +1,5 @@
 // Stand-in for Spring.NET (Spring.Data.NHibernate): Spring.Data.NHibernate.LocalSessionFactoryObject — builds the
-// NHibernate ISessionFactory from HibernateProperties, the DbProvider's connection string and MappingAssemblies;
+// NHibernate ISessionFactory from HibernateProperties and the DbProvider's connection string;
 // subclasses adjust the configuration in PostProcessConfiguration. As a context object it hands out the session factory.
 using System.Collections.Generic;
 using NHibernate;
@@ -20,10 +20,6 @@ namespace Spring.Data.NHibernate
 
         public IDictionary<string, string> HibernateProperties { get; set; }
 
-        public string[] MappingAssemblies { get; set; }
-
-        public Configuration Configuration { get; private set; }
-
         public ISessionFactory SessionFactory { get; private set; }
 
         public void AfterPropertiesSet()
@@ -34,12 +30,7 @@ namespace Spring.Data.NHibernate
             {
                 config.SetProperty(Environment.ConnectionString, DbProvider.ConnectionString);
             }
-            if (MappingAssemblies != null)
-            {
-                foreach (string assembly in MappingAssemblies) config.AddAssembly(assembly);
-            }
             PostProcessConfiguration(config);
-            Configuration = config;
             SessionFactory = config.BuildSessionFactory();
         }
 

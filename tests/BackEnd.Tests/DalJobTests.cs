@@ -134,7 +134,7 @@ namespace BackEnd.Tests
             PanCardField billCode = PanCardStructure.GetCardFieldByName("Rate_FlowApply.BillCode");
             PanSequence sequence = new PanSequence { ID = "SEQ_DJ_BILLCODE" };
             PanCardStructure.PanCardElements[sequence.ID] = sequence;
-            billCode.Sequence = sequence;
+            billCode._Sequence = sequence.ID;
             try
             {
                 Exec("insert into ad_sequence(id,name,vformat,incrementno,startno,currentnext) values('SEQ_DJ_BILLCODE','SEQ_DJ_BILLCODE','****',1,1,1)");
@@ -150,7 +150,7 @@ namespace BackEnd.Tests
             }
             finally
             {
-                billCode.Sequence = null;
+                billCode._Sequence = "";
                 PanCardStructure.PanCardElements.Remove(sequence.ID);
                 Exec("delete from Rate_FlowApply where BillCode like 'DJ-0%'");
                 Exec("delete from ad_sequence where name like 'SEQ_DJ_BILLCODE%'");
@@ -227,11 +227,11 @@ namespace BackEnd.Tests
         {
             MobileTests.EnsureContext();
             PanPurviewFactor cause = new PanPurviewFactor { Name = "事由" };
-            cause.Cards = PanCardStructure.GetCardByName("Rate_FlowApply");
-            cause.CardField = PanCardStructure.GetCardFieldByName("Rate_FlowApply.Cause");
+            cause._Cards = PanCardStructure.GetCardByName("Rate_FlowApply").ID;
+            cause._CardField = PanCardStructure.GetCardFieldByName("Rate_FlowApply.Cause").ID;
             PanPurviewFactor amount = new PanPurviewFactor { Name = "金额" };
-            amount.Cards = cause.Cards;
-            amount.CardField = PanCardStructure.GetCardFieldByName("Rate_FlowApply.Amount");
+            amount._Cards = cause._Cards;
+            amount._CardField = PanCardStructure.GetCardFieldByName("Rate_FlowApply.Amount").ID;
             try
             {
                 Exec("insert into AD_DATAPURVIEW(ID,CARD,ROLEID_XID,FACTOR,FEATURE,TYPE,VALUE,MINVALUE,MAXVALUE) values "

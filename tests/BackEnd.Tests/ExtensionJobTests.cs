@@ -46,6 +46,32 @@ namespace BackEnd.Tests
                     + Card("RPUL", "RATE_PORTUPL", "ID")
                     + Card("ADN", "AD_NOTICE", "ID")
                     + Card("CCN", "AD_ChangeChecker_Node", "ID", "NodeID", "NodeName", "SheetPointer_xID")
+                    + Card("HTB", "XZ_HTCGSQMXBudget", "ID", "PurBuyApplyLID_xID", "ContractAmount", "IsSJWC")
+                    + Card("PBA", "Pur_BuyApply", "ID", "BillCode", "IsNeedBid")
+                    + Card("PBB", "Pur_BuyApplyBid", "ID", "SupplierName", "SupplierMan", "SupplierAddr", "SupplierContract", "SupplierBank", "SupplierBankNo")
+                    // 供应商：编号字段按编号规则 PUR_GOVESUPPLIER_CODE 取号
+                    + Card("PGS", "Pur_GoveSupplier", "ID", "Code", "Name").Replace("<ID>F_C_EJ_PGS_ID</ID>", "<ID>F_C_EJ_PGS_ID</ID><ID>F_C_EJ_PGS_CODE</ID>")
+                    + "<PanCardField ID=\"F_C_EJ_PGS_CODE\" BelongTo=\"Card\" ParentID=\"C_EJ_PGS\" Name=\"Code\" Type=\"String\" Sequence=\"PUR_GOVESUPPLIER_CODE\" />"
+                    + "<PanSequence ID=\"PUR_GOVESUPPLIER_CODE\" BelongTo=\"Card\" Name=\"供应商编号\" />"
+                    // 预算调整单(主卡片+追加明细)、预算(分解方式取自预算类型)、调整台账
+                    + Card("BC", "Rate_BudgetChange", "ID", "ChangeType_xID")
+                    + Card("BCA", "Rate_BudgetChangeA", "ID", "SheetPointer_xID", "BudgetCode_xID", "Amount", "IsModify")
+                    + Card("BCL", "Rate_BudgetChangeL", "ID", "BillCode_xID", "Amount")
+                    + Card("BS", "Rate_BudgetSplit", "ID", "FundsNature_xID", "FundsType_xID", "AfterTaxAmount")
+                    + Card("BSL", "Rate_BudgetSplitL", "ID", "SheetPointer_xID", "TopicCode_xID", "TransferAmount")
+                    + Card("BT", "Rate_BudgetTopic", "ID", "BillCode", "TopicName", "TopicAmount")
+                    // 项目申报、收支项目类别/名称、科目、项目对照库(单号按编号规则 RATE_BUDGETDECLARELIST_BILLCODE 加年度前缀)
+                    + Card("BPL", "Budget_ProjectLX", "ID")
+                    + Card("DFI", "D_FinanceCostsItem", "ID", "FCostsItemC")
+                    + Card("DFIL", "D_FinanceCostsItemL", "ID", "FCostsItemLC", "FCostsItemLN", "SheetPointer_xID")
+                    + Card("DPL", "D_Parameter_Line", "ID", "ValueCode", "ValueName")
+                    + Card("RBDL", "RATE_BUDGETDECLARELIST", "ID", "BillCode").Replace("<ID>F_C_EJ_RBDL_ID</ID>", "<ID>F_C_EJ_RBDL_ID</ID><ID>F_C_EJ_RBDL_BILLCODE</ID>")
+                    + "<PanCardField ID=\"F_C_EJ_RBDL_BILLCODE\" BelongTo=\"Card\" ParentID=\"C_EJ_RBDL\" Name=\"BILLCODE\" Type=\"String\" Sequence=\"RATE_BUDGETDECLARELIST_BILLCODE\" />"
+                    + "<PanSequence ID=\"RATE_BUDGETDECLARELIST_BILLCODE\" BelongTo=\"Card\" Name=\"项目对照库单号\" />"
+                    + Card("BA", "Rate_BudgetAccount", "ID", "BudgetAmount", "AjustAmount", "FrozenRemain", "IsUsedRemain").Replace("</SelectField>", "<Field>Rate_BudgetAccount.BudgeType_xID as BudgeType</Field></SelectField>")
+                    + "<PanSheets ID=\"S_EJ_BC\" BelongTo=\"Card\" Name=\"EJ预算调整单\"><PartSheets><ID>P_EJ_BC</ID><ID>P_EJ_BCA</ID></PartSheets></PanSheets>"
+                    + "<PanPartSheets ID=\"P_EJ_BC\" BelongTo=\"Card\" ParentID=\"S_EJ_BC\" Name=\"预算调整\" Card=\"C_EJ_BC\" />"
+                    + "<PanPartSheets ID=\"P_EJ_BCA\" BelongTo=\"Card\" ParentID=\"S_EJ_BC\" Name=\"追加预算\" Card=\"C_EJ_BCA\" ParentPartSheet=\"P_EJ_BC\" />"
                     // 预算申请台账卡片已由 ExtensionsTests 加上(无查询)；返还时按卡片查询台账，给它补上查询
                     + "<PanCard ID=\"C_EXT_RDBAA\" BelongTo=\"Card\" Name=\"Rate_DocBudgetApplyAccount\" Description=\"预算申请台账\" IdField=\"F_C_EXT_RDBAA_ID\" Select=\"SEL_EJ_RDBAA\"><CardFields><ID>F_C_EXT_RDBAA_ID</ID></CardFields></PanCard>"
                     + "<PanSelect ID=\"SEL_EJ_RDBAA\" BelongTo=\"Card\" Filter=\"FLT_EJ_RDBAA\"><SelectField><Field>Rate_DocBudgetApplyAccount.ID as ID</Field></SelectField></PanSelect>"
@@ -56,6 +82,7 @@ namespace BackEnd.Tests
                     + "</PanCards>" });
                 PanCardStructure.ClearElementDictionary();
                 add.Invoke(null, new object[] { PanRoleStructure.PanRoleElements, "<PanRoles>"
+                    + "<PanReceiptType ID=\"R_EJ_BC\" BelongTo=\"Role\" Name=\"EJ预算调整\" Sheet=\"S_EJ_BC\" />"
                     + Executive("CSL", "合同履约台账写入", "ICSServerClass", "InsertContractSettleLedger", new string[0], new string[0])
                     + Executive("GA", "凭证推送GA", "GA_ExternalServer", "SendData2GA", new[] { "doctype", "docid" }, new[] { "responseXml" })
                     + Executive("WP", "EJ运行流程存储过程", "DBProcess", "RunWorkflowProcedure", new[] { "procedureName" }, new string[0])
@@ -65,6 +92,22 @@ namespace BackEnd.Tests
                     + Executive("FQFKAccountOver", "EJ计提FQFKAccountOver", "SelnoTiaServerFunction", "FQFKAccountOver", new[] { "requestxml" }, new[] { "responsexml" })
                     + Executive("GetFKLSData", "EJ计提GetFKLSData", "SelnoTiaServerFunction", "GetFKLSData", new[] { "requestxml" }, new[] { "responsexml" })
                     + "</PanRoles>" });
+                // 随应用发布的卡片窗口和单据窗口(预警内容按单据窗口主卡片计算)，如 Global.asax 启动时载入
+                if (PanOtherWindowStructure.GetSheetWindowByName("其他申请单") == null)
+                {
+                    string dir = AppDomain.CurrentDomain.BaseDirectory;
+                    while (!File.Exists(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanOtherWindow.xml")))
+                    {
+                        dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+                    }
+                    string project = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema");
+                    foreach (string file in new[] { "PanCardWindow.xml", "PanOtherWindow.xml" })
+                    {
+                        System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                        doc.Load(Path.Combine(project, file));
+                        if (file == "PanCardWindow.xml") PanCardWindowStructure.LoadPanCardWindow(doc); else PanOtherWindowStructure.LoadPanOtherWindow(doc);
+                    }
+                }
                 joined = true;
             }
         }
@@ -311,6 +354,187 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void BudgetAdjustmentRaisesTheBudgetOnceAndRefusesCuttingBelowItsRemain()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETAMOUNT,AJUSTAMOUNT,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(880001181,'EJ-TZ-1',1000,0,0,1000,0,1000)");
+                Exec("insert into RATE_BUDGETCHANGE(ID,CHANGETYPE_XID) values(880001182,1)");
+                Exec("insert into RATE_BUDGETCHANGEA(ID,SHEETPOINTER_XID,BUDGETCODE_XID,AMOUNT,ISMODIFY) values(880001183,880001182,880001181,200,'N')");
+
+                // 追加 200：预算额、可用余额、调整额增加，调整行标为已执行并记调整台账；再执行不重复追加
+                Assert.True(Run("预算调整", "Rate_BudgetChange", 880001182m, "EJ预算调整", ref none, out message), message);
+                Assert.True(Run("预算调整", "Rate_BudgetChange", 880001182m, "EJ预算调整", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select BUDGETAMOUNT,FROZENREMAIN,ISUSEDREMAIN,AJUSTAMOUNT from RATE_BUDGETACCOUNT where ID=880001181").Tables[0];
+                Assert.Equal(new object[] { 1200m, 1200m, 1200m, 200m }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), Convert.ToDecimal(budget.Rows[0][1]), Convert.ToDecimal(budget.Rows[0][2]), Convert.ToDecimal(budget.Rows[0][3]) });
+                Assert.Equal("Y", Scalar("select ISMODIFY from RATE_BUDGETCHANGEA where ID=880001183"));
+                Assert.Equal(200m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_BUDGETCHANGEL where BILLCODE_XID=880001182 and CBILL_XID=880001183 and INVALID='N'")));
+
+                // 调减超过可用余额时拒绝
+                Exec("insert into RATE_BUDGETCHANGEA(ID,SHEETPOINTER_XID,BUDGETCODE_XID,AMOUNT,ISMODIFY) values(880001184,880001182,880001181,-1500,'N')");
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算调整", "Rate_BudgetChange", 880001182m, "EJ预算调整", ref none, out message));
+                Assert.Contains("当前预算余额小于调整金额减少金额", refused.Message);
+                Assert.Equal(1200m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880001181")));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETCHANGEL where BILLCODE_XID=880001182");
+                Exec("delete from RATE_BUDGETCHANGEA where SHEETPOINTER_XID=880001182");
+                Exec("delete from RATE_BUDGETCHANGE where ID=880001182");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880001181");
+            }
+        }
+
+        [Fact]
+        public void CrossYearCarryForwardPointsTheBudgetsAtTheirNextYearBudgets()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880001191,'2026','2026')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880001192,'YSJZ002','跨年结转')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE) values(880001193,'EJ-JZ-1')");
+                Exec("insert into RATE_BUDGETRESOLVEL(ID,SHEETPOINTER_XID) values(880001194,880001193)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE) values(880001195,'EJ-JZ-2')");
+                Exec("insert into RATE_BUDGETRESOLVEL(ID,SHEETPOINTER_XID) values(880001196,880001195)");
+                Exec("insert into RATE_BUDGETFORWARD(ID,ANNUAL_XID,FORWARDTYPE_XID) values(880001197,880001191,880001192)");
+                Exec("insert into RATE_BUDGETFORWARDL(ID,SHEETPOINTER_XID,BUDGETID,BUDGETORGID,NEWBUDGETID,NEWBUDGETORGID) values(880001198,880001197,880001193,880001194,880001195,880001196)");
+
+                Assert.True(Run("年度预算结转", "Rate_BudgetForward", 880001197m, "年度预算结转", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select FORWARDTYPE,ISFORWARD,TOBUDGETID,TOBUDGETORGID from RATE_BUDGETACCOUNT where ID=880001193").Tables[0];
+                Assert.Equal(new object[] { "YSJZ002", "Y", 880001195m, 880001196m }, new object[] { budget.Rows[0][0], budget.Rows[0][1], Convert.ToDecimal(budget.Rows[0][2]), Convert.ToDecimal(budget.Rows[0][3]) });
+                // 部门分解行按其自身编号结转
+                DataTable line = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ISFORWARD,TOBUDGETID,TOBUDGETORGID from RATE_BUDGETRESOLVEL where ID=880001194").Tables[0];
+                Assert.Equal(new object[] { "Y", 880001195m, 880001196m }, new object[] { line.Rows[0][0], Convert.ToDecimal(line.Rows[0][1]), Convert.ToDecimal(line.Rows[0][2]) });
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETFORWARDL where ID=880001198");
+                Exec("delete from RATE_BUDGETFORWARD where ID=880001197");
+                Exec("delete from RATE_BUDGETRESOLVEL where ID in (880001194,880001196)");
+                Exec("delete from RATE_BUDGETACCOUNT where ID in (880001193,880001195)");
+                Exec("delete from D_PARAMETER_LINE where ID in (880001191,880001192)");
+            }
+        }
+
+        [Fact]
+        public void TopicFundSplitMustMatchTheAfterTaxAmountAndStayWithinEachTopic()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 科研资金到账 1000(税后)，拆到两个课题；课题已拆分额见拆分履历
+                Exec("insert into RATE_BUDGETSPLIT(ID,FUNDSNATURE_XID,AFTERTAXAMOUNT) values(880001201,100000245,1000)");
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,TOPICNAME,TOPICAMOUNT) values(880001202,'EJ-KT-1','课题一',1000)");
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,TOPICNAME,TOPICAMOUNT) values(880001203,'EJ-KT-2','课题二',500)");
+                Exec("insert into RATE_BUDGETTOPICHISTORY(ID,SHEETPOINTER_XID,AFTERTAX) values(880001204,880001202,300)");
+                Exec("insert into RATE_BUDGETTOPICHISTORY(ID,SHEETPOINTER_XID,AFTERTAX) values(880001205,880001203,200)");
+                Exec("insert into RATE_BUDGETSPLITL(ID,SHEETPOINTER_XID,TOPICCODE_XID,TRANSFERAMOUNT) values(880001206,880001201,880001202,600)");
+                Exec("insert into RATE_BUDGETSPLITL(ID,SHEETPOINTER_XID,TOPICCODE_XID,TRANSFERAMOUNT) values(880001207,880001201,880001203,300)");
+
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算资金到账拆分_拆分时验证", "Rate_BudgetSplit", 880001201m, "预算资金到账拆分", ref none, out message));
+                Assert.Contains("总拆分金额合计【900】不等于税后金额【1000】", refused.Message);
+
+                // 课题二已拆 200，再拆 400 超出课题金额 500
+                Exec("update RATE_BUDGETSPLITL set TRANSFERAMOUNT=400 where ID=880001207");
+                refused = Assert.ThrowsAny<Exception>(() => Run("预算资金到账拆分_拆分时验证", "Rate_BudgetSplit", 880001201m, "预算资金到账拆分", ref none, out message));
+                Assert.Contains("课题编码：EJ-KT-2，课题名称：课题二", refused.Message);
+
+                Exec("update RATE_BUDGETTOPIC set TOPICAMOUNT=600 where ID=880001203");
+                Assert.True(Run("预算资金到账拆分_拆分时验证", "Rate_BudgetSplit", 880001201m, "预算资金到账拆分", ref none, out message), message);
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETSPLITL where SHEETPOINTER_XID=880001201");
+                Exec("delete from RATE_BUDGETTOPICHISTORY where ID in (880001204,880001205)");
+                Exec("delete from RATE_BUDGETTOPIC where ID in (880001202,880001203)");
+                Exec("delete from RATE_BUDGETSPLIT where ID=880001201");
+            }
+        }
+
+        [Fact]
+        public void MaterialPlanLedgerHasARowPerLineWithIdsNotReusedByTheNextPlan()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into D_WAREHOUSE(ID,HOUSECODE,HOUSENAME) values(880001211,'002001','EJ库房')");
+                Exec("insert into RATE_MATERIALPLAN(ID,WAREHOUSE_XID) values(880001212,880001211)");
+                Exec("insert into RATE_MATERIALPLANL(ID,SHEETPOINTER_XID,MATERIALID_XID) values(880001213,880001212,880001291)");
+                Exec("insert into RATE_MATERIALPLANL(ID,SHEETPOINTER_XID,MATERIALID_XID) values(880001214,880001212,880001292)");
+                Exec("insert into RATE_MATERIALPLAN(ID,WAREHOUSE_XID) values(880001215,880001211)");
+                Exec("insert into RATE_MATERIALPLANL(ID,SHEETPOINTER_XID,MATERIALID_XID) values(880001216,880001215,880001293)");
+
+                Assert.True(Run("物资采购计划台账写入", "Rate_MaterialPlan", 880001212m, "物资采购计划", ref none, out message), message);
+                Assert.True(Run("物资采购计划台账写入", "Rate_MaterialPlan", 880001215m, "物资采购计划", ref none, out message), message);
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from RATE_MATERIALPLANACCOUNT where PARENTDOCID_XID=880001212 and ISUSED='N' and MATERIALID_XID in (880001291,880001292)")));
+                Assert.Equal(3m, Convert.ToDecimal(Scalar("select count(distinct ID) from RATE_MATERIALPLANACCOUNT where PARENTDOCID_XID in (880001212,880001215)")));
+
+                // 001001 库房的计划不记台账
+                Exec("update D_WAREHOUSE set HOUSECODE='001001' where ID=880001211");
+                Exec("delete from RATE_MATERIALPLANACCOUNT where PARENTDOCID_XID=880001215");
+                Assert.True(Run("物资采购计划台账写入", "Rate_MaterialPlan", 880001215m, "物资采购计划", ref none, out message), message);
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from RATE_MATERIALPLANACCOUNT where PARENTDOCID_XID=880001215")));
+            }
+            finally
+            {
+                Exec("delete from RATE_MATERIALPLANACCOUNT where PARENTDOCID_XID in (880001212,880001215)");
+                Exec("delete from RATE_MATERIALPLANL where SHEETPOINTER_XID in (880001212,880001215)");
+                Exec("delete from RATE_MATERIALPLAN where ID in (880001212,880001215)");
+                Exec("delete from D_WAREHOUSE where ID=880001211");
+            }
+        }
+
+        [Fact]
+        public void DeclaredProjectIsWrittenToTheProjectLibraryUnderANewOrExistingItemLine()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,FCOSTSITEMN) values(880001232,'009','EJ项目类别')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880001233,'KM01','EJ科目')");
+                Exec("insert into BUDGET_PROJECTLX(ID,FCOSTSITEM_XID,FCOSTSITEML,FINANCEACCOUNT_XID,NUM,UNITPRICE,INITIALAMOUNT,ORGCODE_XID,GKORG_XID,NOTES)"
+                    + " values(880001231,880001232,'EJ新项目',880001233,5,100,500,100000002,100000002,'EJ效益')");
+
+                // 项目名称在类别下不存在：新建收支项目名称(类别编码+001)，写入项目对照库
+                Assert.True(Run("申报项目写入项目对照库", "Budget_ProjectLX", 880001231m, "项目申报", ref none, out message), message);
+                DataTable line = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ID,FCOSTSITEMLC from D_FINANCECOSTSITEML where SHEETPOINTER_XID=880001232 and FCOSTSITEMLN='EJ新项目'").Tables[0];
+                Assert.Equal(1, line.Rows.Count);
+                Assert.Equal("009001", line.Rows[0]["FCOSTSITEMLC"]);
+                DataTable declared = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select BILLCODE,AMOUNT,FCOSTSITEML_XID,FL_XID,XMLY,GAIN,NAME_XID from RATE_BUDGETDECLARELIST where PROJECTID=880001231").Tables[0];
+                Assert.Equal(1, declared.Rows.Count);
+                Assert.StartsWith("XMDZ" + DateTime.Now.ToString("yyyy") + "-", declared.Rows[0]["BILLCODE"].ToString());
+                Assert.Equal(new object[] { 5m, Convert.ToDecimal(line.Rows[0]["ID"]), 880001233m, "SB", "EJ效益", 100000001m },
+                    new object[] { Convert.ToDecimal(declared.Rows[0]["AMOUNT"]), Convert.ToDecimal(declared.Rows[0]["FCOSTSITEML_XID"]), Convert.ToDecimal(declared.Rows[0]["FL_XID"]), declared.Rows[0]["XMLY"], declared.Rows[0]["GAIN"], Convert.ToDecimal(declared.Rows[0]["NAME_XID"]) });
+
+                // 再次申报同名项目：沿用已有的收支项目名称
+                Assert.True(Run("申报项目写入项目对照库", "Budget_ProjectLX", 880001231m, "项目申报", ref none, out message), message);
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from D_FINANCECOSTSITEML where SHEETPOINTER_XID=880001232")));
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(distinct BILLCODE) from RATE_BUDGETDECLARELIST where PROJECTID=880001231 and FCOSTSITEML_XID=" + line.Rows[0]["ID"])));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETDECLARELIST where PROJECTID=880001231");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID=880001232");
+                Exec("delete from BUDGET_PROJECTLX where ID=880001231");
+                Exec("delete from D_PARAMETER_LINE where ID=880001233");
+                Exec("delete from D_FINANCECOSTSITEM where ID=880001232");
+                Exec("delete from AD_SEQUENCE where NAME like 'RATE_BUDGETDECLARELIST_BILLCODEXMDZ%'");
+            }
+        }
+
+        [Fact]
         public void ChangingABudgetLineOfADocumentInApprovalReleasesAndRefreezesIt()
         {
             Join();
@@ -352,6 +576,69 @@ namespace BackEnd.Tests
                 Exec("delete from D_FINANCECOSTSITEML where ID=880001138");
                 Exec("delete from C_BUDGETCONFIG where ID=880001132");
                 Exec("delete from AD_MENUTREE where ID=880001131");
+            }
+        }
+
+        [Fact]
+        public void ContractPurchaseLineDrawsOnThePurchaseRemainAndMarksTheApplicationUsed()
+        {
+            Join();
+            string message;
+            try
+            {
+                // 需招标的采购申请：明细可签合同额 500；其事前申请台账未领用
+                Exec("insert into PUR_BUYAPPLY(ID,BILLCODE,ISNEEDBID) values(880001171,'EJ-CG-1','Y')");
+                Exec("insert into PUR_BUYAPPLYL(ID,SHEETPOINTER_XID,REMAINAMOUNT) values(880001172,880001171,500)");
+                Exec("insert into RATE_FUNDACCOUNT(ID,BUDGETCODE,BUDGETDOCTYPE,ISPAID) values(880001173,'EJ-CG-1','采购申请','N')");
+                Exec("insert into XZ_HTCGSQMXBUDGET(ID,PURBUYAPPLYLID_XID,CONTRACTAMOUNT,ISSJWC) values(880001174,880001172,600,'N')");
+                Exec("insert into XZ_HTCGSQMXBUDGET(ID,PURBUYAPPLYLID_XID,CONTRACTAMOUNT,ISSJWC) values(880001175,880001172,500,'N')");
+
+                Assert.False(Trigger("AfterInsert", "XZ_HTCGSQMXBudget", 880001174m, null, out message));
+                Assert.Equal("本次合同签订额【600】大于可签合同额【500】,无法签订！", message);
+                Assert.True(Trigger("AfterInsert", "XZ_HTCGSQMXBudget", 880001175m, null, out message), message);
+                Assert.Equal(0m, Scalar("select REMAINAMOUNT from PUR_BUYAPPLYL where ID=880001172"));
+                Assert.Equal("Y", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880001173"));
+
+                // 删除合同明细：可签额退回，申请恢复为未领用
+                Assert.True(Trigger("BeforeDelete", "XZ_HTCGSQMXBudget", 880001175m, null, out message), message);
+                Assert.Equal(500m, Scalar("select REMAINAMOUNT from PUR_BUYAPPLYL where ID=880001172"));
+                Assert.Equal("N", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880001173"));
+            }
+            finally
+            {
+                Exec("delete from XZ_HTCGSQMXBUDGET where ID between 880001174 and 880001175");
+                Exec("delete from RATE_FUNDACCOUNT where ID=880001173");
+                Exec("delete from PUR_BUYAPPLYL where ID=880001172");
+                Exec("delete from PUR_BUYAPPLY where ID=880001171");
+            }
+        }
+
+        [Fact]
+        public void BidWithAnUnknownSupplierCreatesTheSupplierAndLinksIt()
+        {
+            Join();
+            string message;
+            try
+            {
+                Exec("insert into PUR_BUYAPPLYBID(ID,SUPPLIERNAME,SUPPLIERMAN,SUPPLIERBANK,SUPPLIERBANKNO) values(880001221,'EJ供应商甲','张三','EJ银行','6222001')");
+                Exec("insert into PUR_BUYAPPLYBID(ID,SUPPLIERNAME,SUPPLIERMAN) values(880001222,'EJ供应商甲','张三')");
+
+                Assert.True(Trigger("AfterInsert", "Pur_BuyApplyBid", 880001221m, null, out message), message);
+                DataTable supplier = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ID,CODE,OPPOSITEMAN,BANKNO from PUR_GOVESUPPLIER where NAME='EJ供应商甲'").Tables[0];
+                Assert.Equal(1, supplier.Rows.Count);
+                Assert.StartsWith("S", supplier.Rows[0]["CODE"].ToString());
+                Assert.Equal(new object[] { "张三", "6222001" }, new object[] { supplier.Rows[0]["OPPOSITEMAN"], supplier.Rows[0]["BANKNO"] });
+                Assert.Equal(Convert.ToDecimal(supplier.Rows[0]["ID"]), Convert.ToDecimal(Scalar("select SUPPLIERCODE_XID from PUR_BUYAPPLYBID where ID=880001221")));
+
+                // 已有的供应商不再新建
+                Assert.True(Trigger("AfterInsert", "Pur_BuyApplyBid", 880001222m, null, out message), message);
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from PUR_GOVESUPPLIER where NAME='EJ供应商甲'")));
+            }
+            finally
+            {
+                Exec("delete from PUR_GOVESUPPLIER where NAME='EJ供应商甲'");
+                Exec("delete from AD_SEQUENCE where NAME='PUR_GOVESUPPLIER_CODES'");
+                Exec("delete from PUR_BUYAPPLYBID where ID between 880001221 and 880001222");
             }
         }
 
@@ -588,6 +875,53 @@ namespace BackEnd.Tests
             {
                 Exec("delete from RATE_FUNDAGEHISTORY where SHEETPOINTER_XID=880001111");
                 Exec("delete from RATE_FUNDAGEACCOUNT where BUDGETCODE='EJ-JT-1'");
+            }
+        }
+
+        [Fact]
+        public void ContractPaymentDueWithinTheDeadlineRaisesAWarningNoticeToItsRecipients()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 预警定义：任务"合同期限预警"已启用，提前 5 天；内容按单据窗口(此处用发布的"其他申请单")的主卡片计算
+                Exec("insert into AD_SERVERTASK(ID,NAME,RUNEXPRESSION,ENABLERUN) values(880001151,'EJ合同预警','合同期限预警','Y')");
+                Exec("insert into AD_EARLYWARNING(ID,WARNINGTITLE,WARNINGCONTENT,DEADLINE,DOCUMENTTYPE,SHEETWINDOWNAME,TASKNAME_XID) values(880001152,'合同付款预警',"
+                    + "'''合同付款即将到期：''+其他申请.单据编号','5','合同审批','其他申请单',880001151)");
+                Exec("insert into AD_EARLYWARNINGRIGHTS(ID,SHEETPOINTER_XID,SENDEE_XID) values(880001153,880001152,100000001)");
+                Exec("insert into AD_EARLYWARNRIGEXP(ID,SHEETPOINTER_XID,EXPRESSION) values(880001154,880001152,'''880001155''')");
+                Exec("insert into RATE_OTHERAPPLY(ID,BILLCODE) values(880001156,'EJ-HT-1')");
+                Exec("insert into C_CONTRACTAPPROVAL(ID,BILLCODE) values(880001156,'EJ-HT-1')");
+                Exec("insert into AD_NODE(ID,NODENAME,NODETYPE) values(880001157,'结束','End')");
+                Exec("insert into AD_CHECKDOC(ID,DOCTABLENAME,DOCUMENTID,NEXTNODE_XID) values(880001158,'C_ContractApproval',880001156,880001157)");
+                // 3 天后到期的付款条款预警，30 天后的不预警
+                Exec("insert into C_CONTRACTSETTLEMONEY(ID,SHEETPOINTER_XID,PAYDATE) values(880001159,880001156,trunc(sysdate)+3)");
+                Exec("insert into C_CONTRACTSETTLEMONEY(ID,SHEETPOINTER_XID,PAYDATE) values(880001160,880001156,trunc(sysdate)+30)");
+
+                Assert.True(Run("合同期限预警", "", 0m, "", ref none, out message), message);
+                DataTable notices = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ID,THEME,NOTICE,NOTICETYPE,BILLCODE from AD_NOTICE where RECORDID=880001156").Tables[0];
+                Assert.Equal(1, notices.Rows.Count);
+                Assert.Equal("合同付款预警", notices.Rows[0]["THEME"]);
+                Assert.Equal("合同付款即将到期：EJ-HT-1", notices.Rows[0]["NOTICE"]);
+                Assert.Equal("预警信息", notices.Rows[0]["NOTICETYPE"]);
+                DataTable to = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select TO_USERCODE_XID from AD_NOTICEPUBLISH where SHEETPOINTER_XID=" + notices.Rows[0]["ID"] + " order by TO_USERCODE_XID").Tables[0];
+                Assert.Equal(new object[] { 100000001m, 880001155m }, new object[] { Convert.ToDecimal(to.Rows[0][0]), Convert.ToDecimal(to.Rows[1][0]) });
+            }
+            finally
+            {
+                Exec("delete from AD_NOTICEPUBLISH where SHEETPOINTER_XID in (select ID from AD_NOTICE where RECORDID=880001156)");
+                Exec("delete from AD_NOTICE where RECORDID=880001156");
+                Exec("delete from C_CONTRACTSETTLEMONEY where ID between 880001159 and 880001160");
+                Exec("delete from AD_CHECKDOC where ID=880001158");
+                Exec("delete from AD_NODE where ID=880001157");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=880001156");
+                Exec("delete from RATE_OTHERAPPLY where ID=880001156");
+                Exec("delete from AD_EARLYWARNRIGEXP where ID=880001154");
+                Exec("delete from AD_EARLYWARNINGRIGHTS where ID=880001153");
+                Exec("delete from AD_EARLYWARNING where ID=880001152");
+                Exec("delete from AD_SERVERTASK where ID=880001151");
             }
         }
 

@@ -51,7 +51,7 @@ namespace BackEnd.Tests
         /// 像程序启动那样接入扩展部件：PlugInConfiguration 登记插件对象，CardTargetPostProcessor 从 bin/PanSchema.Extensions.dll
         /// 登记卡片触发器，再像 PanSchemaHttpModule 那样登记插件函数与触发时机
         /// </summary>
-        private static void JoinExtensions()
+        internal static void JoinExtensions()
         {
             lock (Sync)
             {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Data;
 using System.IO;
-using System.Reflection;
 using System.Xml;
 using AlveLix;
 using SelvaNo;
@@ -21,7 +20,7 @@ namespace BackEnd.Tests
         private static bool joined;
 
         /// <summary>程序上下文和发布的卡片（MobileTests），008 插件与触发器（ExtensionsTests），再加上发布的单据类型(PanRole.xml)</summary>
-        private static void EnsureFlow()
+        internal static void EnsureFlow()
         {
             MobileTests.EnsureContext();
             lock (Sync)
@@ -30,7 +29,7 @@ namespace BackEnd.Tests
                 {
                     return;
                 }
-                typeof(ExtensionsTests).GetMethod("JoinExtensions", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                ExtensionsTests.JoinExtensions();
                 string dir = AppDomain.CurrentDomain.BaseDirectory, file;
                 while (!File.Exists(file = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanRole.xml")))
                 {
@@ -54,30 +53,30 @@ namespace BackEnd.Tests
             }
         }
 
-        private static IMetaServiceStub Meta
+        internal static IMetaServiceStub Meta
         {
             get { return ServiceObjectFactory.GetMetaService(); }
         }
 
-        private static object Scalar(string sql)
+        internal static object Scalar(string sql)
         {
             return Meta.DomainDao.selectScalar(MobileTests.Admin(), sql);
         }
 
-        private static void Exec(string sql)
+        internal static void Exec(string sql)
         {
             Meta.DomainDao.exec_sql(MobileTests.Admin(), sql);
         }
 
         /// <summary>登录后的管理员会话（带所属部门）</summary>
-        private static PanSession Admin()
+        internal static PanSession Admin()
         {
             PanSession session = MobileTests.Admin();
             session.OrgId = "100000002";
             return session;
         }
 
-        private static decimal NewApply(string billCode, string amount)
+        internal static decimal NewApply(string billCode, string amount)
         {
             NameValueCollection values = new NameValueCollection();
             values.Add("BillCode", billCode);

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
-using System.Reflection;
 using AlveLix;
 using AlveLix.DBOperation;
 using PanServerExternalFunction;
 using VelnoNor;
 using VelnoNor.Service;
 using Xunit;
+using static BackEnd.Tests.FlowTests;
 
 namespace BackEnd.Tests
 {
@@ -18,45 +18,9 @@ namespace BackEnd.Tests
     /// </summary>
     public class ServiceJobTests
     {
-        private static void EnsureFlow()
-        {
-            typeof(FlowTests).GetMethod("EnsureFlow", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        }
-
-        private static IMetaServiceStub Meta
-        {
-            get { return ServiceObjectFactory.GetMetaService(); }
-        }
-
         private static IWorkFlowService Flow
         {
             get { return ServiceObjectFactory.GetWorkFlowService(); }
-        }
-
-        private static object Scalar(string sql)
-        {
-            return Meta.DomainDao.selectScalar(MobileTests.Admin(), sql);
-        }
-
-        private static void Exec(string sql)
-        {
-            Meta.DomainDao.exec_sql(MobileTests.Admin(), sql);
-        }
-
-        private static PanSession Admin()
-        {
-            PanSession session = MobileTests.Admin();
-            session.OrgId = "100000002";
-            return session;
-        }
-
-        private static decimal NewApply(string billCode, string amount)
-        {
-            NameValueCollection values = new NameValueCollection();
-            values.Add("BillCode", billCode);
-            values.Add("Cause", "出差");
-            values.Add("Amount", amount);
-            return decimal.Parse(Meta.CreateSingle(MobileTests.Admin(), "Rate_FlowApply", values).GetIdValue());
         }
 
         /// <summary>删除单据及其全部流转记录（含子流程单据、提交失败时留下的流转单据）</summary>

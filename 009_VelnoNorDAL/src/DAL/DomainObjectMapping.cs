@@ -16,13 +16,10 @@ namespace VelnoNor.DAL
         {
             StringBuilder xml = new StringBuilder("<?xml version=\"1.0\"?><hibernate-mapping xmlns=\"urn:nhibernate-mapping-2.2\">");
             xml.Append("<import class=\"" + ClassName(typeof(AdDataPurview)) + "\" rename=\"PanSchema.Core.AdDataPurview\"/>");
+            AppendClass(xml, typeof(AdDataPurview), "AD_DATAPURVIEW");
             foreach (Type type in typeof(DomainObjectMapping).Assembly.GetTypes())
             {
-                if (type == typeof(AdDataPurview))
-                {
-                    AppendClass(xml, type, "AD_DATAPURVIEW");
-                }
-                else if (type.Namespace == "PanSchema.DomainObject" && typeof(AbstractDomainObject).IsAssignableFrom(type))
+                if (type.Namespace == "PanSchema.DomainObject" && typeof(AbstractDomainObject).IsAssignableFrom(type))
                 {
                     AppendClass(xml, type, type.Name);
                 }

@@ -25,5 +25,8 @@ namespace PanSchema.DomainObject
         public NullableDateTime PublishTime { get; set; }
         public string Sign { get; set; }
         public string Theme { get; set; }
+        public NullableDecimal RecordID { get; set; }
+        public string EventName { get; set; }
+        public string EventType { get; set; }
     }
 }

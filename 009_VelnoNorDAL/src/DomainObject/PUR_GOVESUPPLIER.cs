@@ -30,6 +30,8 @@ namespace PanSchema.DomainObject
         public string OppositeComAddress { get; set; }
         public string OppositeMan { get; set; }
         public string OppositeTele { get; set; }
+        public string CharterCode { get; set; }
+        public string PostCode { get; set; }
         public string ProjectCode { get; set; }
         public string ProjectName { get; set; }
         public NullableDecimal ProjectName_xID { get; set; }

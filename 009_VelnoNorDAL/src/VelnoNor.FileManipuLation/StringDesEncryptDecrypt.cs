@@ -9,8 +9,8 @@ namespace VelnoNor.FileManipuLation
     /// </summary>
     public static class StringDesEncryptDecrypt
     {
-        private static readonly byte[] Key = Encoding.ASCII.GetBytes("PanSchem");
-        private static readonly byte[] IV = Encoding.ASCII.GetBytes("VelnoNor");
+        internal static readonly byte[] Key = Encoding.ASCII.GetBytes("PanSchem");
+        internal static readonly byte[] IV = Encoding.ASCII.GetBytes("VelnoNor");
 
         public static string DesEncrypt(string text)
         {

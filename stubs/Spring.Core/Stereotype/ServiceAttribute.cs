@@ -6,8 +6,6 @@ namespace Spring.Stereotype
     [AttributeUsage(AttributeTargets.Class)]
     public class ServiceAttribute : ComponentAttribute
     {
-        public ServiceAttribute() { }
-
         public ServiceAttribute(string name) : base(name) { }
     }
 }

@@ -61,6 +61,14 @@ namespace SelvaNo
             return result;
         }
 
+        /// <summary>
+        /// 按名称（忽略大小写、首尾空格）查找，没有时为 null
+        /// </summary>
+        private static T GetByName<T>(string name, Func<T, string> nameOf) where T : class
+        {
+            return GetAll<T>().Find(x => string.Equals(nameOf(x), name == null ? null : name.Trim(), StringComparison.OrdinalIgnoreCase));
+        }
+
         public static PanExecutive[] GetAllExecutives()
         {
             return GetAll<PanExecutive>().ToArray();
@@ -68,14 +76,7 @@ namespace SelvaNo
 
         public static PanExecutive GetExecutive(string executiveName)
         {
-            foreach (PanExecutive executive in GetAll<PanExecutive>())
-            {
-                if (string.Equals(executive.Name, executiveName == null ? null : executiveName.Trim(), StringComparison.OrdinalIgnoreCase))
-                {
-                    return executive;
-                }
-            }
-            return null;
+            return GetByName<PanExecutive>(executiveName, e => e.Name);
         }
 
         public static List<PanReceiptType> GetAllDocTypes()
@@ -85,14 +86,7 @@ namespace SelvaNo
 
         public static PanReceiptType GetDocType(string docTypeName)
         {
-            foreach (PanReceiptType docType in GetAll<PanReceiptType>())
-            {
-                if (string.Equals(docType.Name, docTypeName == null ? null : docTypeName.Trim(), StringComparison.OrdinalIgnoreCase))
-                {
-                    return docType;
-                }
-            }
-            return null;
+            return GetByName<PanReceiptType>(docTypeName, d => d.Name);
         }
 
         public static List<PanAppProcesses> GetAllAppProcesses()

@@ -10,6 +10,8 @@ namespace Spring.Data.Common
     public class DbProvider : IDbProvider, IDbMetadata
     {
         private readonly Type connectionType, commandType, parameterType, dataAdapterType, commandBuilderType;
+        private readonly string parameterNamePrefix;
+        private readonly bool useParameterPrefixInParameterCollection;
 
         public DbProvider(Type connectionType, Type commandType, Type parameterType, Type dataAdapterType,
             Type commandBuilderType, string parameterNamePrefix, bool useParameterPrefixInParameterCollection)
@@ -19,15 +21,11 @@ namespace Spring.Data.Common
             this.parameterType = parameterType;
             this.dataAdapterType = dataAdapterType;
             this.commandBuilderType = commandBuilderType;
-            ParameterNamePrefix = parameterNamePrefix;
-            UseParameterPrefixInParameterCollection = useParameterPrefixInParameterCollection;
+            this.parameterNamePrefix = parameterNamePrefix;
+            this.useParameterPrefixInParameterCollection = useParameterPrefixInParameterCollection;
         }
 
         public string ConnectionString { get; set; }
-
-        public string ParameterNamePrefix { get; private set; }
-
-        public bool UseParameterPrefixInParameterCollection { get; private set; }
 
         public IDbMetadata DbMetadata
         {
@@ -63,13 +61,13 @@ namespace Spring.Data.Common
 
         public string CreateParameterName(string name)
         {
-            return name.StartsWith(ParameterNamePrefix) ? name : ParameterNamePrefix + name;
+            return name.StartsWith(parameterNamePrefix) ? name : parameterNamePrefix + name;
         }
 
         public string CreateParameterNameForCollection(string name)
         {
-            if (UseParameterPrefixInParameterCollection) return CreateParameterName(name);
-            return name.StartsWith(ParameterNamePrefix) ? name.Substring(ParameterNamePrefix.Length) : name;
+            if (useParameterPrefixInParameterCollection) return CreateParameterName(name);
+            return name.StartsWith(parameterNamePrefix) ? name.Substring(parameterNamePrefix.Length) : name;
         }
 
         public string ExtractError(Exception e)

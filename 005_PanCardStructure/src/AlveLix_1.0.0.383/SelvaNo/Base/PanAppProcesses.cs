@@ -26,7 +26,6 @@ namespace SelvaNo.Base
         public PanProcedure Procedure
         {
             get { return PanRoleStructure.GetElement(_Procedure) as PanProcedure; }
-            set { _Procedure = value == null ? "" : value.ID; }
         }
     }
 }

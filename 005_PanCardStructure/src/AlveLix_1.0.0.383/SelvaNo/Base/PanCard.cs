@@ -25,7 +25,6 @@ namespace SelvaNo.Base
         public PanCardField IdField
         {
             get { return PanCardStructure.GetElement(_IdField) as PanCardField; }
-            set { _IdField = value == null ? "" : value.ID; }
         }
 
         [XmlArray("CardFields")]
@@ -49,7 +48,6 @@ namespace SelvaNo.Base
         public PanSelect Select
         {
             get { return PanCardStructure.GetElement(_Select) as PanSelect; }
-            set { _Select = value == null ? "" : value.ID; }
         }
 
         [XmlArray("SumFields")]

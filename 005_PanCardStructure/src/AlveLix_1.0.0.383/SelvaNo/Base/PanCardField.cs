@@ -25,7 +25,6 @@ namespace SelvaNo.Base
         public PanCardFieldType Type
         {
             get { return (PanCardFieldType)Enum.Parse(typeof(PanCardFieldType), _Type, true); }
-            set { _Type = value.ToString(); }
         }
 
         [XmlAttribute]
@@ -67,7 +66,6 @@ namespace SelvaNo.Base
         public bool UseDataPurview
         {
             get { return _UseDataPurview; }
-            set { _UseDataPurview = value; }
         }
 
         [XmlAttribute("DBFieldType")]
@@ -82,7 +80,6 @@ namespace SelvaNo.Base
         public PanCardFieldType DBFieldType
         {
             get { return _DBFieldType.Length == 0 ? Type : (PanCardFieldType)Enum.Parse(typeof(PanCardFieldType), _DBFieldType, true); }
-            set { _DBFieldType = value.ToString(); }
         }
 
         [XmlAttribute("DependentField")]
@@ -94,7 +91,6 @@ namespace SelvaNo.Base
         public PanCardField DependentField
         {
             get { return PanCardStructure.GetElement(_DependentField) as PanCardField; }
-            set { _DependentField = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("DependentGroup")]
@@ -106,7 +102,6 @@ namespace SelvaNo.Base
         public PanCardField DependentGroup
         {
             get { return PanCardStructure.GetElement(_DependentGroup) as PanCardField; }
-            set { _DependentGroup = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("ValueSet")]
@@ -118,7 +113,6 @@ namespace SelvaNo.Base
         public PanValueSet ValueSet
         {
             get { return PanCardStructure.GetElement(_ValueSet) as PanValueSet; }
-            set { _ValueSet = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("Default")]
@@ -130,7 +124,6 @@ namespace SelvaNo.Base
         public PanDefault Default
         {
             get { return PanCardStructure.GetElement(_Default) as PanDefault; }
-            set { _Default = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("ValueExpression")]
@@ -142,7 +135,6 @@ namespace SelvaNo.Base
         public PanValueExpression ValueExpression
         {
             get { return PanCardStructure.GetElement(_ValueExpression) as PanValueExpression; }
-            set { _ValueExpression = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("UpperLimit")]
@@ -154,7 +146,6 @@ namespace SelvaNo.Base
         public PanReturnValue UpperLimit
         {
             get { return PanCardStructure.GetElement(_UpperLimit) as PanReturnValue; }
-            set { _UpperLimit = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("LowerLimit")]
@@ -166,7 +157,6 @@ namespace SelvaNo.Base
         public PanReturnValue LowerLimit
         {
             get { return PanCardStructure.GetElement(_LowerLimit) as PanReturnValue; }
-            set { _LowerLimit = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("Sequence")]
@@ -178,7 +168,6 @@ namespace SelvaNo.Base
         public PanSequence Sequence
         {
             get { return PanCardStructure.GetElement(_Sequence) as PanSequence; }
-            set { _Sequence = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("SumToField")]
@@ -190,7 +179,6 @@ namespace SelvaNo.Base
         public PanCardField SumToField
         {
             get { return PanCardStructure.GetElement(_SumToField) as PanCardField; }
-            set { _SumToField = value == null ? "" : value.ID; }
         }
 
         /// <summary>

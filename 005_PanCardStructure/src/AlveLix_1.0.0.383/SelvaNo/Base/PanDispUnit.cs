@@ -20,7 +20,6 @@ namespace SelvaNo.Base
         public PanCardField CardField
         {
             get { return PanCardStructure.GetElement(_CardField) as PanCardField; }
-            set { _CardField = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute]
@@ -47,7 +46,6 @@ namespace SelvaNo.Base
         public PanDefault Default
         {
             get { return GetElement(_Default, BelongTo) as PanDefault; }
-            set { _Default = value == null ? "" : value.ID; }
         }
     }
 }

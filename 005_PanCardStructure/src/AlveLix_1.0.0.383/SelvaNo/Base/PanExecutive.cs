@@ -23,7 +23,6 @@ namespace SelvaNo.Base
         public PanAppProcesses AppProcesses
         {
             get { return PanRoleStructure.GetElement(_AppProcesses) as PanAppProcesses; }
-            set { _AppProcesses = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("CardWindow")]
@@ -35,7 +34,6 @@ namespace SelvaNo.Base
         public PanCardWindow CardWindow
         {
             get { return PanCardWindowStructure.GetElement(_CardWindow) as PanCardWindow; }
-            set { _CardWindow = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("SheetWindow")]
@@ -47,7 +45,6 @@ namespace SelvaNo.Base
         public PanSheetWindow SheetWindow
         {
             get { return PanOtherWindowStructure.GetElement(_SheetWindow) as PanSheetWindow; }
-            set { _SheetWindow = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("TreeWindow")]
@@ -59,7 +56,6 @@ namespace SelvaNo.Base
         public PanTreeWindow TreeWindow
         {
             get { return PanOtherWindowStructure.GetElement(_TreeWindow) as PanTreeWindow; }
-            set { _TreeWindow = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute]

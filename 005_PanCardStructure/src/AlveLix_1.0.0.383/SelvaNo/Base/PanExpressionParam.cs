@@ -30,7 +30,6 @@ namespace SelvaNo.Base
         public PanCardFieldType ValueType
         {
             get { return (PanCardFieldType)Enum.Parse(typeof(PanCardFieldType), _ValueType, true); }
-            set { _ValueType = value.ToString(); }
         }
     }
 }

@@ -17,7 +17,6 @@ namespace SelvaNo.Base
         public PanCardWindow CardWindow
         {
             get { return PanCardWindowStructure.GetElement(_CardWindow) as PanCardWindow; }
-            set { _CardWindow = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("DispUnit")]
@@ -29,7 +28,6 @@ namespace SelvaNo.Base
         public PanDispUnit DispUnit
         {
             get { return PanCardWindowStructure.GetElement(_DispUnit) as PanDispUnit; }
-            set { _DispUnit = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("Select")]
@@ -41,7 +39,6 @@ namespace SelvaNo.Base
         public PanSelect Select
         {
             get { return GetElement(_Select, BelongTo) as PanSelect; }
-            set { _Select = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("Filter")]
@@ -53,7 +50,6 @@ namespace SelvaNo.Base
         public PanFilter Filter
         {
             get { return GetElement(_Filter, BelongTo) as PanFilter; }
-            set { _Filter = value == null ? "" : value.ID; }
         }
     }
 }

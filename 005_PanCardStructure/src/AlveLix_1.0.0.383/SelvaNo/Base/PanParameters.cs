@@ -32,7 +32,6 @@ namespace SelvaNo.Base
         public PanParameters SameGroupParameter
         {
             get { return PanRoleStructure.GetElement(_SameGroupParameter) as PanParameters; }
-            set { _SameGroupParameter = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("CardWindow")]
@@ -44,7 +43,6 @@ namespace SelvaNo.Base
         public PanCardWindow CardWindow
         {
             get { return PanCardWindowStructure.GetElement(_CardWindow) as PanCardWindow; }
-            set { _CardWindow = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("TreeWindow")]
@@ -56,7 +54,6 @@ namespace SelvaNo.Base
         public PanTreeWindow TreeWindow
         {
             get { return PanOtherWindowStructure.GetElement(_TreeWindow) as PanTreeWindow; }
-            set { _TreeWindow = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("Card")]
@@ -68,7 +65,6 @@ namespace SelvaNo.Base
         public PanCard Card
         {
             get { return PanCardStructure.GetElement(_Card) as PanCard; }
-            set { _Card = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute]

@@ -34,7 +34,6 @@ namespace SelvaNo.Base
         public PanCardWindow CardWindow
         {
             get { return PanCardWindowStructure.GetElement(_CardWindow) as PanCardWindow; }
-            set { _CardWindow = value == null ? "" : value.ID; }
         }
 
         [XmlArray("PartWindows")]

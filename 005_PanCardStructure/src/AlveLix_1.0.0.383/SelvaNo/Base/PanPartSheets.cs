@@ -21,7 +21,6 @@ namespace SelvaNo.Base
         public PanCard Card
         {
             get { return PanCardStructure.GetElement(_Card) as PanCard; }
-            set { _Card = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("ParentPartSheet")]
@@ -33,7 +32,6 @@ namespace SelvaNo.Base
         public PanPartSheets ParentPartSheet
         {
             get { return PanCardStructure.GetElement(_ParentPartSheet) as PanPartSheets; }
-            set { _ParentPartSheet = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute]

@@ -20,7 +20,6 @@ namespace SelvaNo.Base
         public PanCard Cards
         {
             get { return PanCardStructure.GetElement(_Cards) as PanCard; }
-            set { _Cards = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("CardField")]
@@ -32,7 +31,6 @@ namespace SelvaNo.Base
         public PanCardField CardField
         {
             get { return PanCardStructure.GetElement(_CardField) as PanCardField; }
-            set { _CardField = value == null ? "" : value.ID; }
         }
     }
 }

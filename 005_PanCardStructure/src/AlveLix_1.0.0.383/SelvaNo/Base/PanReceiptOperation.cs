@@ -17,7 +17,6 @@ namespace SelvaNo.Base
         public PanReceiptType ReceiptType
         {
             get { return PanRoleStructure.GetElement(_ReceiptType) as PanReceiptType; }
-            set { _ReceiptType = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute]

@@ -23,7 +23,6 @@ namespace SelvaNo.Base
         public PanSheets Sheet
         {
             get { return PanCardStructure.GetElement(_Sheet) as PanSheets; }
-            set { _Sheet = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("SheetWindow")]
@@ -35,7 +34,6 @@ namespace SelvaNo.Base
         public PanSheetWindow SheetWindow
         {
             get { return PanOtherWindowStructure.GetElement(_SheetWindow) as PanSheetWindow; }
-            set { _SheetWindow = value == null ? "" : value.ID; }
         }
     }
 }

@@ -21,7 +21,6 @@ namespace SelvaNo.Base
         public PanFilter Filter
         {
             get { return GetElement(_Filter, BelongTo) as PanFilter; }
-            set { _Filter = value == null ? "" : value.ID; }
         }
 
         [XmlArray("Params")]

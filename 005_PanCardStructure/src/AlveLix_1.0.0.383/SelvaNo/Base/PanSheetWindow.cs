@@ -30,7 +30,6 @@ namespace SelvaNo.Base
         public PanPartSheetWindow MainPartWindow
         {
             get { return GetElement(_MainPartWindow, BelongTo) as PanPartSheetWindow; }
-            set { _MainPartWindow = value == null ? "" : value.ID; }
         }
 
         /// <summary>

@@ -24,7 +24,6 @@ namespace SelvaNo.Base
         public PanTrees Tree
         {
             get { return PanCardStructure.GetElement(_Tree) as PanTrees; }
-            set { _Tree = value == null ? "" : value.ID; }
         }
 
         [XmlArray("NodeForms")]

@@ -23,7 +23,6 @@ namespace SelvaNo.Base
         public PanCard Card
         {
             get { return PanCardStructure.GetElement(_Card) as PanCard; }
-            set { _Card = value == null ? "" : value.ID; }
         }
     }
 }

@@ -18,7 +18,6 @@ namespace SelvaNo.Base
         public PanCard Card
         {
             get { return PanCardStructure.GetElement(_Card) as PanCard; }
-            set { _Card = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("Select")]
@@ -30,7 +29,6 @@ namespace SelvaNo.Base
         public PanSelect Select
         {
             get { return GetElement(_Select, BelongTo) as PanSelect; }
-            set { _Select = value == null ? "" : value.ID; }
         }
 
         [XmlAttribute("Filter")]
@@ -42,7 +40,6 @@ namespace SelvaNo.Base
         public PanFilter Filter
         {
             get { return GetElement(_Filter, BelongTo) as PanFilter; }
-            set { _Filter = value == null ? "" : value.ID; }
         }
 
         [XmlArray("OrderByField")]

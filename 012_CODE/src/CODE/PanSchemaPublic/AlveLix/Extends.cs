@@ -4,18 +4,13 @@ using Nullables;
 namespace AlveLix
 {
     /// <summary>
-    /// 常用值处理（getSafeParam 为扩展方法）
+    /// 常用值处理
     /// </summary>
     public static class Extends
     {
         public static bool IsNotNullAndDBNull(object obj)
         {
             return !Check.IsNullOrDBNull(obj);
-        }
-
-        public static string getSafeParam(this string param)
-        {
-            return SqlHelper.getSafeParam(param);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Spring.Objects.Factory.Support
 
         public Type ObjectType { get; private set; }
 
-        public bool IsSingleton { get; set; }
+        public bool IsSingleton { get; private set; }
 
         /// <summary>先于本对象创建的对象名</summary>
         internal IList<string> DependsOn { get; private set; }

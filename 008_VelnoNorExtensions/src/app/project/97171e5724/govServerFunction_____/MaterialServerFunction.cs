@@ -80,7 +80,7 @@ namespace govServerFunction
 					cmdsTotal.AppendLine(string.Format(cmdsTemplate, startID, this.CurrentRecordID, id, materialID));
 					startID++;
 				}
-				cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (startID) + " where NAME='Rate_MaterialPlanAccount'; ");
+				cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (startID) + " where lower(NAME)=lower('Rate_MaterialPlanAccount'); ");
 			}
 			else
 			{
@@ -139,7 +139,7 @@ namespace govServerFunction
                 decimal mainSeq= this.RunServerFunction.DBFunction.GetSequence("Rate_MaterialApplyMainAccount");
                 cmdsTotal.AppendLine("delete from Rate_MaterialApplyMainAccount where ApplyID_XID=" + (this.CurrentRecordID) + ";");
                 cmdsTotal.AppendLine("insert into Rate_MaterialApplyMainAccount (ID,ApplyID_XID,IsCheckAll) values(" + mainSeq.ToString() + "," + (this.CurrentRecordID) + ",'N');");
-                cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (mainSeq + 1).ToString() + " where NAME='Rate_MaterialApplyMainAccount'; ");
+                cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (mainSeq + 1).ToString() + " where lower(NAME)=lower('Rate_MaterialApplyMainAccount'); ");
 
                 cmdsTotal.AppendLine("delete from Rate_MaterialApplyAccount where  ParentDocID_XID=" + (this.CurrentRecordID) + ";");
 				string cmdsTemplate = "insert into Rate_MaterialApplyAccount (ID,ParentDocID_xID,DocID_XID,MaterialID_XID,"+Number+",CanCheckNumber,ReservedCheckNumber,CheckNumber,ReservedCancelNumber,CancelNumber,InsertTime) values({0},{1},{2},{3},{4},{5},0,0,0,0," + getDateFunction + ");";
@@ -152,7 +152,7 @@ namespace govServerFunction
 					cmdsTotal.AppendLine(string.Format(cmdsTemplate, startID, this.CurrentRecordID, id, materialID,num,num));
 					startID++;
 				}
-				cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (startID) + " where NAME='Rate_MaterialApplyAccount'; ");
+				cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (startID) + " where lower(NAME)=lower('Rate_MaterialApplyAccount'); ");
 			}
 			else
 			{
@@ -218,7 +218,7 @@ namespace govServerFunction
                     cmdsTotal.AppendLine(string.Format(cmdsTemplate, startID, this.CurrentRecordID, id, applyAccountID, cancelNumber));
                     startID++;
                 }
-                cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (startID) + " where NAME='Rate_MaterialCancelAccount'; ");
+                cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (startID) + " where lower(NAME)=lower('Rate_MaterialCancelAccount'); ");
             }
             else
             {
@@ -374,7 +374,7 @@ namespace govServerFunction
                     cmdsTotal.AppendLine(string.Format(cmdsTemplate, startID, this.CurrentRecordID, id, applyAccountID, checkNumber));
                     startID++;
                 }
-                cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (startID) + " where NAME='Rate_MaterialCheckAccount'; ");
+                cmdsTotal.AppendLine("update AD_SEQUENCE set CURRENTNEXT=" + (startID) + " where lower(NAME)=lower('Rate_MaterialCheckAccount'); ");
             }
             else
             {
