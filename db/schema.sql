@@ -3175,3 +3175,18 @@ exception when others then
   flag := 'N'; message := SQLERRM;
 end $$;
 -- ==== end jobs5 ====
+-- ==== jobs10b (part 008 card trigger Rate_BudgetReportAgainLTwo): the 二上 line's fields the audit trail reads ====
+alter table RATE_BUDGETREPORTAGAINLTWO add column if not exists YSDM varchar(4000), add column if not exists FCOSTSITEM_XID numeric, add column if not exists FCOSTSITEML_XID numeric, add column if not exists FCOSTSITEML varchar(4000), add column if not exists ECONOMICSAN_XID numeric, add column if not exists BUDGETSOURCE_XID numeric, add column if not exists FINANCEACCOUNT varchar(4000), add column if not exists BUDGETAMOUNT numeric, add column if not exists AGOAMOUNT numeric, add column if not exists BNCGAMOUNT numeric, add column if not exists BNCGYHAMOUNT numeric, add column if not exists ISZFCG varchar(4000), add column if not exists ZFCGAMOUNT numeric, add column if not exists NOTE varchar(4000), add column if not exists AMOUNT numeric, add column if not exists UNITPRICE numeric;
+-- budget adjustment with the fund pool (BudgetFunction.BudgetChage_SZLTrue): the document's header and its decrease/increase lines
+alter table RATE_BUDGETCHANGE add column if not exists ANNUAL_XID numeric, add column if not exists COMPANY_XID numeric, add column if not exists CREATECODE_XID numeric, add column if not exists GKORG_XID numeric, add column if not exists ISMIXBUDGETCHANGE varchar(4000), add column if not exists BILLCODE varchar(4000);
+alter table RATE_BUDGETCHANGEMINUS add column if not exists ISGOVBUY varchar(4000);
+alter table RATE_BUDGETCHANGEADD add column if not exists AMOUNT numeric, add column if not exists BUDGETID numeric, add column if not exists BUDGETORGID numeric, add column if not exists ISGOVBUY varchar(4000), add column if not exists GKORG_XID numeric;
+alter table D_FINANCEACCOUNT add column if not exists ISONEOFF varchar(4000);
+-- annual budget release (BudgetFunction.BudgetImport2): the release document and its lines per budget project and department
+create table if not exists RATE_BUDGETXD (ID numeric primary key, YEAR_XID numeric, COMCODE_XID numeric);
+create table if not exists RATE_BUDGETXDL (ID numeric primary key, SHEETPOINTER_XID numeric, YSXMCODE_XID numeric, GKORGCODE_XID numeric, YWORGCODE_XID numeric, AMOUNT numeric);
+-- budget control on documents through the older ledger (BudgetFunction.BudgetDeductionTrue): the rule's document condition and
+-- multiple-payment switch; the expense application's amount
+alter table C_BUDGETCONFIG add column if not exists DOCCONDITIONPSM varchar(4000), add column if not exists DOCCONDITIONPARAM varchar(4000), add column if not exists ISMULTIPLE varchar(4000);
+alter table FUND_EXPENDAPPLY add column if not exists AMOUNT numeric;
+-- ==== end jobs10b ====

@@ -993,5 +993,270 @@ namespace BackEnd.Tests
                 Exec("delete from Rate_FlowApply where id=" + apply);
             }
         }
+
+        private static bool joined10b;
+
+        /// <summary>jobs10b 的测试用卡片，加在 Join 的之上</summary>
+        private static void Join10b()
+        {
+            Join();
+            lock (Sync)
+            {
+                if (joined10b)
+                {
+                    return;
+                }
+                typeof(ExtensionsTests).GetMethod("AddMetadata", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { PanCardStructure.PanCardElements, "<PanCards>"
+                    + Card("BRL2", "Rate_BudgetReportAgainLTwo", "ID", "SheetPointer_xID", "YSDM", "FCostsItem_xID", "FCostsItemL_xID", "EconomicsAn_xID", "BudgetSource_xID", "FinanceAccount",
+                        "BudgetAmount", "AgoAmount", "BNCGAmount", "BNCGYHAmount", "IsZFCG", "ZFCGAmount", "Note")
+                    + Card("BRA", "Rate_BudgetReportAgain", "ID", "BillCode")
+                    + Card("YSB", "Rate_YSBBSJDZB", "ID")
+                    + Card("DFA", "D_FinanceAccount", "ID", "Code", "Name", "SheetPointer_xID")
+                    + Card("BCAC", "Rate_BudgetChangeAccount", "ID", "BillCode", "BudgetID", "ChangeAmount")
+                    + Card("BXD", "Rate_BudgetXD", "ID", "Year_xID", "ComCode_xID")
+                    + Card("BXDL", "Rate_BudgetXDL", "ID", "SheetPointer_xID", "YSXMCode_xID", "GKOrgCode_xID", "YWOrgCode_xID", "Amount")
+                    + Card("BRL", "Rate_BudgetResolveL", "ID")
+                    + Card("DBP", "Rate_DocBudgetPay", "ID", "PayMainDocTableName", "PayMainDocID", "DocBudgetApplyID_xID", "PayAmount", "IsPayAll")
+                    // 预算(类别名称取自预算类别)、支出申请与预算执行台账的查询：替换 Join / ExtensionsTests 加的同一卡片，字段只增不减
+                    + "<PanCard ID=\"C_EJ_BA\" BelongTo=\"Card\" Name=\"Rate_BudgetAccount\" IdField=\"F_C_EJ_BA_ID\" Select=\"SEL_EJ_BA\"><CardFields><ID>F_C_EJ_BA_ID</ID></CardFields></PanCard>"
+                    + "<PanSelect ID=\"SEL_EJ_BA\" BelongTo=\"Card\" Filter=\"FLT_EJ_BA\"><SelectField>" + Fields("Rate_BudgetAccount", "ID", "BudgetAmount", "AjustAmount", "FrozenAmount", "FrozenRemain", "IsUsedAmount", "IsUsedRemain")
+                    + "<Field>Rate_BudgetType.Name as BudgeType</Field></SelectField></PanSelect>"
+                    + "<PanFilter ID=\"FLT_EJ_BA\" BelongTo=\"Card\"><FromTables><Table>Rate_BudgetAccount</Table><Table>Rate_BudgetType</Table></FromTables><LeftOuterJoins><Join>Rate_BudgetAccount.BudgeType_xID *= Rate_BudgetType.ID</Join></LeftOuterJoins></PanFilter>"
+                    + "<PanCard ID=\"C_EXT_FEA\" BelongTo=\"Card\" Name=\"Fund_ExpendApply\" IdField=\"F_C_EXT_FEA_ID\" Select=\"SEL_EJ_FEA\"><CardFields><ID>F_C_EXT_FEA_ID</ID></CardFields></PanCard>"
+                    + "<PanSelect ID=\"SEL_EJ_FEA\" BelongTo=\"Card\" Filter=\"FLT_EJ_FEA\"><SelectField>" + Fields("Fund_ExpendApply", "ID", "Budget_xID", "BudgetOrgID", "Amount") + "</SelectField></PanSelect>"
+                    + "<PanFilter ID=\"FLT_EJ_FEA\" BelongTo=\"Card\"><FromTables><Table>Fund_ExpendApply</Table></FromTables></PanFilter>"
+                    + "<PanCard ID=\"C_EXT_RBAL\" BelongTo=\"Card\" Name=\"Rate_BudgetAccountL\" IdField=\"F_C_EXT_RBAL_ID\" Select=\"SEL_EJ_RBAL\"><CardFields><ID>F_C_EXT_RBAL_ID</ID></CardFields></PanCard>"
+                    + "<PanSelect ID=\"SEL_EJ_RBAL\" BelongTo=\"Card\" Filter=\"FLT_EJ_RBAL\"><SelectField>" + Fields("Rate_BudgetAccountL", "ID", "Amount", "FrozenRemain", "BudgetId", "DocID", "DocType", "OpCategory", "Invalid", "IsCancel", "ParentDocId", "ParentDoctype") + "</SelectField></PanSelect>"
+                    + "<PanFilter ID=\"FLT_EJ_RBAL\" BelongTo=\"Card\"><FromTables><Table>Rate_BudgetAccountL</Table></FromTables></PanFilter>"
+                    + "</PanCards>" });
+                PanCardStructure.ClearElementDictionary();
+                typeof(ExtensionsTests).GetMethod("AddMetadata", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { PanRoleStructure.PanRoleElements, "<PanRoles>"
+                    + Executive("BAPPLY", "EJ预算申请扣减", "BudgetFunction", "BudgetApply", new string[0], new string[0])
+                    + Executive("BRETURN", "EJ预算申请返还", "BudgetFunction", "BudgetReturn", new string[0], new string[0])
+                    + "</PanRoles>" });
+                joined10b = true;
+            }
+        }
+
+        private static string Fields(string table, params string[] fields)
+        {
+            StringBuilder select = new StringBuilder();
+            foreach (string field in fields)
+            {
+                select.Append("<Field>" + table + "." + field + " as " + field + "</Field>");
+            }
+            return select.ToString();
+        }
+
+        [Fact]
+        public void SecondSubmissionLineChangeKeepsTheChangedFieldsAndDropsAnUnchangedTrail()
+        {
+            Join10b();
+            string systemName = PanEnvironment.SystemName, message;
+            try
+            {
+                PanEnvironment.SystemName = "velrilia";
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN) values(880002001,'EJ类别')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(880002002,'EJ项目')");
+                Exec("insert into RATE_BUDGETREPORTAGAIN(ID,BILLCODE,ISBBYJ) values(880002003,'EJ-EB-1','Y')");
+                Exec("insert into RATE_BUDGETREPORTAGAINLTWO(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML_XID,BUDGETAMOUNT,NOTE) values(880002004,880002003,'YS01',880002001,880002002,100,'依据')");
+
+                // 更新前记下原内容，更新后只留改动的字段(前/后)，编报首页的编报依据标记置 N
+                Assert.True(Trigger("BeforeUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
+                Exec("update RATE_BUDGETREPORTAGAINLTWO set BUDGETAMOUNT=200 where ID=880002004");
+                Assert.True(Trigger("AfterUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
+                DataTable trail = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select CONTENQ,CONTENH,BILLCODE,TABLENAME from RATE_YSBBSJDZB where BBID=880002004").Tables[0];
+                Assert.Equal(1, trail.Rows.Count);
+                Assert.Equal(new object[] { "二上金额:100", "二上金额:200", "EJ-EB-1", "预算编报二上" }, trail.Rows[0].ItemArray);
+                Assert.Equal("N", Scalar("select ISBBYJ from RATE_BUDGETREPORTAGAIN where ID=880002003"));
+
+                // 保存而未改动：这次的记录删去
+                Assert.True(Trigger("BeforeUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
+                Assert.True(Trigger("AfterUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from RATE_YSBBSJDZB where BBID=880002004")));
+            }
+            finally
+            {
+                PanEnvironment.SystemName = systemName;
+                Exec("delete from RATE_YSBBSJDZB where BBID=880002004");
+                Exec("delete from RATE_BUDGETREPORTAGAINLTWO where ID=880002004");
+                Exec("delete from RATE_BUDGETREPORTAGAIN where ID=880002003");
+                Exec("delete from D_FINANCECOSTSITEML where ID=880002002");
+                Exec("delete from D_FINANCECOSTSITEM where ID=880002001");
+            }
+        }
+
+        [Fact]
+        public void PaymentRowsMarkTheApplicationPaidOnlyWhenFullyPaidAndUnpaidOnDelete()
+        {
+            Join10b();
+            decimal apply = NewApply("EJ-ZF-1", "100");
+            string message;
+            try
+            {
+                // 流程申请的预算申请 100，其事前申请台账；付款单的两行付款
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,MAINDOCTABLENAME,MAINDOCID,APPLYAMOUNT,PAIDREMAINAMOUNT,ISPAIDALL) values(880002011,'Rate_FlowApply'," + apply + ",100,100,'N')");
+                Exec("insert into RATE_FUNDACCOUNT(ID,DOCID,BUDGETCODE,BUDGETDOCTYPE,ISPAID) values(880002012," + apply + ",'EJ-ZF-1','流程申请','N')");
+                Exec("insert into RATE_DOCBUDGETPAY(ID,PAYMAINDOCTABLENAME,PAYMAINDOCID,DOCBUDGETAPPLYID_XID,PAYAMOUNT,ISPAYALL) values(880002013,'EJ付款单',880002010,880002011,60,'N')");
+                Assert.True(Trigger("AfterInsert", "Rate_DocBudgetPay", 880002013m, null, out message), message);
+                Assert.Equal("N", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880002012"));
+
+                Exec("insert into RATE_DOCBUDGETPAY(ID,PAYMAINDOCTABLENAME,PAYMAINDOCID,DOCBUDGETAPPLYID_XID,PAYAMOUNT,ISPAYALL) values(880002014,'EJ付款单',880002010,880002011,40,'N')");
+                Assert.True(Trigger("AfterInsert", "Rate_DocBudgetPay", 880002014m, null, out message), message);
+                Assert.Equal("Y", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880002012"));
+
+                Assert.True(Trigger("BeforeDelete", "Rate_DocBudgetPay", 880002014m, null, out message), message);
+                Assert.Equal("N", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880002012"));
+            }
+            finally
+            {
+                Exec("delete from RATE_DOCBUDGETPAY where ID between 880002013 and 880002014");
+                Exec("delete from RATE_FUNDACCOUNT where ID=880002012");
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID=880002011");
+                Exec("delete from Rate_FlowApply where id=" + apply);
+            }
+        }
+
+        [Fact]
+        public void MixedAdjustmentMovesCutsThroughTheFundPoolAndRefusesRaisesBeyondIt()
+        {
+            Join10b();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 年度 880002020 的资金池(项目类别、项目名称)；预算甲 1000、乙 0；混合调整：甲调减 300，乙追加 200 与 500(非政府采购)
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN,ANNUAL_XID) values(880002021,'资金池',880002020)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLC,FCOSTSITEMLN,SHEETPOINTER_XID) values(880002022,'00990001','资金池',880002021)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETAMOUNT,AJUSTAMOUNT,FROZENREMAIN,ISUSEDREMAIN) values(880002023,'EJ-TZ-A',1000,0,1000,1000)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETAMOUNT,AJUSTAMOUNT,FROZENREMAIN,ISUSEDREMAIN) values(880002024,'EJ-TZ-B',0,0,0,0)");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880002025,'BT001','已有预算')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880002026,'EJTZ','混合调整')");
+                Exec("insert into RATE_BUDGETCHANGE(ID,CHANGETYPE_XID,ANNUAL_XID,ISMIXBUDGETCHANGE,BILLCODE) values(880002027,880002026,880002020,'Y','EJ-TZ-2')");
+                Exec("insert into RATE_BUDGETCHANGEMINUS(ID,SHEETPOINTER_XID,AMOUNT,BUDGETID,ISGOVBUY) values(880002028,880002027,300,880002023,'N')");
+                Exec("insert into RATE_BUDGETCHANGEADD(ID,SHEETPOINTER_XID,TYPE_XID,AMOUNT,BUDGETID,ISGOVBUY) values(880002029,880002027,880002025,200,880002024,'N')");
+                Exec("insert into RATE_BUDGETCHANGEADD(ID,SHEETPOINTER_XID,TYPE_XID,AMOUNT,BUDGETID,ISGOVBUY) values(880002030,880002027,880002025,500,880002024,'N')");
+
+                // 追加 700 超过资金池可调配的 300：拒绝，全部回滚
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算调整执行2", "Rate_BudgetChange", 880002027m, "预算调整", ref none, out message));
+                Assert.Contains("已超过资金池中可调配剩余金额", refused.Message);
+                Assert.Equal(1000m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880002023")));
+
+                // 只追加 200：甲减 300 进资金池(非政采)，乙从资金池得 200，资金池余 100；每笔变动记入调整台账
+                Exec("delete from RATE_BUDGETCHANGEADD where ID=880002030");
+                Assert.True(Run("预算调整执行2", "Rate_BudgetChange", 880002027m, "预算调整", ref none, out message), message);
+                Assert.Equal(700m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880002023")));
+                Assert.Equal(200m, Convert.ToDecimal(Scalar("select BUDGETAMOUNT from RATE_BUDGETACCOUNT where ID=880002024")));
+                Assert.Equal(100m, Convert.ToDecimal(Scalar("select b.FROZENREMAIN from RATE_BUDGETACCOUNT b, D_FINANCEACCOUNT f where b.FINANCEACCOUNT_XID=f.ID and f.NAME='资金池_非政采' and f.SHEETPOINTER_XID=880002022")));
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select b.FROZENREMAIN from RATE_BUDGETACCOUNT b, D_FINANCEACCOUNT f where b.FINANCEACCOUNT_XID=f.ID and f.NAME='资金池_政采' and f.SHEETPOINTER_XID=880002022")));
+                Assert.Equal(4m, Convert.ToDecimal(Scalar("select count(1) from RATE_BUDGETCHANGEACCOUNT where BILLCODE='EJ-TZ-2'")));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETCHANGEACCOUNT where BILLCODE='EJ-TZ-2'");
+                Exec("delete from RATE_BUDGETCHANGEADD where SHEETPOINTER_XID=880002027");
+                Exec("delete from RATE_BUDGETCHANGEMINUS where SHEETPOINTER_XID=880002027");
+                Exec("delete from RATE_BUDGETCHANGE where ID=880002027");
+                Exec("delete from D_PARAMETER_LINE where ID in (880002025,880002026)");
+                Exec("delete from RATE_BUDGETACCOUNT where ID in (880002023,880002024) or FCOSTSITEML_XID=880002022");
+                Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID=880002022");
+                Exec("delete from D_FINANCECOSTSITEML where ID=880002022");
+                Exec("delete from D_FINANCECOSTSITEM where ID=880002021");
+            }
+        }
+
+        [Fact]
+        public void AnnualReleaseCreatesABudgetPerProjectWithItsDepartmentLinesOnlyOnce()
+        {
+            Join10b();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 项目类别 003 / 项目名称 003001、预算来源“配套资金”；下达单：一个预算项目，两个业务部门 300 + 200
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880002041,'2099','2099')");
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC) values(880002042,'003')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLC,SHEETPOINTER_XID) values(880002043,'003001',880002042)");
+                Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(880002044,'YSZJLY')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUENAME) values(880002045,880002044,'配套资金')");
+                Exec("insert into RATE_BUDGETXM(ID,XMNAME) values(880002046,'EJ下达项目')");
+                Exec("insert into RATE_BUDGETXD(ID,YEAR_XID,COMCODE_XID) values(880002047,880002041,100000000)");
+                Exec("insert into RATE_BUDGETXDL(ID,SHEETPOINTER_XID,YSXMCODE_XID,GKORGCODE_XID,YWORGCODE_XID,AMOUNT) values(880002048,880002047,880002046,100000002,100000002,300)");
+                Exec("insert into RATE_BUDGETXDL(ID,SHEETPOINTER_XID,YSXMCODE_XID,GKORGCODE_XID,YWORGCODE_XID,AMOUNT) values(880002049,880002047,880002046,100000002,100000003,200)");
+
+                Assert.True(Run("预算下达_年度预算下达2", "Rate_BudgetXD", 880002047m, "预算下达", ref none, out message), message);
+                Assert.Equal("003001001", Scalar("select CODE from D_FINANCEACCOUNT where SHEETPOINTER_XID=880002043 and NAME='EJ下达项目'"));
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ID,BUDGETCODE,BUDGETAMOUNT,FROZENREMAIN,BUDGETSOURCE_XID from RATE_BUDGETACCOUNT where FCOSTSITEML_XID=880002043").Tables[0];
+                Assert.Equal(1, budget.Rows.Count);
+                Assert.Equal(new object[] { "2099-0001", 500m, 500m, 880002045m }, new object[] { budget.Rows[0][1], Convert.ToDecimal(budget.Rows[0][2]), Convert.ToDecimal(budget.Rows[0][3]), Convert.ToDecimal(budget.Rows[0][4]) });
+                Assert.Equal(200m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETRESOLVEL where ORGCODE_XID=100000003 and SHEETPOINTER_XID=" + budget.Rows[0][0])));
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from RATE_BUDGETRESOLVEL where SHEETPOINTER_XID=" + budget.Rows[0][0])));
+
+                // 同一预算项目本年已下达：拒绝重复下达
+                Assert.False(Run("预算下达_年度预算下达2", "Rate_BudgetXD", 880002047m, "预算下达", ref none, out message));
+                Assert.Contains("请勿重复下达", message);
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETRESOLVEL where SHEETPOINTER_XID in (select ID from RATE_BUDGETACCOUNT where FCOSTSITEML_XID=880002043)");
+                Exec("delete from RATE_BUDGETACCOUNT where FCOSTSITEML_XID=880002043");
+                Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID=880002043");
+                Exec("delete from RATE_BUDGETXDL where SHEETPOINTER_XID=880002047");
+                Exec("delete from RATE_BUDGETXD where ID=880002047");
+                Exec("delete from RATE_BUDGETXM where ID=880002046");
+                Exec("delete from D_PARAMETER_LINE where ID in (880002041,880002045)");
+                Exec("delete from D_PARAMETER where ID=880002044");
+                Exec("delete from D_FINANCECOSTSITEML where ID=880002043");
+                Exec("delete from D_FINANCECOSTSITEM where ID=880002042");
+            }
+        }
+
+        [Fact]
+        public void DocumentApplicationFreezesTheBudgetInTheLedgerOnceAndItsReturnReleasesIt()
+        {
+            Join10b();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 按总额控制的预算 1000；“测试支出申请”按表头字段 Amount 扣减；申请单 300，另一张 800
+                Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(880002060,'按部门分解')");
+                Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(880002061,'按总额控制')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETYPE_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(880002062,'EJ-KJ-1',880002061,0,1000,0,1000)");
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880002063,'EJ支出申请','测试支出申请')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880002064,'BTKJ','表头扣减')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID,CATEGORY_XID,APPLYFIELD,PAYFIELD) values(880002065,880002063,880002064,'Amount','Amount')");
+                Exec("insert into FUND_EXPENDAPPLY(ID,BUDGET_XID,AMOUNT) values(880002066,880002062,300)");
+                Exec("insert into FUND_EXPENDAPPLY(ID,BUDGET_XID,AMOUNT) values(880002067,880002062,800)");
+
+                // 申请：冻结 300 并记申请台账；再执行不重复冻结
+                Assert.True(Run("EJ预算申请扣减", "Fund_ExpendApply", 880002066m, "测试支出申请", ref none, out message), message);
+                Assert.True(Run("EJ预算申请扣减", "Fund_ExpendApply", 880002066m, "测试支出申请", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select FROZENAMOUNT,FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880002062").Tables[0];
+                Assert.Equal(new object[] { 300m, 700m }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), Convert.ToDecimal(budget.Rows[0][1]) });
+                Assert.Equal(300m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_BUDGETACCOUNTL where DOCID=880002066 and DOCTYPE='测试支出申请' and OPCATEGORY='申请' and ISCANCEL='N' and INVALID='N'")));
+
+                // 超过冻结余额的申请被拒绝
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("EJ预算申请扣减", "Fund_ExpendApply", 880002067m, "测试支出申请", ref none, out message));
+                Assert.Contains("单据申请金额大于预算已申请剩余金额", refused.Message);
+                Assert.Equal(700m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880002062")));
+
+                // 返还：解冻，申请台账注销
+                Assert.True(Run("EJ预算申请返还", "Fund_ExpendApply", 880002066m, "测试支出申请", ref none, out message), message);
+                budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select FROZENAMOUNT,FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880002062").Tables[0];
+                Assert.Equal(new object[] { 0m, 1000m }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), Convert.ToDecimal(budget.Rows[0][1]) });
+                Assert.Equal("Y", Scalar("select ISCANCEL from RATE_BUDGETACCOUNTL where DOCID=880002066"));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETACCOUNTL where BUDGETID=880002062");
+                Exec("delete from FUND_EXPENDAPPLY where ID in (880002066,880002067)");
+                Exec("delete from C_BUDGETCONFIG where ID=880002065");
+                Exec("delete from D_PARAMETER_LINE where ID=880002064");
+                Exec("delete from AD_MENUTREE where ID=880002063");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880002062");
+                Exec("delete from RATE_BUDGETTYPE where ID in (880002060,880002061)");
+            }
+        }
     }
 }

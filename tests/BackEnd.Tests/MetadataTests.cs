@@ -9,26 +9,26 @@ namespace BackEnd.Tests
     {
         private const string CardXml = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PanCards>
-  <PanCard ID=""C_D_USER"" BelongTo=""Card"" Name=""D_USER"" Description=""用户"" IdField=""F_D_USER_ID"">
-    <CardFields><ID>F_D_USER_ID</ID><ID>F_D_USER_NAME</ID><ID>F_D_USER_DEPT</ID></CardFields>
+  <PanCard ID=""C_T_USER"" BelongTo=""Card"" Name=""T_USER"" Description=""用户"" IdField=""F_T_USER_ID"">
+    <CardFields><ID>F_T_USER_ID</ID><ID>F_T_USER_NAME</ID><ID>F_T_USER_DEPT</ID></CardFields>
   </PanCard>
-  <PanCardField ID=""F_D_USER_ID"" BelongTo=""Card"" ParentID=""C_D_USER"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
-  <PanCardField ID=""F_D_USER_NAME"" BelongTo=""Card"" ParentID=""C_D_USER"" Name=""Name"" Description=""姓名"" Type=""String"" />
-  <PanCardField ID=""F_D_USER_DEPT"" BelongTo=""Card"" ParentID=""C_D_USER"" Name=""DeptName"" Description=""部门"" Type=""String"" DependentField=""F_D_DEPT_NAME"" />
+  <PanCardField ID=""F_T_USER_ID"" BelongTo=""Card"" ParentID=""C_T_USER"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
+  <PanCardField ID=""F_T_USER_NAME"" BelongTo=""Card"" ParentID=""C_T_USER"" Name=""Name"" Description=""姓名"" Type=""String"" />
+  <PanCardField ID=""F_T_USER_DEPT"" BelongTo=""Card"" ParentID=""C_T_USER"" Name=""DeptName"" Description=""部门"" Type=""String"" DependentField=""F_D_DEPT_NAME"" />
   <PanCard ID=""C_D_DEPT"" BelongTo=""Card"" Name=""D_DEPT"" Description=""部门"" IdField=""F_D_DEPT_ID"">
     <CardFields><ID>F_D_DEPT_ID</ID><ID>F_D_DEPT_NAME</ID></CardFields>
   </PanCard>
   <PanCardField ID=""F_D_DEPT_ID"" BelongTo=""Card"" ParentID=""C_D_DEPT"" Name=""ID"" Description=""编号"" Type=""LongInteger"" />
   <PanCardField ID=""F_D_DEPT_NAME"" BelongTo=""Card"" ParentID=""C_D_DEPT"" Name=""Name"" Description=""名称"" Type=""String"" />
-  <PanSheets ID=""S_USER"" BelongTo=""Card"" Name=""用户单"">
-    <PartSheets><ID>P_USER</ID></PartSheets>
+  <PanSheets ID=""S_T_USER"" BelongTo=""Card"" Name=""测试用户单"">
+    <PartSheets><ID>P_T_USER</ID></PartSheets>
   </PanSheets>
-  <PanPartSheets ID=""P_USER"" BelongTo=""Card"" ParentID=""S_USER"" Name=""用户"" Card=""C_D_USER"" />
+  <PanPartSheets ID=""P_T_USER"" BelongTo=""Card"" ParentID=""S_T_USER"" Name=""用户"" Card=""C_T_USER"" />
 </PanCards>";
 
         private const string RoleXml = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <PanRoles>
-  <PanReceiptType ID=""R_USER"" BelongTo=""Role"" Name=""用户登记"" Sheet=""S_USER"" />
+  <PanReceiptType ID=""R_T_USER"" BelongTo=""Role"" Name=""测试用户登记"" Sheet=""S_T_USER"" />
 </PanRoles>";
 
         private static readonly object LoadLock = new object();
@@ -59,10 +59,10 @@ namespace BackEnd.Tests
         public void LoadsCardsAndFindsThemByName()
         {
             LoadSample();
-            PanCard card = PanCardStructure.GetCardByName("d_user");
+            PanCard card = PanCardStructure.GetCardByName("t_user");
             Assert.Equal("ID", card.IdField.Name);
             Assert.Equal(3, card.CardFields.Length);
-            PanCardField field = PanCardStructure.GetCardFieldByName("D_USER.name");
+            PanCardField field = PanCardStructure.GetCardFieldByName("T_USER.name");
             Assert.Equal(PanCardFieldType.String, field.Type);
             Assert.Same(card, field.Parent);
         }
@@ -71,7 +71,7 @@ namespace BackEnd.Tests
         public void DocTypeLeadsToItsMainCard()
         {
             LoadSample();
-            Assert.Equal("D_USER", PanRoleStructure.GetDocType("用户登记").Sheet.GetMainPartSheet().Card.Name);
+            Assert.Equal("T_USER", PanRoleStructure.GetDocType("测试用户登记").Sheet.GetMainPartSheet().Card.Name);
             Assert.Null(PanRoleStructure.GetDocType("没有的单据"));
         }
 
@@ -80,9 +80,9 @@ namespace BackEnd.Tests
         {
             LoadSample();
             PanGetFieldDependPath path = new PanGetFieldDependPath();
-            Assert.True(path.GetFieldPath("D_USER", "DeptName"));
-            Assert.Equal("D_USER as D_USER, D_DEPT as D_DEPT_x1", path.AsCard);
-            Assert.Equal("D_USER.DeptName_xID = D_DEPT_x1.ID", path.DependentPath);
+            Assert.True(path.GetFieldPath("T_USER", "DeptName"));
+            Assert.Equal("T_USER as T_USER, D_DEPT as D_DEPT_x1", path.AsCard);
+            Assert.Equal("T_USER.DeptName_xID = D_DEPT_x1.ID", path.DependentPath);
             Assert.Equal("D_DEPT_x1.Name", path.FinalFieldName);
         }
     }

@@ -326,5 +326,22 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from WeChatWork_UserRelated where weChatWorkUserId like 'mj-wx-%'");
             }
         }
+
+        [Fact]
+        public void AccountIsBoundAutomaticallyByUserName()
+        {
+            WeChatWorkAuthController controller = WeChat();
+            try
+            {
+                R bound = controller.autoBindUser(JObject.Parse("{\"wechatuserid\":\"mj-wx-2\",\"name\":\"管理员\"}"));
+                Assert.Equal(new object[] { "100000001", "admin" }, new[] { bound["userid"], bound["usercode"] });
+                Assert.Contains(((DataTable)controller.getWorkWechatUserRelated()["list"]).Select(), r => (string)r["weChatWorkUserId"] == "mj-wx-2" && (string)r["userCode"] == "admin");
+                Assert.Equal("", controller.autoBindUser(JObject.Parse("{\"wechatuserid\":\"mj-wx-3\",\"name\":\"没有的人\"}"))["userid"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from WeChatWork_UserRelated where weChatWorkUserId like 'mj-wx-%'");
+            }
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace BackEnd.Tests
         public void CardDataSetNamesFieldsByDescriptionWithTheirTypes()
         {
             MetadataTests.LoadSample();
-            PanExpressionDataSet ds = SimpleExpressionStaticFunction.GetDataSet("D_USER");
+            PanExpressionDataSet ds = SimpleExpressionStaticFunction.GetDataSet("T_USER");
             Assert.Equal("用户", ds.PromptName);
             Assert.True(new ValidateExpression().ValidateExpressionByType("用户.姓名 = '张三' AND 用户.编号 > 0", ds, PanExpressionValueType.BoolExpression, PanExpressionRunType.Server));
             Assert.False(new ValidateExpression().ValidateExpressionByType("用户.编号 = '张三'", ds, PanExpressionValueType.BoolExpression, PanExpressionRunType.Server));

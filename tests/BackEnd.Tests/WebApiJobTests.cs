@@ -613,5 +613,28 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from ad_notice where id in (991701401,991701403)");
             }
         }
+
+        [Fact]
+        public void PasswordIsResetToTheDefaultOnlyWithTheLastSixDigitsOfTheIdCard()
+        {
+            MobileTests.EnsureContext();
+            MobileTests.Request(null);
+            PanEnvironment.DefaultPassword = "123456"; // 启动时取自 appSettings DefaultPassword
+            Func<string, string, Hashtable> reset = (code, ids) => (Hashtable)new LoginController().ResetPassword(JObject.FromObject(new { code, ids }))["Result"];
+            Func<string> password = () => (string)Query("select password from d_user where id=991709001").Rows[0][0];
+            try
+            {
+                MobileTests.Exec("insert into d_user(id,code,name,ids,password) values (991709001,'wj-rp1','重置用户','11010119900101123X','old')");
+                Hashtable refused = reset("wj-rp1", "000000");
+                Assert.Equal(new object[] { false, "身份证号后六位错误！" }, new[] { refused["success"], refused["message"] });
+                Assert.Equal("old", password());
+                Assert.Equal(true, reset("11010119900101123X", "01123X")["success"]);
+                Assert.Equal(VelnoNor.FileManipuLation.StringDesEncryptDecrypt.DesEncrypt("123456"), password());
+            }
+            finally
+            {
+                MobileTests.Exec("delete from d_user where id=991709001");
+            }
+        }
     }
 }

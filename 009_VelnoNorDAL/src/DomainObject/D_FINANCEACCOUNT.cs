@@ -15,6 +15,7 @@ namespace PanSchema.DomainObject
         public string Code { get; set; }
         public NullableDecimal CZAmount { get; set; }
         public NullableDecimal FCZAmount { get; set; }
+        public string IsOneOff { get; set; }
         public string Name { get; set; }
         public NullableDecimal SheetPointer_xID { get; set; }
     }
