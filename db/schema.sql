@@ -3189,4 +3189,6 @@ create table if not exists RATE_BUDGETXDL (ID numeric primary key, SHEETPOINTER_
 -- multiple-payment switch; the expense application's amount
 alter table C_BUDGETCONFIG add column if not exists DOCCONDITIONPSM varchar(4000), add column if not exists DOCCONDITIONPARAM varchar(4000), add column if not exists ISMULTIPLE varchar(4000);
 alter table FUND_EXPENDAPPLY add column if not exists AMOUNT numeric;
+-- delegate approvers on nodes whose approvers an executive picks (Substitute.SettingSubStituteByUserExp): the node of each condition
+alter table AD_NODECHECKERAPPBYUSER add column if not exists SHEETPOINTER_XID numeric;
 -- ==== end jobs10b ====

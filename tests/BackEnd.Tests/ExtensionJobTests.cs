@@ -1033,6 +1033,8 @@ namespace BackEnd.Tests
                 typeof(ExtensionsTests).GetMethod("AddMetadata", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { PanRoleStructure.PanRoleElements, "<PanRoles>"
                     + Executive("BAPPLY", "EJ预算申请扣减", "BudgetFunction", "BudgetApply", new string[0], new string[0])
                     + Executive("BRETURN", "EJ预算申请返还", "BudgetFunction", "BudgetReturn", new string[0], new string[0])
+                    + Executive("SUBSET", "EJ批量设置代理", "Substitute", "BatchSettingSubstitute", new[] { "SubstituteXml" }, new string[0])
+                    + Executive("SUBCANCEL", "EJ批量取消代理", "Substitute", "BatchCanCelSubstitute", new[] { "SubstituteXml" }, new string[0])
                     + "</PanRoles>" });
                 joined10b = true;
             }
@@ -1256,6 +1258,44 @@ namespace BackEnd.Tests
                 Exec("delete from AD_MENUTREE where ID=880002063");
                 Exec("delete from RATE_BUDGETACCOUNT where ID=880002062");
                 Exec("delete from RATE_BUDGETTYPE where ID in (880002060,880002061)");
+            }
+        }
+
+        [Fact]
+        public void DelegateIsAddedToTheExecutivePickedApproversAndRemovedOnCancel()
+        {
+            Join10b();
+            object next = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='AD_NODECHECKERAPPUSER'");
+            string message;
+            try
+            {
+                // 节点审批人由执行体指定：条件 true 下审批人为 admin(100000001)；admin 把该节点委托给 880002090
+                Exec("insert into AD_NODE(ID,NODENAME) values(880002082,'EJ审批')");
+                Exec("insert into AD_NODECHECKERAPPBYUSER(ID,SHEETPOINTER_XID,CONEXPRESSION) values(880002083,880002082,'true')");
+                Exec("insert into AD_NODECHECKERAPPUSER(ID,LINENUMBER,SHEETPOINTER_XID,NODECHECKER_XID) values(880002084,1,880002083,100000001)");
+                Exec("insert into AD_NODESUBSTITUTE(ID,NODENAME_XID,NODEUSER_XID,APPUSER_XID,NODEUSERSUBSTITUTE_XID,ISACTIVE) values(880002081,880002082,-1,1,-1,'Y')");
+
+                object[] parameters = { "<SubStituteInfo CAInfo=\"\" SubstituteId=\"880002090\" SubstituteTime=\"2026-12-31 00:00:00\"><RecordId>880002081</RecordId></SubStituteInfo>" };
+                Assert.True(Run("EJ批量设置代理", "", 0m, "", ref parameters, out message), message);
+                Assert.Equal(880002090m, Convert.ToDecimal(Scalar("select NODEUSERSUBSTITUTE_XID from AD_NODESUBSTITUTE where ID=880002081")));
+                Assert.Equal(100000001m, Convert.ToDecimal(Scalar("select SUBSTITUTE_XID from AD_NODECHECKERAPPUSER where SHEETPOINTER_XID=880002083 and NODECHECKER_XID=880002090")));
+                Assert.Equal("AppointCheckerByUser(true,'100000001,880002090')", Scalar("select APPOINTBYUSEREXPRESSION from AD_NODE where ID=880002082"));
+                // 新行的编号取自序列，序列随之前移
+                Assert.Equal(Convert.ToDecimal(next) + 1, Convert.ToDecimal(Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='AD_NODECHECKERAPPUSER'")));
+
+                parameters = new object[] { "<SubStituteInfo CAInfo=\"\"><RecordId>880002081</RecordId></SubStituteInfo>" };
+                Assert.True(Run("EJ批量取消代理", "", 0m, "", ref parameters, out message), message);
+                Assert.Equal(-1m, Convert.ToDecimal(Scalar("select NODEUSERSUBSTITUTE_XID from AD_NODESUBSTITUTE where ID=880002081")));
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from AD_NODECHECKERAPPUSER where SHEETPOINTER_XID=880002083 and NODECHECKER_XID=880002090")));
+                Assert.Equal("AppointCheckerByUser(true,'100000001')", Scalar("select APPOINTBYUSEREXPRESSION from AD_NODE where ID=880002082"));
+            }
+            finally
+            {
+                Exec("update AD_SEQUENCE set CURRENTNEXT=" + next + " where NAME='AD_NODECHECKERAPPUSER'");
+                Exec("delete from AD_NODESUBSTITUTE where ID=880002081");
+                Exec("delete from AD_NODECHECKERAPPUSER where SHEETPOINTER_XID=880002083");
+                Exec("delete from AD_NODECHECKERAPPBYUSER where ID=880002083");
+                Exec("delete from AD_NODE where ID=880002082");
             }
         }
     }

@@ -158,7 +158,7 @@ namespace VelnoNor.Server.Common
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, SubStituteSql, dbParameter);
                 newNodeCheckerAppUserID++;
             }
-            string UpdateSequenceSql = "update ad_sequence set currentnext=" + newNodeCheckerAppUserID.ToString() + " where name='AD_NodeCheckerAppUser'";
+            string UpdateSequenceSql = "update ad_sequence set currentnext=" + newNodeCheckerAppUserID.ToString() + " where name='AD_NODECHECKERAPPUSER'";
 
             this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, UpdateSequenceSql);
             Re_AppointNodeUserExpression(CurrentNodeID);
