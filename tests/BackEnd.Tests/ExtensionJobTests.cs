@@ -10,6 +10,7 @@ using AlveLix;
 using SelvaNo;
 using VelnoNor.Service;
 using Xunit;
+using static BackEnd.Tests.FlowTests;
 
 namespace BackEnd.Tests
 {
@@ -150,21 +151,6 @@ namespace BackEnd.Tests
                 + "<PanExecutive ID=\"EX_EJ_" + key + "\" BelongTo=\"Role\" Name=\"" + name + "\" AppProcesses=\"AP_EJ_" + key + "\" />";
         }
 
-        private static IMetaServiceStub Meta
-        {
-            get { return ServiceObjectFactory.GetMetaService(); }
-        }
-
-        private static void Exec(string sql)
-        {
-            Meta.DomainDao.exec_sql(MobileTests.Admin(), sql);
-        }
-
-        private static object Scalar(string sql)
-        {
-            return Meta.DomainDao.selectScalar(MobileTests.Admin(), sql);
-        }
-
         private static bool Run(string name, string cardName, decimal recordId, string docType, ref object[] parameters, out string message)
         {
             bool flag = false;
@@ -172,15 +158,6 @@ namespace BackEnd.Tests
             ServiceObjectFactory.GetpanService().RunServerFunction(MobileTests.Admin(), name, cardName, null, recordId, null, docType, -1m, null,
                 ref parameters, ref flag, ref message);
             return flag;
-        }
-
-        private static decimal NewApply(string billCode, string amount)
-        {
-            NameValueCollection values = new NameValueCollection();
-            values.Add("BillCode", billCode);
-            values.Add("Cause", "出差");
-            values.Add("Amount", amount);
-            return decimal.Parse(Meta.CreateSingle(MobileTests.Admin(), "Rate_FlowApply", values).GetIdValue());
         }
 
         [Fact]
