@@ -14,6 +14,9 @@ create database $DB owner panschema;
 \c $DB
 create extension if not exists orafce;
 alter database $DB set search_path to "\$user", public, oracle, pg_catalog;
+-- Oracle's conversion of text assigned to a number column (beside schema.sql's implicit comparisons); only the owner of
+-- text or numeric may make this cast, so it is made here and not in schema.sql
+create cast (text as numeric) with inout as assignment;
 SQL
 for f in schema.sql seed.sql; do
   [ -f $f ] && PGPASSWORD=panschema psql -q -h 127.0.0.1 -p 5432 -U panschema -d $DB -v ON_ERROR_STOP=1 -f $f

@@ -49,6 +49,16 @@ namespace Oracle.ManagedDataAccess.Client
         // DELETE without FROM ("delete T where …"), which Oracle allows and PostgreSQL does not: FROM added
         private static readonly Regex DeleteFrom = new Regex(@"(?:^|;|\bbegin\b)\s*delete\s+(?!from\b)(?=\w)", RegexOptions.IgnoreCase);
 
+        // MERGE INTO T alias … UPDATE SET alias.col = …, the target's alias before the SET columns, which PostgreSQL refuses: dropped
+        private static readonly Regex MergeSet = new Regex(@"\bmerge\s+into\s+\w+\s+(?:as\s+)?(\w+)\b.*?\bupdate\s+set\b(.*?)(?=\bwhen\b|\bwhere\b|$)",
+            RegexOptions.Singleline | RegexOptions.IgnoreCase);
+
+        // conditional multi-table insert, "insert [all|first] when C then into T (cols) … select …" (up to ';' or the end), which
+        // PostgreSQL lacks: the select as a CTE, one insert … select … where C per branch (FIRST: and no earlier branch's C)
+        private static readonly Regex InsertWhen = new Regex(
+            @"\binsert\s+(?:(?<k>all|first)\s+)?(?:when\s+(?<c>.+?)\s+then\s+into\s+(?<t>\w+(?:\s*\([^)]*\))?)\s*)+(?<s>select\b[^;]*)",
+            RegexOptions.Singleline | RegexOptions.IgnoreCase);
+
         // PL/SQL anonymous block (begin … end; / declare … begin … end;): run as a PL/pgSQL DO block
         private static readonly Regex Block = new Regex(@"^\s*(begin|declare)\s.*\bend\s*;\s*$",
             RegexOptions.Singleline | RegexOptions.IgnoreCase);
@@ -86,6 +96,18 @@ namespace Oracle.ManagedDataAccess.Client
                 int close = Close(mask, m.Groups[1].Index + 1);
                 return close == mask.Length || Alias.IsMatch(mask, close + 1)
                     ? new Tuple<int, int, string>[0] : new[] { Tuple.Create(close + 1, 0, " tmp_sub" + close) };
+            });
+            sql = Rewrite(sql, MergeSet, (m, mask) => Regex.Matches(m.Groups[2].Value, @"(?:^|,)\s*(" + m.Groups[1].Value + @"\.)(?=\w+\s*=)",
+                RegexOptions.IgnoreCase).Cast<Match>().Select(s => Tuple.Create(m.Groups[2].Index + s.Groups[1].Index, s.Groups[1].Length, "")));
+            sql = Rewrite(sql, InsertWhen, (m, mask) =>
+            {
+                Func<Capture, string> text = x => sql.Substring(x.Index, x.Length);
+                string[] c = m.Groups["c"].Captures.Cast<Capture>().Select(text).ToArray();
+                bool first = m.Groups["k"].Value.ToLowerInvariant() == "first";
+                string[] inserts = m.Groups["t"].Captures.Cast<Capture>().Select((t, i) => "insert into " + text(t) + " select * from tmp_ins where "
+                    + (first ? string.Concat(c.Take(i).Select(x => "not coalesce(" + x + ", false) and ")) : "") + c[i]).ToArray();
+                return new[] { Tuple.Create(m.Index, m.Length, "with tmp_ins as (" + text(m.Groups["s"])
+                    + string.Concat(inserts.Take(inserts.Length - 1).Select((x, i) => "), tmp_ins" + i + " as (" + x)) + ") " + inserts.Last()) };
             });
             sql = Rewrite(sql, DeleteFrom, (m, mask) => new[] { Tuple.Create(m.Index + m.Length, 0, "from ") });
             sql = Rewrite(sql, BareAlias, (m, mask) => new[] { Tuple.Create(m.Index, 0, "as ") });

@@ -276,6 +276,47 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void QueryConditionParameterIsSavedWithItsOneRestriction()
+        {
+            Admin();
+            try
+            {
+                HybridDictionary added = new ZSReportController().AddOrUpdateReporDataSource_Param(JObject.FromObject(new { reportID = 991714001, id = 0, Type = 3, ClassName = "", Attribute = "", description = "年度", ParamName = "nd", ReportParamSql = "select code from d_user", Isallownull = true, IsMultipleselection = false, dataType = "string" }));
+                Assert.Equal("", added["message"]);
+                string id = Query("select id from zs_report_datasource_param where reportid=991714001").Rows[0][0].ToString();
+                HybridDictionary updated = new ZSReportController().AddOrUpdateReporDataSource_Param(JObject.FromObject(new { reportID = 991714002, id = int.Parse(id), Type = 3, ClassName = "", Attribute = "", description = "年度", ParamName = "nd2", ReportParamSql = "", Isallownull = false, IsMultipleselection = true, dataType = "string" }));
+                Assert.Equal("", updated["message"]);
+                DataTable rows = Query("select restrictionname, reportid, isallownull, ismultipleselection, datasourcesisvalid from zs_report_restriction where reportparamid=" + id);
+                Assert.Equal(new[] { "nd2,991714002,0,1,0" }, rows.Rows.Cast<DataRow>().Select(r => string.Join(",", r.ItemArray)));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from zs_report_restriction where reportid in (991714001,991714002)");
+                MobileTests.Exec("delete from zs_report_datasource_param where reportid=991714001");
+            }
+        }
+
+        [Fact]
+        public void DrillingParameterIsAddedOnceAndThenUpdated()
+        {
+            Admin();
+            Func<int, HybridDictionary> save = parentColumn => new ZSReportController().AddOrUpdateDrillingReportParams(JObject.FromObject(new { id = 0, ChildParamName = "nd", ParentColumn = parentColumn, DrillingColumn = 991714012, ParentReportId = 991714001, ChildReportId = 991714002, jumpFunName = "open" }));
+            try
+            {
+                MobileTests.Exec("insert into zs_report_datacolumn(id,columnname,reportid) values (991714011,'code',991714001),(991714012,'name',991714001)");
+                Assert.Equal("", save(991714011)["message"]);
+                Assert.Equal("", save(991714012)["message"]);
+                DataTable rows = Query("select childparamname, drillingcolumn, parentcolumn, parentcolumnid, jumpfunname from zs_report_drillingparams where parentreportid=991714001 and childreportid=991714002");
+                Assert.Equal(new[] { "nd,name,name,991714012,open" }, rows.Rows.Cast<DataRow>().Select(r => string.Join(",", r.ItemArray)));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from zs_report_drillingparams where parentreportid=991714001");
+                MobileTests.Exec("delete from zs_report_datacolumn where id in (991714011,991714012)");
+            }
+        }
+
+        [Fact]
         public void HistoryDocumentsAreBackFilledIntoTheMiddleTable()
         {
             Admin();
