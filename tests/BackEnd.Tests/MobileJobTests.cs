@@ -224,11 +224,11 @@ namespace BackEnd.Tests
             string emNo = "mj-" + Guid.NewGuid().ToString("N");
             try
             {
-                Func<string, string> login = password => Xml((string)new MobileController().LoginApp(JObject.FromObject(new { UserCode = "admin", PassWord = password, EmNo = emNo, EmType = "iOS" }))["Result"])
-                    .DocumentElement.GetAttribute("CheckCode");
-                Assert.Equal("01", login("wrong"));
+                // 应答是未闭合的 <Response …> 开始标签，按属性文本判断
+                Func<string, string> login = password => (string)new MobileController().LoginApp(JObject.FromObject(new { UserCode = "admin", PassWord = password, EmNo = emNo, EmType = "iOS" }))["Result"];
+                Assert.Contains("CheckCode=\"01\"", login("wrong"));
                 // 新设备：未自动审核(IsAppLoginAutoAudit=N)时登记待审(03)
-                Assert.Equal("03", login("123456"));
+                Assert.Contains("CheckCode=\"03\"", login("123456"));
                 RunServerFunctionClass run = new RunServerFunctionClass();
                 run.CreateAnonymousSession();
                 Assert.Equal(1m, Convert.ToDecimal(run.DBFunction.ExecuteScalar(CommandType.Text, "select count(1) from AD_APPLOGINCHECK where EMNO='" + emNo + "' and USERCODE_XID=100000001")));

@@ -2525,7 +2525,7 @@ namespace VelnoNor.WeChatWork
                             newAppLoginCheckHt.Add("IsPushMsg", "Y");
                         }
                         VelnoNor.Core.AbstractDomainObject result = this.RunServerFunctionObject.DBFunction.CreateSingle("AD_AppLoginCheck", newAppLoginCheckHt, null);
-                        if (IsApplyAutoAudit.ToUpper() == "Y")
+                        if (IsApplyAutoAudit == "Y")
                         {
                             loginResult.Add("code", "1");
                             string isPush = ConfigurationManager.AppSettings["IsPush"] == null ? "N" : ConfigurationManager.AppSettings["IsPush"].ToString();
@@ -2620,7 +2620,7 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                return "false" + "|" + ex.Message;
+                return "fasle" + "|" + ex.Message;
             }
         }
 

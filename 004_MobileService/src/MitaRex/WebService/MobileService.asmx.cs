@@ -345,21 +345,21 @@ namespace MobileService
                         case "1":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
                                 "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"]
-                                 + "\" CAType=\"" + strs["CAType"] + "\" CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Token=\"" + token + "\"/>";
+                                 + "\" CAType=\"" + strs["CAType"] + "\" CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Token=\"" + token + "\"> ";
                             if (strs.ContainsKey("pushtype"))
                             {
                                 m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                                                "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"] + "\"  CAType=\"" + strs["CAType"] + "\"  CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Alias=\"" + strs["pusysname"] + "\" IsPushMsg=\"" + strs["ispushmsg"] + "\"  PushMsgType=\"" + strs["pushtype"] + "\" Token=\"" + token + "\"/>";
+                                                                "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"] + "\"  CAType=\"" + strs["CAType"] + "\"  CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Alias=\"" + strs["pusysname"] + "\" IsPushMsg=\"" + strs["ispushmsg"] + "\"  PushMsgType=\"" + strs["pushtype"] + "\" Token=\"" + token + "\"> ";
                             }
                             LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "，EmNo:" + EmNo + "  LoginSystemSuccess");
                             break;
                         case "2":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                "<Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
+                                "<Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
                             break;
                         case "3":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                "<Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
+                                "<Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
                             break;
                     }
 
@@ -368,7 +368,7 @@ namespace MobileService
                 {
                     LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "  LoginSystemError 用户名或密码错误");
                     m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                            "<Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\"/>";
+                            "<Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\">";
                 }
 
                 return m;
@@ -377,7 +377,7 @@ namespace MobileService
             {
                 LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "  LoginSystemError " + ex.Message);
                 return "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                            "<Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\"/>";
+                            "<Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\">";
 
             }
         }
@@ -616,7 +616,8 @@ namespace MobileService
         {
             checkResult = SqlHelper.getSafeParam(checkResult);
             MobileServiceAccess msa = new MobileServiceAccess(false);
-            return msa.UploadAssetCheckTaskInventory(checkResult);
+            msa.UploadAssetCheckTaskInventory(checkResult);
+            return true;
         }
         #endregion
 
@@ -658,7 +659,8 @@ namespace MobileService
         {
             checkResult = SqlHelper.getSafeParam(checkResult);
             MobileServiceAccess msa = new MobileServiceAccess(false);
-            return msa.UploadAssetCheckTaskAdditional(checkResult);
+            msa.UploadAssetCheckTaskAdditional(checkResult);
+            return true;
         }
         #endregion
 
@@ -1145,21 +1147,21 @@ namespace MobileService
                         case "1":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
                                 "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"]
-                                 + "\" CAType=\"" + strs["CAType"] + "\" CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Token=\"" + token + "\"/>";
+                                 + "\" CAType=\"" + strs["CAType"] + "\" CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Token=\"" + token + "\"> ";
                             if (strs.ContainsKey("pushtype"))
                             {
                                 m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                                                "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"] + "\"  CAType=\"" + strs["CAType"] + "\"  CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Alias=\"" + strs["pusysname"] + "\" IsPushMsg=\"" + strs["ispushmsg"] + "\"  PushMsgType=\"" + strs["pushtype"] + "\" Token=\"" + token + "\"/>";
+                                                                "<Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" + strs["cainfo"] + "\"  CAType=\"" + strs["CAType"] + "\"  CAEquipNo=\"" + strs["caEquipNo"] + "\" Iscancelca=\"" + strs["iscancelca"] + "\" Alias=\"" + strs["pusysname"] + "\" IsPushMsg=\"" + strs["ispushmsg"] + "\"  PushMsgType=\"" + strs["pushtype"] + "\" Token=\"" + token + "\"> ";
                             }
                             LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "，EmNo:" + EmNo + "  LoginSystemSuccess");
                             break;
                         case "2":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                "<Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
+                                "<Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
                             break;
                         case "3":
                             m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                                "<Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
+                                "<Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
                             break;
                     }
 
@@ -1169,7 +1171,7 @@ namespace MobileService
                 {
                     LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "  LoginSystemError 用户名或密码错误");
                     m = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                            "<Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\"/>";
+                            "<Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\">";
                 }
 
                 return m;
@@ -1178,7 +1180,7 @@ namespace MobileService
             {
                 LogHelper.TextLogger.WriteLog("mobile", "Code：" + UserCode + "，IP：" + IP + "  LoginSystemError " + ex.Message);
                 return "<?xml version=\"1.0\" encoding=\"utf-8\" ?>" +
-                            "<Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\"/>";
+                            "<Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\">";
 
             }
         }
@@ -1443,7 +1445,8 @@ namespace MobileService
             string checkResult = json.Value<string>("checkResult");
             checkResult = SqlHelper.getSafeParam(checkResult);
             MobileServiceAccess msa = new MobileServiceAccess(false);
-            return msa.UploadAssetCheckTaskInventory(checkResult);
+            msa.UploadAssetCheckTaskInventory(checkResult);
+            return true;
         }
 
         /// <summary>
@@ -1487,7 +1490,8 @@ namespace MobileService
             string checkResult = json.Value<string>("checkResult");
             checkResult = SqlHelper.getSafeParam(checkResult);
             MobileServiceAccess msa = new MobileServiceAccess(false);
-            return msa.UploadAssetCheckTaskAdditional(checkResult);
+            msa.UploadAssetCheckTaskAdditional(checkResult);
+            return true;
         }
 
 

@@ -599,7 +599,7 @@ public partial class MobileServiceAccess : PanWebBase
                         newValues.Add("IsPushMsg", "Y");
                     }
                     AbstractDomainObject appOBj = RunServerFunctionObject.DBFunction.CreateSingle("AD_AppLoginCheck", newValues);//增加到移动端登录鉴权表
-                    if (isAppLoginAutoAudit.ToUpper() == "Y")
+                    if (isAppLoginAutoAudit == "Y")
                     {
                         result.Add("code", "1");
                         string ispush = ConfigurationManager.AppSettings["IsPush"] == null ? "N" : ConfigurationManager.AppSettings["IsPush"].ToString();
@@ -705,7 +705,7 @@ public partial class MobileServiceAccess : PanWebBase
         }
         catch (Exception err)
         {
-            return "false|" + err.Message;
+            return "fasle|" + err.Message;
         }
     }
 
@@ -830,7 +830,7 @@ public partial class MobileServiceAccess : PanWebBase
             }
             else
             {
-                return "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response Code=\"01\" Message=\"失败\"/>";
+                return "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response Code=\"01\" Message=\"失败\">";
             }
         }
         catch (Exception ex)

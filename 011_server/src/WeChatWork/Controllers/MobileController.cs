@@ -61,22 +61,22 @@ namespace VelnoNor.WeChatWork.Controllers
                         case "1":
                             result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" +
                             loginRes["cainfo"] + "\" CAType=\"" + loginRes["CAType"] + "\" CAEquipNo=\"" + loginRes["caEquipNo"] + "\" Iscancelca=\"" + loginRes["iscancelca"] + "\" Token=\"" +
-                                       token + "\"/>";
+                                       token + "\"> ";
                             if (loginRes.ContainsKey("pushtype"))
                             {
                                 result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"00\" IsLogin=\"Y\" Message=\"登录成功\" CAinfo=\"" +
                                      loginRes["cainfo"] + "\"  CAType=\"" + loginRes["CAType"] + "\"  CAEquipNo=\"" + loginRes["caEquipNo"] + "\" Iscancelca=\"" +
                                      loginRes["iscancelca"] + "\" Alias=\"" + loginRes["pusysname"] + "\" IsPushMsg=\"" + loginRes["ispushmsg"] + "\"  PushMsgType=\"" +
-                                     loginRes["pushtype"] + "\" Token=\"" + token + "\"/>";//增加推送内容  
+                                     loginRes["pushtype"] + "\" Token=\"" + token + "\"> ";//增加推送内容  
                             }
                             LogHelper.TextLogger.WriteLog("mobile", "Code：" + userCode + "，IP：" + remoteAddress + "，EmNo:" + emNo +
                                 "  LoginSystemSuccess");
                             break;
                         case "2":
-                            result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
+                            result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"02\" IsLogin=\"N\" Message=\"设备注册申请失败，请联系管理员\" CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
                             break;
                         case "3":
-                            result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\"/>";
+                            result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"03\" IsLogin=\"N\" Message=\"设备注册已申请，请联系管理员设置权限。\"  CAinfo=\"\" CAEquipNo=\"\" Iscancelca=\"\">";
                             break;
 
                     }
@@ -85,14 +85,14 @@ namespace VelnoNor.WeChatWork.Controllers
                 {
                     LogHelper.TextLogger.WriteLog("mobile", "Code：" + userCode + "，IP：" + remoteAddress +
                         "  LoginSystemError" + " 用户名或密码错误");
-                    result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\"/>";
+                    result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"01\" IsLogin=\"N\" Message=\"登录失败，用户名或密码错误\">";
                 }
                 return R.Success(result);
             }
             catch (Exception e)
             {
                 LogHelper.TextLogger.WriteLog("mobile", "Code：" + userCode + "，IP：" + remoteAddress + "  LoginSystemError " + e.Message);
-                var result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\"/>";
+                var result = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Response CheckCode=\"11\" IsLogin=\"N\" Message=\"存在异常，登录失败\">";
                 return R.Success(result);
             }
         }
