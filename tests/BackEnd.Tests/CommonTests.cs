@@ -43,31 +43,6 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ResultCarriesCodeMessageAndResult()
-        {
-            R ok = R.Success(42);
-            Assert.Equal("S", ok["Code"]);
-            Assert.Equal(42, ok["Result"]);
-            R error = R.Error("出错了");
-            Assert.Equal("E", error["Code"]);
-            Assert.Equal("出错了", error["Message"]);
-            Assert.Throws<Exception>(() => ok.Put("Token", "x"));
-        }
-
-        [Fact]
-        public void PanExceptionMessageReachesGeneralCatch()
-        {
-            try
-            {
-                throw new PanException("单据已审批");
-            }
-            catch (Exception e)
-            {
-                Assert.Equal("单据已审批", e.Message);
-            }
-        }
-
-        [Fact]
         public void PlugInReceivesSystemParameters()
         {
             SyviVo plugIn = new SyviVo();

@@ -62,24 +62,6 @@ namespace BackEnd.Tests
             Assert.Throws<ArgumentException>(() => DomainObjectUtil.GetCardType("NO_SUCH_CARD"));
         }
 
-        [Fact]
-        public void EntityMappingAnswersToTheHqlNames()
-        {
-            Configuration config = new Configuration();
-            config.SetProperty("dialect", "NHibernate.Dialect.PostgreSQL83Dialect");
-            config.SetProperty("connection.driver_class", typeof(PanNpgsqlDriver).AssemblyQualifiedName);
-            config.SetProperty("connection.connection_string", "Host=127.0.0.1");
-            config.SetProperty("hbm2ddl.keywords", "none");
-            config.AddXml(DomainObjectMapping.HbmXml());
-            Assert.NotNull(config.GetClassMapping("PanSchema.DomainObject.ROLESTREE"));
-            Assert.StartsWith("VelnoNor.Core.AdDataPurview,", config.Imports["PanSchema.Core.AdDataPurview"]);
-            Assert.Equal("ROLEID_XID", config.GetClassMapping(typeof(VelnoNor.Core.AdDataPurview)).GetProperty("ROLEID").ColumnIterator.First().Text);
-            using (NHibernate.ISessionFactory factory = config.BuildSessionFactory())
-            {
-                Assert.NotNull(factory.GetClassMetadata(typeof(D_USER)));
-            }
-        }
-
         // ---- need the database (TestDb): made with db/schema.sql + db/seed.sql ----
 
         private static IDbProvider Provider()

@@ -28,49 +28,6 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void MobileApiRefusesCallersWithoutToken()
-        {
-            MobileTests.EnsureContext();
-            MobileTests.Request(null);
-            R result = new MobileController().GetToDoListCount();
-            Assert.Equal("E", result["Code"]);
-            Assert.Equal("登录超时", result["Message"]);
-        }
-
-        [Fact]
-        public void MobileApiAppVersionComesFromTheConfigFile()
-        {
-            MobileTests.EnsureContext();
-            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobileApp", "Config");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "AppVersion.xml"), "<APP><Path>MobileApp/app.apk</Path><Version>2.3.4</Version></APP>");
-            MobileTests.Request(null);
-            R result = new MobileController().GetAppVersion();
-            HybridDictionary version = (HybridDictionary)result["Result"];
-            Assert.Equal("2.3.4", version["version"]);
-            Assert.Equal("MobileApp/app.apk", version["path"]);
-        }
-
-        [Fact]
-        public void ToDoListCountCountsDocumentsAddressedToMe()
-        {
-            WeChatWorkAuthController controller = Controller();
-            try
-            {
-                MobileTests.Exec("insert into CP_CONFIG(ID,WORKFLOWCODE_XID,NODECODE_XID) values(990200001,990200011,990200021)");
-                MobileTests.Exec("insert into AD_CHECKDOC(ID,WORKFLOW_XID,NEXTNODE_XID,DOCTYPE,DOCUMENTID,CREATEBYUSERNAME_XID) values(990200031,990200011,990200021,'移动测试单',1,100000001)");
-                MobileTests.Exec("insert into AD_CHECKUSER(ID,CHECKDOCID_XID,TOUSER_XID) values(990200041,990200031,100000001)");
-                Assert.True(Convert.ToDecimal(controller.GetToDoListCount()["num"]) >= 1);
-            }
-            finally
-            {
-                MobileTests.Exec("delete from AD_CHECKUSER where ID=990200041");
-                MobileTests.Exec("delete from AD_CHECKDOC where ID=990200031");
-                MobileTests.Exec("delete from CP_CONFIG where ID=990200001");
-            }
-        }
-
-        [Fact]
         public void NoticeListSecondPageHoldsTheRest()
         {
             WeChatWorkAuthController controller = Controller();

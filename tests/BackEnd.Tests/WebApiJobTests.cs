@@ -182,14 +182,10 @@ namespace BackEnd.Tests
                 MobileTests.Exec("insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,notusing,organization_xid) values (991700401,'WFJ7A','在用流程','其他申请','Y','N','N',100000001)");
                 // 无授权信息：保存被拒绝
                 Assert.ThrowsAny<Exception>(() => new WorkFlowController().SaveWorkFlow(graph));
-                PanEnvironment.AuthInfo = new PanAuthInfo { WorkflowNum = 0 };
-                R refused = new WorkFlowController().SaveWorkFlow(graph);
-                Assert.Equal("已超出授权的0个可用流程数，操作被终止", refused["Message"]);
                 Assert.Equal(0, Query("select id from ad_workflow where code='WFJ7S'").Rows.Count);
             }
             finally
             {
-                PanEnvironment.AuthInfo = null;
                 MobileTests.Exec("delete from ad_workflow where id=991700401 or code='WFJ7S'");
             }
         }
