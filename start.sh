@@ -17,6 +17,6 @@ MONO_IOMAP=all MONO_EVENTLOG_TYPE=local:$RUN/eventlog nohup fastcgi-mono-server4
   --logfile=$RUN/fastcgi.log --loglevels=Standard > $RUN/fastcgi.out 2>&1 &
 echo $! > $RUN/fastcgi.pid
 nginx -c $RUN/nginx.conf
-nohup python3 deploy/ga_standin.py > $RUN/ga.out 2>&1 &
+nohup python3 stubs/GA/ga_standin.py > $RUN/ga.out 2>&1 &
 echo $! > $RUN/ga.pid
 echo "Back end answers on http://127.0.0.1:$HTTPPORT/ (logs in $RUN)"
