@@ -7,13 +7,13 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    /// <summary>权限服务（003 AuthorityServiceStub → 009 AuthorityDaoImpl）；需数据库(TestDb)</summary>
+    /// <summary>权限服务（003 AuthorityServiceStub → 009 AuthorityDaoImpl）；需数据库</summary>
     public class AuthorityTests
     {
         [Fact]
         public void ChangePasswordNeedsTheOldPasswordAndStampsTheChange()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.CreateAnonymousSession();
             PanSession session = new PanSession("svc_pwd", "990000221", "改密测试", "r01", "7", "测试角色", "127.0.0.1", DateTime.Now);

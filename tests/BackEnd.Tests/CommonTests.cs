@@ -79,19 +79,13 @@ namespace BackEnd.Tests
             Assert.Null(plugIn.CurrentRow);
         }
 
-        public class BudgetPlugIn
-        {
-            [PanPlugInFunctionAttr("预算申请扣减", "预算申请")]
-            public void Deduct() { }
-        }
-
         [Fact]
         public void PlugInFunctionsAreRegisteredByAttribute()
         {
-            ExternalFunctionInit.initPlugInFunction(typeof(BudgetPlugIn));
-            ProcedureData procedure = PanSchemaProcedure.Get("预算申请扣减");
-            Assert.Equal("BudgetPlugIn", procedure.ServiceName);
-            Assert.Equal("Deduct", procedure.FunctionName);
+            ExternalFunctionInit.initPlugInFunction(typeof(BranoLor.BudgetFunction2));
+            ProcedureData procedure = PanSchemaProcedure.Get("预算申请扣减2");
+            Assert.Equal("BudgetFunction2", procedure.ServiceName);
+            Assert.Equal("BudgetApply", procedure.FunctionName);
             Assert.Equal("预算申请", procedure.Category);
             Assert.Null(PanSchemaProcedure.Get("不存在"));
         }

@@ -22,7 +22,7 @@ namespace BackEnd.Tests
 {
     /// <summary>
     /// 数据访问层（009）的作业，经启动时登记的 DomainDao（切面代理）与服务：触发器事务、按模型分页查询、存储过程、边参数、数据权限、
-    /// 方言日期区间、数据访问异常切面；需数据库(TestDb)
+    /// 方言日期区间、数据访问异常切面；需数据库
     /// </summary>
     public class DalJobTests
     {
@@ -54,7 +54,7 @@ namespace BackEnd.Tests
         [Fact]
         public void RefusingAfterInsertTriggerSeesTheRecordAndRollsItBack()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             if (!ContextRegistry.GetContext().ContainsObject("DalJobTrigger"))
             {
                 ((Spring.Objects.Factory.Support.IObjectDefinitionRegistry)ContextRegistry.GetContext()).RegisterObjectDefinition("DalJobTrigger",
@@ -79,7 +79,7 @@ namespace BackEnd.Tests
         [Fact]
         public void TransactionAtAnIsolationLevelCommitsItsWorkOrRollsItBack()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             PanSession admin = MobileTests.Admin();
             try
             {
@@ -103,7 +103,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CardQueryBuiltFromTheModelIsReadByPageWithItsCounts()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             try
             {
                 Exec("insert into Rate_FlowApply(ID,BillCode,Cause) values (990500011,'DJ-P1','a'),(990500012,'DJ-P2','b'),(990500013,'DJ-P3','c'),(990500014,'DJ-P4','d')");
@@ -130,7 +130,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CardSavedWithASequencedFieldDrawsTheNextNumberOfItsPrefix()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             PanCardField billCode = PanCardStructure.GetCardFieldByName("Rate_FlowApply.BillCode");
             PanSequence sequence = new PanSequence { ID = "SEQ_DJ_BILLCODE" };
             PanCardStructure.PanCardElements[sequence.ID] = sequence;
@@ -160,7 +160,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DataPurviewRowsAreDeletedAndUpdatedByTheirStoredProcedures()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             try
             {
                 Exec("insert into AD_DATAPURVIEW(ID,CARD,ROLEID_XID,FACTOR,FEATURE,TYPE,VALUE) values (990500021,'Rate_FlowApply',100000002,'事由','List','String','出差'),"
@@ -182,7 +182,7 @@ namespace BackEnd.Tests
         [Fact]
         public void FailedProcedureAnswersNAndNamedCursorsComeBackAsTables()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             IDbParameters missing = ParamUtil.getDbParameters();
             missing.AddWithValue("TempTableName", "no_such_temp_table").DbType = DbType.String;
             string result = Dao.exec_sp(MobileTests.Admin(), "DeleteDataPurview", missing);
@@ -208,7 +208,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SideParametersFromTheDocumentAndTheSessionFillTheCondition()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             DataTable doc = new DataTable();
             doc.Columns.Add("Amount", typeof(decimal));
             doc.Rows.Add(2000m);
@@ -225,7 +225,7 @@ namespace BackEnd.Tests
         [Fact]
         public void RoleDataPurviewBecomesAFilterAndARoleWithoutGrantIsRefused()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             PanPurviewFactor cause = new PanPurviewFactor { Name = "事由" };
             cause._Cards = PanCardStructure.GetCardByName("Rate_FlowApply").ID;
             cause._CardField = PanCardStructure.GetCardFieldByName("Rate_FlowApply.Cause").ID;
@@ -250,7 +250,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DocumentDatePeriodsCountBackFromToday()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             IDbDialect dialect = ParamUtil.getDbDialect();
             DateTime today = DateTime.Today;
             Assert.Equal(today, Convert.ToDateTime(Scalar("select " + dialect.GetDocDatePeriodSql(DatePeriodType.Today) + " from dual")));
@@ -260,7 +260,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DataAccessErrorsThroughDomainDaoAreReportedByKind()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             Exception duplicate = Assert.ThrowsAny<Exception>(() => Exec("insert into d_user(id,code) values(100000001,'dup')"));
             Assert.StartsWith("数据完整性约束:", duplicate.Message);
             Assert.IsType<DataIntegrityViolationException>(duplicate.InnerException);

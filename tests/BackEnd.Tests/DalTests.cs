@@ -80,12 +80,12 @@ namespace BackEnd.Tests
             }
         }
 
-        // ---- need the database (TestDb): made with db/schema.sql + db/seed.sql ----
+        // ---- need the database (TestApp.ConnectionString): made with db/schema.sql + db/seed.sql ----
 
         private static IDbProvider Provider()
         {
             DbProvider provider = new DbProvider(typeof(OracleConnection), typeof(OracleCommand), typeof(OracleParameter), typeof(OracleDataAdapter), null, ":", false);
-            provider.ConnectionString = TestDb.ConnectionString;
+            provider.ConnectionString = TestApp.ConnectionString;
             PanNpgsqlDriver.DbProvider = provider;
             return provider;
         }

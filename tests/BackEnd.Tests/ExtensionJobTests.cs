@@ -16,141 +16,10 @@ namespace BackEnd.Tests
 {
     /// <summary>
     /// 扩展部件(008)的业务功能：经插件调度(插件名或配置的执行程序)运行、经卡片保存触发；用发布的卡片(流程申请 Rate_FlowApply、
-    /// 服务器计划任务 AD_ServerTask)，另加测试用的卡片与执行程序；需数据库(TestDb)
+    /// 服务器计划任务 AD_ServerTask 及预算、合同等卡片)和发布的执行程序(PanRole.xml)；需数据库
     /// </summary>
     public class ExtensionJobTests
     {
-        private static readonly object Sync = new object();
-        private static bool joined;
-
-        /// <summary>像 FlowTests 那样接入程序上下文、发布的卡片与单据类型和 008，再加上测试用的卡片与执行程序</summary>
-        private static void Join()
-        {
-            typeof(FlowTests).GetMethod("EnsureFlow", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            lock (Sync)
-            {
-                if (joined)
-                {
-                    return;
-                }
-                MethodInfo add = typeof(ExtensionsTests).GetMethod("AddMetadata", BindingFlags.NonPublic | BindingFlags.Static);
-                add.Invoke(null, new object[] { PanCardStructure.PanCardElements, "<PanCards>"
-                    + Card("CSL", "C_ContractSettleLedger", "ID", "BillCode_xID", "ContractCode_xID")
-                    + Card("CCA", "C_ContractAccount", "ID", "BillCode_xID", "IsEnd")
-                    + Card("CAP", "C_ContractApproval", "ID", "ContractAmount", "IsAudit", "AuditMoney", "IsOutline")
-                    // 合同履约卡片已由 ExtensionsTests 加上，这里给它的查询补上付款金额
-                    + "<PanSelect ID=\"SEL_EXT_CSA\" BelongTo=\"Card\" Filter=\"FLT_EXT_CSA\"><SelectField><Field>C_ContractSettleApply.ID as ID</Field>"
-                    + "<Field>C_ContractSettleApply.ContractCode_xID as ContractCode_xID</Field><Field>C_ContractSettleApply.PaymentAmount as PaymentAmount</Field></SelectField></PanSelect>"
-                    + Card("RSA", "Rate_SystemAll", "ID", "Doctype_XID", "IsUse", "ExprePIM", "ExprePSM", "ExpreParam", "Statement")
-                    + Card("RSAM", "Rate_SystemAllM", "ID", "Sheetpointer_xID", "NUMBERTYPE_XID", "Statement")
-                    + Card("RPU", "RATE_PORTUP", "ID")
-                    + Card("RPUL", "RATE_PORTUPL", "ID")
-                    + Card("ADN", "AD_NOTICE", "ID")
-                    + Card("CCN", "AD_ChangeChecker_Node", "ID", "NodeID", "NodeName", "SheetPointer_xID")
-                    + Card("HTB", "XZ_HTCGSQMXBudget", "ID", "PurBuyApplyLID_xID", "ContractAmount", "IsSJWC")
-                    + Card("PBA", "Pur_BuyApply", "ID", "BillCode", "IsNeedBid")
-                    + Card("PBB", "Pur_BuyApplyBid", "ID", "SupplierName", "SupplierMan", "SupplierAddr", "SupplierContract", "SupplierBank", "SupplierBankNo")
-                    // 供应商：编号字段按编号规则 PUR_GOVESUPPLIER_CODE 取号
-                    + Card("PGS", "Pur_GoveSupplier", "ID", "Code", "Name").Replace("<ID>F_C_EJ_PGS_ID</ID>", "<ID>F_C_EJ_PGS_ID</ID><ID>F_C_EJ_PGS_CODE</ID>")
-                    + "<PanCardField ID=\"F_C_EJ_PGS_CODE\" BelongTo=\"Card\" ParentID=\"C_EJ_PGS\" Name=\"Code\" Type=\"String\" Sequence=\"PUR_GOVESUPPLIER_CODE\" />"
-                    + "<PanSequence ID=\"PUR_GOVESUPPLIER_CODE\" BelongTo=\"Card\" Name=\"供应商编号\" />"
-                    // 预算调整单(主卡片+追加明细)、预算(分解方式取自预算类型)、调整台账
-                    + Card("BC", "Rate_BudgetChange", "ID", "ChangeType_xID")
-                    + Card("BCA", "Rate_BudgetChangeA", "ID", "SheetPointer_xID", "BudgetCode_xID", "Amount", "IsModify")
-                    + Card("BCL", "Rate_BudgetChangeL", "ID", "BillCode_xID", "Amount")
-                    + Card("BS", "Rate_BudgetSplit", "ID", "FundsNature_xID", "FundsType_xID", "AfterTaxAmount")
-                    + Card("BSL", "Rate_BudgetSplitL", "ID", "SheetPointer_xID", "TopicCode_xID", "TransferAmount")
-                    + Card("BT", "Rate_BudgetTopic", "ID", "BillCode", "TopicName", "TopicAmount")
-                    // 项目申报、收支项目类别/名称、科目、项目对照库(单号按编号规则 RATE_BUDGETDECLARELIST_BILLCODE 加年度前缀)
-                    + Card("BPL", "Budget_ProjectLX", "ID")
-                    + Card("DFI", "D_FinanceCostsItem", "ID", "FCostsItemC")
-                    + Card("DFIL", "D_FinanceCostsItemL", "ID", "FCostsItemLC", "FCostsItemLN", "SheetPointer_xID")
-                    + Card("DPL", "D_Parameter_Line", "ID", "ValueCode", "ValueName")
-                    + Card("RBDL", "RATE_BUDGETDECLARELIST", "ID", "BillCode").Replace("<ID>F_C_EJ_RBDL_ID</ID>", "<ID>F_C_EJ_RBDL_ID</ID><ID>F_C_EJ_RBDL_BILLCODE</ID>")
-                    + "<PanCardField ID=\"F_C_EJ_RBDL_BILLCODE\" BelongTo=\"Card\" ParentID=\"C_EJ_RBDL\" Name=\"BILLCODE\" Type=\"String\" Sequence=\"RATE_BUDGETDECLARELIST_BILLCODE\" />"
-                    + "<PanSequence ID=\"RATE_BUDGETDECLARELIST_BILLCODE\" BelongTo=\"Card\" Name=\"项目对照库单号\" />"
-                    + Card("BA", "Rate_BudgetAccount", "ID", "BudgetAmount", "AjustAmount", "FrozenRemain", "IsUsedRemain").Replace("</SelectField>", "<Field>Rate_BudgetAccount.BudgeType_xID as BudgeType</Field></SelectField>")
-                    + "<PanSheets ID=\"S_EJ_BC\" BelongTo=\"Card\" Name=\"EJ预算调整单\"><PartSheets><ID>P_EJ_BC</ID><ID>P_EJ_BCA</ID></PartSheets></PanSheets>"
-                    + "<PanPartSheets ID=\"P_EJ_BC\" BelongTo=\"Card\" ParentID=\"S_EJ_BC\" Name=\"预算调整\" Card=\"C_EJ_BC\" />"
-                    + "<PanPartSheets ID=\"P_EJ_BCA\" BelongTo=\"Card\" ParentID=\"S_EJ_BC\" Name=\"追加预算\" Card=\"C_EJ_BCA\" ParentPartSheet=\"P_EJ_BC\" />"
-                    // 预算申请台账卡片已由 ExtensionsTests 加上(无查询)；返还时按卡片查询台账，给它补上查询
-                    + "<PanCard ID=\"C_EXT_RDBAA\" BelongTo=\"Card\" Name=\"Rate_DocBudgetApplyAccount\" Description=\"预算申请台账\" IdField=\"F_C_EXT_RDBAA_ID\" Select=\"SEL_EJ_RDBAA\"><CardFields><ID>F_C_EXT_RDBAA_ID</ID></CardFields></PanCard>"
-                    + "<PanSelect ID=\"SEL_EJ_RDBAA\" BelongTo=\"Card\" Filter=\"FLT_EJ_RDBAA\"><SelectField><Field>Rate_DocBudgetApplyAccount.ID as ID</Field></SelectField></PanSelect>"
-                    + "<PanFilter ID=\"FLT_EJ_RDBAA\" BelongTo=\"Card\"><FromTables><Table>Rate_DocBudgetApplyAccount</Table></FromTables></PanFilter>"
-                    + Card("FAA", "Rate_FundAgeAccount", "ID", "BillCode", "BudgetCode", "Status")
-                    + Card("FAH", "Rate_FundAgeHistory", "ID", "BillCode", "SheetPointer_xID")
-                    + Card("ADNP", "AD_NOTICEPUBLISH", "ID")
-                    + "</PanCards>" });
-                PanCardStructure.ClearElementDictionary();
-                add.Invoke(null, new object[] { PanRoleStructure.PanRoleElements, "<PanRoles>"
-                    + "<PanReceiptType ID=\"R_EJ_BC\" BelongTo=\"Role\" Name=\"EJ预算调整\" Sheet=\"S_EJ_BC\" />"
-                    + Executive("CSL", "合同履约台账写入", "ICSServerClass", "InsertContractSettleLedger", new string[0], new string[0])
-                    + Executive("GA", "凭证推送GA", "GA_ExternalServer", "SendData2GA", new[] { "doctype", "docid" }, new[] { "responseXml" })
-                    + Executive("WP", "EJ运行流程存储过程", "DBProcess", "RunWorkflowProcedure", new[] { "procedureName" }, new string[0])
-                    + Executive("PE", "EJ运行执行体", "ProcessExecutive", "RunServerExecutive", new[] { "executiveName", "paramter" }, new string[0])
-                    + Executive("InsertFKTZ", "EJ计提InsertFKTZ", "SelnoTiaServerFunction", "InsertFKTZ", new[] { "requestxml" }, new[] { "responsexml" })
-                    + Executive("IsHaveFkOn", "EJ计提IsHaveFkOn", "SelnoTiaServerFunction", "IsHaveFkOn", new[] { "requestxml" }, new[] { "responsexml" })
-                    + Executive("FQFKAccountOver", "EJ计提FQFKAccountOver", "SelnoTiaServerFunction", "FQFKAccountOver", new[] { "requestxml" }, new[] { "responsexml" })
-                    + Executive("GetFKLSData", "EJ计提GetFKLSData", "SelnoTiaServerFunction", "GetFKLSData", new[] { "requestxml" }, new[] { "responsexml" })
-                    + "</PanRoles>" });
-                // 随应用发布的卡片窗口和单据窗口(预警内容按单据窗口主卡片计算)，如 Global.asax 启动时载入
-                if (PanOtherWindowStructure.GetSheetWindowByName("其他申请单") == null)
-                {
-                    string dir = AppDomain.CurrentDomain.BaseDirectory;
-                    while (!File.Exists(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanOtherWindow.xml")))
-                    {
-                        dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
-                    }
-                    string project = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema");
-                    foreach (string file in new[] { "PanCardWindow.xml", "PanOtherWindow.xml" })
-                    {
-                        System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-                        doc.Load(Path.Combine(project, file));
-                        if (file == "PanCardWindow.xml") PanCardWindowStructure.LoadPanCardWindow(doc); else PanOtherWindowStructure.LoadPanOtherWindow(doc);
-                    }
-                }
-                joined = true;
-            }
-        }
-
-        /// <summary>测试用卡片：编号字段、查询字段(单表)</summary>
-        private static string Card(string key, string name, params string[] fields)
-        {
-            if (PanCardStructure.GetCardByName(name) != null)
-            {
-                return ""; // 已由发布的元数据或其它测试加上
-            }
-            StringBuilder select = new StringBuilder();
-            foreach (string field in fields)
-            {
-                select.Append("<Field>" + name + "." + field + " as " + field + "</Field>");
-            }
-            return "<PanCard ID=\"C_EJ_" + key + "\" BelongTo=\"Card\" Name=\"" + name + "\" IdField=\"F_C_EJ_" + key + "_ID\" Select=\"SEL_EJ_" + key + "\"><CardFields><ID>F_C_EJ_" + key + "_ID</ID></CardFields></PanCard>"
-                + "<PanCardField ID=\"F_C_EJ_" + key + "_ID\" BelongTo=\"Card\" ParentID=\"C_EJ_" + key + "\" Name=\"ID\" Type=\"LongInteger\" IsRecordId=\"true\" />"
-                + "<PanSelect ID=\"SEL_EJ_" + key + "\" BelongTo=\"Card\" Filter=\"FLT_EJ_" + key + "\"><SelectField>" + select + "</SelectField></PanSelect>"
-                + "<PanFilter ID=\"FLT_EJ_" + key + "\" BelongTo=\"Card\"><FromTables><Table>" + name + "</Table></FromTables></PanFilter>";
-        }
-
-        /// <summary>测试用执行程序：执行程序 → 应用过程 → 过程(外部函数=Spring 对象名+方法，输入/输出参数)</summary>
-        private static string Executive(string key, string name, string className, string functionName, string[] inputs, string[] outputs)
-        {
-            StringBuilder xml = new StringBuilder(), ins = new StringBuilder(), outs = new StringBuilder();
-            foreach (string p in inputs)
-            {
-                xml.Append("<PanParameters ID=\"PA_EJ_" + key + "_" + p + "\" BelongTo=\"Role\" Name=\"" + p + "\" Type=\"String\" />");
-                ins.Append("<ID>PA_EJ_" + key + "_" + p + "</ID>");
-            }
-            foreach (string p in outputs)
-            {
-                xml.Append("<PanParameters ID=\"PA_EJ_" + key + "_" + p + "\" BelongTo=\"Role\" Name=\"" + p + "\" Type=\"String\" />");
-                outs.Append("<ID>PA_EJ_" + key + "_" + p + "</ID>");
-            }
-            return xml + "<PanProcedure ID=\"PR_EJ_" + key + "\" BelongTo=\"Role\" Name=\"" + name + "\"><ExternalFunction ClassName=\"" + className + "\" FunctionName=\"" + functionName
-                + "\" IsServerFunction=\"true\" /><InputParameters>" + ins + "</InputParameters><OutputParameters>" + outs + "</OutputParameters></PanProcedure>"
-                + "<PanAppProcesses ID=\"AP_EJ_" + key + "\" BelongTo=\"Role\" Name=\"" + name + "\" Procedure=\"PR_EJ_" + key + "\" />"
-                + "<PanExecutive ID=\"EX_EJ_" + key + "\" BelongTo=\"Role\" Name=\"" + name + "\" AppProcesses=\"AP_EJ_" + key + "\" />";
-        }
-
         private static bool Run(string name, string cardName, decimal recordId, string docType, ref object[] parameters, out string message)
         {
             bool flag = false;
@@ -163,7 +32,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ServerTaskSavedEnabledIsScheduledAndDisabledIsRemoved()
         {
-            Join();
+            TestApp.Start();
             PanSession admin = MobileTests.Admin();
             NameValueCollection values = new NameValueCollection();
             values.Add("Name", "EJ测试任务");
@@ -202,7 +71,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PreApplicationLedgerIsWrittenOnceAndMarkedPaidByItsPayment()
         {
-            Join();
+            TestApp.Start();
             decimal apply = NewApply("EJ-SQ-1", "100");
             string message;
             object[] none = new object[0];
@@ -230,7 +99,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ContractSettleLedgerRefusesMoreThanTheRemainAndEndsAFullyPaidContract()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -272,7 +141,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ChangeNodeCheckerSnapshotsTheNormalNodesAndTheirApprovers()
         {
-            Join();
+            TestApp.Start();
             object nodeNext = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='EXT_NODE'"), userNext = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='EXT_NODEUSER'");
             string message;
             try
@@ -302,7 +171,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ApproverChangeLocksTheUsersNodesOnceAndUnlocksThemOnDelete()
         {
-            Join();
+            TestApp.Start();
             string message;
             try
             {
@@ -333,7 +202,7 @@ namespace BackEnd.Tests
         [Fact]
         public void BudgetAdjustmentRaisesTheBudgetOnceAndRefusesCuttingBelowItsRemain()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -343,8 +212,8 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_BUDGETCHANGEA(ID,SHEETPOINTER_XID,BUDGETCODE_XID,AMOUNT,ISMODIFY) values(880001183,880001182,880001181,200,'N')");
 
                 // 追加 200：预算额、可用余额、调整额增加，调整行标为已执行并记调整台账；再执行不重复追加
-                Assert.True(Run("预算调整", "Rate_BudgetChange", 880001182m, "EJ预算调整", ref none, out message), message);
-                Assert.True(Run("预算调整", "Rate_BudgetChange", 880001182m, "EJ预算调整", ref none, out message), message);
+                Assert.True(Run("预算调整", "Rate_BudgetChange", 880001182m, "预算调整", ref none, out message), message);
+                Assert.True(Run("预算调整", "Rate_BudgetChange", 880001182m, "预算调整", ref none, out message), message);
                 DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select BUDGETAMOUNT,FROZENREMAIN,ISUSEDREMAIN,AJUSTAMOUNT from RATE_BUDGETACCOUNT where ID=880001181").Tables[0];
                 Assert.Equal(new object[] { 1200m, 1200m, 1200m, 200m }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), Convert.ToDecimal(budget.Rows[0][1]), Convert.ToDecimal(budget.Rows[0][2]), Convert.ToDecimal(budget.Rows[0][3]) });
                 Assert.Equal("Y", Scalar("select ISMODIFY from RATE_BUDGETCHANGEA where ID=880001183"));
@@ -352,7 +221,7 @@ namespace BackEnd.Tests
 
                 // 调减超过可用余额时拒绝
                 Exec("insert into RATE_BUDGETCHANGEA(ID,SHEETPOINTER_XID,BUDGETCODE_XID,AMOUNT,ISMODIFY) values(880001184,880001182,880001181,-1500,'N')");
-                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算调整", "Rate_BudgetChange", 880001182m, "EJ预算调整", ref none, out message));
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算调整", "Rate_BudgetChange", 880001182m, "预算调整", ref none, out message));
                 Assert.Contains("当前预算余额小于调整金额减少金额", refused.Message);
                 Assert.Equal(1200m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880001181")));
             }
@@ -368,7 +237,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CrossYearCarryForwardPointsTheBudgetsAtTheirNextYearBudgets()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -402,7 +271,7 @@ namespace BackEnd.Tests
         [Fact]
         public void TopicFundSplitMustMatchTheAfterTaxAmountAndStayWithinEachTopic()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -439,7 +308,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MaterialPlanLedgerHasARowPerLineWithIdsNotReusedByTheNextPlan()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -474,7 +343,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DeclaredProjectIsWrittenToTheProjectLibraryUnderANewOrExistingItemLine()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -514,13 +383,13 @@ namespace BackEnd.Tests
         [Fact]
         public void ChangingABudgetLineOfADocumentInApprovalReleasesAndRefreezesIt()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
             {
-                // 预算 1000；支出申请(ExtensionsTests 的单据类型"测试支出申请")申请 300 已冻结，单据停在普通审批节点
-                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880001131,'测试支出申请','测试支出申请')");
+                // 预算 1000；支出申请(发布的单据类型"支出申请")申请 300 已冻结，单据停在普通审批节点
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880001131,'支出申请','支出申请')");
                 Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(880001132,880001131)");
                 Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(880001138,'EJ项目')");
                 Exec("insert into D_FINANCEACCOUNT(ID,NAME) values(880001139,'EJ资金')");
@@ -529,8 +398,8 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_DOCBUDGETAPPLY(ID,APPLYAMOUNT,MAINDOCID,BUDGETAMOUNT,BUDGETID_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN,PAIDAMOUNT,PAIDREMAINAMOUNT,"
                     + "MAINDOCTABLENAME,ISAPPLYAPPROVALLED,ISDEDUCTEDFROZEN,ISPAIDALL,ISPRIORAPPLY) values(880001134,300,880001135,1000,880001133,0,0,0,0,0,0,'Fund_ExpendApply','N','N','N','N')");
                 Exec("insert into AD_NODE(ID,NODENAME,NODETYPE) values(880001136,'部门审批','Normal')");
-                Exec("insert into AD_CHECKDOC(ID,DOCTYPE,DOCTABLENAME,DOCUMENTID,NEXTNODE_XID) values(880001137,'测试支出申请','Fund_ExpendApply',880001135,880001136)");
-                Assert.True(Run("预算申请扣减2", "Fund_ExpendApply", 880001135m, "测试支出申请", ref none, out message), message);
+                Exec("insert into AD_CHECKDOC(ID,DOCTYPE,DOCTABLENAME,DOCUMENTID,NEXTNODE_XID) values(880001137,'支出申请','Fund_ExpendApply',880001135,880001136)");
+                Assert.True(Run("预算申请扣减2", "Fund_ExpendApply", 880001135m, "支出申请", ref none, out message), message);
                 Assert.Equal(700m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880001133"));
 
                 // 审批中改预算行：修改前返还，修改后按新金额重新冻结
@@ -559,7 +428,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ContractPurchaseLineDrawsOnThePurchaseRemainAndMarksTheApplicationUsed()
         {
-            Join();
+            TestApp.Start();
             string message;
             try
             {
@@ -593,7 +462,7 @@ namespace BackEnd.Tests
         [Fact]
         public void BidWithAnUnknownSupplierCreatesTheSupplierAndLinksIt()
         {
-            Join();
+            TestApp.Start();
             string message;
             try
             {
@@ -622,7 +491,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AssetAllotLineMarksTheAssetTransferredAndRestoresItOnDelete()
         {
-            Join();
+            TestApp.Start();
             string message;
             try
             {
@@ -685,7 +554,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ApproverFunctionsReturnTheDepartmentManagers()
         {
-            Join();
+            TestApp.Start();
             bool ok;
             string message;
             try
@@ -720,19 +589,19 @@ namespace BackEnd.Tests
         [Fact]
         public void WorkflowProcedureRunsThroughAnExecutiveAndItsRefusalFailsTheStep()
         {
-            Join();
+            TestApp.Start();
             string message;
             try
             {
                 Exec("create or replace function ej_wf_proc(id numeric, usercode text, doctype text, cardname text, out flag text, out message text) as "
                     + "'begin if id > 0 then flag := ''Y''; message := usercode || ''/'' || doctype || ''/'' || cardname || ''/'' || id; else flag := ''N''; message := ''EJ拒绝''; end if; end;' language plpgsql");
-                // 执行体(ProcessExecutive)再按名称运行执行程序"EJ运行流程存储过程"(DBProcess)，参数为存储过程名
-                object[] parameters = new object[] { "EJ运行流程存储过程", "ej_wf_proc" };
-                Assert.True(Run("EJ运行执行体", "Rate_FlowApply", 880001071m, "流程申请", ref parameters, out message), message);
+                // 执行体(ProcessExecutive)再按名称运行执行程序"运行流程存储过程"(DBProcess)，参数为存储过程名
+                object[] parameters = new object[] { "运行流程存储过程", "ej_wf_proc" };
+                Assert.True(Run("运行流程执行体", "Rate_FlowApply", 880001071m, "流程申请", ref parameters, out message), message);
                 Assert.Equal("admin/流程申请/Rate_FlowApply/880001071", message);
 
-                parameters = new object[] { "EJ运行流程存储过程", "ej_wf_proc" };
-                Assert.False(Run("EJ运行执行体", "Rate_FlowApply", -5m, "流程申请", ref parameters, out message));
+                parameters = new object[] { "运行流程存储过程", "ej_wf_proc" };
+                Assert.False(Run("运行流程执行体", "Rate_FlowApply", -5m, "流程申请", ref parameters, out message));
                 Assert.Equal("EJ拒绝", message);
             }
             finally
@@ -744,7 +613,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PeriodClosingTaskEnablesCurrentClosingsAndRebuildsTheCatch()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -788,7 +657,7 @@ namespace BackEnd.Tests
         [Fact]
         public void OverdueInvoiceNoticeGoesToTheCreatorOfEachDocumentWaitingForInvoices()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -818,11 +687,11 @@ namespace BackEnd.Tests
             }
         }
 
-        private static bool Accrual(string function, string request, out string response)
+        private static bool Accrual(string executive, string request, out string response)
         {
             string message;
             object[] parameters = new object[] { "<Root>" + request + "</Root>", null };
-            bool ok = Run("EJ计提" + function, "", 0m, "", ref parameters, out message);
+            bool ok = Run(executive, "", 0m, "", ref parameters, out message);
             response = (string)parameters[1];
             return ok;
         }
@@ -830,20 +699,20 @@ namespace BackEnd.Tests
         [Fact]
         public void AccrualPayableIsWrittenFinishedAndItsPaymentsSummed()
         {
-            Join();
+            TestApp.Start();
             string response;
             try
             {
-                Assert.True(Accrual("InsertFKTZ", "<BudgetCode>EJ-JT-1</BudgetCode><DocType>计提</DocType><BillCode>EJ-FK-1</BillCode><UserID>100000001</UserID>"
+                Assert.True(Accrual("计提写入应付", "<BudgetCode>EJ-JT-1</BudgetCode><DocType>计提</DocType><BillCode>EJ-FK-1</BillCode><UserID>100000001</UserID>"
                     + "<PayDate>2026-12-01 00:00:00</PayDate><PaymentAmount>300</PaymentAmount>", out response));
                 Assert.Contains("IsSuccess=\"Y\"", response);
-                Assert.True(Accrual("IsHaveFkOn", "<BudgetCode>EJ-JT-1</BudgetCode>", out response));
+                Assert.True(Accrual("计提有无付款", "<BudgetCode>EJ-JT-1</BudgetCode>", out response));
 
                 // 付款结束：应付置为已完成，再查"有无付款"为否；付款履历按已完成的应付汇总
-                Assert.True(Accrual("FQFKAccountOver", "<BillCode>EJ-FK-1</BillCode>", out response));
-                Assert.False(Accrual("IsHaveFkOn", "<BudgetCode>EJ-JT-1</BudgetCode>", out response));
+                Assert.True(Accrual("计提付款结束", "<BillCode>EJ-FK-1</BillCode>", out response));
+                Assert.False(Accrual("计提有无付款", "<BudgetCode>EJ-JT-1</BudgetCode>", out response));
                 Assert.Contains("IsSuccess=\"N\"", response);
-                Assert.True(Accrual("GetFKLSData", "<BudgetCode>EJ-JT-1</BudgetCode><BudgetName>计提</BudgetName><BillCode>EJ-JT-1</BillCode><UserID>100000001</UserID><ID>880001111</ID>", out response));
+                Assert.True(Accrual("计提单层代码查询", "<BudgetCode>EJ-JT-1</BudgetCode><BudgetName>计提</BudgetName><BillCode>EJ-JT-1</BillCode><UserID>100000001</UserID><ID>880001111</ID>", out response));
                 Assert.Contains("IsSuccess=\"Y\"", response);
                 Assert.Contains("PaidAmount=\"300\"", response);
                 Assert.Equal(300m, Convert.ToDecimal(Scalar("select PAYMENTAMOUNT from RATE_FUNDAGEHISTORY where SHEETPOINTER_XID=880001111 and BILLCODE='EJ-FK-1'")));
@@ -858,7 +727,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ContractPaymentDueWithinTheDeadlineRaisesAWarningNoticeToItsRecipients()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -905,7 +774,7 @@ namespace BackEnd.Tests
         [Fact]
         public void VoucherIsPostedToTheConfiguredUrlAndItsAnswerKept()
         {
-            Join();
+            TestApp.Start();
             decimal apply = NewApply("EJ-GA-1", "260");
             string project = PanEnvironment.ProjectPublicPath, plugIn = AppDomain.CurrentDomain.BaseDirectory + "PlugIn/ExternalServerFunction"; // 超时设置按程序的拼法取(程序目录带结尾分隔符)
             Directory.CreateDirectory(project);
@@ -971,66 +840,10 @@ namespace BackEnd.Tests
             }
         }
 
-        private static bool joined10b;
-
-        /// <summary>jobs10b 的测试用卡片，加在 Join 的之上</summary>
-        private static void Join10b()
-        {
-            Join();
-            lock (Sync)
-            {
-                if (joined10b)
-                {
-                    return;
-                }
-                typeof(ExtensionsTests).GetMethod("AddMetadata", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { PanCardStructure.PanCardElements, "<PanCards>"
-                    + Card("BRL2", "Rate_BudgetReportAgainLTwo", "ID", "SheetPointer_xID", "YSDM", "FCostsItem_xID", "FCostsItemL_xID", "EconomicsAn_xID", "BudgetSource_xID", "FinanceAccount",
-                        "BudgetAmount", "AgoAmount", "BNCGAmount", "BNCGYHAmount", "IsZFCG", "ZFCGAmount", "Note")
-                    + Card("BRA", "Rate_BudgetReportAgain", "ID", "BillCode")
-                    + Card("YSB", "Rate_YSBBSJDZB", "ID")
-                    + Card("DFA", "D_FinanceAccount", "ID", "Code", "Name", "SheetPointer_xID")
-                    + Card("BCAC", "Rate_BudgetChangeAccount", "ID", "BillCode", "BudgetID", "ChangeAmount")
-                    + Card("BXD", "Rate_BudgetXD", "ID", "Year_xID", "ComCode_xID")
-                    + Card("BXDL", "Rate_BudgetXDL", "ID", "SheetPointer_xID", "YSXMCode_xID", "GKOrgCode_xID", "YWOrgCode_xID", "Amount")
-                    + Card("BRL", "Rate_BudgetResolveL", "ID")
-                    + Card("DBP", "Rate_DocBudgetPay", "ID", "PayMainDocTableName", "PayMainDocID", "DocBudgetApplyID_xID", "PayAmount", "IsPayAll")
-                    // 预算(类别名称取自预算类别)、支出申请与预算执行台账的查询：替换 Join / ExtensionsTests 加的同一卡片，字段只增不减
-                    + "<PanCard ID=\"C_EJ_BA\" BelongTo=\"Card\" Name=\"Rate_BudgetAccount\" IdField=\"F_C_EJ_BA_ID\" Select=\"SEL_EJ_BA\"><CardFields><ID>F_C_EJ_BA_ID</ID></CardFields></PanCard>"
-                    + "<PanSelect ID=\"SEL_EJ_BA\" BelongTo=\"Card\" Filter=\"FLT_EJ_BA\"><SelectField>" + Fields("Rate_BudgetAccount", "ID", "BudgetAmount", "AjustAmount", "FrozenAmount", "FrozenRemain", "IsUsedAmount", "IsUsedRemain")
-                    + "<Field>Rate_BudgetType.Name as BudgeType</Field></SelectField></PanSelect>"
-                    + "<PanFilter ID=\"FLT_EJ_BA\" BelongTo=\"Card\"><FromTables><Table>Rate_BudgetAccount</Table><Table>Rate_BudgetType</Table></FromTables><LeftOuterJoins><Join>Rate_BudgetAccount.BudgeType_xID *= Rate_BudgetType.ID</Join></LeftOuterJoins></PanFilter>"
-                    + "<PanCard ID=\"C_EXT_FEA\" BelongTo=\"Card\" Name=\"Fund_ExpendApply\" IdField=\"F_C_EXT_FEA_ID\" Select=\"SEL_EJ_FEA\"><CardFields><ID>F_C_EXT_FEA_ID</ID></CardFields></PanCard>"
-                    + "<PanSelect ID=\"SEL_EJ_FEA\" BelongTo=\"Card\" Filter=\"FLT_EJ_FEA\"><SelectField>" + Fields("Fund_ExpendApply", "ID", "Budget_xID", "BudgetOrgID", "Amount") + "</SelectField></PanSelect>"
-                    + "<PanFilter ID=\"FLT_EJ_FEA\" BelongTo=\"Card\"><FromTables><Table>Fund_ExpendApply</Table></FromTables></PanFilter>"
-                    + "<PanCard ID=\"C_EXT_RBAL\" BelongTo=\"Card\" Name=\"Rate_BudgetAccountL\" IdField=\"F_C_EXT_RBAL_ID\" Select=\"SEL_EJ_RBAL\"><CardFields><ID>F_C_EXT_RBAL_ID</ID></CardFields></PanCard>"
-                    + "<PanSelect ID=\"SEL_EJ_RBAL\" BelongTo=\"Card\" Filter=\"FLT_EJ_RBAL\"><SelectField>" + Fields("Rate_BudgetAccountL", "ID", "Amount", "FrozenRemain", "BudgetId", "DocID", "DocType", "OpCategory", "Invalid", "IsCancel", "ParentDocId", "ParentDoctype") + "</SelectField></PanSelect>"
-                    + "<PanFilter ID=\"FLT_EJ_RBAL\" BelongTo=\"Card\"><FromTables><Table>Rate_BudgetAccountL</Table></FromTables></PanFilter>"
-                    + "</PanCards>" });
-                PanCardStructure.ClearElementDictionary();
-                typeof(ExtensionsTests).GetMethod("AddMetadata", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { PanRoleStructure.PanRoleElements, "<PanRoles>"
-                    + Executive("BAPPLY", "EJ预算申请扣减", "BudgetFunction", "BudgetApply", new string[0], new string[0])
-                    + Executive("BRETURN", "EJ预算申请返还", "BudgetFunction", "BudgetReturn", new string[0], new string[0])
-                    + Executive("SUBSET", "EJ批量设置代理", "Substitute", "BatchSettingSubstitute", new[] { "SubstituteXml" }, new string[0])
-                    + Executive("SUBCANCEL", "EJ批量取消代理", "Substitute", "BatchCanCelSubstitute", new[] { "SubstituteXml" }, new string[0])
-                    + "</PanRoles>" });
-                joined10b = true;
-            }
-        }
-
-        private static string Fields(string table, params string[] fields)
-        {
-            StringBuilder select = new StringBuilder();
-            foreach (string field in fields)
-            {
-                select.Append("<Field>" + table + "." + field + " as " + field + "</Field>");
-            }
-            return select.ToString();
-        }
-
         [Fact]
         public void SecondSubmissionLineChangeKeepsTheChangedFieldsAndDropsAnUnchangedTrail()
         {
-            Join10b();
+            TestApp.Start();
             string systemName = PanEnvironment.SystemName, message;
             try
             {
@@ -1068,7 +881,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PaymentRowsMarkTheApplicationPaidOnlyWhenFullyPaidAndUnpaidOnDelete()
         {
-            Join10b();
+            TestApp.Start();
             decimal apply = NewApply("EJ-ZF-1", "100");
             string message;
             try
@@ -1099,7 +912,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MixedAdjustmentMovesCutsThroughTheFundPoolAndRefusesRaisesBeyondIt()
         {
-            Join10b();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -1147,7 +960,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AnnualReleaseCreatesABudgetPerProjectWithItsDepartmentLinesOnlyOnce()
         {
-            Join10b();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
@@ -1193,35 +1006,35 @@ namespace BackEnd.Tests
         [Fact]
         public void DocumentApplicationFreezesTheBudgetInTheLedgerOnceAndItsReturnReleasesIt()
         {
-            Join10b();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
             {
-                // 按总额控制的预算 1000；“测试支出申请”按表头字段 Amount 扣减；申请单 300，另一张 800
+                // 按总额控制的预算 1000；“支出申请”按表头字段 Amount 扣减；申请单 300，另一张 800
                 Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(880002060,'按部门分解')");
                 Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(880002061,'按总额控制')");
                 Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETYPE_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(880002062,'EJ-KJ-1',880002061,0,1000,0,1000)");
-                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880002063,'EJ支出申请','测试支出申请')");
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880002063,'EJ支出申请','支出申请')");
                 Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880002064,'BTKJ','表头扣减')");
                 Exec("insert into C_BUDGETCONFIG(ID,CODE_XID,CATEGORY_XID,APPLYFIELD,PAYFIELD) values(880002065,880002063,880002064,'Amount','Amount')");
                 Exec("insert into FUND_EXPENDAPPLY(ID,BUDGET_XID,AMOUNT) values(880002066,880002062,300)");
                 Exec("insert into FUND_EXPENDAPPLY(ID,BUDGET_XID,AMOUNT) values(880002067,880002062,800)");
 
                 // 申请：冻结 300 并记申请台账；再执行不重复冻结
-                Assert.True(Run("EJ预算申请扣减", "Fund_ExpendApply", 880002066m, "测试支出申请", ref none, out message), message);
-                Assert.True(Run("EJ预算申请扣减", "Fund_ExpendApply", 880002066m, "测试支出申请", ref none, out message), message);
+                Assert.True(Run("预算申请扣减", "Fund_ExpendApply", 880002066m, "支出申请", ref none, out message), message);
+                Assert.True(Run("预算申请扣减", "Fund_ExpendApply", 880002066m, "支出申请", ref none, out message), message);
                 DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select FROZENAMOUNT,FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880002062").Tables[0];
                 Assert.Equal(new object[] { 300m, 700m }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), Convert.ToDecimal(budget.Rows[0][1]) });
-                Assert.Equal(300m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_BUDGETACCOUNTL where DOCID=880002066 and DOCTYPE='测试支出申请' and OPCATEGORY='申请' and ISCANCEL='N' and INVALID='N'")));
+                Assert.Equal(300m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_BUDGETACCOUNTL where DOCID=880002066 and DOCTYPE='支出申请' and OPCATEGORY='申请' and ISCANCEL='N' and INVALID='N'")));
 
                 // 超过冻结余额的申请被拒绝
-                Exception refused = Assert.ThrowsAny<Exception>(() => Run("EJ预算申请扣减", "Fund_ExpendApply", 880002067m, "测试支出申请", ref none, out message));
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算申请扣减", "Fund_ExpendApply", 880002067m, "支出申请", ref none, out message));
                 Assert.Contains("单据申请金额大于预算已申请剩余金额", refused.Message);
                 Assert.Equal(700m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880002062")));
 
                 // 返还：解冻，申请台账注销
-                Assert.True(Run("EJ预算申请返还", "Fund_ExpendApply", 880002066m, "测试支出申请", ref none, out message), message);
+                Assert.True(Run("预算申请返还", "Fund_ExpendApply", 880002066m, "支出申请", ref none, out message), message);
                 budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select FROZENAMOUNT,FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880002062").Tables[0];
                 Assert.Equal(new object[] { 0m, 1000m }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), Convert.ToDecimal(budget.Rows[0][1]) });
                 Assert.Equal("Y", Scalar("select ISCANCEL from RATE_BUDGETACCOUNTL where DOCID=880002066"));
@@ -1241,7 +1054,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DelegateIsAddedToTheExecutivePickedApproversAndRemovedOnCancel()
         {
-            Join10b();
+            TestApp.Start();
             object next = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='AD_NODECHECKERAPPUSER'");
             string message;
             try
@@ -1253,7 +1066,7 @@ namespace BackEnd.Tests
                 Exec("insert into AD_NODESUBSTITUTE(ID,NODENAME_XID,NODEUSER_XID,APPUSER_XID,NODEUSERSUBSTITUTE_XID,ISACTIVE) values(880002081,880002082,-1,1,-1,'Y')");
 
                 object[] parameters = { "<SubStituteInfo CAInfo=\"\" SubstituteId=\"880002090\" SubstituteTime=\"2026-12-31 00:00:00\"><RecordId>880002081</RecordId></SubStituteInfo>" };
-                Assert.True(Run("EJ批量设置代理", "", 0m, "", ref parameters, out message), message);
+                Assert.True(Run("批量设置代理", "", 0m, "", ref parameters, out message), message);
                 Assert.Equal(880002090m, Convert.ToDecimal(Scalar("select NODEUSERSUBSTITUTE_XID from AD_NODESUBSTITUTE where ID=880002081")));
                 Assert.Equal(100000001m, Convert.ToDecimal(Scalar("select SUBSTITUTE_XID from AD_NODECHECKERAPPUSER where SHEETPOINTER_XID=880002083 and NODECHECKER_XID=880002090")));
                 Assert.Equal("AppointCheckerByUser(true,'100000001,880002090')", Scalar("select APPOINTBYUSEREXPRESSION from AD_NODE where ID=880002082"));
@@ -1261,7 +1074,7 @@ namespace BackEnd.Tests
                 Assert.Equal(Convert.ToDecimal(next) + 1, Convert.ToDecimal(Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='AD_NODECHECKERAPPUSER'")));
 
                 parameters = new object[] { "<SubStituteInfo CAInfo=\"\"><RecordId>880002081</RecordId></SubStituteInfo>" };
-                Assert.True(Run("EJ批量取消代理", "", 0m, "", ref parameters, out message), message);
+                Assert.True(Run("批量取消代理", "", 0m, "", ref parameters, out message), message);
                 Assert.Equal(-1m, Convert.ToDecimal(Scalar("select NODEUSERSUBSTITUTE_XID from AD_NODESUBSTITUTE where ID=880002081")));
                 Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from AD_NODECHECKERAPPUSER where SHEETPOINTER_XID=880002083 and NODECHECKER_XID=880002090")));
                 Assert.Equal("AppointCheckerByUser(true,'100000001')", Scalar("select APPOINTBYUSEREXPRESSION from AD_NODE where ID=880002082"));

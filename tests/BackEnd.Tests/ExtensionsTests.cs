@@ -23,120 +23,11 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    /// <summary>扩展部件测试用的数据访问层对象，连接串取 TestDb（程序中取 connectionStrings["PanSchema"]）；顶层类，容器才为它生成配置代理</summary>
-    [Configuration]
-    public class ExtDalConfiguration : DalConfiguration
-    {
-        [ObjectDef]
-        public override IDbProvider DbProvider()
-        {
-            DbProvider provider = new DbProvider(typeof(OracleConnection), typeof(OracleCommand), typeof(OracleParameter), typeof(OracleDataAdapter), null, ":", false);
-            provider.ConnectionString = TestDb.ConnectionString;
-            AdoDbProviderImpl adoDbProvider = new AdoDbProviderImpl();
-            adoDbProvider.dBProvider = provider;
-            PanNpgsqlDriver.DbProvider = adoDbProvider;
-            return adoDbProvider;
-        }
-    }
-
     /// <summary>
-    /// 扩展部件(008 PanSchema.Extensions)：服务函数插件经插件调度运行、卡片触发器经数据访问层触发；需数据库(TestDb)
+    /// 扩展部件(008 PanSchema.Extensions)：服务函数插件经插件调度运行、卡片触发器经数据访问层触发；需数据库
     /// </summary>
     public class ExtensionsTests
     {
-        private static readonly object Sync = new object();
-        private static bool joined;
-
-        /// <summary>
-        /// 像程序启动那样接入扩展部件：PlugInConfiguration 登记插件对象，CardTargetPostProcessor 从 bin/PanSchema.Extensions.dll
-        /// 登记卡片触发器，再像 PanSchemaHttpModule 那样登记插件函数与触发时机
-        /// </summary>
-        internal static void JoinExtensions()
-        {
-            lock (Sync)
-            {
-                if (joined)
-                {
-                    return;
-                }
-                string bin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin");
-                Directory.CreateDirectory(bin);
-                File.Copy(typeof(PlugInConfiguration).Assembly.Location, Path.Combine(bin, "PanSchema.Extensions.dll"), true);
-
-                IApplicationContext existing = null;
-                try { existing = ContextRegistry.GetContext(); } catch (InvalidOperationException) { }
-                CodeConfigApplicationContext ctx = existing as CodeConfigApplicationContext ?? new CodeConfigApplicationContext();
-                if (existing == null || !ctx.ContainsObject("DomainDao"))
-                {
-                    if (existing == null) ctx.Register(typeof(ServiceConfiguration));
-                    ctx.Register(typeof(ExtDalConfiguration));
-                    ctx.Refresh();
-                    if (existing == null) ContextRegistry.RegisterContext(ctx);
-                }
-                // PlugInConfiguration 的对象：名称、作用域取其 [ObjectDef] 方法（方法体只是 new 对象）
-                foreach (MethodInfo m in typeof(PlugInConfiguration).GetMethods(BindingFlags.Public | BindingFlags.Instance))
-                {
-                    if (!m.IsDefined(typeof(ObjectDefAttribute), true)) continue;
-                    ScopeAttribute scope = m.GetCustomAttribute<ScopeAttribute>(true);
-                    ctx.RegisterObjectDefinition(m.Name, new RootObjectDefinition(m.ReturnType, scope == null || scope.ObjectScope == ObjectScope.Singleton));
-                }
-                new CardTargetPostProcessor().PostProcessObjectDefinitionRegistry(ctx);
-                if (PanEnvironment.GetObjectDef == null)
-                {
-                    PanEnvironment.GetObjectDef = ServiceObjectFactory.GetObject;
-                }
-                // 像 PanSchemaHttpModule 那样登记插件函数与触发器的触发时机
-                foreach (Type type in typeof(PlugInConfiguration).Assembly.GetTypes())
-                {
-                    if (Attribute.IsDefined(type, typeof(PanPluginClassAttr)) && ctx.ContainsObject(type.Name)) ExternalFunctionInit.initPlugInFunction(type);
-                    if (Attribute.IsDefined(type, typeof(ValteRenClassAttribute))) ExternalFunctionInit.initCardTarggerFunction(type);
-                }
-                MetadataTests.LoadSample();
-                AddMetadata(PanCardStructure.PanCardElements, CardXml);
-                PanCardStructure.ClearElementDictionary();
-                AddMetadata(PanRoleStructure.PanRoleElements, RoleXml);
-                joined = true;
-            }
-        }
-
-        /// <summary>
-        /// 测试用的卡片(新增实体时数据访问层按卡片取编号字段；预算插件按单据类型取主表、读单据预算申请记录)，加在示例元数据之上
-        /// </summary>
-        private const string CardXml = @"<PanCards>
-  <PanCard ID=""C_EXT_BBTZ"" BelongTo=""Card"" Name=""BEFORE_BORROWMONEYTZ"" Description=""借款申请台账"" IdField=""F_C_EXT_BBTZ_ID""><CardFields><ID>F_C_EXT_BBTZ_ID</ID></CardFields></PanCard>
-  <PanCardField ID=""F_C_EXT_BBTZ_ID"" BelongTo=""Card"" ParentID=""C_EXT_BBTZ"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
-  <PanCard ID=""C_EXT_FEA"" BelongTo=""Card"" Name=""Fund_ExpendApply"" Description=""支出申请"" IdField=""F_C_EXT_FEA_ID""><CardFields><ID>F_C_EXT_FEA_ID</ID></CardFields></PanCard>
-  <PanCardField ID=""F_C_EXT_FEA_ID"" BelongTo=""Card"" ParentID=""C_EXT_FEA"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
-  <PanSheets ID=""S_EXT_FEA"" BelongTo=""Card"" Name=""支出申请单""><PartSheets><ID>P_EXT_FEA</ID></PartSheets></PanSheets>
-  <PanPartSheets ID=""P_EXT_FEA"" BelongTo=""Card"" ParentID=""S_EXT_FEA"" Name=""支出申请"" Card=""C_EXT_FEA"" />
-  <PanCard ID=""C_EXT_RDBA"" BelongTo=""Card"" Name=""Rate_DocBudgetApply"" Description=""单据预算申请"" IdField=""F_C_EXT_RDBA_ID"" Select=""SEL_EXT_RDBA""><CardFields><ID>F_C_EXT_RDBA_ID</ID></CardFields></PanCard>
-  <PanCardField ID=""F_C_EXT_RDBA_ID"" BelongTo=""Card"" ParentID=""C_EXT_RDBA"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
-  <PanSelect ID=""SEL_EXT_RDBA"" BelongTo=""Card"" Filter=""FLT_EXT_RDBA""><SelectField><Field>Rate_DocBudgetApply.ID as ID</Field><Field>Rate_DocBudgetApply.ApplyAmount as ApplyAmount</Field><Field>Rate_DocBudgetApply.BudgetAmount as BudgetAmount</Field><Field>Rate_DocBudgetApply.BudgetID_xID as BudgetID_xID</Field><Field>Rate_DocBudgetApply.BudgetOrgID_xID as BudgetOrgID_xID</Field><Field>Rate_DocBudgetApply.CheckDocID as CheckDocID</Field><Field>Rate_DocBudgetApply.DetailDocID as DetailDocID</Field><Field>Rate_DocBudgetApply.DetailDocTableName as DetailDocTableName</Field><Field>Rate_DocBudgetApply.FrozenAmount as FrozenAmount</Field><Field>Rate_DocBudgetApply.FrozenRemain as FrozenRemain</Field><Field>Rate_DocBudgetApply.IsApplyApprovalled as IsApplyApprovalled</Field><Field>Rate_DocBudgetApply.IsDeductedFrozen as IsDeductedFrozen</Field><Field>Rate_DocBudgetApply.IsPaidAll as IsPaidAll</Field><Field>Rate_DocBudgetApply.IsPriorApply as IsPriorApply</Field><Field>Rate_DocBudgetApply.IsUsedAmount as IsUsedAmount</Field><Field>Rate_DocBudgetApply.IsUsedRemain as IsUsedRemain</Field><Field>Rate_DocBudgetApply.MainDocID as MainDocID</Field><Field>Rate_DocBudgetApply.MainDocTableName as MainDocTableName</Field><Field>Rate_DocBudgetApply.PaidAmount as PaidAmount</Field><Field>Rate_DocBudgetApply.PaidRemainAmount as PaidRemainAmount</Field></SelectField></PanSelect>
-  <PanFilter ID=""FLT_EXT_RDBA"" BelongTo=""Card""><FromTables><Table>Rate_DocBudgetApply</Table></FromTables></PanFilter>
-  <PanCard ID=""C_EXT_RDBAA"" BelongTo=""Card"" Name=""Rate_DocBudgetApplyAccount"" Description=""预算申请台账"" IdField=""F_C_EXT_RDBAA_ID""><CardFields><ID>F_C_EXT_RDBAA_ID</ID></CardFields></PanCard>
-  <PanCardField ID=""F_C_EXT_RDBAA_ID"" BelongTo=""Card"" ParentID=""C_EXT_RDBAA"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
-  <PanCard ID=""C_EXT_RBAL"" BelongTo=""Card"" Name=""Rate_BudgetAccountL"" Description=""预算执行台账"" IdField=""F_C_EXT_RBAL_ID""><CardFields><ID>F_C_EXT_RBAL_ID</ID></CardFields></PanCard>
-  <PanCardField ID=""F_C_EXT_RBAL_ID"" BelongTo=""Card"" ParentID=""C_EXT_RBAL"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
-  <PanCard ID=""C_EXT_CSA"" BelongTo=""Card"" Name=""C_ContractSettleApply"" Description=""合同履约"" IdField=""F_C_EXT_CSA_ID"" Select=""SEL_EXT_CSA""><CardFields><ID>F_C_EXT_CSA_ID</ID></CardFields></PanCard>
-  <PanCardField ID=""F_C_EXT_CSA_ID"" BelongTo=""Card"" ParentID=""C_EXT_CSA"" Name=""ID"" Description=""编号"" Type=""LongInteger"" IsRecordId=""true"" />
-  <PanSelect ID=""SEL_EXT_CSA"" BelongTo=""Card"" Filter=""FLT_EXT_CSA""><SelectField><Field>C_ContractSettleApply.ID as ID</Field><Field>C_ContractSettleApply.ContractCode_xID as ContractCode_xID</Field></SelectField></PanSelect>
-  <PanFilter ID=""FLT_EXT_CSA"" BelongTo=""Card""><FromTables><Table>C_ContractSettleApply</Table></FromTables></PanFilter>
-</PanCards>";
-
-        private const string RoleXml = @"<PanRoles><PanReceiptType ID=""R_EXT_FEA"" BelongTo=""Role"" Name=""测试支出申请"" Sheet=""S_EXT_FEA"" /></PanRoles>";
-
-        private static void AddMetadata(System.Collections.Hashtable elements, string xml)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(xml);
-            PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
-            foreach (XmlNode child in doc.DocumentElement.ChildNodes)
-            {
-                object element = PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
-                elements[((PanElementInterface)element).ID] = element;
-            }
-        }
-
         private static PanSession Session()
         {
             return new PanSession("admin", "100000001", "管理员", "admin", "100000001", "系统管理员", "127.0.0.1", DateTime.Now);
@@ -167,11 +58,11 @@ namespace BackEnd.Tests
         [Fact]
         public void BudgetApplicationFreezesTheBudgetAndIsRefusedAboveItsRemain()
         {
-            JoinExtensions();
+            TestApp.Start();
             string message;
             try
             {
-                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880000201,'测试支出申请','测试支出申请')");
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880000201,'支出申请','支出申请')");
                 Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(880000202,880000201)");
                 Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(880000208,'测试项目')");
                 Exec("insert into D_FINANCEACCOUNT(ID,NAME) values(880000209,'测试资金')");
@@ -183,14 +74,14 @@ namespace BackEnd.Tests
                         + "MAINDOCTABLENAME,ISAPPLYAPPROVALLED,ISDEDUCTEDFROZEN,ISPAIDALL,ISPRIORAPPLY) values(" + apply + ",1000,880000203,0,0,0,0,0,0,'Fund_ExpendApply','N','N','N','N')");
                 }
 
-                Assert.True(Run("预算申请扣减2", "Fund_ExpendApply", 880000205m, "测试支出申请", out message), message);
+                Assert.True(Run("预算申请扣减2", "Fund_ExpendApply", 880000205m, "支出申请", out message), message);
                 DataTable budget = Query("select FROZENAMOUNT,FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880000203");
                 Assert.Equal(300m, Convert.ToDecimal(budget.Rows[0]["FROZENAMOUNT"]));
                 Assert.Equal(700m, Convert.ToDecimal(budget.Rows[0]["FROZENREMAIN"]));
                 Assert.Equal(1, Query("select ID from RATE_DOCBUDGETAPPLYACCOUNT where DOCBUDGETAPPLYID_XID=880000204 and ISCANCELLED='N'").Rows.Count);
                 Assert.Equal(300m, Convert.ToDecimal(Query("select AMOUNT from RATE_BUDGETACCOUNTL where DOCID=880000205 and OPCATEGORY='申请'").Rows[0][0]));
 
-                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算申请扣减2", "Fund_ExpendApply", 880000207m, "测试支出申请", out message));
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算申请扣减2", "Fund_ExpendApply", 880000207m, "支出申请", out message));
                 Assert.Contains("已超出当前可用余额【700】", refused.Message);
                 Assert.Equal(700m, Convert.ToDecimal(Query("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880000203").Rows[0][0]));
             }
@@ -210,7 +101,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ContractEndMarksTheLedgerEndedAndReturnsTheUnpaidBudget()
         {
-            JoinExtensions();
+            TestApp.Start();
             string message;
             try
             {
@@ -245,7 +136,7 @@ namespace BackEnd.Tests
         [Fact]
         public void BorrowingLedgerIsWrittenAndRepaymentsMayNotExceedTheLoan()
         {
-            JoinExtensions();
+            TestApp.Start();
             string message;
             try
             {
@@ -278,7 +169,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SecondUnprocessedOrgManagementDocumentIsRefusedBeforeInsert()
         {
-            JoinExtensions();
+            TestApp.Start();
             try
             {
                 AD_ORGMANAGE document = new AD_ORGMANAGE();
@@ -303,7 +194,7 @@ namespace BackEnd.Tests
         [Fact]
         public void NoticeForAllUsersIsPublishedToEveryVisibleUser()
         {
-            JoinExtensions();
+            TestApp.Start();
             try
             {
                 Exec("insert into AD_NOTICEPUBLISH(ID,SHEETPOINTER_XID,TOALLUSER,CONFIRMSIGN) values(880000020,880000021,'Y','N')");

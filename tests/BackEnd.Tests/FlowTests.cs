@@ -12,47 +12,10 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 表单数据服务、审批流程、插件调度与卡片触发器（002/003），用随应用发布的元数据(流程申请 Rate_FlowApply)和种子流程(db/seed.sql tryflow)；需数据库(TestDb)
+    /// 表单数据服务、审批流程、插件调度与卡片触发器（002/003），用随应用发布的元数据(流程申请 Rate_FlowApply)和种子流程(db/seed.sql tryflow)；需数据库
     /// </summary>
     public class FlowTests
     {
-        private static readonly object Sync = new object();
-        private static bool joined;
-
-        /// <summary>程序上下文和发布的卡片（MobileTests），008 插件与触发器（ExtensionsTests），再加上发布的单据类型(PanRole.xml)</summary>
-        internal static void EnsureFlow()
-        {
-            MobileTests.EnsureContext();
-            lock (Sync)
-            {
-                if (joined)
-                {
-                    return;
-                }
-                ExtensionsTests.JoinExtensions();
-                string dir = AppDomain.CurrentDomain.BaseDirectory, file;
-                while (!File.Exists(file = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanRole.xml")))
-                {
-                    dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
-                }
-                PanSchemaSimpleExpression.ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir, "Web");
-                XmlDocument doc = new XmlDocument();
-                doc.Load(file);
-                PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
-                Hashtable roles = PanRoleStructure.PanRoleElements;
-                foreach (XmlNode child in doc.DocumentElement.ChildNodes)
-                {
-                    object element = PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
-                    string id = ((PanElementInterface)element).ID;
-                    if (!roles.ContainsKey(id))
-                    {
-                        roles[id] = element;
-                    }
-                }
-                joined = true;
-            }
-        }
-
         internal static IMetaServiceStub Meta
         {
             get { return ServiceObjectFactory.GetMetaService(); }
@@ -88,7 +51,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CardRecordIsSavedReadByPageAndDeleted()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = MobileTests.Admin();
             decimal first = NewApply("FT-C1", "10"), second = NewApply("FT-C2", "20"), third = NewApply("FT-C3", "30");
             try
@@ -115,7 +78,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DocumentIsStartedDrivenByEdgeExpressionAndFinished()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = Admin();
             IWorkFlowService flow = ServiceObjectFactory.GetWorkFlowService();
             decimal apply = NewApply("FT-W1", "2000");
@@ -153,7 +116,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PlugInOf008RunsByItsName()
         {
-            EnsureFlow();
+            TestApp.Start();
             decimal apply = NewApply("FT-P1", "5");
             try
             {
@@ -176,7 +139,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CardTriggerOf008RefusesSecondInsert()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = MobileTests.Admin();
             NameValueCollection values = new NameValueCollection();
             values.Add("OrgID", "880000931");

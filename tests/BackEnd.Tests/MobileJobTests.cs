@@ -86,32 +86,10 @@ namespace BackEnd.Tests
             return content == null ? null : content.GetAttribute("Name").Trim();
         }
 
-        private static bool WindowsLoaded;
-
-        /// <summary>
-        /// 上下文加随应用发布的表达式函数目录、卡片窗口和单据窗口(同ID替换，如 Global.asax 启动时)：列表摘要在单据窗口主卡片上计算
-        /// </summary>
-        private static void EnsureContext()
-        {
-            MobileTests.EnsureContext();
-            if (!WindowsLoaded)
-            {
-                string dir = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanOtherWindow.xml")))
-                {
-                    dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
-                }
-                PanSchemaSimpleExpression.ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir, "Web");
-                string project = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema");
-                SelvaNo.PanCardWindowStructure.LoadPanCardWindow(Xml(File.ReadAllText(Path.Combine(project, "PanCardWindow.xml"))));
-                SelvaNo.PanOtherWindowStructure.LoadPanOtherWindow(Xml(File.ReadAllText(Path.Combine(project, "PanOtherWindow.xml"))));
-                WindowsLoaded = true;
-            }
-        }
 
         private static WeChatWorkAuthController WeChat()
         {
-            EnsureContext();
+            TestApp.Start();
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.UserSession = Admin();
             WeChatWorkAuthController controller = new WeChatWorkAuthController();
@@ -122,7 +100,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PushSwitchSetsTheFlagOnMyDevices()
         {
-            EnsureContext();
+            TestApp.Start();
             MobileTests.Request(Admin());
             try
             {
@@ -141,7 +119,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ToDoDoneAndMyDocumentListsShowTheSubmittedDocumentWithItsSummary()
         {
-            EnsureContext();
+            TestApp.Start();
             MobileTests.Request(Admin());
             MobileService.MobileService ws = new MobileService.MobileService();
             // 摘要 = 节点配置(CP_CONFIG)的提示表达式 '单据编号：'+其他申请.单据编号，在单据主卡片上计算
@@ -153,7 +131,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DocDetailShowsTheNodeFieldsAndTheCheckHistory()
         {
-            EnsureContext();
+            TestApp.Start();
             MobileTests.Request(Admin());
             string detail = new MobileService.MobileService().GetDocDetail("190000201", "190000012", true);
             Assert.Equal("00", Code(detail));
@@ -165,7 +143,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MobileApprovalNeedsASignatureAndRejectionGoesToTheChosenBackNode()
         {
-            EnsureContext();
+            TestApp.Start();
             MobileTests.Request(Admin());
             MobileService.MobileService ws = new MobileService.MobileService();
             try
@@ -192,7 +170,7 @@ namespace BackEnd.Tests
         [Fact]
         public void BatchApprovalDrivesEveryListedDocument()
         {
-            EnsureContext();
+            TestApp.Start();
             MobileTests.Request(Admin());
             try
             {
@@ -211,7 +189,7 @@ namespace BackEnd.Tests
         [Fact]
         public void BarCodeFindsTheDocumentInMyToDoList()
         {
-            EnsureContext();
+            TestApp.Start();
             MobileTests.Request(Admin());
             Assert.Equal("单据编号：QT0001", SeededSummary(Xml(new MobileService.MobileService().GetDocListByBarCode("QT0001", "todolist"))));
         }
@@ -219,7 +197,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MobileApiLoginChecksThePasswordAndRegistersTheDevice()
         {
-            EnsureContext();
+            TestApp.Start();
             MobileTests.Request(null);
             string emNo = "mj-" + Guid.NewGuid().ToString("N");
             try
@@ -242,7 +220,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MobileApiListsAndCountsIncludeTheSubmittedDocument()
         {
-            EnsureContext();
+            TestApp.Start();
             MobileTests.Request(Admin());
             R todo = new MobileController().GetToDoList(JObject.Parse("{\"PageIndex\":1,\"PageSize\":100,\"DocType\":\"\"}"));
             Assert.Equal("单据编号：QT0001", SeededSummary(Xml(((XmlElement)Xml((string)todo["Result"]).DocumentElement).GetAttribute("MobileToDoList"))));

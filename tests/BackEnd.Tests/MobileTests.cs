@@ -17,7 +17,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 移动审批SOAP服务（004，MobileService.MobileService）；多数需数据库(TestDb)
+    /// 移动审批SOAP服务（004，MobileService.MobileService）；多数需数据库
     /// </summary>
     [Collection("HttpContext")]
     public class MobileTests
@@ -47,75 +47,6 @@ namespace BackEnd.Tests
         private static readonly object Sync = new object();
 
         private static readonly string AppRoot = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
-
-        /// <summary>
-        /// 应用上下文：已有(启动代码建立的)则沿用，否则登记服务与数据访问（连接串取 TestDb）
-        /// </summary>
-        internal static void EnsureContext()
-        {
-            lock (Sync)
-            {
-                IApplicationContext context = null;
-                try { context = ContextRegistry.GetContext(); } catch (InvalidOperationException) { }
-                if (context == null)
-                {
-                    CodeConfigApplicationContext ctx = new CodeConfigApplicationContext();
-                    ctx.Register(typeof(ServiceConfiguration));
-                    ConnectionStringSettingsCollection settings = ConfigurationManager.ConnectionStrings;
-                    if (settings["PanSchema"] == null)
-                    {
-                        FieldInfo readOnly = typeof(ConfigurationElementCollection).GetField("bReadOnly", BindingFlags.NonPublic | BindingFlags.Instance)
-                            ?? typeof(ConfigurationElement).GetField("readOnly", BindingFlags.NonPublic | BindingFlags.Instance);
-                        readOnly.SetValue(settings, false);
-                        settings.Add(new ConnectionStringSettings("PanSchema", TestDb.ConnectionString));
-                    }
-                    ctx.Register(typeof(DalConfiguration));
-                    ctx.Refresh();
-                    ContextRegistry.RegisterContext(ctx);
-                }
-                if (PanEnvironment.GetObjectDef == null)
-                {
-                    PanEnvironment.GetObjectDef = ServiceObjectFactory.GetObject;
-                }
-                if (!CardsLoaded)
-                {
-                    LoadShippedCards();
-                    CardsLoaded = true;
-                }
-            }
-        }
-
-        private static bool CardsLoaded;
-
-        /// <summary>
-        /// 加载随应用发布的卡片(Web/WebPage/Project/PanSchema/PanCard.xml)，已登记的元素(示例元数据)保留
-        /// </summary>
-        private static void LoadShippedCards()
-        {
-            MetadataTests.LoadSample();
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (dir != null && !File.Exists(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanCard.xml")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
-            }
-            foreach (string name in new[] { "PanCard.xml", "PanRole.xml" })
-            {
-                System.Collections.Hashtable elements = name == "PanCard.xml" ? SelvaNo.PanCardStructure.PanCardElements : SelvaNo.PanRoleStructure.PanRoleElements;
-                XmlDocument doc = new XmlDocument();
-                doc.Load(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", name));
-                SelvaNo.PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
-                foreach (XmlNode child in doc.DocumentElement.ChildNodes)
-                {
-                    object element = SelvaNo.PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
-                    string id = ((SelvaNo.PanElementInterface)element).ID;
-                    if (!elements.ContainsKey(id))
-                    {
-                        elements[id] = element;
-                    }
-                }
-            }
-            SelvaNo.PanCardStructure.ClearElementDictionary();
-        }
 
         /// <summary>以指定会话（null为未登录）建立当前请求</summary>
         internal static void Request(PanSession session)
@@ -158,7 +89,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DownoadCAReturnsTheUsersCertificateOnlyWhenLoggedIn()
         {
-            EnsureContext();
+            TestApp.Start();
             string dir = AppDomain.CurrentDomain.BaseDirectory + "MobileApp/CA/";
             Directory.CreateDirectory(dir);
             byte[] pfx = { 0x30, 0x82, 0x01, 0x02 };
@@ -176,7 +107,7 @@ namespace BackEnd.Tests
         [Fact]
         public void EncryptedParameterMethodDecryptsItsJson()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             string data = StringDesEncryptDecrypt.DesEncrypt("{\"type\":\"ExcludeDocType\"}");
             string result = new MobileService.MobileService().GetGlobalVar_E(data);
@@ -189,7 +120,7 @@ namespace BackEnd.Tests
         [Fact]
         public void LoginRegistersTheDeviceAndReturnsAToken()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(null);
             string emNo = "mobile-test-" + Guid.NewGuid().ToString("N");
             try
@@ -214,7 +145,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SearchUserListFindsVisibleUsersByName()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             string result = new MobileService.MobileService().SearchUserList("管理");
             XmlDocument doc = new XmlDocument();
@@ -226,7 +157,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ToDoListCountCountsDocumentsAddressedToMe()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             try
             {
@@ -249,7 +180,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AppVersionComesFromTheConfigFile()
         {
-            EnsureContext();
+            TestApp.Start();
             string dir = Path.Combine(AppRoot, "MobileApp", "Config");
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "AppVersion.xml"), "<APP><Path>MobileApp/app.apk</Path><Version>2.3.4</Version></APP>");
@@ -264,7 +195,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ListsRefuseCallersWithoutToken()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(null);
             string result = new MobileService.MobileService().GetToDoListCount();
             Assert.Equal("01", Response(result).GetAttribute("Code"));
@@ -274,7 +205,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ModifyPasswordRefusesAWrongOldPassword()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             Assert.StartsWith("false", new MobileService.MobileService().ModifyPassword("not-the-password", "654321"));
         }
@@ -282,7 +213,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MessageInfoShowsMyUnpushedMessage()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             try
             {
@@ -301,7 +232,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MessageListPagesMyMessagesNewestFirst()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             try
             {
@@ -323,7 +254,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DoneListCountCountsDocumentsIApprovedSinceTheDate()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             try
             {
@@ -350,7 +281,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MyDocListOfAnEmptyDocTypeIsAnEmptyTable()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             string result = new MobileService.MobileService().GetMyDocList(1, 10, "", "没有的单据");
             Assert.Equal("00", Response(result).GetAttribute("Code"));
@@ -359,7 +290,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MyAssetCheckTasksAreTheLoggedInUsers()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             try
             {
@@ -383,7 +314,7 @@ namespace BackEnd.Tests
         [Fact]
         public void NoticeListShowsNoticesPublishedToAll()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             try
             {
@@ -405,7 +336,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AttachmentUploadedAsBase64CanBeDownloadedAndDeleted()
         {
-            EnsureContext();
+            TestApp.Start();
             if (!File.Exists(VelnoNor.Utils.AppConfigUtil.ConfigFile))
             {
                 File.WriteAllText(VelnoNor.Utils.AppConfigUtil.ConfigFile, "<AppConfig><AttacheManager><AttacherByte>true</AttacherByte><AttacherByteInExtraDB>false</AttacherByteInExtraDB></AttacheManager></AppConfig>");
@@ -435,7 +366,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AssetCheckResultUploadUpdatesItemsAndReportsFailure()
         {
-            EnsureContext();
+            TestApp.Start();
             Request(Admin());
             try
             {

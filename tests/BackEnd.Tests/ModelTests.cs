@@ -25,7 +25,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CardWindowDeployedFromTheDatabaseIsFoundByNameAndRedeployReplacesIt()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(MobileTests.Admin());
             string xml = "<PanCardWindows><PanCardWindow ID=\"CW_T_DB\" BelongTo=\"CardWindow\" Name=\"测试库窗口\" ShowName=\"{0}\" Card=\"C_D_USER\">"
                 + "<DispUnits><ID>DU_T_DB</ID></DispUnits></PanCardWindow>"
@@ -52,7 +52,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AssetStatisticsCountOnlyTheFinishedDocumentsOfTheCurrentYear()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(MobileTests.Admin());
             string year = DateTime.Now.Year.ToString("D4");
             try
@@ -84,7 +84,7 @@ namespace BackEnd.Tests
         [Fact]
         public void WindowRightTakenFromARoleIsTakenFromItsChildRolesToo()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(MobileTests.Admin());
             try
             {

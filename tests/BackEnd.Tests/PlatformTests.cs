@@ -43,7 +43,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CardExpressionTranslatesToOracleSqlAndSideParameters()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             string psm, parameter;
             Assert.True(SimpleExpressionStaticFunction.CheckExpression("D_USER", "用户.姓名 + 'x' = 'ax' AND 用户.编号 > 10", out psm, out parameter, PanExpressionValueType.BoolExpression));
             Assert.Contains(":Field_Name || 'x' = 'ax'", psm);
@@ -55,8 +55,8 @@ namespace BackEnd.Tests
         [Fact]
         public void CardDataSetNamesFieldsByDescriptionWithTheirTypes()
         {
-            MetadataTests.LoadSample();
-            PanExpressionDataSet ds = SimpleExpressionStaticFunction.GetDataSet("T_USER");
+            TestApp.Start();
+            PanExpressionDataSet ds = SimpleExpressionStaticFunction.GetDataSet("D_USER");
             Assert.Equal("用户", ds.PromptName);
             Assert.True(new ValidateExpression().ValidateExpressionByType("用户.姓名 = '张三' AND 用户.编号 > 0", ds, PanExpressionValueType.BoolExpression, PanExpressionRunType.Server));
             Assert.False(new ValidateExpression().ValidateExpressionByType("用户.编号 = '张三'", ds, PanExpressionValueType.BoolExpression, PanExpressionRunType.Server));
@@ -95,7 +95,7 @@ namespace BackEnd.Tests
         {
             Assert.Equal("select nvl(mail,'isnull@x.com') from d_user where code=:code and name='O''@'",
                 SqlHelper.convertToOracleSql("select isnull(mail,'isnull@x.com') from d_user where code=@code and name='O''@'"));
-            MobileTests.EnsureContext();
+            TestApp.Start();
             System.Data.DataTable table = VelnoNor.Service.ServiceObjectFactory.GetMetaService().DomainDao.selectSqlExternal(MobileTests.Admin(), "select 'a@b.com' as mail from dual").Tables[0];
             Assert.Equal("a@b.com", table.Rows[0][0]);
         }
@@ -148,7 +148,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ShippedWindowsAndMenusAreFoundByName()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             string project = Path.Combine(WebDir(), "WebPage", "Project", "PanSchema");
             Assert.True(PanCardWindowStructure.LoadAllPanCardWindowFromFile(Path.Combine(project, "PanCardWindow.xml")));
             Assert.True(PanOtherWindowStructure.LoadAllPanOtherWindowFromFile(Path.Combine(project, "PanOtherWindow.xml")));
@@ -315,7 +315,7 @@ namespace BackEnd.Tests
         public void SignedDataIsVerifiedAgainstTheInput()
         {
             // 默认 CA 类型 SDCA（PanEnvironment.PanCAType）；插件经系统函数验签
-            MobileTests.EnsureContext();
+            TestApp.Start();
             Assert.True(new VelnoNor.Service.RunServerFunctionClass().SystemFunction.CheckCA("abc中", SignedData, "", false));
             Exception other = Assert.Throws<Exception>(() => PanCAVerify.VerifySignedData("", "abd中", SignedData, CAVerifyType.PC));
             Assert.Equal("加密值解密后不等于原文", other.Message);

@@ -14,7 +14,7 @@ namespace BackEnd.Tests
 {
     /// <summary>
     /// 服务器端服务（002/003）的其余工作：单据取回与退回、流程查询、流程事件、SQL端表达式、构件工具事务、角色菜单权限；
-    /// 用种子流程"流程申请"(db/seed.sql tryflow)；需数据库(TestDb)
+    /// 用种子流程"流程申请"(db/seed.sql tryflow)；需数据库
     /// </summary>
     public class ServiceJobTests
     {
@@ -42,7 +42,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SubmittedDocumentIsWithdrawnByItsCreatorAndRejectedBackToTheStart()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = Admin();
             decimal apply = NewApply("SJ-W1", "2000");
             try
@@ -70,7 +70,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CreatorAndRepeatCheckerAreApprovedAutomatically()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = Admin();
             decimal apply = NewApply("SJ-A1", "2000");
             try
@@ -97,7 +97,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SubWorkflowNodeWaitsForTheChildDocumentToEnd()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = Admin();
             PanSession user = new PanSession("svc_sub", "990000241", "子流程测试", "r01", "7", "测试角色", "127.0.0.1", DateTime.Now);
             user.OrgId = "990000121";
@@ -141,7 +141,7 @@ namespace BackEnd.Tests
         [Fact]
         public void WorkflowQueriesFollowTheEdgeTheDocumentTakes()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = Admin();
             decimal apply = NewApply("SJ-Q1", "2000");
             try
@@ -174,7 +174,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SubmitEventRunsTheExecutiveItNames()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = Admin();
             decimal apply = NewApply("SJ-E1", "5");
             try
@@ -197,7 +197,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DocumentListsShowWaitingAndApprovedDocumentsWithTheirCheckDocs()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = Admin();
             decimal apply = NewApply("SJ-L1", "2000");
             try
@@ -230,7 +230,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DeletingAWorkflowDeletesItsNodesEdgesAndNodeUsers()
         {
-            EnsureFlow();
+            TestApp.Start();
             try
             {
                 Exec("insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,notusing,organization_xid) values (990000801,'SJD','删除测试','其他申请','Y','N','N',100000001)");
@@ -255,7 +255,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SqlSideExpressionReadsDocumentFieldsAndSessionValues()
         {
-            EnsureFlow();
+            TestApp.Start();
             DataTable doc = new DataTable();
             doc.Columns.Add("Amount", typeof(decimal));
             doc.Rows.Add(1500m);
@@ -270,7 +270,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PlugInToolkitTransactionRollsBackItsInsertsOnError()
         {
-            EnsureFlow();
+            TestApp.Start();
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.UserSession = MobileTests.Admin();
             try
@@ -296,7 +296,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ServerTaskIsEnabledOnlyWithACompleteSchedule()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = MobileTests.Admin();
             ITaskManager tasks = ServiceObjectFactory.GetTaskManagerService();
             try
@@ -322,7 +322,7 @@ namespace BackEnd.Tests
         [Fact]
         public void RoleMenuIsGrantedAndRevokedDownTheRoleTree()
         {
-            EnsureFlow();
+            TestApp.Start();
             PanSession admin = MobileTests.Admin();
             try
             {

@@ -13,7 +13,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 服务器端服务（002/003）：插件调度、定时任务、令牌会话、附件路径；组织机构与报表需数据库(TestDb)
+    /// 服务器端服务（002/003）：插件调度、定时任务、令牌会话、附件路径；组织机构与报表需数据库
     /// </summary>
     public class ServicesTests
     {
@@ -39,7 +39,7 @@ namespace BackEnd.Tests
         /// <summary>应用上下文（与 MobileTests 共用，含数据访问层），并登记测试插件（单例）</summary>
         private static void EnsureContext()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             lock (typeof(ServicesTestPlugIn))
             {
                 if (!ContextRegistry.GetContext().ContainsObject("ServicesTestPlugIn"))

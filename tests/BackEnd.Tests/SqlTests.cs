@@ -9,12 +9,6 @@ namespace BackEnd.Tests
     /// <summary>
     /// 测试数据库：PANSCHEMA_DB（Npgsql连接串），默认为 db/load.sh 建立的本机数据库
     /// </summary>
-    internal static class TestDb
-    {
-        internal static readonly string ConnectionString = System.Environment.GetEnvironmentVariable("PANSCHEMA_DB")
-            ?? "Server=127.0.0.1;Port=5432;Database=panschema;User Id=panschema;Password=panschema";
-    }
-
     public class SqlTests
     {
         [Fact]

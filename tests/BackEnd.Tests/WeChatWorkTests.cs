@@ -12,14 +12,14 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 企业微信/移动 Web API（011：api/Mobile/*、api/WeChatWorkAuth/*）；多数需数据库(TestDb)
+    /// 企业微信/移动 Web API（011：api/Mobile/*、api/WeChatWorkAuth/*）；多数需数据库
     /// </summary>
     [Collection("HttpContext")]
     public class WeChatWorkTests
     {
         private static WeChatWorkAuthController Controller()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.UserSession = MobileTests.Admin();
             WeChatWorkAuthController controller = new WeChatWorkAuthController();
@@ -30,7 +30,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MobileApiRefusesCallersWithoutToken()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(null);
             R result = new MobileController().GetToDoListCount();
             Assert.Equal("E", result["Code"]);
@@ -40,7 +40,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MobileApiAppVersionComesFromTheConfigFile()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobileApp", "Config");
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "AppVersion.xml"), "<APP><Path>MobileApp/app.apk</Path><Version>2.3.4</Version></APP>");
@@ -97,7 +97,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MobileApiUploadedAttachmentCanBeDownloaded()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             if (!File.Exists(VelnoNor.Utils.AppConfigUtil.ConfigFile))
             {
                 File.WriteAllText(VelnoNor.Utils.AppConfigUtil.ConfigFile, "<AppConfig><AttacheManager><AttacherByte>true</AttacherByte><AttacherByteInExtraDB>false</AttacherByteInExtraDB></AttacheManager></AppConfig>");

@@ -30,7 +30,7 @@ namespace BackEnd.Tests
 
         private static void Admin()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             PanSession admin = MobileTests.Admin();
             admin.OrgId = "100000002";
             admin.CompanyId = "100000001";
@@ -40,7 +40,6 @@ namespace BackEnd.Tests
         /// <summary>测试流程：提交 → 审批 → 结束，审批节点可退回，节点可取回；单据停在提交节点</summary>
         private static void CreateFlow()
         {
-            MergeShippedRoles();
             MobileTests.Exec("insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,notusing,organization_xid) values (991700001,'WFJ7','测试流程','其他申请','Y','N','N',100000001)");
             MobileTests.Exec("insert into ad_node(id,sheetpointer_xid,nodecode,nodename,nodetype,ticketqty,groupindex,canreverse,allowuncheck) values (991700011,991700001,'N1','提交','Start',0,1,'Y','N'),(991700012,991700001,'N2','审批','Normal',0,1,'Y','N'),(991700013,991700001,'N3','结束','End',0,1,'Y','N')");
             MobileTests.Exec("insert into ad_condition(id,sheetpointer_xid,nodefrom_xid,nodeto_xid,conditionpim) values (991700021,991700001,991700011,991700012,''),(991700022,991700001,991700012,991700013,'')");
@@ -48,24 +47,6 @@ namespace BackEnd.Tests
             MobileTests.Exec("insert into rate_otherapply(id,billcode) values (991700041,'QT-J7')");
             MobileTests.Exec("insert into zs_ext_doc_fcontrast(id,doctype) values (991700051,'其他申请')");
             MobileTests.Exec("insert into ad_checkdoc(id,doctype,workflow_xid,nextnode_xid,documentid,createbyusername_xid,checkticket,ispaused,doctablename,doccreatetime,lastchecktime) values (991700061,'其他申请',991700001,991700011,991700041,100000001,'1','N','Rate_OtherApply',localtimestamp(0),localtimestamp(0))");
-        }
-
-        /// <summary>随应用发布的单据类型(PanRole.xml)并入已加载的角色元数据（示例元数据另有单据类型）</summary>
-        private static void MergeShippedRoles()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanRole.xml")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
-            }
-            XmlDocument doc = new XmlDocument();
-            doc.Load(Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanRole.xml"));
-            SelvaNo.PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
-            foreach (XmlNode child in doc.DocumentElement.ChildNodes)
-            {
-                object element = SelvaNo.PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new XmlTextReader(child.OuterXml, XmlNodeType.Element, null));
-                SelvaNo.PanRoleStructure.PanRoleElements[((SelvaNo.PanElementInterface)element).ID] = element;
-            }
         }
 
         private static void DropFlow()
@@ -95,7 +76,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CaptchaImageKeepsItsCodeInTheSessionForLogin()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(null);
             SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("j7", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
@@ -617,7 +598,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PasswordIsResetToTheDefaultOnlyWithTheLastSixDigitsOfTheIdCard()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(null);
             PanEnvironment.DefaultPassword = "123456"; // 启动时取自 appSettings DefaultPassword
             Func<string, string, Hashtable> reset = (code, ids) => (Hashtable)new LoginController().ResetPassword(JObject.FromObject(new { code, ids }))["Result"];

@@ -115,29 +115,10 @@ namespace BackEnd.Tests
             Assert.Equal("pay", pay.HeadInfo.HeadText);
         }
 
-        /// <summary>随应用发布的单据类型(Web/WebPage/Project/PanSchema/PanRole.xml)并入已加载的角色元数据</summary>
-        private static void MergeShippedRoles()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            string file = null;
-            while (dir != null && !File.Exists(file = Path.Combine(dir, "Web", "WebPage", "Project", "PanSchema", "PanRole.xml")))
-            {
-                dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
-            }
-            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-            doc.Load(file);
-            SelvaNo.PanBaseData.GenerateSerializers(doc.DocumentElement.ChildNodes);
-            foreach (System.Xml.XmlNode child in doc.DocumentElement.ChildNodes)
-            {
-                object element = SelvaNo.PanBaseData.GetSerializer("SelvaNo.Base." + child.Name).Deserialize(new System.Xml.XmlTextReader(child.OuterXml, System.Xml.XmlNodeType.Element, null));
-                SelvaNo.PanRoleStructure.PanRoleElements[((SelvaNo.PanElementInterface)element).ID] = element;
-            }
-        }
-
         [Fact]
         public void LoginGivesATokenOnlyForTheRightPassword()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(null);
             R ok = new LoginController().Login(JObject.Parse("{\"account\":\"admin\",\"password\":\"123456\"}"));
             Assert.Equal("S", ok["Code"]);
@@ -148,7 +129,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SessionValuesAreRefusedWithoutLicenceInformation()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(null);
             string token = (string)new LoginController().Login(JObject.Parse("{\"account\":\"admin\",\"password\":\"123456\"}"))["token"];
             MobileTests.Request(AlveLix.Encryption.JWTMethod.Decode<PanSession>(token, out string message));
@@ -160,7 +141,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ReportDefinedBySqlListsTheRowsOfItsDataSource()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(MobileTests.Admin());
             string name = "测试报表" + Guid.NewGuid().ToString("N");
             Assert.Equal(true, new ZSReportController().Save_ZS_Report(JObject.FromObject(new { ID = 0, GUID = "", Name = name, Description = "", IsValid = 1, CategoryID = 0, reportType = "", windows = "" }))["success"]);
@@ -182,8 +163,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SubmittedDocumentWaitsForTheNodeApproverUntilDriven()
         {
-            MobileTests.EnsureContext();
-            MergeShippedRoles();
+            TestApp.Start();
             PanSession admin = MobileTests.Admin();
             admin.OrgId = "100000002";
             admin.CompanyId = "100000001";
@@ -227,7 +207,7 @@ namespace BackEnd.Tests
         [Fact]
         public void BudgetStatisticsSumTheBudgetLinesAndMonthlyApplications()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(MobileTests.Admin());
             string year = DateTime.Now.Year.ToString("D4");
             try
@@ -264,7 +244,7 @@ namespace BackEnd.Tests
         [Fact]
         public void NewDepartmentRecordBecomesAChildOfItsSuperiorWithTheNextCode()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(MobileTests.Admin());
             try
             {

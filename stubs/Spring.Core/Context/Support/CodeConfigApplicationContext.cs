@@ -50,12 +50,6 @@ namespace Spring.Context.Support
             }
         }
 
-        /// <summary>登记指定的配置/组件类(不扫描)</summary>
-        public void Register(params Type[] types)
-        {
-            componentTypes.AddRange(types.Where(t => !componentTypes.Contains(t)));
-        }
-
         public void Refresh()
         {
             foreach (Type type in componentTypes)
