@@ -12,14 +12,14 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 企业微信/移动 Web API（011：api/Mobile/*、api/WeChatWorkAuth/*）；多数需数据库(TestDb)
+    /// 企业微信/移动 Web API（011：api/Mobile/*、api/WeChatWorkAuth/*）；多数需数据库
     /// </summary>
     [Collection("HttpContext")]
     public class WeChatWorkTests
     {
         private static WeChatWorkAuthController Controller()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.UserSession = MobileTests.Admin();
             WeChatWorkAuthController controller = new WeChatWorkAuthController();
@@ -54,7 +54,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MobileApiUploadedAttachmentCanBeDownloaded()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             if (!File.Exists(VelnoNor.Utils.AppConfigUtil.ConfigFile))
             {
                 File.WriteAllText(VelnoNor.Utils.AppConfigUtil.ConfigFile, "<AppConfig><AttacheManager><AttacherByte>true</AttacherByte><AttacherByteInExtraDB>false</AttacherByteInExtraDB></AttacheManager></AppConfig>");
