@@ -9,6 +9,7 @@ using System.Web.Routing;
 using System.Web.SessionState;
 using AlveLix;
 using SelvaNo;
+using Spring.Context;
 using Spring.Context.Support;
 using VelnoNor;
 using VelnoNor.Config;
@@ -24,6 +25,23 @@ namespace VelnoNor.WebApplication
     {
         protected void Application_Start(object sender, EventArgs e)
         {
+            IApplicationContext context = Start(Server.MapPath);
+            // 服务器计划任务（AppConfig.xml ProjectInfo/TaskEnable）
+            ((ITaskManager)context.GetObject("TaskManager")).ExectueTasks();
+
+            GlobalConfiguration.Configure(WebApiConfig.Register);
+            // Web API 使用Session（登录验证码等）
+            foreach (Route route in RouteTable.Routes.OfType<Route>())
+            {
+                route.RouteHandler = new SessionRouteHandler();
+            }
+        }
+
+        /// <summary>
+        /// 环境参数、卡片元数据与Spring上下文（测试进程也由此启动程序）
+        /// </summary>
+        public static IApplicationContext Start(Func<string, string> mapPath)
+        {
             // 环境参数（appSettings）
             var settings = ConfigurationManager.AppSettings;
             PanEnvironment.SystemName = settings["SystemName"] ?? PanEnvironment.SystemName;
@@ -31,7 +49,7 @@ namespace VelnoNor.WebApplication
             PanEnvironment.CompanyName = settings["CompanyName"] ?? "";
             PanEnvironment.LogStyle = settings["LogStyle"] ?? PanEnvironment.LogStyle;
             PanEnvironment.DefaultPassword = settings["DefaultPassword"];
-            PanEnvironment.UploadsPath = Server.MapPath(settings["UploadsPath"] ?? "~/Uploads");
+            PanEnvironment.UploadsPath = mapPath(settings["UploadsPath"] ?? "~/Uploads");
             PanEnvironment.TaskTime = Convert.ToDecimal(settings["TaskTime"] ?? PanEnvironment.TaskTime.ToString());
 
             // 卡片、窗口、菜单、角色元数据
@@ -49,15 +67,7 @@ namespace VelnoNor.WebApplication
             context.Refresh();
             ContextRegistry.RegisterContext(context);
             PanEnvironment.GetObjectDef = name => context.ContainsObject(name) ? context.GetObject(name) : null;
-            // 服务器计划任务（AppConfig.xml ProjectInfo/TaskEnable）
-            ((ITaskManager)context.GetObject("TaskManager")).ExectueTasks();
-
-            GlobalConfiguration.Configure(WebApiConfig.Register);
-            // Web API 使用Session（登录验证码等）
-            foreach (Route route in RouteTable.Routes.OfType<Route>())
-            {
-                route.RouteHandler = new SessionRouteHandler();
-            }
+            return context;
         }
     }
 
