@@ -718,6 +718,24 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void DocumentCreatorIsTheApproverPickedByGetDocCreator()
+        {
+            Join();
+            bool ok;
+            string message;
+            try
+            {
+                Exec("insert into AD_CHECKDOC(ID,DOCTYPE,DOCUMENTID,CREATEBYUSERNAME_XID) values(880001501,'EJ15单据',880001502,880001503)");
+                Assert.Equal("880001503", Expression("GetDocCreator('EJ15单据','880001502')", "100000001", out ok, out message));
+                Assert.True(ok, message);
+            }
+            finally
+            {
+                Exec("delete from AD_CHECKDOC where ID=880001501");
+            }
+        }
+
+        [Fact]
         public void WorkflowProcedureRunsThroughAnExecutiveAndItsRefusalFailsTheStep()
         {
             Join();
@@ -885,6 +903,10 @@ namespace BackEnd.Tests
                 Assert.Equal("预警信息", notices.Rows[0]["NOTICETYPE"]);
                 DataTable to = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select TO_USERCODE_XID from AD_NOTICEPUBLISH where SHEETPOINTER_XID=" + notices.Rows[0]["ID"] + " order by TO_USERCODE_XID").Tables[0];
                 Assert.Equal(new object[] { 100000001m, 880001155m }, new object[] { Convert.ToDecimal(to.Rows[0][0]), Convert.ToDecimal(to.Rows[1][0]) });
+
+                // 已预警的合同再次运行不重复预警
+                Assert.True(Run("合同期限预警", "", 0m, "", ref none, out message), message);
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(*) from AD_NOTICE where RECORDID=880001156")));
             }
             finally
             {

@@ -350,6 +350,54 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ClosingOfTheParentCompanyIsFoundThroughTheOrganisationTreeNodes()
+        {
+            Admin();
+            try
+            {
+                // 上级单位的结构节点 id 与单位 id 不同；上级连同下级封账
+                MobileTests.Exec("insert into d_organization(id,code,name,iscompany,invalid) values (991715001,'J15P','上级单位','Y','N'),(991715002,'J15C','下级单位','Y','N')");
+                MobileTests.Exec("insert into organization_node(id,cardname,parentid,recordid) values (991715011,'D_Organization',null,991715001),(991715012,'D_Organization',991715011,991715002)");
+                MobileTests.Exec("insert into d_closeaccounts(id,billcode,begindate,enddate,closeorgname_xid,isjunior) values (991715021,'FZ-J15',date '2031-01-01',date '2031-01-31',991715001,'Y')");
+                HybridDictionary found = new CloseAccountController().ExistSameTime(JObject.FromObject(new { orgId = "991715002", beginDate = "2031/01/15", endDate = "2031/02/15", isJunior = "N", currentCloseAccId = "0" }));
+                Assert.Equal(new object[] { true, true, "FZ-J15" }, new[] { found["success"], found["existOne"], found["existBillCode"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from d_closeaccounts where id=991715021");
+                MobileTests.Exec("delete from organization_node where id in (991715011,991715012)");
+                MobileTests.Exec("delete from d_organization where id in (991715001,991715002)");
+            }
+        }
+
+        [Fact]
+        public void BudgetPaymentsOfAYearAreSummedPerMonth()
+        {
+            Admin();
+            try
+            {
+                // 2031 年度预算 3 月支付 150；次年支付的记在 12 月
+                MobileTests.Exec("insert into d_parameter_line(id,valuename) values (991715031,'2031')");
+                MobileTests.Exec("insert into rate_budgetaccount(id,comcode_xid,annual_xid) values (991715032,100000001,991715031)");
+                MobileTests.Exec("insert into ad_checkdoc(id,doctype,documentid) values (991715033,'J15支付',991715034)");
+                MobileTests.Exec("insert into rate_budgetaccountl(id,budgetid,doctype,docid,amount,opcategory,inserttime) values "
+                    + "(991715035,991715032,'J15支付',991715034,100,'支付',timestamp '2031-03-05 10:00:00'),(991715036,991715032,'J15支付',991715034,50,'支付',timestamp '2031-03-20 10:00:00'),"
+                    + "(991715037,991715032,'J15支付',991715034,7,'支付',timestamp '2032-01-10 10:00:00')");
+                R r = new NkController().GetBudgetTotalByYear(JObject.FromObject(new { comid = "100000001", year = "2031", category = "1" }));
+                Assert.True((string)r["Code"] == "S", (string)r["Message"]);
+                List<string> months = ((List<List<string>>)((Hashtable)r["Result"])["ylist"])[0];
+                Assert.Equal(new[] { "0", "0", "150", "0", "0", "0", "0", "0", "0", "0", "0", "7" }, months.Select(m => decimal.Parse(m).ToString("0")));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from rate_budgetaccountl where id between 991715035 and 991715037");
+                MobileTests.Exec("delete from ad_checkdoc where id=991715033");
+                MobileTests.Exec("delete from rate_budgetaccount where id=991715032");
+                MobileTests.Exec("delete from d_parameter_line where id=991715031");
+            }
+        }
+
+        [Fact]
         public void ContractCodesAreNumberedPerTypeAndYear()
         {
             Admin();

@@ -19,7 +19,7 @@ namespace VelnoNor.Server.Common
         /// <param name="documentId">单据ID</param>
         /// <returns>单据制单人的用户ID。</returns>
         [PanExpressionFunctionAttr("OA指定审批人", "获取所有部门负责人", new string[] { "单据类型", "单据ID" })]
-        public string GetDocCreator(string docType, decimal? documentId)
+        public string GetDocCreator(string docType, string documentId)
         {
             string prefix = RunServerFunction.DBFunction.GetParameterPrefix();
             string sql = @"select checkDoc.CreateByUserName_Xid as creatorId from ad_checkDoc checkDoc where checkDoc.DocumentId =" + prefix + "DocumentId and checkDoc.DocType=" + prefix + "DocType";

@@ -72,7 +72,7 @@ namespace VelnoNor.Controllers
                     isNull = "nvl";
                 }
                 strSql = string.Format(@"SELECT 
-                        o.ID,o.CODE,o.NAME,{0}(r.PARENTID,-1) PARENTID
+                        o.ID,o.CODE,o.NAME,{0}((select p.RECORDID from ORGANIZATION_NODE p where p.ID=r.PARENTID),-1) PARENTID
                       FROM D_ORGANIZATION o 
                       join ORGANIZATION_NODE r on o.ID=r.RECORDID
                       where ISCOMPANY='Y' and INVALID='N'", isNull); //将单位读出。

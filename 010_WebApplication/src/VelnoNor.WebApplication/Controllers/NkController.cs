@@ -77,7 +77,7 @@ namespace VelnoNor.Controllers
             {
                 isnull = "nvl";
                 dbyear = "to_char(inserttime,'yyyy')";
-                dbmonth = "to_char(inserttime,'mm')";
+                dbmonth = "to_number(to_char(inserttime,'mm'))";
             }
             List<string> data = new List<string>();
             string lastYear = (int.Parse(year) + 1).ToString();

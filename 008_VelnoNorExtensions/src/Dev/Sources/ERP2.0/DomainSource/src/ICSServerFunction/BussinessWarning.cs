@@ -36,7 +36,7 @@ namespace ICSServerFunction
                                    "    left join AD_NODE n on c.NEXTNODE_XID=n.ID\r\n" +
                                    "    where b.PayDate between getdate()\r\n" +
                                    "    and  getdate()+{0}\r\n" +
-                                   "    and n.NodeType = 'End' and c.doctablename='C_ContractApproval' and not exists(select 1 from ad_notice where  RECORDID=b.ID)";
+                                   "    and n.NodeType = 'End' and c.doctablename='C_ContractApproval' and not exists(select 1 from ad_notice where  RECORDID=a.ID)";
 
                 if (this.RunServerFunction.SystemFunction.DBType == PanDataBaseType.Oracle)
                 {
@@ -46,7 +46,7 @@ namespace ICSServerFunction
                                    "    left join AD_NODE n on c.NEXTNODE_XID=n.ID\r\n" +
                                    "    where to_char(b.PayDate,'yyyymmdd') between to_char(sysdate,'yyyymmdd')\r\n" +
                                    "    and  to_char(sysdate+{0},'yyyymmdd')\r\n" +
-                                   "    and n.NodeType = 'End' and c.doctablename='C_ContractApproval' and not exists(select 1 from ad_notice where  RECORDID=b.ID)";
+                                   "    and n.NodeType = 'End' and c.doctablename='C_ContractApproval' and not exists(select 1 from ad_notice where  RECORDID=a.ID)";
                 }
 
                 result = GetWarningInfo(warningSql);
