@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Linq;
@@ -47,6 +48,17 @@ namespace BackEnd.Tests
             {
                 MobileTests.Exec("delete from AD_CardWindow where ID=990600001");
             }
+        }
+
+        [Fact]
+        public void CardModelGivesTheFieldTypesByTheirFirstDeclaredNames()
+        {
+            MobileTests.EnsureContext();
+            MobileTests.Request(MobileTests.Admin());
+            // 发布的卡片"流程申请"：编号、单据编号、金额（字段类型同值的其它写法不外送）
+            HybridDictionary model = new ModelController().GetCardModel(JObject.FromObject(new { CardName = "Rate_FlowApply", UseEnName = true }));
+            List<HybridDictionary> fields = (List<HybridDictionary>)model["Fields"];
+            Assert.Equal(new[] { "LongInteger", "String", "Double" }, new[] { "ID", "BillCode", "Amount" }.Select(n => (string)fields.Single(f => (string)f["Name"] == n)["Type"]));
         }
 
         [Fact]

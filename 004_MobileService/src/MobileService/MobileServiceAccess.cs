@@ -374,7 +374,7 @@ public partial class MobileServiceAccess : PanWebBase
                 }
                 else
                 {
-                    return valueType.ToString() + "：" + _err;
+                    return valueType.MainName() + "：" + _err;
                 }
             }
         }

@@ -923,7 +923,7 @@ namespace VelnoNor.WeChatWork
                     }
                     else
                     {
-                        return resultType.ToString() + "：" + message;
+                        return resultType.MainName() + "：" + message;
                     }
                 }
             }
@@ -1303,7 +1303,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                     }
                     else
                     {
-                        return resultType.ToString() + "：" + message;
+                        return resultType.MainName() + "：" + message;
                     }
                 }
             }
@@ -1957,7 +1957,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                 }
                 else
                 {
-                    return resultType.ToString() + "：" + message;
+                    return resultType.MainName() + "：" + message;
                 }
             }
         }
@@ -2425,7 +2425,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                 HybridDictionary hasField = new HybridDictionary();
                 hasField.Add("Name", GetFieldName(field, true));
                 hasField.Add("CName", GetFieldName(field, useEnName));
-                hasField.Add("Type", field.Type.ToString());
+                hasField.Add("Type", field.Type.MainName());
                 hasField.Add("Description", field.Description);
                 hasFields.Add(hasField);
 
@@ -2438,7 +2438,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                     HybridDictionary hasField_xID = new HybridDictionary();
                     hasField_xID.Add("Name", GetFieldName(field, true) + "_Xid");
                     hasField_xID.Add("CName", GetFieldName(field, useEnName) + "_Xid");
-                    hasField_xID.Add("Type", PanCardFieldType.String.ToString());
+                    hasField_xID.Add("Type", PanCardFieldType.String.MainName());
                     hasField_xID.Add("Description", "Key:" + field.Description);
                     hasFields.Add(hasField_xID);
 

@@ -430,7 +430,7 @@ namespace VelnoNor.WeChatWork
                     }
                     else
                     {
-                        return resultType.ToString() + "：" + errMessage;
+                        return resultType.MainName() + "：" + errMessage;
                     }
                 }
             }
@@ -870,7 +870,7 @@ namespace VelnoNor.WeChatWork
                     }
                     else
                     {
-                        return resultType.ToString() + "：" + errMessage;
+                        return resultType.MainName() + "：" + errMessage;
                     }
                 }
             }
@@ -1236,7 +1236,7 @@ namespace VelnoNor.WeChatWork
                     }
                     else
                     {
-                        return resultType.ToString() + "：" + errMessage;
+                        return resultType.MainName() + "：" + errMessage;
                     }
                 }
             }
@@ -1277,7 +1277,7 @@ namespace VelnoNor.WeChatWork
                             {
                                 return Convert.ToString(errMessage);
                             }
-                            return resultType.ToString() + "：" + errMessage;
+                            return resultType.MainName() + "：" + errMessage;
                         }
                     }
                 }

@@ -818,28 +818,28 @@ namespace PanSchemaSimpleExpression
                 case PanExpressionRunType.Client:
                     if (Function.RunClient == false)
                     {
-                        AddExpressionError("函数 " + ParentNode.Text + " 不允许运行在客户端.RunType=" + RunType.ToString(), ParentNode);
+                        AddExpressionError("函数 " + ParentNode.Text + " 不允许运行在客户端.RunType=" + RunType.MainName(), ParentNode);
                         return;
                     }
                     break;
                 case PanExpressionRunType.DB:
                     if (Function.RunDB == false)
                     {
-                        AddExpressionError("函数 " + ParentNode.Text + " 不允许运行在数据库服务器端.RunType=" + RunType.ToString(), ParentNode);
+                        AddExpressionError("函数 " + ParentNode.Text + " 不允许运行在数据库服务器端.RunType=" + RunType.MainName(), ParentNode);
                         return;
                     }
                     break;
                 case PanExpressionRunType.DBWhere:
                     if (Function.RunDB == false || Function.UseInDBWhere == false)
                     {
-                        AddExpressionError("函数 " + ParentNode.Text + " 不允许运行在数据库服务器端的SQL过滤语句中.RunType=" + RunType.ToString(), ParentNode);
+                        AddExpressionError("函数 " + ParentNode.Text + " 不允许运行在数据库服务器端的SQL过滤语句中.RunType=" + RunType.MainName(), ParentNode);
                         return;
                     }
                     break;
                 case PanExpressionRunType.Server:
                     if (Function.RunServer == false)
                     {
-                        AddExpressionError("函数 " + ParentNode.Text + " 不允许运行在应用服务器端.RunType=" + RunType.ToString(), ParentNode);
+                        AddExpressionError("函数 " + ParentNode.Text + " 不允许运行在应用服务器端.RunType=" + RunType.MainName(), ParentNode);
                         return;
                     }
                     break;

@@ -295,7 +295,7 @@ public partial class MobileServiceAccess : PanWebBase
                 }
                 else
                 {
-                    txtPrompt = validDataType.ToString() + "：" + errorMessage;        //获得用表达式计算出的错误时的提示
+                    txtPrompt = validDataType.MainName() + "：" + errorMessage;        //获得用表达式计算出的错误时的提示
                 }
             }
             return txtPrompt;

@@ -67,7 +67,7 @@ public partial class MobileServiceAccess : PanWebBase
                 }
                 else
                 {
-                    return valueType.ToString() + "：" + strExpErrContent;
+                    return valueType.MainName() + "：" + strExpErrContent;
                 }
             }
         }
@@ -116,7 +116,7 @@ public partial class MobileServiceAccess : PanWebBase
                         }
                         else
                         {
-                            return valueType.ToString() + "：" + strExpErrContent;
+                            return valueType.MainName() + "：" + strExpErrContent;
                         }
 
                     }

@@ -182,7 +182,7 @@ namespace VelnoNor.Controllers
             HybridDictionary resDic = new HybridDictionary();
             resDic.Add("Succeed", result);
             resDic.Add("Value", result ? ProcessValueType.ToString(resultValue) : "");
-            resDic.Add("Type", result ? PanEnumStringType.ExpressionValueTypeToPanCardFieldType(resultType).ToString() : "");
+            resDic.Add("Type", result ? PanEnumStringType.ExpressionValueTypeToPanCardFieldType(resultType).MainName() : "");
             resDic.Add("Message", message);
             return R.Success(resDic);
         }
@@ -358,7 +358,7 @@ namespace VelnoNor.Controllers
                 ExpCardModelField fvo = new ExpCardModelField();
                 fvo.Name = GetFieldName(f, true);
                 fvo.CName = GetFieldName(f, useEnName);
-                fvo.Type = f.Type.ToString();
+                fvo.Type = f.Type.MainName();
                 fvo.Description = f.Description;
                 vo.Fields.Add(fvo);
 
@@ -367,7 +367,7 @@ namespace VelnoNor.Controllers
                     ExpCardModelField fvox = new ExpCardModelField();
                     fvox.Name = GetFieldName(f, true) + "_xID";
                     fvox.CName = GetFieldName(f, useEnName) + "_xID";
-                    fvox.Type = PanCardFieldType.Decimal.ToString();
+                    fvox.Type = PanCardFieldType.Decimal.MainName();
                     fvox.Description = "Key:" + f.Description;
                     vo.Fields.Add(fvox);
                 }

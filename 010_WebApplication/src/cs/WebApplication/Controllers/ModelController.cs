@@ -93,7 +93,7 @@ namespace VelnoNor.Controllers
                     gridInfo.Add("Field", item.CardField.Name);
                     gridInfo.Add("FieldFraction", item.CardField.Decimal);
                     gridInfo.Add("IsQueryField", item.CardField.IsQueryWord);
-                    gridInfo.Add("ValueType", item.CardField.Type.ToString());
+                    gridInfo.Add("ValueType", item.CardField.Type.MainName());
                 }
                 gridWindowLayout.Add(gridInfo);
             }
@@ -589,7 +589,7 @@ where b.DOCTYPE='" + (docType ?? "").Replace("'", "''") + "'";
                 HybridDictionary field = new HybridDictionary();
                 field.Add("Name", GetFieldName(item,true));
                 field.Add("CName", GetFieldName(item,useEnName));
-                field.Add("Type", item.Type.ToString());
+                field.Add("Type", item.Type.MainName());
                 field.Add("Description", item.Description);
 
                 fields.Add(field);
@@ -599,7 +599,7 @@ where b.DOCTYPE='" + (docType ?? "").Replace("'", "''") + "'";
                     HybridDictionary refField = new HybridDictionary();
                     refField.Add("Name", GetFieldName(item, true) + "_Xid");
                     refField.Add("CName", GetFieldName(item, useEnName) + "_Xid");
-                    refField.Add("Type", PanCardFieldType.STRING.ToString());
+                    refField.Add("Type", PanCardFieldType.STRING.MainName());
                     refField.Add("Description", "Key:" + item.Description);
                     fields.Add(refField);
                 }
@@ -640,7 +640,7 @@ where b.DOCTYPE='" + (docType ?? "").Replace("'", "''") + "'";
                     modelField.Add("ID", field.ID);
                     modelField.Add("Name", field.Name);
                     modelField.Add("LowerMoneyNumber", field.LowerMoneyNumber);
-                    modelField.Add("Type", field.Type.ToString());
+                    modelField.Add("Type", field.Type.MainName());
                     modelField.Add("Length", field.Length);
                     modelField.Add("Decimal", field.Decimal);//小数点
                     modelField.Add("IsRecordId", field.IsRecordId);
@@ -893,7 +893,7 @@ where b.DOCTYPE='" + (docType ?? "").Replace("'", "''") + "'";
                     PanCardField pField = null;
                     bool isInCard = IsInCard(item, pcard, ref paraType, ref pField);
 
-                    ExpressionParamClass pParam = new ExpressionParamClass(paraType, pField.ID, decimal.Zero, item, pField.Type.ToString());
+                    ExpressionParamClass pParam = new ExpressionParamClass(paraType, pField.ID, decimal.Zero, item, pField.Type.MainName());
                     result.Add(pParam);
                 }
             }

@@ -65,7 +65,7 @@ namespace VelnoNor.Utils
             {
                 u.Add("Field", field.Name);
                 u.Add("Description", field.Description);
-                u.Add("ValueType", field.Type.ToString());
+                u.Add("ValueType", field.Type.MainName());
                 u.Add("Length", field.Length);
                 u.Add("FieldFraction", field.Decimal);
                 u.Add("Nullable", field.Nullable);

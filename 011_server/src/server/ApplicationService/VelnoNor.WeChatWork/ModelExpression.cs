@@ -121,7 +121,7 @@ namespace VelnoNor.WeChatWork
             var extResult = new HybridDictionary();
             extResult.Add("Succeed", result);
             extResult.Add("Value", result ? ProcessValueType.ToString(resultValue) : "");
-            extResult.Add("Type", result ? resultType.ExpressionValueTypeToPanCardFieldType().ToString() : "");
+            extResult.Add("Type", result ? resultType.ExpressionValueTypeToPanCardFieldType().MainName() : "");
             extResult.Add("Message", message);
             return Wrapper(extResult);
         }
@@ -216,7 +216,7 @@ namespace VelnoNor.WeChatWork
                 var field = new HybridDictionary();
                 field.Add("Name", GetFieldName(cardField, true));
                 field.Add("CName", GetFieldName(cardField, useEnName));
-                field.Add("Type", cardField.Type.ToString());
+                field.Add("Type", cardField.Type.MainName());
                 field.Add("Description", cardField.Description);
                 fields.Add(field);
                 // 生成字段加上"_Xid"后缀的字段取值
@@ -225,7 +225,7 @@ namespace VelnoNor.WeChatWork
                     var tempField = new HybridDictionary();
                     tempField.Add("Name", GetFieldName(cardField, true) + "_Xid");
                     tempField.Add("CName", GetFieldName(cardField, useEnName) + "_Xid");
-                    tempField.Add("Type", PanCardFieldType.IntegerType.ToString());
+                    tempField.Add("Type", PanCardFieldType.IntegerType.MainName());
                     tempField.Add("Description", "Key:" + cardField.Description);
                     fields.Add(tempField);
                 }

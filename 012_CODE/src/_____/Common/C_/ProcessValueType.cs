@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
 using System.Collections;
 
@@ -167,7 +166,7 @@ namespace AlveLix
             }
             catch (Exception)
             {
-                throw new Exception("Can not convert " + DBString + " to " + commonValueType.ToString());
+                throw new Exception("Can not convert " + DBString + " to " + commonValueType.MainName());
             }
             return returnValue;
 
@@ -219,7 +218,7 @@ namespace AlveLix
             Type fieldType = typeof(SelvaNo.Base.PanCardFieldType);
             if (typeName != null && Enum.IsDefined(fieldType, typeName))
             {
-                string name = fieldType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).First(f => f.GetValue(null).Equals(Enum.Parse(fieldType, typeName))).Name;
+                string name = ((Enum)Enum.Parse(fieldType, typeName)).MainName();
                 if (name != typeName)
                 {
                     return ToPanCommonValueType(name);

@@ -225,7 +225,7 @@ namespace ICSServerFunction
             }
             else
             {
-                message = message == "" ? Convert.ToString(message) : resultType.ToString() + "：" + message;
+                message = message == "" ? Convert.ToString(message) : resultType.MainName() + "：" + message;
             }
 
             return message;

@@ -1131,7 +1131,7 @@ namespace govServerFunction
                     return Convert.ToString(message);
                 }
                 else
-                    return pevt.ToString() + "：" + message;
+                    return pevt.MainName() + "：" + message;
             }
         }
 
