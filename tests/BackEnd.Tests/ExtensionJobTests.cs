@@ -589,7 +589,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DocumentCreatorIsTheApproverPickedByGetDocCreator()
         {
-            Join();
+            TestApp.Start();
             bool ok;
             string message;
             try

@@ -53,7 +53,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CardModelGivesTheFieldTypesByTheirFirstDeclaredNames()
         {
-            MobileTests.EnsureContext();
+            TestApp.Start();
             MobileTests.Request(MobileTests.Admin());
             // 发布的卡片"流程申请"：编号、单据编号、金额（字段类型同值的其它写法不外送）
             HybridDictionary model = new ModelController().GetCardModel(JObject.FromObject(new { CardName = "Rate_FlowApply", UseEnName = true }));
