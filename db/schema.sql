@@ -158,6 +158,16 @@ create table AD_NODEUSER (
   AD_NODE varchar(4000),
   ISLOCK varchar(4000)
 );
+-- delegate approvers (part 008 Substitute, stored procedures): SettingSubstitute puts the delegate in place of the approver on
+-- the node-user row NodeUserID; CanCelSubstitute puts the original approver UserId back on the node's rows held by the delegate
+create or replace function SettingSubstitute(NodeUserID numeric, SubstituteID numeric) returns void language plpgsql as $$
+begin
+  update AD_NODEUSER set USERNAME_XID = SubstituteID where ID = NodeUserID;
+end $$;
+create or replace function CanCelSubstitute(CurrentNodeID numeric, UserId numeric, SubstituteId numeric) returns void language plpgsql as $$
+begin
+  update AD_NODEUSER set USERNAME_XID = UserId where SHEETPOINTER_XID = CurrentNodeID and USERNAME_XID = SubstituteId;
+end $$;
 create table AD_NOTICE (
   ID numeric primary key,
   BEGINDATE timestamp,
@@ -866,8 +876,6 @@ create table D_USER (
   PUBLICCODE varchar(4000),
   RANKNAME_XID numeric,
   SEX_XID numeric,
-  SHEETPOINTER_XID numeric,
-  USERNAME_XID numeric,
   CADRERANK_XID numeric,
   CAEQUIPNO varchar(4000),
   YPZC_XID numeric,
@@ -1544,6 +1552,7 @@ create table AD_LOG (
   IP varchar(100),
   OPERATINGDATE timestamp,
   OPERATION varchar(4000),
+  GOALCARD varchar(100),
   USERID numeric,
   OPERATIONDETAIL text
 );
@@ -1610,7 +1619,7 @@ create table AD_ROLEMENU (
 );
 create table AD_SEQUENCE (
   ID varchar(64) primary key,
-  NAME varchar(200) not null unique,
+  NAME varchar(200) not null,
   DESCRIPTION varchar(200),
   VFORMAT varchar(100),
   INCREMENTNO numeric,
@@ -2013,7 +2022,16 @@ create table JSP_BUDGETINFO (
   INSERTIME timestamp,
   PLANYEAR varchar(4000),
   TOPNAME varchar(4000),
-  TOPNO varchar(4000)
+  TOPNO varchar(4000),
+  CHARGEITEMNAME varchar(4000),
+  CHARGEITEMNO varchar(4000),
+  FOLLOWMONEY numeric
+);
+-- budget-info import (part 008 BudgetServiceExternal.GetBudgetInfo): the outside system's department codes against our organisations
+create table JSP_ORGCOMPARE (
+  ID numeric primary key,
+  DEPARTNO varchar(4000),
+  ORGCODE_XID numeric
 );
 create table MENUTREE_NODE (
   ID numeric,

@@ -155,7 +155,7 @@ namespace BackEnd.Tests
             PanCardWindow window = PanCardWindowStructure.GetCardWindowByName("用户窗口");
             Assert.Equal("D_USER", window.Card.Name);
             Assert.Equal("姓名", window.GetDispUnit(PanCardStructure.GetCardFieldByName("D_USER.Name")).Name);
-            Assert.Same(window, PanOtherWindowStructure.GetSheetWindowByName("用户单窗口").MainPartWindow.CardWindow);
+            Assert.Same(window, PanOtherWindowStructure.GetSheetWindowByName("用户单").MainPartWindow.CardWindow);
             Assert.Null(PanOtherWindowStructure.GetSheetWindowByName("没有的窗口"));
 
             string menu = Path.Combine(Path.GetTempPath(), "PanMenu-jobs4.xml");

@@ -27,7 +27,5 @@ namespace PanSchema.DomainObject
         public string PublicCode { get; set; }
         public NullableDecimal RankName_xID { get; set; }
         public NullableDecimal Sex_xID { get; set; }
-        public NullableDecimal SheetPointer_xID { get; set; }
-        public NullableDecimal UserName_xID { get; set; }
     }
 }
