@@ -1275,5 +1275,33 @@ namespace BackEnd.Tests
                 Exec("delete from AD_NODE where ID=880002082");
             }
         }
+
+        [Fact]
+        public void DelegateTakesTheApproversNodeUserRowAndCancelGivesItBack()
+        {
+            Join10b();
+            string message;
+            try
+            {
+                // 节点审批人 admin(100000001)，委托给 880002190
+                Exec("insert into AD_NODE(ID,NODENAME) values(880002182,'EJ审批')");
+                Exec("insert into AD_NODEUSER(ID,SHEETPOINTER_XID,USERNAME_XID) values(880002183,880002182,100000001)");
+                Exec("insert into AD_NODESUBSTITUTE(ID,NODENAME_XID,NODEUSER_XID,APPUSER_XID,NODEUSERSUBSTITUTE_XID,ISACTIVE) values(880002181,880002182,100000001,-1,-1,'Y')");
+
+                object[] parameters = { "<SubStituteInfo CAInfo=\"\" SubstituteId=\"880002190\" SubstituteTime=\"\"><RecordId>880002181</RecordId></SubStituteInfo>" };
+                Assert.True(Run("EJ批量设置代理", "", 0m, "", ref parameters, out message), message);
+                Assert.Equal(880002190m, Convert.ToDecimal(Scalar("select USERNAME_XID from AD_NODEUSER where ID=880002183")));
+
+                parameters = new object[] { "<SubStituteInfo CAInfo=\"\"><RecordId>880002181</RecordId></SubStituteInfo>" };
+                Assert.True(Run("EJ批量取消代理", "", 0m, "", ref parameters, out message), message);
+                Assert.Equal(100000001m, Convert.ToDecimal(Scalar("select USERNAME_XID from AD_NODEUSER where ID=880002183")));
+            }
+            finally
+            {
+                Exec("delete from AD_NODESUBSTITUTE where ID=880002181");
+                Exec("delete from AD_NODEUSER where ID=880002183");
+                Exec("delete from AD_NODE where ID=880002182");
+            }
+        }
     }
 }

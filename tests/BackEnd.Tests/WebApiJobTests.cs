@@ -195,6 +195,54 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void CopiedWorkflowIsNumberedBySequenceAndReadsBackInTheDesigner()
+        {
+            Admin();
+            MergeShippedRoles();
+            decimal flowNext = Convert.ToDecimal(Query("select currentnext from ad_sequence where name='AD_WORKFLOW_CODE'").Rows[0][0]);
+            try
+            {
+                // 复制随应用发布的流程申请流程(4个节点)给用户登记单据
+                R copied = new WorkFlowController().CopyWorkFlow(JObject.FromObject(new { id = "180000001", Name = "复制流程J7", DocType = "用户登记", OrgID = "100000002", OrgName = "办公室" }));
+                Assert.Equal(flowNext.ToString("0000"), copied["Result"]);
+                string id = Query("select id from ad_workflow where name='复制流程J7'").Rows[0][0].ToString();
+
+                Dictionary<string, object> info = new WorkFlowController().GetWorkFlowInfo(id);
+                List<VelnoNor.Models.WorkFlow.WorkFlowNode> nodes = (List<VelnoNor.Models.WorkFlow.WorkFlowNode>)info["NodeList"];
+                Assert.Equal(new[] { "100", "250", "400", "550" }, nodes.Select(n => n.NodeX).OrderBy(x => int.Parse(x)));
+                Assert.Equal(4, nodes.Select(n => n.NodeCode).Distinct().Count());
+                Assert.All(nodes, n => Assert.Equal("N", n.IsAutoNode));
+                Assert.Equal(4, ((List<VelnoNor.Models.WorkFlow.WorkFlowCondition>)info["ConditionList"]).Count);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_condition where sheetpointer_xid in (select id from ad_workflow where name='复制流程J7')");
+                MobileTests.Exec("delete from ad_node where sheetpointer_xid in (select id from ad_workflow where name='复制流程J7')");
+                MobileTests.Exec("delete from ad_workflow where name='复制流程J7'");
+            }
+        }
+
+        [Fact]
+        public void NodeApproversAndTheProgressChartNameTheUsers()
+        {
+            Admin();
+            try
+            {
+                // 随应用发布的其他申请单据 190000201：提交节点由 admin 办理，停在部门审批
+                MobileTests.Exec("insert into ad_checkinfo(id,sheetpointer_xid,node_xid,approveduser_xid,isusing) values (991700701,190000201,190000011,100000001,'Y')");
+                Dictionary<string, string> users = new WorkFlowController().GetDtNodeUserWithPurByCheckDoc("190000201", "190000011");
+                Assert.Equal("管理员", users["100000001"]);
+
+                Hashtable chart = (Hashtable)new WorkFlowController().GetWorkflowForShowPassHtmlByZS(JObject.FromObject(new { checkdocid = "190000201" }))["Result"];
+                Assert.Equal("管理员", ((List<Dictionary<string, string>>)chart["Node"]).Single(n => n["DBID"] == "190000012")["UserName"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_checkinfo where id=991700701");
+            }
+        }
+
+        [Fact]
         public void WorkflowProgressShowsTheCurrentNodeAndTheRouteOnward()
         {
             Admin();
@@ -308,7 +356,7 @@ namespace BackEnd.Tests
             try
             {
                 MobileTests.Exec("insert into rate_otherapply(id,billcode) values (991700501,'QT-P7')");
-                MobileTests.Exec("insert into ad_overallcontrol(id,ischeckprint) values (991700502,'Y')");
+                MobileTests.Exec("update ad_overallcontrol set ischeckprint='Y' where id=100000001");
                 Assert.Equal(true, new NkController().CheckPrint(new JObject())["Result"]);
                 JObject doc = JObject.FromObject(new { DocType = "其他申请", docid = "991700501" });
                 Assert.Equal(false, new NkController().CheckPrintTime(doc)["Result"]);
@@ -324,7 +372,7 @@ namespace BackEnd.Tests
             finally
             {
                 MobileTests.Exec("delete from d_printrecord where documentid='991700501'");
-                MobileTests.Exec("delete from ad_overallcontrol where id=991700502");
+                MobileTests.Exec("update ad_overallcontrol set ischeckprint='N' where id=100000001");
                 MobileTests.Exec("delete from rate_otherapply where id=991700501");
             }
         }
@@ -356,13 +404,14 @@ namespace BackEnd.Tests
             string prefix = "J7" + DateTime.Now.ToString("yyyy");
             try
             {
-                MobileTests.Exec("insert into ad_sequence(id,name,prefix,currentnext) values ('J7-HT','C_CONTRACTAPPROVAL_CONTRACTCODE','" + prefix + "',7)");
+                MobileTests.Exec("insert into ad_sequence(id,name,prefix,currentnext) values ('J7-HT','C_CONTRACTAPPROVAL_CONTRACTCODE','" + prefix + "',7),('K7-HT','C_CONTRACTAPPROVAL_CONTRACTCODE','K7" + DateTime.Now.ToString("yyyy") + "',3)");
                 Assert.Equal(prefix + "0007", new PurContractController().CreateContractCode(JObject.FromObject(new { htlb = "J7" }))["code"]);
+                Assert.Equal("K7" + DateTime.Now.ToString("yyyy") + "0003", new PurContractController().CreateContractCode(JObject.FromObject(new { htlb = "K7" }))["code"]);
                 Assert.Equal(prefix + "0008", new PurContractController().CreateContractCode(JObject.FromObject(new { htlb = "J7" }))["code"]);
             }
             finally
             {
-                MobileTests.Exec("delete from ad_sequence where id='J7-HT'");
+                MobileTests.Exec("delete from ad_sequence where id in ('J7-HT','K7-HT')");
             }
         }
 
@@ -396,6 +445,41 @@ namespace BackEnd.Tests
 
             R bad = new ExpressionController().ValidateExpression(new VelnoNor.Models.Expression.ValidateInfoModel { Expression = "用户.姓名 > 3", ResultType = "bool", CardName = "D_USER", RunOnServer = true });
             Assert.Equal(false, ((IDictionary)bad["data"])["Succeed"]);
+        }
+
+        [Fact]
+        public void DateDifferenceStuffAndSpaceAreExpressionFunctions()
+        {
+            Admin();
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Web", "PanExpressionOperatorXML.xml")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+            }
+            PanSchemaSimpleExpression.ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir, "Web");
+            foreach (string expression in new[] { "DateTime_Diff(To_Time('2026-01-01 08:00:00'), To_Time('2026-01-02 20:00:00'), '小时') > 1",
+                "Date_Diff(To_Date('2026-01-01'), To_Date('2026-03-01'), '月') > 1", "Stuff(用户.姓名, 0, 1, Space(2)) = 'x'" })
+            {
+                R r = new ExpressionController().ValidateExpression(new VelnoNor.Models.Expression.ValidateInfoModel { Expression = expression, ResultType = "bool", CardName = "D_USER", RunOnServer = true });
+                Assert.True((bool)((IDictionary)r["data"])["Succeed"], expression);
+            }
+        }
+
+        [Fact]
+        public void OcrLogListsTheRecognitionsWithTheirResult()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into ad_log(id,ip,operatingdate,operation,goalcard,userid,operationdetail) values (991700801,'127.0.0.1',localtimestamp(0),'验真','失败',100000001,'J7-OCR')");
+                HybridDictionary log = new MainPageController().showOcrLog(JObject.FromObject(new { name = "管理员", operation = "验真", goalCard = "失败", beginDate = "", endDate = "", pageIndex = "0" }));
+                HybridDictionary row = ((IEnumerable)log["data"]).Cast<HybridDictionary>().Single(r => (string)r["operationdetail"] == "J7-OCR");
+                Assert.Equal("失败", row["goalcard"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_log where id=991700801");
+            }
         }
 
         [Fact]
