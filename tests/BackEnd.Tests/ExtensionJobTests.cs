@@ -1114,7 +1114,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DelegateTakesTheApproversNodeUserRowAndCancelGivesItBack()
         {
-            Join10b();
+            TestApp.Start();
             string message;
             try
             {
@@ -1124,11 +1124,11 @@ namespace BackEnd.Tests
                 Exec("insert into AD_NODESUBSTITUTE(ID,NODENAME_XID,NODEUSER_XID,APPUSER_XID,NODEUSERSUBSTITUTE_XID,ISACTIVE) values(880002181,880002182,100000001,-1,-1,'Y')");
 
                 object[] parameters = { "<SubStituteInfo CAInfo=\"\" SubstituteId=\"880002190\" SubstituteTime=\"\"><RecordId>880002181</RecordId></SubStituteInfo>" };
-                Assert.True(Run("EJ批量设置代理", "", 0m, "", ref parameters, out message), message);
+                Assert.True(Run("批量设置代理", "", 0m, "", ref parameters, out message), message);
                 Assert.Equal(880002190m, Convert.ToDecimal(Scalar("select USERNAME_XID from AD_NODEUSER where ID=880002183")));
 
                 parameters = new object[] { "<SubStituteInfo CAInfo=\"\"><RecordId>880002181</RecordId></SubStituteInfo>" };
-                Assert.True(Run("EJ批量取消代理", "", 0m, "", ref parameters, out message), message);
+                Assert.True(Run("批量取消代理", "", 0m, "", ref parameters, out message), message);
                 Assert.Equal(100000001m, Convert.ToDecimal(Scalar("select USERNAME_XID from AD_NODEUSER where ID=880002183")));
             }
             finally

@@ -88,8 +88,8 @@ namespace BackEnd.Tests
             }
             finally
             {
-                Exec("update AD_Node set AutoCheckOwnDoc=null where id=180000012");
-                Exec("update AD_Node set CanAutoCheck=null where id=180000013");
+                Exec("update AD_Node set AutoCheckOwnDoc='N' where id=180000012");
+                Exec("update AD_Node set CanAutoCheck='N' where id=180000013");
                 DropFlow(apply);
             }
         }

@@ -175,7 +175,6 @@ namespace BackEnd.Tests
         public void CopiedWorkflowIsNumberedBySequenceAndReadsBackInTheDesigner()
         {
             Admin();
-            MergeShippedRoles();
             decimal flowNext = Convert.ToDecimal(Query("select currentnext from ad_sequence where name='AD_WORKFLOW_CODE'").Rows[0][0]);
             try
             {
