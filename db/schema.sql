@@ -3192,3 +3192,31 @@ alter table FUND_EXPENDAPPLY add column if not exists AMOUNT numeric;
 -- delegate approvers on nodes whose approvers an executive picks (Substitute.SettingSubStituteByUserExp): the node of each condition
 alter table AD_NODECHECKERAPPBYUSER add column if not exists SHEETPOINTER_XID numeric;
 -- ==== end jobs10b ====
+-- ==== begin issue 13 part B: columns the shipped cards and the jobs on them read and write ====
+-- organisation adjustment request: the request (AD_OrgManage) it belongs to (api/Nk/ModifyOrg)
+alter table AD_ORGMODIFY add column if not exists SHEETPOINTER_XID numeric;
+-- contract renewal: batch renewal flag (api/PurContract/HTXQCheck)
+alter table C_CONTRACTRENEW add column if not exists ISBATCH varchar(4000);
+-- renewal limits in the settings row (api/PurContract/HTXQCheck)
+alter table AD_OVERALLCONTROL add column if not exists ISCTLRENEWCOUNT varchar(4000);
+alter table AD_OVERALLCONTROL add column if not exists ISCTLRENEWAMOUNT varchar(4000);
+alter table AD_OVERALLCONTROL add column if not exists MAXRENEWCOUNT numeric;
+alter table AD_OVERALLCONTROL add column if not exists MAXRENEWAMOUNT numeric;
+-- borrowing (借款申请) and repayment (还款申请) documents: bill code, prepayment flag, budget and amounts (api/Nk/BudgetValid, budget plug-ins, invoice warning)
+alter table BEFORE_BORROWMONEY add column if not exists BILLCODE varchar(4000);
+alter table BEFORE_BORROWMONEY add column if not exists CAUSE varchar(4000);
+alter table BEFORE_BORROWMONEY add column if not exists YFK varchar(4000);
+alter table BEFORE_BORROWMONEY add column if not exists PAYMENTAMOUNT numeric;
+alter table BEFORE_BORROWMONEY add column if not exists BUDGET_XID numeric;
+alter table BEFORE_BORROWMONEY add column if not exists BUDGETORGID numeric;
+alter table AFTER_BORROWMONEY add column if not exists BILLCODE varchar(4000);
+-- budget adjustment: department lines of the adjustment rows (预算调整, api/Nk/CheckBeforeSubmitYstz)
+alter table RATE_BUDGETCHANGERSVA add column if not exists AMOUNT numeric;
+alter table RATE_BUDGETCHANGERSVA add column if not exists BUDGETORGID numeric;
+alter table RATE_BUDGETCHANGERSVA add column if not exists BUDGETORG_XID numeric;
+alter table RATE_BUDGETCHANGERSVA add column if not exists CHILDCANUSE varchar(4000);
+alter table RATE_BUDGETCHANGERSVM add column if not exists AMOUNT numeric;
+alter table RATE_BUDGETCHANGERSVM add column if not exists BUDGETORGID numeric;
+alter table RATE_BUDGETCHANGERSVM add column if not exists BUDGETORG_XID numeric;
+alter table RATE_BUDGETCHANGERSVM add column if not exists CHILDCANUSE varchar(4000);
+-- ==== end issue 13 part B ====
