@@ -3219,4 +3219,7 @@ alter table RATE_BUDGETCHANGERSVM add column if not exists AMOUNT numeric;
 alter table RATE_BUDGETCHANGERSVM add column if not exists BUDGETORGID numeric;
 alter table RATE_BUDGETCHANGERSVM add column if not exists BUDGETORG_XID numeric;
 alter table RATE_BUDGETCHANGERSVM add column if not exists CHILDCANUSE varchar(4000);
+-- contract audit: audited amount and contract written back to the approval (executive 合同审计金额回写)
+alter table C_CONTRACTAUDIT add column if not exists APPLYAMOUNT numeric;
+alter table C_CONTRACTAUDIT add column if not exists CONTRACTCODE_XID numeric;
 -- ==== end issue 13 part B ====

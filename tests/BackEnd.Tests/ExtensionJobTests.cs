@@ -270,6 +270,30 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ContractAuditExecutiveWritesTheAuditedAmountBackToTheContract()
+        {
+            Join();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into C_CONTRACTAPPROVAL(ID,CONTRACTAMOUNT,ISAUDIT) values(880001301,1000,'N')");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID) values(880001302,880001301)");
+                Exec("insert into C_CONTRACTAUDIT(ID,APPLYAMOUNT,CONTRACTCODE_XID) values(880001303,900,880001302)");
+                // 发布的执行程序(PanRole.xml)：合同审计金额回写 → CotractServerFunction.DoBackAudit
+                Assert.True(Run("合同审计金额回写", "C_ContractAudit", 880001303m, "合同审计", ref none, out message), message);
+                Assert.Equal("Y", Scalar("select ISAUDIT from C_CONTRACTAPPROVAL where ID=880001301"));
+                Assert.Equal(900m, Convert.ToDecimal(Scalar("select AUDITMONEY from C_CONTRACTAPPROVAL where ID=880001301")));
+            }
+            finally
+            {
+                Exec("delete from C_CONTRACTAUDIT where ID=880001303");
+                Exec("delete from C_CONTRACTACCOUNT where ID=880001302");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=880001301");
+            }
+        }
+
+        [Fact]
         public void ChangeNodeCheckerSnapshotsTheNormalNodesAndTheirApprovers()
         {
             Join();

@@ -594,6 +594,60 @@ namespace BackEnd.Tests
             }
         }
         [Fact]
+        public void OrgAdjustmentRenamesTheOrgAndIsLogged()
+        {
+            Admin();
+            object logNext = Query("select currentnext from ad_sequence where name='AD_LOG'").Rows[0][0];
+            try
+            {
+                MobileTests.Exec("insert into d_organization(id,code,name,shotname,iscompany,invalid) values (991701901,'J13O','J13调整前处','J13调整前处','N','N')");
+                MobileTests.Exec("insert into ad_orgmanage(id,orgid,hasdo) values (991701903,991701901,'N')");
+                MobileTests.Exec("insert into ad_orgmodify(id,sheetpointer_xid,hasdo,oldname,newname,oldshotname,newshotname,oldcode,newcode,oldparentid,newparentid) values (991701904,991701903,'N','J13调整前处','J13调整后处','J13调整前处','J13调整后处','J13O','J13O',100000001,100000001)");
+                // 机构调整申请(AD_OrgModify)按所属机构撤销/调整单(AD_OrgManage)取出
+                new NkController().ModifyOrg("991701903");
+                Assert.Equal(new object[] { "J13调整后处", "J13调整后处" }, Query("select name, shotname from d_organization where id=991701901").Rows[0].ItemArray);
+                Assert.Equal("Y", Query("select hasdo from ad_orgmodify where id=991701904").Rows[0][0]);
+                Assert.Equal("调整机构", Query("select operate from ad_orglog where billid=991701903").Rows[0][0]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_orglog where billid=991701903");
+                MobileTests.Exec("delete from ad_orgmodify where id=991701904");
+                MobileTests.Exec("delete from ad_orgmanage where id=991701903");
+                MobileTests.Exec("delete from d_organization where id=991701901");
+                MobileTests.Exec("delete from ad_log where id>=" + logNext);
+                MobileTests.Exec("update ad_sequence set currentnext=" + logNext + " where name='AD_LOG'");
+            }
+        }
+
+        [Fact]
+        public void ContractRenewalAboveTheAllowedUpliftIsRefused()
+        {
+            Admin();
+            bool ownSettings = Query("select id from ad_overallcontrol").Rows.Count == 0;
+            try
+            {
+                if (ownSettings) MobileTests.Exec("insert into ad_overallcontrol(id) values (991702001)");
+                MobileTests.Exec("update ad_overallcontrol set isctlrenewcount='N', isctlrenewamount='Y', maxrenewamount=10");
+                MobileTests.Exec("insert into c_contracttype(id,ctypename) values (991702002,'服务合同')");
+                MobileTests.Exec("insert into c_contractapproval(id,contractamount,contracttype_xid) values (991702003,1000,991702002)");
+                MobileTests.Exec("insert into c_contractaccount(id,billcode_xid) values (991702004,991702003)");
+                MobileTests.Exec("insert into c_contractrenew(id,oldcontractcode_xid,contractamount,isbatch) values (991702005,991702004,1050,'N'),(991702006,991702004,1200,'N')");
+                Assert.Equal(true, new PurContractController().HTXQCheck(JObject.FromObject(new { htxqid = "991702005" }))["success"]);
+                HybridDictionary refused = new PurContractController().HTXQCheck(JObject.FromObject(new { htxqid = "991702006" }));
+                Assert.Equal(new object[] { false, "合同续签金额不得上浮超过原合同的10%，请确认并修改！" }, new[] { refused["success"], refused["msg"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from c_contractrenew where id in (991702005,991702006)");
+                MobileTests.Exec("delete from c_contractaccount where id=991702004");
+                MobileTests.Exec("delete from c_contractapproval where id=991702003");
+                MobileTests.Exec("delete from c_contracttype where id=991702002");
+                MobileTests.Exec(ownSettings ? "delete from ad_overallcontrol where id=991702001" : "update ad_overallcontrol set isctlrenewcount=null, isctlrenewamount=null, maxrenewamount=null");
+            }
+        }
+
+        [Fact]
         public void NoticeToTheUserIsListedUntilConfirmed()
         {
             Admin();
