@@ -141,7 +141,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ContractAuditExecutiveWritesTheAuditedAmountBackToTheContract()
         {
-            Join();
+            TestApp.Start();
             string message;
             object[] none = new object[0];
             try
