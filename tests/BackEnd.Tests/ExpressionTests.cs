@@ -18,6 +18,8 @@ namespace BackEnd.Tests
                 dir = Path.GetDirectoryName(dir);
             }
             ValidateExpression.ExpressionFunctionXmlDirectory = Path.Combine(dir, "Web");
+            // 函数对象(008 的 ExpressionRunFunction 等)按类名从程序的 Spring 上下文取得；函数目录在程序登记 008 的函数之后载入
+            TestApp.Start();
         }
 
         private static object Run(string expression, out bool ok, out string message)
@@ -31,17 +33,7 @@ namespace BackEnd.Tests
             object value = null;
             PanExpressionValueType type = PanExpressionValueType.NullExpression;
             message = "";
-            // 函数对象按类名取得；运行期间临时指向 008 的 ExpressionRunFunction，之后恢复
-            Func<string, object> previous = AlveLix.PanEnvironment.GetObjectDef;
-            AlveLix.PanEnvironment.GetObjectDef = name => name == "ExpressionRunFunction" ? new VelneVo.ExpressionRunFunction() : previous(name);
-            try
-            {
-                ok = new RunExpression().RunClientServerExpression(expression, parameters, fields, PanExpressionRunType.Server, ref value, ref type, ref message);
-            }
-            finally
-            {
-                AlveLix.PanEnvironment.GetObjectDef = previous;
-            }
+            ok = new RunExpression().RunClientServerExpression(expression, parameters, fields, PanExpressionRunType.Server, ref value, ref type, ref message);
             return value;
         }
 

@@ -522,22 +522,6 @@ namespace BackEnd.Tests
         /// <summary>像审批流程选审批人那样在服务器端运行表达式(会话用户为 userId)</summary>
         private static object Expression(string expression, string userId, out bool ok, out string message)
         {
-            // 像 PanSchemaHttpModule 那样登记 008 的表达式函数(审批人选择等)；其它测试可能重新载入了函数目录，每次登记
-            foreach (Type functionClass in typeof(VelnoNor.Extensions.PlugIn.PlugInConfiguration).Assembly.GetTypes())
-            {
-                if (Attribute.IsDefined(functionClass, typeof(PanExpressionClassAttr)) && ServiceObjectFactory.ApplicationContext.ContainsObject(functionClass.Name))
-                {
-                    PanServerExternalFunction.ExternalFunctionInit.initExpressionFunction(functionClass);
-                }
-            }
-            if (PanSchemaSimpleExpression.ValidateExpression.FunctionCollection.GetFunction("BMDeptManager") == null)
-            {
-                // 函数目录在程序里是登记之后才载入的；先前的测试已载入时清掉缓存，重新载入
-                foreach (string cache in new[] { "_FunctionCollection", "_BracketFunctions" })
-                {
-                    typeof(PanSchemaSimpleExpression.ValidateExpression).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                }
-            }
             PanSession session = MobileTests.Admin();
             session.UserID = userId;
             RunServerFunctionClass run = new RunServerFunctionClass();

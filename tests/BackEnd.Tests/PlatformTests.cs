@@ -9,7 +9,6 @@ using AlveLix;
 using AlveLix.LogHelper;
 using PanSchemaReportRefrenceFunction;
 using PanSchemaSimpleExpression;
-using PanServerExternalFunction;
 using SelvaNo;
 using SelvaNo.Base;
 using SelvaNo.Common;
@@ -38,6 +37,8 @@ namespace BackEnd.Tests
         static PlatformTests()
         {
             ValidateExpression.ExpressionFunctionXmlDirectory = WebDir();
+            // 函数目录在程序启动(登记 008 的表达式函数)之后载入
+            TestApp.Start();
         }
 
         [Fact]
@@ -100,49 +101,15 @@ namespace BackEnd.Tests
             Assert.Equal("a@b.com", table.Rows[0][0]);
         }
 
-        [PanExpressionClassAttr]
-        public class GreetFunctions
-        {
-            [PanExpressionFunctionAttr("测试", "问候", new string[] { "姓名" })]
-            public string Greet(string name)
-            {
-                return "hi " + name;
-            }
-        }
-
-        /// <summary>在新应用程序域中（函数目录尚未加载，如程序启动时）登记插件函数，再校验并运行</summary>
-        private static void RegisterAndRunPlugIn()
-        {
-            ValidateExpression.ExpressionFunctionXmlDirectory = (string)AppDomain.CurrentDomain.GetData("xmlDir");
-            ExternalFunctionInit.initExpressionFunction(typeof(GreetFunctions));
-            PanEnvironment.GetObjectDef = name => name == "GreetFunctions" ? new GreetFunctions() : null;
-            PanExpressionFunction function = ValidateExpression.FunctionCollection.GetFunction("greet");
-            FieldToValueCollection fields = new FieldToValueCollection("Order");
-            fields.Add(new FieldToValue("Name", PanExpressionValueType.StringExpression, "abc"));
-            object value = null;
-            PanExpressionValueType type = PanExpressionValueType.NullExpression;
-            string message = "";
-            bool ok = new RunExpression().RunClientServerExpression("Greet(Order.Name) + '!'", new ExpressionRunParameterCollection(), fields, PanExpressionRunType.Server, ref value, ref type, ref message);
-            AppDomain.CurrentDomain.SetData("result", (function == null ? "none" : function.ClassName + "/" + function.RunServer + "/" + function.RunClient)
-                + "|" + ok + "|" + value + message
-                + "|" + new ValidateExpression().ValidateExpressionByType("Greet('a')", new PanExpressionDataSet(), PanExpressionValueType.StringExpression, PanExpressionRunType.Client)
-                + "|" + ValidateExpression.FunctionCollection.GetFunction("IIF").Name);
-        }
-
         [Fact]
         public void PlugInFunctionJoinsTheCatalogueAndRunsOnServerOnly()
         {
-            AppDomain domain = AppDomain.CreateDomain("plugin", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.SetData("xmlDir", WebDir());
-                domain.DoCallBack(RegisterAndRunPlugIn);
-                Assert.Equal("GreetFunctions/True/False|True|hi abc!|False|IIF", domain.GetData("result"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            // 008 的表达式函数(程序启动时 PanSchemaHttpModule 登记)与函数目录文件中的函数同在目录中，只能在服务器端运行
+            PanExpressionFunction function = ValidateExpression.FunctionCollection.GetFunction("bmdeptmanager");
+            Assert.Equal("BudgetManagerChecker/True/False", function.ClassName + "/" + function.RunServer + "/" + function.RunClient);
+            Assert.Equal("IIF", ValidateExpression.FunctionCollection.GetFunction("IIF").Name);
+            Assert.True(new ValidateExpression().ValidateExpressionByType("BMDeptManager('1')", new PanExpressionDataSet(), PanExpressionValueType.StringExpression, PanExpressionRunType.Server));
+            Assert.False(new ValidateExpression().ValidateExpressionByType("BMDeptManager('1')", new PanExpressionDataSet(), PanExpressionValueType.StringExpression, PanExpressionRunType.Client));
         }
 
         [Fact]

@@ -4,8 +4,6 @@ using System.Data;
 using System.IO;
 using System.Threading;
 using AlveLix;
-using PanServerExternalFunction;
-using Spring.Context.Support;
 using VelnoNor.Service;
 using VelnoNor.Task;
 using Xunit;
@@ -17,40 +15,6 @@ namespace BackEnd.Tests
     /// </summary>
     public class ServicesTests
     {
-        /// <summary>测试插件：单例，方法不声明SyviVo参数，由插件对象自身接收系统参数</summary>
-        public class ServicesTestPlugIn : SyviVo
-        {
-            public static readonly ManualResetEvent TaskRan = new ManualResetEvent(false);
-            public static decimal TaskRecordID;
-
-            [PanPlugInFunctionAttr("服务测试插件", "测试")]
-            public bool Echo()
-            {
-                Message = CurrentUserCode + "/" + CardName + "/" + CurrentRecordID.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                if (CardName == "")
-                {
-                    TaskRecordID = CurrentRecordID;
-                    TaskRan.Set();
-                }
-                return true;
-            }
-        }
-
-        /// <summary>应用上下文（与 MobileTests 共用，含数据访问层），并登记测试插件（单例）</summary>
-        private static void EnsureContext()
-        {
-            TestApp.Start();
-            lock (typeof(ServicesTestPlugIn))
-            {
-                if (!ContextRegistry.GetContext().ContainsObject("ServicesTestPlugIn"))
-                {
-                    ((Spring.Objects.Factory.Support.IObjectDefinitionRegistry)ContextRegistry.GetContext()).RegisterObjectDefinition("ServicesTestPlugIn",
-                        new Spring.Objects.Factory.Support.RootObjectDefinition(typeof(ServicesTestPlugIn), true));
-                }
-            }
-            ExternalFunctionInit.initPlugInFunction(typeof(ServicesTestPlugIn));
-        }
-
         private static PanSession Session(DateTime loginTime)
         {
             return new PanSession("u001", "5", "测试用户", "r01", "7", "测试角色", "127.0.0.1", loginTime);
@@ -59,20 +23,35 @@ namespace BackEnd.Tests
         [Fact]
         public void PlugInExecutiveRunsOnSingletonWithSystemParameters()
         {
-            EnsureContext();
-            object[] paramObjects = new object[0];
-            bool flag = false;
-            string message = "";
-            ServiceObjectFactory.GetpanService().RunServerFunction(Session(DateTime.Now), "服务测试插件", "D_User", null, 12m, null, "", -1m, null,
-                ref paramObjects, ref flag, ref message);
-            Assert.True(flag);
-            Assert.Equal("u001/D_User/12", message);
+            TestApp.Start();
+            RunServerFunctionClass run = new RunServerFunctionClass();
+            run.CreateAnonymousSession();
+            try
+            {
+                // 008 的单例插件"更新单据附件数量值到附件张数"：单据类型、记录ID由插件对象自身接收；只计未作废的非系统附件
+                Exec(run, "insert into rate_flowapply(id,billcode) values(990000701,'SVC-FJ-1')");
+                Exec(run, "insert into attacher(id,cardname,recordid,systemupload,discard) values(990000702,'Rate_FlowApply',990000701,'N','N')");
+                Exec(run, "insert into attacher(id,cardname,recordid,systemupload,discard) values(990000703,'Rate_FlowApply',990000701,'N','N')");
+                Exec(run, "insert into attacher(id,cardname,recordid,systemupload,discard) values(990000704,'Rate_FlowApply',990000701,'N','Y')");
+                object[] paramObjects = new object[0];
+                bool flag = false;
+                string message = "";
+                ServiceObjectFactory.GetpanService().RunServerFunction(Session(DateTime.Now), "更新单据附件数量值到附件张数", "Rate_FlowApply", null, 990000701m, null, "流程申请", -1m, null,
+                    ref paramObjects, ref flag, ref message);
+                Assert.True(flag, message);
+                Assert.Equal(2m, Convert.ToDecimal(run.serviceStub.DomainDao.selectSqlExternal(run.UserSession, "select attacher from rate_flowapply where id=990000701").Tables[0].Rows[0][0]));
+            }
+            finally
+            {
+                Exec(run, "delete from attacher where id between 990000702 and 990000704");
+                Exec(run, "delete from rate_flowapply where id=990000701");
+            }
         }
 
         [Fact]
         public void UnknownExecutiveIsReportedNotRun()
         {
-            EnsureContext();
+            TestApp.Start();
             object[] paramObjects = new object[0];
             bool flag = true;
             string message = "";
@@ -85,30 +64,55 @@ namespace BackEnd.Tests
         [Fact]
         public void ScheduledTaskWithStarMinuteRunsItsExecutive()
         {
-            EnsureContext();
-            ServerTaskInfo task = new ServerTaskInfo();
-            task.ID = 4711m;
-            task.Name = "服务测试任务";
-            task.Year = "*";
-            task.Month = "*";
-            task.MonthDay = "*";
-            task.WeekDay = "";
-            task.Hour = "*";
-            task.Minute = "*";
-            task.Second = "";
-            task.RunExpression = "服务测试插件";
-            ServicesTestPlugIn.TaskRan.Reset();
+            TestApp.Start();
+            RunServerFunctionClass run = new RunServerFunctionClass();
+            run.CreateAnonymousSession();
+            try
+            {
+                // 物资管理员角色所管分类下有库存低于预警阈值的物资
+                Exec(run, "insert into rolestree(roleid,rolecode,rolename) values(990000601,'svc_wz','服务测试物资管理员')");
+                Exec(run, "insert into rate_materialuserrole(id,classcode,rolename_xid) values(990000602,'SVC',990000601)");
+                Exec(run, "insert into rate_materialinfo(id,name,materialclasscode,alarmstock,stocknumber,isinvalid) values(990000603,'服务测试物资','SVC',10,3,'N')");
+                ServerTaskInfo task = new ServerTaskInfo();
+                task.ID = 4711m;
+                task.Name = "服务测试任务";
+                task.Year = "*";
+                task.Month = "*";
+                task.MonthDay = "*";
+                task.WeekDay = "";
+                task.Hour = "*";
+                task.Minute = "*";
+                task.Second = "";
+                task.RunExpression = "物资库存预警检测和发送告警消息";
 
-            task.CheckToRun(Session(DateTime.Now), ServiceObjectFactory.GetTaskManagerService(), new DateTime(2024, 3, 5, 6, 7, 0));
+                task.CheckToRun(Session(DateTime.Now), ServiceObjectFactory.GetTaskManagerService(), new DateTime(2024, 3, 5, 6, 7, 0));
 
-            Assert.True(ServicesTestPlugIn.TaskRan.WaitOne(10000));
-            Assert.Equal(4711m, ServicesTestPlugIn.TaskRecordID);
+                // 执行程序在任务线程中运行：告警通知发给该角色，发布人为任务会话的用户
+                DataTable notices = null;
+                for (int i = 0; i < 100 && (notices == null || notices.Rows.Count == 0); i++)
+                {
+                    Thread.Sleep(100);
+                    notices = run.serviceStub.DomainDao.selectSqlExternal(run.UserSession,
+                        "select n.notice,n.publishman_xid from ad_notice n join ad_noticepublish p on p.sheetpointer_xid=n.id where p.to_rolename_xid=990000601").Tables[0];
+                }
+                Assert.Equal(1, notices.Rows.Count);
+                Assert.Contains("物资 服务测试物资 库存（  3）告警", notices.Rows[0]["notice"].ToString());
+                Assert.Equal(5m, Convert.ToDecimal(notices.Rows[0]["publishman_xid"]));
+            }
+            finally
+            {
+                Exec(run, "delete from ad_notice where id in (select sheetpointer_xid from ad_noticepublish where to_rolename_xid=990000601)");
+                Exec(run, "delete from ad_noticepublish where to_rolename_xid=990000601");
+                Exec(run, "delete from rate_materialinfo where id=990000603");
+                Exec(run, "delete from rate_materialuserrole where id=990000602");
+                Exec(run, "delete from rolestree where roleid=990000601");
+            }
         }
 
         [Fact]
         public void TokenSessionLivesOneDay()
         {
-            EnsureContext();
+            TestApp.Start();
             string fresh = AlveLix.Encryption.JWTMethod.Encode(Session(DateTime.Now.AddHours(-23)));
             string stale = AlveLix.Encryption.JWTMethod.Encode(Session(DateTime.Now.AddHours(-25)));
 
@@ -122,7 +126,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AccessoryPathFollowsCardAndUploadMonth()
         {
-            EnsureContext();
+            TestApp.Start();
             PanEnvironment.UploadsPath = Path.Combine(Path.GetTempPath(), "uploads");
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.CreateAnonymousSession();
@@ -133,7 +137,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ServerExpressionRunsOverFieldsAndSessionParameters()
         {
-            EnsureContext();
+            TestApp.Start();
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (dir != null && !File.Exists(Path.Combine(dir, "Web", "PanExpressionOperatorXML.xml")))
             {
@@ -160,7 +164,7 @@ namespace BackEnd.Tests
         [Fact]
         public void WorkFlowIsTakenFromNearestOrganizationUpTheTree()
         {
-            EnsureContext();
+            TestApp.Start();
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.CreateAnonymousSession();
             try
@@ -185,7 +189,7 @@ namespace BackEnd.Tests
         [Fact]
         public void AccessoryIsFoundByIdAndFilterUntilDeleted()
         {
-            EnsureContext();
+            TestApp.Start();
             PanEnvironment.UploadsPath = Path.Combine(Path.GetTempPath(), "uploads");
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.CreateAnonymousSession();
@@ -210,7 +214,7 @@ namespace BackEnd.Tests
         [Fact]
         public void OrganizationFindsChildAndParentDepartments()
         {
-            EnsureContext();
+            TestApp.Start();
             RunServerFunctionClass run = new RunServerFunctionClass();
             run.CreateAnonymousSession();
             try
@@ -236,7 +240,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ReportQueryFillsRowsAndBindsGivenParameter()
         {
-            EnsureContext();
+            TestApp.Start();
             string file = Path.Combine(Path.GetTempPath(), "services-report.xml");
             File.WriteAllText(file,
                 "<ReportDescription><Report ReportName=\"序列.rdlc\">" +
