@@ -57,7 +57,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PlugInFunctionsAreRegisteredByAttribute()
         {
-            ExternalFunctionInit.initPlugInFunction(typeof(BranoLor.BudgetFunction2));
+            TestApp.Start();
             ProcedureData procedure = PanSchemaProcedure.Get("预算申请扣减2");
             Assert.Equal("BudgetFunction2", procedure.ServiceName);
             Assert.Equal("BudgetApply", procedure.FunctionName);
