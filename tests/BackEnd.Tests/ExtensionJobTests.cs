@@ -193,6 +193,34 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ApproverAddedToASnapshotNodeIsLoggedAndRemovingItCancelsTheLog()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("SheetPointer_xID", "880001471");
+            values.Add("UserID", "100000001");
+            values.Add("UserCode", "admin");
+            values.Add("UserName", "管理员");
+            try
+            {
+                // 调整节点审批人单 880001470 的节点快照(种子流程 tryflow 的部门审批)
+                Exec("insert into Ext_Node(ID,NODEID,NODENAME,SHEETPOINTER_XID) values(880001471,180000012,'部门审批',880001470)");
+                // Ext_NodeUser 经卡片保存：新增前触发器记下“新增审批人”，删除前触发器撤销这条记录
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "Ext_NodeUser", values).GetIdValue());
+                Assert.Equal("新增审批人", Scalar("select TYPENAME from AD_CHANGENODECHECKER_LOG where DOCID=880001470 and NODEID=180000012 and USERID=100000001"));
+                Assert.Equal(1, Meta.Delete(admin, "Ext_NodeUser", new[] { id }));
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from AD_CHANGENODECHECKER_LOG where DOCID=880001470")));
+            }
+            finally
+            {
+                Exec("delete from AD_CHANGENODECHECKER_LOG where DOCID=880001470");
+                Exec("delete from Ext_NodeUser where SHEETPOINTER_XID=880001471");
+                Exec("delete from Ext_Node where ID=880001471");
+            }
+        }
+
+        [Fact]
         public void ApproverChangeLocksTheUsersNodesOnceAndUnlocksThemOnDelete()
         {
             TestApp.Start();
@@ -509,6 +537,32 @@ namespace BackEnd.Tests
                 Exec("delete from PUR_GOVESUPPLIER where NAME='EJ供应商甲'");
                 Exec("delete from AD_SEQUENCE where NAME='PUR_GOVESUPPLIER_CODES'");
                 Exec("delete from PUR_BUYAPPLYBID where ID between 880001221 and 880001222");
+            }
+        }
+
+        [Fact]
+        public void SettlementWithANewPayeeSavedThroughItsCardAddsThePayeeOnce()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("Amount", "100");
+            values.Add("Payee", "EJ收款单位");
+            values.Add("BankName", "EJ开户行");
+            values.Add("BankNo", "6222003");
+            try
+            {
+                // After_SettlementInfo 经卡片保存：新增后触发器把未登记的收款单位记入 D_Payee(代码由 10000 起)，已登记的不再新建
+                Meta.CreateSingle(admin, "After_SettlementInfo", values);
+                Meta.CreateSingle(admin, "After_SettlementInfo", values);
+                DataTable payee = Meta.DomainDao.selectSqlExternal(admin, "select PAYEECODE,BANKNO from D_PAYEE where PAYEE='EJ收款单位'").Tables[0];
+                Assert.Equal(1, payee.Rows.Count);
+                Assert.Equal(new object[] { "10000", "6222003" }, new object[] { payee.Rows[0]["PAYEECODE"], payee.Rows[0]["BANKNO"] });
+            }
+            finally
+            {
+                Exec("delete from D_PAYEE where PAYEE='EJ收款单位'");
+                Exec("delete from AFTER_SETTLEMENTINFO where PAYEE='EJ收款单位'");
             }
         }
 
