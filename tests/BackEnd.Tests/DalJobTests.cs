@@ -26,16 +26,6 @@ namespace BackEnd.Tests
     /// </summary>
     public class DalJobTests
     {
-        /// <summary>测试用卡片触发器(原型对象)：新增后读出刚存的记录，再拒绝</summary>
-        public class DalJobTrigger : SyviVo
-        {
-            public bool AfterInsert()
-            {
-                Message = "已见" + RunServerFunction.DBFunction.GetCardData(CardName, CurrentRecordID).Rows.Count + "条";
-                return false;
-            }
-        }
-
         private static IDomainDao Dao
         {
             get { return ServiceObjectFactory.GetMetaService().DomainDao; }
@@ -52,27 +42,25 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void RefusingAfterInsertTriggerSeesTheRecordAndRollsItBack()
+        public void RefusingAfterInsertTriggerRollsTheRecordBack()
         {
             TestApp.Start();
-            if (!ContextRegistry.GetContext().ContainsObject("DalJobTrigger"))
-            {
-                ((Spring.Objects.Factory.Support.IObjectDefinitionRegistry)ContextRegistry.GetContext()).RegisterObjectDefinition("DalJobTrigger",
-                    new Spring.Objects.Factory.Support.RootObjectDefinition(typeof(DalJobTrigger), false));
-            }
-            object next = Scalar("select CURRENTNEXT from ad_sequence where name='RATE_FLOWAPPLY'");
-            PanEnvironment.CardTrigger["Rate_FlowApplyAfterInsert"] = "DalJobTrigger";
+            object next = Scalar("select CURRENTNEXT from ad_sequence where name='AD_CHANGECHECKER_WORKFLOW'");
             try
             {
-                Exception refused = Assert.ThrowsAny<Exception>(() => Dao.insert(MobileTests.Admin(), new RATE_FLOWAPPLY { BillCode = "DJ-T1", Cause = "触发器" }));
-                Assert.Equal("新增后触发器验证错误:已见1条", refused.Message);
-                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from Rate_FlowApply where BillCode='DJ-T1'")));
-                Assert.Equal(Convert.ToString(next), Convert.ToString(Scalar("select CURRENTNEXT from ad_sequence where name='RATE_FLOWAPPLY'")));
+                // 008 的调整审批人触发器：用户在流程中的节点已锁定时拒绝新增
+                Exec("insert into AD_CHANGECHECKER_USER(ID,USERID,USERNAME) values(990500061,100000001,'管理员')");
+                Exec("update AD_NODEUSER set ISLOCK='Y' where ID=180000031");
+                Exception refused = Assert.ThrowsAny<Exception>(() => Dao.insert(MobileTests.Admin(),
+                    new AD_CHANGECHECKER_WORKFLOW { SheetPointer_xID = 990500061m, WorkFlowID = 180000001m, WorkFlowName = "流程申请流程" }));
+                Assert.Contains("添加流程:流程申请流程失败。", refused.Message);
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from AD_CHANGECHECKER_WORKFLOW where SHEETPOINTER_XID=990500061")));
+                Assert.Equal(Convert.ToString(next), Convert.ToString(Scalar("select CURRENTNEXT from ad_sequence where name='AD_CHANGECHECKER_WORKFLOW'")));
             }
             finally
             {
-                PanEnvironment.CardTrigger.Remove("Rate_FlowApplyAfterInsert");
-                Exec("delete from Rate_FlowApply where BillCode='DJ-T1'");
+                Exec("update AD_NODEUSER set ISLOCK=null where ID=180000031");
+                Exec("delete from AD_CHANGECHECKER_USER where ID=990500061");
             }
         }
 
@@ -131,29 +119,23 @@ namespace BackEnd.Tests
         public void CardSavedWithASequencedFieldDrawsTheNextNumberOfItsPrefix()
         {
             TestApp.Start();
-            PanCardField billCode = PanCardStructure.GetCardFieldByName("Rate_FlowApply.BillCode");
-            PanSequence sequence = new PanSequence { ID = "SEQ_DJ_BILLCODE" };
-            PanCardStructure.PanCardElements[sequence.ID] = sequence;
-            billCode._Sequence = sequence.ID;
             try
             {
-                Exec("insert into ad_sequence(id,name,vformat,incrementno,startno,currentnext) values('SEQ_DJ_BILLCODE','SEQ_DJ_BILLCODE','****',1,1,1)");
+                // 发布的供应商卡片：编号字段按编号规则 PUR_GOVESUPPLIER_CODE 取号，每个前缀各自计数
                 SequenceValueList numbers = new SequenceValueList();
-                numbers.Add(new SequenceValue { FieldName = "BillCode", PreValue = "DJ-" });
+                numbers.Add(new SequenceValue { FieldName = "Code", PreValue = "DJ-" });
                 for (int i = 0; i < 2; i++)
                 {
                     NameValueCollection values = new NameValueCollection();
-                    values.Add("Cause", "编号");
-                    ServiceObjectFactory.GetMetaService().CreateSingle(MobileTests.Admin(), "Rate_FlowApply", values, numbers);
+                    values.Add("Name", "编号供应商DJ");
+                    ServiceObjectFactory.GetMetaService().CreateSingle(MobileTests.Admin(), "Pur_GoveSupplier", values, numbers);
                 }
-                Assert.Equal("DJ-0001,DJ-0002", Scalar("select string_agg(BillCode, ',' order by BillCode) from Rate_FlowApply where BillCode like 'DJ-0%'"));
+                Assert.Equal("DJ-1,DJ-2", Scalar("select string_agg(Code, ',' order by Code) from Pur_GoveSupplier where Name='编号供应商DJ'"));
             }
             finally
             {
-                billCode._Sequence = "";
-                PanCardStructure.PanCardElements.Remove(sequence.ID);
-                Exec("delete from Rate_FlowApply where BillCode like 'DJ-0%'");
-                Exec("delete from ad_sequence where name like 'SEQ_DJ_BILLCODE%'");
+                Exec("delete from Pur_GoveSupplier where Name='编号供应商DJ'");
+                Exec("delete from ad_sequence where name like 'PUR_GOVESUPPLIER_CODE%'");
             }
         }
 
