@@ -1050,6 +1050,26 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void BudgetInfoOfTheOutsideSystemIsImportedFromItsDataFile()
+        {
+            TestApp.Start();
+            string message;
+            object[] year = new object[] { "2026" };
+            try
+            {
+                // 随应用发布的 WebPage/Project/data.xml 两行预算信息写入 JSP_BUDGETINFO
+                Assert.True(Run("导入预算信息", "", 0m, "", ref year, out message), message);
+                DataTable rows = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select TOPNO,CHARGEITEMNAME,FOLLOWMONEY from JSP_BUDGETINFO where PLANYEAR='2026' order by BUDGETID").Tables[0];
+                Assert.Equal(new object[] { "301", "办公费", 10000m, "302", "差旅费", 5000m },
+                    new object[] { rows.Rows[0][0], rows.Rows[0][1], Convert.ToDecimal(rows.Rows[0][2]), rows.Rows[1][0], rows.Rows[1][1], Convert.ToDecimal(rows.Rows[1][2]) });
+            }
+            finally
+            {
+                Exec("delete from JSP_BUDGETINFO where PLANYEAR='2026'");
+            }
+        }
+
+        [Fact]
         public void DocumentApplicationFreezesTheBudgetInTheLedgerOnceAndItsReturnReleasesIt()
         {
             TestApp.Start();

@@ -114,6 +114,50 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void BorrowingSubmittedThroughItsFlowFreezesTheBudget()
+        {
+            TestApp.Start();
+            PanSession admin = Admin();
+            IWorkFlowService flow = ServiceObjectFactory.GetWorkFlowService();
+            string checkDoc = null;
+            try
+            {
+                // 种子流程 tryborrow：提交时执行“预算申请扣减”；借款申请按表头 ApplyAmount 扣减按总额控制的预算
+                Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(880003001,'按总额控制')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETYPE_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(880003002,'FT-JK',880003001,0,1000,0,1000)");
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880003003,'借款申请','借款申请')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880003004,'BTKJ','表头扣减')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID,CATEGORY_XID,APPLYFIELD,PAYFIELD) values(880003005,880003003,880003004,'ApplyAmount','PaymentAmount')");
+                Exec("insert into BEFORE_BORROWMONEY(ID,BILLCODE,CAUSE,BUDGET_XID,APPLYAMOUNT,PAYMENTAMOUNT) values(880003006,'FT-JK1','出差',880003002,300,300)");
+
+                checkDoc = flow.CreateWorkFlow(admin, admin.UserID, "借款申请", "880003006", true);
+                Assert.Equal(170000012m, Scalar("select NextNode_xID from AD_CheckDoc where id=" + checkDoc));
+                Assert.Equal(700m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880003002")));
+                Assert.Equal(300m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_BUDGETACCOUNTL where DOCID=880003006 and DOCTYPE='借款申请' and OPCATEGORY='申请' and ISCANCEL='N'")));
+
+                flow.DriveWorkFlow(admin, admin.UserID, checkDoc, new CheckInfoData { IsApproved = true, CheckResult = "同意", CheckType = CheckType.IsApproved });
+                Assert.Equal(170000013m, Scalar("select NextNode_xID from AD_CheckDoc where id=" + checkDoc));
+            }
+            finally
+            {
+                if (checkDoc != null)
+                {
+                    Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
+                    Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
+                    Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
+                    Exec("delete from AD_CheckDoc where id=" + checkDoc);
+                }
+                Exec("delete from RATE_BUDGETACCOUNTL where BUDGETID=880003002");
+                Exec("delete from BEFORE_BORROWMONEY where ID=880003006");
+                Exec("delete from C_BUDGETCONFIG where ID=880003005");
+                Exec("delete from D_PARAMETER_LINE where ID=880003004");
+                Exec("delete from AD_MENUTREE where ID=880003003");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880003002");
+                Exec("delete from RATE_BUDGETTYPE where ID=880003001");
+            }
+        }
+
+        [Fact]
         public void PlugInOf008RunsByItsName()
         {
             TestApp.Start();

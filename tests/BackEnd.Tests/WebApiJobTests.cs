@@ -797,6 +797,91 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void BorrowingAboveTheBudgetRemainFailsTheBudgetCheck()
+        {
+            Admin();
+            try
+            {
+                // 借款申请按表头扣减，按总额控制的预算余额 1000；借款 300 通过，1500 不通过(控制器自验与执行体“预算验证提交前通用”两条路)
+                MobileTests.Exec("insert into rate_budgettype(id,name) values (991716001,'按总额控制')");
+                MobileTests.Exec("insert into rate_budgetaccount(id,budgetcode,budgetype_xid,frozenamount,frozenremain,isusedamount,isusedremain) values (991716002,'J16',991716001,0,1000,0,1000)");
+                MobileTests.Exec("insert into ad_menutree(id,name,doctype) values (991716003,'借款申请','借款申请')");
+                MobileTests.Exec("insert into d_parameter_line(id,valuecode,valuename) values (991716004,'BTKJ','表头扣减')");
+                MobileTests.Exec("insert into c_budgetconfig(id,code_xid,category_xid,applyfield,payfield) values (991716005,991716003,991716004,'ApplyAmount','PaymentAmount')");
+                MobileTests.Exec("insert into before_borrowmoney(id,billcode,budget_xid,applyamount,paymentamount) values (991716006,'JK-J16-1',991716002,300,300),(991716007,'JK-J16-2',991716002,1500,1500)");
+                Assert.Equal("Y", ((Hashtable)new NkController().BudgetValid(JObject.FromObject(new { doctype = "借款申请", docid = "991716006", type = "0" }))["Result"])["success"]);
+                Assert.Equal("Y", ((Hashtable)new NkController().BudgetValidCommon(JObject.FromObject(new { doctype = "借款申请", docid = "991716006", type = "0" }))["Result"])["success"]);
+                Hashtable refused = (Hashtable)new NkController().BudgetValid(JObject.FromObject(new { doctype = "借款申请", docid = "991716007", type = "0" }))["Result"];
+                Assert.Equal(new object[] { "N", "申请金额【1500】大于预算余额【1000】" }, new[] { refused["success"], refused["Message"] });
+                refused = (Hashtable)new NkController().BudgetValidCommon(JObject.FromObject(new { doctype = "借款申请", docid = "991716007", type = "1" }))["Result"];
+                Assert.Equal(new object[] { "N", "支付金额【1500】大于预算余额【1000】" }, new[] { refused["success"], refused["Message"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from before_borrowmoney where id in (991716006,991716007)");
+                MobileTests.Exec("delete from c_budgetconfig where id=991716005");
+                MobileTests.Exec("delete from d_parameter_line where id=991716004");
+                MobileTests.Exec("delete from ad_menutree where id=991716003");
+                MobileTests.Exec("delete from rate_budgetaccount where id=991716002");
+                MobileTests.Exec("delete from rate_budgettype where id=991716001");
+            }
+        }
+
+        [Fact]
+        public void BudgetChangeDetailsMustMatchTheirDepartmentSplitAndNetToZero()
+        {
+            Admin();
+            try
+            {
+                // 调整预算：部门分解的预算调 +100 只分解了 60；另一行按总额控制调 -50，合计不为 0
+                MobileTests.Exec("insert into d_parameter_line(id,valuename) values (991717001,'调整预算')");
+                MobileTests.Exec("insert into rate_budgettype(id,name) values (991717002,'按部门分解'),(991717003,'按总额控制')");
+                MobileTests.Exec("insert into rate_budgetaccount(id,budgetcode,budgetype_xid) values (991717004,'J17-1',991717002),(991717005,'J17-2',991717003)");
+                MobileTests.Exec("insert into rate_budgetchange(id,changetype_xid,billcode) values (991717006,991717001,'TZ-J17')");
+                MobileTests.Exec("insert into rate_budgetchangem(id,sheetpointer_xid,budgetcode_xid,amount) values (991717007,991717006,991717004,100),(991717008,991717006,991717005,-50)");
+                MobileTests.Exec("insert into rate_budgetchangersvm(id,sheet_xid,amount) values (991717009,991717007,60)");
+                R r = new NkController().CheckBeforeSubmitYstz(JObject.FromObject(new { id = "991717006" }));
+                Assert.True((string)r["Code"] == "S", (string)r["Message"]);
+                Assert.Equal(new[] { "行号【1】，该预算为“部门分解”，需填写预算明细，当前预算明细汇总调整金额【60】不等于总调整金额【100】，请修改！", "调整预算：预算间调剂金额之和不为 0.00，请核实并修改！" }, (List<string>)r["list"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from rate_budgetchangersvm where id=991717009");
+                MobileTests.Exec("delete from rate_budgetchangem where sheetpointer_xid=991717006");
+                MobileTests.Exec("delete from rate_budgetchange where id=991717006");
+                MobileTests.Exec("delete from rate_budgetaccount where id in (991717004,991717005)");
+                MobileTests.Exec("delete from rate_budgettype where id in (991717002,991717003)");
+                MobileTests.Exec("delete from d_parameter_line where id=991717001");
+            }
+        }
+
+        [Fact]
+        public void ContractSettlementListHoldsTheFinishedSettlementsWithTheirClause()
+        {
+            Admin();
+            try
+            {
+                // 两张履约申请，只有流程已到结束节点(种子流程 190000013)的一张列出
+                MobileTests.Exec("insert into c_contractaccount(id,billcode) values (991718001,'HT-J18')");
+                MobileTests.Exec("insert into c_contractsettlemoney(id,sheetpointer_xid,performreason) values (991718002,991718001,'首付款')");
+                MobileTests.Exec("insert into c_contractsettleapply(id,billcode,contractcode_xid,createdate,payclause_xid,applicationamount) values "
+                    + "(991718003,'LY-J18-1',991718001,date '2031-03-04',991718002,400),(991718004,'LY-J18-2',991718001,date '2031-03-05',991718002,100)");
+                MobileTests.Exec("insert into ad_checkdoc(id,doctype,doctablename,documentid,nextnode_xid) values (991718005,'合同履约','C_ContractSettleApply',991718003,190000013),(991718006,'合同履约','C_ContractSettleApply',991718004,190000012)");
+                ArrayList list = (ArrayList)new PurContractController().GetContractSettleList(JObject.FromObject(new { httzid = "991718001" }))["list"];
+                HybridDictionary settled = (HybridDictionary)Assert.Single(list);
+                Assert.Equal(new object[] { "LY-J18-1", "2031-03-04", "HT-J18", "400", "首付款" },
+                    new[] { settled["billcode"], settled["createDate"], settled["contractCode"], settled["amount"], settled["tkInfo"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_checkdoc where id in (991718005,991718006)");
+                MobileTests.Exec("delete from c_contractsettleapply where id in (991718003,991718004)");
+                MobileTests.Exec("delete from c_contractsettlemoney where id=991718002");
+                MobileTests.Exec("delete from c_contractaccount where id=991718001");
+            }
+        }
+
+        [Fact]
         public void NoticeToTheUserIsListedUntilConfirmed()
         {
             Admin();
