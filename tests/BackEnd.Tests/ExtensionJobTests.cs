@@ -825,6 +825,7 @@ namespace BackEnd.Tests
             string project = PanEnvironment.ProjectPublicPath, plugIn = AppDomain.CurrentDomain.BaseDirectory + "PlugIn/ExternalServerFunction"; // 超时设置按程序的拼法取(程序目录带结尾分隔符)
             Directory.CreateDirectory(project);
             Directory.CreateDirectory(plugIn);
+            string shipped = File.ReadAllText(Path.Combine(project, "Configs.xml")); // 随应用发布的配置，结束时放回
             // 远端(GA 内控凭证接口)的替身，在 127.0.0.1 上；地址经 Configs.xml 的 Url 配置
             int port = new Random().Next(20000, 30000);
             HttpListener listener = new HttpListener();
@@ -875,7 +876,7 @@ namespace BackEnd.Tests
             finally
             {
                 listener.Close();
-                File.Delete(Path.Combine(project, "Configs.xml"));
+                File.WriteAllText(Path.Combine(project, "Configs.xml"), shipped);
                 Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + "PlugIn", true);
                 Exec("delete from RATE_PORTUPL where BUSINESSID='U01-LCSQ-" + apply + "'");
                 Exec("delete from RATE_PORTUP where DOCID='" + apply + "'");
