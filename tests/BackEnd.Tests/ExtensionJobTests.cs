@@ -863,6 +863,7 @@ namespace BackEnd.Tests
             string project = PanEnvironment.ProjectPublicPath, plugIn = AppDomain.CurrentDomain.BaseDirectory + "PlugIn/ExternalServerFunction"; // 超时设置按程序的拼法取(程序目录带结尾分隔符)
             Directory.CreateDirectory(project);
             Directory.CreateDirectory(plugIn);
+            string shipped = File.ReadAllText(Path.Combine(project, "Configs.xml")); // 随应用发布的配置，结束时放回
             // 远端(GA 内控凭证接口)的替身，在 127.0.0.1 上；地址经 Configs.xml 的 Url 配置
             int port = new Random().Next(20000, 30000);
             HttpListener listener = new HttpListener();
@@ -913,7 +914,7 @@ namespace BackEnd.Tests
             finally
             {
                 listener.Close();
-                File.Delete(Path.Combine(project, "Configs.xml"));
+                File.WriteAllText(Path.Combine(project, "Configs.xml"), shipped);
                 Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + "PlugIn", true);
                 Exec("delete from RATE_PORTUPL where BUSINESSID='U01-LCSQ-" + apply + "'");
                 Exec("delete from RATE_PORTUP where DOCID='" + apply + "'");
@@ -1084,6 +1085,26 @@ namespace BackEnd.Tests
                 Exec("delete from D_PARAMETER where ID=880002044");
                 Exec("delete from D_FINANCECOSTSITEML where ID=880002043");
                 Exec("delete from D_FINANCECOSTSITEM where ID=880002042");
+            }
+        }
+
+        [Fact]
+        public void BudgetInfoOfTheOutsideSystemIsImportedFromItsDataFile()
+        {
+            TestApp.Start();
+            string message;
+            object[] year = new object[] { "2026" };
+            try
+            {
+                // 随应用发布的 WebPage/Project/data.xml 两行预算信息写入 JSP_BUDGETINFO
+                Assert.True(Run("导入预算信息", "", 0m, "", ref year, out message), message);
+                DataTable rows = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select TOPNO,CHARGEITEMNAME,FOLLOWMONEY from JSP_BUDGETINFO where PLANYEAR='2026' order by BUDGETID").Tables[0];
+                Assert.Equal(new object[] { "301", "办公费", 10000m, "302", "差旅费", 5000m },
+                    new object[] { rows.Rows[0][0], rows.Rows[0][1], Convert.ToDecimal(rows.Rows[0][2]), rows.Rows[1][0], rows.Rows[1][1], Convert.ToDecimal(rows.Rows[1][2]) });
+            }
+            finally
+            {
+                Exec("delete from JSP_BUDGETINFO where PLANYEAR='2026'");
             }
         }
 
