@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Data;
 using System.IO;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using AlveLix;
