@@ -3241,3 +3241,70 @@ alter table RATE_BUDGETCHANGERSVM add column if not exists CHILDCANUSE varchar(4
 alter table C_CONTRACTAUDIT add column if not exists APPLYAMOUNT numeric;
 alter table C_CONTRACTAUDIT add column if not exists CONTRACTCODE_XID numeric;
 -- ==== end issue 13 part B ====
+-- contract change, renewal and the cards they write (合同修订变更补充处理, 合同变更预算验证, 合同续签单据处理, api/PurContract/GetContractChangeInfo; 合同审批 trigger; budget plug-ins)
+alter table C_CONTRACTALTER add column if not exists COMCODE_XID numeric;
+alter table C_CONTRACTALTER add column if not exists OPPOSITECOMNAME varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITEMAN varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITECOMADDRESS varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITETELE varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITECOMBANK varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITECOMBANKNO varchar(4000);
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists OLDTKID numeric;
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists APPLYAMOUNT numeric;
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists AUDITAMOUNT numeric;
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists AUDITREMAINMONEY numeric;
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists PAYDATE timestamp;
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists PERFORMREASON varchar(4000);
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists REMAINAMOUNT numeric;
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists ISRATIONPAY varchar(4000);
+create table if not exists C_CONTRACTRENEWBATCH (
+  ID numeric primary key,
+  SHEETPOINTER_XID numeric,
+  BILLCODE_XID numeric,
+  NEWCONTRACTNAME varchar(4000),
+  NEWCONTRACTDATES timestamp,
+  NEWCONTRACTDATEE timestamp
+);
+alter table C_CONTRACTPRODUCT_XQ add column if not exists PRODUCT_NAME_XID numeric;
+alter table C_CONTRACTPRODUCT_XQ add column if not exists NUM numeric;
+alter table C_CONTRACTPRODUCT_XQ add column if not exists AMOUNT numeric;
+alter table C_CONTRACTPRODUCT_XQ add column if not exists TAX numeric;
+create table if not exists RATE_COMMODIT (
+  ID numeric primary key,
+  SHEETPOINTER_XID numeric,
+  PRODUCT_NAME_XID numeric,
+  NUM numeric,
+  AMOUNT numeric,
+  TAX numeric
+);
+alter table C_CONTRACTAPPROVAL add column if not exists CLINICALNAME varchar(4000);
+alter table C_CONTRACTAPPROVAL add column if not exists CLINICALCODE_INSERT varchar(4000);
+alter table C_CONTRACTAPPROVAL add column if not exists CLINICALCHARGERCODE_XID numeric;
+alter table C_CONTRACTAPPROVAL add column if not exists ISTRANCHE varchar(4000);
+alter table PUR_BUYAPPLYL add column if not exists BUDGETID numeric;
+alter table PUR_BUYAPPLYL add column if not exists ISONETIME varchar(4000);
+alter table PUR_BUYAPPLYL add column if not exists ISPREBUY varchar(4000);
+alter table D_FINANCESUBJECT add column if not exists FCOSTSITEMC varchar(4000);
+alter table D_FINANCESUBJECT add column if not exists FCOSTSITEMN varchar(4000);
+alter table D_FINANCESUBJECT add column if not exists ISINVALID varchar(4000);
+alter table D_FINANCESUBJECT add column if not exists ISJJG varchar(4000);
+alter table D_FINANCESUBJECT add column if not exists ISOTHER varchar(4000);
+alter table D_FINANCESUBJECTL add column if not exists SHEETPOINTER_XID numeric;
+alter table D_FINANCESUBJECTL add column if not exists FCOSTSITEMLC varchar(4000);
+alter table D_FINANCESUBJECTL add column if not exists FCOSTSITEMLN varchar(4000);
+alter table D_FINANCESUBJECTL add column if not exists ISINVALID varchar(4000);
+alter table D_FINANCESUBJECTL add column if not exists ISJJG varchar(4000);
+alter table D_FINANCESUBJECTL add column if not exists ISOTHER varchar(4000);
+alter table D_FINANCESUBJECTL add column if not exists ISPURBUY varchar(4000);
+alter table D_FINANCESUBJECTL add column if not exists ISSJSQ varchar(4000);
+alter table RATE_GOVBUYINFO add column if not exists ANNUAL_XID numeric;
+alter table RATE_GOVBUYINFO add column if not exists PURPROJECTNAME varchar(4000);
+alter table RATE_GOVBUYINFO add column if not exists PURAMOUNT numeric;
+alter table RATE_GOVBUYINFO add column if not exists PURPAIDAMOUNT numeric;
+alter table RATE_GOVBUYINFO add column if not exists PURPOLICY varchar(4000);
+alter table RATE_GOVBUYINFO add column if not exists PURFORM_XID numeric;
+alter table RATE_GOVBUYINFO add column if not exists PURMODE_XID numeric;
+alter table RATE_GOVBUYINFO add column if not exists PURPLACE_XID numeric;
+alter table RATE_GOVBUYINFO add column if not exists PURAGENTORGCODE_XID numeric;
+alter table RATE_GOVBUYINFO add column if not exists PURPMCODE_XID numeric;
+alter table RATE_GOVBUYINFO add column if not exists PURSUPPLIERNATURE_XID numeric;

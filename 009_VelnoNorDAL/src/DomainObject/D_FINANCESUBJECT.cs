@@ -11,5 +11,11 @@ namespace PanSchema.DomainObject
     public class D_FINANCESUBJECT : AbstractDomainObject
     {
         public decimal ID { get; set; }
+        public string FCostsItemC { get; set; }
+        public string FCostsItemN { get; set; }
+        public string IsInvalid { get; set; }
+        public string IsJJG { get; set; }
+        public string IsOther { get; set; }
+        public string IsSJSQ { get; set; }
     }
 }

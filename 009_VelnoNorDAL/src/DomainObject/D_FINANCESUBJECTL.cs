@@ -11,5 +11,13 @@ namespace PanSchema.DomainObject
     public class D_FINANCESUBJECTL : AbstractDomainObject
     {
         public decimal ID { get; set; }
+        public NullableDecimal SheetPointer_xID { get; set; }
+        public string FCostsItemLC { get; set; }
+        public string FCostsItemLN { get; set; }
+        public string IsInvalid { get; set; }
+        public string IsJJG { get; set; }
+        public string IsOther { get; set; }
+        public string IsPurBuy { get; set; }
+        public string IsSJSQ { get; set; }
     }
 }
