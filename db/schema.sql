@@ -3308,3 +3308,7 @@ alter table RATE_GOVBUYINFO add column if not exists PURPLACE_XID numeric;
 alter table RATE_GOVBUYINFO add column if not exists PURAGENTORGCODE_XID numeric;
 alter table RATE_GOVBUYINFO add column if not exists PURPMCODE_XID numeric;
 alter table RATE_GOVBUYINFO add column if not exists PURSUPPLIERNATURE_XID numeric;
+-- the suffix column after PREFIX, which the contract renewal and change plug-ins fill when they add a contract-code prefix row
+alter table AD_SEQUENCE add column if not exists SUFFIX varchar(200);
+-- Oracle's SYS_GUID(), which the contract renewal and change plug-ins put into AD_SEQUENCE rows of a new contract-code prefix
+create or replace function sys_guid() returns varchar language sql as $$ select replace(gen_random_uuid()::text, '-', '') $$;

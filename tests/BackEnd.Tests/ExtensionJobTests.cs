@@ -1220,5 +1220,65 @@ namespace BackEnd.Tests
                 Exec("delete from AD_NODE where ID=880002182");
             }
         }
+
+        [Fact]
+        public void ContractRenewalMakesANewNumberedContractWithTheRenewedProducts()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into C_CONTRACTSOURCECODE(ID,CODE) values(880003010,'EJX')");
+                Exec("insert into C_CONTRACTAPPROVAL(ID,CONTRACTNAME,CREATECODE_XID) values(880003011,'EJ旧合同',100000001)");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID) values(880003012,880003011)");
+                Exec("insert into C_CONTRACTRENEW(ID,OLDCONTRACTCODE_XID,ISBATCH,CONTRACTSOURCE_XID,COMCODE_XID,NEWCONTRACTNAME,CONTRACTAMOUNT) values(880003013,880003012,'N',880003010,880003014,'EJ续签合同',500)");
+                Exec("insert into C_CONTRACTPRODUCT_XQ(ID,SHEETPOINTER_XID,PRODUCT_NAME_XID,NUM,AMOUNT,TAX) values(880003015,880003013,7,2,100,13)");
+                Exec("insert into AD_CHECKDOC(ID,DOCTYPE,DOCUMENTID,DOCTABLENAME) values(880003016,'合同审批',880003011,'C_ContractApproval')");
+                Exec("insert into AD_WORKFLOW(ID,DOCTYPENAME,ORGANIZATION_XID) values(880003017,'合同审批',880003014)");
+                Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODETYPE) values(880003018,880003017,'Start')");
+
+                // 合同续签单据处理：新合同审批单按 C_ContractApproval.BillCode 的序列编号(HTSP日期-流水)，续签的产品明细写入 Rate_Commodit
+                Assert.True(Run("合同续签单据处理", "C_ContractRenew", 880003013m, "合同续签", ref none, out message), message);
+                object made = Scalar("select ID from C_CONTRACTAPPROVAL where ISRENEWCONTRACT='Y' and CONTRACTNAME='EJ续签合同'");
+                Assert.Matches("^HTSP" + DateTime.Now.ToString("yyyyMMdd") + "-\\d{4}$", Scalar("select BILLCODE from C_CONTRACTAPPROVAL where ID=" + made).ToString());
+                Assert.Equal(100m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_COMMODIT where NUM=2 and PRODUCT_NAME_XID=7 and SHEETPOINTER_XID=" + made)));
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from C_CONTRACTACCOUNT where ISEND='N' and BILLCODE_XID=" + made)));
+            }
+            finally
+            {
+                Exec("delete from RATE_COMMODIT where SHEETPOINTER_XID in (select ID from C_CONTRACTAPPROVAL where CONTRACTNAME='EJ续签合同')");
+                Exec("delete from C_CONTRACTACCOUNT where ID=880003012 or BILLCODE_XID in (select ID from C_CONTRACTAPPROVAL where CONTRACTNAME='EJ续签合同')");
+                Exec("delete from AD_CHECKDOC where ID=880003016 or DOCUMENTID in (select ID from C_CONTRACTAPPROVAL where CONTRACTNAME='EJ续签合同')");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=880003011 or CONTRACTNAME='EJ续签合同'");
+                Exec("delete from AD_SEQUENCE where NAME='C_CONTRACTAPPROVAL_CONTRACTCODE' and PREFIX like 'EJX%'");
+                Exec("delete from C_CONTRACTPRODUCT_XQ where ID=880003015");
+                Exec("delete from C_CONTRACTRENEW where ID=880003013");
+                Exec("delete from C_CONTRACTSOURCECODE where ID=880003010");
+                Exec("delete from AD_NODE where ID=880003018");
+                Exec("delete from AD_WORKFLOW where ID=880003017");
+            }
+        }
+
+        [Fact]
+        public void ContractWithANewClinicalProjectAddsTheProjectOnceOnSave()
+        {
+            TestApp.Start();
+            string message;
+            try
+            {
+                Exec("insert into C_CONTRACTAPPROVAL(ID,ISNEWLCPROJECT,CLINICALNAME,CLINICALCODE_INSERT,CLINICALCHARGERCODE_XID,ISTRANCHE) values(880003021,'Y','EJ临床项目','EJLC01',100000001,'N')");
+                // 合同审批新增后触发器：首次签订的临床试验项目写入 D_SYProject；同名或同编码的项目已有时拒绝
+                Assert.True(Trigger("AfterInsert", "C_ContractApproval", 880003021m, null, out message), message);
+                Assert.Equal("EJLC01", Scalar("select PROJECTCODE from D_SYPROJECT where INVALID='N' and ISTRANCHE='N' and CHARGERNAME_XID=100000001 and PROJECTNAME='EJ临床项目'"));
+                Assert.False(Trigger("AfterInsert", "C_ContractApproval", 880003021m, null, out message));
+                Assert.Contains("临床试验项目名称或编码已存在", message);
+            }
+            finally
+            {
+                Exec("delete from D_SYPROJECT where PROJECTNAME='EJ临床项目'");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=880003021");
+            }
+        }
     }
 }

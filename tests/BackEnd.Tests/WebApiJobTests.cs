@@ -924,5 +924,32 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from d_user where id=991709001");
             }
         }
+
+        [Fact]
+        public void ContractChangeContentListsTheChangedAmountAndTheDroppedClause()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into c_contractapproval(id,contractamount,capitalamount) values (991719001,1000,'壹仟元')");
+                MobileTests.Exec("insert into c_contractaccount(id,billcode_xid) values (991719002,991719001)");
+                MobileTests.Exec("insert into c_contractalter(id,oldcontractcode_xid,contractamount,contractamountpny) values (991719003,991719002,1200,'壹仟贰佰元')");
+                MobileTests.Exec("insert into c_contractsettlemoney(id,sheetpointer_xid,performreason,applyamount) values (991719004,991719001,'首付',500),(991719005,991719001,'尾款',500)");
+                MobileTests.Exec("insert into c_contractalterperformance(id,sheetpointer_xid,oldtkid,performreason,applyamount) values (991719006,991719003,991719004,'首付',500)");
+                Assert.Equal(true, new PurContractController().GetContractChangeInfo(JObject.FromObject(new { id = 991719003 }))["success"]);
+                string content = Query("select altercontent from c_contractalter where id=991719003").Rows[0][0].ToString();
+                Assert.Contains("原合同金额1000.00-->变更后合同金额1200.00", content);
+                Assert.Contains("尾款,条款金额500-->变更后内容：该条款已删除", content);
+                Assert.DoesNotContain("首付", content);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from c_contractalterperformance where id=991719006");
+                MobileTests.Exec("delete from c_contractsettlemoney where id in (991719004,991719005)");
+                MobileTests.Exec("delete from c_contractalter where id=991719003");
+                MobileTests.Exec("delete from c_contractaccount where id=991719002");
+                MobileTests.Exec("delete from c_contractapproval where id=991719001");
+            }
+        }
     }
 }
