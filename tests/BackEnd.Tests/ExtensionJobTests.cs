@@ -1280,5 +1280,41 @@ namespace BackEnd.Tests
                 Exec("delete from C_CONTRACTAPPROVAL where ID=880003021");
             }
         }
+
+        [Fact]
+        public void BatchRenewalCopiesEachListedContractUnderItsNewName()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into C_CONTRACTTYPE(ID,CTYPECODE) values(880003030,'EJT')");
+                Exec("insert into C_CONTRACTSOURCECODE(ID,CODE,TYPECODE) values(880003031,'EJY','EJT')");
+                Exec("insert into C_CONTRACTAPPROVAL(ID,CONTRACTNAME,CONTRACTTYPE_XID,CONTRACTSOURCE_XID) values(880003032,'EJ批量旧合同',880003030,880003031)");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID) values(880003033,880003032)");
+                Exec("insert into AD_CHECKDOC(ID,DOCTYPE,DOCUMENTID,DOCTABLENAME) values(880003034,'合同审批',880003032,'C_ContractApproval')");
+                Exec("insert into C_CONTRACTRENEW(ID,ISBATCH) values(880003035,'Y')");
+                Exec("insert into C_CONTRACTRENEWBATCH(ID,SHEETPOINTER_XID,BILLCODE_XID,NEWCONTRACTNAME,NEWCONTRACTDATES,NEWCONTRACTDATEE) values(880003036,880003035,880003033,'EJ批量续签合同',date '2030-01-01',date '2030-12-31')");
+
+                // 批量续签：按 C_ContractRenewBatch 的每行复制原合同，新名称、新期限、新的单据编号，并记入合同台账
+                Assert.True(Run("合同续签单据处理", "C_ContractRenew", 880003035m, "合同续签", ref none, out message), message);
+                object made = Scalar("select ID from C_CONTRACTAPPROVAL where CONTRACTNAME='EJ批量续签合同' and CONTRACTCODE like 'EJY%'");
+                Assert.Equal(new DateTime(2030, 12, 31), Convert.ToDateTime(Scalar("select ENDDATE from C_CONTRACTAPPROVAL where ID=" + made)));
+                Assert.StartsWith("HTSP" + DateTime.Now.ToString("yyyyMMdd") + "-", Scalar("select BILLCODE from C_CONTRACTAPPROVAL where ID=" + made).ToString());
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from C_CONTRACTACCOUNT where BILLCODE_XID=" + made)));
+            }
+            finally
+            {
+                Exec("delete from C_CONTRACTACCOUNT where ID=880003033 or BILLCODE_XID in (select ID from C_CONTRACTAPPROVAL where CONTRACTNAME='EJ批量续签合同')");
+                Exec("delete from AD_CHECKDOC where ID=880003034 or DOCUMENTID in (select ID from C_CONTRACTAPPROVAL where CONTRACTNAME='EJ批量续签合同')");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=880003032 or CONTRACTNAME='EJ批量续签合同'");
+                Exec("delete from AD_SEQUENCE where NAME='C_CONTRACTAPPROVAL_CONTRACTCODE' and PREFIX like 'EJY%'");
+                Exec("delete from C_CONTRACTRENEWBATCH where ID=880003036");
+                Exec("delete from C_CONTRACTRENEW where ID=880003035");
+                Exec("delete from C_CONTRACTSOURCECODE where ID=880003031");
+                Exec("delete from C_CONTRACTTYPE where ID=880003030");
+            }
+        }
     }
 }
