@@ -3241,3 +3241,51 @@ alter table RATE_BUDGETCHANGERSVM add column if not exists CHILDCANUSE varchar(4
 alter table C_CONTRACTAUDIT add column if not exists APPLYAMOUNT numeric;
 alter table C_CONTRACTAUDIT add column if not exists CONTRACTCODE_XID numeric;
 -- ==== end issue 13 part B ====
+-- ==== issue 13 cards h13g ====
+-- amount check details (plug-in 金额信息验证)
+create table AD_AMOUNTVALIDATIONMX (
+  ID numeric,
+  SHEETPOINTER_XID numeric,
+  CANCELLATION varchar(4000),
+  CONTROL varchar(4000),
+  LEXPRESSION varchar(4000),
+  LPSM varchar(4000),
+  LPARA varchar(4000),
+  REXPRESSION varchar(4000),
+  RPSM varchar(4000),
+  RPARA varchar(4000),
+  NOTE varchar(4000)
+);
+-- carry-forward details (plug-in 年度预算结转, next-year budgets)
+create table RATE_BUDGETFORWARDDETAIL (
+  ID numeric,
+  SHEETPOINTER_XID numeric,
+  BUDGETID numeric,
+  FCOSTSITEM numeric,
+  FCOSTSITEML numeric,
+  FINANCEACCOUNT numeric
+);
+-- government-purchase budget declaration (plug-in 自动生成政府采购预算信息)
+create table RATE_BUDGETREPORTGOV (
+  ID numeric,
+  PROJECTNAME varchar(4000)
+);
+create table RATE_BUDGETREPORTGOVPM (
+  ID numeric,
+  SHEETPOINTER_XID numeric,
+  AGENTORG_XID numeric,
+  PURCHASEFORM_XID numeric,
+  PURCHASEMODE_XID numeric,
+  PURCHASEPLACE_XID numeric,
+  SHOPPINGC_XID numeric,
+  PURCHASEPOLICY varchar(4000),
+  SUPPLIERNATURE_XID numeric
+);
+alter table RATE_BUDGETREPORTGOVL add column if not exists SHEETPOINTER_XID numeric, add column if not exists PURAMOUNT numeric;
+-- matching-fund batch release (plug-ins 科研配套奖励经费下达, 配套资金批量下达预算写入)
+create table RATE_BUDGETTOPICPTPL (
+  ID numeric,
+  BILLCODE varchar(4000)
+);
+-- mixed budget adjustment raising a new project (plug-in 预算调整执行2)
+alter table RATE_BUDGETCHANGEADD add column if not exists BUDGETTYPE_XID numeric, add column if not exists FCOSTSITEM_XID numeric, add column if not exists FCOSTSITEML varchar(4000), add column if not exists FINANCEACCOUNT varchar(4000), add column if not exists BUDGETUSEORG_XID numeric, add column if not exists ISPURBUY varchar(4000);
