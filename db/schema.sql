@@ -3289,3 +3289,4 @@ create table RATE_BUDGETTOPICPTPL (
 );
 -- mixed budget adjustment raising a new project (plug-in 预算调整执行2)
 alter table RATE_BUDGETCHANGEADD add column if not exists BUDGETTYPE_XID numeric, add column if not exists FCOSTSITEM_XID numeric, add column if not exists FCOSTSITEML varchar(4000), add column if not exists FINANCEACCOUNT varchar(4000), add column if not exists BUDGETUSEORG_XID numeric, add column if not exists ISPURBUY varchar(4000);
+alter table D_FINANCECOSTSITEML add column if not exists GKORG_XID numeric;

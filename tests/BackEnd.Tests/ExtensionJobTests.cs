@@ -1220,5 +1220,47 @@ namespace BackEnd.Tests
                 Exec("delete from AD_NODE where ID=880002182");
             }
         }
+
+        [Fact]
+        public void MixedAdjustmentRaisingANewProjectGivesItsBudgetAYearNumberedCode()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 资金池；预算甲 1000 调减 300；追加 200 到新项目(项目类别 0077 下的“EJ新项目”，按总额控制)
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN,ANNUAL_XID) values(880002301,'资金池',880002300)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLC,FCOSTSITEMLN,SHEETPOINTER_XID) values(880002302,'00990001','资金池',880002301)");
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,FCOSTSITEMN,ANNUAL_XID) values(880002303,'0077','EJ类别',880002300)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETAMOUNT,AJUSTAMOUNT,FROZENREMAIN,ISUSEDREMAIN) values(880002304,'EJ-TZ-C',1000,0,1000,1000)");
+                Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(880002305,'按总额控制')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880002306,'EJXZ','新增项目')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880002307,'EJTZ','混合调整')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880002308,'EJZC','自筹资金')");
+                Exec("insert into RATE_BUDGETCHANGE(ID,CHANGETYPE_XID,ANNUAL_XID,ISMIXBUDGETCHANGE,BILLCODE) values(880002309,880002307,880002300,'Y','EJ-TZ-9')");
+                Exec("insert into RATE_BUDGETCHANGEMINUS(ID,SHEETPOINTER_XID,AMOUNT,BUDGETID,ISGOVBUY) values(880002310,880002309,300,880002304,'N')");
+                Exec("insert into RATE_BUDGETCHANGEADD(ID,SHEETPOINTER_XID,TYPE_XID,AMOUNT,ISGOVBUY,BUDGETTYPE_XID,FCOSTSITEM_XID,FCOSTSITEML,FINANCEACCOUNT,ISPURBUY) values(880002311,880002309,880002306,200,'N',880002305,880002303,'EJ新项目','EJ科目','N')");
+
+                Assert.True(Run("预算调整执行2", "Rate_BudgetChange", 880002309m, "预算调整", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select BUDGETCODE,BUDGETAMOUNT from RATE_BUDGETACCOUNT where FCOSTSITEM_XID=880002303").Tables[0];
+                Assert.Single(budget.Rows);
+                Assert.Matches("^" + DateTime.Now.ToString("yyyy") + "-[0-9]{4}$", budget.Rows[0][0].ToString());
+                Assert.Equal(200m, Convert.ToDecimal(budget.Rows[0][1]));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETCHANGEACCOUNT where BILLCODE='EJ-TZ-9'");
+                Exec("delete from RATE_BUDGETCHANGEADD where SHEETPOINTER_XID=880002309");
+                Exec("delete from RATE_BUDGETCHANGEMINUS where SHEETPOINTER_XID=880002309");
+                Exec("delete from RATE_BUDGETCHANGE where ID=880002309");
+                Exec("delete from D_PARAMETER_LINE where ID in (880002306,880002307,880002308)");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880002304 or FCOSTSITEM_XID in (880002301,880002303)");
+                Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (880002301,880002303))");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (880002301,880002303)");
+                Exec("delete from D_FINANCECOSTSITEM where ID in (880002301,880002303)");
+                Exec("delete from RATE_BUDGETTYPE where ID=880002305");
+            }
+        }
     }
 }

@@ -13,6 +13,7 @@ namespace PanSchema.DomainObject
         public decimal ID { get; set; }
         public string FCostsItemLC { get; set; }
         public string FCostsItemLN { get; set; }
+        public NullableDecimal GKOrg_xID { get; set; }
         public string Financecode { get; set; }
         public string IsGovPurchase { get; set; }
         public string IsItem { get; set; }
