@@ -342,3 +342,5 @@ insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, 
 -- bill numbers of the contract approval (合同续签单据处理) and the clinical-trial project code (合同审批 trigger)
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('C_CONTRACTAPPROVAL_BILLCODE', 'C_CONTRACTAPPROVAL_BILLCODE', 'no', '****', 1, 1, 1);
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('D_SYPROJECT_PROJECTCODE', 'D_SYPROJECT_PROJECTCODE', 'no', '****', 1, 1, 1);
+-- budget code of a budget made by an adjustment (预算调整执行2): year-0001
+insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('RATE_BUDGETACCOUNT_BUDGETCODE', 'RATE_BUDGETACCOUNT_BUDGETCODE', 'no', '****', 1, 1, 1);
