@@ -3241,3 +3241,57 @@ alter table RATE_BUDGETCHANGERSVM add column if not exists CHILDCANUSE varchar(4
 alter table C_CONTRACTAUDIT add column if not exists APPLYAMOUNT numeric;
 alter table C_CONTRACTAUDIT add column if not exists CONTRACTCODE_XID numeric;
 -- ==== end issue 13 part B ====
+-- ==== begin issue 13 cards h13i: tables and columns of the research-funds meeting lines, travel on-way info, budget carry-forward and fund doc-type cards ====
+-- travel on-way info made from the trip lines of a travel request (api/ResearchFunds/GenerateOnWayInfo)
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ARRIVALPLACE varchar(4000);
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ARRIVALTIME timestamp;
+alter table AFTER_ENGAGEONWAYINFO add column if not exists BEFOREDOCID numeric;
+alter table AFTER_ENGAGEONWAYINFO add column if not exists BEFOREDOCTABLENAME varchar(4000);
+alter table AFTER_ENGAGEONWAYINFO add column if not exists CREATEUSERID numeric;
+alter table AFTER_ENGAGEONWAYINFO add column if not exists DOCTABLENAME varchar(4000);
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ONWAYSPEND numeric;
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ORIGINPLACE varchar(4000);
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ORIGINTIME timestamp;
+-- meeting lines of a research-funds request (api/ResearchFunds/getSQHYChild)
+create table BEFORE_RESEARCHFUNDSHYSZ (
+  ID numeric primary key,
+  SHEETPOINTER_XID numeric
+);
+create table BEFORE_RESEARCHFUNDSHYXY (
+  ID numeric primary key,
+  SHEETPOINTER_XID numeric
+);
+-- budget lines to carry forward and those already carried (api/Nk/CreateBudgetSelectDataNormal2)
+create table RATE_BUDGETFORWARDTMP (
+  ID numeric primary key,
+  BUDGETAMOUNT numeric,
+  BUDGETFROZEN numeric,
+  ISUSEDREMAIN numeric,
+  FROZENREMAIN numeric,
+  BUDGETUSED numeric,
+  BUDGET_XID numeric,
+  ORGBUDGETID numeric,
+  ORGNAME_XID numeric,
+  FCOSTSITEML_XID numeric,
+  FINANCEACCOUNT_XID numeric,
+  UPORGNAME_XID numeric
+);
+create table RATE_BUDGETFORWARDDETAIL (
+  ID numeric primary key,
+  BUDGETID numeric,
+  BUDGETORGID numeric
+);
+-- document type of a fund document type row (api/Nk/BudgetValid, control type JZFK)
+alter table RATE_FUNDDOCTYPE add column if not exists DOCTYPE varchar(4000);
+-- contract change: the changed pay clauses against the contract's clauses (api/PurContract/GetContractChangeInfo)
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists OLDTKID numeric;
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists PERFORMREASON varchar(4000);
+alter table C_CONTRACTALTERPERFORMANCE add column if not exists APPLYAMOUNT numeric;
+-- the other party of a contract change, kept in the supplier list (C_ContractAlter card trigger)
+alter table C_CONTRACTALTER add column if not exists OPPOSITECOMNAME varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITEMAN varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITECOMADDRESS varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITETELE varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITECOMBANK varchar(4000);
+alter table C_CONTRACTALTER add column if not exists OPPOSITECOMBANKNO varchar(4000);
+-- ==== end issue 13 cards h13i ====
