@@ -3361,3 +3361,41 @@ create table RATE_BUDGETTOPICPTPL (
 -- mixed budget adjustment raising a new project (plug-in 预算调整执行2)
 alter table RATE_BUDGETCHANGEADD add column if not exists BUDGETTYPE_XID numeric, add column if not exists FCOSTSITEM_XID numeric, add column if not exists FCOSTSITEML varchar(4000), add column if not exists FINANCEACCOUNT varchar(4000), add column if not exists BUDGETUSEORG_XID numeric, add column if not exists ISPURBUY varchar(4000);
 alter table D_FINANCECOSTSITEML add column if not exists GKORG_XID numeric;
+-- ==== begin issue 13 cards h13i: tables and columns of the research-funds meeting lines, travel on-way info and budget carry-forward cards ====
+-- travel on-way info made from the trip lines of a travel request (api/ResearchFunds/GenerateOnWayInfo)
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ARRIVALPLACE varchar(4000);
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ARRIVALTIME timestamp;
+alter table AFTER_ENGAGEONWAYINFO add column if not exists BEFOREDOCID numeric;
+alter table AFTER_ENGAGEONWAYINFO add column if not exists BEFOREDOCTABLENAME varchar(4000);
+alter table AFTER_ENGAGEONWAYINFO add column if not exists CREATEUSERID numeric;
+alter table AFTER_ENGAGEONWAYINFO add column if not exists DOCTABLENAME varchar(4000);
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ONWAYSPEND numeric;
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ORIGINPLACE varchar(4000);
+alter table AFTER_ENGAGEONWAYINFO add column if not exists ORIGINTIME timestamp;
+-- meeting lines of a research-funds request (api/ResearchFunds/getSQHYChild)
+create table BEFORE_RESEARCHFUNDSHYSZ (
+  ID numeric primary key,
+  SHEETPOINTER_XID numeric
+);
+create table BEFORE_RESEARCHFUNDSHYXY (
+  ID numeric primary key,
+  SHEETPOINTER_XID numeric
+);
+-- budget lines to carry forward (api/Nk/CreateBudgetSelectDataNormal2)
+create table RATE_BUDGETFORWARDTMP (
+  ID numeric primary key,
+  BUDGETAMOUNT numeric,
+  BUDGETFROZEN numeric,
+  ISUSEDREMAIN numeric,
+  FROZENREMAIN numeric,
+  BUDGETUSED numeric,
+  BUDGET_XID numeric,
+  ORGBUDGETID numeric,
+  ORGNAME_XID numeric,
+  FCOSTSITEML_XID numeric,
+  FINANCEACCOUNT_XID numeric,
+  UPORGNAME_XID numeric
+);
+-- budget lines already carried forward, by department budget (api/Nk/CreateBudgetSelectDataNormal2)
+alter table RATE_BUDGETFORWARDDETAIL add column if not exists BUDGETORGID numeric;
+-- ==== end issue 13 cards h13i ====
