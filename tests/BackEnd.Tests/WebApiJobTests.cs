@@ -951,5 +951,79 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from c_contractapproval where id=991719001");
             }
         }
+
+        [Fact]
+        public void ResearchFundsRequestListsItsMeetingLines()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into before_researchfundshysz(id,sheetpointer_xid) values (991731001,991731000),(991731002,991731000),(991731003,991731009)");
+                MobileTests.Exec("insert into before_researchfundshyxy(id,sheetpointer_xid) values (991731004,991731000)");
+                HybridDictionary lines = new VelnoNor.Framework.Controllers.ResearchFundsController().getSQHYChild(JObject.FromObject(new { id = "991731000" }));
+                Assert.True((bool)lines["success"], (string)lines["message"]);
+                Assert.Equal(new[] { "991731001", "991731002" }, ((List<HybridDictionary>)lines["list_sz"]).Select(l => l["ID"].ToString()).OrderBy(i => i));
+                Assert.Equal("991731004", Assert.Single((List<HybridDictionary>)lines["list_zh"])["ID"].ToString());
+            }
+            finally
+            {
+                MobileTests.Exec("delete from before_researchfundshysz where id in (991731001,991731002,991731003)");
+                MobileTests.Exec("delete from before_researchfundshyxy where id=991731004");
+            }
+        }
+
+        [Fact]
+        public void TravelOnWayInfoIsWrittenFromTheTripLinesAndReplacedWhenMadeAgain()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into rate_allcountryarea(id,name,ismaincity) values (991731101,'北京','Y')");
+                MobileTests.Exec("insert into before_engagecl(id,sheetpointer_xid,travelplace,travelsdate,traveledate) values (991731103,991731102,'上海',timestamp '2031-05-06 08:00:00',timestamp '2031-05-06 14:30:00')");
+                JObject trip = JObject.FromObject(new { DocTableName = "After_EngageCL", BeforeCLID = "991731102", AfterEngageCLID = "991731104" });
+                new VelnoNor.Framework.Controllers.ResearchFundsController().GenerateOnWayInfo(trip);
+                R r = new VelnoNor.Framework.Controllers.ResearchFundsController().GenerateOnWayInfo(trip);
+                Assert.Equal("北京--上海,在途6.5小时;", r["info"]);
+                DataTable rows = Query("select originplace, arrivalplace, onwayspend, afterengageclid, doctablename, createuserid from after_engageonwayinfo where beforedoctablename='Before_EngageCL' and beforedocid=991731102");
+                Assert.Equal(new object[] { "北京", "上海", 6.5m, 991731104m, "After_EngageCL", 100000001m }, rows.Rows.Cast<DataRow>().Single().ItemArray);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from after_engageonwayinfo where beforedocid=991731102");
+                MobileTests.Exec("delete from before_engagecl where id=991731103");
+                MobileTests.Exec("delete from rate_allcountryarea where id=991731101");
+            }
+        }
+
+        [Fact]
+        public void BudgetCarryForwardTakesTheDepartmentLinesNotYetCarried()
+        {
+            Admin();
+            try
+            {
+                // 按部门分解的 2031 年预算两条部门明细，一条已结转(Rate_BudgetForwardDetail.BudgetOrgID)
+                MobileTests.Exec("insert into d_parameter_line(id,valuename) values (991731201,'2031')");
+                MobileTests.Exec("insert into d_financecostsitem(id,isusing) values (991731202,'Y')");
+                MobileTests.Exec("insert into rate_budgettype(id,name) values (991731203,'按部门分解')");
+                MobileTests.Exec("insert into rate_budgetaccount(id,annual_xid,fcostsitem_xid,budgetype_xid,isforward) values (991731204,991731201,991731202,991731203,'N')");
+                MobileTests.Exec("insert into rate_budgetresolvel(id,sheetpointer_xid,orgcode_xid,budgetamount,frozenamount,frozenremain,isusedamount,isusedremain) values "
+                    + "(991731205,991731204,100000002,1000,300,200,400,600),(991731206,991731204,100000001,500,0,0,0,500)");
+                MobileTests.Exec("insert into rate_budgetforwarddetail(id,budgetid,budgetorgid) values (991731207,991731204,991731206)");
+                R r = new NkController().CreateBudgetSelectDataNormal2(JObject.FromObject(new { year = "2031", selectID = "" }));
+                Assert.True((string)r["Code"] == "S", (string)r["Message"]);
+                DataTable rows = Query("select budget_xid, orgbudgetid, orgname_xid, budgetamount, budgetfrozen, frozenremain, budgetused, isusedremain from rate_budgetforwardtmp where budget_xid=991731204");
+                Assert.Equal(new object[] { 991731204m, 991731205m, 100000002m, 1000m, 300m, 200m, 400m, 600m }, rows.Rows.Cast<DataRow>().Single().ItemArray);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from rate_budgetforwardtmp where budget_xid=991731204");
+                MobileTests.Exec("delete from rate_budgetforwarddetail where id=991731207");
+                MobileTests.Exec("delete from rate_budgetresolvel where sheetpointer_xid=991731204");
+                MobileTests.Exec("delete from rate_budgetaccount where id=991731204");
+                MobileTests.Exec("delete from rate_budgettype where id=991731203");
+                MobileTests.Exec("delete from d_financecostsitem where id=991731202");
+                MobileTests.Exec("delete from d_parameter_line where id=991731201");
+            }
+        }
     }
 }
