@@ -935,7 +935,8 @@ namespace BackEnd.Tests
                 Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN) values(880002001,'EJ类别')");
                 Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(880002002,'EJ项目')");
                 Exec("insert into RATE_BUDGETREPORTAGAIN(ID,BILLCODE,ISBBYJ) values(880002003,'EJ-EB-1','Y')");
-                Exec("insert into RATE_BUDGETREPORTAGAINLTWO(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML_XID,BUDGETAMOUNT,NOTE) values(880002004,880002003,'YS01',880002001,880002002,100,'依据')");
+                Exec("insert into D_ECONOMICSACCOUNT(ID,CODE,NAME) values(880002005,'30201','EJ办公费')");
+                Exec("insert into RATE_BUDGETREPORTAGAINLTWO(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML_XID,ECONOMICSAN_XID,BUDGETAMOUNT,NOTE) values(880002004,880002003,'YS01',880002001,880002002,880002005,100,'依据')");
 
                 // 更新前记下原内容，更新后只留改动的字段(前/后)，编报首页的编报依据标记置 N
                 Assert.True(Trigger("BeforeUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
@@ -957,6 +958,7 @@ namespace BackEnd.Tests
                 Exec("delete from RATE_YSBBSJDZB where BBID=880002004");
                 Exec("delete from RATE_BUDGETREPORTAGAINLTWO where ID=880002004");
                 Exec("delete from RATE_BUDGETREPORTAGAIN where ID=880002003");
+                Exec("delete from D_ECONOMICSACCOUNT where ID=880002005");
                 Exec("delete from D_FINANCECOSTSITEML where ID=880002002");
                 Exec("delete from D_FINANCECOSTSITEM where ID=880002001");
             }
@@ -1356,6 +1358,100 @@ namespace BackEnd.Tests
                 Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (880002301,880002303)");
                 Exec("delete from D_FINANCECOSTSITEM where ID in (880002301,880002303)");
                 Exec("delete from RATE_BUDGETTYPE where ID=880002305");
+            }
+        }
+    
+
+        [Fact]
+        public void AmountValidationRefusesALineWhoseTwoSidesDifferUnlessItIsCancelled()
+        {
+            TestApp.Start();
+            decimal apply = NewApply("EJ-JE-1", "100");
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(881300001,'EJ金额验证','EJ金额验证')");
+                Exec("insert into AD_AMOUNTVALIDATION(ID,DOCTYPE_XID) values(881300002,881300001)");
+                string amount = "'<Parameters><Parameter Name=\"amt\" FieldName=\"Amount\" Type=\"decimal\"/></Parameters>'";
+                Exec("insert into AD_AMOUNTVALIDATIONMX(ID,SHEETPOINTER_XID,CANCELLATION,CONTROL,LEXPRESSION,LPSM,LPARA,REXPRESSION,RPSM,RPARA,NOTE) values"
+                    + "(881300003,881300002,'N','1 = 1','金额',':amt'," + amount + ",'定额','100.00','','金额相符'),"
+                    + "(881300004,881300002,'N','1 = 1','金额',':amt'," + amount + ",'定额','99.00','','EJ金额不符')");
+
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("金额信息验证", "Rate_FlowApply", apply, "EJ金额验证", ref none, out message));
+                Assert.Contains("1、EJ金额不符<br/>", refused.Message);
+                Assert.DoesNotContain("金额相符", refused.Message);
+
+                Exec("update AD_AMOUNTVALIDATIONMX set CANCELLATION='Y' where ID=881300004");
+                Assert.True(Run("金额信息验证", "Rate_FlowApply", apply, "EJ金额验证", ref none, out message), message);
+            }
+            finally
+            {
+                Exec("delete from AD_AMOUNTVALIDATIONMX where SHEETPOINTER_XID=881300002");
+                Exec("delete from AD_AMOUNTVALIDATION where ID=881300002");
+                Exec("delete from AD_MENUTREE where ID=881300001");
+                Exec("delete from Rate_FlowApply where id=" + apply);
+            }
+        }
+
+        [Fact]
+        public void WorkMealExecutivePublishesANoticeToTheReceivingUsers()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into BEFORE_WORKMEAL(ID,BILLCODE,APPLYREASON,APPLYAMOUNT,CREATECODE_XID,ORGCODE_XID) values(881300011,'EJ-GZC-1','EJ接待',300,100000001,100000002)");
+                Exec("insert into BEFORE_WORKMEALL(ID,SHEETPOINTER_XID,MEALDATE,DINERNUM) values(881300012,881300011,'2024-05-06',6)");
+
+                Assert.True(Run("工作餐消息提醒", "Before_WorkMeal", 881300011m, "工作用餐申请", ref none, out message), message);
+                DataTable notice = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ID,THEME from AD_NOTICE where NOTICE='EJ接待'").Tables[0];
+                Assert.Single(notice.Rows);
+                Assert.StartsWith("【工作用餐申请-EJ-GZC-1】", notice.Rows[0]["THEME"].ToString());
+                Assert.Contains(",6;", notice.Rows[0]["THEME"].ToString());
+                Assert.Equal(100000001m, Convert.ToDecimal(Scalar("select TO_USERCODE_XID from AD_NOTICEPUBLISH where SHEETPOINTER_XID=" + notice.Rows[0]["ID"])));
+            }
+            finally
+            {
+                Exec("delete from AD_NOTICEPUBLISH where SHEETPOINTER_XID in (select ID from AD_NOTICE where NOTICE='EJ接待')");
+                Exec("delete from AD_NOTICE where NOTICE='EJ接待'");
+                Exec("delete from BEFORE_WORKMEALL where SHEETPOINTER_XID=881300011");
+                Exec("delete from BEFORE_WORKMEAL where ID=881300011");
+            }
+        }
+
+        [Fact]
+        public void FirstSubmissionLineChangeKeepsTheChangedFields()
+        {
+            TestApp.Start();
+            string systemName = PanEnvironment.SystemName, message;
+            try
+            {
+                PanEnvironment.SystemName = "velrilia";
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN) values(881300021,'EJ类别')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(881300022,'EJ项目')");
+                Exec("insert into D_ECONOMICSACCOUNT(ID,CODE,NAME) values(881300023,'30201','EJ办公费')");
+                Exec("insert into RATE_BUDGETREPORT(ID,BILLCODE,ISBBYJ) values(881300024,'EJ-YS-1','Y')");
+                Exec("insert into RATE_BUDGETREPORTLONE(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML_XID,ECONOMICSAN_XID,BUDGETAMOUNT,NOTES) values(881300025,881300024,'YS01',881300021,881300022,881300023,100,'依据')");
+
+                // 更新前记下原内容，更新后只留改动的字段(前/后)，编报首页的编报依据标记置 N
+                Assert.True(Trigger("BeforeUpdate", "Rate_BudgetReportLone", 881300025m, null, out message), message);
+                Exec("update RATE_BUDGETREPORTLONE set BUDGETAMOUNT=200 where ID=881300025");
+                Assert.True(Trigger("AfterUpdate", "Rate_BudgetReportLone", 881300025m, null, out message), message);
+                DataTable trail = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select CONTENQ,CONTENH,BILLCODE,TABLENAME from RATE_YSBBSJDZB where BBID=881300025").Tables[0];
+                Assert.Equal(new object[] { "编报金额:100", "编报金额:200", "EJ-YS-1", "预算编报一上" }, trail.Rows[0].ItemArray);
+                Assert.Equal("N", Scalar("select ISBBYJ from RATE_BUDGETREPORT where ID=881300024"));
+            }
+            finally
+            {
+                PanEnvironment.SystemName = systemName;
+                Exec("delete from RATE_YSBBSJDZB where BBID=881300025");
+                Exec("delete from RATE_BUDGETREPORTLONE where ID=881300025");
+                Exec("delete from RATE_BUDGETREPORT where ID=881300024");
+                Exec("delete from D_ECONOMICSACCOUNT where ID=881300023");
+                Exec("delete from D_FINANCECOSTSITEML where ID=881300022");
+                Exec("delete from D_FINANCECOSTSITEM where ID=881300021");
             }
         }
     }
