@@ -1454,5 +1454,62 @@ namespace BackEnd.Tests
                 Exec("delete from D_FINANCECOSTSITEM where ID=881300021");
             }
         }
+    
+
+        [Fact]
+        public void TopicArrivalAddsEachLineToTheTopicsOutsideFundsAndRecountsItsPlan()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,WBISUSED) values(881300031,'EJ-KT-9',0)");
+                Exec("insert into RATE_BUDGETSPLITL(ID,TOPICCODE_XID) values(881300032,881300031)");
+                Exec("insert into RATE_BUDGETSPLITACCOUNT(ID,SPLITID_XID) values(881300033,881300032)");
+                Exec("insert into RATE_BUDGETTOPICWBDZ(ID,SPLITCODE_XID,FUNDNATURE) values(881300034,881300033,'财政资金')");
+                Exec("insert into RATE_BUDGETTOPICWBDZL(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(881300035,881300034,881300041,300),(881300036,881300034,881300042,200)");
+                Exec("insert into RATE_BUDGETTOPICWB(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT,CZAMOUNT,FCZAMOUNT) values(881300037,881300031,881300042,100,0,100)");
+
+                Assert.True(Run("写入外拨资金明细", "Rate_BudgetTopicWBDZ", 881300034m, "课题资金到账及分解", ref none, out message), message);
+                DataTable wb = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select AMOUNT,CZAMOUNT,FCZAMOUNT from RATE_BUDGETTOPICWB where SHEETPOINTER_XID=881300031 order by XMCODE_XID").Tables[0];
+                Assert.Equal(new object[] { 300m, 300m, 0m, 300m, 200m, 100m }, new object[] { wb.Rows[0][0], wb.Rows[0][1], wb.Rows[0][2], wb.Rows[1][0], wb.Rows[1][1], wb.Rows[1][2] });
+                Assert.Equal(600m, Scalar("select WBUSEDREMAIN from RATE_BUDGETTOPIC where ID=881300031"));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETTOPICWB where SHEETPOINTER_XID=881300031");
+                Exec("delete from RATE_BUDGETTOPICWBDZL where SHEETPOINTER_XID=881300034");
+                Exec("delete from RATE_BUDGETTOPICWBDZ where ID=881300034");
+                Exec("delete from RATE_BUDGETSPLITACCOUNT where ID=881300033");
+                Exec("delete from RATE_BUDGETSPLITL where ID=881300032");
+                Exec("delete from RATE_BUDGETTOPIC where ID=881300031");
+            }
+        }
+
+        [Fact]
+        public void MatchingFundReleaseAddsEachLineToTheTopicsMatchingFunds()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,PTISUSED) values(881300051,'EJ-KT-8',20)");
+                Exec("insert into RATE_BUDGETTOPICPTPF(ID,TOPICCODE_XID) values(881300052,881300051)");
+                Exec("insert into RATE_BUDGETTOPICPTPFL(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(881300053,881300052,881300041,50)");
+
+                Assert.True(Run("写入配套资金明细", "Rate_BudgetTopicPTPF", 881300052m, "配套资金下达及分解", ref none, out message), message);
+                Assert.Equal(50m, Scalar("select AMOUNT from RATE_BUDGETTOPICPT where SHEETPOINTER_XID=881300051 and XMCODE_XID=881300041"));
+                Assert.Equal(30m, Scalar("select PTUSEDREMAIN from RATE_BUDGETTOPIC where ID=881300051"));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETTOPICPT where SHEETPOINTER_XID=881300051");
+                Exec("delete from RATE_BUDGETTOPICPTPFL where SHEETPOINTER_XID=881300052");
+                Exec("delete from RATE_BUDGETTOPICPTPF where ID=881300052");
+                Exec("delete from RATE_BUDGETTOPIC where ID=881300051");
+            }
+        }
     }
 }
