@@ -1511,5 +1511,42 @@ namespace BackEnd.Tests
                 Exec("delete from RATE_BUDGETTOPIC where ID=881300051");
             }
         }
+    
+
+        [Fact]
+        public void FirstSubmissionNewLineIsAddedToTheProjectLibraryAndAChangedOneUpdatesIt()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,FCOSTSITEMN) values(881300061,'019','EJ类别一上')");
+                Exec("insert into RATE_BUDGETREPORT(ID,BILLCODE,ANNUAL_XID,GKORG_XID) values(881300062,'EJ-YS-2',881300063,100000002)");
+                Exec("insert into RATE_BUDGETREPORTLONE(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML,FINANCEACCOUNT,NOTES,AMOUNT,UNITPRICE,BUDGETAMOUNT)"
+                    + " values(881300064,881300062,'YS01',881300061,'EJ新增项目','EJ用途','EJ依据',2,50,100)");
+
+                // 新增的明细：新建收支项目名称(类别编码+001)，写入项目对照库(XZ)，明细记下对照库单据
+                Assert.True(Run("增改项目同步到项目对照库_一上", "Rate_BudgetReport", 881300062m, "预算编报一上", ref none, out message), message);
+                decimal line = Convert.ToDecimal(Scalar("select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=881300061 and FCOSTSITEMLC='019001' and FCOSTSITEMLN='EJ新增项目'"));
+                decimal declared = Convert.ToDecimal(Scalar("select BILLCODELIST_XID from RATE_BUDGETREPORTLONE where ID=881300064"));
+                DataTable list = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select FCOSTSITEML_XID,XMLY,YSDM,INITIALAMOUNT,ORGNAME_XID from RATE_BUDGETDECLARELIST where ID=" + declared).Tables[0];
+                Assert.Equal(new object[] { line, "XZ", "YS01", 100m, 100000002m }, new object[] { Convert.ToDecimal(list.Rows[0][0]), list.Rows[0][1], list.Rows[0][2], Convert.ToDecimal(list.Rows[0][3]), Convert.ToDecimal(list.Rows[0][4]) });
+
+                // 已写入的明细改了预算代码与项目名称：对照库随之更新，项目名称改在原收支项目上
+                Exec("update RATE_BUDGETREPORTLONE set YSDM='YS02',FCOSTSITEML='EJ改名项目' where ID=881300064");
+                Assert.True(Run("增改项目同步到项目对照库_一上", "Rate_BudgetReport", 881300062m, "预算编报一上", ref none, out message), message);
+                Assert.Equal("YS02", Scalar("select YSDM from RATE_BUDGETDECLARELIST where ID=" + declared));
+                Assert.Equal("EJ改名项目", Scalar("select FCOSTSITEMLN from D_FINANCECOSTSITEML where ID=" + line));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETDECLARELIST where FCOSTSITEM_XID=881300061");
+                Exec("delete from RATE_BUDGETREPORTLONE where ID=881300064");
+                Exec("delete from RATE_BUDGETREPORT where ID=881300062");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID=881300061");
+                Exec("delete from D_FINANCECOSTSITEM where ID=881300061");
+            }
+        }
     }
 }
