@@ -3399,3 +3399,11 @@ create table RATE_BUDGETFORWARDTMP (
 -- budget lines already carried forward, by department budget (api/Nk/CreateBudgetSelectDataNormal2)
 alter table RATE_BUDGETFORWARDDETAIL add column if not exists BUDGETORGID numeric;
 -- ==== end issue 13 cards h13i ====
+-- work-meal notice (executive 工作餐消息提醒), first-submission line trail and project sync (trigger Rate_BudgetReportLone, plug-in 增改项目同步到项目对照库_一上)
+alter table BEFORE_WORKMEALL add column if not exists MEALDATE timestamp, add column if not exists DINERNUM numeric;
+alter table RATE_BUDGETREPORTLONE add column if not exists YSDM varchar(4000), add column if not exists FCOSTSITEM_XID numeric, add column if not exists FCOSTSITEML_XID numeric, add column if not exists FCOSTSITEML varchar(4000), add column if not exists ECONOMICSAN_XID numeric, add column if not exists BUDGETSOURCE_XID numeric, add column if not exists FINANCEACCOUNT varchar(4000), add column if not exists BUDGETAMOUNT numeric, add column if not exists AGOAMOUNT numeric, add column if not exists BNCGAMOUNT numeric, add column if not exists BNCGYHAMOUNT numeric, add column if not exists ISZFCG varchar(4000), add column if not exists ZFCGAMOUNT numeric, add column if not exists NOTES varchar(4000), add column if not exists FUNCTIONAN_XID numeric, add column if not exists FL_XID numeric, add column if not exists AMOUNT numeric, add column if not exists UNITPRICE numeric;
+-- topic fund detail (plug-ins 写入外拨资金明细, 写入配套资金明细): the lines' project and amount; the topic's plan/used amounts are numbers
+alter table RATE_BUDGETTOPICWBDZ add column if not exists FUNDNATURE varchar(4000);
+alter table RATE_BUDGETTOPICWBDZL add column if not exists XMCODE_XID numeric, add column if not exists AMOUNT numeric;
+alter table RATE_BUDGETTOPICPTPFL add column if not exists XMCODE_XID numeric, add column if not exists AMOUNT numeric;
+alter table RATE_BUDGETTOPIC alter column PTISUSED type numeric using PTISUSED::numeric, alter column TOPICPLANP type numeric using TOPICPLANP::numeric, alter column TOPICPLANW type numeric using TOPICPLANW::numeric, alter column WBISUSED type numeric using WBISUSED::numeric;

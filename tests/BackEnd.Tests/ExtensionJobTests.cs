@@ -935,7 +935,8 @@ namespace BackEnd.Tests
                 Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN) values(880002001,'EJ类别')");
                 Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(880002002,'EJ项目')");
                 Exec("insert into RATE_BUDGETREPORTAGAIN(ID,BILLCODE,ISBBYJ) values(880002003,'EJ-EB-1','Y')");
-                Exec("insert into RATE_BUDGETREPORTAGAINLTWO(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML_XID,BUDGETAMOUNT,NOTE) values(880002004,880002003,'YS01',880002001,880002002,100,'依据')");
+                Exec("insert into D_ECONOMICSACCOUNT(ID,CODE,NAME) values(880002005,'30201','EJ办公费')");
+                Exec("insert into RATE_BUDGETREPORTAGAINLTWO(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML_XID,ECONOMICSAN_XID,BUDGETAMOUNT,NOTE) values(880002004,880002003,'YS01',880002001,880002002,880002005,100,'依据')");
 
                 // 更新前记下原内容，更新后只留改动的字段(前/后)，编报首页的编报依据标记置 N
                 Assert.True(Trigger("BeforeUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
@@ -957,6 +958,7 @@ namespace BackEnd.Tests
                 Exec("delete from RATE_YSBBSJDZB where BBID=880002004");
                 Exec("delete from RATE_BUDGETREPORTAGAINLTWO where ID=880002004");
                 Exec("delete from RATE_BUDGETREPORTAGAIN where ID=880002003");
+                Exec("delete from D_ECONOMICSACCOUNT where ID=880002005");
                 Exec("delete from D_FINANCECOSTSITEML where ID=880002002");
                 Exec("delete from D_FINANCECOSTSITEM where ID=880002001");
             }
@@ -1356,6 +1358,194 @@ namespace BackEnd.Tests
                 Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (880002301,880002303)");
                 Exec("delete from D_FINANCECOSTSITEM where ID in (880002301,880002303)");
                 Exec("delete from RATE_BUDGETTYPE where ID=880002305");
+            }
+        }
+    
+
+        [Fact]
+        public void AmountValidationRefusesALineWhoseTwoSidesDifferUnlessItIsCancelled()
+        {
+            TestApp.Start();
+            decimal apply = NewApply("EJ-JE-1", "100");
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(881300001,'EJ金额验证','EJ金额验证')");
+                Exec("insert into AD_AMOUNTVALIDATION(ID,DOCTYPE_XID) values(881300002,881300001)");
+                string amount = "'<Parameters><Parameter Name=\"amt\" FieldName=\"Amount\" Type=\"decimal\"/></Parameters>'";
+                Exec("insert into AD_AMOUNTVALIDATIONMX(ID,SHEETPOINTER_XID,CANCELLATION,CONTROL,LEXPRESSION,LPSM,LPARA,REXPRESSION,RPSM,RPARA,NOTE) values"
+                    + "(881300003,881300002,'N','1 = 1','金额',':amt'," + amount + ",'定额','100.00','','金额相符'),"
+                    + "(881300004,881300002,'N','1 = 1','金额',':amt'," + amount + ",'定额','99.00','','EJ金额不符')");
+
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("金额信息验证", "Rate_FlowApply", apply, "EJ金额验证", ref none, out message));
+                Assert.Contains("1、EJ金额不符<br/>", refused.Message);
+                Assert.DoesNotContain("金额相符", refused.Message);
+
+                Exec("update AD_AMOUNTVALIDATIONMX set CANCELLATION='Y' where ID=881300004");
+                Assert.True(Run("金额信息验证", "Rate_FlowApply", apply, "EJ金额验证", ref none, out message), message);
+            }
+            finally
+            {
+                Exec("delete from AD_AMOUNTVALIDATIONMX where SHEETPOINTER_XID=881300002");
+                Exec("delete from AD_AMOUNTVALIDATION where ID=881300002");
+                Exec("delete from AD_MENUTREE where ID=881300001");
+                Exec("delete from Rate_FlowApply where id=" + apply);
+            }
+        }
+
+        [Fact]
+        public void WorkMealExecutivePublishesANoticeToTheReceivingUsers()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into BEFORE_WORKMEAL(ID,BILLCODE,APPLYREASON,APPLYAMOUNT,CREATECODE_XID,ORGCODE_XID) values(881300011,'EJ-GZC-1','EJ接待',300,100000001,100000002)");
+                Exec("insert into BEFORE_WORKMEALL(ID,SHEETPOINTER_XID,MEALDATE,DINERNUM) values(881300012,881300011,'2024-05-06',6)");
+
+                Assert.True(Run("工作餐消息提醒", "Before_WorkMeal", 881300011m, "工作用餐申请", ref none, out message), message);
+                DataTable notice = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ID,THEME from AD_NOTICE where NOTICE='EJ接待'").Tables[0];
+                Assert.Single(notice.Rows);
+                Assert.StartsWith("【工作用餐申请-EJ-GZC-1】", notice.Rows[0]["THEME"].ToString());
+                Assert.Contains(",6;", notice.Rows[0]["THEME"].ToString());
+                Assert.Equal(100000001m, Convert.ToDecimal(Scalar("select TO_USERCODE_XID from AD_NOTICEPUBLISH where SHEETPOINTER_XID=" + notice.Rows[0]["ID"])));
+            }
+            finally
+            {
+                Exec("delete from AD_NOTICEPUBLISH where SHEETPOINTER_XID in (select ID from AD_NOTICE where NOTICE='EJ接待')");
+                Exec("delete from AD_NOTICE where NOTICE='EJ接待'");
+                Exec("delete from BEFORE_WORKMEALL where SHEETPOINTER_XID=881300011");
+                Exec("delete from BEFORE_WORKMEAL where ID=881300011");
+            }
+        }
+
+        [Fact]
+        public void FirstSubmissionLineChangeKeepsTheChangedFields()
+        {
+            TestApp.Start();
+            string systemName = PanEnvironment.SystemName, message;
+            try
+            {
+                PanEnvironment.SystemName = "velrilia";
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN) values(881300021,'EJ类别')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(881300022,'EJ项目')");
+                Exec("insert into D_ECONOMICSACCOUNT(ID,CODE,NAME) values(881300023,'30201','EJ办公费')");
+                Exec("insert into RATE_BUDGETREPORT(ID,BILLCODE,ISBBYJ) values(881300024,'EJ-YS-1','Y')");
+                Exec("insert into RATE_BUDGETREPORTLONE(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML_XID,ECONOMICSAN_XID,BUDGETAMOUNT,NOTES) values(881300025,881300024,'YS01',881300021,881300022,881300023,100,'依据')");
+
+                // 更新前记下原内容，更新后只留改动的字段(前/后)，编报首页的编报依据标记置 N
+                Assert.True(Trigger("BeforeUpdate", "Rate_BudgetReportLone", 881300025m, null, out message), message);
+                Exec("update RATE_BUDGETREPORTLONE set BUDGETAMOUNT=200 where ID=881300025");
+                Assert.True(Trigger("AfterUpdate", "Rate_BudgetReportLone", 881300025m, null, out message), message);
+                DataTable trail = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select CONTENQ,CONTENH,BILLCODE,TABLENAME from RATE_YSBBSJDZB where BBID=881300025").Tables[0];
+                Assert.Equal(new object[] { "编报金额:100", "编报金额:200", "EJ-YS-1", "预算编报一上" }, trail.Rows[0].ItemArray);
+                Assert.Equal("N", Scalar("select ISBBYJ from RATE_BUDGETREPORT where ID=881300024"));
+            }
+            finally
+            {
+                PanEnvironment.SystemName = systemName;
+                Exec("delete from RATE_YSBBSJDZB where BBID=881300025");
+                Exec("delete from RATE_BUDGETREPORTLONE where ID=881300025");
+                Exec("delete from RATE_BUDGETREPORT where ID=881300024");
+                Exec("delete from D_ECONOMICSACCOUNT where ID=881300023");
+                Exec("delete from D_FINANCECOSTSITEML where ID=881300022");
+                Exec("delete from D_FINANCECOSTSITEM where ID=881300021");
+            }
+        }
+    
+
+        [Fact]
+        public void TopicArrivalAddsEachLineToTheTopicsOutsideFundsAndRecountsItsPlan()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,WBISUSED) values(881300031,'EJ-KT-9',0)");
+                Exec("insert into RATE_BUDGETSPLITL(ID,TOPICCODE_XID) values(881300032,881300031)");
+                Exec("insert into RATE_BUDGETSPLITACCOUNT(ID,SPLITID_XID) values(881300033,881300032)");
+                Exec("insert into RATE_BUDGETTOPICWBDZ(ID,SPLITCODE_XID,FUNDNATURE) values(881300034,881300033,'财政资金')");
+                Exec("insert into RATE_BUDGETTOPICWBDZL(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(881300035,881300034,881300041,300),(881300036,881300034,881300042,200)");
+                Exec("insert into RATE_BUDGETTOPICWB(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT,CZAMOUNT,FCZAMOUNT) values(881300037,881300031,881300042,100,0,100)");
+
+                Assert.True(Run("写入外拨资金明细", "Rate_BudgetTopicWBDZ", 881300034m, "课题资金到账及分解", ref none, out message), message);
+                DataTable wb = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select AMOUNT,CZAMOUNT,FCZAMOUNT from RATE_BUDGETTOPICWB where SHEETPOINTER_XID=881300031 order by XMCODE_XID").Tables[0];
+                Assert.Equal(new object[] { 300m, 300m, 0m, 300m, 200m, 100m }, new object[] { wb.Rows[0][0], wb.Rows[0][1], wb.Rows[0][2], wb.Rows[1][0], wb.Rows[1][1], wb.Rows[1][2] });
+                Assert.Equal(600m, Scalar("select WBUSEDREMAIN from RATE_BUDGETTOPIC where ID=881300031"));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETTOPICWB where SHEETPOINTER_XID=881300031");
+                Exec("delete from RATE_BUDGETTOPICWBDZL where SHEETPOINTER_XID=881300034");
+                Exec("delete from RATE_BUDGETTOPICWBDZ where ID=881300034");
+                Exec("delete from RATE_BUDGETSPLITACCOUNT where ID=881300033");
+                Exec("delete from RATE_BUDGETSPLITL where ID=881300032");
+                Exec("delete from RATE_BUDGETTOPIC where ID=881300031");
+            }
+        }
+
+        [Fact]
+        public void MatchingFundReleaseAddsEachLineToTheTopicsMatchingFunds()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,PTISUSED) values(881300051,'EJ-KT-8',20)");
+                Exec("insert into RATE_BUDGETTOPICPTPF(ID,TOPICCODE_XID) values(881300052,881300051)");
+                Exec("insert into RATE_BUDGETTOPICPTPFL(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(881300053,881300052,881300041,50)");
+
+                Assert.True(Run("写入配套资金明细", "Rate_BudgetTopicPTPF", 881300052m, "配套资金下达及分解", ref none, out message), message);
+                Assert.Equal(50m, Scalar("select AMOUNT from RATE_BUDGETTOPICPT where SHEETPOINTER_XID=881300051 and XMCODE_XID=881300041"));
+                Assert.Equal(30m, Scalar("select PTUSEDREMAIN from RATE_BUDGETTOPIC where ID=881300051"));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETTOPICPT where SHEETPOINTER_XID=881300051");
+                Exec("delete from RATE_BUDGETTOPICPTPFL where SHEETPOINTER_XID=881300052");
+                Exec("delete from RATE_BUDGETTOPICPTPF where ID=881300052");
+                Exec("delete from RATE_BUDGETTOPIC where ID=881300051");
+            }
+        }
+    
+
+        [Fact]
+        public void FirstSubmissionNewLineIsAddedToTheProjectLibraryAndAChangedOneUpdatesIt()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,FCOSTSITEMN) values(881300061,'019','EJ类别一上')");
+                Exec("insert into RATE_BUDGETREPORT(ID,BILLCODE,ANNUAL_XID,GKORG_XID) values(881300062,'EJ-YS-2',881300063,100000002)");
+                Exec("insert into RATE_BUDGETREPORTLONE(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML,FINANCEACCOUNT,NOTES,AMOUNT,UNITPRICE,BUDGETAMOUNT)"
+                    + " values(881300064,881300062,'YS01',881300061,'EJ新增项目','EJ用途','EJ依据',2,50,100)");
+
+                // 新增的明细：新建收支项目名称(类别编码+001)，写入项目对照库(XZ)，明细记下对照库单据
+                Assert.True(Run("增改项目同步到项目对照库_一上", "Rate_BudgetReport", 881300062m, "预算编报一上", ref none, out message), message);
+                decimal line = Convert.ToDecimal(Scalar("select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=881300061 and FCOSTSITEMLC='019001' and FCOSTSITEMLN='EJ新增项目'"));
+                decimal declared = Convert.ToDecimal(Scalar("select BILLCODELIST_XID from RATE_BUDGETREPORTLONE where ID=881300064"));
+                DataTable list = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select FCOSTSITEML_XID,XMLY,YSDM,INITIALAMOUNT,ORGNAME_XID from RATE_BUDGETDECLARELIST where ID=" + declared).Tables[0];
+                Assert.Equal(new object[] { line, "XZ", "YS01", 100m, 100000002m }, new object[] { Convert.ToDecimal(list.Rows[0][0]), list.Rows[0][1], list.Rows[0][2], Convert.ToDecimal(list.Rows[0][3]), Convert.ToDecimal(list.Rows[0][4]) });
+
+                // 已写入的明细改了预算代码与项目名称：对照库随之更新，项目名称改在原收支项目上
+                Exec("update RATE_BUDGETREPORTLONE set YSDM='YS02',FCOSTSITEML='EJ改名项目' where ID=881300064");
+                Assert.True(Run("增改项目同步到项目对照库_一上", "Rate_BudgetReport", 881300062m, "预算编报一上", ref none, out message), message);
+                Assert.Equal("YS02", Scalar("select YSDM from RATE_BUDGETDECLARELIST where ID=" + declared));
+                Assert.Equal("EJ改名项目", Scalar("select FCOSTSITEMLN from D_FINANCECOSTSITEML where ID=" + line));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETDECLARELIST where FCOSTSITEM_XID=881300061");
+                Exec("delete from RATE_BUDGETREPORTLONE where ID=881300064");
+                Exec("delete from RATE_BUDGETREPORT where ID=881300062");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID=881300061");
+                Exec("delete from D_FINANCECOSTSITEM where ID=881300061");
             }
         }
     }
