@@ -3361,3 +3361,10 @@ create table RATE_BUDGETTOPICPTPL (
 -- mixed budget adjustment raising a new project (plug-in 预算调整执行2)
 alter table RATE_BUDGETCHANGEADD add column if not exists BUDGETTYPE_XID numeric, add column if not exists FCOSTSITEM_XID numeric, add column if not exists FCOSTSITEML varchar(4000), add column if not exists FINANCEACCOUNT varchar(4000), add column if not exists BUDGETUSEORG_XID numeric, add column if not exists ISPURBUY varchar(4000);
 alter table D_FINANCECOSTSITEML add column if not exists GKORG_XID numeric;
+-- ==== issue 13 cards h13k ====
+-- contract change budget check (plug-ins 合同变更预算验证, 合同修订变更补充处理): the changed purchase lines and their budget rows
+create table C_CONTRACTALTERPURL (
+  ID numeric,
+  SHEETPOINTER_XID numeric
+);
+alter table C_CONTRACTALTERPURBUDGET add column if not exists BUDGETID numeric, add column if not exists BUDGETORGID numeric, add column if not exists CONTRACTAMOUNT numeric;

@@ -1358,5 +1358,127 @@ namespace BackEnd.Tests
                 Exec("delete from RATE_BUDGETTYPE where ID=880002305");
             }
         }
+
+        [Fact]
+        public void ContractChangeRaisingTheAmountIsCheckedAgainstTheBudgetRemain()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 原合同采购预算 500；变更为 800，差额 300；预算可用余额 200
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,FROZENREMAIN) values(880004701,'EJ-BG-1',200)");
+                Exec("insert into C_CONTRACTAPPROVAL(ID) values(880004702)");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID) values(880004703,880004702)");
+                Exec("insert into XZ_HTCGSQMX(ID,SHEETPOINTER_XID) values(880004704,880004702)");
+                Exec("insert into XZ_HTCGSQMXBUDGET(ID,SHEETPOINTER_XID,BUDGETID,CONTRACTAMOUNT) values(880004705,880004704,880004701,500)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,MAINDOCTABLENAME,MAINDOCID,BUDGETID_XID,APPLYAMOUNT,PAIDREMAINAMOUNT) values(880004706,'C_ContractApproval',880004702,880004701,500,500)");
+                Exec("insert into C_CONTRACTALTER(ID,OLDCONTRACTCODE_XID) values(880004707,880004703)");
+                Exec("insert into C_CONTRACTALTERPURL(ID,SHEETPOINTER_XID) values(880004708,880004707)");
+                Exec("insert into C_CONTRACTALTERPURBUDGET(ID,SHEETPOINTER_XID,BUDGETID,CONTRACTAMOUNT) values(880004709,880004708,880004701,800)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,MAINDOCTABLENAME,MAINDOCID,BUDGETID_XID,APPLYAMOUNT) values(880004710,'C_ContractAlter',880004707,880004701,800)");
+
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("合同变更预算验证", "C_ContractAlter", 880004707m, "合同变更", ref none, out message));
+                Assert.Contains("预算可用余额不足", refused.Message);
+
+                // 余额够时，变更单的预算申请只冻结差额
+                Exec("update RATE_BUDGETACCOUNT set FROZENREMAIN=400 where ID=880004701");
+                Assert.True(Run("合同变更预算验证", "C_ContractAlter", 880004707m, "合同变更", ref none, out message), message);
+                Assert.Equal(300m, Scalar("select APPLYAMOUNT from RATE_DOCBUDGETAPPLY where ID=880004710"));
+            }
+            finally
+            {
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID in (880004706,880004710)");
+                Exec("delete from C_CONTRACTALTERPURBUDGET where ID=880004709");
+                Exec("delete from C_CONTRACTALTERPURL where ID=880004708");
+                Exec("delete from C_CONTRACTALTER where ID=880004707");
+                Exec("delete from XZ_HTCGSQMXBUDGET where ID=880004705");
+                Exec("delete from XZ_HTCGSQMX where ID=880004704");
+                Exec("delete from C_CONTRACTACCOUNT where ID=880004703");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=880004702");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880004701");
+            }
+        }
+
+        [Fact]
+        public void TenderPurchaseRefreezesTheBudgetAtTheWinningAmount()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 预算 1000；需招标的采购申请，申请 300，中标 250
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880004721,'EJ采购申请','采购申请')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(880004722,880004721)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETAMOUNT,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(880004723,'EJ-ZB-1',1000,0,1000,0,1000)");
+                Exec("insert into PUR_BUYAPPLY(ID,BILLCODE,ISNEEDBID) values(880004724,'EJ-ZB-1','Y')");
+                Exec("insert into PUR_BUYAPPLYL(ID,SHEETPOINTER_XID,APPLYAMOUNT,PAYMENTAMOUNT,BUDGETID) values(880004725,880004724,300,250,880004723)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,APPLYAMOUNT,MAINDOCID,BUDGETAMOUNT,BUDGETID_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN,PAIDAMOUNT,PAIDREMAINAMOUNT,"
+                    + "MAINDOCTABLENAME,ISAPPLYAPPROVALLED,ISDEDUCTEDFROZEN,ISPAIDALL,ISPRIORAPPLY) values(880004726,300,880004724,1000,880004723,0,0,0,0,0,300,'Pur_BuyApply','N','N','N','N')");
+                Assert.True(Run("预算申请扣减2", "Pur_BuyApply", 880004724m, "采购申请", ref none, out message), message);
+                Assert.Equal(700m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880004723"));
+
+                // 重冻结：返还原申请 300，按中标金额 250 重新冻结
+                Assert.True(Run("招标采购申请预算重冻结2", "Pur_BuyApply", 880004724m, "采购申请", ref none, out message), message);
+                Assert.Equal(750m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880004723"));
+                Assert.Equal(250m, Scalar("select APPLYAMOUNT from RATE_DOCBUDGETAPPLY where ID=880004726"));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETACCOUNTL where DOCID=880004724");
+                Exec("delete from RATE_DOCBUDGETAPPLYACCOUNT where DOCBUDGETAPPLYID_XID=880004726");
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID=880004726");
+                Exec("delete from PUR_BUYAPPLYL where ID=880004725");
+                Exec("delete from PUR_BUYAPPLY where ID=880004724");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880004723");
+                Exec("delete from C_BUDGETCONFIG where ID=880004722");
+                Exec("delete from AD_MENUTREE where ID=880004721");
+            }
+        }
+
+        [Fact]
+        public void OneTimeProjectReturnsItsRemainToTheFundPool()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 本年度的资金池(非政采) 100；一次性项目预算 1000 余 400，其采购申请明细标为一次性
+                Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(880004741,'R_Annual')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUENAME,ISINVALID) values(880004742,880004741,'" + DateTime.Now.ToString("yyyy") + "','N')");
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN,ANNUAL_XID) values(880004743,'资金池',880004742)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN,SHEETPOINTER_XID) values(880004744,'资金池',880004743)");
+                Exec("insert into D_FINANCEACCOUNT(ID,NAME,SHEETPOINTER_XID) values(880004745,'资金池_非政采',880004744)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,ANNUAL_XID,FCOSTSITEM_XID,FCOSTSITEML_XID,FINANCEACCOUNT_XID,BUDGETAMOUNT,AJUSTAMOUNT,FROZENREMAIN,ISUSEDREMAIN) values(880004746,880004742,880004743,880004744,880004745,100,0,100,100)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN,ISGOVPURCHASE) values(880004747,'EJ一次性项目','N')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETAMOUNT,AJUSTAMOUNT,FROZENREMAIN,ISUSEDREMAIN) values(880004748,1000,0,400,400)");
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880004749,'EJ采购申请','采购申请')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(880004750,880004749)");
+                Exec("insert into PUR_BUYAPPLY(ID,BILLCODE,PROJECTNAME_XID) values(880004751,'EJ-HC-1',880004747)");
+                Exec("insert into PUR_BUYAPPLYL(ID,SHEETPOINTER_XID,PAYMENTAMOUNT,BUDGETID,ISONETIME) values(880004752,880004751,600,880004748,'Y')");
+
+                Assert.True(Run("一次性预算项目资金回池", "Pur_BuyApply", 880004751m, "采购申请", ref none, out message), message);
+                Assert.Equal(new object[] { 0m, 600m }, new object[] { Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880004748"), Scalar("select BUDGETAMOUNT from RATE_BUDGETACCOUNT where ID=880004748") });
+                Assert.Equal(500m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880004746"));
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from RATE_BUDGETCHANGEACCOUNT where BILLCODE='EJ-HC-1'")));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETCHANGEACCOUNT where BILLCODE='EJ-HC-1'");
+                Exec("delete from PUR_BUYAPPLYL where ID=880004752");
+                Exec("delete from PUR_BUYAPPLY where ID=880004751");
+                Exec("delete from C_BUDGETCONFIG where ID=880004750");
+                Exec("delete from AD_MENUTREE where ID=880004749");
+                Exec("delete from RATE_BUDGETACCOUNT where ID in (880004746,880004748)");
+                Exec("delete from D_FINANCEACCOUNT where ID=880004745");
+                Exec("delete from D_FINANCECOSTSITEML where ID in (880004744,880004747)");
+                Exec("delete from D_FINANCECOSTSITEM where ID=880004743");
+                Exec("delete from D_PARAMETER_LINE where ID=880004742");
+                Exec("delete from D_PARAMETER where ID=880004741");
+            }
+        }
     }
 }
