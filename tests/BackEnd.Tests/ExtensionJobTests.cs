@@ -1480,5 +1480,54 @@ namespace BackEnd.Tests
                 Exec("delete from D_PARAMETER where ID=880004741");
             }
         }
+
+        [Fact]
+        public void MixedAdjustmentRaisingANewPurchaseProjectAddsItsPurchaseSubjectToTheBudgetChoices()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 资金池；预算甲 1000 调减 300；追加 200 到新项目“EJ采购项目”(采购合同预留)；采购申请、其他支出申请、其他付款的预算选择定义
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN,ANNUAL_XID) values(880004761,'资金池',880004760)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLC,FCOSTSITEMLN,SHEETPOINTER_XID) values(880004762,'00990001','资金池',880004761)");
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,FCOSTSITEMN,ANNUAL_XID) values(880004763,'0078','EJ类别',880004760)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETAMOUNT,AJUSTAMOUNT,FROZENREMAIN,ISUSEDREMAIN) values(880004764,'EJ-TZ-P',1000,0,1000,1000)");
+                Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(880004765,'按总额控制')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880004766,'EJXZ','新增项目')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880004767,'EJTZ','混合调整')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880004768,'EJZC','自筹资金')");
+                Exec("insert into AD_MENUTREE(ID,NAME) values(880004771,'采购申请'),(880004772,'其他支出申请'),(880004773,'其他付款')");
+                Exec("insert into RATE_OPERTYPEDIC(ID,CODE_XID) values(880004774,880004771),(880004775,880004772),(880004776,880004773)");
+                Exec("insert into RATE_BUDGETCHANGE(ID,CHANGETYPE_XID,ANNUAL_XID,ISMIXBUDGETCHANGE,BILLCODE) values(880004769,880004767,880004760,'Y','EJ-TZ-P')");
+                Exec("insert into RATE_BUDGETCHANGEMINUS(ID,SHEETPOINTER_XID,AMOUNT,BUDGETID,ISGOVBUY) values(880004770,880004769,300,880004764,'N')");
+                Exec("insert into RATE_BUDGETCHANGEADD(ID,SHEETPOINTER_XID,TYPE_XID,AMOUNT,ISGOVBUY,BUDGETTYPE_XID,FCOSTSITEM_XID,FCOSTSITEML,FINANCEACCOUNT,ISPURBUY) values(880004777,880004769,880004766,200,'N',880004765,880004763,'EJ采购项目','EJ采购科目','Y')");
+
+                // 新项目的采购科目(财务科目及其明细)挂到三种单据的预算选择定义下
+                Assert.True(Run("预算调整执行2", "Rate_BudgetChange", 880004769m, "预算调整", ref none, out message), message);
+                object subject = Scalar("select ID from D_FINANCESUBJECT where FCOSTSITEMN='EJ采购项目' and FCOSTSITEMC like 'QTFY%'");
+                Assert.Equal("Y", Scalar("select ISPURBUY from D_FINANCESUBJECTL where FCOSTSITEMLN='EJ采购科目' and SHEETPOINTER_XID=" + subject));
+                Assert.Equal(3m, Convert.ToDecimal(Scalar("select count(1) from RATE_OPERTYPEDICLINE where SHEETPOINTER_XID between 880004774 and 880004776 and ANNUAL_XID=880004760 and FCOSTSCATEGORY_XID=880004763 and SUBJECT_XID=" + subject)));
+            }
+            finally
+            {
+                Exec("delete from RATE_OPERTYPEDICLINE where SHEETPOINTER_XID between 880004774 and 880004776");
+                Exec("delete from D_FINANCESUBJECTL where SHEETPOINTER_XID in (select ID from D_FINANCESUBJECT where FCOSTSITEMN='EJ采购项目')");
+                Exec("delete from D_FINANCESUBJECT where FCOSTSITEMN='EJ采购项目'");
+                Exec("delete from RATE_OPERTYPEDIC where ID between 880004774 and 880004776");
+                Exec("delete from AD_MENUTREE where ID between 880004771 and 880004773");
+                Exec("delete from RATE_BUDGETCHANGEACCOUNT where BILLCODE='EJ-TZ-P'");
+                Exec("delete from RATE_BUDGETCHANGEADD where SHEETPOINTER_XID=880004769");
+                Exec("delete from RATE_BUDGETCHANGEMINUS where SHEETPOINTER_XID=880004769");
+                Exec("delete from RATE_BUDGETCHANGE where ID=880004769");
+                Exec("delete from D_PARAMETER_LINE where ID between 880004766 and 880004768");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880004764 or FCOSTSITEM_XID in (880004761,880004763)");
+                Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (880004761,880004763))");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (880004761,880004763)");
+                Exec("delete from D_FINANCECOSTSITEM where ID in (880004761,880004763)");
+                Exec("delete from RATE_BUDGETTYPE where ID=880004765");
+            }
+        }
     }
 }
