@@ -1529,5 +1529,58 @@ namespace BackEnd.Tests
                 Exec("delete from RATE_BUDGETTYPE where ID=880004765");
             }
         }
+
+        [Fact]
+        public void ContractRevisionArchivesTheOldContractAndRewritesItWithTheChange()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            string code = "EJB" + DateTime.Now.ToString("yyyy");
+            try
+            {
+                // 已审批的合同(条款 500、审批单、审批意见、单据数据)；公司 880004788 的合同审批流程；变更为 800、新供应商，条款改为 800
+                Exec("insert into C_CONTRACTSOURCECODE(ID,CODE) values(880004781,'EJB')");
+                Exec("insert into C_CONTRACTAPPROVAL(ID,BILLCODE,CONTRACTNAME,CONTRACTAMOUNT,CONTRACTSOURCE_XID) values(880004782,'EJ-HT-1','EJ修订合同',500,880004781)");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID) values(880004783,880004782)");
+                Exec("insert into AD_CHECKDOC(ID,DOCTYPE,DOCUMENTID,DOCTABLENAME) values(880004784,'合同审批',880004782,'C_ContractApproval')");
+                Exec("insert into AD_CHECKINFO(ID,SHEETPOINTER_XID,CHECKRESULT) values(880004785,880004784,'同意')");
+                Exec("insert into ZS_EXT_DOCDATA(ID,CHECKDOCID,DOCID,BILLCODE) values(880004786,880004784,880004782,'EJ-HT-1')");
+                Exec("insert into AD_WORKFLOW(ID,DOCTYPENAME,ORGANIZATION_XID) values(880004787,'合同审批',880004788)");
+                Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODETYPE) values(880004789,880004787,'Start')");
+                Exec("insert into C_CONTRACTSETTLEMONEY(ID,SHEETPOINTER_XID,APPLYAMOUNT,REMAINAMOUNT) values(880004790,880004782,500,500)");
+                Exec("insert into C_CONTRACTALTER(ID,OLDCONTRACTCODE_XID,COMCODE_XID,CONTRACTAMOUNT,OPPOSITECOMNAME) values(880004791,880004783,880004788,800,'EJ修订供应商')");
+                Exec("insert into C_CONTRACTALTERPERFORMANCE(ID,SHEETPOINTER_XID,OLDTKID,APPLYAMOUNT,REMAINAMOUNT) values(880004792,880004791,880004790,800,800)");
+
+                Assert.True(Run("合同修订变更补充处理", "C_ContractAlter", 880004791m, "合同变更", ref none, out message), message);
+                // 存档副本 -XD-01：条款、审批单与意见、单据数据随之复制，变更单改指向副本的台账
+                object copy = Scalar("select ID from C_CONTRACTAPPROVAL where BILLCODE='EJ-HT-1-XD-01'");
+                Assert.Equal(500m, Scalar("select APPLYAMOUNT from C_CONTRACTSETTLEMONEY where SHEETPOINTER_XID=" + copy));
+                Assert.Equal("同意", Scalar("select i.CHECKRESULT from AD_CHECKINFO i, AD_CHECKDOC d where i.SHEETPOINTER_XID=d.ID and d.DOCUMENTID=" + copy));
+                Assert.Equal("EJ-HT-1-XD-01", Scalar("select BILLCODE from ZS_EXT_DOCDATA where DOCID=" + copy));
+                Assert.Equal(copy, Scalar("select a.BILLCODE_XID from C_CONTRACTACCOUNT a, C_CONTRACTALTER c where c.OLDCONTRACTCODE_XID=a.ID and a.ISEND='Y' and c.ID=880004791"));
+                // 原合同按变更改写：金额、新合同编号、新供应商，条款金额
+                Assert.Equal(new object[] { 800m, code + "0001", "EJ修订供应商" }, new object[] { Scalar("select CONTRACTAMOUNT from C_CONTRACTAPPROVAL where ID=880004782"),
+                    Scalar("select CONTRACTCODE from C_CONTRACTAPPROVAL where ID=880004782"), Scalar("select s.NAME from PUR_GOVESUPPLIER s, C_CONTRACTAPPROVAL c where c.OPPOSITECOMNAME_XID=s.ID and c.ID=880004782") });
+                Assert.Equal(800m, Scalar("select APPLYAMOUNT from C_CONTRACTSETTLEMONEY where ID=880004790"));
+            }
+            finally
+            {
+                Exec("delete from AD_CHECKINFO where SHEETPOINTER_XID in (select ID from AD_CHECKDOC where DOCUMENTID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%'))");
+                Exec("delete from AD_CHECKDOC where DOCUMENTID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%')");
+                Exec("delete from ZS_EXT_DOCDATA where BILLCODE like 'EJ-HT-1%'");
+                Exec("delete from C_CONTRACTSETTLEMONEY where SHEETPOINTER_XID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%')");
+                Exec("delete from C_CONTRACTACCOUNT where BILLCODE_XID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%')");
+                Exec("delete from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%'");
+                Exec("delete from PUR_GOVESUPPLIER where NAME='EJ修订供应商'");
+                Exec("delete from AD_SEQUENCE where NAME='PUR_GOVESUPPLIER_CODES'");
+                Exec("delete from AD_SEQUENCE where NAME='C_CONTRACTAPPROVAL_CONTRACTCODE' and PREFIX='" + code + "'");
+                Exec("delete from C_CONTRACTALTERPERFORMANCE where ID=880004792");
+                Exec("delete from C_CONTRACTALTER where ID=880004791");
+                Exec("delete from AD_NODE where ID=880004789");
+                Exec("delete from AD_WORKFLOW where ID=880004787");
+                Exec("delete from C_CONTRACTSOURCECODE where ID=880004781");
+            }
+        }
     }
 }
