@@ -3407,3 +3407,10 @@ alter table RATE_BUDGETTOPICWBDZ add column if not exists FUNDNATURE varchar(400
 alter table RATE_BUDGETTOPICWBDZL add column if not exists XMCODE_XID numeric, add column if not exists AMOUNT numeric;
 alter table RATE_BUDGETTOPICPTPFL add column if not exists XMCODE_XID numeric, add column if not exists AMOUNT numeric;
 alter table RATE_BUDGETTOPIC alter column PTISUSED type numeric using PTISUSED::numeric, alter column TOPICPLANP type numeric using TOPICPLANP::numeric, alter column TOPICPLANW type numeric using TOPICPLANW::numeric, alter column WBISUSED type numeric using WBISUSED::numeric;
+-- ==== issue 13 cards h13k ====
+-- contract change budget check (plug-ins 合同变更预算验证, 合同修订变更补充处理): the changed purchase lines and their budget rows
+create table C_CONTRACTALTERPURL (
+  ID numeric,
+  SHEETPOINTER_XID numeric
+);
+alter table C_CONTRACTALTERPURBUDGET add column if not exists BUDGETID numeric, add column if not exists BUDGETORGID numeric, add column if not exists CONTRACTAMOUNT numeric;

@@ -1548,5 +1548,229 @@ namespace BackEnd.Tests
                 Exec("delete from D_FINANCECOSTSITEM where ID=881300061");
             }
         }
+
+        [Fact]
+        public void ContractChangeRaisingTheAmountIsCheckedAgainstTheBudgetRemain()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 原合同采购预算 500；变更为 800，差额 300；预算可用余额 200
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,FROZENREMAIN) values(880004701,'EJ-BG-1',200)");
+                Exec("insert into C_CONTRACTAPPROVAL(ID) values(880004702)");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID) values(880004703,880004702)");
+                Exec("insert into XZ_HTCGSQMX(ID,SHEETPOINTER_XID) values(880004704,880004702)");
+                Exec("insert into XZ_HTCGSQMXBUDGET(ID,SHEETPOINTER_XID,BUDGETID,CONTRACTAMOUNT) values(880004705,880004704,880004701,500)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,MAINDOCTABLENAME,MAINDOCID,BUDGETID_XID,APPLYAMOUNT,PAIDREMAINAMOUNT) values(880004706,'C_ContractApproval',880004702,880004701,500,500)");
+                Exec("insert into C_CONTRACTALTER(ID,OLDCONTRACTCODE_XID) values(880004707,880004703)");
+                Exec("insert into C_CONTRACTALTERPURL(ID,SHEETPOINTER_XID) values(880004708,880004707)");
+                Exec("insert into C_CONTRACTALTERPURBUDGET(ID,SHEETPOINTER_XID,BUDGETID,CONTRACTAMOUNT) values(880004709,880004708,880004701,800)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,MAINDOCTABLENAME,MAINDOCID,BUDGETID_XID,APPLYAMOUNT) values(880004710,'C_ContractAlter',880004707,880004701,800)");
+
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("合同变更预算验证", "C_ContractAlter", 880004707m, "合同变更", ref none, out message));
+                Assert.Contains("预算可用余额不足", refused.Message);
+
+                // 余额够时，变更单的预算申请只冻结差额
+                Exec("update RATE_BUDGETACCOUNT set FROZENREMAIN=400 where ID=880004701");
+                Assert.True(Run("合同变更预算验证", "C_ContractAlter", 880004707m, "合同变更", ref none, out message), message);
+                Assert.Equal(300m, Scalar("select APPLYAMOUNT from RATE_DOCBUDGETAPPLY where ID=880004710"));
+            }
+            finally
+            {
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID in (880004706,880004710)");
+                Exec("delete from C_CONTRACTALTERPURBUDGET where ID=880004709");
+                Exec("delete from C_CONTRACTALTERPURL where ID=880004708");
+                Exec("delete from C_CONTRACTALTER where ID=880004707");
+                Exec("delete from XZ_HTCGSQMXBUDGET where ID=880004705");
+                Exec("delete from XZ_HTCGSQMX where ID=880004704");
+                Exec("delete from C_CONTRACTACCOUNT where ID=880004703");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=880004702");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880004701");
+            }
+        }
+
+        [Fact]
+        public void TenderPurchaseRefreezesTheBudgetAtTheWinningAmount()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 预算 1000；需招标的采购申请，申请 300，中标 250
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880004721,'EJ采购申请','采购申请')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(880004722,880004721)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETAMOUNT,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(880004723,'EJ-ZB-1',1000,0,1000,0,1000)");
+                Exec("insert into PUR_BUYAPPLY(ID,BILLCODE,ISNEEDBID) values(880004724,'EJ-ZB-1','Y')");
+                Exec("insert into PUR_BUYAPPLYL(ID,SHEETPOINTER_XID,APPLYAMOUNT,PAYMENTAMOUNT,BUDGETID) values(880004725,880004724,300,250,880004723)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,APPLYAMOUNT,MAINDOCID,BUDGETAMOUNT,BUDGETID_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN,PAIDAMOUNT,PAIDREMAINAMOUNT,"
+                    + "MAINDOCTABLENAME,ISAPPLYAPPROVALLED,ISDEDUCTEDFROZEN,ISPAIDALL,ISPRIORAPPLY) values(880004726,300,880004724,1000,880004723,0,0,0,0,0,300,'Pur_BuyApply','N','N','N','N')");
+                Assert.True(Run("预算申请扣减2", "Pur_BuyApply", 880004724m, "采购申请", ref none, out message), message);
+                Assert.Equal(700m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880004723"));
+
+                // 重冻结：返还原申请 300，按中标金额 250 重新冻结
+                Assert.True(Run("招标采购申请预算重冻结2", "Pur_BuyApply", 880004724m, "采购申请", ref none, out message), message);
+                Assert.Equal(750m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880004723"));
+                Assert.Equal(250m, Scalar("select APPLYAMOUNT from RATE_DOCBUDGETAPPLY where ID=880004726"));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETACCOUNTL where DOCID=880004724");
+                Exec("delete from RATE_DOCBUDGETAPPLYACCOUNT where DOCBUDGETAPPLYID_XID=880004726");
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID=880004726");
+                Exec("delete from PUR_BUYAPPLYL where ID=880004725");
+                Exec("delete from PUR_BUYAPPLY where ID=880004724");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880004723");
+                Exec("delete from C_BUDGETCONFIG where ID=880004722");
+                Exec("delete from AD_MENUTREE where ID=880004721");
+            }
+        }
+
+        [Fact]
+        public void OneTimeProjectReturnsItsRemainToTheFundPool()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 本年度的资金池(非政采) 100；一次性项目预算 1000 余 400，其采购申请明细标为一次性
+                Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(880004741,'R_Annual')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUENAME,ISINVALID) values(880004742,880004741,'" + DateTime.Now.ToString("yyyy") + "','N')");
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN,ANNUAL_XID) values(880004743,'资金池',880004742)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN,SHEETPOINTER_XID) values(880004744,'资金池',880004743)");
+                Exec("insert into D_FINANCEACCOUNT(ID,NAME,SHEETPOINTER_XID) values(880004745,'资金池_非政采',880004744)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,ANNUAL_XID,FCOSTSITEM_XID,FCOSTSITEML_XID,FINANCEACCOUNT_XID,BUDGETAMOUNT,AJUSTAMOUNT,FROZENREMAIN,ISUSEDREMAIN) values(880004746,880004742,880004743,880004744,880004745,100,0,100,100)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN,ISGOVPURCHASE) values(880004747,'EJ一次性项目','N')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETAMOUNT,AJUSTAMOUNT,FROZENREMAIN,ISUSEDREMAIN) values(880004748,1000,0,400,400)");
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880004749,'EJ采购申请','采购申请')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(880004750,880004749)");
+                Exec("insert into PUR_BUYAPPLY(ID,BILLCODE,PROJECTNAME_XID) values(880004751,'EJ-HC-1',880004747)");
+                Exec("insert into PUR_BUYAPPLYL(ID,SHEETPOINTER_XID,PAYMENTAMOUNT,BUDGETID,ISONETIME) values(880004752,880004751,600,880004748,'Y')");
+
+                Assert.True(Run("一次性预算项目资金回池", "Pur_BuyApply", 880004751m, "采购申请", ref none, out message), message);
+                Assert.Equal(new object[] { 0m, 600m }, new object[] { Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880004748"), Scalar("select BUDGETAMOUNT from RATE_BUDGETACCOUNT where ID=880004748") });
+                Assert.Equal(500m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880004746"));
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from RATE_BUDGETCHANGEACCOUNT where BILLCODE='EJ-HC-1'")));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETCHANGEACCOUNT where BILLCODE='EJ-HC-1'");
+                Exec("delete from PUR_BUYAPPLYL where ID=880004752");
+                Exec("delete from PUR_BUYAPPLY where ID=880004751");
+                Exec("delete from C_BUDGETCONFIG where ID=880004750");
+                Exec("delete from AD_MENUTREE where ID=880004749");
+                Exec("delete from RATE_BUDGETACCOUNT where ID in (880004746,880004748)");
+                Exec("delete from D_FINANCEACCOUNT where ID=880004745");
+                Exec("delete from D_FINANCECOSTSITEML where ID in (880004744,880004747)");
+                Exec("delete from D_FINANCECOSTSITEM where ID=880004743");
+                Exec("delete from D_PARAMETER_LINE where ID=880004742");
+                Exec("delete from D_PARAMETER where ID=880004741");
+            }
+        }
+
+        [Fact]
+        public void MixedAdjustmentRaisingANewPurchaseProjectAddsItsPurchaseSubjectToTheBudgetChoices()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 资金池；预算甲 1000 调减 300；追加 200 到新项目“EJ采购项目”(采购合同预留)；采购申请、其他支出申请、其他付款的预算选择定义
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN,ANNUAL_XID) values(880004761,'资金池',880004760)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLC,FCOSTSITEMLN,SHEETPOINTER_XID) values(880004762,'00990001','资金池',880004761)");
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,FCOSTSITEMN,ANNUAL_XID) values(880004763,'0078','EJ类别',880004760)");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETAMOUNT,AJUSTAMOUNT,FROZENREMAIN,ISUSEDREMAIN) values(880004764,'EJ-TZ-P',1000,0,1000,1000)");
+                Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(880004765,'按总额控制')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880004766,'EJXZ','新增项目')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880004767,'EJTZ','混合调整')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(880004768,'EJZC','自筹资金')");
+                Exec("insert into AD_MENUTREE(ID,NAME) values(880004771,'采购申请'),(880004772,'其他支出申请'),(880004773,'其他付款')");
+                Exec("insert into RATE_OPERTYPEDIC(ID,CODE_XID) values(880004774,880004771),(880004775,880004772),(880004776,880004773)");
+                Exec("insert into RATE_BUDGETCHANGE(ID,CHANGETYPE_XID,ANNUAL_XID,ISMIXBUDGETCHANGE,BILLCODE) values(880004769,880004767,880004760,'Y','EJ-TZ-P')");
+                Exec("insert into RATE_BUDGETCHANGEMINUS(ID,SHEETPOINTER_XID,AMOUNT,BUDGETID,ISGOVBUY) values(880004770,880004769,300,880004764,'N')");
+                Exec("insert into RATE_BUDGETCHANGEADD(ID,SHEETPOINTER_XID,TYPE_XID,AMOUNT,ISGOVBUY,BUDGETTYPE_XID,FCOSTSITEM_XID,FCOSTSITEML,FINANCEACCOUNT,ISPURBUY) values(880004777,880004769,880004766,200,'N',880004765,880004763,'EJ采购项目','EJ采购科目','Y')");
+
+                // 新项目的采购科目(财务科目及其明细)挂到三种单据的预算选择定义下
+                Assert.True(Run("预算调整执行2", "Rate_BudgetChange", 880004769m, "预算调整", ref none, out message), message);
+                object subject = Scalar("select ID from D_FINANCESUBJECT where FCOSTSITEMN='EJ采购项目' and FCOSTSITEMC like 'QTFY%'");
+                Assert.Equal("Y", Scalar("select ISPURBUY from D_FINANCESUBJECTL where FCOSTSITEMLN='EJ采购科目' and SHEETPOINTER_XID=" + subject));
+                Assert.Equal(3m, Convert.ToDecimal(Scalar("select count(1) from RATE_OPERTYPEDICLINE where SHEETPOINTER_XID between 880004774 and 880004776 and ANNUAL_XID=880004760 and FCOSTSCATEGORY_XID=880004763 and SUBJECT_XID=" + subject)));
+            }
+            finally
+            {
+                Exec("delete from RATE_OPERTYPEDICLINE where SHEETPOINTER_XID between 880004774 and 880004776");
+                Exec("delete from D_FINANCESUBJECTL where SHEETPOINTER_XID in (select ID from D_FINANCESUBJECT where FCOSTSITEMN='EJ采购项目')");
+                Exec("delete from D_FINANCESUBJECT where FCOSTSITEMN='EJ采购项目'");
+                Exec("delete from RATE_OPERTYPEDIC where ID between 880004774 and 880004776");
+                Exec("delete from AD_MENUTREE where ID between 880004771 and 880004773");
+                Exec("delete from RATE_BUDGETCHANGEACCOUNT where BILLCODE='EJ-TZ-P'");
+                Exec("delete from RATE_BUDGETCHANGEADD where SHEETPOINTER_XID=880004769");
+                Exec("delete from RATE_BUDGETCHANGEMINUS where SHEETPOINTER_XID=880004769");
+                Exec("delete from RATE_BUDGETCHANGE where ID=880004769");
+                Exec("delete from D_PARAMETER_LINE where ID between 880004766 and 880004768");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=880004764 or FCOSTSITEM_XID in (880004761,880004763)");
+                Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (880004761,880004763))");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (880004761,880004763)");
+                Exec("delete from D_FINANCECOSTSITEM where ID in (880004761,880004763)");
+                Exec("delete from RATE_BUDGETTYPE where ID=880004765");
+            }
+        }
+
+        [Fact]
+        public void ContractRevisionArchivesTheOldContractAndRewritesItWithTheChange()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            string code = "EJB" + DateTime.Now.ToString("yyyy");
+            try
+            {
+                // 已审批的合同(条款 500、审批单、审批意见、单据数据)；公司 880004788 的合同审批流程；变更为 800、新供应商，条款改为 800
+                Exec("insert into C_CONTRACTSOURCECODE(ID,CODE) values(880004781,'EJB')");
+                Exec("insert into C_CONTRACTAPPROVAL(ID,BILLCODE,CONTRACTNAME,CONTRACTAMOUNT,CONTRACTSOURCE_XID) values(880004782,'EJ-HT-1','EJ修订合同',500,880004781)");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID) values(880004783,880004782)");
+                Exec("insert into AD_CHECKDOC(ID,DOCTYPE,DOCUMENTID,DOCTABLENAME) values(880004784,'合同审批',880004782,'C_ContractApproval')");
+                Exec("insert into AD_CHECKINFO(ID,SHEETPOINTER_XID,CHECKRESULT) values(880004785,880004784,'同意')");
+                Exec("insert into ZS_EXT_DOCDATA(ID,CHECKDOCID,DOCID,BILLCODE) values(880004786,880004784,880004782,'EJ-HT-1')");
+                Exec("insert into AD_WORKFLOW(ID,DOCTYPENAME,ORGANIZATION_XID) values(880004787,'合同审批',880004788)");
+                Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODETYPE) values(880004789,880004787,'Start')");
+                Exec("insert into C_CONTRACTSETTLEMONEY(ID,SHEETPOINTER_XID,APPLYAMOUNT,REMAINAMOUNT) values(880004790,880004782,500,500)");
+                Exec("insert into C_CONTRACTALTER(ID,OLDCONTRACTCODE_XID,COMCODE_XID,CONTRACTAMOUNT,OPPOSITECOMNAME) values(880004791,880004783,880004788,800,'EJ修订供应商')");
+                Exec("insert into C_CONTRACTALTERPERFORMANCE(ID,SHEETPOINTER_XID,OLDTKID,APPLYAMOUNT,REMAINAMOUNT) values(880004792,880004791,880004790,800,800)");
+
+                Assert.True(Run("合同修订变更补充处理", "C_ContractAlter", 880004791m, "合同变更", ref none, out message), message);
+                // 存档副本 -XD-01：条款、审批单与意见、单据数据随之复制，变更单改指向副本的台账
+                object copy = Scalar("select ID from C_CONTRACTAPPROVAL where BILLCODE='EJ-HT-1-XD-01'");
+                Assert.Equal(500m, Scalar("select APPLYAMOUNT from C_CONTRACTSETTLEMONEY where SHEETPOINTER_XID=" + copy));
+                Assert.Equal("同意", Scalar("select i.CHECKRESULT from AD_CHECKINFO i, AD_CHECKDOC d where i.SHEETPOINTER_XID=d.ID and d.DOCUMENTID=" + copy));
+                Assert.Equal("EJ-HT-1-XD-01", Scalar("select BILLCODE from ZS_EXT_DOCDATA where DOCID=" + copy));
+                Assert.Equal(copy, Scalar("select a.BILLCODE_XID from C_CONTRACTACCOUNT a, C_CONTRACTALTER c where c.OLDCONTRACTCODE_XID=a.ID and a.ISEND='Y' and c.ID=880004791"));
+                // 原合同按变更改写：金额、新合同编号、新供应商，条款金额
+                Assert.Equal(new object[] { 800m, code + "0001", "EJ修订供应商" }, new object[] { Scalar("select CONTRACTAMOUNT from C_CONTRACTAPPROVAL where ID=880004782"),
+                    Scalar("select CONTRACTCODE from C_CONTRACTAPPROVAL where ID=880004782"), Scalar("select s.NAME from PUR_GOVESUPPLIER s, C_CONTRACTAPPROVAL c where c.OPPOSITECOMNAME_XID=s.ID and c.ID=880004782") });
+                Assert.Equal(800m, Scalar("select APPLYAMOUNT from C_CONTRACTSETTLEMONEY where ID=880004790"));
+            }
+            finally
+            {
+                Exec("delete from AD_CHECKINFO where SHEETPOINTER_XID in (select ID from AD_CHECKDOC where DOCUMENTID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%'))");
+                Exec("delete from AD_CHECKDOC where DOCUMENTID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%')");
+                Exec("delete from ZS_EXT_DOCDATA where BILLCODE like 'EJ-HT-1%'");
+                Exec("delete from C_CONTRACTSETTLEMONEY where SHEETPOINTER_XID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%')");
+                Exec("delete from C_CONTRACTACCOUNT where BILLCODE_XID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%')");
+                Exec("delete from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%'");
+                Exec("delete from PUR_GOVESUPPLIER where NAME='EJ修订供应商'");
+                Exec("delete from AD_SEQUENCE where NAME='PUR_GOVESUPPLIER_CODES'");
+                Exec("delete from AD_SEQUENCE where NAME='C_CONTRACTAPPROVAL_CONTRACTCODE' and PREFIX='" + code + "'");
+                Exec("delete from C_CONTRACTALTERPERFORMANCE where ID=880004792");
+                Exec("delete from C_CONTRACTALTER where ID=880004791");
+                Exec("delete from AD_NODE where ID=880004789");
+                Exec("delete from AD_WORKFLOW where ID=880004787");
+                Exec("delete from C_CONTRACTSOURCECODE where ID=880004781");
+            }
+        }
     }
 }
