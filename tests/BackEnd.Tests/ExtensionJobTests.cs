@@ -1548,5 +1548,53 @@ namespace BackEnd.Tests
                 Exec("delete from D_FINANCECOSTSITEM where ID=881300061");
             }
         }
+
+        [Fact]
+        public void GovernmentPurchaseInfoIsMadeOnceForEachApprovedPurchaseLineOfTheYear()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 已审批结束的二上批复(Rate_BudgetReportR)中有政府采购的明细行，其收支项目对应本年度预算
+                Exec("insert into RATE_BUDGETREPORTAGAIN(ID,ANNUAL_XID) values(881313001,881313002)");
+                Exec("insert into RATE_BUDGETREPORTR(ID,ANNUAL_XID) values(881313003,881313002)");
+                Exec("insert into AD_NODE(ID,NODENAME,NODETYPE) values(881313004,'结束','End')");
+                Exec("insert into AD_CHECKDOC(ID,DOCTABLENAME,DOCUMENTID,NEXTNODE_XID) values(881313005,'Rate_BudgetReportR',881313003,881313004)");
+                Exec("insert into D_FINANCECOSTSITEM(ID,ANNUAL_XID,FCOSTSITEMC,FCOSTSITEMN) values(881313006,881313002,'EJZC','EJ政采类别')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLN) values(881313007,881313006,'EJ政采项目')");
+                Exec("insert into D_FINANCEACCOUNT(ID,SHEETPOINTER_XID,NAME) values(881313008,881313007,'EJ政采用途')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,ANNUAL_XID,FCOSTSITEM_XID,FCOSTSITEML_XID,FINANCEACCOUNT_XID) values(881313009,881313002,881313006,881313007,881313008)");
+                Exec("insert into RATE_BUDGETREPORTLONER(ID,SHEETPOINTER_XID,FCOSTSITEM_XID,FCOSTSITEML,FINANCEACCOUNT) values(881313010,881313003,881313006,'EJ政采项目','EJ政采用途')");
+                Exec("insert into RATE_BUDGETREPORTLONERL(ID,SHEETPOINTER_XID,ISOUT,TWOUPAMOUNT) values(881313011,881313010,'N',100)");
+                Exec("insert into RATE_BUDGETREPORTGOV(ID,PROJECTNAME) values(881313012,'EJ采购项目')");
+                Exec("insert into RATE_BUDGETREPORTGOVPM(ID,SHEETPOINTER_XID,PURCHASEMODE_XID,PURCHASEPOLICY) values(881313013,881313012,881313014,'节能')");
+                Exec("insert into RATE_BUDGETREPORTGOVL(ID,MXID,SHEETPOINTER_XID,PURAMOUNT) values(881313015,881313010,881313013,60)");
+
+                Assert.True(Run("自动生成政府采购预算信息", "Rate_BudgetReportAgain", 881313001m, "预算编报二上", ref none, out message), message);
+                Assert.True(Run("自动生成政府采购预算信息", "Rate_BudgetReportAgain", 881313001m, "预算编报二上", ref none, out message), message);
+                DataTable info = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ANNUAL_XID,PURAMOUNT,PURMODE_XID,PURPOLICY,PURPROJECTNAME from RATE_GOVBUYINFO where BUDGETID_XID=881313009").Tables[0];
+                Assert.Single(info.Rows);
+                Assert.Equal(new object[] { 881313002m, 60m, 881313014m, "节能", "EJ采购项目" }, new object[] { Convert.ToDecimal(info.Rows[0][0]), Convert.ToDecimal(info.Rows[0][1]), Convert.ToDecimal(info.Rows[0][2]), info.Rows[0][3], info.Rows[0][4] });
+            }
+            finally
+            {
+                Exec("delete from RATE_GOVBUYINFO where BUDGETID_XID=881313009");
+                Exec("delete from RATE_BUDGETREPORTGOVL where ID=881313015");
+                Exec("delete from RATE_BUDGETREPORTGOVPM where ID=881313013");
+                Exec("delete from RATE_BUDGETREPORTGOV where ID=881313012");
+                Exec("delete from RATE_BUDGETREPORTLONERL where ID=881313011");
+                Exec("delete from RATE_BUDGETREPORTLONER where ID=881313010");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=881313009");
+                Exec("delete from D_FINANCEACCOUNT where ID=881313008");
+                Exec("delete from D_FINANCECOSTSITEML where ID=881313007");
+                Exec("delete from D_FINANCECOSTSITEM where ID=881313006");
+                Exec("delete from AD_CHECKDOC where ID=881313005");
+                Exec("delete from AD_NODE where ID=881313004");
+                Exec("delete from RATE_BUDGETREPORTR where ID=881313003");
+                Exec("delete from RATE_BUDGETREPORTAGAIN where ID=881313001");
+            }
+        }
     }
 }
