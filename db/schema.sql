@@ -754,7 +754,7 @@ create table D_FINANCECOSTSITEML (
   ISPURCHASE varchar(4000),
   ISTOPIC varchar(4000),
   PURAGENTORG_XID numeric,
-  PURETA varchar(4000),
+  PURETA timestamp,
   PURFORM_XID numeric,
   PURISIMPORT varchar(4000),
   PURMODE_XID numeric,
@@ -3332,9 +3332,9 @@ create table RATE_BUDGETFORWARDDETAIL (
   ID numeric,
   SHEETPOINTER_XID numeric,
   BUDGETID numeric,
-  FCOSTSITEM numeric,
-  FCOSTSITEML numeric,
-  FINANCEACCOUNT numeric
+  FCOSTSITEM varchar(4000),
+  FCOSTSITEML varchar(4000),
+  FINANCEACCOUNT varchar(4000)
 );
 -- government-purchase budget declaration (plug-in 自动生成政府采购预算信息)
 create table RATE_BUDGETREPORTGOV (
@@ -3407,3 +3407,5 @@ alter table RATE_BUDGETTOPICWBDZ add column if not exists FUNDNATURE varchar(400
 alter table RATE_BUDGETTOPICWBDZL add column if not exists XMCODE_XID numeric, add column if not exists AMOUNT numeric;
 alter table RATE_BUDGETTOPICPTPFL add column if not exists XMCODE_XID numeric, add column if not exists AMOUNT numeric;
 alter table RATE_BUDGETTOPIC alter column PTISUSED type numeric using PTISUSED::numeric, alter column TOPICPLANP type numeric using TOPICPLANP::numeric, alter column TOPICPLANW type numeric using TOPICPLANW::numeric, alter column WBISUSED type numeric using WBISUSED::numeric;
+-- budget carry-forward (plug-in 年度预算结转, year-end branch YSJZ001): the detail's department line
+alter table RATE_BUDGETFORWARDDETAIL add column if not exists BUDGETORGID numeric;

@@ -1596,5 +1596,47 @@ namespace BackEnd.Tests
                 Exec("delete from RATE_BUDGETREPORTAGAIN where ID=881313001");
             }
         }
+
+        [Fact]
+        public void NextYearCarryForwardMovesTheBudgetToItsItemsRemadeInTheNewYear()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(881313101,'R_Annual')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(881313102,881313101,'2090','2090')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(881313103,881313101,'2091','2091')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(881313104,'YSJZ003','结转后年预算')");
+                Exec("insert into D_FINANCECOSTSITEM(ID,ANNUAL_XID,FCOSTSITEMC,FCOSTSITEMN) values(881313106,881313102,'EJJZ','EJ结转类别')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLC,FCOSTSITEMLN) values(881313107,881313106,'EJJZ01','EJ结转项目')");
+                Exec("insert into D_FINANCEACCOUNT(ID,SHEETPOINTER_XID,CODE,NAME) values(881313108,881313107,'EJJZ0101','EJ结转用途')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,ANNUAL_XID,FCOSTSITEM_XID,FCOSTSITEML_XID,FINANCEACCOUNT_XID) values(881313109,881313102,881313106,881313107,881313108)");
+                Exec("insert into RATE_OPERTYPEDICLINE(ID,SHEETPOINTER_XID,ANNUAL_XID,FCOSTSCATEGORY_XID,FCOSTITEMNAME_XID,FINANCEACCOUNT_XID) values(881313111,881313112,881313102,881313106,881313107,881313108)");
+                Exec("insert into RATE_BUDGETFORWARD(ID,ANNUAL_XID,COMCODE_XID,FORWARDTYPE_XID) values(881313105,881313102,100000002,881313104)");
+                Exec("insert into RATE_BUDGETFORWARDDETAIL(ID,SHEETPOINTER_XID,BUDGETID,FCOSTSITEM,FCOSTSITEML,FINANCEACCOUNT) values(881313110,881313105,881313109,'EJ结转类别','EJ结转项目','EJ结转用途')");
+
+                // 新年度无此收支项目：按原编码重建类别、名称、资金用途，预算与预算选择定义随之转到新年度
+                Assert.True(Run("年度预算结转", "Rate_BudgetForward", 881313105m, "年度预算结转", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select b.ANNUAL_XID,c.FCOSTSITEMC,c.ANNUAL_XID,l.FCOSTSITEMLC,l.SHEETPOINTER_XID-c.ID,f.CODE,f.SHEETPOINTER_XID-l.ID from RATE_BUDGETACCOUNT b,D_FINANCECOSTSITEM c,D_FINANCECOSTSITEML l,D_FINANCEACCOUNT f"
+                    + " where b.FCOSTSITEM_XID=c.ID and b.FCOSTSITEML_XID=l.ID and b.FINANCEACCOUNT_XID=f.ID and b.ID=881313109").Tables[0];
+                Assert.Equal(new object[] { 881313103m, "EJJZ", 881313103m, "EJJZ01", 0m, "EJJZ0101", 0m }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), budget.Rows[0][1], Convert.ToDecimal(budget.Rows[0][2]), budget.Rows[0][3], Convert.ToDecimal(budget.Rows[0][4]), budget.Rows[0][5], Convert.ToDecimal(budget.Rows[0][6]) });
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from RATE_OPERTYPEDICLINE o,RATE_BUDGETACCOUNT b where o.SHEETPOINTER_XID=881313112 and o.ANNUAL_XID=881313103 and b.ID=881313109"
+                    + " and o.FCOSTSCATEGORY_XID=b.FCOSTSITEM_XID and o.FCOSTITEMNAME_XID=b.FCOSTSITEML_XID and o.FINANCEACCOUNT_XID=b.FINANCEACCOUNT_XID")));
+            }
+            finally
+            {
+                Exec("delete from RATE_OPERTYPEDICLINE where SHEETPOINTER_XID=881313112");
+                Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEM where FCOSTSITEMC='EJJZ'))");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEM where FCOSTSITEMC='EJJZ')");
+                Exec("delete from D_FINANCECOSTSITEM where FCOSTSITEMC='EJJZ'");
+                Exec("delete from RATE_BUDGETFORWARDDETAIL where ID=881313110");
+                Exec("delete from RATE_BUDGETFORWARD where ID=881313105");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=881313109");
+                Exec("delete from D_PARAMETER_LINE where ID between 881313102 and 881313104");
+                Exec("delete from D_PARAMETER where ID=881313101");
+            }
+        }
     }
 }

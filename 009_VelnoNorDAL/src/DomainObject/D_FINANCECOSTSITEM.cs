@@ -14,5 +14,7 @@ namespace PanSchema.DomainObject
         public NullableDecimal Annual_xID { get; set; }
         public string FCostsItemC { get; set; }
         public string FCostsItemN { get; set; }
+        public NullableDecimal ComName_xID { get; set; }
+        public string IsUsing { get; set; }
     }
 }

@@ -20,7 +20,7 @@ namespace PanSchema.DomainObject
         public string IsPurchase { get; set; }
         public string IsTopic { get; set; }
         public NullableDecimal PurAgentOrg_xID { get; set; }
-        public string PurETA { get; set; }
+        public NullableDateTime PurETA { get; set; }
         public NullableDecimal PurForm_xID { get; set; }
         public string PurIsImport { get; set; }
         public NullableDecimal PurMode_xID { get; set; }
