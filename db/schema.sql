@@ -754,7 +754,7 @@ create table D_FINANCECOSTSITEML (
   ISPURCHASE varchar(4000),
   ISTOPIC varchar(4000),
   PURAGENTORG_XID numeric,
-  PURETA varchar(4000),
+  PURETA timestamp,
   PURFORM_XID numeric,
   PURISIMPORT varchar(4000),
   PURMODE_XID numeric,
@@ -3332,9 +3332,9 @@ create table RATE_BUDGETFORWARDDETAIL (
   ID numeric,
   SHEETPOINTER_XID numeric,
   BUDGETID numeric,
-  FCOSTSITEM numeric,
-  FCOSTSITEML numeric,
-  FINANCEACCOUNT numeric
+  FCOSTSITEM varchar(4000),
+  FCOSTSITEML varchar(4000),
+  FINANCEACCOUNT varchar(4000)
 );
 -- government-purchase budget declaration (plug-in 自动生成政府采购预算信息)
 create table RATE_BUDGETREPORTGOV (

@@ -1772,5 +1772,95 @@ namespace BackEnd.Tests
                 Exec("delete from C_CONTRACTSOURCECODE where ID=880004781");
             }
         }
+
+        [Fact]
+        public void GovernmentPurchaseInfoIsMadeOnceForEachApprovedPurchaseLineOfTheYear()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 已审批结束的二上批复(Rate_BudgetReportR)中有政府采购的明细行，其收支项目对应本年度预算
+                Exec("insert into RATE_BUDGETREPORTAGAIN(ID,ANNUAL_XID) values(881313001,881313002)");
+                Exec("insert into RATE_BUDGETREPORTR(ID,ANNUAL_XID) values(881313003,881313002)");
+                Exec("insert into AD_NODE(ID,NODENAME,NODETYPE) values(881313004,'结束','End')");
+                Exec("insert into AD_CHECKDOC(ID,DOCTABLENAME,DOCUMENTID,NEXTNODE_XID) values(881313005,'Rate_BudgetReportR',881313003,881313004)");
+                Exec("insert into D_FINANCECOSTSITEM(ID,ANNUAL_XID,FCOSTSITEMC,FCOSTSITEMN) values(881313006,881313002,'EJZC','EJ政采类别')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLN) values(881313007,881313006,'EJ政采项目')");
+                Exec("insert into D_FINANCEACCOUNT(ID,SHEETPOINTER_XID,NAME) values(881313008,881313007,'EJ政采用途')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,ANNUAL_XID,FCOSTSITEM_XID,FCOSTSITEML_XID,FINANCEACCOUNT_XID) values(881313009,881313002,881313006,881313007,881313008)");
+                Exec("insert into RATE_BUDGETREPORTLONER(ID,SHEETPOINTER_XID,FCOSTSITEM_XID,FCOSTSITEML,FINANCEACCOUNT) values(881313010,881313003,881313006,'EJ政采项目','EJ政采用途')");
+                Exec("insert into RATE_BUDGETREPORTLONERL(ID,SHEETPOINTER_XID,ISOUT,TWOUPAMOUNT) values(881313011,881313010,'N',100)");
+                Exec("insert into RATE_BUDGETREPORTGOV(ID,PROJECTNAME) values(881313012,'EJ采购项目')");
+                Exec("insert into RATE_BUDGETREPORTGOVPM(ID,SHEETPOINTER_XID,PURCHASEMODE_XID,PURCHASEPOLICY) values(881313013,881313012,881313014,'节能')");
+                Exec("insert into RATE_BUDGETREPORTGOVL(ID,MXID,SHEETPOINTER_XID,PURAMOUNT) values(881313015,881313010,881313013,60)");
+
+                Assert.True(Run("自动生成政府采购预算信息", "Rate_BudgetReportAgain", 881313001m, "预算编报二上", ref none, out message), message);
+                Assert.True(Run("自动生成政府采购预算信息", "Rate_BudgetReportAgain", 881313001m, "预算编报二上", ref none, out message), message);
+                DataTable info = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ANNUAL_XID,PURAMOUNT,PURMODE_XID,PURPOLICY,PURPROJECTNAME from RATE_GOVBUYINFO where BUDGETID_XID=881313009").Tables[0];
+                Assert.Single(info.Rows);
+                Assert.Equal(new object[] { 881313002m, 60m, 881313014m, "节能", "EJ采购项目" }, new object[] { Convert.ToDecimal(info.Rows[0][0]), Convert.ToDecimal(info.Rows[0][1]), Convert.ToDecimal(info.Rows[0][2]), info.Rows[0][3], info.Rows[0][4] });
+            }
+            finally
+            {
+                Exec("delete from RATE_GOVBUYINFO where BUDGETID_XID=881313009");
+                Exec("delete from RATE_BUDGETREPORTGOVL where ID=881313015");
+                Exec("delete from RATE_BUDGETREPORTGOVPM where ID=881313013");
+                Exec("delete from RATE_BUDGETREPORTGOV where ID=881313012");
+                Exec("delete from RATE_BUDGETREPORTLONERL where ID=881313011");
+                Exec("delete from RATE_BUDGETREPORTLONER where ID=881313010");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=881313009");
+                Exec("delete from D_FINANCEACCOUNT where ID=881313008");
+                Exec("delete from D_FINANCECOSTSITEML where ID=881313007");
+                Exec("delete from D_FINANCECOSTSITEM where ID=881313006");
+                Exec("delete from AD_CHECKDOC where ID=881313005");
+                Exec("delete from AD_NODE where ID=881313004");
+                Exec("delete from RATE_BUDGETREPORTR where ID=881313003");
+                Exec("delete from RATE_BUDGETREPORTAGAIN where ID=881313001");
+            }
+        }
+
+        [Fact]
+        public void NextYearCarryForwardMovesTheBudgetToItsItemsRemadeInTheNewYear()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(881313101,'R_Annual')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(881313102,881313101,'2090','2090')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(881313103,881313101,'2091','2091')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(881313104,'YSJZ003','结转后年预算')");
+                Exec("insert into D_FINANCECOSTSITEM(ID,ANNUAL_XID,FCOSTSITEMC,FCOSTSITEMN) values(881313106,881313102,'EJJZ','EJ结转类别')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLC,FCOSTSITEMLN) values(881313107,881313106,'EJJZ01','EJ结转项目')");
+                Exec("insert into D_FINANCEACCOUNT(ID,SHEETPOINTER_XID,CODE,NAME) values(881313108,881313107,'EJJZ0101','EJ结转用途')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,ANNUAL_XID,FCOSTSITEM_XID,FCOSTSITEML_XID,FINANCEACCOUNT_XID) values(881313109,881313102,881313106,881313107,881313108)");
+                Exec("insert into RATE_OPERTYPEDICLINE(ID,SHEETPOINTER_XID,ANNUAL_XID,FCOSTSCATEGORY_XID,FCOSTITEMNAME_XID,FINANCEACCOUNT_XID) values(881313111,881313112,881313102,881313106,881313107,881313108)");
+                Exec("insert into RATE_BUDGETFORWARD(ID,ANNUAL_XID,COMCODE_XID,FORWARDTYPE_XID) values(881313105,881313102,100000002,881313104)");
+                Exec("insert into RATE_BUDGETFORWARDDETAIL(ID,SHEETPOINTER_XID,BUDGETID,FCOSTSITEM,FCOSTSITEML,FINANCEACCOUNT) values(881313110,881313105,881313109,'EJ结转类别','EJ结转项目','EJ结转用途')");
+
+                // 新年度无此收支项目：按原编码重建类别、名称、资金用途，预算与预算选择定义随之转到新年度
+                Assert.True(Run("年度预算结转", "Rate_BudgetForward", 881313105m, "年度预算结转", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select b.ANNUAL_XID,c.FCOSTSITEMC,c.ANNUAL_XID,l.FCOSTSITEMLC,l.SHEETPOINTER_XID-c.ID,f.CODE,f.SHEETPOINTER_XID-l.ID from RATE_BUDGETACCOUNT b,D_FINANCECOSTSITEM c,D_FINANCECOSTSITEML l,D_FINANCEACCOUNT f"
+                    + " where b.FCOSTSITEM_XID=c.ID and b.FCOSTSITEML_XID=l.ID and b.FINANCEACCOUNT_XID=f.ID and b.ID=881313109").Tables[0];
+                Assert.Equal(new object[] { 881313103m, "EJJZ", 881313103m, "EJJZ01", 0m, "EJJZ0101", 0m }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), budget.Rows[0][1], Convert.ToDecimal(budget.Rows[0][2]), budget.Rows[0][3], Convert.ToDecimal(budget.Rows[0][4]), budget.Rows[0][5], Convert.ToDecimal(budget.Rows[0][6]) });
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from RATE_OPERTYPEDICLINE o,RATE_BUDGETACCOUNT b where o.SHEETPOINTER_XID=881313112 and o.ANNUAL_XID=881313103 and b.ID=881313109"
+                    + " and o.FCOSTSCATEGORY_XID=b.FCOSTSITEM_XID and o.FCOSTITEMNAME_XID=b.FCOSTSITEML_XID and o.FINANCEACCOUNT_XID=b.FINANCEACCOUNT_XID")));
+            }
+            finally
+            {
+                Exec("delete from RATE_OPERTYPEDICLINE where SHEETPOINTER_XID=881313112");
+                Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEM where FCOSTSITEMC='EJJZ'))");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEM where FCOSTSITEMC='EJJZ')");
+                Exec("delete from D_FINANCECOSTSITEM where FCOSTSITEMC='EJJZ'");
+                Exec("delete from RATE_BUDGETFORWARDDETAIL where ID=881313110");
+                Exec("delete from RATE_BUDGETFORWARD where ID=881313105");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=881313109");
+                Exec("delete from D_PARAMETER_LINE where ID between 881313102 and 881313104");
+                Exec("delete from D_PARAMETER where ID=881313101");
+            }
+        }
     }
 }
