@@ -1548,5 +1548,161 @@ namespace BackEnd.Tests
                 Exec("delete from D_FINANCECOSTSITEM where ID=881300061");
             }
         }
+
+        /// <summary>
+        /// 课题预算下达读的字典：项目类别 001 科研基金、资金来源 011/012(自筹资金)、本年度、预算类别 xmkz、课题分类归口、支出项目
+        /// </summary>
+        private static void TopicBudgetDictionaries()
+        {
+            Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,FCOSTSITEMN) values(881340002,'001','科研基金')");
+            Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(881340006,'YSZJLY'),(881340008,'R_Annual')");
+            Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME,ISINVALID) values(881340007,881340006,'012','自筹资金','N'),(881340027,881340006,'011','外拨资金','N'),"
+                + "(881340009,881340008,'" + DateTime.Now.ToString("yyyy") + "','" + DateTime.Now.ToString("yyyy") + "','N'),(881340024,null,'1001','财政资金','N')");
+            Exec("insert into RATE_BUDGETTYPE(ID,CODE) values(881340010,'xmkz')");
+            Exec("insert into GKORG_TOPIC(ID,TOPICCLASSFIY_XID,ISZF,ORGCODE_XID) values(881340005,881340004,'N',100000002)");
+            Exec("insert into RATE_BUDGETTOPICXM(ID,XMCODE,XMNAME,XMJOINTNAME) values(881340011,'EJ01','EJ设备费','EJ设备费')");
+        }
+
+        private static void DeleteTopicBudgetRows()
+        {
+            Exec("delete from RATE_BUDGETACCOUNT where FCOSTSITEM_XID=881340002");
+            Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=881340002)");
+            Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID=881340002");
+            Exec("delete from AD_SEQUENCE where NAME='RATE_BUDGETACCOUNT_BUDGETCODE' and PREFIX='" + DateTime.Now.ToString("yyyy") + "-'");
+            Exec("delete from RATE_BUDGETTOPIC where ID between 881340000 and 881340099");
+            Exec("delete from RATE_BUDGETTOPICXM where ID=881340011");
+            Exec("delete from GKORG_TOPIC where ID=881340005");
+            Exec("delete from RATE_BUDGETTYPE where ID=881340010");
+            Exec("delete from D_PARAMETER_LINE where ID in (881340007,881340009,881340024,881340027)");
+            Exec("delete from D_PARAMETER where ID in (881340006,881340008)");
+            Exec("delete from D_FINANCECOSTSITEM where ID=881340002");
+        }
+
+        [Fact]
+        public void MatchingFundBreakdownCreatesTheTopicsBudgetAndAddsToItWhenReleasedAgain()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                TopicBudgetDictionaries();
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,TOPICNAME) values(881340001,'EJ-KT-N1','EJ课题N1')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLC,FCOSTSITEMLN,TOPICCLASSIFY_XID) values(881340003,881340002,'EJ-KT-N1','EJ课题N1',881340004)");
+                Exec("insert into RATE_BUDGETTOPICPTPF(ID,BILLCODE,TOPICCODE_XID,COMCODE_XID,CREATECODE_XID,PFCODE) values(881340012,'EJ-PT-N1',881340001,100000000,100000001,'EJCZ01')");
+                Exec("insert into RATE_BUDGETTOPICPTPFL(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(881340013,881340012,881340011,80)");
+
+                // 支出项目成为课题预算项目下的资金用途，按课题控制、自筹资金的预算进入课题分类的归口部门；再下达一次加在同一预算上
+                Assert.True(Run("预算下达_配套资金到账分解", "Rate_BudgetTopicPTPF", 881340012m, "配套资金下达及分解", ref none, out message), message);
+                Assert.True(Run("预算下达_配套资金到账分解", "Rate_BudgetTopicPTPF", 881340012m, "配套资金下达及分解", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select b.BUDGETCODE,b.BUDGETAMOUNT,b.BUDGETREMAIN,b.BUDGETSOURCE_XID,b.UPORGNAME_XID,b.FISCALBUDGETID,a.CODE from RATE_BUDGETACCOUNT b"
+                    + " join D_FINANCEACCOUNT a on a.ID=b.FINANCEACCOUNT_XID where b.FCOSTSITEML_XID=881340003").Tables[0];
+                Assert.Single(budget.Rows);
+                Assert.Equal(new object[] { DateTime.Now.ToString("yyyy") + "-0001", 160m, 160m, 881340007m, 100000002m, "EJCZ01", "EJ01" }, new object[] { budget.Rows[0][0],
+                    Convert.ToDecimal(budget.Rows[0][1]), Convert.ToDecimal(budget.Rows[0][2]), Convert.ToDecimal(budget.Rows[0][3]), Convert.ToDecimal(budget.Rows[0][4]), budget.Rows[0][5], budget.Rows[0][6] });
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETTOPICPTPFL where ID=881340013");
+                Exec("delete from RATE_BUDGETTOPICPTPF where ID=881340012");
+                DeleteTopicBudgetRows();
+            }
+        }
+
+        [Fact]
+        public void TopicFundArrivalOfFinancialFundsCreatesAFinancialTopicBudget()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                TopicBudgetDictionaries();
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,TOPICNAME) values(881340021,'EJ-KT-N2','EJ课题N2')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLC,FCOSTSITEMLN,TOPICCLASSIFY_XID) values(881340022,881340002,'EJ-KT-N2','EJ课题N2',881340004)");
+                Exec("insert into RATE_BUDGETSPLIT(ID,FUNDSCODE,FUNDSNATURE_XID,FUNDSTYPE_XID,FUNDSTYPELINE_XID) values(881340023,'EJCZ02',881340024,881340025,881340026)");
+                Exec("insert into RATE_BUDGETSPLITL(ID,TOPICCODE_XID) values(881340028,881340021)");
+                Exec("insert into RATE_BUDGETSPLITACCOUNT(ID,SPLITID_XID,TRANSFERID_XID) values(881340029,881340028,881340023)");
+                Exec("insert into RATE_BUDGETTOPICWBDZ(ID,BILLCODE,SPLITCODE_XID) values(881340030,'EJ-DZ-N2',881340029)");
+                Exec("insert into RATE_BUDGETTOPICWBDZL(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(881340031,881340030,881340011,70)");
+
+                // 到账资金性质为财政资金：外拨资金来源、财政资金的预算，带到账单的资金类型与财政编码
+                Assert.True(Run("预算下达_课题资金到账分解", "Rate_BudgetTopicWBDZ", 881340030m, "课题资金到账及分解", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select BUDGETAMOUNT,BUDGETSOURCE_XID,ISCZZJ,FUNDSTYPE_XID,FUNDSTYPEL_XID,FISCALBUDGETID from RATE_BUDGETACCOUNT where FCOSTSITEML_XID=881340022").Tables[0];
+                Assert.Equal(new object[] { 70m, 881340027m, "Y", 881340025m, 881340026m, "EJCZ02" }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), Convert.ToDecimal(budget.Rows[0][1]),
+                    budget.Rows[0][2], Convert.ToDecimal(budget.Rows[0][3]), Convert.ToDecimal(budget.Rows[0][4]), budget.Rows[0][5] });
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETTOPICWBDZL where ID=881340031");
+                Exec("delete from RATE_BUDGETTOPICWBDZ where ID=881340030");
+                Exec("delete from RATE_BUDGETSPLITACCOUNT where ID=881340029");
+                Exec("delete from RATE_BUDGETSPLITL where ID=881340028");
+                Exec("delete from RATE_BUDGETSPLIT where ID=881340023");
+                DeleteTopicBudgetRows();
+            }
+        }
+
+        [Fact]
+        public void MatchingRewardReleaseAddsARewardFundUseAndItsBudget()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            object next = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='RATE_BUDGETTOPICPTDZ'");
+            try
+            {
+                TopicBudgetDictionaries();
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,TOPICNAME) values(881340041,'EJ-KT-N3','EJ课题N3')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLC,FCOSTSITEMLN) values(881340042,881340002,'EJ-KT-N3','EJ课题N3')");
+                Exec("insert into D_FINANCEACCOUNT(ID,SHEETPOINTER_XID,CODE,NAME) values(881340043,881340042,'00000003','EJ其他')");
+                Exec("insert into RATE_BUDGETTOPICJLPLL(ID,SHEETPOINTER_XID,TOPICCODE_XID,ISSUEAMOUNT) values(881340044,881340045,881340041,60)");
+
+                // 课题预算项目下新增资金用途“配套奖励经费”(编码接最大编码)，其上一笔自筹资金的课题配套预算
+                Assert.True(Run("科研配套奖励经费下达", "Rate_BudgetTopicPTPL", 881340045m, "科研配套奖励经费下达", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select a.CODE,b.BUDGETAMOUNT,b.BUDGETSOURCE_XID,b.ISTOPICMATING from RATE_BUDGETACCOUNT b"
+                    + " join D_FINANCEACCOUNT a on a.ID=b.FINANCEACCOUNT_XID and a.NAME='配套奖励经费' where b.FCOSTSITEML_XID=881340042").Tables[0];
+                Assert.Equal(new object[] { "00000004", 60m, 881340007m, "Y" }, new object[] { budget.Rows[0][0], Convert.ToDecimal(budget.Rows[0][1]), Convert.ToDecimal(budget.Rows[0][2]), budget.Rows[0][3] });
+            }
+            finally
+            {
+                Exec("update AD_SEQUENCE set CURRENTNEXT=" + next + " where NAME='RATE_BUDGETTOPICPTDZ'");
+                Exec("delete from RATE_BUDGETTOPICJLPLL where ID=881340044");
+                DeleteTopicBudgetRows();
+            }
+        }
+
+        [Fact]
+        public void MatchingBatchReleaseRecordsTheArrivalAndCreatesTheBudgetOnOtherSpending()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            object next = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='RATE_BUDGETTOPICPTDZ'");
+            try
+            {
+                TopicBudgetDictionaries();
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,TOPICNAME) values(881340051,'EJ-KT-N4','EJ课题N4')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLC,FCOSTSITEMLN) values(881340052,881340002,'EJ-KT-N4','EJ课题N4')");
+                Exec("insert into D_FINANCEACCOUNT(ID,SHEETPOINTER_XID,CODE,NAME) values(881340053,881340052,'00000001','其他支出')");
+                Exec("insert into RATE_BUDGETTOPICPTPL(ID,BILLCODE) values(881340054,'EJ-PL-N4')");
+                Exec("insert into RATE_BUDGETTOPICPTPLL(ID,SHEETPOINTER_XID,TOPICCODE_XID,ISSUEAMOUNT) values(881340055,881340054,881340051,40)");
+
+                // 课题记一笔本年配套资金到账(下达单号)，“其他支出”上一笔课题配套预算
+                Assert.True(Run("配套资金批量下达预算写入", "Rate_BudgetTopicPTPL", 881340054m, "配套资金批量下达", ref none, out message), message);
+                DataTable arrival = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select AMOUNT,REMAINAMOUNT,ANNUAL,BILLCODE from RATE_BUDGETTOPICPTDZ where SHEETPOINTER_XID=881340051").Tables[0];
+                Assert.Equal(new object[] { 40m, 40m, DateTime.Now.ToString("yyyy"), "EJ-PL-N4" }, new object[] { Convert.ToDecimal(arrival.Rows[0][0]), Convert.ToDecimal(arrival.Rows[0][1]), arrival.Rows[0][2], arrival.Rows[0][3] });
+                Assert.Equal(40m, Convert.ToDecimal(Scalar("select BUDGETAMOUNT from RATE_BUDGETACCOUNT where ISTOPICMATING='Y' and FINANCEACCOUNT_XID=881340053")));
+                Assert.Equal(Convert.ToDecimal(next) + 1, Convert.ToDecimal(Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='RATE_BUDGETTOPICPTDZ'")));
+            }
+            finally
+            {
+                Exec("update AD_SEQUENCE set CURRENTNEXT=" + next + " where NAME='RATE_BUDGETTOPICPTDZ'");
+                Exec("delete from RATE_BUDGETTOPICPTDZ where SHEETPOINTER_XID=881340051");
+                Exec("delete from RATE_BUDGETTOPICPTPLL where ID=881340055");
+                Exec("delete from RATE_BUDGETTOPICPTPL where ID=881340054");
+                DeleteTopicBudgetRows();
+            }
+        }
     }
 }

@@ -387,7 +387,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             if (result == null)
             {
                 string id = Guid.NewGuid().ToString().Replace("-", "");
-                sql = " insert AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
+                sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, yearstr + "-"));
             }
             else
@@ -709,7 +709,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             if (result == null)
             {
                 string id = Guid.NewGuid().ToString().Replace("-", "");
-                sql = " insert AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
+                sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, yearstr + "-"));
             }
             else
@@ -1292,7 +1292,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             {
                 string id = Guid.NewGuid().ToString().Replace("-", "");
 
-                sql = " insert AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
+                sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
 
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, budgetcode + "-"));
             }
@@ -1306,7 +1306,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             DataTable FCostsItemCdt = this.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from D_FinanceCostsItem where FCostsItemN='科研基金'").Tables[0];
             string FCostsItem_xid = FCostsItemCdt.Rows[0]["id"].ToString();
             string updSql = "";
-            decimal adindex = decimal.Parse(this.RunServerFunction.DBFunction.ExecuteScalar(CommandType.Text, "select CURRENTNEXT from AD_SEQUENCE where name='Rate_BudgetTopicPTDZ'").ToString());
+            decimal adindex = decimal.Parse(this.RunServerFunction.DBFunction.ExecuteScalar(CommandType.Text, "select CURRENTNEXT from AD_SEQUENCE where name='RATE_BUDGETTOPICPTDZ'").ToString());
             for (int i = 0; i < detaildt.Rows.Count; i++)
             {
                 DataRow detailDr = detaildt.Rows[i];
@@ -1425,7 +1425,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
 
 
             //更新AD序列
-            updSql = updSql + "update AD_SEQUENCE set CURRENTNEXT=" + ((adindex + (decimal)detaildt.Rows.Count)) + "  where name='Rate_BudgetTopicPTDZ';";
+            updSql = updSql + "update AD_SEQUENCE set CURRENTNEXT=" + ((adindex + (decimal)detaildt.Rows.Count)) + "  where name='RATE_BUDGETTOPICPTDZ';";
 
             this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, updSql);
             return true;
@@ -1752,7 +1752,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             {
                 string id = Guid.NewGuid().ToString().Replace("-", "");
 
-                sql = " insert AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
+                sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
 
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, budgetcode + "-"));
             }
@@ -1766,7 +1766,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             DataTable FCostsItemCdt = this.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from D_FinanceCostsItem where FCostsItemN='科研基金'").Tables[0];
             string FCostsItem_xid = FCostsItemCdt.Rows[0]["id"].ToString();
             string updSql = "";
-            decimal adindex = decimal.Parse(this.RunServerFunction.DBFunction.ExecuteScalar(CommandType.Text, "select CURRENTNEXT from AD_SEQUENCE where name='Rate_BudgetTopicPTDZ'").ToString());
+            decimal adindex = decimal.Parse(this.RunServerFunction.DBFunction.ExecuteScalar(CommandType.Text, "select CURRENTNEXT from AD_SEQUENCE where name='RATE_BUDGETTOPICPTDZ'").ToString());
             for (int i = 0; i < detaildt.Rows.Count; i++)
             {
                 DataRow detailDr = detaildt.Rows[i];
@@ -1845,7 +1845,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
 
 
             //更新AD序列
-            updSql = updSql + "update AD_SEQUENCE set CURRENTNEXT=" + ((adindex + (decimal)detaildt.Rows.Count)) + "  where name='Rate_BudgetTopicPTDZ';";
+            updSql = updSql + "update AD_SEQUENCE set CURRENTNEXT=" + ((adindex + (decimal)detaildt.Rows.Count)) + "  where name='RATE_BUDGETTOPICPTDZ';";
 
             this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, updSql);
             return true;
