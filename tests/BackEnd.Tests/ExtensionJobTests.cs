@@ -2018,5 +2018,39 @@ namespace BackEnd.Tests
                 DeleteTopicBudgetRows();
             }
         }
+
+        [Fact]
+        public void HistoryTopicOfAFinishedMaintenanceGetsItsBudgetOnceAndIsMarkedDealt()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                TopicBudgetDictionaries();
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,TOPICNAME,ISLSDR,ISDEAL) values(881340061,'EJ-KT-N5','EJ课题N5','Y','N')");
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLC,FCOSTSITEMLN,TOPICCLASSIFY_XID) values(881340062,881340002,'EJ-KT-N5','EJ课题N5',881340004)");
+                Exec("insert into D_FINANCEACCOUNT(ID,SHEETPOINTER_XID,CODE,NAME) values(881340063,881340062,'EJ01','EJ设备费')");
+                Exec("insert into RATE_BUDGETTOPICFJ(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(881340064,881340061,881340011,90)");
+                Exec("insert into AD_NODE(ID,NODETYPE) values(881340065,'End')");
+                Exec("insert into AD_CHECKDOC(ID,DOCTYPE,DOCUMENTID,NEXTNODE_XID) values(881340066,'课题新增维护',881340061,881340065)");
+
+                // 审批结束的历史导入课题：分解的支出项目上一笔外拨资金的课题预算(本年首个预算编码)，课题记为已处理，再运行不重复生成
+                Assert.True(Run("历史课题生成预算", "Rate_BudgetTopic", 881340061m, "课题新增维护", ref none, out message), message);
+                Assert.True(Run("历史课题生成预算", "Rate_BudgetTopic", 881340061m, "课题新增维护", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select BUDGETCODE,BUDGETAMOUNT,BUDGETSOURCE_XID,UPORGNAME_XID from RATE_BUDGETACCOUNT where FINANCEACCOUNT_XID=881340063").Tables[0];
+                Assert.Single(budget.Rows);
+                Assert.Equal(new object[] { DateTime.Now.ToString("yyyy") + "-0001", 90m, 881340027m, 100000002m }, new object[] { budget.Rows[0][0],
+                    Convert.ToDecimal(budget.Rows[0][1]), Convert.ToDecimal(budget.Rows[0][2]), Convert.ToDecimal(budget.Rows[0][3]) });
+                Assert.Equal("Y", Scalar("select ISDEAL from RATE_BUDGETTOPIC where ID=881340061"));
+            }
+            finally
+            {
+                Exec("delete from AD_CHECKDOC where ID=881340066");
+                Exec("delete from AD_NODE where ID=881340065");
+                Exec("delete from RATE_BUDGETTOPICFJ where ID=881340064");
+                DeleteTopicBudgetRows();
+            }
+        }
     }
 }

@@ -1906,7 +1906,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             {
                 string id = Guid.NewGuid().ToString().Replace("-", "");
 
-                sql = " insert AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
+                sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
 
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, year + "-"));
             }
