@@ -3414,3 +3414,12 @@ create table C_CONTRACTALTERPURL (
   SHEETPOINTER_XID numeric
 );
 alter table C_CONTRACTALTERPURBUDGET add column if not exists BUDGETID numeric, add column if not exists BUDGETORGID numeric, add column if not exists CONTRACTAMOUNT numeric;
+-- ==== issue 13 cards h13o ====
+-- contract's government purchase detail (api/Nk/GetGovDetail): the purchase lines' suppliers, the unit purchase plan lines
+alter table PUR_BUYAPPLYL add column if not exists SUPPLIERID varchar(4000);
+create table PUR_UNITAPPLYL (
+  ID numeric,
+  SHEETPOINTER_XID numeric,
+  SUPPLIERID varchar(4000)
+);
+-- ==== end issue 13 cards h13o ====

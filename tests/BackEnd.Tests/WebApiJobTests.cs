@@ -1025,5 +1025,29 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from d_parameter_line where id=991731201");
             }
         }
+
+        [Fact]
+        public void GovernmentPurchaseDetailOfAContractListsThePurchaseLinesOfItsSupplier()
+        {
+            Admin();
+            try
+            {
+                // 合同来源 001 采购申请单：申请单明细中供应商含合同对方单位的行
+                MobileTests.Exec("insert into d_parameter_line(id,valuecode) values (991731301,'001')");
+                MobileTests.Exec("insert into c_contractapproval(id,contractsource_xid,applyid,oppositecomname_xid) values (991731302,991731301,991731303,991731304)");
+                MobileTests.Exec("insert into c_contractaccount(id,billcode_xid) values (991731305,991731302)");
+                MobileTests.Exec("insert into pur_buyapplyl(id,sheetpointer_xid,supplierid) values (991731306,991731303,'991731309,991731304'),(991731307,991731303,'991731309')");
+                R r = new NkController().GetGovDetail(JObject.FromObject(new { accountid = "991731305" }));
+                Assert.True((string)r["Code"] == "S", (string)r["Message"]);
+                Assert.Equal("991731306", Assert.Single((List<Hashtable>)r["Result"])["ID"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from pur_buyapplyl where sheetpointer_xid=991731303");
+                MobileTests.Exec("delete from c_contractaccount where id=991731305");
+                MobileTests.Exec("delete from c_contractapproval where id=991731302");
+                MobileTests.Exec("delete from d_parameter_line where id=991731301");
+            }
+        }
     }
 }
