@@ -3414,3 +3414,7 @@ create table C_CONTRACTALTERPURL (
   SHEETPOINTER_XID numeric
 );
 alter table C_CONTRACTALTERPURBUDGET add column if not exists BUDGETID numeric, add column if not exists BUDGETORGID numeric, add column if not exists CONTRACTAMOUNT numeric;
+-- ==== issue 13 cards h13q ====
+-- budget check on detail lines and pay ratio (api/Nk/BudgetValid, executive 预算验证提交前通用): the rule's detail table, the pay document's over-ratio
+alter table C_BUDGETCONFIG add column if not exists DOCDETAILTABLE varchar(4000);
+alter table RATE_FUNDDOCTYPE add column if not exists ISOVER varchar(4000), add column if not exists OVERRATIO numeric;
