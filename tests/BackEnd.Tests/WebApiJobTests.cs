@@ -1025,5 +1025,67 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from d_parameter_line where id=991731201");
             }
         }
+
+        [Fact]
+        public void PurchaseApplyDetailLineAboveTheBudgetRemainFailsTheBudgetCheck()
+        {
+            Admin();
+            try
+            {
+                // 采购申请按明细扣减(C_BudgetConfig.DocDetailTable = Pur_BuyApplyL)，按总额控制的预算余额 1000；一条明细 1200 不通过
+                MobileTests.Exec("insert into rate_budgettype(id,name) values (991732001,'按总额控制')");
+                MobileTests.Exec("insert into rate_budgetaccount(id,budgetcode,budgetype_xid,frozenamount,frozenremain,isusedamount,isusedremain) values (991732002,'J32',991732001,0,1000,0,1000)");
+                MobileTests.Exec("insert into ad_menutree(id,name,doctype) values (991732003,'采购申请','采购申请')");
+                MobileTests.Exec("insert into d_parameter_line(id,valuecode,valuename) values (991732004,'MXKJ','明细扣减')");
+                MobileTests.Exec("insert into c_budgetconfig(id,code_xid,category_xid,applyfield,payfield,docdetailtable) values (991732005,991732003,991732004,'ApplyAmount','PaymentAmount','Pur_BuyApplyL')");
+                MobileTests.Exec("insert into pur_buyapply(id,billcode) values (991732006,'CG-J32-1'),(991732007,'CG-J32-2')");
+                MobileTests.Exec("insert into pur_buyapplyl(id,sheetpointer_xid,budget_xid,applyamount,paymentamount) values (991732008,991732006,991732002,300,300),(991732009,991732006,991732002,400,400),(991732010,991732007,991732002,1200,1200)");
+                Assert.Equal("Y", ((Hashtable)new NkController().BudgetValid(JObject.FromObject(new { doctype = "采购申请", docid = "991732006", type = "0" }))["Result"])["success"]);
+                Hashtable refused = (Hashtable)new NkController().BudgetValid(JObject.FromObject(new { doctype = "采购申请", docid = "991732007", type = "0" }))["Result"];
+                Assert.Equal(new object[] { "N", "申请金额【1200】大于预算余额【1000】" }, new[] { refused["success"], refused["Message"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from pur_buyapplyl where id in (991732008,991732009,991732010)");
+                MobileTests.Exec("delete from pur_buyapply where id in (991732006,991732007)");
+                MobileTests.Exec("delete from c_budgetconfig where id=991732005");
+                MobileTests.Exec("delete from d_parameter_line where id=991732004");
+                MobileTests.Exec("delete from ad_menutree where id=991732003");
+                MobileTests.Exec("delete from rate_budgetaccount where id=991732002");
+                MobileTests.Exec("delete from rate_budgettype where id=991732001");
+            }
+        }
+
+        [Fact]
+        public void PurchaseApplyDetailPaymentAboveTheAllowedOverRatioFailsTheCommonBudgetCheck()
+        {
+            Admin();
+            try
+            {
+                // 执行体“预算验证提交前通用”按明细扣减的支付验证：付款单据定义 Pur_BuyApply 可超申请 10%；申请 100 付 105 通过，付 115 不通过
+                MobileTests.Exec("insert into rate_budgettype(id,name) values (991733001,'按总额控制')");
+                MobileTests.Exec("insert into rate_budgetaccount(id,budgetcode,budgetype_xid,frozenamount,frozenremain,isusedamount,isusedremain) values (991733002,'J33',991733001,0,1000,0,1000)");
+                MobileTests.Exec("insert into ad_menutree(id,name,doctype) values (991733003,'采购申请','采购申请')");
+                MobileTests.Exec("insert into d_parameter_line(id,valuecode,valuename) values (991733004,'MXKJ','明细扣减')");
+                MobileTests.Exec("insert into c_budgetconfig(id,code_xid,category_xid,applyfield,payfield,docdetailtable) values (991733005,991733003,991733004,'ApplyAmount','PaymentAmount','Pur_BuyApplyL')");
+                MobileTests.Exec("insert into rate_funddoctype(id,paycardname,isover,overratio) values (991733006,'Pur_BuyApply','Y',10)");
+                MobileTests.Exec("insert into pur_buyapply(id,billcode) values (991733007,'CG-J33-1'),(991733008,'CG-J33-2')");
+                MobileTests.Exec("insert into pur_buyapplyl(id,sheetpointer_xid,budget_xid,applyamount,paymentamount) values (991733009,991733007,991733002,100,105),(991733010,991733008,991733002,100,115)");
+                Assert.Equal("Y", ((Hashtable)new NkController().BudgetValidCommon(JObject.FromObject(new { doctype = "采购申请", docid = "991733007", type = "1" }))["Result"])["success"]);
+                Hashtable refused = (Hashtable)new NkController().BudgetValidCommon(JObject.FromObject(new { doctype = "采购申请", docid = "991733008", type = "1" }))["Result"];
+                Assert.Equal(new object[] { "N", "单据支付金额【115】已超出事前申请金额【100】的百分之10!" }, new[] { refused["success"], refused["Message"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from pur_buyapplyl where id in (991733009,991733010)");
+                MobileTests.Exec("delete from pur_buyapply where id in (991733007,991733008)");
+                MobileTests.Exec("delete from rate_funddoctype where id=991733006");
+                MobileTests.Exec("delete from c_budgetconfig where id=991733005");
+                MobileTests.Exec("delete from d_parameter_line where id=991733004");
+                MobileTests.Exec("delete from ad_menutree where id=991733003");
+                MobileTests.Exec("delete from rate_budgetaccount where id=991733002");
+                MobileTests.Exec("delete from rate_budgettype where id=991733001");
+            }
+        }
     }
 }
