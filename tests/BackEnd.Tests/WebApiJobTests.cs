@@ -1097,7 +1097,9 @@ namespace BackEnd.Tests
                 MobileTests.Exec("insert into pur_buyapplyl(id,sheetpointer_xid,budget_xid,applyamount,paymentamount) values (991733009,991733007,991733002,100,105),(991733010,991733008,991733002,100,115)");
                 Assert.Equal("Y", ((Hashtable)new NkController().BudgetValidCommon(JObject.FromObject(new { doctype = "采购申请", docid = "991733007", type = "1" }))["Result"])["success"]);
                 Hashtable refused = (Hashtable)new NkController().BudgetValidCommon(JObject.FromObject(new { doctype = "采购申请", docid = "991733008", type = "1" }))["Result"];
-                Assert.Equal(new object[] { "N", "单据支付金额【115】已超出事前申请金额【100】的百分之10!" }, new[] { refused["success"], refused["Message"] });
+                // 消息前缀是单例执行体上次运行的过程名(procName)，随先前的调用而变
+                Assert.Equal("N", refused["success"]);
+                Assert.EndsWith("单据支付金额【115】已超出事前申请金额【100】的百分之10!", (string)refused["Message"]);
             }
             finally
             {
