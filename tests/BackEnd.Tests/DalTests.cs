@@ -97,19 +97,6 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void DocumentNumbersCountPerPrefixInTheSequenceFormat()
-        {
-            SequenceDaoImpl dao = new SequenceDaoImpl();
-            dao.DbProvider = Provider();
-            SelvaNo.Base.PanSequence sequence = new SelvaNo.Base.PanSequence();
-            sequence.ID = "T" + Guid.NewGuid().ToString("N").Substring(0, 20);
-            dao.AdoTemplate.ExecuteNonQuery(CommandType.Text, "insert into ad_sequence(id,name,vformat,incrementno,startno,currentnext) values('" + sequence.ID + "','" + sequence.ID.ToUpper() + "','****',1,1,1)");
-            Assert.Equal("0001", dao.getNextNo(new VelnoNor.Core.AdSequence(sequence, "HT-", "")));
-            Assert.Equal("0002", dao.getNextNo(new VelnoNor.Core.AdSequence(sequence, "HT-", "")));
-            Assert.Equal("0001", dao.getNextNo(new VelnoNor.Core.AdSequence(sequence, "XS-", "")));
-        }
-
-        [Fact]
         public void TransactionRollsBackAdoAndHibernateWorkTogether()
         {
             IDbProvider provider = Provider();

@@ -253,7 +253,7 @@ namespace VelnoNor.Controllers
             Dictionary<string, string> result = new Dictionary<string, string>();    
             result.Add("name", parameter.Name);
             result.Add("direction",directionType);
-            result.Add("valueType", ProcessValueType.ToTypeName(ProcessValueType.ToPanCommonValueType(parameter.Type.ToString())));
+            result.Add("valueType", ProcessValueType.ToPanCommonValueType(parameter.Type.ToString()).MainName());
             result.Add("length", parameter.Length.ToString());
             result.Add("fraction", parameter.Decimal.ToString());
             result.Add("defaultValue", parameter.Value);

@@ -173,14 +173,6 @@ namespace AlveLix
         }
         #endregion
 
-        /// <summary>
-        /// 类型名称（PanCommonValueType 有同值的别名，ToString 得到的名称不确定）
-        /// </summary>
-        public static string ToTypeName(PanCommonValueType valueType)
-        {
-            return new string[] { "Boolean", "Date", "Decimal", "String", "Time" }[(int)valueType];
-        }
-
         public static PanCommonValueType ToPanCommonValueType(string typeName)
         {
             if (!StringProecss.IsNullOrBlank(typeName))
@@ -346,7 +338,7 @@ namespace AlveLix
 
         public static object ConvertTo(string value, PanCommonValueType typeName)
         {
-            return ConvertTo(value, ToTypeName(typeName));
+            return ConvertTo(value, typeName.MainName());
         }
 
         public static bool CanConvertTo(string value, string typeName, ref string errorMsg)
@@ -599,7 +591,7 @@ namespace AlveLix
             xDoc.LoadXml("<VS></VS>");
             XmlNode rootNode = xDoc.DocumentElement;
 
-            XmlOperateCollection.AddXmlAttribute("Type", ToTypeName(valueType).ToLower(), rootNode, xDoc);
+            XmlOperateCollection.AddXmlAttribute("Type", valueType.MainName().ToLower(), rootNode, xDoc);
 
             if (!Check.IsNullOrDBNull(values))
             {
