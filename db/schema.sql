@@ -3427,3 +3427,12 @@ create table PUR_UNITAPPLYL (
 -- budget check on detail lines and pay ratio (api/Nk/BudgetValid, executive 预算验证提交前通用): the rule's detail table, the pay document's over-ratio
 alter table C_BUDGETCONFIG add column if not exists DOCDETAILTABLE varchar(4000);
 alter table RATE_FUNDDOCTYPE add column if not exists ISOVER varchar(4000), add column if not exists OVERRATIO numeric;
+-- issue 20: budget/topic columns and tables the topic and release executives read (预算资金到账拆分_写入台账, 写入下拨资金记录, 预算到账通知, 课题负责人授权执行,
+-- 写入预算项目维护_预算下达_002规培 on the 预算下达 card Rate_BudgetXD)
+alter table RATE_BUDGETSPLIT add column if not exists TRANSFERDATE timestamp, add column if not exists BILLCODE varchar(4000), add column if not exists AMOUNT numeric;
+alter table RATE_BUDGETSPLITL add column if not exists ZJAMOUNT numeric, add column if not exists JJAMOUNT numeric, add column if not exists ZJTAX numeric, add column if not exists JJTAX numeric;
+alter table RATE_BUDGETXD add column if not exists BILLCODE varchar(4000), add column if not exists CREATECODE_XID numeric, add column if not exists ORGCODE_XID numeric,
+  add column if not exists FUNDSNATURE_XID numeric, add column if not exists FUNDSTYPE_XID numeric, add column if not exists FUNDSTYPELINE_XID numeric, add column if not exists FUNDSCODE varchar(4000),
+  add column if not exists AMOUNT numeric, add column if not exists GPSZJXAMOUNT numeric, add column if not exists GPSJAMOUNT numeric, add column if not exists GPQTAMOUNT numeric, add column if not exists GPTQAMOUNT numeric;
+create table if not exists RATE_TOPICSPLITUSER (ID numeric primary key, NOTICEUSERCODE_XID numeric);
+create table if not exists RATE_BUDGETTOPICAUTHORIZEQ (ID numeric primary key, SHEETPOINTER_XID numeric, USERCODE_XID numeric, ISQX varchar(4000));

@@ -344,3 +344,5 @@ insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, C
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('D_SYPROJECT_PROJECTCODE', 'D_SYPROJECT_PROJECTCODE', 'no', '****', 1, 1, 1);
 -- budget code of a budget made by an adjustment (预算调整执行2): year-0001
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('RATE_BUDGETACCOUNT_BUDGETCODE', 'RATE_BUDGETACCOUNT_BUDGETCODE', 'no', '****', 1, 1, 1);
+-- issue 20: 预算下达 (Rate_BudgetXD) field contrast for the documents its flows carry
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000041, '预算下达', 'Amount', 'BillCode');

@@ -2052,5 +2052,134 @@ namespace BackEnd.Tests
                 DeleteTopicBudgetRows();
             }
         }
+
+        [Fact]
+        public void FundArrivalToSplitGetsAnUnsplitLedgerRowPerSplitLine()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 到账资金性质 100000245(须拆分)：每条科研资金拆分明细记一行未拆分的台账
+                Exec("insert into RATE_BUDGETSPLIT(ID,FUNDSNATURE_XID,AFTERTAXAMOUNT) values(882030001,100000245,100)");
+                Exec("insert into RATE_BUDGETSPLITL(ID,SHEETPOINTER_XID,TOPICCODE_XID,TRANSFERAMOUNT) values(882030002,882030001,882030004,60),(882030003,882030001,882030005,40)");
+
+                Assert.True(Run("预算资金到账拆分_写入台账", "Rate_BudgetSplit", 882030001m, "预算资金到账拆分", ref none, out message), message);
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from RATE_BUDGETSPLITACCOUNT where TRANSFERID_XID=882030001 and ISSPLIT='N' and SPLITID_XID in (882030002,882030003)")));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETSPLITACCOUNT where TRANSFERID_XID=882030001");
+                Exec("delete from RATE_BUDGETSPLITL where SHEETPOINTER_XID=882030001");
+                Exec("delete from RATE_BUDGETSPLIT where ID=882030001");
+            }
+        }
+
+        [Fact]
+        public void FundArrivalRecordsEachTopicsShareWithItsBillCodeAndDate()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 到账单 EJ-DZ-C1(2099-03-01)拆给课题：直接 80 + 间接 20，税 6 + 4，税后 90
+                Exec("insert into RATE_BUDGETSPLIT(ID,BILLCODE,TRANSFERDATE) values(882030011,'EJ-DZ-C1',to_date('2099-03-01','yyyy-mm-dd'))");
+                Exec("insert into RATE_BUDGETSPLITL(ID,SHEETPOINTER_XID,TOPICCODE_XID,TRANSFERAMOUNT,ZJAMOUNT,JJAMOUNT,ZJTAX,JJTAX) values(882030012,882030011,882030013,90,80,20,6,4)");
+
+                Assert.True(Run("写入下拨资金记录", "Rate_BudgetSplit", 882030011m, "预算资金到账拆分", ref none, out message), message);
+                DataTable history = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select BILLCODE,to_char(INDATE,'yyyy-mm-dd'),BEFORETAX,TAX,AFTERTAX from RATE_BUDGETTOPICHISTORY where SHEETPOINTER_XID=882030013").Tables[0];
+                Assert.Equal(new object[] { "EJ-DZ-C1", "2099-03-01", 100m, 10m, 90m }, new object[] { history.Rows[0][0], history.Rows[0][1],
+                    Convert.ToDecimal(history.Rows[0][2]), Convert.ToDecimal(history.Rows[0][3]), Convert.ToDecimal(history.Rows[0][4]) });
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETTOPICHISTORY where SHEETPOINTER_XID=882030013");
+                Exec("delete from RATE_BUDGETSPLITL where ID=882030012");
+                Exec("delete from RATE_BUDGETSPLIT where ID=882030011");
+            }
+        }
+
+        [Fact]
+        public void ResidentTrainingReleaseCreatesItsFourFinancialBudgets()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            string year = DateTime.Now.ToString("yyyy");
+            try
+            {
+                // 预算下达单：财政资金、规培资金；学生补助中央 40、省级 30，师资绩效 20，其他费用 10
+                Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(882030021,'R_Annual'),(882030022,'YSZJLY')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUENAME,ISINVALID) values(882030023,882030021,'" + year + "','N'),(882030024,882030022,'外拨资金','N'),(882030025,null,'财政资金','N')");
+                Exec("insert into D_BUDGETTOPICTYPE(ID,VALUENAME) values(882030026,'规培资金')");
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC) values(882030027,'002')");
+                Exec("insert into RATE_BUDGETXD(ID,BILLCODE,COMCODE_XID,FUNDSNATURE_XID,FUNDSTYPE_XID,FUNDSTYPELINE_XID,FUNDSCODE,AMOUNT,GPSZJXAMOUNT,GPSJAMOUNT,GPQTAMOUNT,GPTQAMOUNT)"
+                    + " values(882030028,'EJ-XD-C1',100000000,882030025,882030026,882030029,'EJGP01',100,40,30,20,10)");
+
+                // 项目类别 002 下建项目“规培资金”及三种经费来源，四笔财政预算(各带执行部门的分解行)
+                Assert.True(Run("写入预算项目维护_预算下达_002规培", "Rate_BudgetXD", 882030028m, "预算下达", ref none, out message), message);
+                DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select a.NAME,b.BUDGETAMOUNT,r.FROZENREMAIN from RATE_BUDGETACCOUNT b join D_FINANCEACCOUNT a on a.ID=b.FINANCEACCOUNT_XID"
+                    + " join D_FINANCECOSTSITEML l on l.ID=b.FCOSTSITEML_XID and l.FCOSTSITEMLN='规培资金' join RATE_BUDGETRESOLVEL r on r.SHEETPOINTER_XID=b.ID and r.ORGCODE_XID=100000002"
+                    + " where b.FCOSTSITEM_XID=882030027 and b.ISCZZJ='Y' and b.FISCALBUDGETID='EJGP01' order by b.BUDGETCODE").Tables[0];
+                object[] rows = new object[budget.Rows.Count * 3];
+                for (int i = 0; i < budget.Rows.Count; i++)
+                {
+                    rows[i * 3] = budget.Rows[i][0];
+                    rows[i * 3 + 1] = Convert.ToDecimal(budget.Rows[i][1]);
+                    rows[i * 3 + 2] = Convert.ToDecimal(budget.Rows[i][2]);
+                }
+                Assert.Equal(new object[] { "学生补助", 40m, 40m, "师资绩效", 20m, 20m, "其他费用", 10m, 10m, "学生补助", 30m, 30m }, rows);
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETRESOLVEL where SHEETPOINTER_XID in (select ID from RATE_BUDGETACCOUNT where FCOSTSITEM_XID=882030027)");
+                Exec("delete from RATE_BUDGETACCOUNT where FCOSTSITEM_XID=882030027");
+                Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=882030027)");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID=882030027");
+                Exec("delete from D_FINANCECOSTSITEM where ID=882030027");
+                Exec("delete from RATE_BUDGETXD where ID=882030028");
+                Exec("delete from D_BUDGETTOPICTYPE where ID=882030026");
+                Exec("delete from D_PARAMETER_LINE where ID between 882030023 and 882030025");
+                Exec("delete from D_PARAMETER where ID in (882030021,882030022)");
+            }
+        }
+
+        [Fact]
+        public void NewTopicGetsItsBudgetProjectWithTheChargerAsLeaderAndItsFundUses()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 课题负责人 admin(单位 100000001)；本单位项目类别 001；课题分解一个支出项目
+                Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(882030041,'R_Annual')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUENAME) values(882030042,882030041,'" + DateTime.Now.ToString("yyyy") + "')");
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,COMNAME_XID) values(882030043,'001',100000001)");
+                Exec("insert into RATE_BUDGETTOPIC(ID,BILLCODE,TOPICNAME,TOPICCHARGERNAME_XID,TOPICSDATE,TOPICEDATE,TOPICDATE,PAYDATE) values(882030044,'EJ-KT-C1','EJ课题C1',100000001,localtimestamp(0),localtimestamp(0),localtimestamp(0),localtimestamp(0))");
+                Exec("insert into RATE_BUDGETTOPICXM(ID,XMCODE,XMNAME) values(882030045,'EJC01','EJ材料费')");
+                Exec("insert into RATE_BUDGETTOPICFJ(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(882030046,882030044,882030045,50)");
+
+                Assert.True(Run("写入预算项目维护_001课题", "Rate_BudgetTopic", 882030044m, "课题新增维护", ref none, out message), message);
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from D_FINANCECOSTSITEML l join D_BUDGETPROJUSER u on u.FCOSTSITEMLN_XID=l.ID and u.COMPANY_XID=100000001 and u.ANNUAL_XID=882030042"
+                    + " join D_BUDGETPROJUSERL p on p.SHEETPOINTER_XID=u.ID and p.ISLEADER='Y' and p.USERNAME_XID=100000001"
+                    + " join D_FINANCEACCOUNT a on a.SHEETPOINTER_XID=l.ID and a.CODE='EJC01' and a.NAME='EJ材料费' where l.SHEETPOINTER_XID=882030043 and l.FCOSTSITEMLC='EJ-KT-C1'")));
+            }
+            finally
+            {
+                Exec("delete from D_BUDGETPROJUSERL where SHEETPOINTER_XID in (select u.ID from D_BUDGETPROJUSER u join D_FINANCECOSTSITEML l on l.ID=u.FCOSTSITEMLN_XID where l.SHEETPOINTER_XID=882030043)");
+                Exec("delete from D_BUDGETPROJUSER where FCOSTSITEMLN_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=882030043)");
+                Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=882030043)");
+                Exec("delete from D_FINANCECOSTSITEML where SHEETPOINTER_XID=882030043");
+                Exec("delete from RATE_BUDGETTOPICFJ where ID=882030046");
+                Exec("delete from RATE_BUDGETTOPICXM where ID=882030045");
+                Exec("delete from RATE_BUDGETTOPIC where ID=882030044");
+                Exec("delete from D_FINANCECOSTSITEM where ID=882030043");
+                Exec("delete from D_PARAMETER_LINE where ID=882030042");
+                Exec("delete from D_PARAMETER where ID=882030041");
+            }
+        }
     }
 }
