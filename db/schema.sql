@@ -3427,3 +3427,8 @@ create table PUR_UNITAPPLYL (
 -- budget check on detail lines and pay ratio (api/Nk/BudgetValid, executive 预算验证提交前通用): the rule's detail table, the pay document's over-ratio
 alter table C_BUDGETCONFIG add column if not exists DOCDETAILTABLE varchar(4000);
 alter table RATE_FUNDDOCTYPE add column if not exists ISOVER varchar(4000), add column if not exists OVERRATIO numeric;
+-- issue 20: contract archive time (合同存档编号), settlement's ration-pay/framework flags (trigger Rate_DocBudgetPay), the expenditure application's department (api/Nk/BudgetValid QTZC), the other application's budget a contract settlement is checked against (QTCLHT)
+alter table C_CONTRACTAPPROVAL add column if not exists ARCHIVETIME timestamp;
+alter table C_CONTRACTSETTLEAPPLY add column if not exists ISRATIONPAY varchar(4000), add column if not exists ISOUTLINE varchar(4000);
+alter table FUND_EXPENDAPPLY add column if not exists ORGCODE_XID numeric;
+alter table RATE_OTHERAPPLY add column if not exists BUDGET_XID numeric;

@@ -12,6 +12,7 @@ namespace PanSchema.DomainObject
     {
         public decimal ID { get; set; }
         public NullableDecimal BudgetOrgID { get; set; }
+        public NullableDecimal OrgCode_xID { get; set; }
         public NullableDecimal Budget_xID { get; set; }
         public NullableDecimal Amount { get; set; }
     }

@@ -15,5 +15,6 @@ namespace PanSchema.DomainObject
         public NullableDecimal PayAmount { get; set; }
         public NullableDecimal PayMainDocID { get; set; }
         public string PayMainDocTableName { get; set; }
+        public NullableDecimal DOCBUDGETAPPLYID_XID { get; set; }
     }
 }
