@@ -2052,5 +2052,101 @@ namespace BackEnd.Tests
                 DeleteTopicBudgetRows();
             }
         }
+
+        [Fact]
+        public void SettlementOfAContractFromOtherSpendingIsCheckedAgainstTheBudgetOfItsApplication()
+        {
+            TestApp.Start();
+            string message;
+            try
+            {
+                // 合同来源“其他支出”(合同卡片选出的来源参数值名)：履约按合同的申请单号找其他申请的预算，按总额控制余额 1000；
+                // 履约没有发布的单据类型，规则记在合同续签下，验证在履约卡片上运行
+                Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(882020001,'按总额控制')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETYPE_XID,FROZENREMAIN,ISUSEDREMAIN) values(882020002,'EJ-LY-1',882020001,1000,1000)");
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(882020003,'合同续签','合同续签')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(882020004,'QTCLHT','其他材料采购合同类'),(882020005,'EJ','其他支出')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID,CATEGORY_XID,APPLYFIELD,PAYFIELD) values(882020006,882020003,882020004,'APPLICATIONAMOUNT','PaymentAmount')");
+                Exec("insert into RATE_OTHERAPPLY(ID,BILLCODE,BUDGET_XID) values(882020007,'EJ-QT-LY',882020002)");
+                Exec("insert into C_CONTRACTAPPROVAL(ID,CONTRACTSOURCE_XID,APPLYCODE) values(882020008,882020005,'EJ-QT-LY')");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID) values(882020009,882020008)");
+                Exec("insert into C_CONTRACTSETTLEAPPLY(ID,CONTRACTCODE_XID,APPLICATIONAMOUNT) values(882020010,882020009,300),(882020011,882020009,1500)");
+                object[] within = { "合同续签", "882020010", "0", "" };
+                Assert.True(Run("预算验证提交前通用", "C_ContractSettleApply", 882020010m, "合同续签", ref within, out message), message);
+                Assert.Equal("", message);
+                object[] above = { "合同续签", "882020011", "0", "" };
+                Run("预算验证提交前通用", "C_ContractSettleApply", 882020011m, "合同续签", ref above, out message);
+                Assert.Equal("申请金额【1500】大于预算余额【1000】", message);
+            }
+            finally
+            {
+                Exec("delete from C_CONTRACTSETTLEAPPLY where ID in (882020010,882020011)");
+                Exec("delete from C_CONTRACTACCOUNT where ID=882020009");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=882020008");
+                Exec("delete from RATE_OTHERAPPLY where ID=882020007");
+                Exec("delete from C_BUDGETCONFIG where ID=882020006");
+                Exec("delete from D_PARAMETER_LINE where ID in (882020004,882020005)");
+                Exec("delete from AD_MENUTREE where ID=882020003");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=882020002");
+                Exec("delete from RATE_BUDGETTYPE where ID=882020001");
+            }
+        }
+
+        [Fact]
+        public void ArchivedContractIsNumberedBySourceAndYearWithItsArchiveTime()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                Exec("insert into C_CONTRACTTYPE(ID,CTYPECODE) values(882020021,'EJT')");
+                Exec("insert into C_CONTRACTSOURCECODE(ID,CODE) values(882020022,'EJW')");
+                Exec("insert into C_CONTRACTAPPROVAL(ID,CONTRACTTYPE_XID,CONTRACTSOURCE_XID) values(882020023,882020021,882020022)");
+                // 合同存档编号：来源代码+年份+四位流水，并记下存档时间
+                Assert.True(Run("合同存档编号", "C_ContractApproval", 882020023m, "合同审批", ref none, out message), message);
+                Assert.Equal("EJW" + DateTime.Now.ToString("yyyy") + "0001", Scalar("select CONTRACTCODE from C_CONTRACTAPPROVAL where ID=882020023"));
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from C_CONTRACTAPPROVAL where ARCHIVETIME is not null and ID=882020023")));
+            }
+            finally
+            {
+                Exec("delete from AD_SEQUENCE where NAME='C_CONTRACTAPPROVAL_CONTRACTCODE' and PREFIX like 'EJW%'");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=882020023");
+                Exec("delete from C_CONTRACTSOURCECODE where ID=882020022");
+                Exec("delete from C_CONTRACTTYPE where ID=882020021");
+            }
+        }
+
+        [Fact]
+        public void PaymentOfASettlementSavedThroughTheCardLayerReadsItsRationAndFrameworkFlags()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            try
+            {
+                // 合同 1000(非框架)的履约付款：经卡片保存，新增后触发器读履约的按比例付款、框架合同标记；不是框架合同，合同的预算申请不重开
+                Exec("insert into C_CONTRACTAPPROVAL(ID,CONTRACTAMOUNT) values(882020031,1000)");
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID) values(882020032,882020031)");
+                Exec("insert into C_CONTRACTSETTLEAPPLY(ID,CONTRACTCODE_XID,ISRATIONPAY,ISOUTLINE) values(882020033,882020032,'N','N')");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,MAINDOCTABLENAME,MAINDOCID,APPLYAMOUNT,PAIDREMAINAMOUNT,ISPAIDALL) values(882020034,'C_ContractApproval',882020031,1000,1000,'N')");
+                NameValueCollection values = new NameValueCollection();
+                values.Add("PayMainDocTableName", "C_ContractSettleApply");
+                values.Add("PayMainDocID", "882020033");
+                values.Add("DOCBUDGETAPPLYID_XID", "882020034");
+                values.Add("PayAmount", "200");
+                values.Add("IsPayAll", "N");
+                Meta.CreateSingle(admin, "Rate_DocBudgetPay", values);
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from RATE_DOCBUDGETPAY where PAYMAINDOCID=882020033")));
+                Assert.Equal(1000m, Convert.ToDecimal(Scalar("select APPLYAMOUNT from RATE_DOCBUDGETAPPLY where ID=882020034")));
+            }
+            finally
+            {
+                Exec("delete from RATE_DOCBUDGETPAY where PAYMAINDOCID=882020033");
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID=882020034");
+                Exec("delete from C_CONTRACTSETTLEAPPLY where ID=882020033");
+                Exec("delete from C_CONTRACTACCOUNT where ID=882020032");
+                Exec("delete from C_CONTRACTAPPROVAL where ID=882020031");
+            }
+        }
     }
 }

@@ -321,5 +321,26 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from WeChatWork_UserRelated where weChatWorkUserId like 'mj-wx-%'");
             }
         }
+
+        [Fact]
+        public void DocDetailShowsTheSettlementPayWayByName()
+        {
+            TestApp.Start();
+            MobileTests.Request(Admin());
+            try
+            {
+                // 示例单据 QT0001 的结算信息：支付方式显示为参数值名
+                MobileTests.Exec("insert into D_PARAMETER_LINE(ID,VALUENAME) values(990892001,'MJ转账')");
+                MobileTests.Exec("insert into AFTER_SETTLEMENTINFO(ID,DOCTABLENAME,DOCID,PAYWAY_XID,AMOUNT) values(990892002,'Rate_OtherApply',190000101,990892001,80)");
+                string detail = new MobileService.MobileService().GetDocDetail("190000201", "190000012", true);
+                Assert.Equal("00", Code(detail));
+                Assert.NotNull(Payload(detail, "DocContent").SelectSingleNode("//Row[ContentHead='支付方式' and ContentValue='MJ转账']"));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from AFTER_SETTLEMENTINFO where ID=990892002");
+                MobileTests.Exec("delete from D_PARAMETER_LINE where ID=990892001");
+            }
+        }
     }
 }

@@ -1113,5 +1113,27 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from rate_budgettype where id=991733001");
             }
         }
+
+        [Fact]
+        public void HistoryContractGoesToTheDocumentMiddleTableWithItsDepartmentAndCreatorNames()
+        {
+            Admin();
+            try
+            {
+                // 历史合同(审批单据表 C_CONTRACTAPPROVAL)写入单据中间表：申请部门、申请人是合同卡片选出的承办部门名、创建人名
+                MobileTests.Exec("insert into c_contractapproval(id,billcode,contractname,contractdepartcode_xid,createcode_xid) values (991792001,'HT-J92','J92合同',100000002,100000001)");
+                MobileTests.Exec("insert into ad_checkdoc(id,doctype,doctablename,documentid) values (991792002,'合同审批','C_CONTRACTAPPROVAL',991792001)");
+                HybridDictionary result = new BDAController().AddHistoryContractData();
+                Assert.True((bool)result["success"], (string)result["error"]);
+                Assert.Equal(new object[] { "办公室", "管理员", "HT-J92", "J92合同" },
+                    Query("select applyorgname,applyusername,billcode,cause from zs_ext_docdata where checkdocid=991792002").Rows[0].ItemArray);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from zs_ext_docdata where checkdocid=991792002");
+                MobileTests.Exec("delete from ad_checkdoc where id=991792002");
+                MobileTests.Exec("delete from c_contractapproval where id=991792001");
+            }
+        }
     }
 }
