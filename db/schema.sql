@@ -3436,3 +3436,8 @@ alter table RATE_BUDGETXD add column if not exists BILLCODE varchar(4000), add c
   add column if not exists AMOUNT numeric, add column if not exists GPSZJXAMOUNT numeric, add column if not exists GPSJAMOUNT numeric, add column if not exists GPQTAMOUNT numeric, add column if not exists GPTQAMOUNT numeric;
 create table if not exists RATE_TOPICSPLITUSER (ID numeric primary key, NOTICEUSERCODE_XID numeric);
 create table if not exists RATE_BUDGETTOPICAUTHORIZEQ (ID numeric primary key, SHEETPOINTER_XID numeric, USERCODE_XID numeric, ISQX varchar(4000));
+-- issue 20: contract archive time (合同存档编号), settlement's ration-pay/framework flags (trigger Rate_DocBudgetPay), the expenditure application's department (api/Nk/BudgetValid QTZC), the other application's budget a contract settlement is checked against (QTCLHT)
+alter table C_CONTRACTAPPROVAL add column if not exists ARCHIVETIME timestamp;
+alter table C_CONTRACTSETTLEAPPLY add column if not exists ISRATIONPAY varchar(4000), add column if not exists ISOUTLINE varchar(4000);
+alter table FUND_EXPENDAPPLY add column if not exists ORGCODE_XID numeric;
+alter table RATE_OTHERAPPLY add column if not exists BUDGET_XID numeric;
