@@ -3427,3 +3427,6 @@ create table PUR_UNITAPPLYL (
 -- budget check on detail lines and pay ratio (api/Nk/BudgetValid, executive 预算验证提交前通用): the rule's detail table, the pay document's over-ratio
 alter table C_BUDGETCONFIG add column if not exists DOCDETAILTABLE varchar(4000);
 alter table RATE_FUNDDOCTYPE add column if not exists ISOVER varchar(4000), add column if not exists OVERRATIO numeric;
+-- issue 20: BillCode on the main cards of the 合同续签 and 支出申请 document types (WorkFlowService records every document's BillCode)
+alter table C_CONTRACTRENEW add column if not exists BILLCODE varchar(4000);
+alter table FUND_EXPENDAPPLY add column if not exists BILLCODE varchar(4000);

@@ -344,3 +344,10 @@ insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, C
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('D_SYPROJECT_PROJECTCODE', 'D_SYPROJECT_PROJECTCODE', 'no', '****', 1, 1, 1);
 -- budget code of a budget made by an adjustment (预算调整执行2): year-0001
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('RATE_BUDGETACCOUNT_BUDGETCODE', 'RATE_BUDGETACCOUNT_BUDGETCODE', 'no', '****', 1, 1, 1);
+-- issue 20: data-field contrast (ZS_EXT_DOC_FCONTRAST) of the other shipped document types a flow carries, on fields of their main cards
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (160000041, '支出申请', 'Amount', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, DOCKEYNAME) values (160000042, '预算调整', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, APPLYAMOUNTFIELD, DOCKEYNAME) values (160000043, '合同续签', 'NewContractName', 'NewContractName', 'ContractAmount', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, PAYAMOUNTFIELD, DOCKEYNAME) values (160000044, '还款申请', 'PaymentAmount', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, DOCKEYNAME) values (160000045, '采购申请', 'Name', 'Name', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, APPLYAMOUNTFIELD, DOCKEYNAME) values (160000046, '合同审批', 'ContractName', 'ContractName', 'ContractAmount', 'BillCode');

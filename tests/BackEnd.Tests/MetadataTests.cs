@@ -13,7 +13,7 @@ namespace BackEnd.Tests
             TestApp.Start();
             PanCard card = PanCardStructure.GetCardByName("fund_expendapply");
             Assert.Equal("ID", card.IdField.Name);
-            Assert.Equal(4, card.CardFields.Length);
+            Assert.Equal(5, card.CardFields.Length);
             PanCardField field = PanCardStructure.GetCardFieldByName("Fund_ExpendApply.amount");
             Assert.Equal(PanCardFieldType.Double, field.Type);
             Assert.Same(card, field.Parent);

@@ -321,5 +321,40 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from WeChatWork_UserRelated where weChatWorkUserId like 'mj-wx-%'");
             }
         }
+
+        [Fact]
+        public void MobileApiDoneAndMyDocumentListsShowAContractApprovalWithItsSummary()
+        {
+            TestApp.Start();
+            MobileTests.Request(Admin());
+            try
+            {
+                // 合同审批流程(开始 -> 部门审批)：admin 提交的合同审批单，摘要为节点提示表达式在合同审批单主卡片上的值
+                MobileTests.Exec("insert into AD_WORKFLOW(ID,CODE,NAME,DOCTYPENAME,ISACTIVE,ISSUBWORKFLOW,NOTUSING,ORGANIZATION_XID) values(992020001,'HTSP','合同审批流程','合同审批','Y','N','N',100000001)");
+                MobileTests.Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODECODE,NODENAME,NODETYPE,TICKETQTY) values(992020011,992020001,'01','开始','Start',0),(992020012,992020001,'02','部门审批','Normal',0)");
+                MobileTests.Exec("insert into CP_CONFIG(ID,WORKFLOWCODE_XID,NODECODE_XID,ISSUPERVISE,PROMPTEXPRESSION) values(992020021,992020001,992020011,'N','''合同名称：''+合同审批.合同名称'),(992020022,992020001,992020012,'N','''合同名称：''+合同审批.合同名称')");
+                MobileTests.Exec("insert into C_CONTRACTAPPROVAL(ID,BILLCODE,CONTRACTNAME) values(992020031,'HTSP-M1','物业服务合同')");
+                MobileTests.Exec("insert into AD_CHECKDOC(ID,WORKFLOW_XID,NEXTNODE_XID,DOCTYPE,DOCTABLENAME,DOCUMENTID,CREATEBYUSERNAME_XID,CHECKTICKET,ISPAUSED,DOCCREATETIME) values(992020041,992020001,992020012,'合同审批','C_ContractApproval',992020031,100000001,'1','N',localtimestamp(0))");
+                MobileTests.Exec("insert into AD_CHECKINFO(ID,SHEETPOINTER_XID,NODE_XID,APPROVEDUSER_XID,APPROVEDTIME,APPROVEDTITLE,CHECKRESULT,ISAPPROVED,ISUSING,CHECKTYPE) values(992020051,992020041,992020011,100000001,localtimestamp(0),'本人提交','同意','N','N','0')");
+                JObject query = JObject.Parse("{\"PageIndex\":1,\"PageSize\":100,\"FromTime\":\"2000-01-01\",\"DocType\":\"合同审批\"}");
+                Func<R, string, string> summary = (r, attribute) =>
+                {
+                    Assert.True("S".Equals(r["Code"]), (string)r["Message"]);
+                    XmlDocument list = Xml(((XmlElement)Xml((string)r["Result"]).DocumentElement).GetAttribute(attribute));
+                    return ((XmlElement)list.SelectSingleNode("//Row[CheckDocId/@Name='992020041']/Content")).GetAttribute("Name").Trim();
+                };
+                Assert.Equal("合同名称：物业服务合同", summary(new MobileController().GetDoneList(query), "MobileDoneList"));
+                Assert.Equal("合同名称：物业服务合同", summary(new MobileController().GetMyDocList(query), "MobileMyDocList"));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from AD_CHECKINFO where ID=992020051");
+                MobileTests.Exec("delete from AD_CHECKDOC where ID=992020041");
+                MobileTests.Exec("delete from C_CONTRACTAPPROVAL where ID=992020031");
+                MobileTests.Exec("delete from CP_CONFIG where WORKFLOWCODE_XID=992020001");
+                MobileTests.Exec("delete from AD_NODE where SHEETPOINTER_XID=992020001");
+                MobileTests.Exec("delete from AD_WORKFLOW where ID=992020001");
+            }
+        }
     }
 }

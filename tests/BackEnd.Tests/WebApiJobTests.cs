@@ -1113,5 +1113,51 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from rate_budgettype where id=991733001");
             }
         }
+
+        [Fact]
+        public void DesignerBasicsGiveEveryShippedDocumentTypeItsSheetWindow()
+        {
+            Admin();
+            // 工作流设计器：每个发布的单据类型及其单据窗口(与单据同名)；模型的单据主卡片窗口清单
+            Dictionary<string, string> windows = (Dictionary<string, string>)new WorkFlowController().GetBasic()["DocTypeAndWindow"];
+            Assert.Equal(SelvaNo.PanRoleStructure.GetAllDocTypes().Select(t => t.Name), windows.Keys);
+            Assert.Equal("采购申请单", windows["采购申请"]);
+            Assert.Equal("合同审批单", windows["合同审批"]);
+            List<string> cardWindows = (List<string>)new ModelController().getAllDocMainCardWindowName()["list"];
+            Assert.Contains("采购申请窗口", cardWindows);
+            Assert.Contains("合同审批窗口", cardWindows);
+        }
+
+        [Fact]
+        public void ContractRenewalIsSubmittedAndRecordedByItsBillCode()
+        {
+            Admin();
+            try
+            {
+                // 合同续签流程：提交 → 审批(admin) → 结束；单据中间表按发布的数据字段对照(合同续签)记下单据编号、事由与金额
+                MobileTests.Exec("insert into ad_workflow(id,code,name,doctypename,isactive,issubworkflow,notusing,organization_xid) values (992010001,'HTXQ','合同续签流程','合同续签','Y','N','N',100000001)");
+                MobileTests.Exec("insert into ad_node(id,sheetpointer_xid,nodecode,nodename,nodetype,ticketqty) values (992010011,992010001,'N1','提交','Start',0),(992010012,992010001,'N2','审批','Normal',0),(992010013,992010001,'N3','结束','End',0)");
+                MobileTests.Exec("insert into ad_condition(id,sheetpointer_xid,nodefrom_xid,nodeto_xid,conditionpim) values (992010021,992010001,992010011,992010012,''),(992010022,992010001,992010012,992010013,'')");
+                MobileTests.Exec("insert into ad_nodeuser(id,sheetpointer_xid,username_xid) values (992010031,992010012,100000001)");
+                MobileTests.Exec("insert into c_contractrenew(id,billcode,newcontractname,contractamount) values (992010041,'XQ-A1','物业服务续签',500)");
+                MobileTests.Exec("insert into ad_checkdoc(id,doctype,workflow_xid,nextnode_xid,documentid,createbyusername_xid,checkticket,ispaused,doctablename,doccreatetime,lastchecktime) values (992010061,'合同续签',992010001,992010011,992010041,100000001,'1','N','C_ContractRenew',localtimestamp(0),localtimestamp(0))");
+
+                Assert.Equal(true, Succeed(new WorkFlowController().SubmitDocument(JObject.FromObject(new { CheckDocId = "992010061", AssignUsers = "" }))));
+                DataRow recorded = Query("select billcode,cause,applyamount from zs_ext_docdata where checkdocid=992010061").Rows[0];
+                Assert.Equal(new object[] { "XQ-A1", "物业服务续签", 500m }, recorded.ItemArray);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from zs_ext_docdata where checkdocid=992010061");
+                MobileTests.Exec("delete from ad_checkinfo where sheetpointer_xid=992010061");
+                MobileTests.Exec("delete from ad_checkuser where checkdocid_xid=992010061");
+                MobileTests.Exec("delete from ad_checkdoc where id=992010061");
+                MobileTests.Exec("delete from c_contractrenew where id=992010041");
+                MobileTests.Exec("delete from ad_nodeuser where id=992010031");
+                MobileTests.Exec("delete from ad_condition where sheetpointer_xid=992010001");
+                MobileTests.Exec("delete from ad_node where sheetpointer_xid=992010001");
+                MobileTests.Exec("delete from ad_workflow where id=992010001");
+            }
+        }
     }
 }

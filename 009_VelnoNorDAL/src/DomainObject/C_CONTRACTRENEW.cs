@@ -40,5 +40,6 @@ namespace PanSchema.DomainObject
         public string OppositeTele { get; set; }
         public NullableDecimal OrgCode_xID { get; set; }
         public NullableDateTime StartDate { get; set; }
+        public string BillCode { get; set; }
     }
 }

@@ -14,5 +14,6 @@ namespace PanSchema.DomainObject
         public NullableDecimal BudgetOrgID { get; set; }
         public NullableDecimal Budget_xID { get; set; }
         public NullableDecimal Amount { get; set; }
+        public string BillCode { get; set; }
     }
 }
