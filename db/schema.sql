@@ -3441,3 +3441,6 @@ alter table C_CONTRACTAPPROVAL add column if not exists ARCHIVETIME timestamp;
 alter table C_CONTRACTSETTLEAPPLY add column if not exists ISRATIONPAY varchar(4000), add column if not exists ISOUTLINE varchar(4000);
 alter table FUND_EXPENDAPPLY add column if not exists ORGCODE_XID numeric;
 alter table RATE_OTHERAPPLY add column if not exists BUDGET_XID numeric;
+-- issue 20: BillCode on the main cards of the 合同续签 and 支出申请 document types (WorkFlowService records every document's BillCode)
+alter table C_CONTRACTRENEW add column if not exists BILLCODE varchar(4000);
+alter table FUND_EXPENDAPPLY add column if not exists BILLCODE varchar(4000);

@@ -15,5 +15,6 @@ namespace PanSchema.DomainObject
         public NullableDecimal OrgCode_xID { get; set; }
         public NullableDecimal Budget_xID { get; set; }
         public NullableDecimal Amount { get; set; }
+        public string BillCode { get; set; }
     }
 }
