@@ -166,26 +166,27 @@ namespace BackEnd.Tests
         {
             TestApp.Start();
             object nodeNext = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='EXT_NODE'"), userNext = Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='EXT_NODEUSER'");
-            string message;
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("WorkFlowID", "180000001");
+            decimal id = 0m;
             try
             {
-                // 种子流程 tryflow：两个普通节点(部门审批、复核)，审批人都是 admin
-                Exec("insert into AD_CHANGENODECHECKER(ID,WORKFLOWID) values(880001041,180000001)");
-                PanSchema.DomainObject.AD_CHANGENODECHECKER doc = new PanSchema.DomainObject.AD_CHANGENODECHECKER { ID = 880001041m, WorkFlowID = 180000001m };
-                Assert.True(Trigger("AfterInsert", "AD_ChangeNodeChecker", 880001041m, doc, out message), message);
-                DataTable nodes = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ID,NODEID,NODENAME,LINENUMBER from Ext_Node where SHEETPOINTER_XID=880001041 order by LINENUMBER").Tables[0];
+                // 种子流程 tryflow：两个普通节点(部门审批、复核)，审批人都是 admin；调整节点审批人单经卡片保存，新增后触发器做节点快照
+                id = decimal.Parse(Meta.CreateSingle(admin, "AD_ChangeNodeChecker", values).GetIdValue());
+                DataTable nodes = Meta.DomainDao.selectSqlExternal(admin, "select ID,NODEID,NODENAME,LINENUMBER from Ext_Node where SHEETPOINTER_XID=" + id + " order by LINENUMBER").Tables[0];
                 Assert.Equal(new object[] { "部门审批", "复核" }, new object[] { nodes.Rows[0]["NODENAME"], nodes.Rows[1]["NODENAME"] });
                 Assert.Equal(180000012m, Convert.ToDecimal(nodes.Rows[0]["NODEID"]));
                 Assert.Equal("admin", Scalar("select USERCODE from Ext_NodeUser where SHEETPOINTER_XID=" + nodes.Rows[1]["ID"]));
                 Assert.True(Convert.ToDecimal(Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='EXT_NODE'")) > Convert.ToDecimal(nodes.Rows[1]["ID"]));
 
-                Assert.True(Trigger("AfterDelete", "AD_ChangeNodeChecker", 880001041m, doc, out message), message);
+                Assert.Equal(1, Meta.Delete(admin, "AD_ChangeNodeChecker", new[] { id }));
             }
             finally
             {
-                Exec("delete from Ext_NodeUser where SHEETPOINTER_XID in (select ID from Ext_Node where SHEETPOINTER_XID=880001041)");
-                Exec("delete from Ext_Node where SHEETPOINTER_XID=880001041");
-                Exec("delete from AD_CHANGENODECHECKER where ID=880001041");
+                Exec("delete from Ext_NodeUser where SHEETPOINTER_XID in (select ID from Ext_Node where SHEETPOINTER_XID=" + id + ")");
+                Exec("delete from Ext_Node where SHEETPOINTER_XID=" + id);
+                Exec("delete from AD_CHANGENODECHECKER where ID=" + id);
                 Exec("update AD_SEQUENCE set CURRENTNEXT=" + nodeNext + " where NAME='EXT_NODE'");
                 Exec("update AD_SEQUENCE set CURRENTNEXT=" + userNext + " where NAME='EXT_NODEUSER'");
             }
@@ -223,29 +224,32 @@ namespace BackEnd.Tests
         public void ApproverChangeLocksTheUsersNodesOnceAndUnlocksThemOnDelete()
         {
             TestApp.Start();
-            string message;
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("SheetPointer_xID", "880001121");
+            values.Add("WorkFlowID", "180000001");
+            values.Add("WorkFlowName", "流程申请流程");
+            decimal id = 0m;
             try
             {
-                // 调整审批人单：用户 admin 在种子流程 tryflow 的两个节点上审批
+                // 调整审批人单：用户 admin 在种子流程 tryflow 的两个节点上审批；流程行经卡片保存，新增后触发器记下节点并锁定
                 Exec("insert into AD_CHANGECHECKER_USER(ID,USERID,USERNAME) values(880001121,100000001,'管理员')");
-                Exec("insert into AD_CHANGECHECKER_WORKFLOW(ID,SHEETPOINTER_XID,WORKFLOWID,WORKFLOWNAME) values(880001122,880001121,180000001,'流程申请流程')");
-                PanSchema.DomainObject.AD_CHANGECHECKER_WORKFLOW flow = new PanSchema.DomainObject.AD_CHANGECHECKER_WORKFLOW { ID = 880001122m, SheetPointer_xID = 880001121m, WorkFlowID = 180000001m, WorkFlowName = "流程申请流程" };
-                Assert.True(Trigger("AfterInsert", "AD_ChangeChecker_WorkFlow", 880001122m, flow, out message), message);
-                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from AD_CHANGECHECKER_NODE where SHEETPOINTER_XID=880001122 and NODEID in (180000012,180000013)")));
+                id = decimal.Parse(Meta.CreateSingle(admin, "AD_ChangeChecker_WorkFlow", values).GetIdValue());
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from AD_CHANGECHECKER_NODE where SHEETPOINTER_XID=" + id + " and NODEID in (180000012,180000013)")));
                 Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from AD_NODEUSER where ID in (180000031,180000032) and ISLOCK='Y'")));
 
                 // 节点已被锁定时不能再调整同一流程
-                Exception refused = Assert.ThrowsAny<Exception>(() => Trigger("AfterInsert", "AD_ChangeChecker_WorkFlow", 880001122m, flow, out message));
+                Exception refused = Assert.ThrowsAny<Exception>(() => Meta.CreateSingle(admin, "AD_ChangeChecker_WorkFlow", values));
                 Assert.Contains("添加流程:流程申请流程失败。", refused.Message);
 
-                Assert.True(Trigger("BeforeDelete", "AD_ChangeChecker_WorkFlow", 880001122m, flow, out message), message);
+                Assert.Equal(1, Meta.Delete(admin, "AD_ChangeChecker_WorkFlow", new[] { id }));
                 Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from AD_NODEUSER where ID in (180000031,180000032) and ISLOCK='N'")));
             }
             finally
             {
                 Exec("update AD_NODEUSER set ISLOCK=null where ID in (180000031,180000032)");
-                Exec("delete from AD_CHANGECHECKER_NODE where SHEETPOINTER_XID=880001122");
-                Exec("delete from AD_CHANGECHECKER_WORKFLOW where ID=880001122");
+                Exec("delete from AD_CHANGECHECKER_NODE where SHEETPOINTER_XID=" + id);
+                Exec("delete from AD_CHANGECHECKER_WORKFLOW where SHEETPOINTER_XID=880001121");
                 Exec("delete from AD_CHANGECHECKER_USER where ID=880001121");
             }
         }
@@ -453,11 +457,11 @@ namespace BackEnd.Tests
                 Assert.True(Run("预算申请扣减2", "Fund_ExpendApply", 880001135m, "支出申请", ref none, out message), message);
                 Assert.Equal(700m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880001133"));
 
-                // 审批中改预算行：修改前返还，修改后按新金额重新冻结
-                Assert.True(Trigger("BeforeUpdate", "Rate_DocBudgetApply", 880001134m, null, out message), message);
-                Assert.Equal(1000m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880001133"));
-                Exec("update RATE_DOCBUDGETAPPLY set APPLYAMOUNT=450 where ID=880001134");
-                Assert.True(Trigger("AfterUpdate", "Rate_DocBudgetApply", 880001134m, null, out message), message);
+                // 审批中经卡片改预算行：修改前返还，修改后按新金额重新冻结
+                NameValueCollection change = new NameValueCollection();
+                change.Add("ID", "880001134");
+                change.Add("ApplyAmount", "450");
+                Meta.UpdateSingle(MobileTests.Admin(), "Rate_DocBudgetApply", change);
                 Assert.Equal(550m, Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880001133"));
                 Assert.Equal(450m, Scalar("select FROZENAMOUNT from RATE_BUDGETACCOUNT where ID=880001133"));
             }
@@ -514,28 +518,31 @@ namespace BackEnd.Tests
         public void BidWithAnUnknownSupplierCreatesTheSupplierAndLinksIt()
         {
             TestApp.Start();
-            string message;
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("SupplierName", "EJ供应商甲");
+            values.Add("SupplierMan", "张三");
+            values.Add("SupplierBank", "EJ银行");
+            values.Add("SupplierBankNo", "6222001");
             try
             {
-                Exec("insert into PUR_BUYAPPLYBID(ID,SUPPLIERNAME,SUPPLIERMAN,SUPPLIERBANK,SUPPLIERBANKNO) values(880001221,'EJ供应商甲','张三','EJ银行','6222001')");
-                Exec("insert into PUR_BUYAPPLYBID(ID,SUPPLIERNAME,SUPPLIERMAN) values(880001222,'EJ供应商甲','张三')");
-
-                Assert.True(Trigger("AfterInsert", "Pur_BuyApplyBid", 880001221m, null, out message), message);
-                DataTable supplier = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select ID,CODE,OPPOSITEMAN,BANKNO from PUR_GOVESUPPLIER where NAME='EJ供应商甲'").Tables[0];
+                // 招标信息经卡片保存：新增后触发器为未登记的供应商建档并关联
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "Pur_BuyApplyBid", values).GetIdValue());
+                DataTable supplier = Meta.DomainDao.selectSqlExternal(admin, "select ID,CODE,OPPOSITEMAN,BANKNO from PUR_GOVESUPPLIER where NAME='EJ供应商甲'").Tables[0];
                 Assert.Equal(1, supplier.Rows.Count);
                 Assert.StartsWith("S", supplier.Rows[0]["CODE"].ToString());
                 Assert.Equal(new object[] { "张三", "6222001" }, new object[] { supplier.Rows[0]["OPPOSITEMAN"], supplier.Rows[0]["BANKNO"] });
-                Assert.Equal(Convert.ToDecimal(supplier.Rows[0]["ID"]), Convert.ToDecimal(Scalar("select SUPPLIERCODE_XID from PUR_BUYAPPLYBID where ID=880001221")));
+                Assert.Equal(Convert.ToDecimal(supplier.Rows[0]["ID"]), Convert.ToDecimal(Scalar("select SUPPLIERCODE_XID from PUR_BUYAPPLYBID where ID=" + id)));
 
                 // 已有的供应商不再新建
-                Assert.True(Trigger("AfterInsert", "Pur_BuyApplyBid", 880001222m, null, out message), message);
+                Meta.CreateSingle(admin, "Pur_BuyApplyBid", values);
                 Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from PUR_GOVESUPPLIER where NAME='EJ供应商甲'")));
             }
             finally
             {
                 Exec("delete from PUR_GOVESUPPLIER where NAME='EJ供应商甲'");
                 Exec("delete from AD_SEQUENCE where NAME='PUR_GOVESUPPLIER_CODES'");
-                Exec("delete from PUR_BUYAPPLYBID where ID between 880001221 and 880001222");
+                Exec("delete from PUR_BUYAPPLYBID where SUPPLIERNAME='EJ供应商甲'");
             }
         }
 
@@ -566,30 +573,38 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void AssetAllotLineMarksTheAssetTransferredAndRestoresItOnDelete()
+        public void AssetLinesSavedThroughTheirCardsMarkTheAssetAndRestoreItOnDelete()
         {
             TestApp.Start();
-            string message;
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("AssetNo_xID", "880001054");
             try
             {
                 Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(880001051,'D_AstState')");
                 Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(880001052,880001051,'01','在用')");
                 Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(880001053,880001051,'02','调拨')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(880001055,880001051,'03','报废')");
                 Exec("insert into RATE_ASSETINFO(ID,ASSETSTATE_XID) values(880001054,880001052)");
-                Exec("insert into RATE_ASSETALLOTL(ID,ASSETNO_XID) values(880001055,880001054)");
 
-                Assert.True(Trigger("AfterInsert", "Rate_AssetAllotL", 880001055m, null, out message), message);
+                // 调拨单明细经卡片保存：新增后资产为调拨，删除前还原为在用
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "Rate_AssetAllotL", values).GetIdValue());
                 Assert.Equal(880001053m, Scalar("select ASSETSTATE_XID from RATE_ASSETINFO where ID=880001054"));
-                Assert.True(Trigger("BeforeDelete", "Rate_AssetAllotL", 880001055m, null, out message), message);
+                Assert.Equal(1, Meta.Delete(admin, "Rate_AssetAllotL", new[] { id }));
                 Assert.Equal(880001052m, Scalar("select ASSETSTATE_XID from RATE_ASSETINFO where ID=880001054"));
 
+                // 报废单明细：资产为报废
+                Meta.CreateSingle(admin, "Rate_AssetScrapL", values);
+                Assert.Equal(880001055m, Scalar("select ASSETSTATE_XID from RATE_ASSETINFO where ID=880001054"));
+
                 // 明细未指向资产时拒绝保存
-                Assert.False(Trigger("AfterInsert", "Rate_AssetAllotL", 880001056m, null, out message));
-                Assert.Equal("更新数据状态失败(i)！", message);
+                Exception refused = Assert.ThrowsAny<Exception>(() => Meta.CreateSingle(admin, "Rate_AssetAllotL", new NameValueCollection()));
+                Assert.Equal("新增后触发器验证错误:更新数据状态失败(i)！", refused.Message);
             }
             finally
             {
-                Exec("delete from RATE_ASSETALLOTL where ID=880001055");
+                Exec("delete from RATE_ASSETALLOTL where ASSETNO_XID=880001054");
+                Exec("delete from RATE_ASSETSCRAPL where ASSETNO_XID=880001054");
                 Exec("delete from RATE_ASSETINFO where ID=880001054");
                 Exec("delete from D_PARAMETER_LINE where SHEETPOINTER_XID=880001051");
                 Exec("delete from D_PARAMETER where ID=880001051");
@@ -928,7 +943,10 @@ namespace BackEnd.Tests
         public void SecondSubmissionLineChangeKeepsTheChangedFieldsAndDropsAnUnchangedTrail()
         {
             TestApp.Start();
-            string systemName = PanEnvironment.SystemName, message;
+            string systemName = PanEnvironment.SystemName;
+            NameValueCollection change = new NameValueCollection();
+            change.Add("ID", "880002004");
+            change.Add("BudgetAmount", "200");
             try
             {
                 PanEnvironment.SystemName = "velrilia";
@@ -938,18 +956,15 @@ namespace BackEnd.Tests
                 Exec("insert into D_ECONOMICSACCOUNT(ID,CODE,NAME) values(880002005,'30201','EJ办公费')");
                 Exec("insert into RATE_BUDGETREPORTAGAINLTWO(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML_XID,ECONOMICSAN_XID,BUDGETAMOUNT,NOTE) values(880002004,880002003,'YS01',880002001,880002002,880002005,100,'依据')");
 
-                // 更新前记下原内容，更新后只留改动的字段(前/后)，编报首页的编报依据标记置 N
-                Assert.True(Trigger("BeforeUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
-                Exec("update RATE_BUDGETREPORTAGAINLTWO set BUDGETAMOUNT=200 where ID=880002004");
-                Assert.True(Trigger("AfterUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
+                // 经卡片修改：更新前记下原内容，更新后只留改动的字段(前/后)，编报首页的编报依据标记置 N
+                Meta.UpdateSingle(MobileTests.Admin(), "Rate_BudgetReportAgainLTwo", change);
                 DataTable trail = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select CONTENQ,CONTENH,BILLCODE,TABLENAME from RATE_YSBBSJDZB where BBID=880002004").Tables[0];
                 Assert.Equal(1, trail.Rows.Count);
                 Assert.Equal(new object[] { "二上金额:100", "二上金额:200", "EJ-EB-1", "预算编报二上" }, trail.Rows[0].ItemArray);
                 Assert.Equal("N", Scalar("select ISBBYJ from RATE_BUDGETREPORTAGAIN where ID=880002003"));
 
                 // 保存而未改动：这次的记录删去
-                Assert.True(Trigger("BeforeUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
-                Assert.True(Trigger("AfterUpdate", "Rate_BudgetReportAgainLTwo", 880002004m, null, out message), message);
+                Meta.UpdateSingle(MobileTests.Admin(), "Rate_BudgetReportAgainLTwo", change);
                 Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from RATE_YSBBSJDZB where BBID=880002004")));
             }
             finally
@@ -2050,6 +2065,74 @@ namespace BackEnd.Tests
                 Exec("delete from AD_NODE where ID=881340065");
                 Exec("delete from RATE_BUDGETTOPICFJ where ID=881340064");
                 DeleteTopicBudgetRows();
+            }
+        }
+
+        [Fact]
+        public void ApproverPairingsWithADepartmentOrAMakerAreLoggedAndRemovingThemCancelsTheLog()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection toDpt = new NameValueCollection();
+            toDpt.Add("SheetPointer_xID", "882000001");
+            toDpt.Add("CheckUserID", "100000001");
+            toDpt.Add("CheckUserCode", "admin");
+            toDpt.Add("CheckUserName", "管理员");
+            NameValueCollection toUser = new NameValueCollection(toDpt);
+            toDpt.Add("OrgID", "100000002");
+            toDpt.Add("OrgCode", "EJ01");
+            toDpt.Add("OrgName", "EJ科室");
+            toUser.Add("UserID", "882000003");
+            toUser.Add("UserCode", "EJ制单人");
+            toUser.Add("UserName", "EJ制单人");
+            try
+            {
+                // 调整节点审批人单 882000002 的节点快照(种子流程 tryflow 的部门审批)
+                Exec("insert into Ext_Node(ID,NODEID,NODENAME,SHEETPOINTER_XID) values(882000001,180000012,'部门审批',882000002)");
+                // 审批人部门对照、审批人制单人对照经卡片保存：新增前触发器记下对照，删除前触发器撤销这条记录
+                decimal dpt = decimal.Parse(Meta.CreateSingle(admin, "Ext_NodeUserToDpt", toDpt).GetIdValue());
+                decimal user = decimal.Parse(Meta.CreateSingle(admin, "Ext_NodeUserToUser", toUser).GetIdValue());
+                Assert.Equal("EJ01", Scalar("select RELCODE from AD_CHANGENODECHECKER_LOG where DOCID=882000002 and NODEID=180000012 and USERID=100000001 and RELID=100000002 and TYPENAME='新增审批人部门对照'"));
+                Assert.Equal("EJ制单人", Scalar("select RELNAME from AD_CHANGENODECHECKER_LOG where DOCID=882000002 and NODEID=180000012 and USERID=100000001 and RELID=882000003 and TYPENAME='新增审批人制单人对照'"));
+                Assert.Equal(1, Meta.Delete(admin, "Ext_NodeUserToDpt", new[] { dpt }));
+                Assert.Equal(1, Meta.Delete(admin, "Ext_NodeUserToUser", new[] { user }));
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from AD_CHANGENODECHECKER_LOG where DOCID=882000002")));
+            }
+            finally
+            {
+                Exec("delete from AD_CHANGENODECHECKER_LOG where DOCID=882000002");
+                Exec("delete from Ext_NodeUserToDpt where SHEETPOINTER_XID=882000001");
+                Exec("delete from Ext_NodeUserToUser where SHEETPOINTER_XID=882000001");
+                Exec("delete from Ext_Node where ID=882000001");
+            }
+        }
+
+        [Fact]
+        public void TravelLinesSavedThroughTheirCardsTakeOverTheOnWayInfoOfTheirTripAndDropItOnDelete()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("BeforeCLID", "882000011");
+            try
+            {
+                // 事前出差明细 882000011 的在途信息(api/ResearchFunds/GenerateOnWayInfo 生成，尚未关联事后明细)：差旅报销、科研经费报销各一行
+                Exec("insert into AFTER_ENGAGEONWAYINFO(ID,AFTERENGAGECLID,DOCTABLENAME,BEFOREDOCTABLENAME,BEFOREDOCID,CREATEUSERID) values(882000012,-1,'After_EngageCL','Before_EngageCL',882000011,100000001)");
+                Exec("insert into AFTER_ENGAGEONWAYINFO(ID,AFTERENGAGECLID,DOCTABLENAME,BEFOREDOCTABLENAME,BEFOREDOCID,CREATEUSERID) values(882000013,-1,'After_ResearchFundsCL','Before_ResearchFundsCL',882000011,100000001)");
+
+                // 事后出差明细经卡片保存：新增后触发器把在途信息关联到本行，删除前触发器删去本行的在途信息
+                decimal engage = decimal.Parse(Meta.CreateSingle(admin, "After_EngageCL", values).GetIdValue());
+                Assert.Equal(engage, Convert.ToDecimal(Scalar("select AFTERENGAGECLID from AFTER_ENGAGEONWAYINFO where ID=882000012")));
+                decimal research = decimal.Parse(Meta.CreateSingle(admin, "After_ResearchFundsCL", values).GetIdValue());
+                Assert.Equal(research, Convert.ToDecimal(Scalar("select AFTERENGAGECLID from AFTER_ENGAGEONWAYINFO where ID=882000013")));
+                Assert.Equal(1, Meta.Delete(admin, "After_EngageCL", new[] { engage }));
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from AFTER_ENGAGEONWAYINFO where ID=882000012")));
+            }
+            finally
+            {
+                Exec("delete from AFTER_ENGAGEONWAYINFO where ID in (882000012,882000013)");
+                Exec("delete from AFTER_ENGAGECL where BEFORECLID=882000011");
+                Exec("delete from AFTER_RESEARCHFUNDSCL where BEFORECLID=882000011");
             }
         }
     }

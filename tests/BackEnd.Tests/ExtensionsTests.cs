@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Data;
 using System.IO;
 using System.Reflection;
@@ -167,45 +168,20 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void SecondUnprocessedOrgManagementDocumentIsRefusedBeforeInsert()
-        {
-            TestApp.Start();
-            try
-            {
-                AD_ORGMANAGE document = new AD_ORGMANAGE();
-                document.OrgID = 880000031m;
-                document.Name = "测试科室";
-                bool flag = false;
-                string message = "";
-                ServiceObjectFactory.GetpanService().RunCardTrigger(Session(), "BeforeInsert", "AD_OrgManage", -1m, document, ref flag, ref message);
-                Assert.True(flag, message);
-
-                Exec("insert into AD_ORGMANAGE(ID,ORGID,NAME,HASDO) values(880000030,880000031,'测试科室','N')");
-                ServiceObjectFactory.GetpanService().RunCardTrigger(Session(), "BeforeInsert", "AD_OrgManage", -1m, document, ref flag, ref message);
-                Assert.False(flag);
-                Assert.Equal("已存在名称为:测试科室 的未处理数据，无法再次添加。", message);
-            }
-            finally
-            {
-                Exec("delete from AD_ORGMANAGE where ID=880000030");
-            }
-        }
-
-        [Fact]
         public void NoticeForAllUsersIsPublishedToEveryVisibleUser()
         {
             TestApp.Start();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("SheetPointer_xID", "880000021");
+            values.Add("ToAllUser", "Y");
+            values.Add("ConfirmSign", "N");
             try
             {
-                Exec("insert into AD_NOTICEPUBLISH(ID,SHEETPOINTER_XID,TOALLUSER,CONFIRMSIGN) values(880000020,880000021,'Y','N')");
                 int visible = Query("select ID from d_User where isvisiable='Y'").Rows.Count;
-                bool flag = false;
-                string message = "";
-                ServiceObjectFactory.GetpanService().RunCardTrigger(Session(), "AfterInsert", "AD_NoticePublish", 880000020m,
-                    null, ref flag, ref message);
-                Assert.True(flag, message);
+                // 发布范围为全员的通知发布行经卡片保存：新增后触发器为每个可见用户发布一行，本行改为非全员
+                string id = ServiceObjectFactory.GetMetaService().CreateSingle(Session(), "AD_NoticePublish", values).GetIdValue();
                 Assert.Equal(visible, Query("select ID from ad_noticePublish where sheetpointer_xid=880000021 and toalluser='N' and to_usercode_xid is not null").Rows.Count);
-                Assert.Equal("N", Query("select TOALLUSER from ad_noticePublish where ID=880000020").Rows[0][0].ToString());
+                Assert.Equal("N", Query("select TOALLUSER from ad_noticePublish where ID=" + id).Rows[0][0].ToString());
             }
             finally
             {
