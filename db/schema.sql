@@ -3436,3 +3436,7 @@ alter table RATE_BUDGETXD add column if not exists BILLCODE varchar(4000), add c
   add column if not exists AMOUNT numeric, add column if not exists GPSZJXAMOUNT numeric, add column if not exists GPSJAMOUNT numeric, add column if not exists GPQTAMOUNT numeric, add column if not exists GPTQAMOUNT numeric;
 create table if not exists RATE_TOPICSPLITUSER (ID numeric primary key, NOTICEUSERCODE_XID numeric);
 create table if not exists RATE_BUDGETTOPICAUTHORIZEQ (ID numeric primary key, SHEETPOINTER_XID numeric, USERCODE_XID numeric, ISQX varchar(4000));
+-- issue 20: pay ledger of the budget pay executives (预算申请支付扣减2, 作废单据预算支付返还: card Rate_DocBudgetPayAccount)
+alter table RATE_DOCBUDGETPAYACCOUNT add column if not exists CREATETIME timestamp, add column if not exists CANCELTIME timestamp, add column if not exists DOCBUDGETPAYID_XID numeric,
+  add column if not exists ISCANCELLED varchar(4000), add column if not exists ISINVALID varchar(4000), add column if not exists ISPAID varchar(4000), add column if not exists ISTHELASTPAID varchar(4000),
+  add column if not exists PAYAMOUNT numeric;

@@ -346,3 +346,5 @@ insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, C
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('RATE_BUDGETACCOUNT_BUDGETCODE', 'RATE_BUDGETACCOUNT_BUDGETCODE', 'no', '****', 1, 1, 1);
 -- issue 20: 预算下达 (Rate_BudgetXD) field contrast for the documents its flows carry
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000041, '预算下达', 'Amount', 'BillCode');
+-- issue 20: 课题新增维护 (Rate_BudgetTopic) field contrast for the documents its flows carry (写入预算项目维护_001课题)
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000042, '课题新增维护', 'TopicAmount', 'BillCode');

@@ -2147,14 +2147,17 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void NewTopicGetsItsBudgetProjectWithTheChargerAsLeaderAndItsFundUses()
+        public void NewTopicSubmittedThroughItsFlowGetsItsBudgetProjectWithTheChargerAsLeaderAndItsFundUses()
         {
             TestApp.Start();
-            string message;
-            object[] none = new object[0];
+            PanSession admin = Admin();
+            string checkDoc = null;
             try
             {
-                // 课题负责人 admin(单位 100000001)；本单位项目类别 001；课题分解一个支出项目
+                // 课题新增维护流程：提交时执行“写入预算项目维护_001课题”；课题负责人 admin(单位 100000001)；本单位项目类别 001；课题分解一个支出项目
+                Exec("insert into AD_WORKFLOW(ID,CODE,NAME,DOCTYPENAME,ISACTIVE,ISSUBWORKFLOW,NOTUSING,ORGANIZATION_XID) values(882030047,'EJKT','EJ课题流程','课题新增维护','Y','N','N',100000001)");
+                Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODECODE,NODENAME,NODETYPE,TICKETQTY,GROUPINDEX,PROCEDURENAME) values(882030048,882030047,'N1','提交','Start',0,1,'写入预算项目维护_001课题'),(882030049,882030047,'N2','结束','End',0,1,null)");
+                Exec("insert into AD_CONDITION(ID,SHEETPOINTER_XID,NODEFROM_XID,NODETO_XID) values(882030050,882030047,882030048,882030049)");
                 Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(882030041,'R_Annual')");
                 Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUENAME) values(882030042,882030041,'" + DateTime.Now.ToString("yyyy") + "')");
                 Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,COMNAME_XID) values(882030043,'001',100000001)");
@@ -2162,13 +2165,24 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_BUDGETTOPICXM(ID,XMCODE,XMNAME) values(882030045,'EJC01','EJ材料费')");
                 Exec("insert into RATE_BUDGETTOPICFJ(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(882030046,882030044,882030045,50)");
 
-                Assert.True(Run("写入预算项目维护_001课题", "Rate_BudgetTopic", 882030044m, "课题新增维护", ref none, out message), message);
+                checkDoc = ServiceObjectFactory.GetWorkFlowService().CreateWorkFlow(admin, admin.UserID, "课题新增维护", "882030044", true);
+                Assert.Equal("EJ-KT-C1", Scalar("select BILLCODE from ZS_EXT_DOCDATA where CHECKDOCID=" + checkDoc));
                 Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from D_FINANCECOSTSITEML l join D_BUDGETPROJUSER u on u.FCOSTSITEMLN_XID=l.ID and u.COMPANY_XID=100000001 and u.ANNUAL_XID=882030042"
                     + " join D_BUDGETPROJUSERL p on p.SHEETPOINTER_XID=u.ID and p.ISLEADER='Y' and p.USERNAME_XID=100000001"
                     + " join D_FINANCEACCOUNT a on a.SHEETPOINTER_XID=l.ID and a.CODE='EJC01' and a.NAME='EJ材料费' where l.SHEETPOINTER_XID=882030043 and l.FCOSTSITEMLC='EJ-KT-C1'")));
             }
             finally
             {
+                if (checkDoc != null)
+                {
+                    Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
+                    Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
+                    Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
+                    Exec("delete from AD_CheckDoc where id=" + checkDoc);
+                }
+                Exec("delete from AD_CONDITION where SHEETPOINTER_XID=882030047");
+                Exec("delete from AD_NODE where SHEETPOINTER_XID=882030047");
+                Exec("delete from AD_WORKFLOW where ID=882030047");
                 Exec("delete from D_BUDGETPROJUSERL where SHEETPOINTER_XID in (select u.ID from D_BUDGETPROJUSER u join D_FINANCECOSTSITEML l on l.ID=u.FCOSTSITEMLN_XID where l.SHEETPOINTER_XID=882030043)");
                 Exec("delete from D_BUDGETPROJUSER where FCOSTSITEMLN_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=882030043)");
                 Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=882030043)");
@@ -2179,6 +2193,100 @@ namespace BackEnd.Tests
                 Exec("delete from D_FINANCECOSTSITEM where ID=882030043");
                 Exec("delete from D_PARAMETER_LINE where ID=882030042");
                 Exec("delete from D_PARAMETER where ID=882030041");
+            }
+        }
+
+        [Fact]
+        public void SplitFundArrivalNotifiesTheSplitUsersWithItsBillCodeDateAndAmount()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 到账单 EJ-DZ-C2(2099-03-01，100)拆分完成：通知拆分角色人员 admin
+                Exec("insert into RATE_BUDGETSPLIT(ID,BILLCODE,TRANSFERDATE,AMOUNT) values(882030061,'EJ-DZ-C2',to_date('2099-03-01','yyyy-mm-dd'),100)");
+                Exec("insert into RATE_TOPICSPLITUSER(ID,NOTICEUSERCODE_XID) values(882030062,100000001)");
+
+                Assert.True(Run("预算到账通知", "Rate_BudgetSplit", 882030061m, "预算资金到账拆分", ref none, out message), message);
+                Assert.StartsWith("到账单：EJ-DZ-C2（到账时间：2099年03月01日，到账金额：100），已于", Convert.ToString(Scalar("select n.NOTICE from AD_NOTICE n join AD_NOTICEPUBLISH p on p.SHEETPOINTER_XID=n.ID"
+                    + " and p.TO_USERCODE_XID=100000001 and p.CONFIRMSIGN='N' where n.BILLCODE='EJ-DZ-C2' and n.DOCTYPE='预算资金到账及拆分'")));
+            }
+            finally
+            {
+                Exec("delete from AD_NOTICEPUBLISH where SHEETPOINTER_XID in (select ID from AD_NOTICE where BILLCODE='EJ-DZ-C2')");
+                Exec("delete from AD_NOTICE where BILLCODE='EJ-DZ-C2'");
+                Exec("delete from RATE_TOPICSPLITUSER where ID=882030062");
+                Exec("delete from RATE_BUDGETSPLIT where ID=882030061");
+            }
+        }
+
+        [Fact]
+        public void TopicChargerAuthorisesAUserOnItsBudgetProjectAndCancelsIt()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 课题(预算项目 882030071)的人员：负责人 admin；授权单加人员 100000002，取消授权单勾选取消他
+                Exec("insert into D_BUDGETPROJUSER(ID,FCOSTSITEMLN_XID) values(882030072,882030071)");
+                Exec("insert into D_BUDGETPROJUSERL(ID,SHEETPOINTER_XID,USERNAME_XID,ISLEADER) values(882030073,882030072,100000001,'Y')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUENAME) values(882030074,'授权'),(882030075,'取消授权')");
+                Exec("insert into RATE_BUDGETTOPICAUTHORIZE(ID,SQTYPE_XID,TOPICCODE_XID) values(882030076,882030074,882030071),(882030077,882030075,882030071)");
+                Exec("insert into RATE_BUDGETTOPICAUTHORIZEL(ID,SHEETPOINTER_XID,USERCODE_XID) values(882030078,882030076,100000002)");
+                Exec("insert into RATE_BUDGETTOPICAUTHORIZEQ(ID,SHEETPOINTER_XID,USERCODE_XID,ISQX) values(882030079,882030077,100000002,'Y')");
+                string users = "select string_agg(USERNAME_XID||ISLEADER,',' order by USERNAME_XID) from D_BUDGETPROJUSERL where SHEETPOINTER_XID=882030072";
+
+                Assert.True(Run("课题负责人授权执行", "Rate_BudgetTopicAuthorize", 882030076m, "课题负责人授权", ref none, out message), message);
+                Assert.Equal("100000001Y,100000002N", Scalar(users));
+                Assert.True(Run("课题负责人授权执行", "Rate_BudgetTopicAuthorize", 882030077m, "课题负责人授权", ref none, out message), message);
+                Assert.Equal("100000001Y", Scalar(users));
+            }
+            finally
+            {
+                Exec("delete from D_BUDGETPROJUSERL where SHEETPOINTER_XID=882030072");
+                Exec("delete from D_BUDGETPROJUSER where ID=882030072");
+                Exec("delete from RATE_BUDGETTOPICAUTHORIZEQ where ID=882030079");
+                Exec("delete from RATE_BUDGETTOPICAUTHORIZEL where ID=882030078");
+                Exec("delete from RATE_BUDGETTOPICAUTHORIZE where ID in (882030076,882030077)");
+                Exec("delete from D_PARAMETER_LINE where ID in (882030074,882030075)");
+            }
+        }
+
+        [Fact]
+        public void BudgetPayOfAnExpenditureRecordsItsPayLedgerOnceAndUsesTheBudget()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 本年度预算 1000，事前申请冻结 300；支出申请 882030081 支付其中 200
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(882030085,'支出申请','支出申请')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(882030086,882030085)");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUENAME) values(882030087,'" + DateTime.Now.ToString("yyyy") + "')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,ANNUAL_XID,BUDGETAMOUNT,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(882030088,'EJ-ZF-1',882030087,1000,300,700,0,1000)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,APPLYAMOUNT,BUDGETID_XID,MAINDOCID,MAINDOCTABLENAME,PAIDAMOUNT,PAIDREMAINAMOUNT,ISPAIDALL) values(882030083,300,882030088,882030082,'Fund_ExpendApply',0,300,'N')");
+                Exec("insert into RATE_DOCBUDGETPAY(ID,ISPAYALL,PAYAMOUNT,PAYMAINDOCID,PAYMAINDOCTABLENAME,DOCBUDGETAPPLYID_XID) values(882030084,'N',200,882030081,'Fund_ExpendApply',882030083)");
+
+                // 支付扣减写一条支付台账；再次执行见台账已在，不重复扣减
+                Assert.True(Run("预算申请支付扣减2", "Fund_ExpendApply", 882030081m, "支出申请", ref none, out message), message);
+                Assert.True(Run("预算申请支付扣减2", "Fund_ExpendApply", 882030081m, "支出申请", ref none, out message), message);
+                Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from RATE_DOCBUDGETPAYACCOUNT where DOCBUDGETPAYID_XID=882030084 and PAYAMOUNT=200 and ISPAID='N' and ISTHELASTPAID='N' and ISCANCELLED='N' and ISINVALID='N'")));
+                Assert.Equal(800m, Convert.ToDecimal(Scalar("select ISUSEDREMAIN from RATE_BUDGETACCOUNT where ID=882030088")));
+                Assert.Equal(100m, Convert.ToDecimal(Scalar("select PAIDREMAINAMOUNT from RATE_DOCBUDGETAPPLY where ID=882030083")));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETACCOUNTL where BUDGETID=882030088");
+                Exec("delete from RATE_DOCBUDGETPAYACCOUNT where DOCBUDGETPAYID_XID=882030084");
+                Exec("delete from RATE_DOCBUDGETPAY where ID=882030084");
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID=882030083");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=882030088");
+                Exec("delete from D_PARAMETER_LINE where ID=882030087");
+                Exec("delete from C_BUDGETCONFIG where ID=882030086");
+                Exec("delete from AD_MENUTREE where ID=882030085");
             }
         }
     }

@@ -11,5 +11,12 @@ namespace PanSchema.DomainObject
     public class RATE_DOCBUDGETPAYACCOUNT : AbstractDomainObject
     {
         public decimal ID { get; set; }
+        public NullableDateTime CreateTime { get; set; }
+        public NullableDecimal DocBudgetPayID_xID { get; set; }
+        public string IsCancelled { get; set; }
+        public string IsInvalid { get; set; }
+        public string IsPaid { get; set; }
+        public string IsTheLastPaid { get; set; }
+        public NullableDecimal PayAmount { get; set; }
     }
 }
