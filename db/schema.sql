@@ -3444,3 +3444,7 @@ alter table RATE_OTHERAPPLY add column if not exists BUDGET_XID numeric;
 -- issue 20: BillCode on the main cards of the 合同续签 and 支出申请 document types (WorkFlowService records every document's BillCode)
 alter table C_CONTRACTRENEW add column if not exists BILLCODE varchar(4000);
 alter table FUND_EXPENDAPPLY add column if not exists BILLCODE varchar(4000);
+-- issue 20: pay ledger of the budget pay executives (预算申请支付扣减2, 作废单据预算支付返还: card Rate_DocBudgetPayAccount)
+alter table RATE_DOCBUDGETPAYACCOUNT add column if not exists CREATETIME timestamp, add column if not exists CANCELTIME timestamp, add column if not exists DOCBUDGETPAYID_XID numeric,
+  add column if not exists ISCANCELLED varchar(4000), add column if not exists ISINVALID varchar(4000), add column if not exists ISPAID varchar(4000), add column if not exists ISTHELASTPAID varchar(4000),
+  add column if not exists PAYAMOUNT numeric;

@@ -353,3 +353,5 @@ insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, 
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, PAYAMOUNTFIELD, DOCKEYNAME) values (160000044, '还款申请', 'PaymentAmount', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, DOCKEYNAME) values (160000045, '采购申请', 'Name', 'Name', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, APPLYAMOUNTFIELD, DOCKEYNAME) values (160000046, '合同审批', 'ContractName', 'ContractName', 'ContractAmount', 'BillCode');
+-- issue 20: 课题新增维护 (Rate_BudgetTopic) field contrast for the documents its flows carry (写入预算项目维护_001课题)
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000042, '课题新增维护', 'TopicAmount', 'BillCode');
