@@ -3448,3 +3448,9 @@ alter table FUND_EXPENDAPPLY add column if not exists BILLCODE varchar(4000);
 alter table RATE_DOCBUDGETPAYACCOUNT add column if not exists CREATETIME timestamp, add column if not exists CANCELTIME timestamp, add column if not exists DOCBUDGETPAYID_XID numeric,
   add column if not exists ISCANCELLED varchar(4000), add column if not exists ISINVALID varchar(4000), add column if not exists ISPAID varchar(4000), add column if not exists ISTHELASTPAID varchar(4000),
   add column if not exists PAYAMOUNT numeric;
+-- issue 20: trigger cards C_ContractWarrantyApply (contract the warranty application is for) and Rate_BudgetReportAgainLTwoDown (second-down amount its trigger sums)
+create table C_CONTRACTWARRANTYAPPLY (
+  ID numeric primary key,
+  CONTRACTCODE_XID numeric
+);
+alter table RATE_BUDGETREPORTAGAINLTWODOWN add column if not exists TWODOWNAMONUT numeric;

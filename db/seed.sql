@@ -355,3 +355,5 @@ insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, 
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, APPLYAMOUNTFIELD, DOCKEYNAME) values (160000046, '合同审批', 'ContractName', 'ContractName', 'ContractAmount', 'BillCode');
 -- issue 20: 课题新增维护 (Rate_BudgetTopic) field contrast for the documents its flows carry (写入预算项目维护_001课题)
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000042, '课题新增维护', 'TopicAmount', 'BillCode');
+-- issue 20: id sequence of the trigger card C_ContractWarrantyApply
+insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('C_CONTRACTWARRANTYAPPLY', 'C_CONTRACTWARRANTYAPPLY', 'id', '*********', 1, 100000000, 100000100);

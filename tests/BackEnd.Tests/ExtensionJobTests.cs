@@ -129,14 +129,6 @@ namespace BackEnd.Tests
             }
         }
 
-        private static bool Trigger(string when, string cardName, decimal recordId, VelnoNor.Core.AbstractDomainObject data, out string message)
-        {
-            bool flag = false;
-            message = "";
-            ServiceObjectFactory.GetpanService().RunCardTrigger(MobileTests.Admin(), when, cardName, recordId, data, ref flag, ref message);
-            return flag;
-        }
-
         [Fact]
         public void ContractAuditExecutiveWritesTheAuditedAmountBackToTheContract()
         {
@@ -484,30 +476,34 @@ namespace BackEnd.Tests
         public void ContractPurchaseLineDrawsOnThePurchaseRemainAndMarksTheApplicationUsed()
         {
             TestApp.Start();
-            string message;
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("PurBuyApplyLID_xID", "880001172");
+            values.Add("ContractAmount", "600");
+            values.Add("IsSJWC", "N");
             try
             {
                 // 需招标的采购申请：明细可签合同额 500；其事前申请台账未领用
                 Exec("insert into PUR_BUYAPPLY(ID,BILLCODE,ISNEEDBID) values(880001171,'EJ-CG-1','Y')");
                 Exec("insert into PUR_BUYAPPLYL(ID,SHEETPOINTER_XID,REMAINAMOUNT) values(880001172,880001171,500)");
                 Exec("insert into RATE_FUNDACCOUNT(ID,BUDGETCODE,BUDGETDOCTYPE,ISPAID) values(880001173,'EJ-CG-1','采购申请','N')");
-                Exec("insert into XZ_HTCGSQMXBUDGET(ID,PURBUYAPPLYLID_XID,CONTRACTAMOUNT,ISSJWC) values(880001174,880001172,600,'N')");
-                Exec("insert into XZ_HTCGSQMXBUDGET(ID,PURBUYAPPLYLID_XID,CONTRACTAMOUNT,ISSJWC) values(880001175,880001172,500,'N')");
 
-                Assert.False(Trigger("AfterInsert", "XZ_HTCGSQMXBudget", 880001174m, null, out message));
-                Assert.Equal("本次合同签订额【600】大于可签合同额【500】,无法签订！", message);
-                Assert.True(Trigger("AfterInsert", "XZ_HTCGSQMXBudget", 880001175m, null, out message), message);
+                // 合同采购明细预算经卡片保存：超出可签额时新增后触发器拒绝
+                Exception refused = Assert.ThrowsAny<Exception>(() => Meta.CreateSingle(admin, "XZ_HTCGSQMXBudget", values));
+                Assert.Equal("新增后触发器验证错误:本次合同签订额【600】大于可签合同额【500】,无法签订！", refused.Message);
+                values.Set("ContractAmount", "500");
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "XZ_HTCGSQMXBudget", values).GetIdValue());
                 Assert.Equal(0m, Scalar("select REMAINAMOUNT from PUR_BUYAPPLYL where ID=880001172"));
                 Assert.Equal("Y", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880001173"));
 
                 // 删除合同明细：可签额退回，申请恢复为未领用
-                Assert.True(Trigger("BeforeDelete", "XZ_HTCGSQMXBudget", 880001175m, null, out message), message);
+                Assert.Equal(1, Meta.Delete(admin, "XZ_HTCGSQMXBudget", new[] { id }));
                 Assert.Equal(500m, Scalar("select REMAINAMOUNT from PUR_BUYAPPLYL where ID=880001172"));
                 Assert.Equal("N", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880001173"));
             }
             finally
             {
-                Exec("delete from XZ_HTCGSQMXBUDGET where ID between 880001174 and 880001175");
+                Exec("delete from XZ_HTCGSQMXBUDGET where PURBUYAPPLYLID_XID=880001172");
                 Exec("delete from RATE_FUNDACCOUNT where ID=880001173");
                 Exec("delete from PUR_BUYAPPLYL where ID=880001172");
                 Exec("delete from PUR_BUYAPPLY where ID=880001171");
@@ -985,26 +981,31 @@ namespace BackEnd.Tests
         {
             TestApp.Start();
             decimal apply = NewApply("EJ-ZF-1", "100");
-            string message;
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("PayMainDocTableName", "EJ付款单");
+            values.Add("PayMainDocID", "880002010");
+            values.Add("DOCBUDGETAPPLYID_XID", "880002011");
+            values.Add("PayAmount", "60");
+            values.Add("IsPayAll", "N");
             try
             {
-                // 流程申请的预算申请 100，其事前申请台账；付款单的两行付款
+                // 流程申请的预算申请 100，其事前申请台账；付款单的两行付款经卡片保存
                 Exec("insert into RATE_DOCBUDGETAPPLY(ID,MAINDOCTABLENAME,MAINDOCID,APPLYAMOUNT,PAIDREMAINAMOUNT,ISPAIDALL) values(880002011,'Rate_FlowApply'," + apply + ",100,100,'N')");
                 Exec("insert into RATE_FUNDACCOUNT(ID,DOCID,BUDGETCODE,BUDGETDOCTYPE,ISPAID) values(880002012," + apply + ",'EJ-ZF-1','流程申请','N')");
-                Exec("insert into RATE_DOCBUDGETPAY(ID,PAYMAINDOCTABLENAME,PAYMAINDOCID,DOCBUDGETAPPLYID_XID,PAYAMOUNT,ISPAYALL) values(880002013,'EJ付款单',880002010,880002011,60,'N')");
-                Assert.True(Trigger("AfterInsert", "Rate_DocBudgetPay", 880002013m, null, out message), message);
+                Meta.CreateSingle(admin, "Rate_DocBudgetPay", values);
                 Assert.Equal("N", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880002012"));
 
-                Exec("insert into RATE_DOCBUDGETPAY(ID,PAYMAINDOCTABLENAME,PAYMAINDOCID,DOCBUDGETAPPLYID_XID,PAYAMOUNT,ISPAYALL) values(880002014,'EJ付款单',880002010,880002011,40,'N')");
-                Assert.True(Trigger("AfterInsert", "Rate_DocBudgetPay", 880002014m, null, out message), message);
+                values.Set("PayAmount", "40");
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "Rate_DocBudgetPay", values).GetIdValue());
                 Assert.Equal("Y", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880002012"));
 
-                Assert.True(Trigger("BeforeDelete", "Rate_DocBudgetPay", 880002014m, null, out message), message);
+                Assert.Equal(1, Meta.Delete(admin, "Rate_DocBudgetPay", new[] { id }));
                 Assert.Equal("N", Scalar("select ISPAID from RATE_FUNDACCOUNT where ID=880002012"));
             }
             finally
             {
-                Exec("delete from RATE_DOCBUDGETPAY where ID between 880002013 and 880002014");
+                Exec("delete from RATE_DOCBUDGETPAY where PAYMAINDOCID=880002010");
                 Exec("delete from RATE_FUNDACCOUNT where ID=880002012");
                 Exec("delete from RATE_DOCBUDGETAPPLY where ID=880002011");
                 Exec("delete from Rate_FlowApply where id=" + apply);
@@ -1282,20 +1283,25 @@ namespace BackEnd.Tests
         public void ContractWithANewClinicalProjectAddsTheProjectOnceOnSave()
         {
             TestApp.Start();
-            string message;
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("IsNewLCProject", "Y");
+            values.Add("ClinicalName", "EJ临床项目");
+            values.Add("ClinicalCode_insert", "EJLC01");
+            values.Add("ClinicalChargerCode_xID", "100000001");
+            values.Add("IsTranche", "N");
             try
             {
-                Exec("insert into C_CONTRACTAPPROVAL(ID,ISNEWLCPROJECT,CLINICALNAME,CLINICALCODE_INSERT,CLINICALCHARGERCODE_XID,ISTRANCHE) values(880003021,'Y','EJ临床项目','EJLC01',100000001,'N')");
-                // 合同审批新增后触发器：首次签订的临床试验项目写入 D_SYProject；同名或同编码的项目已有时拒绝
-                Assert.True(Trigger("AfterInsert", "C_ContractApproval", 880003021m, null, out message), message);
+                // 合同审批经卡片保存，新增后触发器：首次签订的临床试验项目写入 D_SYProject；同名或同编码的项目已有时拒绝
+                Meta.CreateSingle(admin, "C_ContractApproval", values);
                 Assert.Equal("EJLC01", Scalar("select PROJECTCODE from D_SYPROJECT where INVALID='N' and ISTRANCHE='N' and CHARGERNAME_XID=100000001 and PROJECTNAME='EJ临床项目'"));
-                Assert.False(Trigger("AfterInsert", "C_ContractApproval", 880003021m, null, out message));
-                Assert.Contains("临床试验项目名称或编码已存在", message);
+                Exception refused = Assert.ThrowsAny<Exception>(() => Meta.CreateSingle(admin, "C_ContractApproval", values));
+                Assert.Contains("临床试验项目名称或编码已存在", refused.Message);
             }
             finally
             {
                 Exec("delete from D_SYPROJECT where PROJECTNAME='EJ临床项目'");
-                Exec("delete from C_CONTRACTAPPROVAL where ID=880003021");
+                Exec("delete from C_CONTRACTAPPROVAL where CLINICALNAME='EJ临床项目'");
             }
         }
 
@@ -1441,7 +1447,10 @@ namespace BackEnd.Tests
         public void FirstSubmissionLineChangeKeepsTheChangedFields()
         {
             TestApp.Start();
-            string systemName = PanEnvironment.SystemName, message;
+            string systemName = PanEnvironment.SystemName;
+            NameValueCollection change = new NameValueCollection();
+            change.Add("ID", "881300025");
+            change.Add("BudgetAmount", "200");
             try
             {
                 PanEnvironment.SystemName = "velrilia";
@@ -1451,10 +1460,8 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_BUDGETREPORT(ID,BILLCODE,ISBBYJ) values(881300024,'EJ-YS-1','Y')");
                 Exec("insert into RATE_BUDGETREPORTLONE(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,FCOSTSITEML_XID,ECONOMICSAN_XID,BUDGETAMOUNT,NOTES) values(881300025,881300024,'YS01',881300021,881300022,881300023,100,'依据')");
 
-                // 更新前记下原内容，更新后只留改动的字段(前/后)，编报首页的编报依据标记置 N
-                Assert.True(Trigger("BeforeUpdate", "Rate_BudgetReportLone", 881300025m, null, out message), message);
-                Exec("update RATE_BUDGETREPORTLONE set BUDGETAMOUNT=200 where ID=881300025");
-                Assert.True(Trigger("AfterUpdate", "Rate_BudgetReportLone", 881300025m, null, out message), message);
+                // 经卡片修改：更新前记下原内容，更新后只留改动的字段(前/后)，编报首页的编报依据标记置 N
+                Meta.UpdateSingle(MobileTests.Admin(), "Rate_BudgetReportLone", change);
                 DataTable trail = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select CONTENQ,CONTENH,BILLCODE,TABLENAME from RATE_YSBBSJDZB where BBID=881300025").Tables[0];
                 Assert.Equal(new object[] { "编报金额:100", "编报金额:200", "EJ-YS-1", "预算编报一上" }, trail.Rows[0].ItemArray);
                 Assert.Equal("N", Scalar("select ISBBYJ from RATE_BUDGETREPORT where ID=881300024"));
@@ -2467,6 +2474,139 @@ namespace BackEnd.Tests
                 Exec("delete from D_PARAMETER_LINE where ID=882030087");
                 Exec("delete from C_BUDGETCONFIG where ID=882030086");
                 Exec("delete from AD_MENUTREE where ID=882030085");
+            }
+        }
+
+        [Fact]
+        public void WarrantyApplicationSavedThroughItsCardMarksTheContractSelectedAndClearsItOnDelete()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("ContractCode_xID", "882050001");
+            try
+            {
+                // 合同 882050001 的台账；质保金申请经卡片保存：新增后触发器把合同台账标为已选，删除前还原
+                Exec("insert into C_CONTRACTACCOUNT(ID,BILLCODE_XID,ISSELECTED) values(882050002,882050001,'N')");
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "C_ContractWarrantyApply", values).GetIdValue());
+                Assert.Equal("Y", Scalar("select ISSELECTED from C_CONTRACTACCOUNT where ID=882050002"));
+                Assert.Equal(1, Meta.Delete(admin, "C_ContractWarrantyApply", new[] { id }));
+                Assert.Equal("N", Scalar("select ISSELECTED from C_CONTRACTACCOUNT where ID=882050002"));
+            }
+            finally
+            {
+                Exec("delete from C_CONTRACTWARRANTYAPPLY where CONTRACTCODE_XID=882050001");
+                Exec("delete from C_CONTRACTACCOUNT where ID=882050002");
+            }
+        }
+
+        [Fact]
+        public void SecondDownLinesSavedThroughTheirCardSumIntoTheSecondDownAmount()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("SheetPointer_xID", "882050011");
+            values.Add("TwoDownAmonut", "100");
+            try
+            {
+                // 预算二下 882050011 的明细经卡片保存：新增后触发器把各行二下金额合计写回二下，删除前减去该行
+                Exec("insert into RATE_BUDGETREPORTTWODOWN(ID,AMOUNT) values(882050011,0)");
+                Meta.CreateSingle(admin, "Rate_BudgetReportAgainLTwoDown", values);
+                values.Set("TwoDownAmonut", "50");
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "Rate_BudgetReportAgainLTwoDown", values).GetIdValue());
+                Assert.Equal(150m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_BUDGETREPORTTWODOWN where ID=882050011")));
+                Assert.Equal(1, Meta.Delete(admin, "Rate_BudgetReportAgainLTwoDown", new[] { id }));
+                Assert.Equal(100m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_BUDGETREPORTTWODOWN where ID=882050011")));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETREPORTAGAINLTWODOWN where SHEETPOINTER_XID=882050011");
+                Exec("delete from RATE_BUDGETREPORTTWODOWN where ID=882050011");
+            }
+        }
+
+        [Fact]
+        public void PurchaseLineSavedThroughItsCardMarksTheApplicationPreBoughtWhileItsBudgetHasNoFrozenRemain()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("SheetPointer_xID", "882050021");
+            values.Add("BudgetID", "882050022");
+            values.Add("IsPreBuy", "Y");
+            try
+            {
+                // 采购申请 882050021，预算 882050022 已无冻结余额；预采购的明细经卡片保存：新增后触发器把申请标为预采购
+                Exec("insert into PUR_BUYAPPLY(ID,ISPREBUY) values(882050021,'N')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,FROZENREMAIN) values(882050022,0)");
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "Pur_BuyApplyL", values).GetIdValue());
+                Assert.Equal("Y", Scalar("select ISPREBUY from PUR_BUYAPPLY where ID=882050021"));
+
+                // 改为非预采购：修改后触发器还原
+                NameValueCollection change = new NameValueCollection();
+                change.Add("ID", id.ToString());
+                change.Add("IsPreBuy", "N");
+                Meta.UpdateSingle(admin, "Pur_BuyApplyL", change);
+                Assert.Equal("N", Scalar("select ISPREBUY from PUR_BUYAPPLY where ID=882050021"));
+            }
+            finally
+            {
+                Exec("delete from PUR_BUYAPPLYL where SHEETPOINTER_XID=882050021");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=882050022");
+                Exec("delete from PUR_BUYAPPLY where ID=882050021");
+            }
+        }
+
+        [Fact]
+        public void TopicFundArrivalSavedThroughItsCardMarksItsSplitLineSplitAndFreesItOnDelete()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("SPLITCODE_XID", "882050031");
+            values.Add("FundNature", "财政资金");
+            try
+            {
+                // 到账拆分台账行 882050031 未分解；课题资金到账及分解经卡片保存：新增后触发器标为已分解，删除前还原
+                Exec("insert into RATE_BUDGETSPLITACCOUNT(ID,ISSPLIT) values(882050031,'N')");
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "Rate_BudgetTopicWBDZ", values).GetIdValue());
+                Assert.Equal("Y", Scalar("select ISSPLIT from RATE_BUDGETSPLITACCOUNT where ID=882050031"));
+                Assert.Equal(1, Meta.Delete(admin, "Rate_BudgetTopicWBDZ", new[] { id }));
+                Assert.Equal("N", Scalar("select ISSPLIT from RATE_BUDGETSPLITACCOUNT where ID=882050031"));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETTOPICWBDZ where SPLITCODE_XID=882050031");
+                Exec("delete from RATE_BUDGETSPLITACCOUNT where ID=882050031");
+            }
+        }
+
+        [Fact]
+        public void ContractChangeSavedThroughItsCardKeepsItsSupplierUpToDate()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection values = new NameValueCollection();
+            values.Add("OppositeComName", "EJ变更供应商");
+            values.Add("OppositeMan", "李四");
+            values.Add("OppositeComBankNo", "6222002");
+            try
+            {
+                // 合同变更经卡片保存：新增后触发器为未登记的对方单位建档，修改后按变更的联系人更新
+                decimal id = decimal.Parse(Meta.CreateSingle(admin, "C_ContractAlter", values).GetIdValue());
+                Assert.Equal("6222002", Scalar("select BANKNO from PUR_GOVESUPPLIER where NAME='EJ变更供应商' and OPPOSITEMAN='李四'"));
+                NameValueCollection change = new NameValueCollection();
+                change.Add("ID", id.ToString());
+                change.Add("OppositeMan", "王五");
+                Meta.UpdateSingle(admin, "C_ContractAlter", change);
+                Assert.Equal("王五", Scalar("select OPPOSITEMAN from PUR_GOVESUPPLIER where NAME='EJ变更供应商'"));
+            }
+            finally
+            {
+                Exec("delete from PUR_GOVESUPPLIER where NAME='EJ变更供应商'");
+                Exec("delete from AD_SEQUENCE where NAME='PUR_GOVESUPPLIER_CODES'");
+                Exec("delete from C_CONTRACTALTER where OPPOSITECOMNAME='EJ变更供应商'");
             }
         }
     }

@@ -52,5 +52,44 @@ namespace PanSchema.DomainObject
         public string OppositeTele { get; set; }
         public NullableDecimal SingleQuantity { get; set; }
         public NullableDateTime StartDate { get; set; }
+        public string APPLYCODE { get; set; }
+        public NullableDecimal APPLYID { get; set; }
+        public NullableDecimal BILLCODE_XID { get; set; }
+        public NullableDecimal BudgetAmount { get; set; }
+        public string BudgetCode { get; set; }
+        public NullableDecimal BUDGETFROREMAIN { get; set; }
+        public string BUDGETFROZEN { get; set; }
+        public NullableDecimal BudgetOrgID { get; set; }
+        public string BUDGETUSED { get; set; }
+        public NullableDecimal BUDGETUSEDREMAIN { get; set; }
+        public NullableDecimal Budget_xID { get; set; }
+        public NullableDecimal CAPPAYMONEY { get; set; }
+        public string CGZBJE { get; set; }
+        public NullableDecimal CLINICALCODE_XID { get; set; }
+        public string C_CONTRACTACCOUNT { get; set; }
+        public string GUARANTEETHING { get; set; }
+        public string ISBACKAUDIT { get; set; }
+        public string ISHORIZONTAL { get; set; }
+        public NullableDecimal MANAGER_XID { get; set; }
+        public string MASTERCONTRACTBILL { get; set; }
+        public string MASTERCONTRACTCODE { get; set; }
+        public NullableDecimal MASTERCONTRACTID_XID { get; set; }
+        public string MASTERCONTRACTNAME { get; set; }
+        public NullableDecimal OPPOSITECOMID { get; set; }
+        public NullableDecimal PAYMONEY { get; set; }
+        public NullableDecimal PERFORMANCEALLAMOUNT { get; set; }
+        public string PROJECTNAME { get; set; }
+        public NullableDecimal PURBUYALLAMOUNT { get; set; }
+        public string PURGOVCONTRACTCODE { get; set; }
+        public string TELEPHONE { get; set; }
+        public NullableDecimal TOPICNAME_XID { get; set; }
+        public string USEORG { get; set; }
+        public NullableDecimal USEORGID { get; set; }
+        public NullableDecimal USEORG_XID { get; set; }
+        public string XD { get; set; }
+        public string ClinicalName { get; set; }
+        public string ClinicalCode_insert { get; set; }
+        public NullableDecimal ClinicalChargerCode_xID { get; set; }
+        public string IsTranche { get; set; }
     }
 }

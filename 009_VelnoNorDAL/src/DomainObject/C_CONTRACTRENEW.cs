@@ -41,5 +41,6 @@ namespace PanSchema.DomainObject
         public NullableDecimal OrgCode_xID { get; set; }
         public NullableDateTime StartDate { get; set; }
         public string BillCode { get; set; }
+        public string ISBATCH { get; set; }
     }
 }

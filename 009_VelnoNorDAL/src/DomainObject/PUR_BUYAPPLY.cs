@@ -24,5 +24,6 @@ namespace PanSchema.DomainObject
         public string OppositeTele { get; set; }
         public NullableDecimal OrgCode_xID { get; set; }
         public NullableDecimal ProjectName_xID { get; set; }
+        public string IsNeedBid { get; set; }
     }
 }

@@ -12,5 +12,6 @@ namespace PanSchema.DomainObject
     {
         public decimal ID { get; set; }
         public NullableDecimal SheetPointer_xID { get; set; }
+        public NullableDecimal TwoDownAmonut { get; set; }
     }
 }

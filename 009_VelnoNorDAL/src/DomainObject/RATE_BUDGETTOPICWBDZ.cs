@@ -15,5 +15,7 @@ namespace PanSchema.DomainObject
         public NullableDecimal ComCode_xID { get; set; }
         public NullableDecimal CreateCode_xID { get; set; }
         public NullableDateTime CreateDate { get; set; }
+        public NullableDecimal SPLITCODE_XID { get; set; }
+        public string FundNature { get; set; }
     }
 }

@@ -16,5 +16,8 @@ namespace PanSchema.DomainObject
         public NullableDecimal ContractAmount { get; set; }
         public NullableDecimal PurBuyApplyLID_xID { get; set; }
         public NullableDecimal RemainContractAmount { get; set; }
+        public NullableDecimal SheetPointer_xID { get; set; }
+        public string XZ_HTCGSQMX { get; set; }
+        public string IsSJWC { get; set; }
     }
 }
