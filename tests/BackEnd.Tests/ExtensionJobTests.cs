@@ -2609,5 +2609,33 @@ namespace BackEnd.Tests
                 Exec("delete from C_CONTRACTALTER where OPPOSITECOMNAME='EJ变更供应商'");
             }
         }
+
+        [Fact]
+        public void PurchaseApplicationUpdatedThroughItsCardIsPreBoughtOnlyWhileAPreBoughtLineHasNoFrozenRemain()
+        {
+            TestApp.Start();
+            PanSession admin = MobileTests.Admin();
+            NameValueCollection change = new NameValueCollection();
+            change.Add("ID", "882060001");
+            change.Add("Name", "EJ预采购");
+            try
+            {
+                // 采购申请的预采购明细指向已无冻结余额的预算：修改后触发器把申请标为预采购；预算仍有冻结余额时还原
+                Exec("insert into PUR_BUYAPPLY(ID,ISPREBUY) values(882060001,'N')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,FROZENREMAIN) values(882060002,0)");
+                Exec("insert into PUR_BUYAPPLYL(ID,SHEETPOINTER_XID,BUDGETID,ISPREBUY) values(882060003,882060001,882060002,'Y')");
+                Meta.UpdateSingle(admin, "Pur_BuyApply", change);
+                Assert.Equal("Y", Scalar("select ISPREBUY from PUR_BUYAPPLY where ID=882060001"));
+                Exec("update RATE_BUDGETACCOUNT set FROZENREMAIN=100 where ID=882060002");
+                Meta.UpdateSingle(admin, "Pur_BuyApply", change);
+                Assert.Equal("N", Scalar("select ISPREBUY from PUR_BUYAPPLY where ID=882060001"));
+            }
+            finally
+            {
+                Exec("delete from PUR_BUYAPPLYL where ID=882060003");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=882060002");
+                Exec("delete from PUR_BUYAPPLY where ID=882060001");
+            }
+        }
     }
 }
