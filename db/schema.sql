@@ -3448,3 +3448,5 @@ alter table FUND_EXPENDAPPLY add column if not exists BILLCODE varchar(4000);
 alter table RATE_DOCBUDGETPAYACCOUNT add column if not exists CREATETIME timestamp, add column if not exists CANCELTIME timestamp, add column if not exists DOCBUDGETPAYID_XID numeric,
   add column if not exists ISCANCELLED varchar(4000), add column if not exists ISINVALID varchar(4000), add column if not exists ISPAID varchar(4000), add column if not exists ISTHELASTPAID varchar(4000),
   add column if not exists PAYAMOUNT numeric;
+-- issue 20: contract change's bill code and creation date (api/PurContract/GetContractChangeList)
+alter table C_CONTRACTALTER add column if not exists BILLCODE varchar(4000), add column if not exists CREATEDATE timestamp;

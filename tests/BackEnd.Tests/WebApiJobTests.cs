@@ -1181,5 +1181,28 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from ad_workflow where id=992010001");
             }
         }
+
+        [Fact]
+        public void ContractChangeListPairsTheFinishedChangeWithItsRevisedContract()
+        {
+            Admin();
+            try
+            {
+                // 已到结束节点的合同变更单，与按原合同单号找到的修订合同(单号带 -XD)配对列出
+                MobileTests.Exec("insert into c_contractapproval(id,billcode,createdate) values (992060001,'HT-F1',date '2031-01-02'),(992060002,'HT-F1-XD1',date '2031-02-03')");
+                MobileTests.Exec("insert into c_contractaccount(id,billcode_xid) values (992060003,992060001)");
+                MobileTests.Exec("insert into c_contractalter(id,oldcontractcode_xid,billcode,createdate) values (992060004,992060003,'BG-F1',date '2031-02-01')");
+                MobileTests.Exec("insert into ad_checkdoc(id,doctype,doctablename,documentid,nextnode_xid) values (992060005,'合同变更补充修订','C_ContractAlter',992060004,190000013)");
+                HybridDictionary change = (HybridDictionary)Assert.Single((ArrayList)new PurContractController().GetContractChangeList(JObject.FromObject(new { httzid = "992060003" }))["list"]);
+                Assert.Equal(new object[] { "BG-F1", "2031-02-01", "HT-F1-XD1", "2031-02-03" }, new[] { change["bgdh"], change["bgsj"], change["lsdh"], change["lssj"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_checkdoc where id=992060005");
+                MobileTests.Exec("delete from c_contractalter where id=992060004");
+                MobileTests.Exec("delete from c_contractaccount where id=992060003");
+                MobileTests.Exec("delete from c_contractapproval where id in (992060001,992060002)");
+            }
+        }
     }
 }

@@ -17,5 +17,7 @@ namespace PanSchema.DomainObject
         public NullableDateTime EndDate { get; set; }
         public NullableDecimal OldContractCode_xID { get; set; }
         public NullableDateTime StartDate { get; set; }
+        public string BillCode { get; set; }
+        public NullableDateTime CreateDate { get; set; }
     }
 }
