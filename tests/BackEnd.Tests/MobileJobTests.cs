@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using AlveLix;
 using Newtonsoft.Json.Linq;
+using SelvaNo;
+using SelvaNo.Base;
 using VelnoNor.Service;
 using VelnoNor.WeChatWork;
 using VelnoNor.WeChatWork.Controllers;
@@ -129,18 +132,6 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void DocDetailShowsTheNodeFieldsAndTheCheckHistory()
-        {
-            TestApp.Start();
-            MobileTests.Request(Admin());
-            string detail = new MobileService.MobileService().GetDocDetail("190000201", "190000012", true);
-            Assert.Equal("00", Code(detail));
-            XmlNode row = Payload(detail, "DocContent").SelectSingleNode("//Row[ContentHead='单据编号']/ContentValue");
-            Assert.Equal("QT0001", row.InnerText);
-            Assert.NotNull(Payload(detail, "CheckInfo").SelectSingleNode("//Row[CheckTitle='本人提交']"));
-        }
-
-        [Fact]
         public void MobileApprovalNeedsASignatureAndRejectionGoesToTheChosenBackNode()
         {
             TestApp.Start();
@@ -246,14 +237,6 @@ namespace BackEnd.Tests
             Assert.Equal("单据编号：QT0001", summary(controller.GetToDoList(JObject.Parse("{\"pageIndex\":1,\"pageSize\":100,\"docType\":\"\"}"))));
             Assert.Equal("单据编号：QT0001", summary(controller.GetDoneList(JObject.Parse("{\"pageIndex\":1,\"pageSize\":100,\"docType\":\"其他申请\",\"fromTime\":\"2000-01-01\"}"))));
             Assert.Equal("单据编号：QT0001", summary(controller.GetMyDocList(JObject.Parse("{\"pageIndex\":1,\"pageSize\":100,\"docType\":\"其他申请\",\"fromTime\":\"2000-01-01\"}"))));
-        }
-
-        [Fact]
-        public void PageRecordShowsTheMainCardByTheNodeFieldList()
-        {
-            PageRecord record = (PageRecord)WeChat().GetPageRecord(JObject.Parse("{\"CheckDocId\":\"190000201\",\"IsTodoList\":\"Y\"}"))["data"];
-            Assert.Equal("单据编号", record.PageDoc.main.cols["BillCode"]);
-            Assert.Equal("QT0001", record.PageDoc.main.list.First.Value["BillCode"]);
         }
 
         [Fact]
@@ -375,6 +358,109 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from CP_CONFIG where WORKFLOWCODE_XID=992020001");
                 MobileTests.Exec("delete from AD_NODE where SHEETPOINTER_XID=992020001");
                 MobileTests.Exec("delete from AD_WORKFLOW where ID=992020001");
+            }
+        }
+
+        [Fact]
+        public void DocDetailShowsEveryShippedDocumentTypeByTheNodeFieldList()
+        {
+            WeChatWorkAuthController controller = WeChat();
+            MobileTests.Request(Admin());
+            List<PanReceiptType> types = PanRoleStructure.GetAllDocTypes();
+            try
+            {
+                for (int i = 0; i < types.Count; i++)
+                {
+                    // 每种发布的单据类型：流程(开始 -> 部门审批)，审批节点显示单据各卡片的全部字段；主卡片一行(id b+3)，子卡片各一行(b+4)，admin 已提交
+                    int b = 992061000 + i * 10;
+                    string fieldList = "";
+                    foreach (PanPartSheets part in types[i].Sheet.PartSheets)
+                    {
+                        fieldList += "<card enname=\"" + part.Card.Name + "\" name=\"" + part.Name + "\">" + string.Concat(part.Card.CardFields.Select(f => "<field enname=\"" + f.Name + "\" chname=\"" + f.Description + "\"/>")) + "</card>";
+                        MobileTests.Exec(part.ParentPartSheet == null ? "insert into " + part.Card.Name + "(ID) values(" + (b + 3) + ")" : "insert into " + part.Card.Name + "(ID,SHEETPOINTER_XID) values(" + (b + 4) + "," + (b + 3) + ")");
+                    }
+                    MobileTests.Exec("insert into AD_WORKFLOW(ID,CODE,NAME,DOCTYPENAME,ISACTIVE,ISSUBWORKFLOW,NOTUSING,ORGANIZATION_XID) values(" + b + ",'MF" + i + "','" + types[i].Name + "流程','" + types[i].Name + "','Y','N','N',100000001)");
+                    MobileTests.Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODECODE,NODENAME,NODETYPE,TICKETQTY) values(" + (b + 1) + "," + b + ",'01','开始','Start',0),(" + (b + 2) + "," + b + ",'02','部门审批','Normal',0)");
+                    MobileTests.Exec("insert into CP_CONFIG(ID,WORKFLOWCODE_XID,NODECODE_XID,ISSUPERVISE,FIELDLIST) values(" + (b + 5) + "," + b + "," + (b + 2) + ",'N','<cards>" + fieldList + "</cards>')");
+                    MobileTests.Exec("insert into AD_CHECKDOC(ID,WORKFLOW_XID,NEXTNODE_XID,DOCTYPE,DOCTABLENAME,DOCUMENTID,CREATEBYUSERNAME_XID,CHECKTICKET,ISPAUSED,DOCCREATETIME) values("
+                        + (b + 6) + "," + b + "," + (b + 2) + ",'" + types[i].Name + "','" + types[i].Sheet.GetMainPartSheet().Card.Name + "'," + (b + 3) + ",100000001,'1','N',localtimestamp(0))");
+                    MobileTests.Exec("insert into AD_CHECKINFO(ID,SHEETPOINTER_XID,NODE_XID,APPROVEDUSER_XID,APPROVEDTIME,APPROVEDTITLE,CHECKRESULT,ISAPPROVED,ISUSING,CHECKTYPE) values(" + (b + 7) + "," + (b + 6) + "," + (b + 1) + ",100000001,localtimestamp(0),'本人提交','同意','N','N','0')");
+
+                    // 手机SOAP(004)、api/Mobile(011)、企业微信(011)的单据详情：每张卡片按节点字段列出其行
+                    string checkDoc = (b + 6).ToString();
+                    string soap = new MobileService.MobileService().GetDocDetail(checkDoc, (b + 2).ToString(), true);
+                    Assert.True(Code(soap) == "00", types[i].Name + "：" + soap);
+                    R api = new MobileController().GetDocDetail(JObject.FromObject(new { CheckDocId = checkDoc, NodeId = (b + 2).ToString(), IsTodoList = "true" }));
+                    Assert.True("S".Equals(api["Code"]), types[i].Name + "：" + api["Message"]);
+                    foreach (PanPartSheets part in types[i].Sheet.PartSheets)
+                    {
+                        string id = (part.ParentPartSheet == null ? b + 3 : b + 4).ToString();
+                        string path = "//Rows[ContentTitle='" + part.Name + "']/ContentBody/Row[ContentHead='" + part.Card.IdField.Description + "']/ContentValue";
+                        Assert.Equal(id, Payload(soap, "DocContent").SelectSingleNode(path).InnerText);
+                        Assert.Equal(id, Xml(((XmlElement)Xml((string)api["Result"]).DocumentElement).GetAttribute("DocContent")).SelectSingleNode(path).InnerText);
+                    }
+                    Assert.NotNull(Payload(soap, "CheckInfo").SelectSingleNode("//Row[CheckTitle='本人提交']"));
+                    PageRecord record = (PageRecord)controller.GetPageRecord(JObject.FromObject(new { CheckDocId = checkDoc, IsTodoList = "Y" }))["data"];
+                    Assert.Equal((b + 3).ToString(), record.PageDoc.main.list.First.Value[types[i].Sheet.GetMainPartSheet().Card.IdField.Name]);
+                    Assert.Equal(types[i].Sheet.PartSheets.Length - 1, record.PageDoc.child.Count);
+                }
+            }
+            finally
+            {
+                string ids = " between 992061000 and 992061199";
+                foreach (string table in new[] { "AD_CHECKINFO", "AD_CHECKDOC", "CP_CONFIG", "AD_NODE", "AD_WORKFLOW" })
+                {
+                    MobileTests.Exec("delete from " + table + " where ID" + ids);
+                }
+                foreach (PanReceiptType type in types)
+                {
+                    foreach (PanPartSheets part in type.Sheet.PartSheets)
+                    {
+                        MobileTests.Exec("delete from " + part.Card.Name + " where ID" + ids);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void DocDetailShowsTheBudgetAppliedAndPaidByTheDocument()
+        {
+            WeChatWorkAuthController controller = WeChat();
+            MobileTests.Request(Admin());
+            try
+            {
+                SubmittedDocuments(992063000, 1);
+                MobileTests.Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN) values(992063021,'MF科研项目')");
+                MobileTests.Exec("insert into D_PARAMETER_LINE(ID,VALUENAME) values(992063022,'MF财政拨款')");
+                MobileTests.Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,YSDM,BUDGETAMOUNT,FROZENREMAIN,FCOSTSITEM_XID,BUDGETSOURCE_XID,ISCZZJ,FISCALBUDGETID) values(992063023,'YS-MF','DM-MF',1000,700,992063021,992063022,'Y','ZB-MF')");
+                MobileTests.Exec("insert into RATE_DOCBUDGETAPPLY(ID,BUDGETID_XID,APPLYAMOUNT,MAINDOCTABLENAME,MAINDOCID) values(992063024,992063023,300,'Rate_OtherApply',992063001)");
+                Func<string, string, string> soap = (title, head) =>
+                {
+                    string detail = new MobileService.MobileService().GetDocDetail("992063011", "190000012", true);
+                    Assert.True(Code(detail) == "00", detail);
+                    XmlNode value = Payload(detail, "DocContent").SelectSingleNode("//Rows[ContentTitle='" + title + "']/ContentBody/Row[ContentHead='" + head + "']/ContentValue");
+                    return value == null ? null : value.InnerText;
+                };
+                // 单据自己的预算申请：预算编号与项目类别、资金来源按所用预算显示
+                Assert.Equal(new[] { "YS-MF", "MF科研项目", "MF财政拨款", "300.00" }, new[] { "预算编号", "项目类别", "资金来源", "用款金额" }.Select(h => soap("预算申请信息", h)));
+
+                // 用别的单据(借款申请)申请的预算支付：显示预算支付信息
+                MobileTests.Exec("insert into RATE_DOCBUDGETAPPLY(ID,BUDGETID_XID,APPLYAMOUNT,MAINDOCTABLENAME,MAINDOCID) values(992063025,992063023,400,'BEFORE_BORROWMONEY',992063026)");
+                MobileTests.Exec("insert into RATE_DOCBUDGETPAY(ID,DOCBUDGETAPPLYID_XID,PAYAMOUNT,ISPAYALL,PAYMAINDOCTABLENAME,PAYMAINDOCID) values(992063027,992063025,250,'N','Rate_OtherApply',992063001)");
+                Assert.Equal(new[] { "YS-MF", "DM-MF", "400.00", "250.00", "MF科研项目", "Y", "ZB-MF" }, new[] { "预算编号", "预算代码", "事前申请金额", "本次报销金额", "项目类别", "财政", "指标文号" }.Select(h => soap("预算支付信息", h)));
+                R api = new MobileController().GetDocDetail(JObject.FromObject(new { CheckDocId = "992063011", NodeId = "190000012", IsTodoList = "true" }));
+                Assert.Equal("YS-MF", Xml(((XmlElement)Xml((string)api["Result"]).DocumentElement).GetAttribute("DocContent")).SelectSingleNode("//Rows[ContentTitle='预算支付信息']/ContentBody/Row[ContentHead='预算编号']/ContentValue").InnerText);
+                PageDocContent pay = ((PageRecord)controller.GetPageRecord(JObject.FromObject(new { CheckDocId = "992063011", IsTodoList = "Y" }))["data"]).PageDoc.Pay;
+                Assert.Equal(new[] { "YS-MF", "250.00", "MF财政拨款" }, new[] { pay.list.First.Value["budgetcode"], pay.list.First.Value["payamount"], pay.list.First.Value["budgetsource"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from RATE_DOCBUDGETPAY where ID=992063027");
+                MobileTests.Exec("delete from RATE_DOCBUDGETAPPLY where ID in (992063024,992063025)");
+                MobileTests.Exec("delete from RATE_BUDGETACCOUNT where ID=992063023");
+                MobileTests.Exec("delete from D_PARAMETER_LINE where ID=992063022");
+                MobileTests.Exec("delete from D_FINANCECOSTSITEM where ID=992063021");
+                DeleteDocuments(992063000);
             }
         }
     }
