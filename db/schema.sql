@@ -3454,3 +3454,5 @@ create table C_CONTRACTWARRANTYAPPLY (
   CONTRACTCODE_XID numeric
 );
 alter table RATE_BUDGETREPORTAGAINLTWODOWN add column if not exists TWODOWNAMONUT numeric;
+-- issue 20: contract change's bill code and creation date (api/PurContract/GetContractChangeList)
+alter table C_CONTRACTALTER add column if not exists BILLCODE varchar(4000), add column if not exists CREATEDATE timestamp;

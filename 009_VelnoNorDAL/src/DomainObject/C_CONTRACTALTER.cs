@@ -24,5 +24,7 @@ namespace PanSchema.DomainObject
         public string OppositeMan { get; set; }
         public string OppositeTele { get; set; }
         public NullableDateTime StartDate { get; set; }
+        public string BillCode { get; set; }
+        public NullableDateTime CreateDate { get; set; }
     }
 }
