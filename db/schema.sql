@@ -3448,3 +3448,7 @@ alter table FUND_EXPENDAPPLY add column if not exists BILLCODE varchar(4000);
 alter table RATE_DOCBUDGETPAYACCOUNT add column if not exists CREATETIME timestamp, add column if not exists CANCELTIME timestamp, add column if not exists DOCBUDGETPAYID_XID numeric,
   add column if not exists ISCANCELLED varchar(4000), add column if not exists ISINVALID varchar(4000), add column if not exists ISPAID varchar(4000), add column if not exists ISTHELASTPAID varchar(4000),
   add column if not exists PAYAMOUNT numeric;
+-- issue 20: 其他付款 document (Rate_OtherCosts) fields the 其他支出 (QTZC) budget check and budget executives read, the expenditure application amount they freeze (QTZC 事前申请), the installment bill code api/Nk/GetDataFqfk lists
+alter table RATE_OTHERCOSTS add column if not exists BILLCODE varchar(4000), add column if not exists ISSJSQ varchar(4000), add column if not exists APPLYAMOUNT numeric, add column if not exists PAYMENTAMOUNT numeric, add column if not exists BUDGET_XID numeric, add column if not exists BUDGETORGID numeric;
+alter table FUND_EXPENDAPPLY add column if not exists APPLYAMOUNT numeric;
+alter table RATE_INSTALLMENT add column if not exists BILLCODE varchar(4000);

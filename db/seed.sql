@@ -355,3 +355,8 @@ insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, 
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, APPLYAMOUNTFIELD, DOCKEYNAME) values (160000046, '合同审批', 'ContractName', 'ContractName', 'ContractAmount', 'BillCode');
 -- issue 20: 课题新增维护 (Rate_BudgetTopic) field contrast for the documents its flows carry (写入预算项目维护_001课题)
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000042, '课题新增维护', 'TopicAmount', 'BillCode');
+-- issue 20: field contrast of the document types 配套资金下达及分解, 课题资金到账及分解, 预算资金到账及拆分 and 其他付款 (their flows run the topic/split executives and the budget executives)
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000043, '配套资金下达及分解', 'PFAMOUNT', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, DOCKEYNAME) values (150000044, '课题资金到账及分解', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000045, '预算资金到账及拆分', 'AfterTaxAmount', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, PAYAMOUNTFIELD, DOCKEYNAME) values (150000046, '其他付款', 'ApplyAmount', 'PaymentAmount', 'BillCode');

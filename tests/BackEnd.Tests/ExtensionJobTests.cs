@@ -1909,11 +1909,12 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void MatchingFundBreakdownCreatesTheTopicsBudgetAndAddsToItWhenReleasedAgain()
+        public void MatchingFundBreakdownSubmittedThroughItsFlowCreatesTheTopicsBudgetAndAddsToItWhenReleasedAgain()
         {
             TestApp.Start();
             string message;
             object[] none = new object[0];
+            string checkDoc = null;
             try
             {
                 TopicBudgetDictionaries();
@@ -1922,8 +1923,9 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_BUDGETTOPICPTPF(ID,BILLCODE,TOPICCODE_XID,COMCODE_XID,CREATECODE_XID,PFCODE) values(881340012,'EJ-PT-N1',881340001,100000000,100000001,'EJCZ01')");
                 Exec("insert into RATE_BUDGETTOPICPTPFL(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(881340013,881340012,881340011,80)");
 
-                // 支出项目成为课题预算项目下的资金用途，按课题控制、自筹资金的预算进入课题分类的归口部门；再下达一次加在同一预算上
-                Assert.True(Run("预算下达_配套资金到账分解", "Rate_BudgetTopicPTPF", 881340012m, "配套资金下达及分解", ref none, out message), message);
+                // 配套资金下达及分解流程提交时执行：支出项目成为课题预算项目下的资金用途，按课题控制、自筹资金的预算进入课题分类的归口部门；再下达一次加在同一预算上
+                checkDoc = SubmitThroughFlow(881340090m, "配套资金下达及分解", "预算下达_配套资金到账分解", "881340012");
+                Assert.Equal("EJ-PT-N1", Scalar("select BILLCODE from ZS_EXT_DOCDATA where CHECKDOCID=" + checkDoc));
                 Assert.True(Run("预算下达_配套资金到账分解", "Rate_BudgetTopicPTPF", 881340012m, "配套资金下达及分解", ref none, out message), message);
                 DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select b.BUDGETCODE,b.BUDGETAMOUNT,b.BUDGETREMAIN,b.BUDGETSOURCE_XID,b.UPORGNAME_XID,b.FISCALBUDGETID,a.CODE from RATE_BUDGETACCOUNT b"
                     + " join D_FINANCEACCOUNT a on a.ID=b.FINANCEACCOUNT_XID where b.FCOSTSITEML_XID=881340003").Tables[0];
@@ -1933,6 +1935,7 @@ namespace BackEnd.Tests
             }
             finally
             {
+                DeleteFlow(881340090m, checkDoc);
                 Exec("delete from RATE_BUDGETTOPICPTPFL where ID=881340013");
                 Exec("delete from RATE_BUDGETTOPICPTPF where ID=881340012");
                 DeleteTopicBudgetRows();
@@ -1940,11 +1943,10 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void TopicFundArrivalOfFinancialFundsCreatesAFinancialTopicBudget()
+        public void TopicFundArrivalOfFinancialFundsSubmittedThroughItsFlowCreatesAFinancialTopicBudget()
         {
             TestApp.Start();
-            string message;
-            object[] none = new object[0];
+            string checkDoc = null;
             try
             {
                 TopicBudgetDictionaries();
@@ -1956,14 +1958,16 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_BUDGETTOPICWBDZ(ID,BILLCODE,SPLITCODE_XID) values(881340030,'EJ-DZ-N2',881340029)");
                 Exec("insert into RATE_BUDGETTOPICWBDZL(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(881340031,881340030,881340011,70)");
 
-                // 到账资金性质为财政资金：外拨资金来源、财政资金的预算，带到账单的资金类型与财政编码
-                Assert.True(Run("预算下达_课题资金到账分解", "Rate_BudgetTopicWBDZ", 881340030m, "课题资金到账及分解", ref none, out message), message);
+                // 课题资金到账及分解流程提交时执行：到账资金性质为财政资金，外拨资金来源、财政资金的预算，带到账单的资金类型与财政编码
+                checkDoc = SubmitThroughFlow(881340094m, "课题资金到账及分解", "预算下达_课题资金到账分解", "881340030");
+                Assert.Equal("EJ-DZ-N2", Scalar("select BILLCODE from ZS_EXT_DOCDATA where CHECKDOCID=" + checkDoc));
                 DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select BUDGETAMOUNT,BUDGETSOURCE_XID,ISCZZJ,FUNDSTYPE_XID,FUNDSTYPEL_XID,FISCALBUDGETID from RATE_BUDGETACCOUNT where FCOSTSITEML_XID=881340022").Tables[0];
                 Assert.Equal(new object[] { 70m, 881340027m, "Y", 881340025m, 881340026m, "EJCZ02" }, new object[] { Convert.ToDecimal(budget.Rows[0][0]), Convert.ToDecimal(budget.Rows[0][1]),
                     budget.Rows[0][2], Convert.ToDecimal(budget.Rows[0][3]), Convert.ToDecimal(budget.Rows[0][4]), budget.Rows[0][5] });
             }
             finally
             {
+                DeleteFlow(881340094m, checkDoc);
                 Exec("delete from RATE_BUDGETTOPICWBDZL where ID=881340031");
                 Exec("delete from RATE_BUDGETTOPICWBDZ where ID=881340030");
                 Exec("delete from RATE_BUDGETSPLITACCOUNT where ID=881340029");
@@ -2377,23 +2381,23 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void SplitFundArrivalNotifiesTheSplitUsersWithItsBillCodeDateAndAmount()
+        public void SplitFundArrivalSubmittedThroughItsFlowNotifiesTheSplitUsersWithItsBillCodeDateAndAmount()
         {
             TestApp.Start();
-            string message;
-            object[] none = new object[0];
+            string checkDoc = null;
             try
             {
-                // 到账单 EJ-DZ-C2(2099-03-01，100)拆分完成：通知拆分角色人员 admin
+                // 预算资金到账及拆分流程提交时执行“预算到账通知”：到账单 EJ-DZ-C2(2099-03-01，100)拆分完成，通知拆分角色人员 admin
                 Exec("insert into RATE_BUDGETSPLIT(ID,BILLCODE,TRANSFERDATE,AMOUNT) values(882030061,'EJ-DZ-C2',to_date('2099-03-01','yyyy-mm-dd'),100)");
                 Exec("insert into RATE_TOPICSPLITUSER(ID,NOTICEUSERCODE_XID) values(882030062,100000001)");
 
-                Assert.True(Run("预算到账通知", "Rate_BudgetSplit", 882030061m, "预算资金到账拆分", ref none, out message), message);
+                checkDoc = SubmitThroughFlow(882030063m, "预算资金到账及拆分", "预算到账通知", "882030061");
                 Assert.StartsWith("到账单：EJ-DZ-C2（到账时间：2099年03月01日，到账金额：100），已于", Convert.ToString(Scalar("select n.NOTICE from AD_NOTICE n join AD_NOTICEPUBLISH p on p.SHEETPOINTER_XID=n.ID"
                     + " and p.TO_USERCODE_XID=100000001 and p.CONFIRMSIGN='N' where n.BILLCODE='EJ-DZ-C2' and n.DOCTYPE='预算资金到账及拆分'")));
             }
             finally
             {
+                DeleteFlow(882030063m, checkDoc);
                 Exec("delete from AD_NOTICEPUBLISH where SHEETPOINTER_XID in (select ID from AD_NOTICE where BILLCODE='EJ-DZ-C2')");
                 Exec("delete from AD_NOTICE where BILLCODE='EJ-DZ-C2'");
                 Exec("delete from RATE_TOPICSPLITUSER where ID=882030062");
@@ -2468,6 +2472,65 @@ namespace BackEnd.Tests
                 Exec("delete from C_BUDGETCONFIG where ID=882030086");
                 Exec("delete from AD_MENUTREE where ID=882030085");
             }
+        }
+
+        [Fact]
+        public void OtherPaymentOfAnExpenditureApplicationSubmittedThroughItsFlowFreezesTheApplicationsBudget()
+        {
+            TestApp.Start();
+            string checkDoc = null;
+            try
+            {
+                // 其他付款按“其他支出类”(QTZC)扣减：事前申请的付款冻结其支出申请的预算(按总额控制 1000)，金额取支出申请的申请金额 300
+                Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(883200001,'按总额控制')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETYPE_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(883200002,'EJ-FK-1',883200001,0,1000,0,1000)");
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(883200003,'其他付款','其他付款')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUECODE,VALUENAME) values(883200004,'QTZC','其他支出类')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID,CATEGORY_XID) values(883200005,883200003,883200004)");
+                Exec("insert into FUND_EXPENDAPPLY(ID,BUDGET_XID,APPLYAMOUNT) values(883200006,883200002,300)");
+                Exec("insert into RATE_OTHERCOSTS(ID,BILLCODE,ISSJSQ,APPLYCODE_XID,PAYMENTAMOUNT) values(883200007,'EJ-FK-D1','Y',883200006,250)");
+
+                checkDoc = SubmitThroughFlow(883200010m, "其他付款", "预算申请扣减", "883200007");
+                Assert.Equal("EJ-FK-D1", Scalar("select BILLCODE from ZS_EXT_DOCDATA where CHECKDOCID=" + checkDoc));
+                Assert.Equal(700m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=883200002")));
+                Assert.Equal(300m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_BUDGETACCOUNTL where DOCID=883200007 and DOCTYPE='其他付款' and OPCATEGORY='申请' and ISCANCEL='N'")));
+            }
+            finally
+            {
+                DeleteFlow(883200010m, checkDoc);
+                Exec("delete from RATE_BUDGETACCOUNTL where BUDGETID=883200002");
+                Exec("delete from RATE_OTHERCOSTS where ID=883200007");
+                Exec("delete from FUND_EXPENDAPPLY where ID=883200006");
+                Exec("delete from C_BUDGETCONFIG where ID=883200005");
+                Exec("delete from D_PARAMETER_LINE where ID=883200004");
+                Exec("delete from AD_MENUTREE where ID=883200003");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=883200002");
+                Exec("delete from RATE_BUDGETTYPE where ID=883200001");
+            }
+        }
+
+        // 单据类型的一条流程(编号 flow，节点 flow+1、+2，流转 flow+3)：提交时执行 procedure，admin 按单据类型提交单据，返回审批单号
+        private static string SubmitThroughFlow(decimal flow, string docType, string procedure, string documentId)
+        {
+            Exec("insert into AD_WORKFLOW(ID,CODE,NAME,DOCTYPENAME,ISACTIVE,ISSUBWORKFLOW,NOTUSING,ORGANIZATION_XID) values(" + flow + ",'EJ" + flow + "','" + docType + "流程','" + docType + "','Y','N','N',100000001)");
+            Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODECODE,NODENAME,NODETYPE,TICKETQTY,GROUPINDEX,PROCEDURENAME) values(" + (flow + 1) + "," + flow + ",'N1','提交','Start',0,1,'" + procedure + "'),(" + (flow + 2) + "," + flow + ",'N2','结束','End',0,1,null)");
+            Exec("insert into AD_CONDITION(ID,SHEETPOINTER_XID,NODEFROM_XID,NODETO_XID) values(" + (flow + 3) + "," + flow + "," + (flow + 1) + "," + (flow + 2) + ")");
+            PanSession admin = Admin();
+            return ServiceObjectFactory.GetWorkFlowService().CreateWorkFlow(admin, admin.UserID, docType, documentId, true);
+        }
+
+        private static void DeleteFlow(decimal flow, string checkDoc)
+        {
+            if (checkDoc != null)
+            {
+                Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
+                Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
+                Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
+                Exec("delete from AD_CheckDoc where id=" + checkDoc);
+            }
+            Exec("delete from AD_CONDITION where SHEETPOINTER_XID=" + flow);
+            Exec("delete from AD_NODE where SHEETPOINTER_XID=" + flow);
+            Exec("delete from AD_WORKFLOW where ID=" + flow);
         }
     }
 }

@@ -1181,5 +1181,33 @@ namespace BackEnd.Tests
                 MobileTests.Exec("delete from ad_workflow where id=992010001");
             }
         }
+
+        [Fact]
+        public void InstallmentsPaidOnAnApplicationAreListedWithTheirBillCodesAndBudget()
+        {
+            Admin();
+            try
+            {
+                // 支出申请 EJ-ZC-FQ(预算 993200011)的分期付款单 EJ-FQ-1 已付 120：按申请单的单据类型与编号列出
+                MobileTests.Exec("insert into fund_expendapply(id,billcode,budget_xid,budgetorgid) values (993200001,'EJ-ZC-FQ',993200011,993200012)");
+                MobileTests.Exec("insert into ad_menutree(id,name,doctype) values (993200002,'支出申请','支出申请')");
+                MobileTests.Exec("insert into rate_funddoctype(id,code_xid) values (993200003,993200002)");
+                MobileTests.Exec("insert into rate_installment(id,billcode,applycode,createcode_xid,docname_xid) values (993200004,'EJ-FQ-1','EJ-ZC-FQ',100000001,993200003)");
+                MobileTests.Exec("insert into rate_installmentaccount(id,billcode_xid,billdate,paymentamount) values (993200005,993200004,to_date('2031-05-06','yyyy-mm-dd'),120)");
+                Hashtable data = (Hashtable)new NkController().GetDataFqfk(JObject.FromObject(new { doctype = "支出申请", applyCode = "EJ-ZC-FQ" }))["Result"];
+                Assert.True((bool)data["success"], (string)data["message"]);
+                Assert.Equal("993200011", ((Hashtable)data["budget"])["Budget_xID"]);
+                Hashtable paid = Assert.Single((List<Hashtable>)data["history"]);
+                Assert.Equal(new object[] { "EJ-FQ-1", "2031-05-06 00:00:00", "管理员", "120" }, new[] { paid["BillCode"], paid["CreateDate"], paid["CreateMan"], paid["PaymentAmount"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from rate_installmentaccount where id=993200005");
+                MobileTests.Exec("delete from rate_installment where id=993200004");
+                MobileTests.Exec("delete from rate_funddoctype where id=993200003");
+                MobileTests.Exec("delete from ad_menutree where id=993200002");
+                MobileTests.Exec("delete from fund_expendapply where id=993200001");
+            }
+        }
     }
 }
