@@ -3456,3 +3456,7 @@ create table C_CONTRACTWARRANTYAPPLY (
 alter table RATE_BUDGETREPORTAGAINLTWODOWN add column if not exists TWODOWNAMONUT numeric;
 -- issue 20: contract change's bill code and creation date (api/PurContract/GetContractChangeList)
 alter table C_CONTRACTALTER add column if not exists BILLCODE varchar(4000), add column if not exists CREATEDATE timestamp;
+-- issue 20: 其他付款 document (Rate_OtherCosts) fields the 其他支出 (QTZC) budget check and budget executives read, the expenditure application amount they freeze (QTZC 事前申请), the installment bill code api/Nk/GetDataFqfk lists
+alter table RATE_OTHERCOSTS add column if not exists BILLCODE varchar(4000), add column if not exists ISSJSQ varchar(4000), add column if not exists APPLYAMOUNT numeric, add column if not exists PAYMENTAMOUNT numeric, add column if not exists BUDGET_XID numeric, add column if not exists BUDGETORGID numeric;
+alter table FUND_EXPENDAPPLY add column if not exists APPLYAMOUNT numeric;
+alter table RATE_INSTALLMENT add column if not exists BILLCODE varchar(4000);

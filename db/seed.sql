@@ -357,3 +357,8 @@ insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, 
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000042, '课题新增维护', 'TopicAmount', 'BillCode');
 -- issue 20: id sequence of the trigger card C_ContractWarrantyApply
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('C_CONTRACTWARRANTYAPPLY', 'C_CONTRACTWARRANTYAPPLY', 'id', '*********', 1, 100000000, 100000100);
+-- issue 20: field contrast of the document types 配套资金下达及分解, 课题资金到账及分解, 预算资金到账及拆分 and 其他付款 (their flows run the topic/split executives and the budget executives)
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000043, '配套资金下达及分解', 'PFAMOUNT', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, DOCKEYNAME) values (150000044, '课题资金到账及分解', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000045, '预算资金到账及拆分', 'AfterTaxAmount', 'BillCode');
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, PAYAMOUNTFIELD, DOCKEYNAME) values (150000046, '其他付款', 'ApplyAmount', 'PaymentAmount', 'BillCode');
