@@ -362,3 +362,5 @@ insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) val
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, DOCKEYNAME) values (150000044, '课题资金到账及分解', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000045, '预算资金到账及拆分', 'AfterTaxAmount', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, PAYAMOUNTFIELD, DOCKEYNAME) values (150000046, '其他付款', 'ApplyAmount', 'PaymentAmount', 'BillCode');
+-- issue 20: data-field contrast of 合同变更补充修订 (C_ContractAlter; api/PurContract/GetContractChangeList lists its finished documents)
+insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000047, '合同变更补充修订', 'ContractAmount', 'BillCode');

@@ -332,16 +332,16 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_BUDGETSPLITL(ID,SHEETPOINTER_XID,TOPICCODE_XID,TRANSFERAMOUNT) values(880001206,880001201,880001202,600)");
                 Exec("insert into RATE_BUDGETSPLITL(ID,SHEETPOINTER_XID,TOPICCODE_XID,TRANSFERAMOUNT) values(880001207,880001201,880001203,300)");
 
-                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算资金到账拆分_拆分时验证", "Rate_BudgetSplit", 880001201m, "预算资金到账拆分", ref none, out message));
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算资金到账拆分_拆分时验证", "Rate_BudgetSplit", 880001201m, "预算资金到账及拆分", ref none, out message));
                 Assert.Contains("总拆分金额合计【900】不等于税后金额【1000】", refused.Message);
 
                 // 课题二已拆 200，再拆 400 超出课题金额 500
                 Exec("update RATE_BUDGETSPLITL set TRANSFERAMOUNT=400 where ID=880001207");
-                refused = Assert.ThrowsAny<Exception>(() => Run("预算资金到账拆分_拆分时验证", "Rate_BudgetSplit", 880001201m, "预算资金到账拆分", ref none, out message));
+                refused = Assert.ThrowsAny<Exception>(() => Run("预算资金到账拆分_拆分时验证", "Rate_BudgetSplit", 880001201m, "预算资金到账及拆分", ref none, out message));
                 Assert.Contains("课题编码：EJ-KT-2，课题名称：课题二", refused.Message);
 
                 Exec("update RATE_BUDGETTOPIC set TOPICAMOUNT=600 where ID=880001203");
-                Assert.True(Run("预算资金到账拆分_拆分时验证", "Rate_BudgetSplit", 880001201m, "预算资金到账拆分", ref none, out message), message);
+                Assert.True(Run("预算资金到账拆分_拆分时验证", "Rate_BudgetSplit", 880001201m, "预算资金到账及拆分", ref none, out message), message);
             }
             finally
             {
@@ -1747,8 +1747,7 @@ namespace BackEnd.Tests
         public void ContractRevisionArchivesTheOldContractAndRewritesItWithTheChange()
         {
             TestApp.Start();
-            string message;
-            object[] none = new object[0];
+            string checkDoc = null;
             string code = "EJB" + DateTime.Now.ToString("yyyy");
             try
             {
@@ -1762,10 +1761,12 @@ namespace BackEnd.Tests
                 Exec("insert into AD_WORKFLOW(ID,DOCTYPENAME,ORGANIZATION_XID) values(880004787,'合同审批',880004788)");
                 Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODETYPE) values(880004789,880004787,'Start')");
                 Exec("insert into C_CONTRACTSETTLEMONEY(ID,SHEETPOINTER_XID,APPLYAMOUNT,REMAINAMOUNT) values(880004790,880004782,500,500)");
-                Exec("insert into C_CONTRACTALTER(ID,OLDCONTRACTCODE_XID,COMCODE_XID,CONTRACTAMOUNT,OPPOSITECOMNAME) values(880004791,880004783,880004788,800,'EJ修订供应商')");
+                Exec("insert into C_CONTRACTALTER(ID,BILLCODE,OLDCONTRACTCODE_XID,COMCODE_XID,CONTRACTAMOUNT,OPPOSITECOMNAME) values(880004791,'EJ-BG-1',880004783,880004788,800,'EJ修订供应商')");
                 Exec("insert into C_CONTRACTALTERPERFORMANCE(ID,SHEETPOINTER_XID,OLDTKID,APPLYAMOUNT,REMAINAMOUNT) values(880004792,880004791,880004790,800,800)");
 
-                Assert.True(Run("合同修订变更补充处理", "C_ContractAlter", 880004791m, "合同变更", ref none, out message), message);
+                // 合同变更补充修订经其流程提交，开始节点运行 合同修订变更补充处理
+                checkDoc = SubmitThroughFlow(880004793m, "合同变更补充修订", "合同修订变更补充处理", "880004791");
+                Assert.Equal("EJ-BG-1", Scalar("select BILLCODE from ZS_EXT_DOCDATA where CHECKDOCID=" + checkDoc));
                 // 存档副本 -XD-01：条款、审批单与意见、单据数据随之复制，变更单改指向副本的台账
                 object copy = Scalar("select ID from C_CONTRACTAPPROVAL where BILLCODE='EJ-HT-1-XD-01'");
                 Assert.Equal(500m, Scalar("select APPLYAMOUNT from C_CONTRACTSETTLEMONEY where SHEETPOINTER_XID=" + copy));
@@ -1779,6 +1780,7 @@ namespace BackEnd.Tests
             }
             finally
             {
+                DeleteFlow(880004793m, checkDoc);
                 Exec("delete from AD_CHECKINFO where SHEETPOINTER_XID in (select ID from AD_CHECKDOC where DOCUMENTID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%'))");
                 Exec("delete from AD_CHECKDOC where DOCUMENTID in (select ID from C_CONTRACTAPPROVAL where BILLCODE like 'EJ-HT-1%')");
                 Exec("delete from ZS_EXT_DOCDATA where BILLCODE like 'EJ-HT-1%'");
@@ -2092,7 +2094,7 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_BUDGETSPLIT(ID,FUNDSNATURE_XID,AFTERTAXAMOUNT) values(882030001,100000245,100)");
                 Exec("insert into RATE_BUDGETSPLITL(ID,SHEETPOINTER_XID,TOPICCODE_XID,TRANSFERAMOUNT) values(882030002,882030001,882030004,60),(882030003,882030001,882030005,40)");
 
-                Assert.True(Run("预算资金到账拆分_写入台账", "Rate_BudgetSplit", 882030001m, "预算资金到账拆分", ref none, out message), message);
+                Assert.True(Run("预算资金到账拆分_写入台账", "Rate_BudgetSplit", 882030001m, "预算资金到账及拆分", ref none, out message), message);
                 Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from RATE_BUDGETSPLITACCOUNT where TRANSFERID_XID=882030001 and ISSPLIT='N' and SPLITID_XID in (882030002,882030003)")));
             }
             finally
@@ -2115,7 +2117,7 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_BUDGETSPLIT(ID,BILLCODE,TRANSFERDATE) values(882030011,'EJ-DZ-C1',to_date('2099-03-01','yyyy-mm-dd'))");
                 Exec("insert into RATE_BUDGETSPLITL(ID,SHEETPOINTER_XID,TOPICCODE_XID,TRANSFERAMOUNT,ZJAMOUNT,JJAMOUNT,ZJTAX,JJTAX) values(882030012,882030011,882030013,90,80,20,6,4)");
 
-                Assert.True(Run("写入下拨资金记录", "Rate_BudgetSplit", 882030011m, "预算资金到账拆分", ref none, out message), message);
+                Assert.True(Run("写入下拨资金记录", "Rate_BudgetSplit", 882030011m, "预算资金到账及拆分", ref none, out message), message);
                 DataTable history = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select BILLCODE,to_char(INDATE,'yyyy-mm-dd'),BEFORETAX,TAX,AFTERTAX from RATE_BUDGETTOPICHISTORY where SHEETPOINTER_XID=882030013").Tables[0];
                 Assert.Equal(new object[] { "EJ-DZ-C1", "2099-03-01", 100m, 10m, 90m }, new object[] { history.Rows[0][0], history.Rows[0][1],
                     Convert.ToDecimal(history.Rows[0][2]), Convert.ToDecimal(history.Rows[0][3]), Convert.ToDecimal(history.Rows[0][4]) });
