@@ -2179,14 +2179,10 @@ namespace BackEnd.Tests
         public void NewTopicSubmittedThroughItsFlowGetsItsBudgetProjectWithTheChargerAsLeaderAndItsFundUses()
         {
             TestApp.Start();
-            PanSession admin = Admin();
             string checkDoc = null;
             try
             {
                 // 课题新增维护流程：提交时执行“写入预算项目维护_001课题”；课题负责人 admin(单位 100000001)；本单位项目类别 001；课题分解一个支出项目
-                Exec("insert into AD_WORKFLOW(ID,CODE,NAME,DOCTYPENAME,ISACTIVE,ISSUBWORKFLOW,NOTUSING,ORGANIZATION_XID) values(882030047,'EJKT','EJ课题流程','课题新增维护','Y','N','N',100000001)");
-                Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODECODE,NODENAME,NODETYPE,TICKETQTY,GROUPINDEX,PROCEDURENAME) values(882030048,882030047,'N1','提交','Start',0,1,'写入预算项目维护_001课题'),(882030049,882030047,'N2','结束','End',0,1,null)");
-                Exec("insert into AD_CONDITION(ID,SHEETPOINTER_XID,NODEFROM_XID,NODETO_XID) values(882030050,882030047,882030048,882030049)");
                 Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(882030041,'R_Annual')");
                 Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUENAME) values(882030042,882030041,'" + DateTime.Now.ToString("yyyy") + "')");
                 Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC,COMNAME_XID) values(882030043,'001',100000001)");
@@ -2194,7 +2190,7 @@ namespace BackEnd.Tests
                 Exec("insert into RATE_BUDGETTOPICXM(ID,XMCODE,XMNAME) values(882030045,'EJC01','EJ材料费')");
                 Exec("insert into RATE_BUDGETTOPICFJ(ID,SHEETPOINTER_XID,XMCODE_XID,AMOUNT) values(882030046,882030044,882030045,50)");
 
-                checkDoc = ServiceObjectFactory.GetWorkFlowService().CreateWorkFlow(admin, admin.UserID, "课题新增维护", "882030044", true);
+                checkDoc = SubmitThroughFlow(882030047m, "课题新增维护", "写入预算项目维护_001课题", "882030044");
                 Assert.Equal("EJ-KT-C1", Scalar("select BILLCODE from ZS_EXT_DOCDATA where CHECKDOCID=" + checkDoc));
                 Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from D_FINANCECOSTSITEML l join D_BUDGETPROJUSER u on u.FCOSTSITEMLN_XID=l.ID and u.COMPANY_XID=100000001 and u.ANNUAL_XID=882030042"
                     + " join D_BUDGETPROJUSERL p on p.SHEETPOINTER_XID=u.ID and p.ISLEADER='Y' and p.USERNAME_XID=100000001"
@@ -2202,16 +2198,7 @@ namespace BackEnd.Tests
             }
             finally
             {
-                if (checkDoc != null)
-                {
-                    Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
-                    Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
-                    Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
-                    Exec("delete from AD_CheckDoc where id=" + checkDoc);
-                }
-                Exec("delete from AD_CONDITION where SHEETPOINTER_XID=882030047");
-                Exec("delete from AD_NODE where SHEETPOINTER_XID=882030047");
-                Exec("delete from AD_WORKFLOW where ID=882030047");
+                DeleteFlow(882030047m, checkDoc);
                 Exec("delete from D_BUDGETPROJUSERL where SHEETPOINTER_XID in (select u.ID from D_BUDGETPROJUSER u join D_FINANCECOSTSITEML l on l.ID=u.FCOSTSITEMLN_XID where l.SHEETPOINTER_XID=882030043)");
                 Exec("delete from D_BUDGETPROJUSER where FCOSTSITEMLN_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=882030043)");
                 Exec("delete from D_FINANCEACCOUNT where SHEETPOINTER_XID in (select ID from D_FINANCECOSTSITEML where SHEETPOINTER_XID=882030043)");
