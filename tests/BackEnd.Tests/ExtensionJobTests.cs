@@ -2678,13 +2678,7 @@ namespace BackEnd.Tests
 
         private static void DeleteFlow(decimal flow, string checkDoc)
         {
-            if (checkDoc != null)
-            {
-                Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
-                Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
-                Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
-                Exec("delete from AD_CheckDoc where id=" + checkDoc);
-            }
+            DeleteCheckDoc(checkDoc);
             Exec("delete from AD_CONDITION where SHEETPOINTER_XID=" + flow);
             Exec("delete from AD_NODE where SHEETPOINTER_XID=" + flow);
             Exec("delete from AD_WORKFLOW where ID=" + flow);

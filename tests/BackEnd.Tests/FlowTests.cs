@@ -31,6 +31,18 @@ namespace BackEnd.Tests
             Meta.DomainDao.exec_sql(MobileTests.Admin(), sql);
         }
 
+        /// <summary>删除流程提交所建的审批单及其审批人、审批意见与单据数据(未提交成功时 checkDoc 为空)</summary>
+        internal static void DeleteCheckDoc(string checkDoc)
+        {
+            if (checkDoc != null)
+            {
+                Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
+                Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
+                Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
+                Exec("delete from AD_CheckDoc where id=" + checkDoc);
+            }
+        }
+
         /// <summary>登录后的管理员会话（带所属部门）</summary>
         internal static PanSession Admin()
         {
@@ -102,13 +114,7 @@ namespace BackEnd.Tests
             }
             finally
             {
-                if (checkDoc != null)
-                {
-                    Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
-                    Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
-                    Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
-                    Exec("delete from AD_CheckDoc where id=" + checkDoc);
-                }
+                DeleteCheckDoc(checkDoc);
                 Exec("delete from Rate_FlowApply where id=" + apply);
             }
         }
@@ -140,13 +146,7 @@ namespace BackEnd.Tests
             }
             finally
             {
-                if (checkDoc != null)
-                {
-                    Exec("delete from ZS_EXT_DOCDATA where CheckDocID=" + checkDoc);
-                    Exec("delete from AD_CheckInfo where SheetPointer_xID=" + checkDoc);
-                    Exec("delete from AD_CheckUser where CheckDocID_xID=" + checkDoc);
-                    Exec("delete from AD_CheckDoc where id=" + checkDoc);
-                }
+                DeleteCheckDoc(checkDoc);
                 Exec("delete from RATE_BUDGETACCOUNTL where BUDGETID=880003002");
                 Exec("delete from BEFORE_BORROWMONEY where ID=880003006");
                 Exec("delete from C_BUDGETCONFIG where ID=880003005");
