@@ -18,7 +18,7 @@ namespace SelvaNo.Common
         {
 
             //字母开头，后接0-23位数字或字母
-            Regex regKeyWord = new Regex(@"\b[a-zA-Z]{1}[0-9a-zA-Z]{0,23}\b");
+            Regex regKeyWord = new Regex(@"^[a-zA-Z]{1}[0-9a-zA-Z]{0,23}\z");
 
             return regKeyWord.IsMatch(matchedStr);
         }
