@@ -53,11 +53,17 @@ namespace SelvaNo.Common
             backWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backWorker_RunWorkerCompleted);
             backWorker.RunWorkerAsync(msg);
             Thread.Sleep(100);//此代码能够防止原程序还没有执行完毕就执行waitingEvent方法的现象
-            if (waitingEvent != null)
+            try
             {
-                waitingEvent();
+                if (waitingEvent != null)
+                {
+                    waitingEvent();
+                }
             }
-            this.End();
+            finally
+            {
+                this.End();
+            }
 
         }
 
@@ -84,6 +90,13 @@ namespace SelvaNo.Common
             wf.Show();
             wf.TopMost = true;
             wf.Refresh();
+            while (_Working)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            wf.Close();
+            wf = null;
 
 
         }
