@@ -20,6 +20,8 @@ namespace VelnoNor.Service
 
 		IDomainDao _domainDao;
 
+		private static readonly object _sequenceLock = new object();
+
 	    private VelnoNor.Utils.IDbDialect _DBDialect = null;
         /// <summary>
         /// 不同数据库类型的参数语法定义
@@ -95,6 +97,8 @@ namespace VelnoNor.Service
 		    string dbparam;
 		    String DateMarkFileNameString = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
+			lock (_sequenceLock)
+			{
 			string strSql = "select currentnext from ad_sequence where lower(name)='attacher'";
 			object objCurrentNext = domainDao.selectScalar(panSession, strSql);
 			
@@ -127,6 +131,7 @@ namespace VelnoNor.Service
 			domainDao.exec_sql(panSession, strSql);
 
 			return result;
+			}
 		}
 
 		public int InsertAttacher(
@@ -138,6 +143,8 @@ namespace VelnoNor.Service
 				DateTime.ParseExact(DateMark, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture).
 					ToString("yyyy-MM-dd HH:mm:ss");
 
+		    lock (_sequenceLock)
+		    {
 		    string strSql = "select currentnext from ad_sequence where lower(name)='attacher'";
 			object objCurrentNext = domainDao.selectScalar(panSession, strSql);
 
@@ -172,6 +179,7 @@ namespace VelnoNor.Service
 			domainDao.exec_sql(panSession, strSql);
 
 			return result;
+		    }
 		}
 
 		#endregion
