@@ -69,7 +69,11 @@ namespace VelnoNor.Service {
                 serverTaskInfo.ReRunTimeSpan = (decimal)taskRow["ReRunTimeSpan"];
                 serverTaskInfo.ReRunType = (string)taskRow["ReRunType"];
             }
-            this.ServerTaskList.Add(serverTaskInfo);
+            List<IServerTask> taskList = this.ServerTaskList;
+            if (taskList == null) {
+                return;
+            }
+            taskList.Add(serverTaskInfo);
             this.LogProcessStatus(serverTaskInfo, null, TaskLogFlag.N, "", 0);
         }
         /// <summary>
@@ -154,13 +158,13 @@ namespace VelnoNor.Service {
                         TaskTimer = new System.Timers.Timer();
                         TaskTimer.Enabled = false;
                         TaskTimer.Elapsed += TaskTimer_Elapsed;
-                        TaskTimer.Interval = 60000 * Convert.ToDouble(PanEnvironment.TaskTime);
                         if (PanEnvironment.TaskTime > 0)
                         {
+                            TaskTimer.Interval = 60000 * Convert.ToDouble(PanEnvironment.TaskTime);
                             TaskTimer.Start();
                         }
                         TaskTimer.AutoReset = true;
-                        TaskTimer.Enabled = true;
+                        TaskTimer.Enabled = PanEnvironment.TaskTime > 0;
                         result = true;
                     }
                 }
@@ -178,7 +182,11 @@ namespace VelnoNor.Service {
         /// <param name="id"></param>
         /// <returns></returns>
         IServerTask GetTask(decimal id) {
-            foreach (IServerTask ta in this.ServerTaskList) {
+            List<IServerTask> taskList = this.ServerTaskList;
+            if (taskList == null) {
+                return null;
+            }
+            foreach (IServerTask ta in taskList) {
                 if (id == ta.ID) {
                     return ta;
                 }
