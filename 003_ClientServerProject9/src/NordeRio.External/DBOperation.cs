@@ -475,12 +475,14 @@ namespace VelnoNor.ExternalService
 
         public decimal GetSequence(string tablename)
         {
+            return Convert.ToDecimal(ServerFunctionObject.serviceStub.DomainDao.exec_tx(UserSession, delegate
+            {
             string sql = String.Empty;
             string prefix = String.Empty;
             if (Utils.ParamUtil.getDbDialect().ServiceDBType == PanDataBaseType.Oracle)
             {
                 tablename = tablename.ToUpper();
-                sql = "select currentnext  from ad_sequence where lower(name)=lower(:tablename)";
+                sql = "select currentnext  from ad_sequence where lower(name)=lower(:tablename) for update";
                 prefix = ":";
             }
             else
@@ -505,15 +507,18 @@ namespace VelnoNor.ExternalService
 
             updateSeq(tablename, 1);
             return Convert.ToDecimal(num);
+            }));
         }
 
         public decimal GetSequence(string tablename, int num)
         {
+            return Convert.ToDecimal(ServerFunctionObject.serviceStub.DomainDao.exec_tx(UserSession, delegate
+            {
             string sql = String.Empty;
             string prefix = String.Empty;
             if (Utils.ParamUtil.getDbDialect().ServiceDBType == PanDataBaseType.Oracle)
             {
-                sql = "select currentnext  from ad_sequence where lower(name)=lower(:tablename)";
+                sql = "select currentnext  from ad_sequence where lower(name)=lower(:tablename) for update";
                 prefix = ":";
             }
             else
@@ -539,6 +544,7 @@ namespace VelnoNor.ExternalService
 
             updateSeq(tablename, num);
             return Convert.ToDecimal(lastnum);
+            }));
         }
 
         public string GetSequence(string CardName, string FieldName, string Prefix, string Suffix)
@@ -690,10 +696,10 @@ namespace VelnoNor.ExternalService
             string updatesql = String.Empty;
             if (getDbDialet() == PanDataBaseType.Oracle)
             {
-                updatesql = "update ad_sequence set currentnext=" + (id) + " where lower(name)=lower(:tablename)";
+                updatesql = "update ad_sequence set currentnext=currentnext+" + (dt.Rows.Count - 1) + " where lower(name)=lower(:tablename)";
             }
             else
-                updatesql = "update ad_sequence set currentnext=" + (id) + " where lower(name)=lower(@tablename)";
+                updatesql = "update ad_sequence set currentnext=currentnext+" + (dt.Rows.Count - 1) + " where lower(name)=lower(@tablename)";
 
 
             sql[dt.Rows.Count] = updatesql;
