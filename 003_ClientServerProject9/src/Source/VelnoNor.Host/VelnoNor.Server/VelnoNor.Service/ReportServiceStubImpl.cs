@@ -199,7 +199,8 @@ namespace VelnoNor.Service
                 {
                     SelvaNoReportDescription.Parameter currentParameter = CurrentReport.GetParameter(ParamValue.Keys[i]);
                     DbType dbType = ReportTypeToDbType(currentParameter.DataType, currentParameter.MultiValue);
-                    string str = ParamValue.GetValues(i)[0].ToString();
+                    string[] values = ParamValue.GetValues(i);
+                    string str = (values != null && values.Length > 0 && values[0] != null) ? values[0] : "";
                     if (dbType == DbType.String || str.Length > 0)
                     {
                         ReportParameter rp = new ReportParameter(ParamValue.Keys[i], GetReportParamValue(str, dbType).ToString());
@@ -241,6 +242,7 @@ namespace VelnoNor.Service
                 //将数据加载和RefreshReport分开 防止重名列导致Sql出错误
                 viewer.RefreshReport();
                 viewer.LocalReport.DataSources.Clear();
+                viewer.Dispose();
                 return ReportData;
             }
             catch (Exception ex)
@@ -493,7 +495,7 @@ namespace VelnoNor.Service
                 }
                 else
                 {
-                    for (int i = 0; i < query.MultipledFixedRowCount - (rows + query.MultipledFixedRowCount) % query.MultipledFixedRowCount; i++)
+                    for (int i = 0; i < ((rows > 0 && rows % query.MultipledFixedRowCount == 0) ? 0 : query.MultipledFixedRowCount - (rows + query.MultipledFixedRowCount) % query.MultipledFixedRowCount); i++)
                     {
                         DataRow newRow = dataSet.Tables[0].NewRow();
                         dataSet.Tables[0].Rows.Add(newRow);
