@@ -349,6 +349,7 @@ namespace VelnoNor.Service
 
                     List<Type> parameterTypesList = new List<Type>();
                     List<Object> runTimeParamsList = new List<object>();
+                    parameterTypes = paramObjects == null ? new Type[] { } : Type.GetTypeArray(paramObjects);
                     ParameterModifier parameterModifierOne = new System.Reflection.ParameterModifier(parameterTypes.Length + 1);
 
                     int i = 0;
@@ -356,8 +357,7 @@ namespace VelnoNor.Service
                     {
                         parameterTypesList.Add(parameterTypes[i]);
                         runTimeParamsList.Add(runTimeParams[i]);
-                        parameterModifierOne[i] = parameterModifier[i];
-                        i++;
+                        parameterModifierOne[i] = false;
                     }
                     //此时i为runTimeTypes.Length;
                     parameterTypesList.Add(extRuntimeInstance.GetType());
