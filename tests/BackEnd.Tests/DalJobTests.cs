@@ -131,9 +131,17 @@ namespace BackEnd.Tests
                     ServiceObjectFactory.GetMetaService().CreateSingle(MobileTests.Admin(), "Pur_GoveSupplier", values, numbers);
                 }
                 Assert.Equal("DJ-1,DJ-2", Scalar("select string_agg(Code, ',' order by Code) from Pur_GoveSupplier where Name='编号供应商DJ'"));
+
+                // 编号列表中没有该编号字段：按传入的编号保存
+                NameValueCollection typed = new NameValueCollection();
+                typed.Add("Name", "编号供应商DJ2");
+                typed.Add("Code", "DJ-X");
+                ServiceObjectFactory.GetMetaService().CreateSingle(MobileTests.Admin(), "Pur_GoveSupplier", typed, new SequenceValueList());
+                Assert.Equal("DJ-X", Scalar("select Code from Pur_GoveSupplier where Name='编号供应商DJ2'"));
             }
             finally
             {
+                Exec("delete from Pur_GoveSupplier where Name='编号供应商DJ2'");
                 Exec("delete from Pur_GoveSupplier where Name='编号供应商DJ'");
                 Exec("delete from ad_sequence where name like 'PUR_GOVESUPPLIER_CODE%'");
             }

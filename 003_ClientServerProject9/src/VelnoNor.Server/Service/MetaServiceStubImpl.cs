@@ -95,8 +95,8 @@ namespace VelnoNor.Service
 					//如果提示有错误信息应该指出被操作的单据对应的RecordId；
 					//这样才能知道到底这个记录中删除失败了，原因为Message是什么；
 					//如果这里不提示具体的出错的数据的Id，那么在客户端提示的异常信息会完全不知道是哪张单据出错了
-					errorList.Add("RecordId", recordId);
-					errorList.Add("Message", e.Message);
+					errorList["RecordId"] = errorList.ContainsKey("RecordId") ? errorList["RecordId"] + "," + recordId : recordId;
+					errorList["Message"] = errorList.ContainsKey("Message") ? errorList["Message"] + "\r\n" + e.Message : e.Message;
 
 				}
 			}
@@ -149,7 +149,7 @@ namespace VelnoNor.Service
 				foreach (PanCardField field in card.CardFields)
 				{
 					PanSequence myseq = field.Sequence;
-					if (myseq != null)
+					if (myseq != null && seqList[field.Name] != null)
 					{
 						string num;
 
