@@ -10,6 +10,8 @@ using Spring.Transaction;
 using Spring.Transaction.Support;
 using Spring.Objects.Factory;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Security;
 using AlveLix.DBOperation;
 using Spring.Data;
 
@@ -52,7 +54,7 @@ namespace VelnoNor.Service
                     strRet.Append("<");
                     strRet.Append(strColumnName);
                     strRet.Append(">");
-                    strRet.Append(dr[column.ColumnName].ToString());
+                    strRet.Append(SecurityElement.Escape(dr[column.ColumnName].ToString()));
                     strRet.Append("</");
                     strRet.Append(strColumnName);
                     strRet.Append(">");
@@ -127,7 +129,7 @@ namespace VelnoNor.Service
             if (psRoleID != "")
             {
                 lstrSelect.Append("left join ad_rolemenu rome on rome.menuitemname_xid = me.id and rome.rolename_xid=");
-                lstrSelect.Append(psRoleID);
+                lstrSelect.Append(SqlNumber(psRoleID));
             }
 
             lstrSelect.Append(" where exists (select 1 from ad_rolemenu romeo where romeo.menuitemname_xid = me.id and  romeo.rolename_xid=");
@@ -167,7 +169,7 @@ namespace VelnoNor.Service
                     strRet.Append("<");
                     strRet.Append(strColumnName);
                     strRet.Append(">");
-                    strRet.Append(dr[column.ColumnName].ToString());
+                    strRet.Append(SecurityElement.Escape(dr[column.ColumnName].ToString()));
                     strRet.Append("</");
                     strRet.Append(strColumnName);
                     strRet.Append(">");
@@ -269,7 +271,7 @@ namespace VelnoNor.Service
             for (int i = 0; i < lstMenu.Count; i++)
             {
                 strSqlArray[i + 1] = "insert into " + psTmpTable + "(MenuID,RoleID)  " +
-                    "Select id," + lstRole[i] + " From AD_MENUITEM where ITEMCODE = '" + EscapeSqlString(lstMenu[i]) + "'";
+                    "Select id," + SqlNumber(lstRole[i]) + " From AD_MENUITEM where ITEMCODE = '" + EscapeSqlString(lstMenu[i]) + "'";
             }
             domainDao.ExecuteNonQueryList(panSession, strSqlArray);
 
@@ -310,7 +312,7 @@ namespace VelnoNor.Service
             decimal ln_tmp = domainDao.getNextId(panSession, "AD_ROLEMENU", lstMenu.Count);
             for (int i = 0; i < lstMenu.Count; i++)
             {
-                strSqlArray[i] = "insert into ad_RoleMenu(ID,RoleName_XID,MenuItemName_XID,DoesVisible) select " + ln_tmp.ToString() + "," + lstRole[i] + ",ID,'Y' from AD_MENUITEM where ITEMCODE = '" + EscapeSqlString(lstMenu[i]) + "' and not exists(select 1 from ad_RoleMenu a,AD_MENUITEM b where a.RoleName_XID= " + lstRole[i] + " and a.MenuItemName_XID=b.id and b.ITEMCODE = '" + EscapeSqlString(lstMenu[i]) + "' and a.DoesVisible='Y')";
+                strSqlArray[i] = "insert into ad_RoleMenu(ID,RoleName_XID,MenuItemName_XID,DoesVisible) select " + ln_tmp.ToString() + "," + SqlNumber(lstRole[i]) + ",ID,'Y' from AD_MENUITEM where ITEMCODE = '" + EscapeSqlString(lstMenu[i]) + "' and not exists(select 1 from ad_RoleMenu a,AD_MENUITEM b where a.RoleName_XID= " + SqlNumber(lstRole[i]) + " and a.MenuItemName_XID=b.id and b.ITEMCODE = '" + EscapeSqlString(lstMenu[i]) + "' and a.DoesVisible='Y')";
                 ln_tmp++;
             }
             domainDao.ExecuteNonQueryList(panSession, strSqlArray);
@@ -331,7 +333,7 @@ namespace VelnoNor.Service
             {
                 psRoleID = panSession.RoleID;
             }
-            string lstr = "select ROLEID,ROLECODE,ROLENAME from rolestree  where fatherid_xid=" + psRoleID + " order by ROLECODE";
+            string lstr = "select ROLEID,ROLECODE,ROLENAME from rolestree  where fatherid_xid=" + SqlNumber(psRoleID) + " order by ROLECODE";
             DataSet dataSet = domainDao.selectSqlExternal(panSession, lstr);
             dataSet.DataSetName = "RolesTree";
             return PanDataSetHelper.DataTransFormNoSchema(dataSet);
@@ -354,7 +356,7 @@ namespace VelnoNor.Service
             StringBuilder lStr = new StringBuilder();
             lStr.Append("select " + fdSelct + ",roleid_xid as ROLEID,EXECUTIVE from Ad_FunctionPurview fp  ");
             lStr.Append(" where exists(select 1 from rolestree ro where fp.roleid_xid=ro.roleID  ");
-            lStr.Append(" and ro.RoleID="); lStr.Append(psRoleID);
+            lStr.Append(" and ro.RoleID="); lStr.Append(SqlNumber(psRoleID));
             lStr.Append(") ");
             lStr.Append(" order by executive");
             DataSet jds = domainDao.selectSqlExternal(panSession, lStr.ToString());
@@ -468,7 +470,7 @@ namespace VelnoNor.Service
             }
             for (int i = 0; i < lstDelRole.Count; i++)
             {
-                strSqlArray[i + 1] = "insert into " + psTmpTable + "(RoleID,Executive) values(" + lstDelRole[i] + ",'" + EscapeSqlString(lstDelExecu[i]) + "')";
+                strSqlArray[i + 1] = "insert into " + psTmpTable + "(RoleID,Executive) values(" + SqlNumber(lstDelRole[i]) + ",'" + EscapeSqlString(lstDelExecu[i]) + "')";
             }
             domainDao.ExecuteNonQueryList(panSession, strSqlArray);
 
@@ -510,7 +512,7 @@ namespace VelnoNor.Service
             {
                 strSqlArray[i] = "insert into ad_functionpurview" +
                     "(ID,ROLEID_XID,EXECUTIVE) " +
-                " VALUES( " + ln_tmp + ", " + lstAddRole[i] + ",'" + EscapeSqlString(lstAddExecu[i]) + "')";
+                " VALUES( " + ln_tmp + ", " + SqlNumber(lstAddRole[i]) + ",'" + EscapeSqlString(lstAddExecu[i]) + "')";
                 ln_tmp = ++ln_tmp;
             }
             domainDao.ExecuteNonQueryList(panSession, strSqlArray);
@@ -539,10 +541,10 @@ namespace VelnoNor.Service
                 //允许操作的其他角色当前没有存在的窗体
                 lStr.Append("  select 0 as ID,ROLEID_XID,WINDOW,0 as INSERTABLE,0 as UPDATEABLE,0 as DELETEABLE,0 as REPORTABLE,0 as PRINTABLE from ad_OperationPurview fp ");
                 lStr.Append(" where exists(select 1 from rolestree ro where fp.ROLEID_XID=ro.roleID and ro.RoleID in (" + roleId + ") ) ");
-                lStr.Append(" and WINDOW not in(select WINDOW from ad_OperationPurview fp   where exists(select 1 from rolestree ro where fp.ROLEID_XID=ro.roleID   and ro.RoleID=" + psRoleID + ") ) ");
+                lStr.Append(" and WINDOW not in(select WINDOW from ad_OperationPurview fp   where exists(select 1 from rolestree ro where fp.ROLEID_XID=ro.roleID   and ro.RoleID=" + SqlNumber(psRoleID) + ") ) ");
                 lStr.Append(" union ");
                 lStr.Append(" select ID,ROLEID_XID,WINDOW,(case INSERTABLE when 'Y' then 1 else 0 end) as INSERTABLE,(case UPDATEABLE when 'Y' then 1 else 0 end) as UPDATEABLE,(case DELETEABLE when 'Y' then 1 else 0 end) as DELETEABLE,(case REPORTABLE when 'Y' then 1 else 0 end) as REPORTABLE,(case PRINTABLE when 'Y' then 1 else 0 end) as PRINTABLE from ad_OperationPurview fp ");
-                lStr.Append(" where exists(select 1 from rolestree ro where fp.ROLEID_XID=ro.roleID   and ro.RoleID = " + psRoleID + " ) ");
+                lStr.Append(" where exists(select 1 from rolestree ro where fp.ROLEID_XID=ro.roleID   and ro.RoleID = " + SqlNumber(psRoleID) + " ) ");
                 lStr.Append(" order by WINDOW ");
             }
             DataSet dataSet = domainDao.selectSqlExternal(panSession, lStr.ToString());
@@ -659,7 +661,7 @@ namespace VelnoNor.Service
             {
                 string[] tmplist = lstUpdate[i];
                 strSqlArray[i + 1] = "insert into " + psTmpTable + "(RoleID,Window,ID,INSERTABLE,UPDATEABLE,DELETEABLE,REPORTABLE,PRINTABLE) " +
-                    "values(" + tmplist[0] + ",'" + EscapeSqlString(tmplist[1]) + "'," + tmplist[2] + ",'" + (tmplist[3] == "1" ? "Y" : "N") + "','" + (tmplist[4] == "1" ? "Y" : "N") + "','" + (tmplist[5] == "1" ? "Y" : "N") + "','" + (tmplist[6] == "1" ? "Y" : "N") + "','" + (tmplist[7] == "1" ? "Y" : "N") + "')";
+                    "values(" + SqlNumber(tmplist[0]) + ",'" + EscapeSqlString(tmplist[1]) + "'," + SqlNumber(tmplist[2]) + ",'" + (tmplist[3] == "1" ? "Y" : "N") + "','" + (tmplist[4] == "1" ? "Y" : "N") + "','" + (tmplist[5] == "1" ? "Y" : "N") + "','" + (tmplist[6] == "1" ? "Y" : "N") + "','" + (tmplist[7] == "1" ? "Y" : "N") + "')";
             }
             domainDao.ExecuteNonQueryList(panSession, strSqlArray);
 
@@ -706,7 +708,7 @@ namespace VelnoNor.Service
             for (int i = 0; i < lstDel.Count; i++)
             {
                 string[] tmplist = lstDel[i];
-                strSqlArray[i + 1] = "insert into " + psTmpTable + "(RoleID,Window) values(" + tmplist[0] + ",'" + EscapeSqlString(tmplist[1]) + "')";
+                strSqlArray[i + 1] = "insert into " + psTmpTable + "(RoleID,Window) values(" + SqlNumber(tmplist[0]) + ",'" + EscapeSqlString(tmplist[1]) + "')";
             }
             domainDao.ExecuteNonQueryList(panSession, strSqlArray);
 
@@ -748,7 +750,7 @@ namespace VelnoNor.Service
                 string[] tmplist = lstAdd[i];
                 strSqlArray[i] = "insert into ad_OperationPurview" +
                 "(ID,ROLEID_XID,WINDOW,INSERTABLE,UPDATEABLE,DELETEABLE,REPORTABLE,PRINTABLE) " +
-                " \r\n                VALUES( " + ln_tmp + ", " + tmplist[0] + ",'" + EscapeSqlString(tmplist[1]) + "','" + (tmplist[2] == "1" ? "Y" : "N") + "','" + (tmplist[3] == "1" ? "Y" : "N") + "','" + (tmplist[4] == "1" ? "Y" : "N") + "','" + (tmplist[5] == "1" ? "Y" : "N") + "','" + (tmplist[6] == "1" ? "Y" : "N") + "')";
+                " \r\n                VALUES( " + ln_tmp + ", " + SqlNumber(tmplist[0]) + ",'" + EscapeSqlString(tmplist[1]) + "','" + (tmplist[2] == "1" ? "Y" : "N") + "','" + (tmplist[3] == "1" ? "Y" : "N") + "','" + (tmplist[4] == "1" ? "Y" : "N") + "','" + (tmplist[5] == "1" ? "Y" : "N") + "','" + (tmplist[6] == "1" ? "Y" : "N") + "')";
                 ln_tmp = ++ln_tmp;
             }
             domainDao.ExecuteNonQueryList(panSession, strSqlArray);
@@ -772,7 +774,7 @@ namespace VelnoNor.Service
             lstr.Append(" where 1=1 ");
             if (psRoleID != "")
             {
-                lstr.Append(" and ROLEID_XID=" + psRoleID);
+                lstr.Append(" and ROLEID_XID=" + SqlNumber(psRoleID));
             }
 
             if (psFactor != "")
@@ -870,7 +872,7 @@ namespace VelnoNor.Service
             for (int i = 0; i < lstDel.Count; i++)
             {
                 string[] tmplist = lstDel[i];
-                strSqlArray[i + 1] = "insert into " + psTmpTable + "(ID,RoleID,Factor) values(" + tmplist[0] + "," + tmplist[1] + ",'" + EscapeSqlString(tmplist[2]) + "')";
+                strSqlArray[i + 1] = "insert into " + psTmpTable + "(ID,RoleID,Factor) values(" + SqlNumber(tmplist[0]) + "," + SqlNumber(tmplist[1]) + ",'" + EscapeSqlString(tmplist[2]) + "')";
             }
             domainDao.ExecuteNonQueryList(panSession, strSqlArray);
 
@@ -925,7 +927,7 @@ namespace VelnoNor.Service
             {
                 string[] tmplist = lstUpdate[i];
                 strSqlArray[i + 1] = "insert into " + psTmpTable + "(ID,RoleID,FEATURE,FACTOR,TYPE,CARD,VALUE,MINVALUE,MAXVALUE) " +
-                    "values(" + tmplist[0] + "," + tmplist[1] + ",'" + EscapeSqlString(tmplist[2]) + "','" + EscapeSqlString(tmplist[3]) + "','" + EscapeSqlString(tmplist[4]) + "','" + EscapeSqlString(tmplist[5]) + "','" + EscapeSqlString(tmplist[6]) + "','" + EscapeSqlString(tmplist[7]) + "','" + EscapeSqlString(tmplist[8]) + "')";
+                    "values(" + SqlNumber(tmplist[0]) + "," + SqlNumber(tmplist[1]) + ",'" + EscapeSqlString(tmplist[2]) + "','" + EscapeSqlString(tmplist[3]) + "','" + EscapeSqlString(tmplist[4]) + "','" + EscapeSqlString(tmplist[5]) + "','" + EscapeSqlString(tmplist[6]) + "','" + EscapeSqlString(tmplist[7]) + "','" + EscapeSqlString(tmplist[8]) + "')";
             }
             domainDao.ExecuteNonQueryList(panSession, strSqlArray);
 
@@ -976,6 +978,14 @@ namespace VelnoNor.Service
         private static string EscapeSqlString(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+
+        /// <summary>
+        /// 将数字字符串规范为SQL数值常量
+        /// </summary>
+        private static string SqlNumber(string value)
+        {
+            return long.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
         }
 
     }
