@@ -120,6 +120,40 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void AutoCheckNodeWithTwoCheckersWhoApprovedBeforeIsPassedOnce()
+        {
+            TestApp.Start();
+            PanSession admin = Admin();
+            IWorkFlowService flow = ServiceObjectFactory.GetWorkFlowService();
+            decimal apply = NewApply("FT-A1", "2000");
+            string checkDoc = null;
+            try
+            {
+                // 部门审批由 admin 与第二位审批人会签；复核可自动审批、一票通过，审批人同为两人
+                Exec("insert into D_USER(ID,CODE,NAME,ORGNAME_XID,COMPANY_XID) values(880003011,'ft_second','第二审批人',100000002,100000001)");
+                Exec("insert into AD_NODEUSER(ID,SHEETPOINTER_XID,USERNAME_XID,DOESOWNCOMPANY) values(880003012,180000012,880003011,'N')");
+                Exec("insert into AD_NODEUSER(ID,SHEETPOINTER_XID,USERNAME_XID,DOESOWNCOMPANY) values(880003013,180000013,880003011,'N')");
+                Exec("update AD_NODE set CANAUTOCHECK='Y',TICKETQTY=1 where ID=180000013");
+
+                checkDoc = flow.CreateWorkFlow(admin, admin.UserID, "流程申请", apply.ToString(), true);
+                CheckInfoData approve = new CheckInfoData { IsApproved = true, CheckResult = "同意", CheckType = CheckType.IsApproved };
+                flow.DriveWorkFlow(admin, admin.UserID, checkDoc, approve);
+                Assert.Equal(180000012m, Scalar("select NextNode_xID from AD_CheckDoc where id=" + checkDoc));
+                // 第二人会签后进入复核：两人都已审批过，自动审批一次即流转到结束
+                flow.DriveWorkFlow(admin, "880003011", checkDoc, approve);
+                Assert.Equal(180000014m, Scalar("select NextNode_xID from AD_CheckDoc where id=" + checkDoc));
+            }
+            finally
+            {
+                Exec("update AD_NODE set CANAUTOCHECK='N',TICKETQTY=0 where ID=180000013");
+                DeleteCheckDoc(checkDoc);
+                Exec("delete from AD_NODEUSER where ID in (880003012,880003013)");
+                Exec("delete from D_USER where ID=880003011");
+                Exec("delete from Rate_FlowApply where id=" + apply);
+            }
+        }
+
+        [Fact]
         public void BorrowingSubmittedThroughItsFlowFreezesTheBudget()
         {
             TestApp.Start();

@@ -818,9 +818,9 @@ namespace VelnoNor.Service
                     throw new Exception("单据无法取回:您不是单据的最后审批人");
                 }
 
-                if (!Check.IsNullOrDBNull(dtNode.Rows[0]["ProcedureBeforeBack"]) && dtNode.Rows[0]["ProcedureBeforeBack"].ToString() != "")
+                if (procedurebeforeback != "")
                 {
-                    RunDriveWorkFlowExecutive(panSession, dtNode.Rows[0]["ProcedureBeforeBack"].ToString(), checkDocID, cardName);
+                    RunDriveWorkFlowExecutive(panSession, procedurebeforeback, checkDocID, cardName);
                 }
 
                 updCollection = new NameValueCollection();
@@ -1121,7 +1121,7 @@ namespace VelnoNor.Service
             if (trgeNodeId != "")
             {
                 nextNodeId = trgeNodeId;
-                _domainDao.exec_sql(panSession, "update ad_checkinfo set ToNodeCode_xid=" + trgeNodeId + ",AssignUsers='" + assignCheckUsers +
+                _domainDao.exec_sql(panSession, "update ad_checkinfo set ToNodeCode_xid=" + decimal.Parse(trgeNodeId).ToString() + ",AssignUsers='" + (assignCheckUsers ?? "").Replace("'", "''") +
                     "' where sheetpointer_xid=" + checkDocID + " and isusing='Y' and node_xid=" + nextNodeID + " and approveduser_xid =" + userID);
             }
             else
@@ -1218,7 +1218,7 @@ namespace VelnoNor.Service
                             foreach (string id in checkerIDs)
                             {
                                 DataRow[] drUsers = dtHasCheckedUsers.Select("approveduser_xid=" + id);
-                                if (drUsers.Length > 0)
+                                if (drUsers.Length > 0 && CheckDocUpdate(id, checkDocID, nextNodeId))
                                 {
                                     isAuthorized = true;
                                     DriveWorkFlow(panSession, id, checkDocID, SetCheckInfo(CheckType.SecondAuto), false);
@@ -1303,11 +1303,11 @@ namespace VelnoNor.Service
                 string query = "";
                 if (DBDialect.ServiceDBType == PanDataBaseType.Oracle)
                 {
-                    query = "select * from (select id from AD_WORKFLOW where isactive='Y' and doctypename='" + docType + "' and organization_xid =" + BeginOrgID + " and issubworkflow='N' )where  rownum <= 1";
+                    query = "select * from (select id from AD_WORKFLOW where isactive='Y' and doctypename='" + docType.Replace("'", "''") + "' and organization_xid =" + decimal.Parse(BeginOrgID).ToString() + " and issubworkflow='N' )where  rownum <= 1";
                 }
                 else
                 {
-                    query = "select top 1 id from AD_WORKFLOW where isactive='Y' and doctypename='" + docType + "' and organization_xid =" + BeginOrgID + " and issubworkflow='N'";
+                    query = "select top 1 id from AD_WORKFLOW where isactive='Y' and doctypename='" + docType.Replace("'", "''") + "' and organization_xid =" + decimal.Parse(BeginOrgID).ToString() + " and issubworkflow='N'";
                 }
                 object ob_flowid = _domainDao.selectScalar(panSession, query);
                 if (Extends.IsNotNullAndDBNull(ob_flowid))
@@ -1753,7 +1753,7 @@ namespace VelnoNor.Service
         public string GetDocTableName(PanSession panSession, string docType)
         {
             string docTableName = GetCardNameByDocType(docType);
-            string sql = @"update d_doctype set cardName='" + docTableName + @"' where docType='" + docType + @"'";
+            string sql = @"update d_doctype set cardName='" + docTableName.Replace("'", "''") + @"' where docType='" + docType.Replace("'", "''") + @"'";
             _domainDao.exec_sql(panSession, sql);
             return docTableName;
         }
@@ -2189,7 +2189,7 @@ namespace VelnoNor.Service
             string[] checkerByExpress = null;
             string[] checkerByAssign = null;
             if (AssignUsers != "")
-                checkerByAssign = AssignUsers.Split(',');
+                checkerByAssign = Array.ConvertAll(AssignUsers.Split(','), s => decimal.Parse(s).ToString());
             else
             {
                 // 判断用户组中的审批人
@@ -2901,7 +2901,8 @@ from ad_nodeuser nodeUser left join D_user userinfo on nodeUser.username_xid =us
                         holder = Convert.ToDecimal(dr["SideId"]);
                     }
                 }
-                nodeToSideBeTaken.Add(holder);
+                if (holder != decimal.MinusOne)
+                    nodeToSideBeTaken.Add(holder);
             }
             return nodeToSideBeTaken;
         }
