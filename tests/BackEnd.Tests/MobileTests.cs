@@ -93,14 +93,17 @@ namespace BackEnd.Tests
             string dir = AppDomain.CurrentDomain.BaseDirectory + "MobileApp/CA/";
             Directory.CreateDirectory(dir);
             byte[] pfx = { 0x30, 0x82, 0x01, 0x02 };
+            File.WriteAllBytes(Path.Combine(dir, "admin.pfx"), pfx);
             File.WriteAllBytes(Path.Combine(dir, "mobile_u1.pfx"), pfx);
 
             Request(Admin());
-            Assert.Equal(pfx, new MobileService.MobileService().DownoadCA("mobile_u1"));
+            Assert.Equal(pfx, new MobileService.MobileService().DownoadCA("admin"));
+            // 别人的证书（私钥）不给
+            Assert.Null(new MobileService.MobileService().DownoadCA("mobile_u1"));
             Assert.Null(new MobileService.MobileService().DownoadCA("mobile_nobody"));
 
             Request(null);
-            string refused = System.Text.Encoding.ASCII.GetString(new MobileService.MobileService().DownoadCA("mobile_u1"));
+            string refused = System.Text.Encoding.ASCII.GetString(new MobileService.MobileService().DownoadCA("admin"));
             Assert.Equal("01", Response(refused).GetAttribute("Code"));
         }
 

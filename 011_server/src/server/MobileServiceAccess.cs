@@ -3393,6 +3393,8 @@ namespace VelnoNor.WeChatWork
         #region 全量下载数字证书 DownoadCA
         public byte[] DownoadCA(string usercode)
         {
+            if (string.IsNullOrEmpty(usercode) || !string.Equals(usercode, this.RunServerFunctionObject.CurrentUserCode, StringComparison.OrdinalIgnoreCase) || usercode != Path.GetFileName(usercode))
+                return null;
             usercode = SqlHelper.getSafeParam(usercode);
             byte[] ret = null;
             string filePath = System.AppDomain.CurrentDomain.BaseDirectory + @"MobileApp/CA/" + usercode + @".pfx";

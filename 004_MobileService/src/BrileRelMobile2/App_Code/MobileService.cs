@@ -751,6 +751,13 @@ public partial class MobileServiceAccess : PanWebBase
     /// <param name="usercode">用户编码</param>
     public byte[] DownoadCA(string usercode)
     {
+        if (string.IsNullOrEmpty(usercode)
+            || !string.Equals(usercode, RunServerFunctionObject.CurrentUserCode, StringComparison.OrdinalIgnoreCase)
+            || usercode != Path.GetFileName(usercode))
+        {
+            return null;
+        }
+
         usercode = AlveLix.SqlHelper.getSafeParam(usercode);
 
         byte[] Bits = null;
