@@ -51,7 +51,7 @@ namespace VelnoNor.Models.Accessory
             }
             catch (Exception e)
             {
-                return 0;
+                throw new Exception(e.Message);
             }
             finally
             {

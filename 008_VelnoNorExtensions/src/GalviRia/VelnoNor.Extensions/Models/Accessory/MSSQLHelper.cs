@@ -60,7 +60,7 @@ namespace VelnoNor.Extensions.Models.Accessory {
             }
             catch (Exception e)
             {
-                return 0;
+                throw new Exception(e.Message);
             }
             finally
             {

@@ -71,7 +71,7 @@ namespace VelnoNor.Models.Accessory
             catch (Exception ex)
             {
                 TextLogger.WriteLog("SqlAccessory", ex.Message);
-                return 0;
+                throw new Exception(ex.Message);
             }
             finally
             {
