@@ -158,9 +158,11 @@ namespace VelnoNor.Models.Accessory
                 }
                 catch (OracleException ex)
                 {
+                    return null;
                 }
                 catch (Exception ex)
                 {
+                    return null;
                 }
                 finally
                 {
