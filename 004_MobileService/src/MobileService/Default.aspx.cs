@@ -47,8 +47,8 @@ public partial class MobileServiceAccess: PanWebBase{
             {
                 strXml.Append("<Row msgId=\"" + nt.Rows[i]["msgId"].ToString() 
                                           + "\" pushTime=\"" + nt.Rows[i]["pushtime"].ToString() 
-                                          + "\" msgTitle=\"" + nt.Rows[i]["msgTitle"].ToString() 
-                                          + "\" msgInfo=\"" + nt.Rows[i]["msgInfo"].ToString()
+                                          + "\" msgTitle=\"" + System.Security.SecurityElement.Escape(nt.Rows[i]["msgTitle"].ToString()) 
+                                          + "\" msgInfo=\"" + System.Security.SecurityElement.Escape(nt.Rows[i]["msgInfo"].ToString())
                                          + "\" />");
             }
             
@@ -256,7 +256,7 @@ public partial class MobileServiceAccess: PanWebBase{
 	                                    i.EMISSION,
 	                                    i.INSTORENO,
 	                                    --i.ASSETCARDTYPE_XID,
-	                                    p3.VALUENAME as ASSETCARDTYPE,
+	                                    p1.VALUENAME as ASSETCARDTYPE,
 	                                    i.ASSETNAME,
 	                                    i.ZJCODE,
 	                                    --i.ASSETCLASSNAME_XID,
@@ -547,7 +547,7 @@ public partial class MobileServiceAccess: PanWebBase{
 	                                    i.EMISSION,
 	                                    i.INSTORENO,
 	                                    --i.ASSETCARDTYPE_XID,
-	                                    p3.VALUENAME as ASSETCARDTYPE,
+	                                    p1.VALUENAME as ASSETCARDTYPE,
 	                                    i.ASSETNAME,
 	                                    i.ZJCODE,
 	                                    --i.ASSETCLASSNAME_XID,

@@ -3443,7 +3443,7 @@ namespace VelnoNor.WeChatWork
                 StringBuilder xmlIdSum = new StringBuilder();
                 for (int i = 0; i < dtDocList.Rows.Count; i++)
                 {
-                    xmlIdSum.Append("<Row msgId=\"" + dtDocList.Rows[i]["msgId"].ToString() + "\" pushTime=\"" + dtDocList.Rows[i]["pushtime"].ToString() + "\" msgTitle=\"" + dtDocList.Rows[i]["msgTitle"].ToString() + "\" msgInfo=\"" + dtDocList.Rows[i]["msgInfo"].ToString() + "\" />");
+                    xmlIdSum.Append("<Row msgId=\"" + dtDocList.Rows[i]["msgId"].ToString() + "\" pushTime=\"" + dtDocList.Rows[i]["pushtime"].ToString() + "\" msgTitle=\"" + System.Security.SecurityElement.Escape(dtDocList.Rows[i]["msgTitle"].ToString()) + "\" msgInfo=\"" + System.Security.SecurityElement.Escape(dtDocList.Rows[i]["msgInfo"].ToString()) + "\" />");
                 }
                 XmlOperateCollection.AddXmlAttribute("content", xmlIdSum.ToString(), root, rltDoc);
             }
@@ -3655,7 +3655,7 @@ namespace VelnoNor.WeChatWork
 	                                    i.EMISSION,
 	                                    i.INSTORENO,
 	                                    --i.ASSETCARDTYPE_XID,
-	                                    p3.VALUENAME as ASSETCARDTYPE,
+	                                    p1.VALUENAME as ASSETCARDTYPE,
 	                                    i.ASSETNAME,
 	                                    i.ZJCODE,
 	                                    --i.ASSETCLASSNAME_XID,
@@ -3975,7 +3975,7 @@ namespace VelnoNor.WeChatWork
 	                                    i.EMISSION,
 	                                    i.INSTORENO,
 	                                    --i.ASSETCARDTYPE_XID,
-	                                    p3.VALUENAME as ASSETCARDTYPE,
+	                                    p1.VALUENAME as ASSETCARDTYPE,
 	                                    i.ASSETNAME,
 	                                    i.ZJCODE,
 	                                    --i.ASSETCLASSNAME_XID,
