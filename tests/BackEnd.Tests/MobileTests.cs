@@ -335,6 +335,27 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void NoticeListShowsNoticesPublishedToMyCompany()
+        {
+            TestApp.Start();
+            Request(Admin());
+            try
+            {
+                // admin 属部门 100000002，其上级(公司) 100000001
+                Exec("insert into AD_NOTICE(ID,THEME,NOTICE,NOTICETYPE) values(990100421,'移动公司通知','内容','tz')");
+                Exec("insert into AD_NOTICEPUBLISH(ID,SHEETPOINTER_XID,TOALLUSER,TO_DEPARTNAME_XID) values(990100431,990100421,'N',100000001)");
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(new MobileService.MobileService().GetMyNoticeList("tz", "移动公司", 1, 15));
+                Assert.Equal(1, (int)JObject.Parse(doc.DocumentElement.SelectSingleNode("List").InnerText)["recordCount"]);
+            }
+            finally
+            {
+                Exec("delete from AD_NOTICEPUBLISH where ID=990100431");
+                Exec("delete from AD_NOTICE where ID=990100421");
+            }
+        }
+
+        [Fact]
         public void AttachmentUploadedAsBase64CanBeDownloadedAndDeleted()
         {
             TestApp.Start();

@@ -4137,7 +4137,7 @@ namespace VelnoNor.WeChatWork
             StringCollection orgCollection = ServiceObjectFactory.GetpanService().GetOrg(this.RunServerFunctionObject.UserSession, this.RunServerFunctionObject.CurrentUserCode);
             //拼接字符串
             StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < orgCollection.Count - 1; i++)
+            for (int i = 0; i < orgCollection.Count; i++)
             {
                 sb.Append("" + orgCollection[i] + ",");
             }

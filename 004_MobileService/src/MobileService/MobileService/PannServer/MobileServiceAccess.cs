@@ -81,7 +81,7 @@ public partial class MobileServiceAccess : PanWebBase
 
         StringBuilder depStr = new StringBuilder();
 
-        for (int i = 0; i < srcDistinctList_.Count - 1; i++)
+        for (int i = 0; i < srcDistinctList_.Count; i++)
         {
             depStr.Append(srcDistinctList_[i] + ",");
         }
