@@ -132,6 +132,24 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ToDoListKeepsASummaryWithAnAmpersand()
+        {
+            TestApp.Start();
+            MobileTests.Request(Admin());
+            try
+            {
+                SubmittedDocuments(990890000, 5);
+                MobileTests.Exec("update RATE_OTHERAPPLY set BILLCODE='R&D5' where ID=990890005");
+                XmlDocument list = Payload(new MobileService.MobileService().GetToDoList(1, 100, ""), "MobileToDoList");
+                Assert.Equal("单据编号：R&D5", ((XmlElement)list.SelectSingleNode("//Row[CheckDocId/@Name='990890015']/Content")).GetAttribute("Name").Trim());
+            }
+            finally
+            {
+                DeleteDocuments(990890000);
+            }
+        }
+
+        [Fact]
         public void MobileApprovalNeedsASignatureAndRejectionGoesToTheChosenBackNode()
         {
             TestApp.Start();

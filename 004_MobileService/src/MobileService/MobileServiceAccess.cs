@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using System.Security;
 using System.Collections.Generic;
 
 using AlveLix;
@@ -257,7 +258,7 @@ public partial class MobileServiceAccess : PanWebBase
             int idx = 1;//显示的index
             Dictionary<string, string> typeList = new Dictionary<string, string>();
 
-            foreach (DataRow row in dataTable.Rows)
+            foreach (DataRow row in dataTable.Select("", "DocType DESC, DocCreateTime DESC"))
             {
                 sb.Append(ToDoListAddRowToTable(row, ref typeList, idx));
                 idx++;
@@ -305,19 +306,19 @@ public partial class MobileServiceAccess : PanWebBase
 
             sb.Append("<Row>");
             sb.Append("<DocTypeShowName Name='");
-            sb.Append(row["DocTypeShowName"].ToString());
+            sb.Append(SecurityElement.Escape(row["DocTypeShowName"].ToString()));
             sb.Append("'/>");
             sb.Append("<CheckDocId Name='");
             sb.Append(row["Id"].ToString());
             sb.Append("'/>");
             sb.Append("<DocumentId Name='");
-            sb.Append(row["DocumentId"].ToString());
+            sb.Append(SecurityElement.Escape(row["DocumentId"].ToString()));
             sb.Append("'/>");
             sb.Append("<NodeId Name='");
             sb.Append(row["NodeId"].ToString());
             sb.Append("'/>");
             sb.Append("<Content Name='");
-            sb.Append(content);
+            sb.Append(SecurityElement.Escape(content));
             sb.Append("'/>");
             sb.Append("<DocCreateTime Name='");
             sb.Append(DocCreateTime);
@@ -326,7 +327,7 @@ public partial class MobileServiceAccess : PanWebBase
             sb.Append(row["IsNeedCa"].ToString());
             sb.Append("'/>");
             sb.Append("<DocTableName Name='");
-            sb.Append(row["DocTableName"].ToString());
+            sb.Append(SecurityElement.Escape(row["DocTableName"].ToString()));
             sb.Append("'/>");
             sb.Append("<IsUrge Name='").Append(row["IsUrge"].ToString()).Append("'/>");
 

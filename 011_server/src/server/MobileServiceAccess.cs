@@ -310,7 +310,7 @@ namespace VelnoNor.WeChatWork
                 xmlIdSum.Append("<Table pageTotalNum ='" + pageCount.ToString() + "'>");
                 int parentIndex = 1;
                 Dictionary<string, string> typeList = new Dictionary<string, string>();
-                foreach (DataRow row in mytable.Rows)
+                foreach (DataRow row in mytable.Select("", "DocType DESC, DocCreateTime DESC"))
                 {
                     xmlIdSum.Append(ToDoListAddRowToTable(row, ref typeList, parentIndex));
                     parentIndex++;
@@ -357,19 +357,19 @@ namespace VelnoNor.WeChatWork
                 string DocCreateTime = Convert.ToDateTime(row["DocCreateTime"]).ToString("yyyy-MM-dd HH:mm:ss");
                 xmlIdSum.Append("<Row>");
                 xmlIdSum.Append("<DocTypeShowName Name='");
-                xmlIdSum.Append(row["DocTypeShowName"].ToString());
+                xmlIdSum.Append(System.Security.SecurityElement.Escape(row["DocTypeShowName"].ToString()));
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<CheckDocId Name='");
                 xmlIdSum.Append(row["Id"].ToString());
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<DocumentId Name='");
-                xmlIdSum.Append(row["DocumentId"].ToString());
+                xmlIdSum.Append(System.Security.SecurityElement.Escape(row["DocumentId"].ToString()));
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<NodeId Name='");
                 xmlIdSum.Append(row["NodeId"].ToString());
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<Content Name='");
-                xmlIdSum.Append(content);
+                xmlIdSum.Append(System.Security.SecurityElement.Escape(content));
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<DocCreateTime Name='");
                 xmlIdSum.Append(DocCreateTime);
@@ -378,7 +378,7 @@ namespace VelnoNor.WeChatWork
                 xmlIdSum.Append(row["IsNeedCa"].ToString());
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<DocTableName Name='");
-                xmlIdSum.Append(row["DocTableName"].ToString());
+                xmlIdSum.Append(System.Security.SecurityElement.Escape(row["DocTableName"].ToString()));
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<IsUrge Name='").Append(row["IsUrge"].ToString()).Append("'/>");
                 xmlIdSum.Append("<IsTimeout Name='").Append(row["IsTimeout"].ToString()).Append("'/>");
