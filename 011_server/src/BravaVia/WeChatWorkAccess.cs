@@ -768,7 +768,7 @@ namespace VelnoNor.WeChatWork
             {
                 if (DocType.ToLower().IndexOf("where doctype in") >= 0)
                 {
-                    DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                    DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
                 }
                 countSql += " and a.DocType in('" + DocType + "') ";
             }
@@ -1388,7 +1388,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理单据类型
             if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
             }
 
             /* 计算总数 */
@@ -1556,7 +1556,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理单据类型
             if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
             }
 
             string countSql = "";
@@ -1611,7 +1611,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理单据类型
             if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
             }
 
             /* 计算总数 */
@@ -1746,7 +1746,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理单据类型
             if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
             }
 
             string countSql = "";

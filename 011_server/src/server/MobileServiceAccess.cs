@@ -175,7 +175,7 @@ namespace VelnoNor.WeChatWork
                 {
                     if (DocType.ToLower().IndexOf("where doctype in") >= 0)
                     {
-                        DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                        DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
                     }
                     sql = sql + " and a.DocType in('" + DocType + "') ";
                 }
@@ -615,7 +615,7 @@ namespace VelnoNor.WeChatWork
 
                 if (exists && DocType.ToLower().IndexOf("where doctype in") >= 0)
                 {
-                    DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                    DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
                 }
 
                 string strSQL = "";
@@ -803,7 +803,7 @@ namespace VelnoNor.WeChatWork
 
                 xmlIdSum.Append("<Row>");
                 xmlIdSum.Append("<DocTypeShowName Name='");
-                xmlIdSum.Append(row["DocTypeShowName"].ToString());
+                xmlIdSum.Append(System.Security.SecurityElement.Escape(row["DocTypeShowName"].ToString()));
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<CheckDocId Name='");
                 xmlIdSum.Append(row["CheckDocId"].ToString());
@@ -815,7 +815,7 @@ namespace VelnoNor.WeChatWork
                 xmlIdSum.Append(row["NodeId"].ToString());
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<Content Name='");
-                xmlIdSum.Append(content);
+                xmlIdSum.Append(System.Security.SecurityElement.Escape(content));
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<DocCreateTime Name='");
                 xmlIdSum.Append(DocCreateTime);
@@ -1014,7 +1014,7 @@ namespace VelnoNor.WeChatWork
 
                 if (exists && DocType.ToLower().IndexOf("where doctype in") >= 0)
                 {
-                    DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                    DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
                 }
 
                 string strSQL = "";
@@ -1147,7 +1147,7 @@ namespace VelnoNor.WeChatWork
 
                 xmlIdSum.Append("<Row>");
                 xmlIdSum.Append("<DocTypeShowName Name='");  //DocTypeName-单据类型
-                xmlIdSum.Append(row["DocTypeShowName"].ToString());
+                xmlIdSum.Append(System.Security.SecurityElement.Escape(row["DocTypeShowName"].ToString()));
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<CheckDocId Name='");
                 xmlIdSum.Append(row["CheckDocId"].ToString());
@@ -1159,7 +1159,7 @@ namespace VelnoNor.WeChatWork
                 xmlIdSum.Append(nodeId);
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<Content Name='");
-                xmlIdSum.Append(content);
+                xmlIdSum.Append(System.Security.SecurityElement.Escape(content));
                 xmlIdSum.Append("'/>");
                 xmlIdSum.Append("<DocCreateTime Name='");
                 xmlIdSum.Append(DocCreateTime);

@@ -49,7 +49,7 @@ public partial class MobileServiceAccess : PanWebBase
 
             if (IsFiterDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
 
             }
             DocType = string.Join("','", (DocType ?? "").Split(new string[] { "','" }, StringSplitOptions.None).Select(t => t.Replace("'", "''")));
@@ -235,7 +235,7 @@ public partial class MobileServiceAccess : PanWebBase
             string docCreateTime = Convert.ToDateTime(row["DocCreateTime"]).ToString("yyyy-MM-dd HH:mm:ss");
             xmlIdSum.Append("<Row>");
             xmlIdSum.Append("<DocTypeShowName Name='");
-            xmlIdSum.Append(row["DocTypeShowName"].ToString());
+            xmlIdSum.Append(System.Security.SecurityElement.Escape(row["DocTypeShowName"].ToString()));
             xmlIdSum.Append("'/>");
             xmlIdSum.Append("<CheckDocId Name='");
             xmlIdSum.Append(row["CheckDocId"].ToString());
@@ -247,7 +247,7 @@ public partial class MobileServiceAccess : PanWebBase
             xmlIdSum.Append(row["NodeId"].ToString());
             xmlIdSum.Append("'/>");
             xmlIdSum.Append("<Content Name='");
-            xmlIdSum.Append(txtPrompt);
+            xmlIdSum.Append(System.Security.SecurityElement.Escape(txtPrompt));
             xmlIdSum.Append("'/>");
             xmlIdSum.Append("<DocCreateTime Name='");
             xmlIdSum.Append(docCreateTime);
@@ -442,7 +442,7 @@ public partial class MobileServiceAccess : PanWebBase
 
             if (IsFiterDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.ToLower().Replace("where doctype in", "").Replace("('", "").Replace("')", "").Trim();
+                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
 
             }
             DocType = string.Join("','", (DocType ?? "").Split(new string[] { "','" }, StringSplitOptions.None).Select(t => t.Replace("'", "''")));
@@ -604,7 +604,7 @@ public partial class MobileServiceAccess : PanWebBase
 
             xmlIdSum.Append("<Row>");
             xmlIdSum.Append("<DocTypeShowName Name='");
-            xmlIdSum.Append(row["DocTypeShowName"].ToString());
+            xmlIdSum.Append(System.Security.SecurityElement.Escape(row["DocTypeShowName"].ToString()));
             xmlIdSum.Append("'/>");
             xmlIdSum.Append("<CheckDocId Name='");
             xmlIdSum.Append(row["CheckDocId"].ToString());
@@ -616,7 +616,7 @@ public partial class MobileServiceAccess : PanWebBase
             xmlIdSum.Append(nodeId);
             xmlIdSum.Append("'/>");
             xmlIdSum.Append("<Content Name='");
-            xmlIdSum.Append(txtPrompt);
+            xmlIdSum.Append(System.Security.SecurityElement.Escape(txtPrompt));
             xmlIdSum.Append("'/>");
             xmlIdSum.Append("<DocCreateTime Name='");
             xmlIdSum.Append(docCreateTime);
