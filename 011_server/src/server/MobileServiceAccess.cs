@@ -2846,6 +2846,8 @@ namespace VelnoNor.WeChatWork
                 string attacherFileExactName = fileName + "_" + dateMark;//文件完整名
                 string yearMonth = dateMark.Substring(0, 6);
                 string uploadPath = Path.Combine(UploadAttacherModel.UploadPath, cardName, yearMonth);/*存储文件目录*/
+                if (!Path.GetFullPath(uploadPath).StartsWith(Path.GetFullPath(UploadAttacherModel.UploadPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                    throw new Exception("卡片名无效");
                 string uploadFilePath = Path.Combine(uploadPath, attacherFileExactName);
                 string addPath = this.RunServerFunctionObject.AccessoryFunction.GetFilePath(cardName, dateString, fileName);/*文件相对路径*/
 

@@ -157,6 +157,10 @@ public partial class MobileServiceAccess : PanWebBase
                 if (checkResultJObj.TryGetValue("Result", out jTokenResult))
                 {
                     JArray jResult = jTokenResult.ToObject<JArray>();
+                    if (jResult == null || jResult.Count == 0)
+                    {
+                        return "";
+                    }
                     JToken jObj = jResult[jResult.Count - 1];
                     JObject checkObj = jObj.ToObject<JObject>();
                     JToken jTokenNodeId;
@@ -955,6 +959,11 @@ public partial class MobileServiceAccess : PanWebBase
             //构造存储路径
             string filePathTemp = oldFileName + "_" + newFileName;//暂时构造的服务器本地文件名
             string filePathTempDir = Path.Combine(UploadAttacherModel.UploadPath, cardName, newFileName.Substring(0, 6));//暂时构造的服务器本地路径
+            string uploadRoot = Path.GetFullPath(UploadAttacherModel.UploadPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(filePathTempDir).StartsWith(uploadRoot, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new Exception("卡片名无效");
+            }
             string filePathTempAll = Path.Combine(filePathTempDir, filePathTemp);//附件在服务器上的存储路径
 
             string DirectoryPath = RunServerFunctionObject.AccessoryFunction.GetFilePath(cardName, dateMark, oldFileName);
