@@ -1434,13 +1434,13 @@ namespace VelnoNor.WeChatWork
 
                         pp.Append("<Row>");
                         pp.Append("<CheckTitle>");
-                        pp.Append(CheckTitle);
+                        pp.Append(System.Security.SecurityElement.Escape(CheckTitle));
                         pp.Append("</CheckTitle>");
                         pp.Append("<CheckUser>");
-                        pp.Append(CheckUser);
+                        pp.Append(System.Security.SecurityElement.Escape(CheckUser));
                         pp.Append("</CheckUser>");
                         pp.Append("<CheckResult>");
-                        pp.Append(CheckResult);
+                        pp.Append(System.Security.SecurityElement.Escape(CheckResult));
                         pp.Append("</CheckResult>");
                         pp.Append("<CheckTime>");
                         pp.Append(CheckTime);
@@ -1710,7 +1710,7 @@ namespace VelnoNor.WeChatWork
                     fieldName.Append(showName);
                     fieldName.Append("</ContentHead>");
                     fieldName.Append("<ContentValue>");
-                    fieldName.Append(cellValue);
+                    fieldName.Append(System.Security.SecurityElement.Escape(cellValue));
                     fieldName.Append("</ContentValue>");
                     fieldName.Append(@"</Row>");
                 }
@@ -2002,7 +2002,7 @@ namespace VelnoNor.WeChatWork
                     fieldName.Append(showName);
                     fieldName.Append("</ContentHead>");
                     fieldName.Append("<ContentValue>");
-                    fieldName.Append(cellValue);
+                    fieldName.Append(System.Security.SecurityElement.Escape(cellValue));
                     fieldName.Append("</ContentValue>");
                     fieldName.Append(@"</Row>");
                 }

@@ -275,7 +275,7 @@ public partial class MobileServiceAccess : PanWebBase
                     string checkUser = drCheck["username"].ToString();
                     string checkResult = drCheck["checkresult"].ToString();
                     string checkTime = Convert.ToDateTime(drCheck["approvedtime"]).ToString("yyyy-MM-dd HH:mm:ss");
-                    checkInfo.Append("<Row><CheckTitle>" + checkTitle + "</CheckTitle><CheckUser>" + checkUser + "</CheckUser><CheckResult>" + checkResult + "</CheckResult><CheckTime>" + checkTime + "</CheckTime></Row>");
+                    checkInfo.Append("<Row><CheckTitle>" + System.Security.SecurityElement.Escape(checkTitle) + "</CheckTitle><CheckUser>" + System.Security.SecurityElement.Escape(checkUser) + "</CheckUser><CheckResult>" + System.Security.SecurityElement.Escape(checkResult) + "</CheckResult><CheckTime>" + checkTime + "</CheckTime></Row>");
                 }
 
                 string waitSql = string.Format(@"select n.DOCSTATUS,u.NAME from AD_CHECKDOC cd
@@ -505,7 +505,7 @@ public partial class MobileServiceAccess : PanWebBase
 
             if (fieldShowValue != null && fieldShowValue.Length > 0)
             {
-                contentDetailBody.Append("<Row><ContentHead>" + strFieldChName + "</ContentHead><ContentValue>" + fieldShowValue + "</ContentValue></Row>");
+                contentDetailBody.Append("<Row><ContentHead>" + strFieldChName + "</ContentHead><ContentValue>" + System.Security.SecurityElement.Escape(fieldShowValue) + "</ContentValue></Row>");
 
                 MobileInterface o_mobileInterface = (MobileInterface)PanEnvironment.GetObjectDef("MobileSvr");
                 if (o_mobileInterface != null)
