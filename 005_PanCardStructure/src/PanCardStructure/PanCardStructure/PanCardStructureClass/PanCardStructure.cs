@@ -197,6 +197,16 @@ namespace SelvaNo
                         break;
                     }
                 }
+                if (Field == null)
+                {
+                    foreach (PanCardField tmp in tmpCName)
+                    {
+                        FieldSequence.Add(tmp.ID);
+                        Field = tmp;
+                        FullName = Card.Name + "." + tmp.Name;
+                        break;
+                    }
+                }
                 DependentStructure.Remove(Field);
                 ICollection tmpCollection = DependentStructure.Values;
                 foreach (StringCollection tmp in tmpCollection)
