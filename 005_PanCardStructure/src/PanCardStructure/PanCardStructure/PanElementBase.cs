@@ -67,6 +67,10 @@ namespace SelvaNo
         {
             get
             {
+                if (string.IsNullOrEmpty(_BelongTo))
+                {
+                    return null;
+                }
                 return GetElement(_ParentID, BelongTo);
             }
             set
