@@ -1037,6 +1037,12 @@ namespace BackEnd.Tests
                 Assert.Contains("已超过资金池中可调配剩余金额", refused.Message);
                 Assert.Equal(1000m, Convert.ToDecimal(Scalar("select FROZENREMAIN from RATE_BUDGETACCOUNT where ID=880002023")));
 
+                // 只追加 500：调减的 300 进资金池只算一次，仍超过可调配的 300：拒绝
+                Exec("delete from RATE_BUDGETCHANGEADD where ID=880002029");
+                refused = Assert.ThrowsAny<Exception>(() => Run("预算调整执行2", "Rate_BudgetChange", 880002027m, "预算调整", ref none, out message));
+                Assert.Contains("已超过资金池中可调配剩余金额", refused.Message);
+                Exec("insert into RATE_BUDGETCHANGEADD(ID,SHEETPOINTER_XID,TYPE_XID,AMOUNT,BUDGETID,ISGOVBUY) values(880002029,880002027,880002025,200,880002024,'N')");
+
                 // 只追加 200：甲减 300 进资金池(非政采)，乙从资金池得 200，资金池余 100；每笔变动记入调整台账
                 Exec("delete from RATE_BUDGETCHANGEADD where ID=880002030");
                 Assert.True(Run("预算调整执行2", "Rate_BudgetChange", 880002027m, "预算调整", ref none, out message), message);

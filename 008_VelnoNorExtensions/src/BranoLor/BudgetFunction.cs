@@ -214,9 +214,9 @@ namespace BranoLor
                     isCheck = service.BudgetChageCheck_IsCheck( budgetChangeType );
                 if (isCheck)
                 {
-                    if (amountGovBuy > Extend.GetValue(budgetaccount_xid_govBuy.FrozenRemain) + canUseAmount_GovBuy)
+                    if (amountGovBuy > Extend.GetValue(budgetaccount_xid_govBuy.FrozenRemain))
                         throw new Exception("您本次预算调整追加的政府采购项目总金额为" + amountGovBuy.ToString() + "元，已超过资金池中可调配剩余金额，请修改或与管理员进行联系确认！");
-                    if (amount > Extend.GetValue(budgetaccount_xid.FrozenRemain) + canUseAmount)
+                    if (amount > Extend.GetValue(budgetaccount_xid.FrozenRemain))
                         throw new Exception("您本次预算调整追加的非政府采购项目总金额为" + amount.ToString() + "元，已超过资金池中可调配剩余金额，请修改或与管理员进行联系确认！");
                 }
                 //预算增加表
