@@ -1941,6 +1941,8 @@ namespace BackEnd.Tests
                 // 配套资金下达及分解流程提交时执行：支出项目成为课题预算项目下的资金用途，按课题控制、自筹资金的预算进入课题分类的归口部门；再下达一次加在同一预算上
                 checkDoc = SubmitThroughFlow(881340090m, "配套资金下达及分解", "预算下达_配套资金到账分解", "881340012");
                 Assert.Equal("EJ-PT-N1", Scalar("select BILLCODE from ZS_EXT_DOCDATA where CHECKDOCID=" + checkDoc));
+                // 本年第一次下达用了编码 0001，序列记下一个 0002
+                Assert.Equal(2m, Convert.ToDecimal(Scalar("select CURRENTNEXT from AD_SEQUENCE where NAME='RATE_BUDGETACCOUNT_BUDGETCODE' and PREFIX='" + DateTime.Now.ToString("yyyy") + "-'")));
                 Assert.True(Run("预算下达_配套资金到账分解", "Rate_BudgetTopicPTPF", 881340012m, "配套资金下达及分解", ref none, out message), message);
                 DataTable budget = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select b.BUDGETCODE,b.BUDGETAMOUNT,b.BUDGETREMAIN,b.BUDGETSOURCE_XID,b.UPORGNAME_XID,b.FISCALBUDGETID,a.CODE from RATE_BUDGETACCOUNT b"
                     + " join D_FINANCEACCOUNT a on a.ID=b.FINANCEACCOUNT_XID where b.FCOSTSITEML_XID=881340003").Tables[0];

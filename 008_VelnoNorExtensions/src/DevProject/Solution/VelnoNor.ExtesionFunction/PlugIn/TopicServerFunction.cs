@@ -318,7 +318,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             //预算项目类别
             string FCostsItemC = "001";
             decimal FCostsItem_xID;
-            DataTable dt = this.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from D_FinanceCostsItem where FCOSTSITEMC='" + FCostsItemC + "'").Tables[0];
+            DataTable dt = this.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from D_FinanceCostsItem where FCOSTSITEMC='" + FCostsItemC + "' and ID in (select SHEETPOINTER_XID from D_FinanceCostsItemL where FCOSTSITEMLC='" + SqlText(topicCode) + "')").Tables[0];
             if (dt == null || dt.Rows.Count == 0) throw new Exception("未获取到预算项目类别“科研基金”的信息！");
             FCostsItem_xID = Convert.ToDecimal(dt.Rows[0]["ID"]);
 
@@ -388,7 +388,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             {
                 string id = Guid.NewGuid().ToString().Replace("-", "");
                 sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
-                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, yearstr + "-"));
+                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext + dt10.Rows.Count, yearstr + "-"));
             }
             else
             {
@@ -591,7 +591,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             //预算项目类别
             string FCostsItemC = "001";
             decimal FCostsItem_xID;
-            DataTable dtf = this.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from D_FinanceCostsItem where  FCOSTSITEMC='" + FCostsItemC + "'").Tables[0];
+            DataTable dtf = this.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from D_FinanceCostsItem where  FCOSTSITEMC='" + FCostsItemC + "' and ID in (select SHEETPOINTER_XID from D_FinanceCostsItemL where FCOSTSITEMLC='" + SqlText(topicCode) + "')").Tables[0];
             if (dtf == null || dtf.Rows.Count == 0) throw new Exception("未获取到预算项目类别“科研基金”的信息！");
             FCostsItem_xID = Convert.ToDecimal(dtf.Rows[0]["ID"]);
 
@@ -710,7 +710,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             {
                 string id = Guid.NewGuid().ToString().Replace("-", "");
                 sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
-                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, yearstr + "-"));
+                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext + dt10.Rows.Count, yearstr + "-"));
             }
             else
             {
@@ -1294,7 +1294,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
 
                 sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
 
-                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, budgetcode + "-"));
+                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext + detaildt.Rows.Count, budgetcode + "-"));
             }
             else
             {
@@ -1325,7 +1325,13 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
                 }
                 else
                 {
-                    string newcode = (int.Parse(FinaceAccountDt.Rows[0]["code"].ToString()) + 1).ToString("00000000");
+                    int maxCode = 0;
+                    foreach (DataRow codeRow in FinaceAccountDt.Rows)
+                    {
+                        int codeValue;
+                        if (int.TryParse(codeRow["code"].ToString(), out codeValue) && codeValue > maxCode) maxCode = codeValue;
+                    }
+                    string newcode = (maxCode + 1).ToString("00000000");
                     NameValueCollection values = new NameValueCollection();
                     values.Add("Code", newcode);
                     values.Add("Name", "配套奖励经费");
@@ -1754,7 +1760,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
 
                 sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
 
-                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, budgetcode + "-"));
+                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext + detaildt.Rows.Count, budgetcode + "-"));
             }
             else
             {
@@ -1908,7 +1914,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
 
                 sql = " insert into AD_SEQUENCE (id,name,startno,incrementno,currentnext,prefix,description,vformat,suffix) values('{0}','{1}',{2},{3},{4},'{5}','','****','')";
 
-                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext, year + "-"));
+                this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, string.Format(sql, id, "RATE_BUDGETACCOUNT_BUDGETCODE", 1, 1, currentnext + historyTopicData.Rows.Count, year + "-"));
             }
             else
             {
