@@ -908,7 +908,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
                     var row = serviceDT.Rows[i];
                     var csm = new C_CONTRACTSETTLEMONEY();
                     csm.ApplyAmount = decimal.Parse(row["ApplyAmount"].ToString());
-                    csm.AuditAmount = decimal.Parse(row["AuditAmount"].ToString());
+                    csm.AuditAmount = row["AuditAmount"].ToString() == "" ? 0m : decimal.Parse(row["AuditAmount"].ToString());
                     csm.AuditRemainMoney = decimal.Parse(row["AuditRemainMoney"].ToString() == ""
                         ? "0"
                         : row["AuditRemainMoney"].ToString());
@@ -1257,7 +1257,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
             var Csn = RunServerFunction.DBFunction.SelectEntity<C_CONTRACTAPPROVAL>(sn.BillCode_xID.Value);
 
             //判断合同是否有剩余预算
-            var budgetsql = "select * from rate_docbudgetapply where maindocid=" + Csn.ID.ToString() + " and maindoctablename='C_CONTRACTAPPROVAL'";
+            var budgetsql = "select * from rate_docbudgetapply where maindocid=" + Csn.ID.ToString() + " and upper(maindoctablename)='C_CONTRACTAPPROVAL'";
 
             var budgetdt = this.RunServerFunction.DBFunction.DataSetCreate(System.Data.CommandType.Text, budgetsql).Tables[0];
             for (int i = 0; i < budgetdt.Rows.Count; i++)
@@ -1382,7 +1382,7 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
                     }
 
 
-                    var str22q = @"update rate_budgetaccount set frozenRemain=frozenRemain-" + sort.ToString() + @",IsUsedRemain=IsUsedRemain-" + sort.ToString() + @",BudgetAmount=BudgetAmount-" + sort.ToString() + @",AjustAmount=AjustAmount-" + sort.ToString() + @" where id=" + obj2.ToString() + @";";
+                    var str22q = @"update rate_budgetaccount set frozenRemain=frozenRemain-" + sort.ToString() + @",IsUsedRemain=IsUsedRemain-" + sort.ToString() + @",BudgetAmount=BudgetAmount-" + sort.ToString() + @",AjustAmount=AjustAmount-" + sort.ToString() + @" where id=" + obj2.ToString();
                     this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, str22q);
 
                     //记录预算调整情况
