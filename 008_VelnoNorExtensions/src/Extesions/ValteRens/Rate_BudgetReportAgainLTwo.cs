@@ -177,7 +177,7 @@ namespace ValteRen {
                                  + ",资金来源:" + fundsResource
                                  + ",是否政府采购:" + row["IsZFCG"]
                                  + ",政府采购金额:" + row["ZFCGAmount"]
-                                 + ",编报依据:" + row["Note"]
+                                 + ",编报依据:" + row["Note"].ToString().Replace(",", "，")
                                  + ",数量:" + row["Amount"]
                                  + ",单项金额:" + row["UnitPrice"];
 
@@ -221,7 +221,11 @@ namespace ValteRen {
                             {
                                 var bbid = row["sheetpointer_xid"].ToString();
 
-                                string sql111 = "select * from (select a.* from ad_checkinfo a left join AD_CHECKDOC b on b.id = a.SHEETPOINTER_XID where b.DOCUMENTID = " + bbid + " and b.DOCTYPE = '预算编报一上' order by a.id desc) where rownum <= 1";
+                                string sql111 = "select top 1 a.* from ad_checkinfo a left join AD_CHECKDOC b on b.id = a.SHEETPOINTER_XID where b.DOCUMENTID = " + bbid + " and b.DOCTYPE = '预算编报二上' order by a.id desc";
+                                if (RunServerFunction.SystemFunction.DBType == PanDataBaseType.Oracle)
+                                {
+                                    sql111 = "select * from (select a.* from ad_checkinfo a left join AD_CHECKDOC b on b.id = a.SHEETPOINTER_XID where b.DOCUMENTID = " + bbid + " and b.DOCTYPE = '预算编报二上' order by a.id desc) where rownum <= 1";
+                                }
                                 DataTable dt111 = RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, sql111).Tables[0];
 
                                 if (dt111.Rows.Count > 0)
@@ -229,7 +233,7 @@ namespace ValteRen {
                                     if (dt111.Rows[0]["IsApproved"].ToString() == "N" &&
                                         dt111.Rows[0]["APPROVEDTITLE"].ToString() != "本人提交")
                                     {
-                                        RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, "update Rate_BudgetReport set isbbyj='Y' where id=" + bbid);
+                                        RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, "update Rate_BudgetReportAgain set isbbyj='Y' where id=" + bbid);
                                     }
                                 }
                             }
@@ -322,7 +326,11 @@ namespace ValteRen {
                                  var bbid = row["sheetpointer_xid"].ToString();
 
 
-                                 string sql111 = "select * from (select a.* from ad_checkinfo a left join AD_CHECKDOC b on b.id = a.SHEETPOINTER_XID where b.DOCUMENTID = " + bbid + " and b.DOCTYPE = '预算编报二上' order by a.id desc) where rownum <= 1";
+                                 string sql111 = "select top 1 a.* from ad_checkinfo a left join AD_CHECKDOC b on b.id = a.SHEETPOINTER_XID where b.DOCUMENTID = " + bbid + " and b.DOCTYPE = '预算编报二上' order by a.id desc";
+                                 if (RunServerFunction.SystemFunction.DBType == PanDataBaseType.Oracle)
+                                 {
+                                     sql111 = "select * from (select a.* from ad_checkinfo a left join AD_CHECKDOC b on b.id = a.SHEETPOINTER_XID where b.DOCUMENTID = " + bbid + " and b.DOCTYPE = '预算编报二上' order by a.id desc) where rownum <= 1";
+                                 }
                                  DataTable dt111 = RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, sql111).Tables[0];
 
                                  if (dt111.Rows.Count > 0)
