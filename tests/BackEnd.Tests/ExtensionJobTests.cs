@@ -1125,6 +1125,10 @@ namespace BackEnd.Tests
                 DataTable rows = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select TOPNO,CHARGEITEMNAME,FOLLOWMONEY from JSP_BUDGETINFO where PLANYEAR='2026' order by BUDGETID").Tables[0];
                 Assert.Equal(new object[] { "301", "办公费", 10000m, "302", "差旅费", 5000m },
                     new object[] { rows.Rows[0][0], rows.Rows[0][1], Convert.ToDecimal(rows.Rows[0][2]), rows.Rows[1][0], rows.Rows[1][1], Convert.ToDecimal(rows.Rows[1][2]) });
+
+                // 再导入一次：主键接着上次用过的往下取，不重复
+                Assert.True(Run("导入预算信息", "", 0m, "", ref year, out message), message);
+                Assert.Equal(4m, Convert.ToDecimal(Scalar("select count(distinct ID) from JSP_BUDGETINFO where PLANYEAR='2026'")));
             }
             finally
             {

@@ -57,7 +57,7 @@ namespace BranoLor
             decimal fromID = RunServerFunction.DBFunction.GetSequence("JSP_BUDGETADJUST");
 
             //目标sql信息
-            string seqSql = "update ad_sequence set currentnext=" + (fromID + sqlList.Count).ToString() + " where name='JSP_BUDGETADJUST'";
+            string seqSql = "update ad_sequence set currentnext=" + (fromID + ds.Tables[0].Rows.Count).ToString() + " where name='JSP_BUDGETADJUST'";
             RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, seqSql);
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
@@ -116,7 +116,7 @@ namespace BranoLor
             decimal fromID = RunServerFunction.DBFunction.GetSequence("JSP_BUDGETADJUST");
 
             //目标sql信息
-            string seqSql = "update ad_sequence set currentnext=" + (fromID + sqlList.Count).ToString() + " where name='JSP_BUDGETINFO'";
+            string seqSql = "update ad_sequence set currentnext=" + (fromID + ds.Tables[0].Rows.Count).ToString() + " where name='JSP_BUDGETADJUST'";
             RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, seqSql);
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
