@@ -117,7 +117,7 @@ namespace ValteRen
                 string payMainDocID = dr["PayMainDocID"].ToString();
                 string docBudgetApplyID = dr["DOCBUDGETAPPLYID_XID"].ToString();
                 RATE_DOCBUDGETAPPLY drb = this.RunServerFunction.DBFunction.SelectEntity<RATE_DOCBUDGETAPPLY>(decimal.Parse(docBudgetApplyID));
-                if (drb.MainDocTableName.ToUpper() == "C_CONTRACTAPPROVAL")
+                if (payMainDocTableName == "C_ContractSettleApply")
                 {
                     DataRow drc = this.RunServerFunction.DBFunction.GetCardData("C_ContractSettleApply", decimal.Parse(payMainDocID)).Rows[0];
                     //获取合同结算申请父表合同ID关联的合同
@@ -280,7 +280,7 @@ namespace ValteRen
                 RATE_DOCBUDGETAPPLY drb = this.RunServerFunction.DBFunction.SelectEntity<RATE_DOCBUDGETAPPLY>(decimal.Parse(docBudgetApplyID));
                 if (drb != null)
                 {
-                    if (drb.MainDocTableName.ToUpper() == "C_CONTRACTAPPROVAL")
+                    if (payMainDocTableName == "C_ContractSettleApply")
                     {
                         DataRow drc = this.RunServerFunction.DBFunction.GetCardData("C_ContractSettleApply", decimal.Parse(payMainDocID)).Rows[0];
                         //获取合同结算申请父表合同ID关联的合同
