@@ -24,7 +24,10 @@ namespace ValteRen
                 string BankNo = DBNull.Value.Equals(dr["BankNo"]) ? "-" : dr["BankNo"].ToString();
                 string BankName = DBNull.Value.Equals(dr["BankName"]) ? "-" : dr["BankName"].ToString();
                 if (sneedName_xNo == "-" && BankNo == "-" && BankName == "-")
+                {
+                    RunSettlementTrigger();
                     return true;
+                }
 
                 DataTable sds = this.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select id from D_Payee where payee='" + SqlText.Escape(sneedName_xNo) + "' and BankNo='" + SqlText.Escape(BankNo) + "' and BankName='" + SqlText.Escape(BankName) + "'").Tables[0];
                 if (sds.Rows.Count == 0)
@@ -49,6 +52,8 @@ namespace ValteRen
                     }
                     this.RunServerFunction.DBFunction.Insert(newPayee);
                 }
+                else
+                    RunSettlementTrigger();
                 return true;
             }
             catch (Exception ex)
@@ -73,7 +78,10 @@ namespace ValteRen
             string BankNo = DBNull.Value.Equals(dr["BankNo"]) ? "-" : dr["BankNo"].ToString();
             string BankName = DBNull.Value.Equals(dr["BankName"]) ? "-" : dr["BankName"].ToString();
             if (sneedName_xNo == "-" && BankNo == "-" && BankName == "-")
+            {
+                RunSettlementTrigger();
                 return true;
+            }
 
             DataTable sds = this.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select id from D_Payee where payee='" + SqlText.Escape(sneedName_xNo) + "' and BankNo='" + SqlText.Escape(BankNo) + "' and BankName='" + SqlText.Escape(BankName) + "'").Tables[0];
             if (sds.Rows.Count == 0)
@@ -89,14 +97,16 @@ namespace ValteRen
                 newPayee.BankNo = BankNo;
                 newPayee.payee = sneedName_xNo;
                 newPayee.payeecode = maxcode;
-                this.RunServerFunction.DBFunction.Insert(newPayee);
                 var _service = (IExtensionService)PanEnvironment.GetObjectDef("ExtensionService");
                 if (_service != null)
                 {
                     _service.After_SettlementInfo_AfterInsert(dr,ref newPayee, this.RunServerFunction.DBFunction);
                     _service.SettlementInfo_Trigger(this.CardName, this.CurrentRecordID, this.RunServerFunction.DBFunction, true);
                 }
+                this.RunServerFunction.DBFunction.Insert(newPayee);
             }
+            else
+                RunSettlementTrigger();
 
             return true;
         }
@@ -158,6 +168,13 @@ namespace ValteRen
             this.Message = ex.Message;
             return false;
         }
+    }
+
+    private void RunSettlementTrigger()
+    {
+        var _service = (IExtensionService)PanEnvironment.GetObjectDef("ExtensionService");
+        if (_service != null)
+            _service.SettlementInfo_Trigger(this.CardName, this.CurrentRecordID, this.RunServerFunction.DBFunction, true);
     }
 
 }
