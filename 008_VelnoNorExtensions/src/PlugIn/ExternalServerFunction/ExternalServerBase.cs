@@ -35,7 +35,7 @@ namespace ExternalServerFunction
             System.Data.DataTable dtConfigs = RunServerFunction.DBFunction.GetCardData("Rate_SystemAll", "Rate_SystemAll.Doctype_XID='" + doctypeid + "' and Rate_SystemAll.IsUse='Y'");
 
             System.Data.DataRow confgiRow = null;
-            if (dtConfigs.Rows.Count == 1 && string.IsNullOrEmpty(dtConfigs.Rows[0]["ExprePIM"].ToString()))
+            if (dtConfigs.Rows.Count == 1 && string.IsNullOrEmpty(dtConfigs.Rows[0]["ExprePSM"].ToString()))
             {
                 confgiRow = dtConfigs.Rows[0];
             }
