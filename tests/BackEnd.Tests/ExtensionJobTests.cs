@@ -2158,6 +2158,11 @@ namespace BackEnd.Tests
                 Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMC) values(882030027,'002')");
                 Exec("insert into RATE_BUDGETXD(ID,BILLCODE,COMCODE_XID,FUNDSNATURE_XID,FUNDSTYPE_XID,FUNDSTYPELINE_XID,FUNDSCODE,AMOUNT,GPSZJXAMOUNT,GPSJAMOUNT,GPQTAMOUNT,GPTQAMOUNT)"
                     + " values(882030028,'EJ-XD-C1',100000000,882030025,882030026,882030029,'EJGP01',100,40,30,20,10)");
+                // 项目“规培资金”在往年已有一笔同课题类别的财政预算(其他费用 5)
+                Exec("insert into D_FINANCECOSTSITEML(ID,SHEETPOINTER_XID,FCOSTSITEMLC,FCOSTSITEMLN) values(882030030,882030027,'002001','规培资金')");
+                Exec("insert into D_FINANCEACCOUNT(ID,SHEETPOINTER_XID,CODE,NAME) values(882030031,882030030,'002001003','其他费用')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,ANNUAL_XID,FCOSTSITEM_XID,FCOSTSITEML_XID,FINANCEACCOUNT_XID,FUNDSTYPEL_XID,ISCZZJ,ALLOCATEAMOUNT,BUDGETAMOUNT,BUDGETREMAIN,FROZENREMAIN,INITIALAMOUNT,INITIALAMOUNTREMAIN,ISUSEDREMAIN)"
+                    + " values(882030032,'EJ-GP-OLD',882030020,882030027,882030030,882030031,882030029,'Y',5,5,5,5,5,5,5)");
 
                 // 项目类别 002 下建项目“规培资金”及三种经费来源，四笔财政预算(各带执行部门的分解行)
                 Assert.True(Run("写入预算项目维护_预算下达_002规培", "Rate_BudgetXD", 882030028m, "预算下达", ref none, out message), message);
@@ -2172,6 +2177,7 @@ namespace BackEnd.Tests
                     rows[i * 3 + 2] = Convert.ToDecimal(budget.Rows[i][2]);
                 }
                 Assert.Equal(new object[] { "学生补助", 40m, 40m, "师资绩效", 20m, 20m, "其他费用", 10m, 10m, "学生补助", 30m, 30m }, rows);
+                Assert.Equal(5m, Convert.ToDecimal(Scalar("select BUDGETAMOUNT from RATE_BUDGETACCOUNT where ID=882030032")));
             }
             finally
             {

@@ -461,7 +461,7 @@ namespace BranoLor
             names_xids[3] = names_xids[0];
             string[] names_tile = { "学生补助中央", "师资绩效", "其他费用", "学生补助省级" };
             //查询预算账户类型 中央 并且是项目的属性
-            DataTable dtys = base.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from rate_budgetaccount where FCostsItem_xid=" + fCostsItem_xid + " and FCostsItemL_xid=" + fCostsItemL_xid + " and FundsTypeL_xid=" + fundsTypeL_xid + " and IsCZZJ='Y'").Tables[0];
+            DataTable dtys = base.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from rate_budgetaccount where FCostsItem_xid=" + fCostsItem_xid + " and FCostsItemL_xid=" + fCostsItemL_xid + " and FundsTypeL_xid=" + fundsTypeL_xid + " and Annual_xID=" + annual_xid + " and IsCZZJ='Y'").Tables[0];
             if (dtys.Rows.Count > 0)
             {
                 for (int i = 0; i < dtys.Rows.Count; i++)
