@@ -481,6 +481,7 @@ namespace BranoLor
                     cotAccount = this.RunServerFunction.DBFunction.GetCardData("C_ContractAccount", decimal.Parse(cot["ContractCode_xID"].ToString()));
                     cotApproval = this.RunServerFunction.DBFunction.GetCardData("C_ContractApproval", decimal.Parse(cotAccount.Rows[0]["billcode_xid"].ToString())).Rows[0];
                     var contsource = (PanSchema.DomainObject.D_PARAMETER_LINE)this.RunServerFunction.DBFunction.Select("D_Parameter_Line", decimal.Parse(cotApproval["ContractSource_XID"].ToString()));
+                    bdtable = null;
                     switch (contsource.ValueCode)
                     {
                         case "001":
@@ -582,6 +583,8 @@ namespace BranoLor
                 DataRow pp = GetAccountData(accountTable, docid, doctype, budget["id"].ToString(), PAY);//事后记录
                 CnacelAccount(accountTable, pp["id"].ToString());//事后的作废
                 dFrozenRemain += decimal.Parse(pp["amount"].ToString());//事前的冻结剩余加上事后的支付金额或返还金额
+                IsUsedAmount -= decimal.Parse(pp["amount"].ToString());
+                IsUsedRemain += decimal.Parse(pp["amount"].ToString());
                 //刷新事前
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, "update " + accountTable + " set FrozenRemain=" + dFrozenRemain.ToString() + "  where id=" + hasRow["id"].ToString());
 
