@@ -104,5 +104,13 @@ namespace BackEnd.Tests
             Assert.Equal("负壹拾元整", AlveLix.CNYProcess.ConvertToCNYUpper(-10m));
             Assert.Equal("贰零贰肆年零壹月零贰拾日", PanRDLExternalFunction.DateToUpper(new DateTime(2024, 1, 20)));
         }
+
+        [Fact]
+        public void DateDifferencesCountTheCalendarAcrossMonthEnds()
+        {
+            bool ok; string message;
+            Assert.Equal(1m, Convert.ToDecimal(Run("Date_Diff(To_Date('2026-02-28'), To_Date('2026-03-01'), '天')", out ok, out message)));
+            Assert.Equal(2m, Convert.ToDecimal(Run("DateTime_Diff(To_Time('2025-12-31 23:00:00'), To_Time('2026-01-01 01:00:00'), '小时')", out ok, out message)));
+        }
     }
 }

@@ -32,9 +32,9 @@ namespace VelneVo
                 case "月":
                     return year * 12 + month + Math.Round(date / 30.0,2) + Math.Round(hour / (30 * 24.0),2);
                 case "天":
-                    return year * 365 + month * 30 + date + Math.Round(hour / 24.0,1) + Math.Round(minute / (24 * 60.0),1);
+                    return (EndDate.Value.Date - StartDate.Value.Date).Days + Math.Round(hour / 24.0,1) + Math.Round(minute / (24 * 60.0),1);
                 case "小时":
-                    return year * 365 * 24 + month * 30 * 24 + date * 24 + hour + Math.Round(minute / 60.0,1);
+                    return (EndDate.Value.Date - StartDate.Value.Date).Days * 24 + hour + Math.Round(minute / 60.0,1);
                 default:
                     return 0;
             }
@@ -58,7 +58,7 @@ namespace VelneVo
                 case "月":
                     return year * 12 + month + Math.Round(date / 30.0, 2);
                 case "天":
-                    return year * 365 + month * 30 + date ;
+                    return (EndDate.Value.Date - StartDate.Value.Date).Days;
                 default:
                     return 0;
             }
