@@ -42,7 +42,7 @@ namespace DalraRel
 
                 DataSet ds;
                 //防止多次审批，ID必须不能非主键
-                ds = base.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select id from AD_NOTICE where SIGN='N' and MONTH(OPERATIONDATE)<=MONTH(DATEADD(MONTH,-1,GETDATE()))  and noticetype='系统公示' and DOCTYPE='"+SqlText(DocType)+"'");
+                ds = base.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select id from AD_NOTICE where SIGN='N' and OPERATIONDATE<DATEADD(MONTH,DATEDIFF(MONTH,0,GETDATE()),0)  and noticetype='系统公示' and DOCTYPE='"+SqlText(DocType)+"'");
 
                 if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
