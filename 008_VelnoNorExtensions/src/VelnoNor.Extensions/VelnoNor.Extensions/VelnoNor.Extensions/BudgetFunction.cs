@@ -544,7 +544,7 @@ namespace BranoLor
                         decimal amount = decimal.Parse(row["amount"].ToString());
 
                         decimal zja_budget = 0;
-                        AjustAmount = decimal.Parse(dtBudgetCode.Rows[0]["AjustAmount"].ToString()) + amount;
+                        AjustAmount = decimal.Parse((dtBudgetCode.Rows[0]["AjustAmount"].ToString() == "") ? "0" : dtBudgetCode.Rows[0]["AjustAmount"].ToString()) + amount;
                         FrozenRemain = decimal.Parse(dtBudgetCode.Rows[0]["frozenremain"].ToString()) + amount;
                         IsUsedRemain = decimal.Parse(dtBudgetCode.Rows[0]["isusedremain"].ToString()) + amount;
                         BudgetAmount = decimal.Parse(dtBudgetCode.Rows[0]["budgetamount"].ToString()) + amount;
@@ -582,7 +582,7 @@ namespace BranoLor
                                     continue;
                                 }
                                 dtBudgetOrgCode = RunServerFunction.DBFunction.GetCardData(budgetTableOrg, decimal.Parse(dr["BudgetOrgId"].ToString()));
-                                AjustAmount = decimal.Parse(dtBudgetOrgCode.Rows[0]["AjustAmount"].ToString()) + orgamount;
+                                AjustAmount = decimal.Parse((dtBudgetOrgCode.Rows[0]["AjustAmount"].ToString() == "") ? "0" : dtBudgetOrgCode.Rows[0]["AjustAmount"].ToString()) + orgamount;
                                 FrozenRemain = decimal.Parse(dtBudgetOrgCode.Rows[0]["frozenremain"].ToString()) + orgamount;
                                 IsUsedRemain = decimal.Parse(dtBudgetOrgCode.Rows[0]["isusedremain"].ToString()) + orgamount;
                                 BudgetAmount = decimal.Parse(dtBudgetOrgCode.Rows[0]["budgetamount"].ToString()) + orgamount;
