@@ -31,7 +31,7 @@ namespace ValteRen
                         _isPreBuy1 = "Y";
                     }
                 }
-                string _updateSql = "update Pur_BuyApply set IsPreBuy='" + _isPreBuy1 + "' where id=" + _drL["sheetpointer_xid"]?.ToString();
+                string _updateSql = "update Pur_BuyApply set IsPreBuy=case when '" + _isPreBuy1 + "'='Y' or exists(select 1 from Pur_BuyApplyL l inner join rate_budgetaccount b on b.id=l.BudgetID where l.sheetpointer_xid=" + _drL["sheetpointer_xid"]?.ToString() + " and l.IsPreBuy='Y' and b.FrozenRemain<=0) then 'Y' else 'N' end where id=" + _drL["sheetpointer_xid"]?.ToString();
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, _updateSql);
                 return true;
             }
@@ -58,7 +58,7 @@ namespace ValteRen
                         _isPreBuy1 = "Y";
                     }
                 }
-                string _updateSql = "update Pur_BuyApply set IsPreBuy='" + _isPreBuy1 + "' where id=" + _drL["sheetpointer_xid"]?.ToString();
+                string _updateSql = "update Pur_BuyApply set IsPreBuy=case when '" + _isPreBuy1 + "'='Y' or exists(select 1 from Pur_BuyApplyL l inner join rate_budgetaccount b on b.id=l.BudgetID where l.sheetpointer_xid=" + _drL["sheetpointer_xid"]?.ToString() + " and l.IsPreBuy='Y' and b.FrozenRemain<=0) then 'Y' else 'N' end where id=" + _drL["sheetpointer_xid"]?.ToString();
                 this.RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, _updateSql);
                 return true;
             }
