@@ -213,12 +213,12 @@ namespace BudgetManChecker
                         }
                         string[] travelers = travelerid.Split(',');
                         //应用一个还是第二个，制单人与负责领导相同，取下一个
-                        for (int j = 0; j < travelers.Length; j++)
+                        if (!travelers.Contains(dtCom.Rows[i]["usercode_xid"].ToString()))
                         {
                             if (Code != dtCom.Rows[i]["usercode_xid"].ToString())
                             {
                                 //取人
-                                if (travelers[j] != dtCom.Rows[i]["usercode_xid"].ToString())
+                                if (!users.Split(',').Contains(dtCom.Rows[i]["usercode_xid"].ToString()))
                                 {
                                     users += dtCom.Rows[i]["usercode_xid"].ToString() + ",";
                                 }
@@ -352,7 +352,7 @@ namespace BudgetManChecker
                                         string name = RunServerFunction.DBFunction.ExecuteScalar(CommandType.Text, "select orgname_xid from d_user where id=" + travelers[j]).ToString();
                                         if (name == "100000422")
                                         {
-                                            if (travelers[j] != dtCom.Rows[i]["usercode_xid"].ToString())
+                                            if (!travelers.Contains(dtCom.Rows[i]["usercode_xid"].ToString()) && !users1.Contains(dtCom.Rows[i]["usercode_xid"].ToString()) && !users2.Contains(dtCom.Rows[i]["usercode_xid"].ToString()))
                                             {
                                                 if (dtCom.Rows[i]["IsARole"].ToString() == "Y")
                                                 {
@@ -368,15 +368,23 @@ namespace BudgetManChecker
                                         }
                                     }
                                     DataRow[] datarowsARole = dtCom.Select(" IsARole='Y' ");
-                                    if (travelers.Contains(datarowsARole[0]["usercode_xid"].ToString()))
+                                    DataRow[] datarowsBRole = dtCom.Select(" IsBRole='Y' ");
+                                    string aRoleUser = datarowsARole.Length > 0 ? datarowsARole[0]["usercode_xid"].ToString() : "";
+                                    if (aRoleUser != "" && travelers.Contains(aRoleUser))
                                     {
                                         users1.Clear();
-                                        users2.Add(dtCom.Select(" IsBRole='Y' ")[0]["usercode_xid"].ToString());
+                                        if (datarowsBRole.Length > 0 && Code != datarowsBRole[0]["usercode_xid"].ToString() && !users2.Contains(datarowsBRole[0]["usercode_xid"].ToString()))
+                                        {
+                                            users2.Add(datarowsBRole[0]["usercode_xid"].ToString());
+                                        }
                                     }
-                                    else
+                                    else if (aRoleUser != "" && aRoleUser != Code)
                                     {
                                         users2.Clear();
-                                        users1.Add(dtCom.Select(" IsARole='Y' ")[0]["usercode_xid"].ToString());
+                                        if (!users1.Contains(aRoleUser))
+                                        {
+                                            users1.Add(aRoleUser);
+                                        }
                                     }
                                 }
                                 else
@@ -1051,7 +1059,7 @@ namespace BudgetManChecker
                                         string name = RunServerFunction.DBFunction.ExecuteScalar(CommandType.Text, "select orgname_xid from d_user where id=" + travelers[j]).ToString();
                                         if (name == "100000422")
                                         {
-                                            if (travelers[j] != dt.Rows[i]["USERCODE_XID"].ToString())
+                                            if (!travelers.Contains(dt.Rows[i]["USERCODE_XID"].ToString()) && !users1.Contains(dt.Rows[i]["USERCODE_XID"].ToString()) && !users2.Contains(dt.Rows[i]["USERCODE_XID"].ToString()))
                                             {
                                                 if (dt.Rows[i]["IsARole"].ToString() == "Y")
                                                 {
@@ -1065,7 +1073,8 @@ namespace BudgetManChecker
                                         }
                                     }
                                     DataRow[] datarowsARole = dt.Select(" IsARole='Y' ");
-                                    if (travelers.Contains(datarowsARole[0]["USERCODE_XID"].ToString()))
+                                    string aRoleUser = datarowsARole.Length > 0 ? datarowsARole[0]["USERCODE_XID"].ToString() : "";
+                                    if (aRoleUser != "" && travelers.Contains(aRoleUser))
                                     {
                                         users1.Clear();
                                         foreach (DataRow d in dt.Select(" IsBRole='Y' "))
@@ -1076,10 +1085,13 @@ namespace BudgetManChecker
                                             }
                                         }
                                     }
-                                    else
+                                    else if (aRoleUser != "" && aRoleUser != Code)
                                     {
                                         users2.Clear();
-                                        users1.Add(dt.Select(" IsARole='Y' ")[0]["USERCODE_XID"].ToString());
+                                        if (!users1.Contains(aRoleUser))
+                                        {
+                                            users1.Add(aRoleUser);
+                                        }
                                     }
                                 }
                                 else
@@ -1342,6 +1354,7 @@ namespace BudgetManChecker
                 string usetype = dtPay.Rows[0]["USETYPE"].ToString();
                 if (usetype == "集中付款")
                 {
+                    Sql2 = "select a.* from RATE_DOCBUDGETAPPLY a,RATE_DOCBUDGETPAY b where a.id=b.DOCBUDGETAPPLYID_XID and b.PAYMAINDOCTABLENAME='" + CardName + "' and b.PAYMAINDOCID=" + CurrentRecordID.ToString() + " and a.budgetid_xid=" + BudgetID;
                 }
                 else
                 {
