@@ -2489,6 +2489,45 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void BudgetPayOfAnExpenditureThatAlsoAppliesAboveTheRemainFails()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 预算冻结余额 1000；支出申请 884400061 本身申请 1500 并支付其中 200
+                Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(884400062,'支出申请','支出申请')");
+                Exec("insert into C_BUDGETCONFIG(ID,CODE_XID) values(884400063,884400062)");
+                Exec("insert into D_FINANCECOSTSITEML(ID,FCOSTSITEMLN) values(884400064,'EJ项目')");
+                Exec("insert into D_FINANCEACCOUNT(ID,NAME) values(884400065,'EJ资金')");
+                Exec("insert into D_PARAMETER_LINE(ID,VALUENAME) values(884400069,'" + DateTime.Now.ToString("yyyy") + "')");
+                Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,ANNUAL_XID,FCOSTSITEML_XID,FINANCEACCOUNT_XID,BUDGETAMOUNT,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(884400066,'EJ-ZF-2',884400069,884400064,884400065,1000,0,1000,0,1000)");
+                Exec("insert into RATE_DOCBUDGETAPPLY(ID,APPLYAMOUNT,MAINDOCID,BUDGETAMOUNT,BUDGETID_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN,PAIDAMOUNT,PAIDREMAINAMOUNT,"
+                    + "MAINDOCTABLENAME,ISAPPLYAPPROVALLED,ISDEDUCTEDFROZEN,ISPAIDALL,ISPRIORAPPLY) values(884400067,1500,884400061,1000,884400066,0,0,0,0,0,1500,'Fund_ExpendApply','N','N','N','N')");
+                Exec("insert into RATE_DOCBUDGETPAY(ID,ISPAYALL,PAYAMOUNT,PAYMAINDOCID,PAYMAINDOCTABLENAME,DOCBUDGETAPPLYID_XID) values(884400068,'N',200,884400061,'Fund_ExpendApply',884400067)");
+
+                Exception refused = Assert.ThrowsAny<Exception>(() => Run("预算申请支付扣减2", "Fund_ExpendApply", 884400061m, "支出申请", ref none, out message));
+                Assert.Contains("验证申请金额失败", refused.Message);
+                Assert.Equal(0m, Convert.ToDecimal(Scalar("select count(1) from RATE_DOCBUDGETPAYACCOUNT where DOCBUDGETPAYID_XID=884400068")));
+            }
+            finally
+            {
+                Exec("delete from RATE_BUDGETACCOUNTL where BUDGETID=884400066");
+                Exec("delete from RATE_DOCBUDGETPAYACCOUNT where DOCBUDGETPAYID_XID=884400068");
+                Exec("delete from RATE_DOCBUDGETAPPLYACCOUNT where DOCBUDGETAPPLYID_XID=884400067");
+                Exec("delete from RATE_DOCBUDGETPAY where ID=884400068");
+                Exec("delete from RATE_DOCBUDGETAPPLY where ID=884400067");
+                Exec("delete from RATE_BUDGETACCOUNT where ID=884400066");
+                Exec("delete from D_PARAMETER_LINE where ID=884400069");
+                Exec("delete from D_FINANCEACCOUNT where ID=884400065");
+                Exec("delete from D_FINANCECOSTSITEML where ID=884400064");
+                Exec("delete from C_BUDGETCONFIG where ID=884400063");
+                Exec("delete from AD_MENUTREE where ID=884400062");
+            }
+        }
+
+        [Fact]
         public void WarrantyApplicationSavedThroughItsCardMarksTheContractSelectedAndClearsItOnDelete()
         {
             TestApp.Start();

@@ -618,6 +618,7 @@ namespace BranoLor
 
                 //处理重冻结   
                 bool ret1 = BudgetProcessBatch_DoApplyCancel("采购申请", docBudgetApplyID, true, out errMsg);
+                if (!ret1) return false;
 
                 string sql2 = " select * from XZ_HTCGSQMXBudget where sheetpointer_xid=" + tempDr["id"].ToString() + "";
                 var line2Dt = RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, sql2).Tables[0];
@@ -636,6 +637,7 @@ namespace BranoLor
                 }
                 //预算申请冻结（非验证）
                 bool ret2 = BudgetProcessBatch_DoApply("采购申请", docBudgetApplyID, out errMsg, false);
+                if (!ret2) return false;
             }
 
             bool ret = BudgetProcessBatch_DoApply(base.DocType, base.CurrentRecordID, out errMsg, false);
@@ -1099,7 +1101,7 @@ namespace BranoLor
             }
             if (RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from RATE_DOCBUDGETapply where MAINDOCID=" + mainDocID.ToString() + " and MAINDOCTABLENAME='" + CardName + "'").Tables[0].Rows.Count > 0)
             {
-                BudgetProcessBatch_DoApply(mainDocType, mainDocID, out errMsg, onlyValidAmount);
+                if (!BudgetProcessBatch_DoApply(mainDocType, mainDocID, out errMsg, onlyValidAmount)) return false;
             }
 
 
@@ -1202,7 +1204,7 @@ namespace BranoLor
                 "select * from RATE_DOCBUDGETapply where MAINDOCID=" + mainDocID.ToString() + " and MAINDOCTABLENAME='" + CardName + "'")
                 .Tables[0].Rows.Count > 0)
             {
-                BudgetProcessBatch_DoApply(mainDocType, mainDocID, out errMsg, onlyValidAmount);
+                if (!BudgetProcessBatch_DoApply(mainDocType, mainDocID, out errMsg, onlyValidAmount)) return false;
             }
             AlveLix.LogHelper.TextLogger.WriteLog("Budget", "单据类型：" + mainDocType + ", 单据ID" + mainDocID.ToString() + ",操作：BudgetProcessBatch_DoPay");
             //主要功能是验证每条预算支付行单据号是否超过
@@ -1903,8 +1905,9 @@ namespace BranoLor
                 blockFrozenRemain += applyAmount;
                 AlveLix.LogHelper.TextLogger.WriteLog("Budget", "预算id：" + opFrozenID.ToString() + ", 预算表：" + opTableName + ",操作：预算申请冻结返还");
             }
-            string sql = string.Format("update {0} set FrozenAmount={1},FrozenRemain={2} where ID={3}",
-                   opTableName, frozenAmount, frozenRemain, opFrozenID);
+            decimal frozenDelta = isReturn ? -applyAmount : applyAmount;
+            string sql = string.Format("update {0} set FrozenAmount=FrozenAmount+({1}),FrozenRemain=FrozenRemain-({1}) where ID={2}",
+                   opTableName, frozenDelta, opFrozenID);
             RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, sql);
 
 
@@ -1914,8 +1917,8 @@ namespace BranoLor
 
                 RATE_BUDGETRESOLVEL budgetOrgWork = (RATE_BUDGETRESOLVEL)RunServerFunction.DBFunction.Select("Rate_BudgetResolveL", budgetOrgID);
 
-                string sql2 = string.Format("update Rate_BudgetAccount set FrozenAmount={0},FrozenRemain={1} where ID={2}"
-                    , blockFrozenAmount, blockFrozenRemain, Extend.GetValue(budgetOrgWork.SheetPointer_xID));
+                string sql2 = string.Format("update Rate_BudgetAccount set FrozenAmount=FrozenAmount+({0}),FrozenRemain=FrozenRemain-({0}) where ID={1}"
+                    , frozenDelta, Extend.GetValue(budgetOrgWork.SheetPointer_xID));
                 RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, sql2);
             }
 
