@@ -1454,6 +1454,36 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void FirstSubmissionLineWithACommaInItsBasisIsSavedWithItsChangedField()
+        {
+            TestApp.Start();
+            string systemName = PanEnvironment.SystemName;
+            NameValueCollection change = new NameValueCollection();
+            change.Add("ID", "884400012");
+            change.Add("BudgetAmount", "200");
+            try
+            {
+                PanEnvironment.SystemName = "velnenex";
+                Exec("insert into D_FINANCECOSTSITEM(ID,FCOSTSITEMN) values(884400010,'EJ类别')");
+                Exec("insert into RATE_BUDGETREPORT(ID,BILLCODE) values(884400011,'EJ-YS-2')");
+                Exec("insert into RATE_BUDGETREPORTLONE(ID,SHEETPOINTER_XID,YSDM,FCOSTSITEM_XID,BUDGETAMOUNT,NOTES) values(884400012,884400011,'YS02',884400010,100,'依据一,依据二')");
+
+                // 编报依据含逗号：经卡片修改金额，更新后只留改动的字段
+                Meta.UpdateSingle(MobileTests.Admin(), "Rate_BudgetReportLone", change);
+                DataTable trail = Meta.DomainDao.selectSqlExternal(MobileTests.Admin(), "select CONTENQ,CONTENH from RATE_YSBBSJDZB where BBID=884400012").Tables[0];
+                Assert.Equal(new object[] { "编报金额:100", "编报金额:200" }, trail.Rows[0].ItemArray);
+            }
+            finally
+            {
+                PanEnvironment.SystemName = systemName;
+                Exec("delete from RATE_YSBBSJDZB where BBID=884400012");
+                Exec("delete from RATE_BUDGETREPORTLONE where ID=884400012");
+                Exec("delete from RATE_BUDGETREPORT where ID=884400011");
+                Exec("delete from D_FINANCECOSTSITEM where ID=884400010");
+            }
+        }
+
+        [Fact]
         public void FirstSubmissionLineChangeKeepsTheChangedFields()
         {
             TestApp.Start();

@@ -8,6 +8,7 @@ using VelnoNor.Core;
 using PanSchema.DomainObject;
 using VelnoNor.ExternalServiceInterface;
 using System.Collections.Specialized;
+using System.Text.RegularExpressions;
 
 namespace ValteRen
 {
@@ -162,9 +163,9 @@ namespace ValteRen
                     {
                         string sql_ContenQ = "";
                         string sql_ContenH = "";
-                        string[] Contentlist_ContenQ = ContenQ.Split(',');
-                        string[] Contentlist_ContenH = ContenH.Split(',');
-                        for (int a = 0; a < Contentlist_ContenH.Length; a++)
+                        string[] Contentlist_ContenQ = Regex.Split(ContenQ, ",(?=[^,:]+:)");
+                        string[] Contentlist_ContenH = Regex.Split(ContenH, ",(?=[^,:]+:)");
+                        for (int a = 0; a < Math.Min(Contentlist_ContenH.Length, Contentlist_ContenQ.Length); a++)
                         {
                             string ch_hua = Contentlist_ContenH[a].Split(':')[0];
                             string ch = Contentlist_ContenH[a].Split(':')[1];
@@ -251,7 +252,11 @@ namespace ValteRen
                         {
                             string documentID = contractdatarow["sheetpointer_xid"].ToString();
 
-                            string sql3 = "select * from (select a.* from ad_checkinfo a left join AD_CHECKDOC b on b.id = a.SHEETPOINTER_XID where b.DOCUMENTID = "+documentID+" and b.DOCTYPE = '预算编报一上' order by a.id desc) where rownum <= 1";
+                            string sql3 = "select top 1 a.* from ad_checkinfo a left join AD_CHECKDOC b on b.id = a.SHEETPOINTER_XID where b.DOCUMENTID = "+documentID+" and b.DOCTYPE = '预算编报一上' order by a.id desc";
+                            if (RunServerFunction.SystemFunction.DBType == PanDataBaseType.Oracle)
+                            {
+                                sql3 = "select * from (select a.* from ad_checkinfo a left join AD_CHECKDOC b on b.id = a.SHEETPOINTER_XID where b.DOCUMENTID = "+documentID+" and b.DOCTYPE = '预算编报一上' order by a.id desc) where rownum <= 1";
+                            }
                             DataTable datatable = RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, sql3).Tables[0];
 
                             if(datatable.Rows.Count > 0)
