@@ -388,6 +388,82 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void MaterialReturnRaisesTheStockAboveWhatIsLeft()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 库存 2，归还 5：归还核加不受库存限制
+                Exec("insert into RATE_MATERIALINFO(ID,NAME,SCATTERRATIO,STOCKNUMBER) values(884400021,'EJ物资',1,2)");
+                Exec("insert into RATE_MATERIALOUTL(ID,SHEETPOINTER_XID,MATERIALID_XID,OUTNUMBER) values(884400022,884400023,884400021,5)");
+                Assert.True(Run("更新物资信息库存状态（归还库存状态核加）", "Rate_MaterialOut", 884400023m, "物资领用", ref none, out message), message);
+                Assert.Equal(7m, Convert.ToDecimal(Scalar("select STOCKNUMBER from RATE_MATERIALINFO where ID=884400021")));
+            }
+            finally
+            {
+                Exec("delete from RATE_MATERIALOUTL where ID=884400022");
+                Exec("delete from RATE_MATERIALINFO where ID=884400021");
+            }
+        }
+
+        [Fact]
+        public void MaterialCancelMarksTheApplicationCheckedWhenEveryLineIsCheckedOrCancelled()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 购置申请 884400031 的唯一一行：数量 5 = 验收 3 + 核减 2
+                Exec("insert into RATE_MATERIALAPPLYMAINACCOUNT(ID,APPLYID_XID,ISCHECKALL) values(884400032,884400031,'N')");
+                Exec("insert into RATE_MATERIALAPPLYACCOUNT(ID,PARENTDOCID_XID,NUM,CHECKNUMBER,CANCELNUMBER) values(884400033,884400031,5,3,2)");
+                Exec("insert into RATE_MATERIALCANCEL(ID,PURCHASEID_XID) values(884400034,884400032)");
+                Assert.True(Run("更新物资购置申请台账状态（增加核减数量）", "Rate_MaterialCancel", 884400034m, "物资购置申请作废", ref none, out message), message);
+                Assert.Equal("Y", Scalar("select ISCHECKALL from RATE_MATERIALAPPLYMAINACCOUNT where ID=884400032"));
+            }
+            finally
+            {
+                Exec("delete from RATE_MATERIALCANCEL where ID=884400034");
+                Exec("delete from RATE_MATERIALAPPLYACCOUNT where ID=884400033");
+                Exec("delete from RATE_MATERIALAPPLYMAINACCOUNT where ID=884400032");
+            }
+        }
+
+        [Fact]
+        public void MaterialOutAmountCountsTheCheckedLedgerAndPricesTheRestAtTheUnitPrice()
+        {
+            TestApp.Start();
+            string message;
+            object[] none = new object[0];
+            try
+            {
+                // 按散量领用 5：入库台账只剩 3(单价 10)，其余 2 按物资单价 20 计，共 70
+                Exec("insert into D_PARAMETER(ID,PARAMETERCODE) values(884400041,'M_UnitType')");
+                Exec("insert into D_PARAMETER_LINE(ID,SHEETPOINTER_XID,VALUECODE,VALUENAME) values(884400042,884400041,'MU001','按散量')");
+                Exec("insert into RATE_MATERIALINFO(ID,NAME,SCATTERRATIO,UNITPRICE) values(884400043,'EJ物资',1,20)");
+                Exec("insert into RATE_MATERIALAPPLYL(ID,MATERIALID_XID,PURCHASETYPE_XID,INQUIRYUNITPRICE) values(884400044,884400043,884400042,10)");
+                Exec("insert into RATE_MATERIALAPPLYACCOUNT(ID,DOCID_XID) values(884400045,884400044)");
+                Exec("insert into RATE_MATERIALCHECKACCOUNT(ID,APPLYACCOUNTID_XID,CHECKNUMBER,OUTNUMBER,ISPUTIN,INSERTTIME) values(884400046,884400045,3,0,'Y',sysdate)");
+                Exec("insert into RATE_MATERIALOUTL(ID,SHEETPOINTER_XID,MATERIALID_XID,OUTNUMBER,OUTTYPE_XID) values(884400047,884400048,884400043,5,884400042)");
+                Assert.True(Run("计算物资领用出库总价", "Rate_MaterialOut", 884400048m, "物资领用", ref none, out message), message);
+                Assert.Equal(70m, Convert.ToDecimal(Scalar("select AMOUNT from RATE_MATERIALOUTL where ID=884400047")));
+                Assert.Equal(3m, Convert.ToDecimal(Scalar("select OUTNUMBER from RATE_MATERIALCHECKACCOUNT where ID=884400046")));
+            }
+            finally
+            {
+                Exec("delete from RATE_MATERIALOUTL where ID=884400047");
+                Exec("delete from RATE_MATERIALCHECKACCOUNT where ID=884400046");
+                Exec("delete from RATE_MATERIALAPPLYACCOUNT where ID=884400045");
+                Exec("delete from RATE_MATERIALAPPLYL where ID=884400044");
+                Exec("delete from RATE_MATERIALINFO where ID=884400043");
+                Exec("delete from D_PARAMETER_LINE where ID=884400042");
+                Exec("delete from D_PARAMETER where ID=884400041");
+            }
+        }
+
+        [Fact]
         public void DeclaredProjectIsWrittenToTheProjectLibraryUnderANewOrExistingItemLine()
         {
             TestApp.Start();

@@ -312,7 +312,7 @@ namespace govServerFunction
                 string sql4 = "select count(ID) from Rate_MaterialApplyAccount where  Num=CheckNumber+CancelNumber and PARENTDOCID_XID=" + applyID;
                 if (this.RunServerFunction.SystemFunction.DBType == PanDataBaseType.Oracle)
                 {
-                    sql4 = "select count(ID) from Rate_MaterialApplyAccount where \"Num\"=CheckNumber+CancelNumber and PARENTDOCID_XID=" + applyID;
+                    sql4 = "select count(ID) from Rate_MaterialApplyAccount where \"NUM\"=CheckNumber+CancelNumber and PARENTDOCID_XID=" + applyID;
                 }
                 object sum2 = this.RunServerFunction.DBFunction.ExecuteScalar(CommandType.Text, sql4);
                 string a = sum1.ToString() == sum2.ToString() ? "Y" : "N";
@@ -445,7 +445,7 @@ namespace govServerFunction
             DataTable dt = this.RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
             if (dt != null && dt.Rows.Count > 0)
             {
-                string cmdsTemplate = "update Rate_MaterialApplyAccount set CheckNumber = CheckNumber " + StateSymbol + "{0},CanCheckNumber=Number-ReservedCheckNumber-ReservedCancelNumber where ID={1}";
+                string cmdsTemplate = "update Rate_MaterialApplyAccount set CheckNumber = CheckNumber " + StateSymbol + "{0},CanCheckNumber=NUM-ReservedCheckNumber-ReservedCancelNumber where ID={1}";
                 if (this.RunServerFunction.SystemFunction.DBType == PanDataBaseType.Oracle)
                 {
                     cmdsTemplate = "update Rate_MaterialApplyAccount set CheckNumber = CheckNumber " + StateSymbol + "{0},CanCheckNumber= NUM - ReservedCheckNumber-ReservedCancelNumber where ID={1}";
@@ -687,7 +687,7 @@ namespace govServerFunction
                         default:
                             break;
                     }
-                    if (num > stockNumber)
+                    if (state && num > stockNumber)
                     {
                         throw new Exception("物资:" + materialName + " (散量)库存数量 " + stockNumber + " 少于本次领用(散量)数量" + num + ",无法出库!");
                     }
@@ -917,7 +917,7 @@ namespace govServerFunction
                             materialOutNumber = materialOutNumber - surplusNumber;
                             totalAmount = (decimal)currentOutNumber * Convert.ToDecimal(dic["RealINQUIRYUNITPRICE"]) + totalAmount;
                         }
-                        cmdsTotal.AppendLine(string.Format("update RATE_MATERIALCHECKACCOUNT set OUTNUMBER += {0} where ID= {1};", currentOutNumber, dic["CHECKACCOUNT_XID"].ToString()));
+                        cmdsTotal.AppendLine(string.Format("update RATE_MATERIALCHECKACCOUNT set OUTNUMBER = OUTNUMBER + {0} where ID= {1};", currentOutNumber, dic["CHECKACCOUNT_XID"].ToString()));
                     }
                     else
                     {
@@ -936,6 +936,7 @@ namespace govServerFunction
                     string sql = string.Format("select {1}(UNITPRICE,0) from RATE_MATERIALINFO  where ID={0}", materialId, sqlIsnull);
                     object obj = this.RunServerFunction.DBFunction.ExecuteScalar(CommandType.Text, sql);
                     decimal InquiryUnitPrice = Convert.ToDecimal(obj);
+                    totalAmount = (decimal)materialOutNumber * InquiryUnitPrice + totalAmount;
                 }
                 cmdsTotal.AppendLine(string.Format("update RATE_MATERIALOUTL set AMOUNT={0} where SHEETPOINTER_XID={1} and MATERIALID_XID={2};", totalAmount, this.CurrentRecordID, materialId));
 
