@@ -778,6 +778,26 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ServerExecutiveWithoutADocTypePassesItsParameter()
+        {
+            TestApp.Start();
+            string message;
+            try
+            {
+                Exec("create or replace function ej_wf_nodoc(id numeric, usercode text, doctype text, cardname text, out flag text, out message text) as "
+                    + "'begin flag := ''Y''; message := ''EJ无单据/'' || id; end;' language plpgsql");
+                // 无单据类型时执行体也把参数(存储过程名)交给执行程序"运行流程存储过程"
+                object[] parameters = new object[] { "运行流程存储过程", "ej_wf_nodoc" };
+                Assert.True(Run("运行流程执行体", "", 0m, "", ref parameters, out message), message);
+                Assert.Equal("EJ无单据/0", message);
+            }
+            finally
+            {
+                Exec("drop function if exists ej_wf_nodoc(numeric, text, text, text)");
+            }
+        }
+
+        [Fact]
         public void PeriodClosingTaskEnablesCurrentClosingsAndRebuildsTheCatch()
         {
             TestApp.Start();

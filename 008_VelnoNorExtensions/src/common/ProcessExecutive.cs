@@ -31,6 +31,8 @@ namespace VelnoNor.Server.Common
             bool result = false;
             if (this.DocType == null || this.DocType=="")
             {
+                if (paramter != "")
+                    inputParms = new object[]{paramter};
                 result = this.RunServerFunction.SystemFunction.RunExecutive(executiveName, ref inputParms, ref outputParms, ref message);
             }
             else
