@@ -491,6 +491,11 @@ namespace BackEnd.Tests
                 Assert.True(Run("申报项目写入项目对照库", "Budget_ProjectLX", 880001231m, "项目申报", ref none, out message), message);
                 Assert.Equal(1m, Convert.ToDecimal(Scalar("select count(1) from D_FINANCECOSTSITEML where SHEETPOINTER_XID=880001232")));
                 Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(distinct BILLCODE) from RATE_BUDGETDECLARELIST where PROJECTID=880001231 and FCOSTSITEML_XID=" + line.Rows[0]["ID"])));
+
+                // 类别下已有项目名称时，新的项目名称取下一个编码
+                Exec("update BUDGET_PROJECTLX set FCOSTSITEML='EJ另一项目' where ID=880001231");
+                Assert.True(Run("申报项目写入项目对照库", "Budget_ProjectLX", 880001231m, "项目申报", ref none, out message), message);
+                Assert.Equal("009002", Scalar("select FCOSTSITEMLC from D_FINANCECOSTSITEML where SHEETPOINTER_XID=880001232 and FCOSTSITEMLN='EJ另一项目'"));
             }
             finally
             {

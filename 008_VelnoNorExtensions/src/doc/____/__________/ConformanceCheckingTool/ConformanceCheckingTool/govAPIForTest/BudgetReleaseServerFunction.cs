@@ -403,10 +403,11 @@ namespace govServerFunction
 
             //收支项目名称
             string fCostsItemLC = "0";
-            DataTable FCostsItemLNDt = RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from D_FinanceCostsItemL where  sheetpointer_xid=" + BudgetNow.FCostsItem_xID.ToString() + " and FCostsItemLN='" + (FCostsItemLCode ?? "").Replace("'", "''") + "' order by id desc ").Tables[0];
-            if (FCostsItemLNDt.Rows.Count > 0)
+            DataTable FCostsItemLNDt = RunServerFunction.DBFunction.DataSetCreate(CommandType.Text, "select * from D_FinanceCostsItemL where  sheetpointer_xid=" + BudgetNow.FCostsItem_xID.ToString() + " order by id desc ").Tables[0];
+            DataRow[] dtArr = FCostsItemLNDt.Select(" FCostsItemLN='" + (FCostsItemLCode ?? "").Replace("'", "''") + "' ");
+            if (dtArr.Length != 0)
             {
-                fCostsItemLC = FCostsItemLNDt.Rows[0]["id"].ToString();
+                fCostsItemLC = dtArr[0]["id"].ToString();
             }
             else
             {
