@@ -98,7 +98,7 @@ namespace govServerFunction
                     if (bHas)
                     {
                         string updateSql = @"update ZS_DocMiddleTable set BillCode='{0}',Notes='{1}',DocDesc='{2}',BudgetAmount={3},ApplyOrgID={4},ApplyOrgName='{5}' where ID={6};";
-                        updateSql = string.Format(updateSql, info.BillCode, info.Notes, info.DocDesc, info.BudgetAmount, info.ApplyOrgID, info.ApplyOrgName, id);
+                        updateSql = string.Format(updateSql, (info.BillCode ?? "").Replace("'", "''"), (info.Notes ?? "").Replace("'", "''"), (info.DocDesc ?? "").Replace("'", "''"), info.BudgetAmount, info.ApplyOrgID, (info.ApplyOrgName ?? "").Replace("'", "''"), id);
                         try
                         {
                             RunServerFunction.DBFunction.ExecuteNonQuery(CommandType.Text, updateSql);
@@ -206,7 +206,7 @@ namespace govServerFunction
                                     begin       
                                           select nvl(DATA_LENGTH,0) into param_exist from user_tab_columns where table_name='"+ docTableName + @"'  and COLUMN_NAME='NOTES';
                                     end;  
-                                    if (param_exist > 0) then
+                                    if (param_exist = 0) then
                                         begin
                                           param_sql := 'select " + billCode + @" as billcode,'''' as notes,'''' as docDesc," + amountField + @" as amount,o.ID as orgid,o.Name as orgname 
                                                         from " + docTableName + @" doctable
@@ -215,7 +215,7 @@ namespace govServerFunction
                                         end;
                                     else
                                       begin        
-                                          param_sql := 'select " + billCode + " billCode as billcode," + notes + @" as notes,'''' as docDesc," + amountField + @" as amount,o.ID as orgid,o.Name as orgname 
+                                          param_sql := 'select " + billCode + " as billcode," + notes + @" as notes,'''' as docDesc," + amountField + @" as amount,o.ID as orgid,o.Name as orgname 
                                           from " + docTableName + @" doctable
                                           left outer join D_ORGANIZATION o on " + orgId + @"=o.ID 
                                           where doctable.id = " + documentID.ToString() + @"';
