@@ -52,7 +52,7 @@ namespace VelnoNor.Utils
 
 		public string GetFieldType(string TableName)
 		{
-			return "select  column_name as name, data_type as Type from user_tab_columns where table_name='"+TableName+"'";	
+			return "select  column_name as name, data_type as Type from information_schema.columns where table_schema=database() and table_name='"+TableName+"'";	
 		}
 
 		public string NullFromClause
@@ -65,19 +65,19 @@ namespace VelnoNor.Utils
 			switch (datePeriod)
 			{
 				case DatePeriodType.Today:
-					return "(select trunc(sysdate) from dual)";
+					return "(select CURDATE())";
 				case DatePeriodType.Past3Day:
-					return "(select trunc(sysdate)-3 from dual)";
+					return "(select DATE_SUB(CURDATE(), INTERVAL 3 DAY))";
 				case DatePeriodType.Past7Day:
-					return "(select trunc(sysdate)-7 from dual)";
+					return "(select DATE_SUB(CURDATE(), INTERVAL 7 DAY))";
 				case DatePeriodType.Past1Month:
-					return "(select trunc(ADD_MONTHS(sysdate,-1)) from dual)";
+					return "(select DATE_SUB(CURDATE(), INTERVAL 1 MONTH))";
 				case DatePeriodType.Past3Month:
-					return "(select trunc(ADD_MONTHS(sysdate,-3)) from dual)";
+					return "(select DATE_SUB(CURDATE(), INTERVAL 3 MONTH))";
 				case DatePeriodType.Past6Month:
-					return "(select trunc(ADD_MONTHS(sysdate,-6)) from dual)";
+					return "(select DATE_SUB(CURDATE(), INTERVAL 6 MONTH))";
 				case DatePeriodType.PastYear:
-					return "(select trunc(ADD_MONTHS(sysdate,-12)) from dual)";
+					return "(select DATE_SUB(CURDATE(), INTERVAL 12 MONTH))";
 				default:
 					return "";
 			}
