@@ -113,7 +113,7 @@ namespace VelnoNor.Utils
 				case SelvaNo.Base.PanCardFieldType.boolean:
 				case SelvaNo.Base.PanCardFieldType.text:
 				case SelvaNo.Base.PanCardFieldType.memo:
-					return CardField.Name + " = '" + CardFieldValue + "'";
+					return CardField.Name + " = '" + (CardFieldValue == null ? CardFieldValue : CardFieldValue.Replace("'", "''")) + "'";
 				default:
 					return CardField.Name + " = " + CardFieldValue;
 			}
