@@ -37,7 +37,7 @@ namespace VelnoNor.Utils
 		{
 			System.Text.StringBuilder sb=new System.Text.StringBuilder(" convert(char(10),");
 			sb.Append(field).Append(",").Append(DATEFORMAT).Append(") ").Append(op).Append(" '");
-			sb.Append(value).Append("'");
+			sb.Append(value == null ? value : value.Replace("'", "''")).Append("'");
 			return sb.ToString();
 		}
 
@@ -45,7 +45,7 @@ namespace VelnoNor.Utils
 		{
 			System.Text.StringBuilder sb=new System.Text.StringBuilder(" convert(char(20),");
 			sb.Append(field).Append(",").Append(TIMEFORMAT).Append(") ").Append(op).Append(" '");
-			sb.Append(value).Append("'");
+			sb.Append(value == null ? value : value.Replace("'", "''")).Append("'");
 			return sb.ToString();
 		}
 
@@ -116,7 +116,7 @@ namespace VelnoNor.Utils
 		public DataSet LimitQuery(AdoTemplate adoTemplate,string sqlWithParam,IDbParameters dbParameters,decimal start,decimal last)
 		{
 			string sqlstr = sqlWithParam;
-			foreach (IDataParameter d in dbParameters.DataParameterCollection)
+			foreach (IDataParameter d in SortByNameLength(dbParameters.DataParameterCollection))
 			{
 				switch (d.DbType)
 				{
@@ -143,7 +143,7 @@ namespace VelnoNor.Utils
 					case DbType.Int32:
 					case DbType.Int64:
 						{
-							sqlstr = sqlstr.Replace(d.ParameterName, d.Value.ToString());
+							sqlstr = sqlstr.Replace(d.ParameterName, (d.Value == null || d.Value == DBNull.Value) ? "NULL" : d.Value.ToString());
 							break;
 						}
 					default:
@@ -154,6 +154,16 @@ namespace VelnoNor.Utils
 				}
 			}
 			return LimitQuery(adoTemplate, sqlstr, start, last);
+		}
+		private static System.Collections.Generic.List<IDataParameter> SortByNameLength(System.Collections.IEnumerable parameters)
+		{
+			System.Collections.Generic.List<IDataParameter> list = new System.Collections.Generic.List<IDataParameter>();
+			foreach (IDataParameter p in parameters)
+			{
+				list.Add(p);
+			}
+			list.Sort(delegate(IDataParameter a, IDataParameter b) { return b.ParameterName.Length.CompareTo(a.ParameterName.Length); });
+			return list;
 		}
 		public DataSet LimitQueryUserParameter(AdoTemplate adoTemplate,string sqlWithParam, IDbParameters workFlowParameters, decimal start, decimal last)
 		{
@@ -254,7 +264,7 @@ namespace VelnoNor.Utils
 				//查找出全关系
 				int oldsnum=s.IndexOf(this.LeftOuterJoinExp);
 				//	Table0.sn_=Table1.XXX
-				string lefts=s.Substring(0,oldsnum-1).Trim();
+				string lefts=s.Substring(0,oldsnum).Trim();
 				//	Table1.sn_=Table2.XXX
 				string rights=s.Substring(oldsnum+2).Trim();
 

@@ -31,7 +31,7 @@ namespace VelnoNor.Utils
 		{
 			System.Text.StringBuilder sb=new System.Text.StringBuilder(" DATE_FORMAT(");
 			sb.Append(field).Append(",").Append(DATEFORMAT).Append(") ").Append(op).Append(" '");
-			sb.Append(value).Append("'");
+			sb.Append(value == null ? value : value.Replace("'", "''")).Append("'");
 			return sb.ToString();
 		}
 
@@ -39,7 +39,7 @@ namespace VelnoNor.Utils
 		{
 			System.Text.StringBuilder sb=new System.Text.StringBuilder(" DATE_FORMAT(");
 			sb.Append(field).Append(",").Append(TIMEFORMAT).Append(") ").Append(op).Append(" '");
-			sb.Append(value).Append("'");
+			sb.Append(value == null ? value : value.Replace("'", "''")).Append("'");
 			return sb.ToString();
 		}
 
@@ -190,7 +190,7 @@ namespace VelnoNor.Utils
 				//查找出全关系
 				int oldsnum=s.IndexOf(this.LeftOuterJoinExp);
 				//	Table0.sn_=Table1.XXX
-				string lefts=s.Substring(0,oldsnum-1).Trim();
+				string lefts=s.Substring(0,oldsnum).Trim();
 				//	Table1.sn_=Table2.XXX
 				string rights=s.Substring(oldsnum+2).Trim();
 
