@@ -153,10 +153,15 @@ namespace VelnoNor.DAL
             return (int)Run(s => CreateProcedureCommand(s, proName, dbParameters).ExecuteNonQuery());
         }
 
-        private static IDbCommand CreateProcedureCommand(ISession session, string proName, PanDBParameters dbParameters)
+        private IDbCommand CreateProcedureCommand(ISession session, string proName, PanDBParameters dbParameters)
         {
             IDbCommand cmd = session.Connection.CreateCommand();
             if (session.GetCurrentTransaction() != null) session.GetCurrentTransaction().Enlist((DbCommand)cmd);
+            else if (DbProvider != null)
+            {
+                ConnectionTxPair pair = ConnectionUtils.CurrentConnectionTxPair(DbProvider);
+                if (pair != null) cmd.Transaction = pair.Transaction;
+            }
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.CommandText = proName;
             foreach (IDataParameter p in dbParameters)
