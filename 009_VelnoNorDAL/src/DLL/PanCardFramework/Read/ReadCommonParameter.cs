@@ -124,7 +124,7 @@ namespace VelnoNor.Utils
         /// </summary>
         private void initFromAndWhereClause()
         {
-            foreach (string fromTable in selectFromTables)
+            foreach (string fromTable in selectFromTables ?? new StringCollection())
             {
                 sqlTables.Add(fromTable);
                 fromClause += CommonHelper.MoveString(fromTable) + ",";
@@ -133,7 +133,7 @@ namespace VelnoNor.Utils
             fromClause = fromClause.Remove(fromClause.Length - 1, 1);
 
             //别忘记了窗口本身也可能配有过滤条件
-            if (CurrentCard.Select.Filter != null)
+            if (CurrentCard.Select != null && CurrentCard.Select.Filter != null)
             {
                 foreach (string item in CurrentCard.Select.Filter.LeftOuterJoins)
                 {
@@ -162,7 +162,8 @@ namespace VelnoNor.Utils
                     select.Append(fieldSelect).Append(",");
                 }
                 selectClause = select.ToString(0, select.Length - 1);
-                selectFromTables = selectSql.Filter.FromTables;
+                if (selectSql.Filter != null)
+                    selectFromTables = selectSql.Filter.FromTables;
             }
 
         }

@@ -117,7 +117,7 @@ namespace VelnoNor.Utils
             //以下开始装载_Filter相关
             IDbParametersBuilder paramsBuilder = ParamUtil.getDbParametersBuilder();
 
-            foreach (string fromTable in selectFromTables)
+            foreach (string fromTable in selectFromTables ?? new StringCollection())
             {
                 sqlTables.Add(fromTable);
                 fromClause += CommonHelper.MoveString(fromTable) + ",";
@@ -263,7 +263,8 @@ namespace VelnoNor.Utils
                     select.Append(fieldSelect).Append(",");
                 }
                 selectClause = select.ToString(0, select.Length - 1);
-                selectFromTables = selectSql.Filter.FromTables;
+                if (selectSql.Filter != null)
+                    selectFromTables = selectSql.Filter.FromTables;
             }
 
         }
