@@ -55,12 +55,17 @@ namespace VelnoNor.Utils
                 foreach (string str in scWhere)
                 {
                     int intPos = str.IndexOf("*=");
-                    string strLeft = str.Substring(0, intPos - 1).Trim();
+                    string strLeft = str.Substring(0, intPos).Trim();
                     string strRight = str.Substring(intPos + 2).Trim();
                     string LefttableName = strLeft.Substring(0, strLeft.IndexOf(".")).Trim();
                     string RighttableName = strRight.Substring(0, strRight.IndexOf(".")).Trim();
                     SQLNode ParentNode = (SQLNode)htbTableNodes[LefttableName];
                     SQLNode ChildNode = (SQLNode)htbTableNodes[RighttableName];
+                    if (ChildNode.Parent == ParentNode)
+                    {
+                        ChildNode.RightField += " AND " + strLeft + "=" + strRight;
+                        continue;
+                    }
                     ChildNode.LeftField = strLeft;
                     ChildNode.RightField = strRight;
                     ChildNode.Parent = ParentNode;

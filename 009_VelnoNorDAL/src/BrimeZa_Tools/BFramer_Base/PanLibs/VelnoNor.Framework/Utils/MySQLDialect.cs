@@ -199,6 +199,11 @@ namespace VelnoNor.Utils
 
 				SQLNode node0=(SQLNode)ht[table0];
 				SQLNode node1=(SQLNode)ht[table1];
+				if(node1.Parent==node0)
+				{
+					node1.RightField+=" AND "+lefts+"="+rights;
+					continue;
+				}
 				node1.LeftField=lefts;
 				node1.RightField=rights;
 				node1.Parent=node0;
