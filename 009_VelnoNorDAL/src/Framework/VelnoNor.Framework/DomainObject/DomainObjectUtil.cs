@@ -22,9 +22,12 @@ namespace VelnoNor.Utils
             {
                 return null;
             }
-            if (dic.ContainsKey(cardName))
+            lock (dic)
             {
-                return dic[cardName];
+                if (dic.ContainsKey(cardName))
+                {
+                    return dic[cardName];
+                }
             }
             String cardNamespace = DOMAINOBJECT_NAMESPACE + "." + cardName;
             Type type = Type.GetType(cardNamespace + "," + DOMAINOBJECT_ASSEMBLY, false, true);
@@ -34,7 +37,10 @@ namespace VelnoNor.Utils
             }
             else
             {
-                dic.Add(cardName, type);
+                lock (dic)
+                {
+                    dic[cardName] = type;
+                }
                 return type;
             }
         }
