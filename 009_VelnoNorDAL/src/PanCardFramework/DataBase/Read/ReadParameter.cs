@@ -295,7 +295,7 @@ namespace VelnoNor.Utils
                 TableJoint.Add(cardIDFieldFullName + " *= CheckDoc.DocumentID");
                 TableJoint.Add("CheckDoc.NextNode_xID *= NextNode.ID");
                 whereClause = whereClause + (whereClause == "" ? " where " : " and ") + "CheckDoc.DocType='" +
-                              DocType + "' and CheckDoc.CreateByUserName_Xid=" + CurrentUserID +
+                              escapeSqlLiteral(DocType) + "' and CheckDoc.CreateByUserName_Xid=" + CurrentUserID +
                               (docDatePeriodSql == "" ? "" : " and " + docDatePeriodSql);
             }
             else if (operateType == "Check")
@@ -305,7 +305,7 @@ namespace VelnoNor.Utils
                 TableJoint.Add("CheckDoc.NextNode_xID *= NextNode.ID");
                 TableJoint.Add(cardIDFieldFullName + " *= CheckDoc.DocumentID");
                 whereClause = whereClause + (whereClause == "" ? " where " : " and ") + "CheckDoc.DocType='" +
-                              DocType + "' and checkuser.ToUser_Xid = " + CurrentUserID +
+                              escapeSqlLiteral(DocType) + "' and checkuser.ToUser_Xid = " + CurrentUserID +
                               (docDatePeriodSql == "" ? "" : " and " + docDatePeriodSql);
             }
             else if (operateType == "Review")
@@ -314,7 +314,7 @@ namespace VelnoNor.Utils
                 TableJoint.Add(cardIDFieldFullName + " *= CheckDoc.DocumentID");
                 TableJoint.Add("CheckDoc.NextNode_xID *= NextNode.ID");
                 whereClause = whereClause + (whereClause == "" ? " where " : " and ") + "CheckDoc.DocType='" +
-                              DocType +
+                              escapeSqlLiteral(DocType) +
                               "' and exists(select 1 from Ad_CheckInfo CheckInfo where CheckDoc.ID = CheckInfo.SheetPointer_Xid and  CheckInfo.ApprovedUser_Xid=" +
                               CurrentUserID + (docDatePeriodSql == "" ? "" : " and " + docDatePeriodSql) + ")";
             }
@@ -324,8 +324,13 @@ namespace VelnoNor.Utils
                 TableJoint.Add(cardIDFieldFullName + " *= CheckDoc.DocumentID");
                 TableJoint.Add("CheckDoc.NextNode_xID *= NextNode.ID");
                 whereClause = whereClause + (whereClause == "" ? " where " : " and ") + " CheckDoc.DocType='" +
-                              DocType + "'" + (docDatePeriodSql == "" ? "" : " and " + docDatePeriodSql);
+                              escapeSqlLiteral(DocType) + "'" + (docDatePeriodSql == "" ? "" : " and " + docDatePeriodSql);
             }
+        }
+
+        private static string escapeSqlLiteral(string value)
+        {
+            return value == null ? null : value.Replace("'", "''");
         }
 
         public string getSumXml
