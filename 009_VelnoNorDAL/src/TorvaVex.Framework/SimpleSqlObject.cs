@@ -151,6 +151,11 @@ namespace VelnoNor
         /// <param name="parameters">参数</param>
         public void AddParameters(IDbParameters parameters)
         {
+            if (dbParameters == null)
+            {
+                dbParameters = parameters;
+                return;
+            }
             for (int i = 0; i < parameters.Count; i++)
             {
                 string paramname=parameters[i].ParameterName;
