@@ -230,6 +230,8 @@ namespace BackEnd.Tests
                 Assert.Equal(" and (a.Cause='出差') and (a.Amount<=1000 and a.Amount>=10) ",
                     DataPurviewHelper.checkDataPurview("user", "Rate_FlowApply", "a", new ArrayList { cause, amount }));
                 Assert.Null(DataPurviewHelper.checkDataPurview("admin", "Rate_FlowApply", "a", new ArrayList { cause }));
+                Assert.Equal(" and ((a.Cause='出差') or 1=0)", DataPurviewHelper.checkDataPurview(
+                    new RoleList { new RoleClass { RoleCode = "user" }, new RoleClass { RoleCode = "admin" } }, "Rate_FlowApply", "a", new ArrayList { cause }));
             }
             finally
             {

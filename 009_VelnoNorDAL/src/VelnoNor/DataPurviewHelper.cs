@@ -153,6 +153,10 @@ namespace VelnoNor
                 {
                     builder.Append(((builder.Length != 0) ? " or " : "") + str.Substring(5, str.Length - 5));
                 }
+                else if (str == null)
+                {
+                    builder.Append((builder.Length == 0) ? " 1 = 0 " : " or 1=0");
+                }
                 else
                 {
                     builder.Append((builder.Length == 0) ? " 1 = 1 " : " or 1=1");
@@ -277,6 +281,10 @@ namespace VelnoNor
                 {
                     builder.Append(((builder.Length != 0) ? " or " : "") + str.Substring(5, str.Length - 5));
                 }
+                else if (str == null)
+                {
+                    builder.Append((builder.Length == 0) ? " 1 = 0 " : " or 1=0");
+                }
                 else
                 {
                     builder.Append((builder.Length == 0) ? " 1 = 1 " : " or 1=1");
@@ -299,6 +307,10 @@ namespace VelnoNor
                 if (str != null && str.Trim().Length > 0)
                 {
                     builder.Append(((builder.Length != 0) ? " or " : "") + str.Substring(5, str.Length - 5));
+                }
+                else if (str == null)
+                {
+                    builder.Append((builder.Length == 0) ? " 1 = 0 " : " or 1=0");
                 }
                 else
                 {
@@ -410,7 +422,7 @@ namespace VelnoNor
                         }
                         else
                         {
-                            builder.Append("1=1");
+                            builder.Append("(1=1");
                         }
                         builder.Append(")");
                     }
@@ -446,7 +458,7 @@ namespace VelnoNor
                         }
                         else
                         {
-                            builder.Append("1=1");
+                            builder.Append("(1=1");
                         }
                         builder.Append(")");
                     }
@@ -480,7 +492,7 @@ namespace VelnoNor
                     }
                     else
                     {
-                        builder.Append("1=1");
+                        builder.Append("(1=1");
                     }
                     builder.Append(")");
                 }
