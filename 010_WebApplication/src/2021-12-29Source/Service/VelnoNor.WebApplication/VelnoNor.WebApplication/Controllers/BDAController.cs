@@ -111,7 +111,9 @@ namespace VelnoNor.Controllers
             for (int i = 0; i < dsAdCheckDoc.Tables[0].Rows.Count; i++)
             {
                 string sCheckDocID = dsAdCheckDoc.Tables[0].Rows[i]["id"].ToString();
-                ((VelnoNor.Service.RunServerFunctionClass)(object)RunServerFunctionObject).workFlowService.InsertOrUpdateDocMiddleTableData(RunServerFunctionObject.UserSession, sCheckDocID, out errinfo);
+                string docErr;
+                ((VelnoNor.Service.RunServerFunctionClass)(object)RunServerFunctionObject).workFlowService.InsertOrUpdateDocMiddleTableData(RunServerFunctionObject.UserSession, sCheckDocID, out docErr);
+                errinfo += docErr;
             }
 
             if (errinfo == "")
