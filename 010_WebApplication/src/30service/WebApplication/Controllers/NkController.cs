@@ -230,7 +230,7 @@ namespace VelnoNor.Controllers
 
             string sql = "select SHEETPOINTER_XID from ad_importsetline where cardname " + oper + " " + values;
             object result = RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql);
-            string obj = result.ToString();
+            string obj = Convert.ToString(result);
             return R.Success(obj);
         }
 
