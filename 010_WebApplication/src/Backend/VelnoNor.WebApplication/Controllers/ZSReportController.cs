@@ -191,7 +191,7 @@ namespace VelnoNor.Controllers
                             }
                             else
                             {
-                                dataSourcesql = dataSourcesql.Replace(key.ToString(), inputParams[key.ToString()].ToString());
+                                dataSourcesql = dataSourcesql.Replace(key.ToString(), inputParams[key.ToString()].ToString().Replace("'", "''"));
                             }
                         }
                     }
@@ -229,7 +229,7 @@ namespace VelnoNor.Controllers
                                 }
                             }
                             else
-                                dataSourcesql = dataSourcesql.Replace(key.ToString(), dataSourceParam[key.ToString()].ToString());
+                                dataSourcesql = dataSourcesql.Replace(key.ToString(), dataSourceParam[key.ToString()].ToString().Replace("'", "''"));
                         }
                     }
                     //执行sql--报表数据集

@@ -352,14 +352,14 @@ namespace VelnoNor.Service
                     string paramType = r["Type"].ToString();
                     if (paramType == "1")
                     {
-                        SqlString = SqlString.Replace(paramname.ToString(), dataSourceParams[paramname].ToString());
+                        SqlString = SqlString.Replace(paramname.ToString(), dataSourceParams[paramname].ToString().Replace("'", "''"));
                     }
                     if (paramType == "2")
                     {
                     }
                     if (paramType == "3")
                     {
-                        SqlString = SqlString.Replace(paramname.ToString(), dataSourceParams[paramname].ToString());
+                        SqlString = SqlString.Replace(paramname.ToString(), dataSourceParams[paramname].ToString().Replace("'", "''"));
                     }
                 }
                 ds = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, SqlString);
