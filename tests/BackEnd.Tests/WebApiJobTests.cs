@@ -1027,6 +1027,34 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void BudgetCarryForwardTakesABudgetWithoutDepartmentLines()
+        {
+            Admin();
+            try
+            {
+                // 2032 年预算（非两种命名的控制方式），无部门明细；另有一条已结转的部门明细(Rate_BudgetForwardL.BudgetOrgID)
+                MobileTests.Exec("insert into d_parameter_line(id,valuename) values (991760401,'2032')");
+                MobileTests.Exec("insert into d_financecostsitem(id,isusing) values (991760402,'Y')");
+                MobileTests.Exec("insert into rate_budgettype(id,name) values (991760403,'项目控制')");
+                MobileTests.Exec("insert into rate_budgetaccount(id,annual_xid,comcode_xid,fcostsitem_xid,budgetype_xid,isforward,budgetamount,frozenamount,frozenremain,isusedamount,isusedremain) values (991760404,991760401,100000001,991760402,991760403,'N',1000,300,200,400,600)");
+                MobileTests.Exec("insert into rate_budgetforwardl(id,budgetid,budgetorgid) values (991760405,991760406,991760407)");
+                R r = new NkController().CreateBudgetSelectDataNormal2(JObject.FromObject(new { year = "2032", selectID = "" }));
+                Assert.True((string)r["Code"] == "S", (string)r["Message"]);
+                DataTable rows = Query("select budget_xid, orgname_xid, budgetamount, budgetfrozen, frozenremain, budgetused, isusedremain from rate_budgetforwardtmp where budget_xid=991760404");
+                Assert.Equal(new object[] { 991760404m, 100000001m, 1000m, 300m, 200m, 400m, 600m }, rows.Rows.Cast<DataRow>().Single().ItemArray);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from rate_budgetforwardtmp where budget_xid=991760404");
+                MobileTests.Exec("delete from rate_budgetforwardl where id=991760405");
+                MobileTests.Exec("delete from rate_budgetaccount where id=991760404");
+                MobileTests.Exec("delete from rate_budgettype where id=991760403");
+                MobileTests.Exec("delete from d_financecostsitem where id=991760402");
+                MobileTests.Exec("delete from d_parameter_line where id=991760401");
+            }
+        }
+
+        [Fact]
         public void GovernmentPurchaseDetailOfAContractListsThePurchaseLinesOfItsSupplier()
         {
             Admin();

@@ -36,7 +36,7 @@ namespace VelnoNor.Controllers
         if (!string.IsNullOrEmpty(subject))
         {
             
-            string sql = @" select count(1) from Rate_OperTypeDicLine c left join Rate_OperTypeDic d on d.id = c.sheetpointer_xid left join AD_MenuTree e on d.CODE_XID=e.ID where e.doctype='" + SqlHelper.getSafeParam(doctype) + "' and   c.subjectl_xid= " + NumericSqlValue(subjectl);
+            string sql = @" select count(1) from Rate_OperTypeDicLine c left join Rate_OperTypeDic d on d.id = c.sheetpointer_xid left join AD_MenuTree e on d.CODE_XID=e.ID where e.doctype='" + SqlHelper.getSafeParam(doctype) + "' and   c.subjectl_xid= " + (string.IsNullOrEmpty(subjectl) ? "null" : NumericSqlValue(subjectl));
             var cschecksubjectl = RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql).ToString();
             var cschecksubject = "";
             if (cschecksubjectl != "0")
@@ -344,7 +344,7 @@ left join D_FinanceCostsItemL l on l.id=dd.FCostsItemL_xid
 case  when t.name='按部门分解' then r.OrgCode_xID when t.name='按总额控制' then dd.ComCode_xID else dd.ComCode_xID end OrgCode_xID,
  case  when t.name='按部门分解' then r.budgetamount when t.name='按总额控制' then dd.budgetamount else dd.budgetamount end budgetamount,
  case  when t.name='按部门分解' then  r.frozenamount when t.name='按总额控制' then dd.frozenamount else  dd.frozenamount end frozenamount,
- case  when t.name='按部门分解' then  r.frozenremain when t.name='按总额控制' then dd.frozenremain else  dd.isusedremain end frozenremain,
+ case  when t.name='按部门分解' then  r.frozenremain when t.name='按总额控制' then dd.frozenremain else  dd.frozenremain end frozenremain,
  case  when t.name='按部门分解' then  r.isusedamount when t.name='按总额控制' then dd.isusedamount else  dd.isusedamount end isusedamount,
  case  when t.name='按部门分解' then  r.isusedremain when t.name='按总额控制' then dd.isusedremain else  dd.isusedremain end isusedremain 
  from  RATE_BUDGETACCOUNT dd
@@ -356,7 +356,7 @@ case  when t.name='按部门分解' then r.OrgCode_xID when t.name='按总额控
 and dd.id not in(select budgetid from Rate_BudgetForwardDetail where BudgetOrgID is null) 
  and (r.id is null or r.id not in(select BudgetOrgID from Rate_BudgetForwardDetail where BudgetOrgID is not null))
  and dd.id not in(select budgetid from Rate_BudgetForwardL where BudgetOrgID is null) 
- and r.id not in(select BudgetOrgID from Rate_BudgetForwardL where BudgetOrgID is not null)";
+ and (r.id is null or r.id not in(select BudgetOrgID from Rate_BudgetForwardL where BudgetOrgID is not null))";
             if (selectID != "")
             {
                 var arrayAll = selectID.Split(',');
