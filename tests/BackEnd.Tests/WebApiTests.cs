@@ -123,7 +123,7 @@ namespace BackEnd.Tests
             R ok = new LoginController().Login(JObject.Parse("{\"account\":\"admin\",\"password\":\"123456\"}"));
             Assert.Equal("S", ok["Code"]);
             Assert.NotNull(AlveLix.Encryption.JWTMethod.Decode<PanSession>((string)ok["token"], out string message));
-            Assert.Equal("", new LoginController().Login(JObject.Parse("{\"account\":\"admin\",\"password\":\"bad\"}"))["token"]);
+            Assert.Equal("E", new LoginController().Login(JObject.Parse("{\"account\":\"admin\",\"password\":\"bad\"}"))["Code"]);
         }
 
         [Fact]

@@ -40,7 +40,10 @@ namespace VelnoNor.Controllers
                 string password = parma.GetValue("password").ToString();
                 RunServerFunctionClass rf = new RunServerFunctionClass(HttpContext.Current);
                 string token = "";
-                rf.Login2(userCode, password, out token);
+                if (!rf.Login2(userCode, password, out token))
+                {
+                    return R.Error("登录失败", null);
+                }
                 return R.Success().Put("token", token);
             }
             catch (Exception)
