@@ -205,7 +205,7 @@ namespace VelnoNor.Framework.Controllers
                 int childCount = Convert.ToInt32(RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql));
 
                 rs.Add("success", true);
-                rs.Add("data", childCount > 0);
+                rs.Add("data", childCount == 0);
             }
             catch (Exception ex)
             {
@@ -270,6 +270,11 @@ namespace VelnoNor.Framework.Controllers
                 //查询该项目是否为老库项目
                 string sql = string.Format(@"select islsdr from rate_budgettopic where billcode=(
 select top 1 fcostsitemlc from d_financecostsiteml where id={0})", decimal.Parse(theProjectId).ToString());
+                if (RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.Oracle)
+                {
+                    sql = string.Format(@"select islsdr from rate_budgettopic where billcode=(
+select * from (select fcostsitemlc from d_financecostsiteml where id={0}) where rownum<=1)", decimal.Parse(theProjectId).ToString());
+                }
                 string islsdr = Convert.ToString(RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql));
                 dicIn.Add("success", true);
                 dicIn.Add("data", islsdr == "Y" ? true : false);
