@@ -568,6 +568,7 @@ ChartColumn15,(SELECT  lower(nvl(ColumnName,''))  FROM ZS_Report_DataColumn WHER
 
 
                 DBFunction.ExecuteNonQuery(CommandType.Text, sql);
+                DBFunction.ExecuteNonQuery(CommandType.Text, string.Format("DELETE FROM ZS_Report_Restriction where ReportParamId = '{0}'", id));
 
 
                 return R.Success(true);
