@@ -106,7 +106,7 @@ namespace VelnoNor.Controllers
                             decimal frozenremain = Convert.ToDecimal(rjson["FROZENREMAIN"]);
                             decimal isusedamount = Convert.ToDecimal(rjson["ISUSEDAMOUNT"]);
                             decimal isusedremain = Convert.ToDecimal(rjson["ISUSEDREMAIN"]);
-                            decimal financeAccID = Convert.ToDecimal(rjson["FINANCEACCOUNTID"]);
+                            decimal financeAccID = Convert.IsDBNull(rjson["FINANCEACCOUNTID"]) ? 0 : Convert.ToDecimal(rjson["FINANCEACCOUNTID"]);
                             string financeAccCode = Convert.ToString(rjson["FINANCEACCOUNTCODE"]);
                             string financeAccName = Convert.ToString(rjson["FINANCEACCOUNTNAME"]);
                             ZS_BDA_Budget_FinanceAccount statData_FinanceAccount = statData_FCostItemL.FinanceAccounts.GetOrAdd(financeAccCode, p => { return new ZS_BDA_Budget_FinanceAccount() { Annual = statData_FCostItemL.Annual, Comporate = statData_FCostItemL.Comporate, FCostsItem = statData_FCostItemL.FCostsItem, FCostsItemL = statData_FCostItemL.FCostsItemL, UpdateTime = DateTime.Now, FinanceAccount = new FinanceAccount() { FinanceAccountID = financeAccID, FinanceAccountCode = financeAccCode, FinanceAccountName = financeAccName } }; });
@@ -239,7 +239,7 @@ namespace VelnoNor.Controllers
                         statData_FCostItemL.M10_PlanAmount = M01_PlanAmount;
                         statData_FCostItemL.M11_PlanAmount = M01_PlanAmount;
                         statData_FCostItemL.M12_PlanAmount = M01_PlanAmount;
-                        statData_FCostItemL.AccumulatePlanAmount = M01_PlanAmount * DateTime.Now.Month;
+                        statData_FCostItemL.AccumulatePlanAmount = M01_PlanAmount * (annualCode == curYearCode ? DateTime.Now.Month : 12);
                         // 生成本年计划执行告警计数
                         int AlarmCount_CurrentAnnual = 0;
                         int AlarmCount_CurrentMonth = 0;
