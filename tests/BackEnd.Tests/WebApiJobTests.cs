@@ -828,6 +828,33 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void BorrowingAboveTheFrozenRemainFailsTheApplyCheck()
+        {
+            Admin();
+            try
+            {
+                // 按总额控制的预算：申请余额(FrozenRemain) 300，支付余额(IsUsedRemain) 1000；借款申请 500 超出申请余额
+                MobileTests.Exec("insert into rate_budgettype(id,name) values (991760301,'按总额控制')");
+                MobileTests.Exec("insert into rate_budgetaccount(id,budgetcode,budgetype_xid,frozenamount,frozenremain,isusedamount,isusedremain) values (991760302,'J60',991760301,700,300,0,1000)");
+                MobileTests.Exec("insert into ad_menutree(id,name,doctype) values (991760303,'借款申请','借款申请')");
+                MobileTests.Exec("insert into d_parameter_line(id,valuecode,valuename) values (991760304,'BTKJ','表头扣减')");
+                MobileTests.Exec("insert into c_budgetconfig(id,code_xid,category_xid,applyfield,payfield) values (991760305,991760303,991760304,'ApplyAmount','PaymentAmount')");
+                MobileTests.Exec("insert into before_borrowmoney(id,billcode,budget_xid,applyamount,paymentamount) values (991760306,'JK-J60',991760302,500,500)");
+                Hashtable refused = (Hashtable)new NkController().BudgetValid(JObject.FromObject(new { doctype = "借款申请", docid = "991760306", type = "0" }))["Result"];
+                Assert.Equal(new object[] { "N", "申请金额【500】大于预算余额【300】" }, new[] { refused["success"], refused["Message"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from before_borrowmoney where id=991760306");
+                MobileTests.Exec("delete from c_budgetconfig where id=991760305");
+                MobileTests.Exec("delete from d_parameter_line where id=991760304");
+                MobileTests.Exec("delete from ad_menutree where id=991760303");
+                MobileTests.Exec("delete from rate_budgetaccount where id=991760302");
+                MobileTests.Exec("delete from rate_budgettype where id=991760301");
+            }
+        }
+
+        [Fact]
         public void BudgetChangeDetailsMustMatchTheirDepartmentSplitAndNetToZero()
         {
             Admin();

@@ -416,6 +416,7 @@ namespace VelnoNor.Controllers
                     bzj = RunServerFunctionObject.DBFunction.GetCardData("C_ContractAccount", decimal.Parse(row0["ContractCode_xID"].ToString()));
                     doc2 = RunServerFunctionObject.DBFunction.GetCardData("C_ContractApproval", decimal.Parse(bzj.Rows[0]["billcode_xid"].ToString())).Rows[0];
                     D_PARAMETER_LINE contractSource = (D_PARAMETER_LINE)RunServerFunctionObject.DBFunction.Select("D_Parameter_Line", decimal.Parse(doc2["ContractSource_xID"].ToString()));
+                    bgc = null;
                     switch (contractSource.ValueCode)
                     {
                         case "001":
@@ -514,7 +515,7 @@ namespace VelnoNor.Controllers
             switch (budge["BudgeType"].ToString())
             {
                 case "按总额控制":
-                    if (decimal.Parse(docrow[feild].ToString()) > decimal.Parse(budge["IsUsedRemain"].ToString()))
+                    if (decimal.Parse(docrow[feild].ToString()) > decimal.Parse(budge[budgeField].ToString()))
                         throw
                             new Exception(ovTitle + "【" + docrow[feild].ToString() + "】大于预算余额【" + budge[budgeField].ToString() + "】");
                     break;
