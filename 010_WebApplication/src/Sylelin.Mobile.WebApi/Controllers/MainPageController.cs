@@ -74,6 +74,13 @@ namespace VelnoNor.Controllers
             HybridDictionary user = new HybridDictionary();
             string comId = orgId.Split('_')[0];
             string theOrgId = orgId.Split('_')[1];
+            string userId = RunServerFunctionObject.CurrentUserID.ToString();
+            string checkSql = "select count(1) from (select company_xid,orgname_xid from d_user where id=" + userId
+                + " union select company_xid,orgname_xid from d_usercumorg where sheetpointer_xid=" + userId + ") t where t.company_xid=" + SqlNumber(comId) + " and t.orgname_xid=" + SqlNumber(theOrgId);
+            if (Convert.ToInt32(RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, checkSql)) == 0)
+            {
+                throw new Exception("无权切换到该组织！");
+            }
 
             RunServerFunctionObject.UserSession.CompanyId = comId;
             RunServerFunctionObject.UserSession.OrgId = theOrgId;
@@ -280,7 +287,7 @@ where a.id=" + RunServerFunctionObject.CurrentUserID.ToString();
             //读取站点物理地址
             string basePath = HttpContext.Current.Server.MapPath("~") + "\\WebPage\\Project\\" + PanEnvironment.SystemName + "\\images";
 
-            string newFilePath = basePath + "\\" + logoName + "." + extName;
+            string newFilePath = basePath + "\\" + Path.GetFileName(logoName + "." + extName);
             if (!Directory.Exists(basePath)) {
                 Directory.CreateDirectory(basePath);
             }
@@ -288,7 +295,7 @@ where a.id=" + RunServerFunctionObject.CurrentUserID.ToString();
             {
                 File.Delete(newFilePath);
             }
-            File.Copy(sourceFilePath, basePath + "\\" + logoName + "." + extName);
+            File.Copy(sourceFilePath, newFilePath);
             return R.Success(true);
         }
 
@@ -479,7 +486,7 @@ where a.id=" + RunServerFunctionObject.CurrentUserID.ToString();
                 #region 根据组织角色权限查询
                 StringCollection userOrgList = RunServerFunctionObject.SystemFunction.GetOrg(RunServerFunctionObject.CurrentUserCode);
                 StringBuilder orglist = new StringBuilder();
-                for (int i = 0; i < userOrgList.Count - 1; i++)
+                for (int i = 0; i < userOrgList.Count; i++)
                 {
                     orglist.Append(userOrgList[i] + ",");
                 }
@@ -557,7 +564,7 @@ where a.id=" + RunServerFunctionObject.CurrentUserID.ToString();
 
                 StringCollection userOrgList = RunServerFunctionObject.SystemFunction.GetOrg(RunServerFunctionObject.CurrentUserCode);
                 StringBuilder orglist = new StringBuilder();
-                for (int i = 0; i < userOrgList.Count - 1; i++)
+                for (int i = 0; i < userOrgList.Count; i++)
                 {
                     orglist.Append(userOrgList[i] + ",");
                 }
@@ -757,7 +764,7 @@ order by lastchecktime asc", RunServerFunctionObject.CurrentUserID, SqlText(crdN
                 #region 根据组织角色权限查询
                 StringCollection userOrgList = RunServerFunctionObject.SystemFunction.GetOrg(RunServerFunctionObject.CurrentUserCode);
                 StringBuilder orglist = new StringBuilder();
-                for (int i = 0; i < userOrgList.Count - 1; i++)
+                for (int i = 0; i < userOrgList.Count; i++)
                 {
                     orglist.Append(userOrgList[i] + ",");
                 }
@@ -791,7 +798,7 @@ order by lastchecktime asc", RunServerFunctionObject.CurrentUserID, SqlText(crdN
 
 
                 string sql2 = "  select * from ad_notice a,ad_noticepublish b  where a.ID = b.SHEETPOINTER_XID and a.begindate <= " + currentDate + " and a.enddate >= " + currentDate + " and b.ConfirmSign = 'N'" +
-                 " and(b.to_usercode_xid = " + currentUser + " " + (rolelist!="" ? "or b.to_rolename_xid in (" + rolelist + ")" :"") + " )";
+                 " and(b.to_usercode_xid = " + currentUser + " " + (rolelist!="" ? "or b.to_departname_xid in (" + rolelist + ")" :"") + " or b.to_rolename_xid in (" + rolesInfolist.ToString() + "))";
 
                 if (systemName == "calmevex")
                 {
@@ -846,7 +853,7 @@ order by lastchecktime asc", RunServerFunctionObject.CurrentUserID, SqlText(crdN
 
                 StringCollection userOrgList = RunServerFunctionObject.SystemFunction.GetOrg(RunServerFunctionObject.CurrentUserCode);
                 StringBuilder orglist = new StringBuilder();
-                for (int i = 0; i < userOrgList.Count - 1; i++)
+                for (int i = 0; i < userOrgList.Count; i++)
                 {
                     orglist.Append(userOrgList[i] + ",");
                 }
@@ -943,7 +950,7 @@ order by lastchecktime asc", RunServerFunctionObject.CurrentUserID, SqlText(crdN
 
                 StringCollection userOrgList = RunServerFunctionObject.SystemFunction.GetOrg(RunServerFunctionObject.CurrentUserCode);
                 StringBuilder orglist = new StringBuilder();
-                for (int i = 0; i < userOrgList.Count - 1; i++)
+                for (int i = 0; i < userOrgList.Count; i++)
                 {
                     orglist.Append(userOrgList[i] + ",");
                 }
@@ -1179,7 +1186,7 @@ order by lastchecktime asc", RunServerFunctionObject.CurrentUserID, SqlText(crdN
                 #region 根据组织角色权限查询
                 StringCollection userOrgList = RunServerFunctionObject.SystemFunction.GetOrg(RunServerFunctionObject.CurrentUserCode);
                 StringBuilder orglist = new StringBuilder();
-                for (int i = 0; i < userOrgList.Count - 1; i++)
+                for (int i = 0; i < userOrgList.Count; i++)
                 {
                     orglist.Append(userOrgList[i] + ",");
                 }
@@ -1553,7 +1560,7 @@ order by lastchecktime asc", RunServerFunctionObject.CurrentUserID, SqlText(crdN
                 #region 根据组织角色权限查询
                 StringCollection userOrgList = RunServerFunctionObject.SystemFunction.GetOrg(RunServerFunctionObject.CurrentUserCode);
                 StringBuilder orglist = new StringBuilder();
-                for (int i = 0; i < userOrgList.Count - 1; i++)
+                for (int i = 0; i < userOrgList.Count; i++)
                 {
                     orglist.Append(userOrgList[i] + ",");
                 }
@@ -1684,6 +1691,7 @@ order by lastchecktime asc", RunServerFunctionObject.CurrentUserID, SqlText(crdN
             string where = " where 1=1 ";
             int count = 0;
             sidx = SqlIdentifier(sidx);
+            if (string.IsNullOrEmpty(sidx)) sidx = "doctype";
             sord = SqlIdentifier(sord);
             if (sidx == "doctype") {
                 sidx = "d.doctype";
@@ -3192,8 +3200,8 @@ on u.checkdocid_xid = d.id";
                         timeout = timeout,
                         createuser = Convert.ToString(r["doccreatename"]),
                         urge = urge,
-                        applyamount = Convert.ToDecimal(applyAmountString).ToString("0.00"),
-                        payamount = Convert.ToDecimal(payAmountString).ToString("0.00"),
+                        applyamount = string.IsNullOrEmpty(applyAmountString) ? applyAmountString : Convert.ToDecimal(applyAmountString).ToString("0.00"),
+                        payamount = string.IsNullOrEmpty(payAmountString) ? payAmountString : Convert.ToDecimal(payAmountString).ToString("0.00"),
                         payContract = needApplyIncome,
                         receiveContract = needRecIncome,
                         nullContract = needCheckIncome
