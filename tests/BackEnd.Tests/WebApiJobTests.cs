@@ -770,6 +770,31 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void OrgAdjustmentRecodesOnlyTheLeadingCodeOfTheOrgsBelow()
+        {
+            Admin();
+            object logNext = Query("select currentnext from ad_sequence where name='AD_LOG'").Rows[0][0];
+            try
+            {
+                // 机构代码 99 调整为 98：下级 9999 只换开头的 99
+                MobileTests.Exec("insert into d_organization(id,code,name,shotname,iscompany,invalid) values (991760101,'99','J60调整处','J60调整处','N','N'),(991760102,'9999','J60下级处','J60下级处','N','N')");
+                MobileTests.Exec("insert into ad_orgmanage(id,orgid,hasdo) values (991760103,991760101,'N')");
+                MobileTests.Exec("insert into ad_orgmodify(id,sheetpointer_xid,hasdo,oldname,newname,oldshotname,newshotname,oldcode,newcode,oldparentid,newparentid) values (991760104,991760103,'N','J60调整处','J60调整处','J60调整处','J60调整处','99','98',100000001,100000001)");
+                new NkController().ModifyOrg("991760103");
+                Assert.Equal(new object[] { "98", "9899" }, Query("select code from d_organization where id in (991760101,991760102) order by id").Rows.Cast<DataRow>().Select(row => row[0]));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_orglog where billid=991760103");
+                MobileTests.Exec("delete from ad_orgmodify where id=991760104");
+                MobileTests.Exec("delete from ad_orgmanage where id=991760103");
+                MobileTests.Exec("delete from d_organization where id in (991760101,991760102)");
+                MobileTests.Exec("delete from ad_log where id>=" + logNext);
+                MobileTests.Exec("update ad_sequence set currentnext=" + logNext + " where name='AD_LOG'");
+            }
+        }
+
+        [Fact]
         public void ContractRenewalAboveTheAllowedUpliftIsRefused()
         {
             Admin();

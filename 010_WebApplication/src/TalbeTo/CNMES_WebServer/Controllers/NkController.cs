@@ -102,7 +102,7 @@ namespace VelnoNor.Controllers
                     mobilephone = StringDesEncryptDecrypt.DesDecrypt(user.MobilePhone);
                 }
                 fieldsb.Append(",OldMobilePhone,NewMobilePhone");
-                valuesb.Append(",'" + mobilephone + "','" + mobilephone + "'");
+                valuesb.Append(",'" + EscapeSqlText(mobilephone) + "','" + EscapeSqlText(mobilephone) + "'");
             }
             if (!string.IsNullOrEmpty(user.PublicCode))
             {
@@ -190,11 +190,11 @@ OldRoleNames,OldRoleIDs,NewRoleNames,NewRoleIDS,PartOrgName,PartOrgID,NewPartOrg
 ({0},{1},'{2}','{3}','{4}',{5},{6},{7},
 '{8}',{9},'{10}',{11},'{12}',{13},'{14}',{15},
 '{16}','{17}','{18}','{19}','{20}','{21}','{22}','{23}','{24}','{25}'" + valuesb.ToString() + ");";
-            csb.AppendLine(string.Format(sqlmod, modid, decimal.Parse(userid), user.Name, user.Code, user.Name, 10, decimal.Parse(id),
+            csb.AppendLine(string.Format(sqlmod, modid, decimal.Parse(userid), EscapeSqlText(user.Name), EscapeSqlText(user.Code), EscapeSqlText(user.Name), 10, decimal.Parse(id),
                 GetDBDateTimeString(DateTime.Now),
-                org.Name, user.OrgName_xID, org.Name, user.OrgName_xID,
-                company.Name, user.Company_xID, company.Name, user.Company_xID,
-                roles, rolIDs, roles, rolIDs, oldorgnames, orgs, oldorgnames, orgs, user.IDs, user.IDs));
+                EscapeSqlText(org.Name), user.OrgName_xID, EscapeSqlText(org.Name), user.OrgName_xID,
+                EscapeSqlText(company.Name), user.Company_xID, EscapeSqlText(company.Name), user.Company_xID,
+                EscapeSqlText(roles), rolIDs, EscapeSqlText(roles), rolIDs, EscapeSqlText(oldorgnames), orgs, EscapeSqlText(oldorgnames), orgs, user.IDs, user.IDs));
             csb.AppendLine($" update ad_sequence set currentnext={(modid+1m).ToString()}  where name='{"AD_USERMODIFY".ToUpper()}';");
             if (RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.Oracle)
             {
@@ -202,6 +202,10 @@ OldRoleNames,OldRoleIDs,NewRoleNames,NewRoleIDS,PartOrgName,PartOrgID,NewPartOrg
             }
             RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, csb.ToString());
             return true;
+        }
+        private static string EscapeSqlText(string s)
+        {
+            return s == null ? null : s.Replace("'", "''");
         }
         public decimal GetPostNameID(string postname)
         {
@@ -230,7 +234,7 @@ OldRoleNames,OldRoleIDs,NewRoleNames,NewRoleIDS,PartOrgName,PartOrgID,NewPartOrg
             }
         }
 
-        [HttpGet, AllowAnonymous]
+        [HttpGet]
         public R InvalidOrg(string id)
         {
             RunServerFunctionObject.DBFunction.ExecTx((object[] arr) =>
@@ -363,7 +367,7 @@ where pnode1.recordid = " + decimal.Parse(orgid).ToString();
             string newparam = " ";
             if (!string.IsNullOrEmpty(modify.NewParent))
             {
-                newparam = newparam + " and porg.name='" + modify.NewParent + "' ";
+                newparam = newparam + " and porg.name='" + EscapeSqlText(modify.NewParent) + "' ";
             }
             if (modify.NewParentID != System.DBNull.Value)
             {
@@ -374,7 +378,7 @@ where pnode1.recordid = " + decimal.Parse(orgid).ToString();
         left join organization_node node on org.id = node.recordid
         left join organization_node pnode on pnode.id = node.parentid
         left join d_organization porg on porg.id = pnode.recordid
-        where org.name = '" + modify.NewName + "' " + newparam + " and org.id!=" + manage.OrgID.ToString()).ToString();
+        where org.name = '" + EscapeSqlText(modify.NewName) + "' " + newparam + " and org.id!=" + manage.OrgID.ToString()).ToString();
             if (cou != "0")
             {
                 throw new Exception("组织机构【" + modify.NewName + "】已经存在！");
@@ -392,7 +396,7 @@ where pnode1.recordid = " + decimal.Parse(orgid).ToString();
             }
             if (!string.IsNullOrEmpty(modify.NewSortCode))
             {
-                sb.Append(",SectorSort='" + modify.NewSortCode + "'");
+                sb.Append(",SectorSort='" + EscapeSqlText(modify.NewSortCode) + "'");
             }
             if (!string.IsNullOrEmpty(modify.NewIsCompany))
             {
@@ -405,17 +409,17 @@ where pnode1.recordid = " + decimal.Parse(orgid).ToString();
             if (!string.IsNullOrEmpty(modify.NewField1))
             {
                 string d1s = GetImpMapWords("Field1", "D_Organization");
-                sb.Append("," + d1s + "='" + modify.NewField1 + "'");
+                sb.Append("," + d1s + "='" + EscapeSqlText(modify.NewField1) + "'");
             }
             if (!string.IsNullOrEmpty(modify.NewField2))
             {
                 string d1s = GetImpMapWords("Field2", "D_Organization");
-                sb.Append("," + d1s + "='" + modify.NewField2 + "'");
+                sb.Append("," + d1s + "='" + EscapeSqlText(modify.NewField2) + "'");
             }
             if (!string.IsNullOrEmpty(modify.NewField3))
             {
                 string d1s = GetImpMapWords("Field3", "D_Organization");
-                sb.Append("," + d1s + "='" + modify.NewField3 + "'");
+                sb.Append("," + d1s + "='" + EscapeSqlText(modify.NewField3) + "'");
             }
             if (modify.NewParentID.HasValue && !modify.NewParentID.Equals(modify.OldParentID))
             {
@@ -432,7 +436,7 @@ where pnode1.recordid = " + decimal.Parse(orgid).ToString();
                 modify.NewInnercode = newinnercode;
                 sb.Append(",code='" + newcode + "',INNERCODE='" + newinnercode + "'");
             }
-            string orgsql = " update D_ORGANIZATION set Name='" + modify.NewName + "',ShotName='" + modify.NewShotName + "'" + sb.ToString() + " where id=" + manage.OrgID.Value.ToString();
+            string orgsql = " update D_ORGANIZATION set Name='" + EscapeSqlText(modify.NewName) + "',ShotName='" + EscapeSqlText(modify.NewShotName) + "'" + sb.ToString() + " where id=" + manage.OrgID.Value.ToString();
             RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, orgsql);
             if (!modify.NewParentID.Equals(modify.OldParentID))
             {
@@ -448,10 +452,10 @@ where pnode1.recordid = " + decimal.Parse(orgid).ToString();
                 }
                 RunServerFunctionObject.DBFunction.Update(nodel);
             }
-            string cosql = @"REPLACE(code,substring(code,1,len('{0}')),'{1}')";
+            string cosql = @"'{1}' + substring(code,len('{0}')+1,len(code))";
             if (RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.Oracle)
             {
-                cosql = @"REPLACE(code,substr(code,1,length('{0}')),'{1}')";
+                cosql = @"'{1}' || substr(code,nvl(length('{0}'),0)+1)";
             }
             string codesql = string.Format(@"update D_ORGANIZATION 
                                     set code = " + cosql + @"
@@ -527,7 +531,7 @@ where b.ONLYDEPARTMENTMANAGER = 'Y'and ad_checkuser.checkdocid_xid = a.id and to
             return true;
         }
 
-        [HttpGet, AllowAnonymous]
+        [HttpGet]
         public R DeleteWorkFlow(string id)
         {
             RunServerFunctionObject.DBFunction.ExecTx((object[] arr) =>
@@ -580,7 +584,7 @@ where b.ONLYDEPARTMENTMANAGER = 'Y'and ad_checkuser.checkdocid_xid = a.id and to
             RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, defalutlog);
             RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, "update AD_SEQUENCE set CURRENTNEXT=CURRENTNEXT+1 where name='AD_LOG'");
         }
-        [HttpGet, AllowAnonymous]
+        [HttpGet]
         public R InvalidWorkFlow(string id)
         {
             RunServerFunctionObject.DBFunction.ExecTx((object[] arr) =>
