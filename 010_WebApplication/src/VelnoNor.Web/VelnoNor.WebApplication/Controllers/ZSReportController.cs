@@ -374,7 +374,7 @@ b.COLUMNNAME as DrillingColumnName,c.COLUMNNAME as ParentColumnName
                         BEGIN
                         DELETE FROM ZS_Report_DrillingParams WHERE ParentReportId ={0} AND DrillingColumn ='{2}' AND ChildReportId <>{1}; 
                         Insert when (not exists(SELECT 1 FROM  ZS_Report_DrillingParams WHERE ParentReportId ={0} AND ChildReportId ={1} AND DrillingColumn = '{2}' AND ChildParamName ='{3}')) then into ZS_Report_DrillingParams (ParentReportId, ChildReportId, DrillingColumn, ChildParamName, ParentColumn, UpdateTime,DrillingColumnId,ParentColumnId,ID,JUMPFUNNAME) select '{0}' ParentReportId,'{1}' ChildReportId,'{2}' DrillingColumn,'{3}' ChildParamName,'{4}' ParentColumn,sysdate UpdateTime,'{5}' DrillingColumnId,'{6}' ParentColumnId,{7} ID,'{8}' JUMPFUNNAME from dual; 
-                        Update ZS_Report_DrillingParams SET ParentColumn = '{4}',DrillingColumnId ={5},ParentColumnId ={6} WHERE ParentReportId ={0} AND ChildReportId ={1} AND DrillingColumn = '{2}' AND ChildParamName ='{3}';
+                        Update ZS_Report_DrillingParams SET ParentColumn = '{4}',DrillingColumnId ={5},ParentColumnId ={6},JUMPFUNNAME='{8}' WHERE ParentReportId ={0} AND ChildReportId ={1} AND DrillingColumn = '{2}' AND ChildParamName ='{3}';
                         END;";
                 }
                 else
