@@ -415,6 +415,24 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ClosingThatExemptsTheUserDoesNotLiftALaterClosingOfTheCompany()
+        {
+            Admin();
+            try
+            {
+                // 单位的两条封账缓存：前一条全部封禁但豁免 admin，后一条全部封禁不豁免
+                MobileTests.Exec("insert into zs_closeaccountcatch(id,orgid,type,nopeople,billcode,begindate,enddate) values "
+                    + "(991760201,100000001,'0','100000001','FZ-J60-1',date '2031-01-01',date '2031-01-31'),(991760202,100000001,'0',null,'FZ-J60-2',date '2031-01-01',date '2031-01-31')");
+                HybridDictionary status = new CloseAccountController().getCloseAccountStatusCatchByOrgIdDocId(JObject.FromObject(new { docType = "其他申请" }));
+                Assert.Equal(new object[] { true, true }, new[] { status["success"], status["isClose"] });
+            }
+            finally
+            {
+                MobileTests.Exec("delete from zs_closeaccountcatch where id in (991760201,991760202)");
+            }
+        }
+
+        [Fact]
         public void ClosingOfTheParentCompanyIsFoundThroughTheOrganisationTreeNodes()
         {
             Admin();

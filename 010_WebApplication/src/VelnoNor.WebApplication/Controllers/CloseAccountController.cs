@@ -355,7 +355,7 @@ namespace VelnoNor.Controllers
                             string[] arrNoPeople = noPeople.Split(',');
                             if (System.Array.IndexOf(arrNoPeople, userId) > -1) //说明跳过
                             {
-                                return false;
+                                continue;
                             }
                         }
                         return true;
@@ -365,7 +365,7 @@ namespace VelnoNor.Controllers
                             string[] arrNoPeople = noPeople.Split(',');
                             if (System.Array.IndexOf(arrNoPeople, userId) > -1) //说明跳过
                             {
-                                return false;
+                                continue;
                             }
                         }
                         string[] arrExceptDocXid = row["docXid"].ToString().Split(',');
@@ -381,7 +381,7 @@ namespace VelnoNor.Controllers
                             string[] arrNoPeople = noPeople.Split(',');
                             if (System.Array.IndexOf(arrNoPeople, userId) > -1) //说明跳过
                             {
-                                return false;
+                                continue;
                             }
                         }
                         string[] arrExceptDocXid_1 = row["docXid"].ToString().Split(',');
