@@ -57,7 +57,7 @@ namespace VelnoNor.Controllers
                     ",(select ValueName from D_Parameter_Line a where id=(select ypzc_xid from d_user c where c.code = m.STAFF_CODE and IsVisiable = 'Y' and rownum<=1)) YPZC" +
                     ",  m.STAFF_NAME NNAME" +
                     ", m.SUBOR_DEPT_NAME NORGNAME" +
-                    ",(select code from D_ORGANIZATION b where id = (select orgname_xid from d_user c where c.code = m.STAFF_CODE and IsVisiable = 'Y' and rownum<=1) ) NORGCODE" +
+                    ",(select code from D_ORGANIZATION b where b.PLATFORMCODE = m.SUBOR_DEPT_CODE and INVALID = 'N') NORGCODE" +
                     ", (select ValueName from D_Parameter_Line where id= (select YPZC_XID from D_EmployName where OLDEMPLOYNAME = m.MAJOR_SKILL_POST_NAME)) NYPZC" +
                     ",m.OTYPE OPTYPE" +
                     ", m.UPDATE_DATE DODATE" +
@@ -431,7 +431,10 @@ namespace VelnoNor.Controllers
                         string oldOrgCode = __newDept.Code;
                         __newDept.Code = newOrgCode;
 
-                        RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, "update D_ORGANIZATION set CODE=replace(CODE,'" + SqlEscape(oldOrgCode) + "','" + newOrgCode + "') where CODE like '%" + SqlEscape(oldOrgCode) + "%' and CODE !='" + newOrgCode + "'");
+                        string codeExpr = SystemFunction.DBType == PanDataBaseType.Oracle
+                            ? "'" + newOrgCode + "'||substr(CODE," + (oldOrgCode.Length + 1) + ")"
+                            : "'" + newOrgCode + "'+substring(CODE," + (oldOrgCode.Length + 1) + ",len(CODE))";
+                        RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, "update D_ORGANIZATION set CODE=" + codeExpr + " where CODE like '" + SqlEscape(oldOrgCode) + "%' and CODE !='" + newOrgCode + "'");
                         datalist.Add(oldOrgCode + "->" + newOrgCode);
                         datalist.Add(tableDept.Rows[0]["name"].ToString() + "->" + mannual.SUPERIOR_DEPT_NAME);
 
