@@ -87,14 +87,14 @@ namespace VelnoNor.Controllers
             left join ad_checkdoc c on l.doctype = c.doctype
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
-            where i.comcode_xid = {0} and d.valuename = '{1}' and c.documentid = l.docid and {dbisnull}(l.parentdoctype,'')=''  and l.opcategory = '支付'
+            where i.comcode_xid = {0} and d.valuename = '{1}' and c.documentid = l.docid and {dbisnull}(nullif(l.parentdoctype,''),' ')=' '  and l.opcategory = '支付'
                 union all
             select l.parentdoctype doctype, amount,case when {dbyear}={dbvalue} then 12 else {dbmonth} end datemonth
             from rate_budgetaccountl l
             left join ad_checkdoc c on l.parentdoctype = c.doctype
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
-            where i.comcode_xid ={0} and d.valuename = '{1}' and c.documentid = l.parentdocid and {dbisnull}(l.parentdoctype,'')!=''  and l.opcategory = '支付' ) t group by datemonth ";
+            where i.comcode_xid ={0} and d.valuename = '{1}' and c.documentid = l.parentdocid and {dbisnull}(nullif(l.parentdoctype,''),' ')!=' '  and l.opcategory = '支付' ) t group by datemonth ";
             string sqlStr = string.Format(sql.Replace("{dbisnull}", isnull).Replace("{dbyear}", dbyear).Replace("{dbvalue}", lastYear).Replace("{dbmonth}", dbmonth),
                 ToSqlNumber(comid), year);
             DataTable dataTable = DBFunction.DataSetCreate(CommandType.Text, sqlStr).Tables[0];
@@ -139,13 +139,13 @@ namespace VelnoNor.Controllers
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
             left join ad_menutree m on m.doctype = l.doctype
-            where i.comcode_xid = {0} and d.valuename = '{1}' and {isnull}(l.parentdoctype,'') = '' and l.opcategory = '支付'
+            where i.comcode_xid = {0} and d.valuename = '{1}' and {isnull}(nullif(l.parentdoctype,''),' ') = ' ' and l.opcategory = '支付'
                 union all
             select m.name,l.amount amount from rate_budgetaccountl l
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
             left join ad_menutree m on m.doctype = l.parentdoctype
-            where i.comcode_xid = {0} and d.valuename = '{1}' and {isnull}(l.parentdoctype,'')!= ''  and l.opcategory = '支付') t group by name";
+            where i.comcode_xid = {0} and d.valuename = '{1}' and {isnull}(nullif(l.parentdoctype,''),' ')!= ' '  and l.opcategory = '支付') t group by name";
                 string sqlStr = string.Format(sql.Replace("{isnull}", isnull), ToSqlNumber(comid), ToSqlText(year));
                 DataTable dataTable = DBFunction.DataSetCreate(CommandType.Text, sqlStr).Tables[0];
                 List<string> names = new List<string>();
@@ -196,13 +196,13 @@ namespace VelnoNor.Controllers
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
             left join ad_menutree m on m.doctype = l.doctype
-            where i.comcode_xid = {0} and d.valuename = '{1}' and {dbmonth}={2} and {isnull}(l.parentdoctype,'')='' and l.opcategory = '{3}'
+            where i.comcode_xid = {0} and d.valuename = '{1}' and {dbmonth}={2} and {isnull}(nullif(l.parentdoctype,''),' ')=' ' and l.opcategory = '{3}'
                 union all
             select m.name,l.amount amount from rate_budgetaccountl l
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
             left join ad_menutree m on m.doctype = l.parentdoctype
-            where i.comcode_xid = {0} and d.valuename = '{1}' and {dbmonth}={2}  and {isnull}(l.parentdoctype,'')!=''  and l.opcategory = '{3}') t group by name";
+            where i.comcode_xid = {0} and d.valuename = '{1}' and {dbmonth}={2}  and {isnull}(nullif(l.parentdoctype,''),' ')!=' '  and l.opcategory = '{3}') t group by name";
                 string sqlStr = string.Format(sql.Replace("{dbmonth}", dbmonth).Replace("{isnull}", isnull), ToSqlNumber(comid), ToSqlText(year), ToSqlNumber(month), optype);
                 DataTable dataTable = DBFunction.DataSetCreate(CommandType.Text, sqlStr).Tables[0];
                 List<string> names = new List<string>();
@@ -267,13 +267,13 @@ namespace VelnoNor.Controllers
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
             left join ad_menutree m on m.doctype = l.doctype
-            where i.comcode_xid = {0} and d.valuename = '{1}'  and {isnull}(l.parentdoctype,'')='' and l.opcategory = '支付'
+            where i.comcode_xid = {0} and d.valuename = '{1}'  and {isnull}(nullif(l.parentdoctype,''),' ')=' ' and l.opcategory = '支付'
                 union all
             select m.name,l.amount amount,{dbmonth} mon from rate_budgetaccountl l
             left join rate_budgetaccount i on l.budgetid = i.id
             left join d_parameter_line d on i.annual_xid = d.id
             left join ad_menutree m on m.doctype = l.parentdoctype
-            where i.comcode_xid = {0} and d.valuename = '{1}'  and {isnull}(l.parentdoctype,'')!=''  and l.opcategory = '支付') t where name='{2}' group by name,datamonth";
+            where i.comcode_xid = {0} and d.valuename = '{1}'  and {isnull}(nullif(l.parentdoctype,''),' ')!=' '  and l.opcategory = '支付') t where name='{2}' group by name,datamonth";
 
                 string sqlStr = string.Format(sql.Replace("{isnull}", isnull).Replace("{dbmonth}", dbmonth), ToSqlNumber(comid), year, ToSqlText(name));
                 DataTable dataTable = DBFunction.DataSetCreate(CommandType.Text, sqlStr).Tables[0];
