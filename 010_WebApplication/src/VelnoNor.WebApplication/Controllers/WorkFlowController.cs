@@ -427,10 +427,11 @@ namespace VelnoNor.Controllers
         public Dictionary<string, string> GetSubWorkFlowList()
         {
             Dictionary<string, string> list = new Dictionary<string, string>();
-            DataTable ds = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, "select id,name from ad_workflow where issubworkflow='Y'").Tables[0];
+            DataTable ds = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, "select id,name from ad_workflow where issubworkflow='Y' order by notusing").Tables[0];
             foreach(DataRow row in ds.Rows)
             {
-                list.Add(row["name"].ToString(),row["id"].ToString());
+                if (!list.ContainsKey(row["name"].ToString()))
+                    list.Add(row["name"].ToString(),row["id"].ToString());
             }
             return list;
         }
