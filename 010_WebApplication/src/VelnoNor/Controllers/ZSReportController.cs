@@ -39,7 +39,10 @@ namespace VelnoNor.Controllers
                     return jsonResult;
                 }
                 reportId = t_reportId.ToObject<int>();
-                selectedNodeId = t_selectedNodeId.ToObject<int>();
+                if (t_selectedNodeId != null)
+                {
+                    selectedNodeId = t_selectedNodeId.ToObject<int>();
+                }
 
                 //1、获取报表统计列表
                 string sql = @"select  Id, ReportId, Type, ColumnList, UpdateTime, SortOrder
@@ -215,7 +218,7 @@ namespace VelnoNor.Controllers
                     int sortorder = 0;
                     //2、获取查询的SQL
 
-                    string sql_sel_order = "select count(id)+1 from ZS_Report_CalcColumns where ReportID={0}";
+                    string sql_sel_order = "select coalesce(max(SortOrder),0)+1 from ZS_Report_CalcColumns where ReportID={0}";
                     object o_sel = DBFunction.ExecuteScalar(CommandType.Text, string.Format(sql_sel_order, reportID));
                     sortorder = Convert.ToInt32(o_sel);
 
@@ -424,7 +427,7 @@ namespace VelnoNor.Controllers
                     decimal iid = DBFunction.GetSequence("ZS_REPORT_DATASOURCE_PROC");
                     int sortorder = 0;
                     //2、获取查询的SQL
-                    string sql_sel_order = "select count(id)+1 from ZS_REPORT_DATASOURCE_PROC where ReportID={0}";
+                    string sql_sel_order = "select coalesce(max(SortOrder),0)+1 from ZS_REPORT_DATASOURCE_PROC where ReportID={0}";
                     object o_sel = DBFunction.ExecuteScalar(CommandType.Text, string.Format(sql_sel_order, reportId));
                     sortorder = Convert.ToInt32(o_sel);
                     _sqlexp.AppendFormat(@"Insert into ZS_REPORT_DATASOURCE_PROC ( ID, NAME, TYPE, SORTORDER,UPDATETIME,REPORTID)
@@ -502,7 +505,10 @@ namespace VelnoNor.Controllers
                     return jsonResult;
                 }
                 reportId = t_reportId.ToObject<int>();
-                selectedNodeId = t_selectedNodeId.ToObject<int>();
+                if (t_selectedNodeId != null)
+                {
+                    selectedNodeId = t_selectedNodeId.ToObject<int>();
+                }
 
                 //1、获取扩展数据源列表
                 string sql = @"select ID, NAME, TYPE, SORTORDER,UPDATETIME,REPORTID from ZS_REPORT_DATASOURCE_PROC";
@@ -729,8 +735,8 @@ namespace VelnoNor.Controllers
                 string sql = @"SELECT B.Id, A.ReportId,A.DataType, A.ParamName,A.description,B.DrillingColumn,B.ChildParamName,B.ParentColumn
                                 FROM ZS_Report_DataSource_Param A
                                 LEFT JOIN  ZS_Report_DrillingParams B
-                                ON A.ParamName = B.ChildParamName AND B.ChildReportId = A.ReportId AND B.ParentReportId = {0}
-                            WHERE  A.Type = 3 AND A.ReportId = {1} AND B.DrillingColumn = '{2}' ";
+                                ON A.ParamName = B.ChildParamName AND B.ChildReportId = A.ReportId AND B.ParentReportId = {0} AND B.DrillingColumn = '{2}'
+                            WHERE  A.Type = 3 AND A.ReportId = {1} ";
                 DataSet ds = DBFunction.DataSetCreate(CommandType.Text, string.Format(sql, parentreportId, reportId, EscapeSqlLiteral(col)));
                 DataTable dt = ds.Tables[0];
                 ArrayList data = new ArrayList();
