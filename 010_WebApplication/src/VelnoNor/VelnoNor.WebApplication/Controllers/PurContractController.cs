@@ -12,6 +12,7 @@ namespace VelnoNor.Controllers
 {
     public class PurContractController : BaseApiController
     {
+        private static readonly object contractCodeLock = new object();
         [System.Web.Http.HttpPost]
         public HybridDictionary CreateContractCode(JObject p)
         {
@@ -20,8 +21,12 @@ namespace VelnoNor.Controllers
             string type = o.ToObject<string>();
             string prefix = type + DateTime.Now.ToString("yyyy");
             HybridDictionary result = new HybridDictionary();
-            string seq = RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, "select CURRENTNEXT from AD_SEQUENCE where name='C_CONTRACTAPPROVAL_CONTRACTCODE' and prefix='" + prefix.Replace("'", "''") + "'").ToString();
-            RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, "update AD_SEQUENCE set CURRENTNEXT=CURRENTNEXT+1 where name='C_CONTRACTAPPROVAL_CONTRACTCODE' and prefix='" + prefix.Replace("'", "''") + "'");
+            string seq;
+            lock (contractCodeLock)
+            {
+                seq = RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, "select CURRENTNEXT from AD_SEQUENCE where name='C_CONTRACTAPPROVAL_CONTRACTCODE' and prefix='" + prefix.Replace("'", "''") + "'").ToString();
+                RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, "update AD_SEQUENCE set CURRENTNEXT=CURRENTNEXT+1 where name='C_CONTRACTAPPROVAL_CONTRACTCODE' and prefix='" + prefix.Replace("'", "''") + "'");
+            }
             result.Add("success", true);
             result.Add("code", prefix + int.Parse(seq).ToString("0000"));
             return result;
