@@ -89,11 +89,11 @@ namespace VelnoNor.Controllers
                     string id = dr["ID"].ToString();
                     string phone = dr["MOBILEPHONE"].ToString();
                     string code = dr["PUBLICCODE"].ToString();
-                    if (phone.Length > 0)
+                    if (phone.Length > 0 && !IsDesEncrypted(phone))
                     {
                         phone = StringDesEncryptDecrypt.DesEncrypt(phone);
                     }
-                    if (code.Length > 0)
+                    if (code.Length > 0 && !IsDesEncrypted(code))
                     {
                         code = StringDesEncryptDecrypt.DesEncrypt(code);
                     }
@@ -185,7 +185,7 @@ namespace VelnoNor.Controllers
                 {
                     string id = dr["ID"].ToString();
                     string IDs = dr["IDS"].ToString();
-                    if (IDs.Length > 0)
+                    if (IDs.Length > 0 && !IsDesEncrypted(IDs))
                     {
                         IDs = StringDesEncryptDecrypt.DesEncrypt(IDs);
                     }
@@ -203,6 +203,22 @@ namespace VelnoNor.Controllers
                 result.Add("message", ex.Message);
             }
             return result;
+        }
+
+        /// <summary>
+        /// 值是否已是加密结果（能解密即已加密，重复执行时不再加密）
+        /// </summary>
+        private static bool IsDesEncrypted(string value)
+        {
+            try
+            {
+                StringDesEncryptDecrypt.DesDecrypt(value);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }
