@@ -137,6 +137,7 @@ namespace VelnoNor.Service
             else
             {
                 IsPreview = false;
+                ReportId = long.Parse(ReportId).ToString();
             }
 
             DataTable dtColumns = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, "select ColumnName,DataType from ZS_Report_DataColumn where ReportID=" + ReportId).Tables[0];
@@ -337,6 +338,7 @@ namespace VelnoNor.Service
         public static void GetReportDataTable(InterfaceRunServerFunction RunServerFunctionObject,string ReportId, string condition, HybridDictionary dataSourceParams, ref List<HybridDictionary> dataJsonR)
         {
             ZSReportDataSource dataSourceConfig = new ZSReportDataSource();
+            ReportId = long.Parse(ReportId).ToString();
             DataTable dtDataSource = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, "select DataSourceType,SQLString from ZS_Report_DataSource where ReportID=" + ReportId).Tables[0];
             if (dtDataSource.Rows.Count == 0) throw new Exception("报表未配置数据源");
             string DataSourceType = dtDataSource.Rows[0]["DataSourceType"].ToString();
