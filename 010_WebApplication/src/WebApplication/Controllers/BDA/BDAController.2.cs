@@ -216,6 +216,9 @@ namespace VelnoNor.Controllers
                         if (isApproved)
                         {
                             //  DocNodeApproveStat
+                            int approveTimesBefore = docTypestat.Nodes.Values.Sum(p => p.ApprovedTimes);
+                            int sendBackTimesBefore = docTypestat.Nodes.Values.Sum(p => p.SendBackTimes);
+                            int overTimeTimesBefore = docTypestat.Nodes.Values.Sum(p => p.OverTimeTimes);
                             this.CalculationDocNodeApproveStat(DocReviewID, WorkFlowID, annual, com, docType, docTypestat.Nodes);
                             double approveTimeSpanSum = (lastCheckTime - docCreateTime).TotalSeconds;
                             docTypestat.ApproveTimeTotal += approveTimeSpanSum;
@@ -225,14 +228,14 @@ namespace VelnoNor.Controllers
                             if (docTypestat.ApproveTime_Min > approveTimeSpanSum) docTypestat.ApproveTime_Min = approveTimeSpanSum;
                             if (docTypestat.ApproveTime_Max < approveTimeSpanSum) docTypestat.ApproveTime_Max = approveTimeSpanSum;
                             // calculazie the approval times
-                            int approveTimesSum = docTypestat.Nodes.Values.Sum(p => p.ApprovedTimes);
+                            int approveTimesSum = docTypestat.Nodes.Values.Sum(p => p.ApprovedTimes) - approveTimesBefore;
                             docTypestat.ApprovalTimesTotal += approveTimesSum;
                             docTypestat.ApprovalTimes_Avg = docTypestat.ApprovalTimesTotal / docTypestat.AccumulateApprovedDocNumber;
 
-                            int sendBackTimes = docTypestat.Nodes.Values.Sum(p => p.SendBackTimes);
+                            int sendBackTimes = docTypestat.Nodes.Values.Sum(p => p.SendBackTimes) - sendBackTimesBefore;
                             if (sendBackTimes > 0) docTypestat.BlockedDocNumber += 1;
 
-                            int overTimeTimes = docTypestat.Nodes.Values.Sum(p => p.OverTimeTimes);
+                            int overTimeTimes = docTypestat.Nodes.Values.Sum(p => p.OverTimeTimes) - overTimeTimesBefore;
                             if (overTimeTimes > 0) docTypestat.WarnedDocNumber += 1;
                         }
                     }
@@ -512,7 +515,7 @@ namespace VelnoNor.Controllers
                 string ISNULL_KEYWORD = "isnull";
                 if (RunServerFunctionObject.SystemFunction.DBType == AlveLix.PanDataBaseType.Oracle)
                 {
-                    ISNULL_KEYWORD = "nvl";
+                    ISNULL_KEYWORD = "isnull";
                 }
 
                 int overTimeCheckRows = dt.Select(string.Format("{0}(MAXSTAYTIME,0)>0", ISNULL_KEYWORD)).Length;
