@@ -479,7 +479,7 @@ namespace VelnoNor.Controllers
                 foreach (string key in cate_annual_info.Keys)
                 {
                     ArrayList itemList = cate_annual_info[key];
-                    if (last1Yearinfo != null && itemList.Count == 2)
+                    if (last1Yearinfo != null && itemList.Count == firstrow.Count - 1)
                     {
                         itemList.Add(0);
                     }
@@ -529,7 +529,7 @@ namespace VelnoNor.Controllers
                 foreach (string key in cate_annual_info.Keys)
                 {
                     ArrayList itemList = cate_annual_info[key];
-                    if (thisYearinfo != null && itemList.Count == 3)
+                    if (thisYearinfo != null && itemList.Count == firstrow.Count - 1)
                     {
                         itemList.Add(0);
                     }
