@@ -242,6 +242,35 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void TravelStatisticsSkipATripToAPlaceNotInTheAreaList()
+        {
+            TestApp.Start();
+            MobileTests.Request(MobileTests.Admin());
+            string year = DateTime.Now.Year.ToString("D4");
+            try
+            {
+                MobileTests.Exec("insert into d_parameter(id,parametercode,parametername) values (990400101,'R_Annual','年度')");
+                MobileTests.Exec("insert into d_parameter_line(id,sheetpointer_xid,valuecode,valuename,isinvalid) values (990400111,990400101,'" + year + "','" + year + "','N')");
+                MobileTests.Exec("insert into ad_node(id,nodecode,nodename,nodetype) values (990400121,'E','结束','END')");
+                MobileTests.Exec("insert into after_engage(id,billcode,comcode_xid,createdate) values (990400131,'CL-T1',100000001,localtimestamp(0))");
+                MobileTests.Exec("insert into after_engagecl(id,sheetpointer_xid,travelercount,travelplace_code,travelplace) values (990400141,990400131,1,'T99','区划外')");
+                MobileTests.Exec("insert into ad_checkdoc(id,doctablename,documentid,nextnode_xid) values (990400151,'AFTER_ENGAGE',990400131,990400121)");
+
+                System.Collections.Specialized.HybridDictionary stat = new BDAController().DoTravelDataStat();
+                Assert.True((bool)stat["success"], (string)stat["error"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_checkdoc where id=990400151");
+                MobileTests.Exec("delete from after_engagecl where id=990400141");
+                MobileTests.Exec("delete from after_engage where id=990400131");
+                MobileTests.Exec("delete from ad_node where id=990400121");
+                MobileTests.Exec("delete from d_parameter_line where id=990400111");
+                MobileTests.Exec("delete from d_parameter where id=990400101");
+            }
+        }
+
+        [Fact]
         public void NewDepartmentRecordBecomesAChildOfItsSuperiorWithTheNextCode()
         {
             TestApp.Start();

@@ -353,6 +353,11 @@ sqlTem = sqlTem + "(select " + isnull + "(max(id),99999999) + 1 from ZS_BDA_Budg
                        continue;
                    }
                    string areaCode = dr["AreaCode"].ToString();//目的地Code
+                   if (DBNull.Value.Equals(dr["AreaID"]))
+                   {
+                       errorDocCodes.Add(new Tuple<DataRow, string>(dr, "没有找到目的地区划信息,无法处理此条数据"));
+                       continue;
+                   }
                    decimal areaID = Convert.ToDecimal(dr["AreaID"]);//目的地ID
                    string areaName = dr["TRAVELPLACE"].ToString();//目的地名称
 
@@ -430,6 +435,11 @@ sqlTem = sqlTem + "(select " + isnull + "(max(id),99999999) + 1 from ZS_BDA_Budg
                        continue;
                    }
                    string areaCode = dr["AreaCode"].ToString();//目的地Code
+                   if (DBNull.Value.Equals(dr["AreaID"]))
+                   {
+                       errorDocCodes.Add(new Tuple<DataRow, string>(dr, "没有找到目的地区划信息,无法处理此条数据"));
+                       continue;
+                   }
                    decimal areaID = Convert.ToDecimal(dr["AreaID"]);//目的地ID
                    string areaName = dr["TRAVELPLACE"].ToString();//目的地名称
 
