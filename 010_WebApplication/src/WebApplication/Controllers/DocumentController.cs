@@ -39,6 +39,7 @@ namespace VelnoNor.Controllers
             List<string> repeatBillCodeList = new List<string>();
             DataTable dtCl = this.RunServerFunctionObject.DBFunction.DataSetCreate(System.Data.CommandType.Text,
                   $"select ID,TravelerIDs,TravelSDate,TravelEDate,TravelPlace_Code,TravelPlace from {SqlName(CLTableName)} where sheetpointer_xid={SqlId(docID)}").Tables[0];
+            bool isOracle = this.RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.oracle;
 
             for (int i = 0; i < dtCl.Rows.Count; i++)
             {
@@ -53,7 +54,10 @@ namespace VelnoNor.Controllers
                 string[] peo = TravelerIDs.Split(',');
                 for (int j = 0; j < peo.Length; j++)
                 {
-                    string sql = $@"select SHEETPOINTER_XID from {SqlName(CLTableName)} where sheetpointer_xid!={SqlId(docID)} and TravelPlace_Code='{SqlText(TravelPlace_Code)}' and TravelerIDs like '%{SqlText(peo[j])}%' and TravelSDate <= '{SqlText(TravelEDate)}' and TravelEDate >= '{SqlText(TravelSDate)}'";
+                    string dateCond = isOracle
+                        ? $"TravelSDate <= to_date('{SqlText(TravelEDate)}','yyyy-mm-dd') and TravelEDate >= to_date('{SqlText(TravelSDate)}','yyyy-mm-dd')"
+                        : $"TravelSDate <= '{SqlText(TravelEDate)}' and TravelEDate >= '{SqlText(TravelSDate)}'";
+                    string sql = $@"select SHEETPOINTER_XID from {SqlName(CLTableName)} where sheetpointer_xid!={SqlId(docID)} and TravelPlace_Code='{SqlText(TravelPlace_Code)}' and {TravelerMatch(peo[j])} and {dateCond}";
 
                     DataTable dt = this.RunServerFunctionObject.DBFunction.DataSetCreate(System.Data.CommandType.Text, sql).Tables[0];
                     if (dt.Rows.Count > 0)
@@ -103,12 +107,12 @@ namespace VelnoNor.Controllers
             {
                 //开始日期小于自己的结束日期 并且 结束日期大于自己的开始日期
                 string sql = $@"select SHEETPOINTER_XID from {childTableName} 
-                            where TravelerIDs like '%{SqlText(peo[i])}%' and TravelPlace_Code='{SqlText(placeCode)}' and SHEETPOINTER_XID!={SqlId(docID)} 
+                            where {TravelerMatch(peo[i])} and TravelPlace_Code='{SqlText(placeCode)}' and SHEETPOINTER_XID!={SqlId(docID)} 
                             and TravelSDate <= '{SqlText(eDate)}' and   TravelEDate >= '{SqlText(sDate)}'";
                 if (isOracle)
                 {
                     sql = $@"select SHEETPOINTER_XID from {childTableName} 
-                    where TravelerIDs like '%{SqlText(peo[i])}%' and TravelPlace_Code='{SqlText(placeCode)}' and SHEETPOINTER_XID!={SqlId(docID)} 
+                    where {TravelerMatch(peo[i])} and TravelPlace_Code='{SqlText(placeCode)}' and SHEETPOINTER_XID!={SqlId(docID)} 
                     and (TravelSDate <= to_date('{SqlText(eDate)}','yyyy-mm-dd') and TravelEDate >= to_date('{SqlText(sDate)}','yyyy-mm-dd'))";
                 }
                 DataTable dt = base.RunServerFunctionObject.DBFunction.DataSetCreate(System.Data.CommandType.Text, sql).Tables[0];
@@ -238,6 +242,12 @@ namespace VelnoNor.Controllers
         private static string SqlText(string value)
         {
             return value == null ? null : value.Replace("'", "''");
+        }
+
+        private static string TravelerMatch(string id)
+        {
+            string v = SqlText(id);
+            return $"(TravelerIDs = '{v}' or TravelerIDs like '{v},%' or TravelerIDs like '%,{v}' or TravelerIDs like '%,{v},%')";
         }
 
         private static string SqlId(string value)
