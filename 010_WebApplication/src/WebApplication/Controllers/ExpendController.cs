@@ -54,9 +54,12 @@ namespace VelnoNor.Controllers
                     throw new Exception("导入文件不存在！");
                 }
 
-                FileStream fs = new FileStream(fileNameAndDir, FileMode.Open);
-                ExcelHelper excelHelper = new ExcelHelper(fs, "", ".xls");
-                DataTable data = excelHelper.ExcelToDataTable("Sheet1", true);
+                DataTable data;
+                using (FileStream fs = new FileStream(fileNameAndDir, FileMode.Open))
+                {
+                    ExcelHelper excelHelper = new ExcelHelper(fs, "", ".xls");
+                    data = excelHelper.ExcelToDataTable("Sheet1", true);
+                }
                 if (data == null || data.Rows.Count == 0)
                 {
                     throw new Exception("未读取到数据，请检查导入文件！");
