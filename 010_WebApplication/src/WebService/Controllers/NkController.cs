@@ -267,19 +267,16 @@ left join d_parameter_line d on l.ContractSource_xid=d.id
                 }
                 dt = DBFunction.GetCardData(cardname, $"{cardname}.Sheetpointer_xid={DetailId}");
                 string[] splitsup = SupplierID.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (var unit in splitsup)
+                foreach (DataRow row in dt.Rows)
                 {
-                    foreach (DataRow row in dt.Rows)
+                    if (row["SupplierID"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Intersect(splitsup).Any())
                     {
-                        if (row["SupplierID"].ToString().IndexOf(unit) > -1)
+                        Hashtable map = new Hashtable();
+                        foreach (DataColumn header in dt.Columns)
                         {
-                            Hashtable map = new Hashtable();
-                            foreach (DataColumn header in dt.Columns)
-                            {
-                                map.Add(header.ColumnName, row[header.ColumnName].ToString());
-                            }
-                            detail.Add(map);
+                            map.Add(header.ColumnName, row[header.ColumnName].ToString());
                         }
+                        detail.Add(map);
                     }
                 }
                 return R.Success(detail);
@@ -416,6 +413,11 @@ where d.DOCTYPE = '" + doc["doctype"]?.ToString() + @"' and n.nodetype = 'End' a
                 {
                     DataRow[] rows = dt.Select("mc='" + reqlist[i] + "'");
                     xlist.Add(reqlist[i]);
+                    if (rows.Length == 0)
+                    {
+                        ysje.Add("0");
+                        zfje.Add("0");
+                    }
                     foreach (DataRow row in rows)
                     {
                         ysje.Add(row["ysje"].ToString());
@@ -508,7 +510,11 @@ where d.DOCTYPE = '" + doc["doctype"]?.ToString() + @"' and n.nodetype = 'End' a
                     }
                     sqllist.Add(appsql);
                 }
-                string sql = string.Join(" union all ", sqllist.ToArray());
+                string sql = "select t.month,convert(decimal(18,2),sum(t.amount)) amount from (" + string.Join(" union all ", sqllist.ToArray()) + ")t group by t.month";
+                if (SystemFunction.DBType == PanDataBaseType.Oracle)
+                {
+                    sql = "select t.month,CAST(sum(t.amount) AS NUMBER (10, 2)) amount from (" + string.Join(" union all ", sqllist.ToArray()) + ")t group by t.month";
+                }
                 DataTable dt = DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
 
                 List<string> ydata = new List<string>();
@@ -621,14 +627,14 @@ where d.DOCTYPE = '" + doc["doctype"]?.ToString() + @"' and n.nodetype = 'End' a
                             left join rate_budgetaccount i on l.budgetid = i.id
                             left join d_parameter_line d on i.annual_xid = d.id
                             where i.comcode_xid = {0}
-                            and d.valuename = '{1}'  and nvl(l.parentdoctype,'')= '' and l.opcategory = '{2}'
+                            and d.valuename = '{1}'  and l.parentdoctype is null and l.opcategory = '{2}'
                                 union all
                             select l.amount/10000 amount, to_number(to_char(l.inserttime,'mm')) datamonth
                             from rate_budgetaccountl l
                             left join rate_budgetaccount i on l.budgetid = i.id
                             left join d_parameter_line d on i.annual_xid = d.id
                              where i.comcode_xid = {0}
-                            and d.valuename = '{1}'   and nvl(l.parentdoctype,'')!= ''  and l.opcategory = '{2}'
+                            and d.valuename = '{1}'   and l.parentdoctype is not null  and l.opcategory = '{2}'
                              ) t group by datamonth order by datamonth";
                 }
                 //申请

@@ -76,7 +76,7 @@ namespace VelnoNor.Controllers
                     strs.Add(sql);
                 }
                 doc =
-                    RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, string.Join(" union all ", strs.ToArray())).Tables
+                    RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, "select t.year,t.month,sum(t.amount) amount from (" + string.Join(" union all ", strs.ToArray()) + ")t group by t.year,t.month").Tables
                         [0];
                 string[] years = year.Split(',');
                 List<string> rows = new List<string>();
