@@ -566,12 +566,12 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void UserToolFindsUsersWithDecryptedPassword()
+        public void UserToolFindsUsersWithoutTheirPassword()
         {
             Admin();
             R r = new ICSToolController().FindUser(JObject.FromObject(new { usercode = "admin", username = "", orgname_xid = "" }));
             HybridDictionary admin = ((List<HybridDictionary>)r["data"]).Single();
-            Assert.Equal("123456", admin["password"]);
+            Assert.Equal("", admin["password"]);
             Assert.Equal("系统管理员", ((List<HybridDictionary>)new ICSToolController().GetRoleAll(JObject.FromObject(new { id = "100000001" }))["data"])[0]["rolename"]);
         }
 

@@ -100,9 +100,9 @@ where 1 = 1 ";
 
             foreach (var row in data.Rows)
             {
-                //密码解密
+                //密码不返回
                 if (((DataRow)row)["password"].ToString().Length > 0)
-                    ((DataRow)row)["password"] = StringDesEncryptDecrypt.DesDecrypt(((DataRow)row)["password"].ToString());
+                    ((DataRow)row)["password"] = "";
 
                 //身份证解密
                 if (((DataRow)row)["ids"].ToString().Length > 0)
