@@ -94,6 +94,30 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void AssetStatisticsSkipAnAssetWithoutDepartment()
+        {
+            TestApp.Start();
+            MobileTests.Request(MobileTests.Admin());
+            string year = DateTime.Now.Year.ToString("D4");
+            try
+            {
+                MobileTests.Exec("insert into d_parameter(id,parametercode,parametername) values (990700201,'R_Annual','年度')");
+                MobileTests.Exec("insert into d_parameter_line(id,sheetpointer_xid,valuecode,valuename,isinvalid) values (990700211,990700201,'" + year + "','" + year + "','N')");
+                MobileTests.Exec("insert into rate_assetinfo(id,assetvalue,accumulateddepreciation) values (990700221,300,0)");
+
+                HybridDictionary result = new BDAController().updBDAStatsDataAsset();
+                Assert.True((bool)result["success"], (string)result["error"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ZS_BDA_Asset where AnnualName='" + year + "'");
+                MobileTests.Exec("delete from rate_assetinfo where id=990700221");
+                MobileTests.Exec("delete from d_parameter_line where id=990700211");
+                MobileTests.Exec("delete from d_parameter where id=990700201");
+            }
+        }
+
+        [Fact]
         public void WindowRightTakenFromARoleIsTakenFromItsChildRolesToo()
         {
             TestApp.Start();

@@ -82,7 +82,7 @@ namespace VelnoNor.Controllers {
                     decimal AccumulatedDepreciation = 0;//累计折旧
                     int ChangeCnt = 0;
                     foreach (HybridDictionary dic in arrassets) {
-                        if (dic["ComCode"].ToString().Equals(r["ComCode"].ToString())) {
+                        if (Convert.ToString(dic["ComCode"]).Equals(r["ComCode"].ToString())) {
                             count++;
                             assetValue += Convert.ToDecimal(dic["AssetValue"]);
                             AccumulatedDepreciation += Convert.ToDecimal(dic["AccumulatedDepreciation"]);
@@ -184,7 +184,7 @@ namespace VelnoNor.Controllers {
 INSERT INTO ZS_BDA_Asset(
 Annual_xID,AnnualCode,AnnualName,Com_xID,ComCode,ComName,
 UpateTime,TotalNumber,AddedNumber,DisposedNumber,FoundNumber,MissedNumber,ChangedNumber,TotalAmount,AddedAmount,DisposedAmount,FoundAmount,MissedAmount,DepreciatedAmount,ID)VALUES({0},'{1}','{2}',{3},'{4}','{5}',{18},{6},{9},{11},{13},{14},{17},{7},{10},{12},{15},{16},{8},{19});",
-                                    row["Annual_xID"], row["AnnualCode"], row["AnnualName"], r["Com_xID"], r["ComCode"], r["ComName"], count, assetValue, AccumulatedDepreciation, dtAddCnt.Rows[0]["totalAddCnt"], dtAddCnt.Rows[0]["totalAddAmount"], dtscrap.Rows[0]["totalCnt"], dtscrap.Rows[0]["totalAmount"], Convert.ToInt32(dtLkeep.Rows[0]["totalCnt"])+ Convert.ToInt32(dtOkeep.Rows[0]["totalCnt"]), Convert.ToInt32(dtkeep2.Rows[0]["totalCnt"]) + Convert.ToInt32(dtkeep1.Rows[0]["totalCnt"]), Convert.ToInt32(dtLkeep.Rows[0]["totalAmount"]) + Convert.ToInt32(dtOkeep.Rows[0]["totalAmount"]), Convert.ToInt32(dtkeep2.Rows[0]["totalAmount"]) + Convert.ToInt32(dtkeep1.Rows[0]["totalAmount"]), ChangeCnt, PanIsnullDate, "(select "+ DBPanIsnull1 + "(max(id),99999999) + 1 from ZS_BDA_Asset)"
+                                    row["Annual_xID"], row["AnnualCode"], row["AnnualName"], r["Com_xID"], r["ComCode"], r["ComName"], count, assetValue, AccumulatedDepreciation, dtAddCnt.Rows[0]["totalAddCnt"], dtAddCnt.Rows[0]["totalAddAmount"], dtscrap.Rows[0]["totalCnt"], dtscrap.Rows[0]["totalAmount"], Convert.ToInt32(dtLkeep.Rows[0]["totalCnt"])+ Convert.ToInt32(dtOkeep.Rows[0]["totalCnt"]), Convert.ToInt32(dtkeep2.Rows[0]["totalCnt"]) + Convert.ToInt32(dtkeep1.Rows[0]["totalCnt"]), Convert.ToDecimal(dtLkeep.Rows[0]["totalAmount"]) + Convert.ToDecimal(dtOkeep.Rows[0]["totalAmount"]), Convert.ToDecimal(dtkeep2.Rows[0]["totalAmount"]) + Convert.ToDecimal(dtkeep1.Rows[0]["totalAmount"]), ChangeCnt, PanIsnullDate, "(select "+ DBPanIsnull1 + "(max(id),99999999) + 1 from ZS_BDA_Asset)"
                                  );
                         sbBuilder2.AppendLine(sqlDr);
                 }
@@ -214,7 +214,7 @@ UpateTime,TotalNumber,AddedNumber,DisposedNumber,FoundNumber,MissedNumber,Change
                 DataRow[] rs = dt_orgNode.Select("RECORDID=" + ORGCODE_XID);
                 if (rs.Length > 0) {
                     DataRow dr = rs[0];
-                    if (DBNull.Value.Equals(dr["PARENTID"])) {
+                    if (DBNull.Value.Equals(dr["PARENTID"]) || "Y".Equals(dr["ISCOMPANY"].ToString())) {
                         dic.Add("Com_xID", dr["RECORDID"].ToString());
                         dic.Add("ComCode", dr["CODE"].ToString());
                         dic.Add("ComName", dr["NAME"].ToString());
