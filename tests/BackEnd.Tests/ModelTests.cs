@@ -62,6 +62,24 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void DocumentTypeWithOneAmountRuleHasAmountControl()
+        {
+            TestApp.Start();
+            MobileTests.Request(MobileTests.Admin());
+            try
+            {
+                MobileTests.Exec("insert into ad_menutree(id,name,doctype) values (990700101,'总额控制测试','总额控制测试')");
+                MobileTests.Exec("insert into ad_amountvalidation(id,doctype_xid) values (990700102,990700101)");
+                Assert.Equal("Y", new ModelController().ValidationDoctype(JObject.FromObject(new { doctype = "总额控制测试" })));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_amountvalidation where id=990700102");
+                MobileTests.Exec("delete from ad_menutree where id=990700101");
+            }
+        }
+
+        [Fact]
         public void AssetStatisticsCountOnlyTheFinishedDocumentsOfTheCurrentYear()
         {
             TestApp.Start();

@@ -522,7 +522,7 @@ where b.DOCTYPE='" + (docType ?? "").Replace("'", "''") + "'";
             DataTable dt = DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
 
             string returnValue = "N";
-            if (dt.Rows.Count > 1)
+            if (dt.Rows.Count > 0)
             {
                 returnValue = "Y";
             }
