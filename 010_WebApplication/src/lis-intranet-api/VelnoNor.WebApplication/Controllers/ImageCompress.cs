@@ -123,7 +123,7 @@ namespace VelnoNor.Controllers
             {
                 Bitmap bmp;
                 byte[] arr = Convert.FromBase64String(inputStr);
-                using (MemoryStream ms = new MemoryStream(arr))
+                MemoryStream ms = new MemoryStream(arr);
                 {
                     bmp = new Bitmap(ms);
                 }
