@@ -353,7 +353,6 @@ namespace VelnoNor.Controllers
         }
         [HttpPost]
         [DecryptoParam]
-        [AllowAnonymous]
         public R loadReportCellData(JObject p)
         {
             //报表ID
@@ -417,6 +416,7 @@ namespace VelnoNor.Controllers
                         FieldToValue value = new FieldToValue(col.ColumnName, (PanExpressionValueType)Enum.Parse(typeof(PanExpressionValueType), GetExpDataTypeNameString(col.DataType)), null);
                         fValueList.Add(value);
                     }
+                    fieldToValueList.Add(fValueList);
                 }
             }
 
@@ -427,7 +427,7 @@ namespace VelnoNor.Controllers
                     int detailRowIndex = a.Rows.FindIndex(row => row.Type == "Detail");
                     DataTable table = ds.Tables[a.dataSourceName];
 
-                    int addRow = table.Rows.Count;
+                    int addRow = Math.Max(table.Rows.Count, 1);
 
 
                     a.Rows.ForEach(row =>
