@@ -177,6 +177,26 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void BackNodesOfADocumentSubmittedFromAStartNodeThatTakesDocumentsBack()
+        {
+            TestApp.Start();
+            MobileTests.Request(Admin());
+            try
+            {
+                // 开始节点可退回(CanBackIn)：提交记录的节点就是开始节点
+                MobileTests.Exec("insert into AD_NODE(ID,SHEETPOINTER_XID,NODECODE,NODENAME,NODETYPE,GROUPINDEX,CANBACKIN) values(990890401,990890400,'01','开始','Start',1,'Y'),(990890402,990890400,'02','审批','Normal',1,'N')");
+                MobileTests.Exec("insert into AD_CHECKDOC(ID,WORKFLOW_XID,NEXTNODE_XID,DOCTYPE,DOCTABLENAME,DOCUMENTID,CREATEBYUSERNAME_XID) values(990890411,990890400,990890402,'其他申请','Rate_OtherApply',990890401,100000001)");
+                MobileTests.Exec("insert into AD_CHECKINFO(ID,SHEETPOINTER_XID,NODE_XID,APPROVEDUSER_XID,APPROVEDTIME,ISAPPROVED,ISUSING) values(990890421,990890411,990890401,100000001,localtimestamp(0),'Y','Y')");
+                Assert.Contains("\"NodeId\":\"990890401\"", new MobileService.MobileService().GetCanBackNodes("990890411"));
+            }
+            finally
+            {
+                DeleteDocuments(990890400);
+                MobileTests.Exec("delete from AD_NODE where ID in (990890401,990890402)");
+            }
+        }
+
+        [Fact]
         public void BatchApprovalDrivesEveryListedDocument()
         {
             TestApp.Start();

@@ -52,6 +52,25 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void NoticePublishedToTheCompanyOfTheUserIsListed()
+        {
+            WeChatWorkAuthController controller = Controller();
+            try
+            {
+                // admin 属办公室(100000002)，其上级为单位(100000001)
+                MobileTests.Exec("insert into AD_NOTICE(ID,THEME,NOTICE) values(990200201,'企业微信单位通知','内容')");
+                MobileTests.Exec("insert into AD_NOTICEPUBLISH(ID,SHEETPOINTER_XID,TO_DEPARTNAME_XID) values(990200211,990200201,100000001)");
+                R result = controller.GetMyNoticeList(JObject.Parse("{\"pageIndex\":1,\"pageSize\":100}"));
+                Assert.Contains((List<HybridDictionary>)result["list"], n => Convert.ToDecimal(n["id"]) == 990200201m);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from AD_NOTICEPUBLISH where ID=990200211");
+                MobileTests.Exec("delete from AD_NOTICE where ID=990200201");
+            }
+        }
+
+        [Fact]
         public void MobileApiUploadedAttachmentCanBeDownloaded()
         {
             TestApp.Start();

@@ -119,7 +119,7 @@ public partial class MobileServiceAccess : PanWebBase
                                                     on cf.workflowcode_xid=a.workflow_xid and cf.nodecode_xid=a.nextnode_xid left join ZS_EXT_DOCDATA b
                                                     on a.ID=b.CHECKDOCID left join AD_CHECKUSER c
                                                     on c.CHECKDOCID_XID=a.ID
-                                                    where c.TOUSER_XID={0} or (a.CREATEBYUSERNAME_XID={0} and b.ISRETURNEDSTART='Y')", userId);
+                                                    where (c.TOUSER_XID={0} or (a.CREATEBYUSERNAME_XID={0} and b.ISRETURNEDSTART='Y'))", userId);
             if (!String.IsNullOrWhiteSpace(DocType))
             {
                 if (DocType.ToLower().IndexOf("where doctype in") >= 0)

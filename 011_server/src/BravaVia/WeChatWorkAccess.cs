@@ -404,7 +404,8 @@ namespace VelnoNor.WeChatWork
                 AD_CHECKDOC CheckDoc = (AD_CHECKDOC)RunServerFunctionObject.DBFunction.Select("AD_CheckDoc", docid);
                 DataTable startNode = RunServerFunctionObject.DBFunction.GetCardData("AD_Node",
                 "AD_Node.SheetPointer_xID = " + CheckDoc.WorkFlow_xID.Value.ToString() + " and AD_Node.NodeType='Start'");
-                CanBackNodeList.Add(Convert.ToDecimal(startNode.Rows[0]["ID"]), Convert.ToString(startNode.Rows[0]["NodeName"]));
+                if (!CanBackNodeList.ContainsKey(Convert.ToDecimal(startNode.Rows[0]["ID"])))
+                    CanBackNodeList.Add(Convert.ToDecimal(startNode.Rows[0]["ID"]), Convert.ToString(startNode.Rows[0]["NodeName"]));
             }
             else
             {
@@ -601,6 +602,7 @@ namespace VelnoNor.WeChatWork
         /// <returns></returns>
         public List<HybridDictionary> GetToDoList(int totalNum, int PageIndex, int PageSize, string DocType)
         {
+            DocType = ToSqlInList(DocType);
             string roleId = RunServerFunctionObject.CurrentUserID.ToString();
 
             /* 计算总数 */
@@ -762,7 +764,7 @@ namespace VelnoNor.WeChatWork
                                                     on cf.workflowcode_xid=a.workflow_xid and cf.nodecode_xid=a.nextnode_xid left join ZS_EXT_DOCDATA b
                                                     on a.ID=b.CHECKDOCID left join AD_CHECKUSER c
                                                     on c.CHECKDOCID_XID=a.ID
-                                                    where c.TOUSER_XID={0} or (a.CREATEBYUSERNAME_XID={0} and b.ISRETURNEDSTART='Y')", roleId);
+                                                    where (c.TOUSER_XID={0} or (a.CREATEBYUSERNAME_XID={0} and b.ISRETURNEDSTART='Y'))", roleId);
 
             if (!string.IsNullOrWhiteSpace(DocType))
             {
@@ -770,7 +772,7 @@ namespace VelnoNor.WeChatWork
                 {
                     DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
                 }
-                countSql += " and a.DocType in('" + DocType + "') ";
+                countSql += " and a.DocType in('" + ToSqlInList(DocType) + "') ";
             }
             int TotalNum = Convert.ToInt32(GetExecuteScalar<decimal>(countSql));
 
@@ -873,7 +875,7 @@ namespace VelnoNor.WeChatWork
                 if (isOptionXID)
                 {
                     VelnoNorSimpleExpression.FieldToValue fieldToValue_xID = new VelnoNorSimpleExpression.FieldToValue(GetFieldName(field, useEnName) + "_Xid", VelnoNorSimpleExpression.PanExpressionValueType.Decimal,
-                    row[field.Name]);
+                    row[field.Name + "_xID"]);
                     fieldToValues.Add(fieldToValue_xID);
                 }
             }
@@ -1330,6 +1332,21 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
         }
 
         /// <summary>
+        /// 将单据类型列表转换为SQL in条件中使用的字符串
+        /// </summary>
+        /// <param name="values">单据类型列表</param>
+        /// <returns></returns>
+        internal static string ToSqlInList(string values)
+        {
+            if (string.IsNullOrWhiteSpace(values))
+                return values;
+            string[] parts = values.Split(',');
+            for (int k = 0; k < parts.Length; k++)
+                parts[k] = parts[k].Trim().Trim('\'').Replace("'", "''");
+            return string.Join("','", parts);
+        }
+
+        /// <summary>
         /// 获取DataTable的wrapped函数
         /// </summary>
         /// <param name="sql">Query SQL</param>
@@ -1465,7 +1482,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                         ) t WHERE t.""rownum"" <= {3}
                     ) where ""rownum"" > {4}"
                     , RunServerFunctionObject.CurrentUserID.ToString(), FromTime
-                    , IsQueryByDocType ? " and AD_CheckDoc.DocType in('" + DocType + "') " : " "
+                    , IsQueryByDocType ? " and AD_CheckDoc.DocType in('" + ToSqlInList(DocType) + "') " : " "
                     , ToIndex.ToString(), FromIndex.ToString());
             }
             else
@@ -1515,7 +1532,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                           t.rownum > {3} AND t.rownum <= {4}
                          order by CheckTime desc"
                     , RunServerFunctionObject.CurrentUserID.ToString(), FromTime
-                    , IsQueryByDocType ? " and AD_CheckDoc.DocType in('" + DocType + "') " : ""
+                    , IsQueryByDocType ? " and AD_CheckDoc.DocType in('" + ToSqlInList(DocType) + "') " : ""
                     , FromIndex.ToString(), ToIndex.ToString());
             }
 
@@ -1569,7 +1586,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
 		                    WHERE AD_CheckDoc.ID in(
                                   select distinct SheetPointer_xid from Ad_CheckInfo where ApprovedUser_Xid = {0} 
                                     AND to_char(ApprovedTime,'yyyy-mm-dd') >= '{1}'){2}", UserID.ToString(), FromTime, IsQueryByDocType ? 
-                                    " and AD_CheckDoc.DocType in('" + DocType + "') " : "");
+                                    " and AD_CheckDoc.DocType in('" + ToSqlInList(DocType) + "') " : "");
 
             }
             else
@@ -1581,7 +1598,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                     WHERE AD_CheckDoc.ID in(select distinct SheetPointer_xid from Ad_CheckInfo where ApprovedUser_Xid = {0}
 					    AND SubString(convert(VARCHAR, ApprovedTime, 121), 1, 10) >= SubString(convert(VARCHAR, '{1}', 121), 1, 10)) {2}",
                     UserID.ToString(), FromTime, IsQueryByDocType ?
-                        " and AD_CheckDoc.DocType in('" + DocType + "') " : " ");
+                        " and AD_CheckDoc.DocType in('" + ToSqlInList(DocType) + "') " : " ");
             }
 
             int TotalNum = Convert.ToInt32(GetExecuteScalar<decimal>(countSql));
@@ -1639,6 +1656,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
 
             /* 构造Sql语句 */
             string sql = "";        //构造Sql语句。
+            DocType = ToSqlInList(DocType);
             if (RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.Oracle)
             {
                 sql = @"select * from(
@@ -1750,6 +1768,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             }
 
             string countSql = "";
+            DocType = ToSqlInList(DocType);
             if (RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.Oracle)
             {
                 countSql = @"SELECT count(distinct AD_CheckDoc.ID)
@@ -2090,13 +2109,13 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
                 switch (field.Type)
                 {
                     case PanCardFieldType.Null:
+                    case PanCardFieldType.String:
                         fieldToValues.Add(new VelnoNorSimpleExpression.FieldToValue(field.Description, VelnoNorSimpleExpression.PanExpressionValueType.String, colValue));
                         break;
                     case PanCardFieldType.Decimal:
                     case PanCardFieldType.Option:
                     case PanCardFieldType.Int:
                     case PanCardFieldType.Binary:
-                    case PanCardFieldType.String:
                         fieldToValues.Add(new VelnoNorSimpleExpression.FieldToValue(field.Description, VelnoNorSimpleExpression.PanExpressionValueType.Decimal, colValue));
                         break;
                     case PanCardFieldType.BitOption:
@@ -2223,7 +2242,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理部门
             StringCollection orgList = RunServerFunctionObject.SystemFunction.GetOrg(RunServerFunctionObject.CurrentUserCode);
             StringBuilder sbOrg = new StringBuilder();
-            for (int i = 0; i < orgList.Count - 1; i++)
+            for (int i = 0; i < orgList.Count; i++)
             {
                 sbOrg.Append(orgList[i] + ",");
             }
@@ -2332,7 +2351,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理部门
             StringCollection orgList = RunServerFunctionObject.SystemFunction.GetOrg(RunServerFunctionObject.CurrentUserCode);
             StringBuilder sbOrg = new StringBuilder();
-            for (int i = 0; i < orgList.Count - 1; i++)
+            for (int i = 0; i < orgList.Count; i++)
             {
                 sbOrg.Append(orgList[i] + ",");
             }

@@ -170,13 +170,14 @@ namespace VelnoNor.WeChatWork
                                                     on cf.workflowcode_xid=a.workflow_xid and cf.nodecode_xid=a.nextnode_xid left join ZS_EXT_DOCDATA b
                                                     on a.ID=b.CHECKDOCID left join AD_CHECKUSER c
                                                     on c.CHECKDOCID_XID=a.ID
-                                                    where c.TOUSER_XID={0} or (a.CREATEBYUSERNAME_XID={0} and b.ISRETURNEDSTART='Y')",UserID);
+                                                    where (c.TOUSER_XID={0} or (a.CREATEBYUSERNAME_XID={0} and b.ISRETURNEDSTART='Y'))",UserID);
                 if (!string.IsNullOrWhiteSpace(DocType))
                 {
                     if (DocType.ToLower().IndexOf("where doctype in") >= 0)
                     {
                         DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
                     }
+                    DocType = WeChatWorkAccess.ToSqlInList(DocType);
                     sql = sql + " and a.DocType in('" + DocType + "') ";
                 }
                 DataTable beforeTable = GetDataTable(sql);
@@ -617,6 +618,7 @@ namespace VelnoNor.WeChatWork
                 {
                     DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
                 }
+                DocType = WeChatWorkAccess.ToSqlInList(DocType);
 
                 string strSQL = "";
                 if (DBType == PanDataBaseType.ORACLE)
@@ -1016,6 +1018,7 @@ namespace VelnoNor.WeChatWork
                 {
                     DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
                 }
+                DocType = WeChatWorkAccess.ToSqlInList(DocType);
 
                 string strSQL = "";
                 if (DBType == PanDataBaseType.ORACLE)

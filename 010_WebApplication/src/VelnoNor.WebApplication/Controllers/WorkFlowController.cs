@@ -1872,7 +1872,8 @@ namespace VelnoNor.Controllers
                 {
                     AD_CHECKDOC checkDoc = (AD_CHECKDOC)RunServerFunctionObject.DBFunction.Select("AD_CheckDoc", checkDocId);
                     DataTable dtStartNode = RunServerFunctionObject.DBFunction.GetCardData("AD_Node", "AD_Node." + VelnoNor.Cards.AD_NODE.Field_SheetPointer_xID + " = " + checkDoc.WorkFlow_xID.Value.ToString() + " and AD_Node.NodeType='Start'");
-                    dictNode.Add(Convert.ToDecimal(dtStartNode.Rows[0][VelnoNor.Cards.AD_NODE.Field_ID]), Convert.ToString(dtStartNode.Rows[0][VelnoNor.Cards.AD_NODE.Field_NodeName]));
+                    if (!dictNode.ContainsKey(Convert.ToDecimal(dtStartNode.Rows[0][VelnoNor.Cards.AD_NODE.Field_ID])))
+                        dictNode.Add(Convert.ToDecimal(dtStartNode.Rows[0][VelnoNor.Cards.AD_NODE.Field_ID]), Convert.ToString(dtStartNode.Rows[0][VelnoNor.Cards.AD_NODE.Field_NodeName]));
                 }
                 else
                 {

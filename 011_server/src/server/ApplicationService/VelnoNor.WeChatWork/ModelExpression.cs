@@ -184,7 +184,7 @@ namespace VelnoNor.WeChatWork
                 if (cardField.DependentField != null && cardField.ValueSet != null)
                 {
                     var tempFieldValue = new FieldToValue(GetFieldName(cardField, useEnName) + "_Xid", PanExpressionValueType.IntegerType,
-                        dataRow[cardField.Name]);
+                        dataRow[cardField.Name + "_xID"]);
                     fieldValues.Add(tempFieldValue);
                 }
             }

@@ -268,7 +268,7 @@ namespace ICSServerFunction
                     }
                     else
                     {
-                        FieldToValue fieldToBillID = new FieldToValue(cardfield.Description + "_Xid", PanExpressionValueType.Float, dr1[cardfield.Name]);
+                        FieldToValue fieldToBillID = new FieldToValue(cardfield.Description + "_Xid", PanExpressionValueType.Float, dr1[cardfield.Name + "_Xid"]);
                         fieldAndValues.Add(fieldToBillID);
                     }
                 }

@@ -1172,7 +1172,7 @@ namespace govServerFunction
                     }
                     else
                     {
-                        FieldToValue tempFV = new FieldToValue(field.Description + "_Xid", PanExpressionValueType.Numeric, dr[(field.Name)]);
+                        FieldToValue tempFV = new FieldToValue(field.Description + "_Xid", PanExpressionValueType.Numeric, dr[field.Name + "_Xid"]);
                         fvc.Add(tempFV);
                     }
                 }
