@@ -3584,7 +3584,8 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                return Wrapper(ex);
+                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ret, new Newtonsoft.Json.JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
             }
         }
         /// <summary>
@@ -3707,7 +3708,8 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                return Wrapper(ex);
+                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ret, new Newtonsoft.Json.JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
             }
         }
         /// <summary>
@@ -3800,7 +3802,8 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                return Wrapper(ex);
+                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ret, new Newtonsoft.Json.JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
             }
         }
         /// <summary>
@@ -4025,7 +4028,8 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                return Wrapper(ex);
+                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
+                return Newtonsoft.Json.JsonConvert.SerializeObject(ret, new Newtonsoft.Json.JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
             }
         }
         #endregion

@@ -58,7 +58,8 @@ namespace VelnoNor.WeChatWork
             }
             catch (System.Exception ex)
             {
-                return Wrapper(ex);
+                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
+                return JsonConvert.SerializeObject(ret, new JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
             }
         }
 
