@@ -3584,8 +3584,7 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
-                return Newtonsoft.Json.JsonConvert.SerializeObject(ret, new Newtonsoft.Json.JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
+                return Wrapper(ex, "N");
             }
         }
         /// <summary>
@@ -3708,8 +3707,7 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
-                return Newtonsoft.Json.JsonConvert.SerializeObject(ret, new Newtonsoft.Json.JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
+                return Wrapper(ex, "N");
             }
         }
         /// <summary>
@@ -3802,8 +3800,7 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
-                return Newtonsoft.Json.JsonConvert.SerializeObject(ret, new Newtonsoft.Json.JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
+                return Wrapper(ex, "N");
             }
         }
         /// <summary>
@@ -4028,8 +4025,7 @@ namespace VelnoNor.WeChatWork
             }
             catch (Exception ex)
             {
-                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
-                return Newtonsoft.Json.JsonConvert.SerializeObject(ret, new Newtonsoft.Json.JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
+                return Wrapper(ex, "N");
             }
         }
         #endregion
@@ -4394,11 +4390,12 @@ namespace VelnoNor.WeChatWork
         /// Hashtable二步包装
         /// </summary>
         /// <param name="obj"></param>
+        /// <param name="success">成功标志：Y 成功，N 失败</param>
         /// <returns></returns>
-        public string Wrapper(object obj)
+        public string Wrapper(object obj, string success = "Y")
         {
             Hashtable hs = new Hashtable();
-            hs.Add("Success","Y");
+            hs.Add("Success",success);
             hs.Add("Result",obj);
             Newtonsoft.Json.JsonSerializerSettings settings = new Newtonsoft.Json.JsonSerializerSettings();
             settings.DateFormatString = "yyyy-MM-dd HH:mm:ss";

@@ -58,8 +58,7 @@ namespace VelnoNor.WeChatWork
             }
             catch (System.Exception ex)
             {
-                var ret = new Hashtable { { "Success", "N" }, { "Result", ex } };
-                return JsonConvert.SerializeObject(ret, new JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" });
+                return Wrapper(ex, "N");
             }
         }
 
@@ -247,10 +246,10 @@ namespace VelnoNor.WeChatWork
         /// <summary>
         /// 包装结果转换成json
         /// </summary>
-        public String Wrapper(Object obj)
+        public String Wrapper(Object obj, String success = "Y")
         {
             var ret = new Hashtable();
-            ret.Add("Success", "Y");
+            ret.Add("Success", success);
             ret.Add("Result", obj);
             var setting = new JsonSerializerSettings
             {
