@@ -124,7 +124,7 @@ public partial class MobileServiceAccess : PanWebBase
             {
                 if (DocType.ToLower().IndexOf("where doctype in") >= 0)
                 {
-                    DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                    DocType = VelnoNor.WeChatWork.WeChatWorkAccess.StripDocTypeFilter(DocType);
                 }
                 DocType = String.Join("','", DocType.Split(new string[] { "','" }, StringSplitOptions.None).Select(t => t.Replace("'", "''")));
                 idSql = idSql + " and a.DocType in('" + DocType + "') ";

@@ -770,7 +770,7 @@ namespace VelnoNor.WeChatWork
             {
                 if (DocType.ToLower().IndexOf("where doctype in") >= 0)
                 {
-                    DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                    DocType = StripDocTypeFilter(DocType);
                 }
                 countSql += " and a.DocType in('" + ToSqlInList(DocType) + "') ";
             }
@@ -1332,6 +1332,17 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
         }
 
         /// <summary>
+        /// 去掉单据类型条件中的“where doctype in”（不分大小写）及括号引号，单据类型本身保持原样
+        /// </summary>
+        /// <param name="docType">含“where doctype in”的单据类型条件</param>
+        /// <returns></returns>
+        internal static string StripDocTypeFilter(string docType)
+        {
+            int at = docType.ToLower().IndexOf("where doctype in");
+            return docType.Remove(at, "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+        }
+
+        /// <summary>
         /// 将单据类型列表转换为SQL in条件中使用的字符串
         /// </summary>
         /// <param name="values">单据类型列表</param>
@@ -1405,7 +1416,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理单据类型
             if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                DocType = StripDocTypeFilter(DocType);
             }
 
             /* 计算总数 */
@@ -1573,7 +1584,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理单据类型
             if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                DocType = StripDocTypeFilter(DocType);
             }
 
             string countSql = "";
@@ -1628,7 +1639,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理单据类型
             if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                DocType = StripDocTypeFilter(DocType);
             }
 
             /* 计算总数 */
@@ -1764,7 +1775,7 @@ where i.doctablename='" + card.Name + "' and i.docid=" + docID + " order by i.ID
             //处理单据类型
             if (IsQueryByDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                DocType = StripDocTypeFilter(DocType);
             }
 
             string countSql = "";

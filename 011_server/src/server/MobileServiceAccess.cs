@@ -175,7 +175,7 @@ namespace VelnoNor.WeChatWork
                 {
                     if (DocType.ToLower().IndexOf("where doctype in") >= 0)
                     {
-                        DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                        DocType = WeChatWorkAccess.StripDocTypeFilter(DocType);
                     }
                     DocType = WeChatWorkAccess.ToSqlInList(DocType);
                     sql = sql + " and a.DocType in('" + DocType + "') ";
@@ -616,7 +616,7 @@ namespace VelnoNor.WeChatWork
 
                 if (exists && DocType.ToLower().IndexOf("where doctype in") >= 0)
                 {
-                    DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                    DocType = WeChatWorkAccess.StripDocTypeFilter(DocType);
                 }
                 DocType = WeChatWorkAccess.ToSqlInList(DocType);
 
@@ -1016,7 +1016,7 @@ namespace VelnoNor.WeChatWork
 
                 if (exists && DocType.ToLower().IndexOf("where doctype in") >= 0)
                 {
-                    DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                    DocType = WeChatWorkAccess.StripDocTypeFilter(DocType);
                 }
                 DocType = WeChatWorkAccess.ToSqlInList(DocType);
 

@@ -49,7 +49,7 @@ public partial class MobileServiceAccess : PanWebBase
 
             if (IsFiterDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                DocType = VelnoNor.WeChatWork.WeChatWorkAccess.StripDocTypeFilter(DocType);
 
             }
             DocType = string.Join("','", (DocType ?? "").Split(new string[] { "','" }, StringSplitOptions.None).Select(t => t.Replace("'", "''")));
@@ -442,7 +442,7 @@ public partial class MobileServiceAccess : PanWebBase
 
             if (IsFiterDocType && DocType.ToLower().IndexOf("where doctype in") >= 0)
             {
-                DocType = DocType.Remove(DocType.ToLower().IndexOf("where doctype in"), "where doctype in".Length).Replace("('", "").Replace("')", "").Trim();
+                DocType = VelnoNor.WeChatWork.WeChatWorkAccess.StripDocTypeFilter(DocType);
 
             }
             DocType = string.Join("','", (DocType ?? "").Split(new string[] { "','" }, StringSplitOptions.None).Select(t => t.Replace("'", "''")));
