@@ -512,13 +512,7 @@ namespace VelnoNor.Controllers
                 TimeSpan timeSpan = lastTime - firstTime;
                 int approveTimes = dt.Select("ISAPPROVED='N' and NODETYPE<>'Start'").Length;
                 bool isOverTime = false;
-                string ISNULL_KEYWORD = "isnull";
-                if (RunServerFunctionObject.SystemFunction.DBType == AlveLix.PanDataBaseType.Oracle)
-                {
-                    ISNULL_KEYWORD = "isnull";
-                }
-
-                int overTimeCheckRows = dt.Select(string.Format("{0}(MAXSTAYTIME,0)>0", ISNULL_KEYWORD)).Length;
+                int overTimeCheckRows = dt.Select("isnull(MAXSTAYTIME,0)>0").Length;
                 if (overTimeCheckRows > 0)
                 {
                     DataRow prevRow = null;
