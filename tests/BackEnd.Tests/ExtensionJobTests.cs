@@ -2730,38 +2730,18 @@ namespace BackEnd.Tests
                 change.Add("IsPreBuy", "N");
                 Meta.UpdateSingle(admin, "Pur_BuyApplyL", change);
                 Assert.Equal("N", Scalar("select ISPREBUY from PUR_BUYAPPLY where ID=882050021"));
+
+                // 申请另有一行预采购明细时，再保存一行非预采购明细，申请仍为预采购
+                Exec("insert into PUR_BUYAPPLYL(ID,SHEETPOINTER_XID,BUDGETID,ISPREBUY) values(882050023,882050021,882050022,'Y')");
+                values["IsPreBuy"] = "N";
+                Meta.CreateSingle(admin, "Pur_BuyApplyL", values);
+                Assert.Equal("Y", Scalar("select ISPREBUY from PUR_BUYAPPLY where ID=882050021"));
             }
             finally
             {
                 Exec("delete from PUR_BUYAPPLYL where SHEETPOINTER_XID=882050021");
                 Exec("delete from RATE_BUDGETACCOUNT where ID=882050022");
                 Exec("delete from PUR_BUYAPPLY where ID=882050021");
-            }
-        }
-
-        [Fact]
-        public void PurchaseLineSavedAfterAPreBoughtLineKeepsTheApplicationPreBought()
-        {
-            TestApp.Start();
-            PanSession admin = MobileTests.Admin();
-            NameValueCollection values = new NameValueCollection();
-            values.Add("SheetPointer_xID", "884400071");
-            values.Add("BudgetID", "884400072");
-            values.Add("IsPreBuy", "N");
-            try
-            {
-                // 申请已有一行预采购明细(预算 884400072 无冻结余额)；再经卡片保存一行非预采购明细，申请仍为预采购
-                Exec("insert into PUR_BUYAPPLY(ID,ISPREBUY) values(884400071,'Y')");
-                Exec("insert into RATE_BUDGETACCOUNT(ID,FROZENREMAIN) values(884400072,0)");
-                Exec("insert into PUR_BUYAPPLYL(ID,SHEETPOINTER_XID,BUDGETID,ISPREBUY) values(884400073,884400071,884400072,'Y')");
-                Meta.CreateSingle(admin, "Pur_BuyApplyL", values);
-                Assert.Equal("Y", Scalar("select ISPREBUY from PUR_BUYAPPLY where ID=884400071"));
-            }
-            finally
-            {
-                Exec("delete from PUR_BUYAPPLYL where SHEETPOINTER_XID=884400071");
-                Exec("delete from RATE_BUDGETACCOUNT where ID=884400072");
-                Exec("delete from PUR_BUYAPPLY where ID=884400071");
             }
         }
 

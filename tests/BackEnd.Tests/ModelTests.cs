@@ -93,6 +93,8 @@ namespace BackEnd.Tests
                 MobileTests.Exec("insert into rate_assetputin(id,comcode_xid,createdate) values (990700031,100000001,localtimestamp(0)),(990700032,100000001,to_date('2020-05-01','yyyy-mm-dd'))");
                 MobileTests.Exec("insert into rate_assetputinl(id,sheetpointer_xid,num,amount) values (990700041,990700031,2,500),(990700042,990700032,7,900)");
                 MobileTests.Exec("insert into ad_checkdoc(id,doctablename,documentid,nextnode_xid) values (990700051,'RATE_ASSETPUTIN',990700031,990700021),(990700052,'RATE_ASSETPUTIN',990700032,990700021)");
+                // 未登记部门的资产不计入任何单位
+                MobileTests.Exec("insert into rate_assetinfo(id,assetvalue,accumulateddepreciation) values (990700061,300,0)");
 
                 HybridDictionary result = new BDAController().updBDAStatsDataAsset();
                 Assert.True((bool)result["success"], (string)result["error"]);
@@ -102,36 +104,13 @@ namespace BackEnd.Tests
             finally
             {
                 MobileTests.Exec("delete from ZS_BDA_Asset where AnnualName='" + year + "'");
+                MobileTests.Exec("delete from rate_assetinfo where id=990700061");
                 MobileTests.Exec("delete from ad_checkdoc where id in (990700051,990700052)");
                 MobileTests.Exec("delete from rate_assetputinl where id in (990700041,990700042)");
                 MobileTests.Exec("delete from rate_assetputin where id in (990700031,990700032)");
                 MobileTests.Exec("delete from ad_node where id=990700021");
                 MobileTests.Exec("delete from d_parameter_line where id=990700011");
                 MobileTests.Exec("delete from d_parameter where id=990700001");
-            }
-        }
-
-        [Fact]
-        public void AssetStatisticsSkipAnAssetWithoutDepartment()
-        {
-            TestApp.Start();
-            MobileTests.Request(MobileTests.Admin());
-            string year = DateTime.Now.Year.ToString("D4");
-            try
-            {
-                MobileTests.Exec("insert into d_parameter(id,parametercode,parametername) values (990700201,'R_Annual','年度')");
-                MobileTests.Exec("insert into d_parameter_line(id,sheetpointer_xid,valuecode,valuename,isinvalid) values (990700211,990700201,'" + year + "','" + year + "','N')");
-                MobileTests.Exec("insert into rate_assetinfo(id,assetvalue,accumulateddepreciation) values (990700221,300,0)");
-
-                HybridDictionary result = new BDAController().updBDAStatsDataAsset();
-                Assert.True((bool)result["success"], (string)result["error"]);
-            }
-            finally
-            {
-                MobileTests.Exec("delete from ZS_BDA_Asset where AnnualName='" + year + "'");
-                MobileTests.Exec("delete from rate_assetinfo where id=990700221");
-                MobileTests.Exec("delete from d_parameter_line where id=990700211");
-                MobileTests.Exec("delete from d_parameter where id=990700201");
             }
         }
 
