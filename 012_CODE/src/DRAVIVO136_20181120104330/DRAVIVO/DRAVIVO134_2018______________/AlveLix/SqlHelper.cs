@@ -127,6 +127,10 @@ namespace AlveLix
             {
                 index = 0;
             }
+            if (index < 0)
+            {
+                return "";
+            }
             string[] strArray = this._tables[index].Split(null);
             if (strArray.Length < 2)
             {
@@ -208,8 +212,16 @@ namespace AlveLix
                 }
                 else
                 {
-                    this._from = this._sql.Substring(selectIndex);
-                    item = this._sql.Substring(selectIndex + 6);
+                    int orderIndex = 0;
+                    GetStringIndex(this._sql, " order by ", ref orderIndex);
+                    if (orderIndex <= selectIndex) orderIndex = -1;
+                    int fromEnd = orderIndex > 0 ? orderIndex : (sqlWhereIndex > selectIndex ? sqlWhereIndex : this._sql.Length);
+                    this._from = this._sql.Substring(selectIndex, fromEnd - selectIndex);
+                    item = this._sql.Substring(selectIndex + 6, fromEnd - selectIndex - 6);
+                    if (orderIndex > 0)
+                    {
+                        this._afterwhere = sqlWhereIndex > orderIndex ? this._sql.Substring(orderIndex, sqlWhereIndex - orderIndex) : this._sql.Substring(orderIndex);
+                    }
                 }
 
                 string[] strArray = item.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
