@@ -10,7 +10,7 @@ namespace AlveLix
     public class RegexCheckPattern
     {
         #region 字符串正则表达式验证
-        private const string StrValidPattern = @"^[一-龥A-Za-z_][一-龥A-Za-z0-9_]";
+        private const string StrValidPattern = @"^[一-龥A-Za-z_][一-龥A-Za-z0-9_]*$";
         #endregion
 
         #region 手机号码验证正则
@@ -27,7 +27,7 @@ namespace AlveLix
         /// <summary>
         /// 检查CSS中的注释
         /// </summary>
-        private const string CssCheckPattern = @"\*/[^/\*]*\*/";
+        private const string CssCheckPattern = @"/\*[\s\S]*?\*/";
         /// <summary>
         /// 检查CSS中的注释
         /// </summary>
