@@ -247,6 +247,7 @@ namespace AlveLix
                         return typeof(decimal);
                     case "time":
                     case "datatime":
+                    case "datetime":
                     case "date":
                         return typeof(DateTime);
                     case "bool":
@@ -289,6 +290,7 @@ namespace AlveLix
                         }
                     case "time":
                     case "datatime":
+                    case "datetime":
                         DateTime resultTime;
                         if (DateTime.TryParseExact(value, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out resultTime))
                         {
@@ -370,6 +372,7 @@ namespace AlveLix
                         }
                     case "time":
                     case "datatime":
+                    case "datetime":
                         DateTime resultTime;
                         if (DateTime.TryParseExact(value, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out resultTime))
                         {
@@ -435,6 +438,7 @@ namespace AlveLix
                         case "double":
                         case "longinteger":
                         case "float":
+                        case "int":
                             return decimal.Parse(DefaultValue);
 
                         case "boolean":
