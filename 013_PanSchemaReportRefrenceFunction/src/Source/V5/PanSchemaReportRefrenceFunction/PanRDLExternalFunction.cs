@@ -66,7 +66,7 @@ namespace PanSchemaReportRefrenceFunction
             {
                 return Path.Combine(Path.Combine(
                     Path.GetDirectoryName(
-                        Path.GetDirectoryName(Environment.CurrentDirectory)), @"ReportDesignConfig"), reportDesignConfigFileName);
+                        Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory)), @"ReportDesignConfig"), reportDesignConfigFileName);
             }
             else
             {
