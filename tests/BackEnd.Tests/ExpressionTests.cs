@@ -43,6 +43,8 @@ namespace BackEnd.Tests
             bool ok; string message;
             Assert.Equal(301m, Run("Order.Amount * Order.Qty + 1", out ok, out message));
             Assert.True(ok);
+            // 乘方先于乘除
+            Assert.Equal(27m, Run("Order.Qty * Order.Qty ^ 2", out ok, out message));
             Assert.Equal(true, Run("Order.Amount > 50 AND Order.Name = 'abc' AND 当前用户ID = 5", out ok, out message));
         }
 

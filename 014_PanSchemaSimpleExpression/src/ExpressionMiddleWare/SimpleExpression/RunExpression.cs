@@ -422,9 +422,24 @@ namespace PanSchemaSimpleExpression
                     item.SetValue(GetReturnValue(item));
                 }
 
-                // * ^ / \ MOD
-
                 int I;
+
+                // ^
+
+                for (I = 0; I < runPartList.Count; )
+                {
+                    ExpressionRunPart part = runPartList[I];
+                    if (!part.IsValue && part.Node.Text == "^")
+                    {
+                        I = RemoveProcessedNode(runPartList, I, CommonProcess.Power(GetDecimal(runPartList[I - 1].ReturnValue), GetDecimal(runPartList[I + 1].ReturnValue)), PanExpressionValueType.NumberExpression);
+                    }
+                    else
+                    {
+                        I++;
+                    }
+                }
+
+                // * ^ / \ MOD
 
                 for (I = 0; I < runPartList.Count; )
                 {
