@@ -1247,6 +1247,12 @@ namespace PanSchemaSimpleExpression
         {
             ExpressionWords = new StringCollection();
             ExpressionWordPositions = new ArrayList();
+            if (ExpressionTreeRoot == null)
+                ExpressionTreeRoot = new PanExpressionTreeNode();
+            if (ErrorCollection == null)
+                ErrorCollection = new StringCollection();
+            if (ErrorTreeNodes == null)
+                ErrorTreeNodes = new Hashtable();
             SeparateExpressionString(expression);
             return ExpressionWords;
         }
@@ -1822,8 +1828,7 @@ namespace PanSchemaSimpleExpression
                                 ToExpression(ParentNode, ExpressionString);
                                 if (ParentNode.Nodes.Count > 1)
                                 {
-                                    ExpressionString.Append(ParentNode.Nodes[1].Text);
-                                    ExpressionString.Append(ParentNode.Nodes[2].Text);
+                                    ExpressionString.Append(")");
                                 }
                                 else
                                     ExpressionString.Append(",121)");
