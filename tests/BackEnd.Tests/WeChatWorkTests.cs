@@ -98,6 +98,10 @@ namespace BackEnd.Tests
             {
                 new MobileController().DeleteAttacher(JObject.Parse("{\"attacherID\":" + id + ",\"reallyDelete\":true}"));
             }
+            // 文件名带单引号
+            doc.LoadXml((string)new MobileController().UploadAttacherBase64(JObject.Parse("{\"cardName\":\"D_USER\",\"docID\":100000001,\"nodeID\":0,\"fileName\":\"o'brien.txt\",\"fileData\":\"" + fileData + "\"}"))["Result"]);
+            Assert.Equal("00", ((System.Xml.XmlElement)doc.DocumentElement.SelectSingleNode("Response")).GetAttribute("Code"));
+            new MobileController().DeleteAttacher(JObject.Parse("{\"attacherID\":" + ((System.Xml.XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet")).GetAttribute("AttacherID") + ",\"reallyDelete\":true}"));
         }
 
         [Fact]

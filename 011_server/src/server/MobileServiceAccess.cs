@@ -103,6 +103,13 @@ namespace VelnoNor.WeChatWork
             }
             return null;
         }
+        /// <summary>
+        /// SQL字符串常量中的单引号转义
+        /// </summary>
+        private static string EscapeSqlText(string value)
+        {
+            return value == null ? value : value.Replace("'", "''");
+        }
         #endregion
 
         #region 待办任务
@@ -2108,7 +2115,9 @@ namespace VelnoNor.WeChatWork
                 string DocTableName = root.SelectSingleNode("DocTableName").InnerXml;
                 if (isSupervise == "Y")//将单据的SuperVise字段更新为Y
                 {
-                    string sql_Supervise = "update  a set IsSupervise='Y' from " + DocTableName + " a where exists(select 1 from ad_checkdoc where id=" + checkDocId + " and doctablename='" + DocTableName + "' and documentid=a.id )";
+                    string superviseDocId = decimal.Parse(checkDocId, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                    DocTableName = Convert.ToString(this.RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, "select doctablename from ad_checkdoc where id=" + superviseDocId));
+                    string sql_Supervise = "update  a set IsSupervise='Y' from " + DocTableName + " a where exists(select 1 from ad_checkdoc where id=" + superviseDocId + " and doctablename='" + DocTableName + "' and documentid=a.id )";
                     this.RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, sql_Supervise);
                 }
                 if ("" == checkDocId || null == checkDocId)
@@ -2123,7 +2132,7 @@ namespace VelnoNor.WeChatWork
                     }
                 }
 
-                string docType = this.RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, "select doctype from ad_checkdoc where id=" + checkDocId).ToString();
+                string docType = this.RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, "select doctype from ad_checkdoc where id=" + Convert.ToDecimal(checkDocId)).ToString();
                 string documentOperateType = isApprove ? "Approve" : "Reject";
                 XmlDocument xmlDoc1 = new XmlDocument();
                 xmlDoc1.LoadXml("<DriveDocument />");
@@ -2985,7 +2994,7 @@ namespace VelnoNor.WeChatWork
                         putStream.Close();
                     }
                     string sql_cs = "select count(*) from AttacherByte where id=" + id.ToString();
-                    string sql_insert = "insert into AttacherByte(id,DocType,DocName,DocData)values(" + id.ToString() + ",'" + extName + "','" + fileName + "',@DocData)";
+                    string sql_insert = "insert into AttacherByte(id,DocType,DocName,DocData)values(" + id.ToString() + ",'" + EscapeSqlText(extName) + "','" + EscapeSqlText(fileName) + "',@DocData)";
                     string sql_update = "update AttacherByte set DocData =@DocData where id=" + id.ToString();
                     if (RunServerFunctionObject.SystemFunction.DBType == PanDataBaseType.ORACLE)
                     {
@@ -3731,7 +3740,7 @@ namespace VelnoNor.WeChatWork
                 Newtonsoft.Json.Linq.JObject jobj = Newtonsoft.Json.Linq.JObject.Parse(checkResult);
                 decimal mainPlanID = jobj["mainPlanID"].ToObject<decimal>();
                 decimal planID = jobj["planID"].ToObject<decimal>();
-                string checkType = jobj["checkType"].ToString();
+                string checkType = EscapeSqlText(jobj["checkType"].ToString());
                 string isEnd = jobj["isEnd"].ToString();
                 Newtonsoft.Json.Linq.JArray jarr = jobj["checkList"].ToObject<Newtonsoft.Json.Linq.JArray>();
                 StringBuilder strSQL = new StringBuilder();
@@ -3743,7 +3752,7 @@ namespace VelnoNor.WeChatWork
                     string isChecked = jobj_checkResult["isChecked"].ToObject<string>();
                     string isSuccessful = jobj_checkResult["isSuccessful"].ToObject<string>();
                     string checkTime = jobj_checkResult["checkTime"].ToObject<string>();
-                    strSQL.AppendFormat(updateSQL, isChecked, isSuccessful, checkTime, id)
+                    strSQL.AppendFormat(updateSQL, EscapeSqlText(isChecked), EscapeSqlText(isSuccessful), EscapeSqlText(checkTime), id)
                         .AppendLine();
 
                 }
@@ -3819,7 +3828,7 @@ namespace VelnoNor.WeChatWork
 
                 Newtonsoft.Json.Linq.JObject jobj = Newtonsoft.Json.Linq.JObject.Parse(checkResult);
                 decimal planID = jobj["planID"].ToObject<decimal>();
-                string checkType = jobj["checkType"].ToString();
+                string checkType = EscapeSqlText(jobj["checkType"].ToString());
                 Newtonsoft.Json.Linq.JArray jarr = jobj["checkList"].ToObject<Newtonsoft.Json.Linq.JArray>();
                 StringBuilder strSQL = new StringBuilder();
                 string updateSQL = @"insert Rate_AssetCheckPlanAccP (id,AssetID,AssetName,AssetCode,UseOrg,UsePerson,StorePlace,note,CheckTime,PlanID,CheckType) values({0},{1},'{2}','{3}','{4}','{5}','{6}','{7}','{8}'," + planID.ToString() + ",'" + checkType + "');";
@@ -3866,13 +3875,13 @@ namespace VelnoNor.WeChatWork
                             assetID = assetID_convert.ToString();
                         }
                     }
-                    string assetName = jobj_checkResult["assetName"].ToObject<string>();
-                    string assetCode = jobj_checkResult["assetCode"].ToObject<string>();
-                    string useOrg = jobj_checkResult["useOrg"].ToObject<string>();
-                    string usePerson = jobj_checkResult["usePerson"].ToObject<string>();
-                    string storePlace = jobj_checkResult["storePlace"].ToObject<string>();
-                    string checkTime = jobj_checkResult["checkTime"].ToObject<string>();
-                    string note = jobj_checkResult["note"].ToObject<string>();
+                    string assetName = EscapeSqlText(jobj_checkResult["assetName"].ToObject<string>());
+                    string assetCode = EscapeSqlText(jobj_checkResult["assetCode"].ToObject<string>());
+                    string useOrg = EscapeSqlText(jobj_checkResult["useOrg"].ToObject<string>());
+                    string usePerson = EscapeSqlText(jobj_checkResult["usePerson"].ToObject<string>());
+                    string storePlace = EscapeSqlText(jobj_checkResult["storePlace"].ToObject<string>());
+                    string checkTime = EscapeSqlText(jobj_checkResult["checkTime"].ToObject<string>());
+                    string note = EscapeSqlText(jobj_checkResult["note"].ToObject<string>());
                     if (id > 0)
                     {
                         object idCount = this.RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, "select id from Rate_AssetCheckPlanAccP where id=" + id.ToString());
