@@ -439,7 +439,7 @@ namespace PanSchemaSimpleExpression
                     }
                 }
 
-                // * ^ / \ MOD
+                // * / \ MOD
 
                 for (I = 0; I < runPartList.Count; )
                 {
@@ -455,11 +455,6 @@ namespace PanSchemaSimpleExpression
                         {
                             case "*":
                                 resultValue = CommonProcess.Multiply(GetDecimal(runPartList[I - 1].ReturnValue), GetDecimal(runPartList[I + 1].ReturnValue));
-                                haveValue = true;
-                                valueType = PanExpressionValueType.NumberExpression;
-                                break;
-                            case "^":
-                                resultValue = CommonProcess.Power(GetDecimal(runPartList[I - 1].ReturnValue), GetDecimal(runPartList[I + 1].ReturnValue));
                                 haveValue = true;
                                 valueType = PanExpressionValueType.NumberExpression;
                                 break;
