@@ -2115,7 +2115,7 @@ namespace VelnoNor.WeChatWork
                 string DocTableName = root.SelectSingleNode("DocTableName").InnerXml;
                 if (isSupervise == "Y")//将单据的SuperVise字段更新为Y
                 {
-                    string superviseDocId = decimal.Parse(checkDocId, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                    decimal superviseDocId = Convert.ToDecimal(checkDocId);
                     DocTableName = Convert.ToString(this.RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, "select doctablename from ad_checkdoc where id=" + superviseDocId));
                     string sql_Supervise = "update  a set IsSupervise='Y' from " + DocTableName + " a where exists(select 1 from ad_checkdoc where id=" + superviseDocId + " and doctablename='" + DocTableName + "' and documentid=a.id )";
                     this.RunServerFunctionObject.DBFunction.ExecuteNonQuery(CommandType.Text, sql_Supervise);
