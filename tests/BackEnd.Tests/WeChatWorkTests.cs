@@ -84,24 +84,24 @@ namespace BackEnd.Tests
             }
             MobileTests.Request(MobileTests.Admin());
             string fileData = "data:text/plain;base64," + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("企业微信附件"));
-            R uploaded = new MobileController().UploadAttacherBase64(JObject.Parse("{\"cardName\":\"D_USER\",\"docID\":100000001,\"nodeID\":0,\"fileName\":\"wx.txt\",\"fileData\":\"" + fileData + "\"}"));
-            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-            doc.LoadXml((string)uploaded["Result"]);
-            Assert.Equal("00", ((System.Xml.XmlElement)doc.DocumentElement.SelectSingleNode("Response")).GetAttribute("Code"));
-            string id = ((System.Xml.XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet")).GetAttribute("AttacherID");
-            try
+            // 文件名带单引号的也能上传
+            foreach (string fileName in new string[] { "wx.txt", "o'brien.txt" })
             {
-                R downloaded = new MobileController().GetAttachForApp(JObject.Parse("{\"AttacherId\":\"" + id + "\"}"));
-                Assert.Equal("企业微信附件", System.Text.Encoding.UTF8.GetString((byte[])downloaded["Result"]));
+                R uploaded = new MobileController().UploadAttacherBase64(JObject.Parse("{\"cardName\":\"D_USER\",\"docID\":100000001,\"nodeID\":0,\"fileName\":\"" + fileName + "\",\"fileData\":\"" + fileData + "\"}"));
+                System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                doc.LoadXml((string)uploaded["Result"]);
+                Assert.Equal("00", ((System.Xml.XmlElement)doc.DocumentElement.SelectSingleNode("Response")).GetAttribute("Code"));
+                string id = ((System.Xml.XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet")).GetAttribute("AttacherID");
+                try
+                {
+                    R downloaded = new MobileController().GetAttachForApp(JObject.Parse("{\"AttacherId\":\"" + id + "\"}"));
+                    Assert.Equal("企业微信附件", System.Text.Encoding.UTF8.GetString((byte[])downloaded["Result"]));
+                }
+                finally
+                {
+                    new MobileController().DeleteAttacher(JObject.Parse("{\"attacherID\":" + id + ",\"reallyDelete\":true}"));
+                }
             }
-            finally
-            {
-                new MobileController().DeleteAttacher(JObject.Parse("{\"attacherID\":" + id + ",\"reallyDelete\":true}"));
-            }
-            // 文件名带单引号
-            doc.LoadXml((string)new MobileController().UploadAttacherBase64(JObject.Parse("{\"cardName\":\"D_USER\",\"docID\":100000001,\"nodeID\":0,\"fileName\":\"o'brien.txt\",\"fileData\":\"" + fileData + "\"}"))["Result"]);
-            Assert.Equal("00", ((System.Xml.XmlElement)doc.DocumentElement.SelectSingleNode("Response")).GetAttribute("Code"));
-            new MobileController().DeleteAttacher(JObject.Parse("{\"attacherID\":" + ((System.Xml.XmlElement)doc.DocumentElement.SelectSingleNode("NewDataSet")).GetAttribute("AttacherID") + ",\"reallyDelete\":true}"));
         }
 
         [Fact]
