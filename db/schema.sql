@@ -3091,7 +3091,7 @@ begin
   return result;
 end $$;
 
--- ==== ext helper (part 008 plug-ins): columns the budget plug-ins read and write ====
+-- part 008 plug-ins: columns the budget plug-ins read and write
 set client_min_messages = warning;
 alter table C_BUDGETCONFIG add column if not exists ISCTLBUDGETPSM varchar(4000), add column if not exists ISCTLBUDGETPIM varchar(4000),
   add column if not exists ISCTLBUDGETPARAM varchar(4000);
@@ -3100,9 +3100,8 @@ alter table RATE_BUDGETACCOUNTORGL add column if not exists AJUSTAMOUNT numeric,
   add column if not exists DOCTYPE varchar(4000), add column if not exists FROZENREMAIN numeric, add column if not exists INSERTTIME timestamp,
   add column if not exists INVALID varchar(4000), add column if not exists ISCANCEL varchar(4000), add column if not exists OPCATEGORY varchar(4000),
   add column if not exists PARENTDOCID numeric, add column if not exists PARENTDOCTYPE varchar(4000);
--- ==== end ext helper ====
 
--- ==== ext helper (part 008 plug-ins): tables and columns of the entities the plug-ins create by card name ====
+-- part 008 plug-ins: tables and columns of the entities the plug-ins create by card name
 create table if not exists AD_CHANGECHECKER_NODE (ID numeric primary key);
 alter table AD_CHANGECHECKER_NODE add column if not exists LINENUMBER numeric, add column if not exists NODECODE varchar(4000), add column if not exists NODEID numeric, add column if not exists NODENAME varchar(4000), add column if not exists SHEETPOINTER_XID numeric;
 create table if not exists AD_CHANGENODECHECKER_LOG (ID numeric primary key);
@@ -3125,9 +3124,8 @@ create table if not exists RATE_OPERTYPEDICLINE (ID numeric primary key);
 alter table RATE_OPERTYPEDICLINE add column if not exists ANNUAL_XID numeric, add column if not exists FCOSTITEMNAME_XID numeric, add column if not exists FCOSTSCATEGORY_XID numeric, add column if not exists FINANCEACCOUNT_XID numeric, add column if not exists SHEETPOINTER_XID numeric, add column if not exists SUBJECT_XID numeric, add column if not exists SUBJECTL_XID numeric;
 create table if not exists RATE_YSBBSJDZB (ID numeric primary key);
 alter table RATE_YSBBSJDZB add column if not exists BBID numeric, add column if not exists BILLCODE varchar(4000), add column if not exists CONTENH varchar(4000), add column if not exists CONTENQ varchar(4000), add column if not exists MAN_XID numeric, add column if not exists TABLENAME varchar(4000), add column if not exists TYPE varchar(4000), add column if not exists XGDATE timestamp;
--- ==== end ext helper ====
 
--- ==== trymobile (parts 004/011): device approval state, attachment bytes, message inbox ====
+-- parts 004/011: device approval state, attachment bytes, message inbox
 alter table AD_APPLOGINCHECK add column if not exists STATUS varchar(4000), add column if not exists CONFIRMDATE timestamp;
 create table if not exists ATTACHERBYTE (ID numeric primary key, DOCTYPE varchar(4000), DOCNAME varchar(4000), DOCDATA bytea);
 create table if not exists D_ATTACHERNMAN (ID numeric primary key, CODE varchar(4000), NAME varchar(4000));
@@ -3141,8 +3139,7 @@ begin
     where PUSHUSERCODE_XID = userId::numeric order by PUSHTIME desc nulls last, ID desc
     limit greatest(PageSize, 1) offset (greatest(PageIndex, 1) - 1) * greatest(PageSize, 1);
 end $$;
--- ==== end trymobile ====
--- ==== tryflow (parts 002/003): plainest workflow document card Rate_FlowApply ====
+-- parts 002/003: plainest workflow document card Rate_FlowApply
 create table RATE_FLOWAPPLY (
   ID numeric primary key,
   BILLCODE varchar(4000),
@@ -3150,9 +3147,8 @@ create table RATE_FLOWAPPLY (
   AMOUNT numeric,
   ATTACHER numeric
 );
--- ==== end tryflow ====
--- ==== modelsql: model elements kept in the database (IModelService, ModelController.getCardWindow): a row per card window /
--- sheet window / document type, MODELXML holding its elements as PanCardWindow.xml / PanOtherWindow.xml / PanRole.xml do ====
+-- model elements kept in the database (IModelService, ModelController.getCardWindow): a row per card window /
+-- sheet window / document type, MODELXML holding its elements as PanCardWindow.xml / PanOtherWindow.xml / PanRole.xml do
 create table AD_CARDWINDOW (ID numeric primary key, NAME varchar(4000), DESCRIPTION varchar(4000), MODELXML text);
 create table AD_SHEETWINDOW (ID numeric primary key, NAME varchar(4000), DESCRIPTION varchar(4000), MODELXML text);
 create table AD_DOCTYPE (ID numeric primary key, NAME varchar(4000), DESCRIPTION varchar(4000), MODELXML text);
@@ -3169,14 +3165,13 @@ do $$ declare op text; n int := 0; begin
     execute format('create operator %s (leftarg = numeric, rightarg = text, function = ora_num_text%s)', op, n);
   end loop;
 end $$;
--- ==== end modelsql ====
 -- Oracle's USER_TAB_COLUMNS (the user's own tables, names in upper case), read by the Oracle SQL to see whether a column
 -- exists (print count ISPRINTUP, the DAL's column list); orafce's view is not granted and keeps lower-case names
 create view user_tab_columns as select upper(table_name)::varchar as table_name, upper(column_name)::varchar as column_name,
   upper(data_type)::varchar as data_type, coalesce(character_maximum_length, numeric_precision) as data_length
   from information_schema.columns where table_schema = 'public';
--- ==== jobs5 (part 009 stored procedures, exec_sp): SysFuncServiceStubImpl.SaveDataPurview deletes / updates the data-permission rows
--- listed in the table the caller made (TempTableName), matched by ID and role; OUT flag 'Y' done, 'N' failed (message = the error) ====
+-- part 009 stored procedures, exec_sp: SysFuncServiceStubImpl.SaveDataPurview deletes / updates the data-permission rows
+-- listed in the table the caller made (TempTableName), matched by ID and role; OUT flag 'Y' done, 'N' failed (message = the error)
 create or replace function DeleteDataPurview(TempTableName text, out flag varchar, out message varchar) language plpgsql as $$
 begin
   execute 'delete from AD_DATAPURVIEW d using ' || TempTableName || ' t where d.ID = t.ID and d.ROLEID_XID = t.RoleID';
@@ -3192,8 +3187,7 @@ begin
 exception when others then
   flag := 'N'; message := SQLERRM;
 end $$;
--- ==== end jobs5 ====
--- ==== jobs10b (part 008 card trigger Rate_BudgetReportAgainLTwo): the 二上 line's fields the audit trail reads ====
+-- part 008 card trigger Rate_BudgetReportAgainLTwo: the 二上 line's fields the audit trail reads
 alter table RATE_BUDGETREPORTAGAINLTWO add column if not exists YSDM varchar(4000), add column if not exists FCOSTSITEM_XID numeric, add column if not exists FCOSTSITEML_XID numeric, add column if not exists FCOSTSITEML varchar(4000), add column if not exists ECONOMICSAN_XID numeric, add column if not exists BUDGETSOURCE_XID numeric, add column if not exists FINANCEACCOUNT varchar(4000), add column if not exists BUDGETAMOUNT numeric, add column if not exists AGOAMOUNT numeric, add column if not exists BNCGAMOUNT numeric, add column if not exists BNCGYHAMOUNT numeric, add column if not exists ISZFCG varchar(4000), add column if not exists ZFCGAMOUNT numeric, add column if not exists NOTE varchar(4000), add column if not exists AMOUNT numeric, add column if not exists UNITPRICE numeric;
 -- budget adjustment with the fund pool (BudgetFunction.BudgetChage_SZLTrue): the document's header and its decrease/increase lines
 alter table RATE_BUDGETCHANGE add column if not exists ANNUAL_XID numeric, add column if not exists COMPANY_XID numeric, add column if not exists CREATECODE_XID numeric, add column if not exists GKORG_XID numeric, add column if not exists ISMIXBUDGETCHANGE varchar(4000), add column if not exists BILLCODE varchar(4000);
@@ -3209,8 +3203,7 @@ alter table C_BUDGETCONFIG add column if not exists DOCCONDITIONPSM varchar(4000
 alter table FUND_EXPENDAPPLY add column if not exists AMOUNT numeric;
 -- delegate approvers on nodes whose approvers an executive picks (Substitute.SettingSubStituteByUserExp): the node of each condition
 alter table AD_NODECHECKERAPPBYUSER add column if not exists SHEETPOINTER_XID numeric;
--- ==== end jobs10b ====
--- ==== begin issue 13 part B: columns the shipped cards and the jobs on them read and write ====
+-- columns the shipped cards and the jobs on them read and write
 -- organisation adjustment request: the request (AD_OrgManage) it belongs to (api/Nk/ModifyOrg)
 alter table AD_ORGMODIFY add column if not exists SHEETPOINTER_XID numeric;
 -- contract renewal: batch renewal flag (api/PurContract/HTXQCheck)
@@ -3240,7 +3233,6 @@ alter table RATE_BUDGETCHANGERSVM add column if not exists CHILDCANUSE varchar(4
 -- contract audit: audited amount and contract written back to the approval (executive 合同审计金额回写)
 alter table C_CONTRACTAUDIT add column if not exists APPLYAMOUNT numeric;
 alter table C_CONTRACTAUDIT add column if not exists CONTRACTCODE_XID numeric;
--- ==== end issue 13 part B ====
 -- contract change, renewal and the cards they write (合同修订变更补充处理, 合同变更预算验证, 合同续签单据处理, api/PurContract/GetContractChangeInfo; 合同审批 trigger; budget plug-ins)
 alter table C_CONTRACTALTER add column if not exists COMCODE_XID numeric;
 alter table C_CONTRACTALTER add column if not exists OPPOSITECOMNAME varchar(4000);
@@ -3312,7 +3304,6 @@ alter table RATE_GOVBUYINFO add column if not exists PURSUPPLIERNATURE_XID numer
 alter table AD_SEQUENCE add column if not exists SUFFIX varchar(200);
 -- Oracle's SYS_GUID(), which the contract renewal and change plug-ins put into AD_SEQUENCE rows of a new contract-code prefix
 create or replace function sys_guid() returns varchar language sql as $$ select replace(gen_random_uuid()::text, '-', '') $$;
--- ==== issue 13 cards h13g ====
 -- amount check details (plug-in 金额信息验证)
 create table AD_AMOUNTVALIDATIONMX (
   ID numeric,
@@ -3361,7 +3352,7 @@ create table RATE_BUDGETTOPICPTPL (
 -- mixed budget adjustment raising a new project (plug-in 预算调整执行2)
 alter table RATE_BUDGETCHANGEADD add column if not exists BUDGETTYPE_XID numeric, add column if not exists FCOSTSITEM_XID numeric, add column if not exists FCOSTSITEML varchar(4000), add column if not exists FINANCEACCOUNT varchar(4000), add column if not exists BUDGETUSEORG_XID numeric, add column if not exists ISPURBUY varchar(4000);
 alter table D_FINANCECOSTSITEML add column if not exists GKORG_XID numeric;
--- ==== begin issue 13 cards h13i: tables and columns of the research-funds meeting lines, travel on-way info and budget carry-forward cards ====
+-- tables and columns of the research-funds meeting lines, travel on-way info and budget carry-forward cards
 -- travel on-way info made from the trip lines of a travel request (api/ResearchFunds/GenerateOnWayInfo)
 alter table AFTER_ENGAGEONWAYINFO add column if not exists ARRIVALPLACE varchar(4000);
 alter table AFTER_ENGAGEONWAYINFO add column if not exists ARRIVALTIME timestamp;
@@ -3398,7 +3389,6 @@ create table RATE_BUDGETFORWARDTMP (
 );
 -- budget lines already carried forward, by department budget (api/Nk/CreateBudgetSelectDataNormal2)
 alter table RATE_BUDGETFORWARDDETAIL add column if not exists BUDGETORGID numeric;
--- ==== end issue 13 cards h13i ====
 -- work-meal notice (executive 工作餐消息提醒), first-submission line trail and project sync (trigger Rate_BudgetReportLone, plug-in 增改项目同步到项目对照库_一上)
 alter table BEFORE_WORKMEALL add column if not exists MEALDATE timestamp, add column if not exists DINERNUM numeric;
 alter table RATE_BUDGETREPORTLONE add column if not exists YSDM varchar(4000), add column if not exists FCOSTSITEM_XID numeric, add column if not exists FCOSTSITEML_XID numeric, add column if not exists FCOSTSITEML varchar(4000), add column if not exists ECONOMICSAN_XID numeric, add column if not exists BUDGETSOURCE_XID numeric, add column if not exists FINANCEACCOUNT varchar(4000), add column if not exists BUDGETAMOUNT numeric, add column if not exists AGOAMOUNT numeric, add column if not exists BNCGAMOUNT numeric, add column if not exists BNCGYHAMOUNT numeric, add column if not exists ISZFCG varchar(4000), add column if not exists ZFCGAMOUNT numeric, add column if not exists NOTES varchar(4000), add column if not exists FUNCTIONAN_XID numeric, add column if not exists FL_XID numeric, add column if not exists AMOUNT numeric, add column if not exists UNITPRICE numeric;
@@ -3407,14 +3397,12 @@ alter table RATE_BUDGETTOPICWBDZ add column if not exists FUNDNATURE varchar(400
 alter table RATE_BUDGETTOPICWBDZL add column if not exists XMCODE_XID numeric, add column if not exists AMOUNT numeric;
 alter table RATE_BUDGETTOPICPTPFL add column if not exists XMCODE_XID numeric, add column if not exists AMOUNT numeric;
 alter table RATE_BUDGETTOPIC alter column PTISUSED type numeric using PTISUSED::numeric, alter column TOPICPLANP type numeric using TOPICPLANP::numeric, alter column TOPICPLANW type numeric using TOPICPLANW::numeric, alter column WBISUSED type numeric using WBISUSED::numeric;
--- ==== issue 13 cards h13k ====
 -- contract change budget check (plug-ins 合同变更预算验证, 合同修订变更补充处理): the changed purchase lines and their budget rows
 create table C_CONTRACTALTERPURL (
   ID numeric,
   SHEETPOINTER_XID numeric
 );
 alter table C_CONTRACTALTERPURBUDGET add column if not exists BUDGETID numeric, add column if not exists BUDGETORGID numeric, add column if not exists CONTRACTAMOUNT numeric;
--- ==== issue 13 cards h13o ====
 -- contract's government purchase detail (api/Nk/GetGovDetail): the purchase lines' suppliers, the unit purchase plan lines
 alter table PUR_BUYAPPLYL add column if not exists SUPPLIERID varchar(4000);
 create table PUR_UNITAPPLYL (
@@ -3422,12 +3410,10 @@ create table PUR_UNITAPPLYL (
   SHEETPOINTER_XID numeric,
   SUPPLIERID varchar(4000)
 );
--- ==== end issue 13 cards h13o ====
--- ==== issue 13 cards h13q ====
 -- budget check on detail lines and pay ratio (api/Nk/BudgetValid, executive 预算验证提交前通用): the rule's detail table, the pay document's over-ratio
 alter table C_BUDGETCONFIG add column if not exists DOCDETAILTABLE varchar(4000);
 alter table RATE_FUNDDOCTYPE add column if not exists ISOVER varchar(4000), add column if not exists OVERRATIO numeric;
--- issue 20: budget/topic columns and tables the topic and release executives read (预算资金到账拆分_写入台账, 写入下拨资金记录, 预算到账通知, 课题负责人授权执行,
+-- budget/topic columns and tables the topic and release executives read (预算资金到账拆分_写入台账, 写入下拨资金记录, 预算到账通知, 课题负责人授权执行,
 -- 写入预算项目维护_预算下达_002规培 on the 预算下达 card Rate_BudgetXD)
 alter table RATE_BUDGETSPLIT add column if not exists TRANSFERDATE timestamp, add column if not exists BILLCODE varchar(4000), add column if not exists AMOUNT numeric;
 alter table RATE_BUDGETSPLITL add column if not exists ZJAMOUNT numeric, add column if not exists JJAMOUNT numeric, add column if not exists ZJTAX numeric, add column if not exists JJTAX numeric;
@@ -3436,27 +3422,27 @@ alter table RATE_BUDGETXD add column if not exists BILLCODE varchar(4000), add c
   add column if not exists AMOUNT numeric, add column if not exists GPSZJXAMOUNT numeric, add column if not exists GPSJAMOUNT numeric, add column if not exists GPQTAMOUNT numeric, add column if not exists GPTQAMOUNT numeric;
 create table if not exists RATE_TOPICSPLITUSER (ID numeric primary key, NOTICEUSERCODE_XID numeric);
 create table if not exists RATE_BUDGETTOPICAUTHORIZEQ (ID numeric primary key, SHEETPOINTER_XID numeric, USERCODE_XID numeric, ISQX varchar(4000));
--- issue 20: contract archive time (合同存档编号), settlement's ration-pay/framework flags (trigger Rate_DocBudgetPay), the expenditure application's department (api/Nk/BudgetValid QTZC), the other application's budget a contract settlement is checked against (QTCLHT)
+-- contract archive time (合同存档编号), settlement's ration-pay/framework flags (trigger Rate_DocBudgetPay), the expenditure application's department (api/Nk/BudgetValid QTZC), the other application's budget a contract settlement is checked against (QTCLHT)
 alter table C_CONTRACTAPPROVAL add column if not exists ARCHIVETIME timestamp;
 alter table C_CONTRACTSETTLEAPPLY add column if not exists ISRATIONPAY varchar(4000), add column if not exists ISOUTLINE varchar(4000);
 alter table FUND_EXPENDAPPLY add column if not exists ORGCODE_XID numeric;
 alter table RATE_OTHERAPPLY add column if not exists BUDGET_XID numeric;
--- issue 20: BillCode on the main cards of the 合同续签 and 支出申请 document types (WorkFlowService records every document's BillCode)
+-- BillCode on the main cards of the 合同续签 and 支出申请 document types (WorkFlowService records every document's BillCode)
 alter table C_CONTRACTRENEW add column if not exists BILLCODE varchar(4000);
 alter table FUND_EXPENDAPPLY add column if not exists BILLCODE varchar(4000);
--- issue 20: pay ledger of the budget pay executives (预算申请支付扣减2, 作废单据预算支付返还: card Rate_DocBudgetPayAccount)
+-- pay ledger of the budget pay executives (预算申请支付扣减2, 作废单据预算支付返还: card Rate_DocBudgetPayAccount)
 alter table RATE_DOCBUDGETPAYACCOUNT add column if not exists CREATETIME timestamp, add column if not exists CANCELTIME timestamp, add column if not exists DOCBUDGETPAYID_XID numeric,
   add column if not exists ISCANCELLED varchar(4000), add column if not exists ISINVALID varchar(4000), add column if not exists ISPAID varchar(4000), add column if not exists ISTHELASTPAID varchar(4000),
   add column if not exists PAYAMOUNT numeric;
--- issue 20: trigger cards C_ContractWarrantyApply (contract the warranty application is for) and Rate_BudgetReportAgainLTwoDown (second-down amount its trigger sums)
+-- trigger cards C_ContractWarrantyApply (contract the warranty application is for) and Rate_BudgetReportAgainLTwoDown (second-down amount its trigger sums)
 create table C_CONTRACTWARRANTYAPPLY (
   ID numeric primary key,
   CONTRACTCODE_XID numeric
 );
 alter table RATE_BUDGETREPORTAGAINLTWODOWN add column if not exists TWODOWNAMONUT numeric;
--- issue 20: contract change's bill code and creation date (api/PurContract/GetContractChangeList)
+-- contract change's bill code and creation date (api/PurContract/GetContractChangeList)
 alter table C_CONTRACTALTER add column if not exists BILLCODE varchar(4000), add column if not exists CREATEDATE timestamp;
--- issue 20: 其他付款 document (Rate_OtherCosts) fields the 其他支出 (QTZC) budget check and budget executives read, the expenditure application amount they freeze (QTZC 事前申请), the installment bill code api/Nk/GetDataFqfk lists
+-- 其他付款 document (Rate_OtherCosts) fields the 其他支出 (QTZC) budget check and budget executives read, the expenditure application amount they freeze (QTZC 事前申请), the installment bill code api/Nk/GetDataFqfk lists
 alter table RATE_OTHERCOSTS add column if not exists BILLCODE varchar(4000), add column if not exists ISSJSQ varchar(4000), add column if not exists APPLYAMOUNT numeric, add column if not exists PAYMENTAMOUNT numeric, add column if not exists BUDGET_XID numeric, add column if not exists BUDGETORGID numeric;
 alter table FUND_EXPENDAPPLY add column if not exists APPLYAMOUNT numeric;
 alter table RATE_INSTALLMENT add column if not exists BILLCODE varchar(4000);

@@ -292,7 +292,7 @@ insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, C
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('ZS_REPORT_HEADER', 'ZS_REPORT_HEADER', 'id', '*********', 1, 100000000, 100000100);
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('ZS_REPORT_RESTRICTION', 'ZS_REPORT_RESTRICTION', 'id', '*********', 1, 100000000, 100000100);
 
--- ==== trymobile: 移动审批示例流程(其他申请：开始 -> 部门审批(admin) -> 结束)和两张已提交、待 admin 审批的单据 ====
+-- 移动审批示例流程(其他申请：开始 -> 部门审批(admin) -> 结束)和两张已提交、待 admin 审批的单据
 insert into AD_WORKFLOW (ID, CODE, NAME, DOCTYPENAME, ISACTIVE, ISSTANDARD, ISSUBWORKFLOW, NOTUSING, ORGANIZATION_XID, CREATEDBY_XID, CREATEDDATE) values (190000001, 'QTSQ', '其他申请流程', '其他申请', 'Y', 'Y', 'N', 'N', 100000001, 100000001, localtimestamp(0));
 insert into AD_NODE (ID, SHEETPOINTER_XID, NODECODE, NODENAME, NODETYPE, DOCSTATUS, PROCESSNAME, TICKETQTY, ISNEEDCA, CANSELECTBACKTONODE, CANREVERSE, GROUPINDEX, ALLOWEDITDOCUMENT, ALLOWPRINTDOCUMENT, ALLOWUNCHECK, AUTOCHECKOWNDOC, CANAUTOCHECK, CANBACKIN, CANEDITBUDGETINFO, EDITATTACHER, ISASSIGN, ISAUTONODE, MUSTHAVEATTACHMENT, ONLYDEPARTMENTMANAGER, NODEX, NODEY) values (190000011, 190000001, '01', '开始', 'Start', '制单', '提交', 0, 'N', 'N', 'Y', 1, 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 100, 100);
 insert into AD_NODE (ID, SHEETPOINTER_XID, NODECODE, NODENAME, NODETYPE, DOCSTATUS, PROCESSNAME, TICKETQTY, ISNEEDCA, CANSELECTBACKTONODE, ALLOWUNCHECK, GROUPINDEX, ALLOWEDITDOCUMENT, ALLOWPRINTDOCUMENT, AUTOCHECKOWNDOC, CANAUTOCHECK, CANBACKIN, CANEDITBUDGETINFO, CANREVERSE, EDITATTACHER, ISASSIGN, ISAUTONODE, MUSTHAVEATTACHMENT, ONLYDEPARTMENTMANAGER, NODEX, NODEY) values (190000012, 190000001, '02', '部门审批', 'Normal', '审批中', '审批', 0, 'N', 'Y', 'Y', 1, 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 250, 100);
@@ -313,8 +313,7 @@ insert into AD_CHECKUSER (ID, CHECKDOCID_XID, FROMNODEID_XID, TOUSER_XID, CHECKT
 insert into AD_CHECKUSER (ID, CHECKDOCID_XID, FROMNODEID_XID, TOUSER_XID, CHECKTYPE) values (190000402, 190000202, 190000012, 100000001, 'Normal');
 insert into ZS_EXT_DOCDATA (ID, CHECKDOCID, DOCID, BILLCODE, APPLYUSERID, APPLYUSERNAME, ISSUBMIT, CURRENTNODENAME) values (190000501, 190000201, 190000101, 'QT0001', 100000001, '管理员', 'Y', '部门审批');
 insert into ZS_EXT_DOCDATA (ID, CHECKDOCID, DOCID, BILLCODE, APPLYUSERID, APPLYUSERNAME, ISSUBMIT, CURRENTNODENAME) values (190000502, 190000202, 190000102, 'QT0002', 100000001, '管理员', 'Y', '部门审批');
--- ==== end trymobile ====
--- ==== tryflow: 流程申请流程(开始 -> 部门审批(admin) -[流程申请.金额 > 1000]-> 复核(admin) -> 结束；部门审批通过后执行插件"更新单据附件数量值到附件张数") ====
+-- 流程申请流程(开始 -> 部门审批(admin) -[流程申请.金额 > 1000]-> 复核(admin) -> 结束；部门审批通过后执行插件"更新单据附件数量值到附件张数")
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('RATE_FLOWAPPLY', 'RATE_FLOWAPPLY', 'id', '*********', 1, 100000000, 100000100);
 insert into AD_WORKFLOW (ID, CODE, NAME, DOCTYPENAME, ISACTIVE, ISSTANDARD, ISSUBWORKFLOW, NOTUSING, ORGANIZATION_XID, CREATEDBY_XID, CREATEDDATE) values (180000001, 'LCSQ', '流程申请流程', '流程申请', 'Y', 'Y', 'N', 'N', 100000001, 100000001, localtimestamp(0));
 insert into AD_NODE (ID, SHEETPOINTER_XID, NODECODE, NODENAME, NODETYPE, DOCSTATUS, PROCESSNAME, TICKETQTY, ISNEEDCA, GROUPINDEX, CANREVERSE, ALLOWUNCHECK, CANBACKIN, PROCEDUREAFTER, NODEX, NODEY, ALLOWEDITDOCUMENT, ALLOWPRINTDOCUMENT, AUTOCHECKOWNDOC, CANAUTOCHECK, CANEDITBUDGETINFO, CANSELECTBACKTONODE, EDITATTACHER, ISASSIGN, ISAUTONODE, MUSTHAVEATTACHMENT, ONLYDEPARTMENTMANAGER) values (180000011, 180000001, '01', '开始', 'Start', '制单', '提交', 0, 'N', 1, 'Y', 'N', 'Y', null, 100, 100, 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N');
@@ -328,8 +327,7 @@ insert into AD_CONDITION (ID, SHEETPOINTER_XID, CONDITIONNAME, NODEFROM_XID, NOD
 insert into AD_NODEUSER (ID, SHEETPOINTER_XID, USERNAME_XID, DOESOWNCOMPANY) values (180000031, 180000012, 100000001, 'N');
 insert into AD_NODEUSER (ID, SHEETPOINTER_XID, USERNAME_XID, DOESOWNCOMPANY) values (180000032, 180000013, 100000001, 'N');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, APPLYAMOUNTFIELD, DOCKEYNAME) values (180000041, '流程申请', 'Cause', 'Cause', 'Amount', 'BillCode');
--- ==== end tryflow ====
--- ==== tryborrow: 借款申请流程(开始 -> 部门审批(admin) -> 结束；提交时执行"预算申请扣减") ====
+-- 借款申请流程(开始 -> 部门审批(admin) -> 结束；提交时执行"预算申请扣减")
 insert into AD_WORKFLOW (ID, CODE, NAME, DOCTYPENAME, ISACTIVE, ISSTANDARD, ISSUBWORKFLOW, NOTUSING, ORGANIZATION_XID, CREATEDBY_XID, CREATEDDATE) values (170000001, 'JKSQ', '借款申请流程', '借款申请', 'Y', 'Y', 'N', 'N', 100000001, 100000001, localtimestamp(0));
 insert into AD_NODE (ID, SHEETPOINTER_XID, NODECODE, NODENAME, NODETYPE, DOCSTATUS, PROCESSNAME, TICKETQTY, ISNEEDCA, GROUPINDEX, CANREVERSE, ALLOWUNCHECK, CANBACKIN, PROCEDURENAME, NODEX, NODEY, ALLOWEDITDOCUMENT, ALLOWPRINTDOCUMENT, AUTOCHECKOWNDOC, CANAUTOCHECK, CANEDITBUDGETINFO, CANSELECTBACKTONODE, EDITATTACHER, ISASSIGN, ISAUTONODE, MUSTHAVEATTACHMENT, ONLYDEPARTMENTMANAGER) values (170000011, 170000001, '01', '开始', 'Start', '制单', '提交', 0, 'N', 1, 'Y', 'N', 'Y', '预算申请扣减', 100, 100, 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N');
 insert into AD_NODE (ID, SHEETPOINTER_XID, NODECODE, NODENAME, NODETYPE, DOCSTATUS, PROCESSNAME, TICKETQTY, ISNEEDCA, GROUPINDEX, CANREVERSE, ALLOWUNCHECK, CANBACKIN, PROCEDURENAME, NODEX, NODEY, ALLOWEDITDOCUMENT, ALLOWPRINTDOCUMENT, AUTOCHECKOWNDOC, CANAUTOCHECK, CANEDITBUDGETINFO, CANSELECTBACKTONODE, EDITATTACHER, ISASSIGN, ISAUTONODE, MUSTHAVEATTACHMENT, ONLYDEPARTMENTMANAGER) values (170000012, 170000001, '02', '部门审批', 'Normal', '审批中', '审批', 0, 'N', 1, 'Y', 'Y', 'Y', null, 250, 100, 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N', 'N');
@@ -338,29 +336,28 @@ insert into AD_CONDITION (ID, SHEETPOINTER_XID, CONDITIONNAME, NODEFROM_XID, NOD
 insert into AD_CONDITION (ID, SHEETPOINTER_XID, CONDITIONNAME, NODEFROM_XID, NODETO_XID, CONDITIONPIM, POINTLIST) values (170000022, 170000001, '同意', 170000012, 170000013, null, '');
 insert into AD_NODEUSER (ID, SHEETPOINTER_XID, USERNAME_XID, DOESOWNCOMPANY) values (170000031, 170000012, 100000001, 'N');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, APPLYAMOUNTFIELD, DOCKEYNAME) values (170000041, '借款申请', 'Cause', 'Cause', 'ApplyAmount', 'BillCode');
--- ==== end tryborrow ====
 -- bill numbers of the contract approval (合同续签单据处理) and the clinical-trial project code (合同审批 trigger)
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('C_CONTRACTAPPROVAL_BILLCODE', 'C_CONTRACTAPPROVAL_BILLCODE', 'no', '****', 1, 1, 1);
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('D_SYPROJECT_PROJECTCODE', 'D_SYPROJECT_PROJECTCODE', 'no', '****', 1, 1, 1);
 -- budget code of a budget made by an adjustment (预算调整执行2): year-0001
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('RATE_BUDGETACCOUNT_BUDGETCODE', 'RATE_BUDGETACCOUNT_BUDGETCODE', 'no', '****', 1, 1, 1);
--- issue 20: 预算下达 (Rate_BudgetXD) field contrast for the documents its flows carry
+-- 预算下达 (Rate_BudgetXD) field contrast for the documents its flows carry
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000041, '预算下达', 'Amount', 'BillCode');
--- issue 20: data-field contrast (ZS_EXT_DOC_FCONTRAST) of the other shipped document types a flow carries, on fields of their main cards
+-- data-field contrast (ZS_EXT_DOC_FCONTRAST) of the other shipped document types a flow carries, on fields of their main cards
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (160000041, '支出申请', 'Amount', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, DOCKEYNAME) values (160000042, '预算调整', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, APPLYAMOUNTFIELD, DOCKEYNAME) values (160000043, '合同续签', 'NewContractName', 'NewContractName', 'ContractAmount', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, PAYAMOUNTFIELD, DOCKEYNAME) values (160000044, '还款申请', 'PaymentAmount', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, DOCKEYNAME) values (160000045, '采购申请', 'Name', 'Name', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, CAUSEFIELD, DOCCONTENTLISTFIELD, APPLYAMOUNTFIELD, DOCKEYNAME) values (160000046, '合同审批', 'ContractName', 'ContractName', 'ContractAmount', 'BillCode');
--- issue 20: 课题新增维护 (Rate_BudgetTopic) field contrast for the documents its flows carry (写入预算项目维护_001课题)
+-- 课题新增维护 (Rate_BudgetTopic) field contrast for the documents its flows carry (写入预算项目维护_001课题)
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000042, '课题新增维护', 'TopicAmount', 'BillCode');
--- issue 20: id sequence of the trigger card C_ContractWarrantyApply
+-- id sequence of the trigger card C_ContractWarrantyApply
 insert into AD_SEQUENCE (ID, NAME, DESCRIPTION, VFORMAT, INCREMENTNO, STARTNO, CURRENTNEXT) values ('C_CONTRACTWARRANTYAPPLY', 'C_CONTRACTWARRANTYAPPLY', 'id', '*********', 1, 100000000, 100000100);
--- issue 20: field contrast of the document types 配套资金下达及分解, 课题资金到账及分解, 预算资金到账及拆分 and 其他付款 (their flows run the topic/split executives and the budget executives)
+-- field contrast of the document types 配套资金下达及分解, 课题资金到账及分解, 预算资金到账及拆分 and 其他付款 (their flows run the topic/split executives and the budget executives)
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000043, '配套资金下达及分解', 'PFAMOUNT', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, DOCKEYNAME) values (150000044, '课题资金到账及分解', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000045, '预算资金到账及拆分', 'AfterTaxAmount', 'BillCode');
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, PAYAMOUNTFIELD, DOCKEYNAME) values (150000046, '其他付款', 'ApplyAmount', 'PaymentAmount', 'BillCode');
--- issue 20: data-field contrast of 合同变更补充修订 (C_ContractAlter; api/PurContract/GetContractChangeList lists its finished documents)
+-- data-field contrast of 合同变更补充修订 (C_ContractAlter; api/PurContract/GetContractChangeList lists its finished documents)
 insert into ZS_EXT_DOC_FCONTRAST (ID, DOCTYPE, APPLYAMOUNTFIELD, DOCKEYNAME) values (150000047, '合同变更补充修订', 'ContractAmount', 'BillCode');

@@ -164,7 +164,7 @@ namespace BackEnd.Tests
             decimal id = 0m;
             try
             {
-                // 种子流程 tryflow：两个普通节点(部门审批、复核)，审批人都是 admin；调整节点审批人单经卡片保存，新增后触发器做节点快照
+                // 种子流程"流程申请"：两个普通节点(部门审批、复核)，审批人都是 admin；调整节点审批人单经卡片保存，新增后触发器做节点快照
                 id = decimal.Parse(Meta.CreateSingle(admin, "AD_ChangeNodeChecker", values).GetIdValue());
                 DataTable nodes = Meta.DomainDao.selectSqlExternal(admin, "select ID,NODEID,NODENAME,LINENUMBER from Ext_Node where SHEETPOINTER_XID=" + id + " order by LINENUMBER").Tables[0];
                 Assert.Equal(new object[] { "部门审批", "复核" }, new object[] { nodes.Rows[0]["NODENAME"], nodes.Rows[1]["NODENAME"] });
@@ -196,7 +196,7 @@ namespace BackEnd.Tests
             values.Add("UserName", "管理员");
             try
             {
-                // 调整节点审批人单 880001470 的节点快照(种子流程 tryflow 的部门审批)
+                // 调整节点审批人单 880001470 的节点快照(种子流程"流程申请" 的部门审批)
                 Exec("insert into Ext_Node(ID,NODEID,NODENAME,SHEETPOINTER_XID) values(880001471,180000012,'部门审批',880001470)");
                 // Ext_NodeUser 经卡片保存：新增前触发器记下“新增审批人”，删除前触发器撤销这条记录
                 decimal id = decimal.Parse(Meta.CreateSingle(admin, "Ext_NodeUser", values).GetIdValue());
@@ -224,7 +224,7 @@ namespace BackEnd.Tests
             decimal id = 0m;
             try
             {
-                // 调整审批人单：用户 admin 在种子流程 tryflow 的两个节点上审批；流程行经卡片保存，新增后触发器记下节点并锁定
+                // 调整审批人单：用户 admin 在种子流程"流程申请" 的两个节点上审批；流程行经卡片保存，新增后触发器记下节点并锁定
                 Exec("insert into AD_CHANGECHECKER_USER(ID,USERID,USERNAME) values(880001121,100000001,'管理员')");
                 id = decimal.Parse(Meta.CreateSingle(admin, "AD_ChangeChecker_WorkFlow", values).GetIdValue());
                 Assert.Equal(2m, Convert.ToDecimal(Scalar("select count(1) from AD_CHANGECHECKER_NODE where SHEETPOINTER_XID=" + id + " and NODEID in (180000012,180000013)")));
@@ -2476,7 +2476,7 @@ namespace BackEnd.Tests
             toUser.Add("UserName", "EJ制单人");
             try
             {
-                // 调整节点审批人单 882000002 的节点快照(种子流程 tryflow 的部门审批)
+                // 调整节点审批人单 882000002 的节点快照(种子流程"流程申请" 的部门审批)
                 Exec("insert into Ext_Node(ID,NODEID,NODENAME,SHEETPOINTER_XID) values(882000001,180000012,'部门审批',882000002)");
                 // 审批人部门对照、审批人制单人对照经卡片保存：新增前触发器记下对照，删除前触发器撤销这条记录
                 decimal dpt = decimal.Parse(Meta.CreateSingle(admin, "Ext_NodeUserToDpt", toDpt).GetIdValue());

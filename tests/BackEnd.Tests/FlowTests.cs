@@ -12,7 +12,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// 表单数据服务、审批流程、插件调度与卡片触发器（002/003），用随应用发布的元数据(流程申请 Rate_FlowApply)和种子流程(db/seed.sql tryflow)；需数据库
+    /// 表单数据服务、审批流程、插件调度与卡片触发器（002/003），用随应用发布的元数据(流程申请 Rate_FlowApply)和种子流程(db/seed.sql)；需数据库
     /// </summary>
     public class FlowTests
     {
@@ -162,7 +162,7 @@ namespace BackEnd.Tests
             string checkDoc = null;
             try
             {
-                // 种子流程 tryborrow：提交时执行“预算申请扣减”；借款申请按表头 ApplyAmount 扣减按总额控制的预算
+                // 种子流程"借款申请"：提交时执行“预算申请扣减”；借款申请按表头 ApplyAmount 扣减按总额控制的预算
                 Exec("insert into RATE_BUDGETTYPE(ID,NAME) values(880003001,'按总额控制')");
                 Exec("insert into RATE_BUDGETACCOUNT(ID,BUDGETCODE,BUDGETYPE_XID,FROZENAMOUNT,FROZENREMAIN,ISUSEDAMOUNT,ISUSEDREMAIN) values(880003002,'FT-JK',880003001,0,1000,0,1000)");
                 Exec("insert into AD_MENUTREE(ID,NAME,DOCTYPE) values(880003003,'借款申请','借款申请')");

@@ -125,7 +125,7 @@ namespace BackEnd.Tests
             Assert.Same(window, PanOtherWindowStructure.GetSheetWindowByName("用户单").MainPartWindow.CardWindow);
             Assert.Null(PanOtherWindowStructure.GetSheetWindowByName("没有的窗口"));
 
-            string menu = Path.Combine(Path.GetTempPath(), "PanMenu-jobs4.xml");
+            string menu = Path.Combine(Path.GetTempPath(), "PanMenu-platform.xml");
             File.WriteAllText(menu, "<PanMenus><PanMenuItem ID=\"M1\" Name=\"用户管理\" /></PanMenus>");
             try
             {
@@ -143,7 +143,7 @@ namespace BackEnd.Tests
         public void EventsGoToTheEventLogOrElseToTheTextLog()
         {
             string previous = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
-            string dir = Path.Combine(Path.GetTempPath(), "jobs4-eventlog-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "platform-eventlog-" + Guid.NewGuid().ToString("N"));
             string textLog = AppDomain.CurrentDomain.BaseDirectory + string.Format("AppLog {0}-{1}-{2}.txt", DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
             try
             {
@@ -157,8 +157,8 @@ namespace BackEnd.Tests
                 EventLogger.Log("审批出错 E2", EventLogEntryType.Error);
                 Assert.Contains("审批出错 E2", File.ReadAllText(textLog));
 
-                TextLogger.WriteLog("jobs4-", "一行", false);
-                string prefixed = AppDomain.CurrentDomain.BaseDirectory + "jobs4-" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
+                TextLogger.WriteLog("platform-", "一行", false);
+                string prefixed = AppDomain.CurrentDomain.BaseDirectory + "platform-" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
                 Assert.Equal("一行" + Environment.NewLine, File.ReadAllText(prefixed));
                 File.Delete(prefixed);
             }
@@ -173,7 +173,7 @@ namespace BackEnd.Tests
         [Fact]
         public void FileHelpersSizeCreateAndDelete()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "jobs4-files-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "platform-files-" + Guid.NewGuid().ToString("N"));
             try
             {
                 IoFileAndDirectory.CreateDirectory(Path.Combine(dir, "a", "b"), false);
@@ -311,7 +311,7 @@ namespace BackEnd.Tests
             Assert.Equal("", PanRDLExternalFunction.FieldValueDecrypt(" "));
 
             string cwd = Environment.CurrentDirectory;
-            string dir = Path.Combine(Path.GetTempPath(), "jobs4-report-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "platform-report-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             try
             {
@@ -330,7 +330,7 @@ namespace BackEnd.Tests
         [Fact]
         public void EncryptedPackageIsUnpackedAndRemoved()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "jobs4-zip-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "platform-zip-" + Guid.NewGuid().ToString("N"));
             string source = Path.Combine(dir, "src");
             Directory.CreateDirectory(Path.Combine(source, "sub"));
             File.WriteAllText(Path.Combine(source, "sub", "a.txt"), "内容");

@@ -14,7 +14,7 @@ namespace BackEnd.Tests
 {
     /// <summary>
     /// 服务器端服务（002/003）的其余工作：单据取回与退回、流程查询、流程事件、SQL端表达式、构件工具事务、角色菜单权限；
-    /// 用种子流程"流程申请"(db/seed.sql tryflow)；需数据库
+    /// 用种子流程"流程申请"(db/seed.sql)；需数据库
     /// </summary>
     public class ServiceJobTests
     {
