@@ -11,7 +11,7 @@ for p in fastcgi ga; do [ -f $RUN/$p.pid ] && kill $(cat $RUN/$p.pid) 2>/dev/nul
 rm -f $RUN/nginx.pid $RUN/fastcgi.pid $RUN/ga.pid
 [ "$1" = stop ] && exit 0
 bash db/load.sh
-dotnet build -v q -nologo 008_VelnoNorExtensions/PanSchema.Extensions.csproj
+dotnet build -v q -nologo PanSchema.Extensions/PanSchema.Extensions.csproj
 sed "s|RUN|$RUN|g; s|WEBROOT|$TOP/Web|; s|HTTPPORT|$HTTPPORT|; s|FCGIPORT|$FCGIPORT|" deploy/nginx.conf > $RUN/nginx.conf
 MONO_IOMAP=all MONO_EVENTLOG_TYPE=local:$RUN/eventlog nohup fastcgi-mono-server4 --applications=/:$TOP/Web --socket=tcp:127.0.0.1:$FCGIPORT \
   --logfile=$RUN/fastcgi.log --loglevels=Standard > $RUN/fastcgi.out 2>&1 &
