@@ -192,7 +192,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void PlugInOf008RunsByItsName()
+        public void ExtensionPlugInRunsByItsName()
         {
             TestApp.Start();
             decimal apply = NewApply("FT-P1", "5");
@@ -215,7 +215,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void CardTriggerOf008RefusesSecondInsert()
+        public void ExtensionCardTriggerRefusesSecondInsert()
         {
             TestApp.Start();
             PanSession admin = MobileTests.Admin();
