@@ -45,7 +45,7 @@ namespace VelnoNor.DAL
         public string delete(AlveLix.PanSession session, AbstractDomainObject obj)
         {
             PanCard card = PanCardStructure.GetCardByName(obj.GetType().Name);
-            decimal recordId = (decimal)0;
+            decimal recordId = 0;
             bool isBeforeDeleteTrigger = false;
             bool isAfterDeleteTrigger = false;
             if (card != null && PanEnvironment.CardTrigger.ContainsKey(card.Name + "BeforeDelete"))
@@ -471,7 +471,7 @@ namespace VelnoNor.DAL
         {
             //触发器
             PanCard card = PanCardStructure.GetCardByName(obj.GetType().Name);
-            decimal recordId = (decimal)0;
+            decimal recordId = 0;
             bool isBeforeUpdateTrigger = false;
             bool isAfterUpdateTrigger = false;
             if (card != null && PanEnvironment.CardTrigger.ContainsKey(card.Name + "BeforeUpdate"))

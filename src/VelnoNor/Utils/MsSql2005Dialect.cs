@@ -167,8 +167,8 @@ namespace VelnoNor.Utils
 		}
 		public DataSet LimitQueryUserParameter(AdoTemplate adoTemplate,string sqlWithParam, IDbParameters workFlowParameters, decimal start, decimal last)
 		{
-			start = start < (decimal)1 ? 1 : start;
-			last = last < (decimal)1 ? 1 : last;
+			start = start < 1 ? 1 : start;
+			last = last < 1 ? 1 : last;
 			IDbParameters dbparams =VelnoNor.Utils.ParamUtil.getDbParameters();
 			dbparams.Add(SQLPARAMNAME, DbType.String).Value = sqlWithParam;
 			dbparams.Add(STARTPARAMNAME, DbType.Int32).Value = start;
