@@ -3233,7 +3233,7 @@ alter table RATE_BUDGETCHANGERSVM add column if not exists CHILDCANUSE varchar(4
 -- contract audit: audited amount and contract written back to the approval (executive 合同审计金额回写)
 alter table C_CONTRACTAUDIT add column if not exists APPLYAMOUNT numeric;
 alter table C_CONTRACTAUDIT add column if not exists CONTRACTCODE_XID numeric;
--- contract change, renewal and the cards they write (合同修订变更补充处理, 合同变更预算验证, 合同续签单据处理, api/PurContract/GetContractChangeInfo; 合同审批 trigger; budget plug-ins)
+-- contract change, renewal and the cards they write (合同修订变更补充处理, 合同变更预算验证, 合同续签单据处理, api/PurContract/GetContractChangeInfo, GetContractChangeList; 合同审批 trigger; budget plug-ins)
 alter table C_CONTRACTALTER add column if not exists COMCODE_XID numeric;
 alter table C_CONTRACTALTER add column if not exists OPPOSITECOMNAME varchar(4000);
 alter table C_CONTRACTALTER add column if not exists OPPOSITEMAN varchar(4000);
@@ -3241,6 +3241,8 @@ alter table C_CONTRACTALTER add column if not exists OPPOSITECOMADDRESS varchar(
 alter table C_CONTRACTALTER add column if not exists OPPOSITETELE varchar(4000);
 alter table C_CONTRACTALTER add column if not exists OPPOSITECOMBANK varchar(4000);
 alter table C_CONTRACTALTER add column if not exists OPPOSITECOMBANKNO varchar(4000);
+alter table C_CONTRACTALTER add column if not exists BILLCODE varchar(4000);
+alter table C_CONTRACTALTER add column if not exists CREATEDATE timestamp;
 alter table C_CONTRACTALTERPERFORMANCE add column if not exists OLDTKID numeric;
 alter table C_CONTRACTALTERPERFORMANCE add column if not exists APPLYAMOUNT numeric;
 alter table C_CONTRACTALTERPERFORMANCE add column if not exists AUDITAMOUNT numeric;

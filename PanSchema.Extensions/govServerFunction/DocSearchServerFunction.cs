@@ -198,32 +198,11 @@ namespace govServerFunction
                 //oracle数据库
                 if (RunServerFunction.SystemFunction.DBType == PanDataBaseType.Orcale11)
                 {
-                    strSql = @"begin
-                                  declare 
-                                      param_sql varchar2(1000);
-                                      param_exist int := 0;
-                                  begin
-                                    begin       
-                                          select nvl(DATA_LENGTH,0) into param_exist from user_tab_columns where table_name='"+ docTableName + @"'  and COLUMN_NAME='NOTES';
-                                    end;  
-                                    if (param_exist = 0) then
-                                        begin
-                                          param_sql := 'select " + billCode + @" as billcode,'''' as notes,'''' as docDesc," + amountField + @" as amount,o.ID as orgid,o.Name as orgname 
-                                                        from " + docTableName + @" doctable
-                                                        left outer join D_ORGANIZATION o on " + orgId + @"=o.ID 
-                                                        where doctable.id=" + documentID.ToString() + @"';
-                                        end;
-                                    else
-                                      begin        
-                                          param_sql := 'select " + billCode + " as billcode," + notes + @" as notes,'''' as docDesc," + amountField + @" as amount,o.ID as orgid,o.Name as orgname 
+                    object param_exist = RunServerFunction.DBFunction.ExecuteScalar(CommandType.Text, "select count(*) from user_tab_columns where table_name='" + docTableName.ToUpper() + "' and COLUMN_NAME='NOTES'");
+                    strSql = "select " + billCode + " as billcode," + (Convert.ToInt32(param_exist) == 0 ? "''" : notes) + @" as notes,'' as docDesc," + amountField + @" as amount,o.ID as orgid,o.Name as orgname 
                                           from " + docTableName + @" doctable
                                           left outer join D_ORGANIZATION o on " + orgId + @"=o.ID 
-                                          where doctable.id = " + documentID.ToString() + @"';
-                                      end;      
-                                    end if;
-                                    EXECUTE IMMEDIATE(param_sql);
-                                  end;                        
-                                end;";
+                                          where doctable.id = " + documentID.ToString();
                 }
 
                 if (docTableName.ToUpper() == "Rate_EquipmentApply".ToUpper())

@@ -346,7 +346,7 @@ namespace VelnoNor
                     return (" and (" + field + "=" + value + ")");
                 }
             }
-            return (" and (" + field + "='" + value + "')");
+            return (" and (" + field + "='" + escapeSqlValue(value) + "')");
         }
 
         private static string getTypeDepSqlOfMultiList(string field, IList valueList, string type)
@@ -357,7 +357,7 @@ namespace VelnoNor
                 builder.Append(" and (");
                 for (int i = 0; i < valueList.Count; i++)
                 {
-                    builder.Append(field + "='").Append(valueList[i].ToString()).Append("'");
+                    builder.Append(field + "='").Append(escapeSqlValue(valueList[i].ToString())).Append("'");
                     if (i < (valueList.Count - 1))
                     {
                         builder.Append(" or ");
@@ -371,7 +371,7 @@ namespace VelnoNor
                 builder.Append(" and (").Append(field).Append(" in (");
                 for (int k = 0; k < valueList.Count; k++)
                 {
-                    builder.Append("'").Append(valueList[k].ToString()).Append("'");
+                    builder.Append("'").Append(escapeSqlValue(valueList[k].ToString())).Append("'");
                     if (k < (valueList.Count - 1))
                     {
                         builder.Append(",");
@@ -407,10 +407,10 @@ namespace VelnoNor
                     str3 = minList[i].ToString();
                     if (!str2.Equals(""))
                     {
-                        builder.Append("(").Append(field).Append("<='").Append(str2).Append("'");
+                        builder.Append("(").Append(field).Append("<='").Append(escapeSqlValue(str2)).Append("'");
                         if (!str3.Equals(""))
                         {
-                            builder.Append(" and ").Append(field).Append(">='").Append(str3).Append("'");
+                            builder.Append(" and ").Append(field).Append(">='").Append(escapeSqlValue(str3)).Append("'");
                         }
                         builder.Append(")");
                     }
@@ -418,7 +418,7 @@ namespace VelnoNor
                     {
                         if (!str3.Equals(""))
                         {
-                            builder.Append(" (").Append(field).Append(">='").Append(str3).Append("'");
+                            builder.Append(" (").Append(field).Append(">='").Append(escapeSqlValue(str3)).Append("'");
                         }
                         else
                         {
@@ -443,10 +443,10 @@ namespace VelnoNor
                     str3 = minList[j].ToString();
                     if (!str2.Equals(""))
                     {
-                        builder.Append("(").Append(field).Append("<='").Append(str2).Append("'");
+                        builder.Append("(").Append(field).Append("<='").Append(escapeSqlValue(str2)).Append("'");
                         if (!str3.Equals(""))
                         {
-                            builder.Append(" and ").Append(field).Append(">='").Append(str3).Append("'");
+                            builder.Append(" and ").Append(field).Append(">='").Append(escapeSqlValue(str3)).Append("'");
                         }
                         builder.Append(")");
                     }
@@ -454,7 +454,7 @@ namespace VelnoNor
                     {
                         if (!str3.Equals(""))
                         {
-                            builder.Append(" (").Append(field).Append(">='").Append(str3).Append("'");
+                            builder.Append(" (").Append(field).Append(">='").Append(escapeSqlValue(str3)).Append("'");
                         }
                         else
                         {
@@ -477,10 +477,10 @@ namespace VelnoNor
                 str3 = minList[k].ToString();
                 if (!str2.Equals(""))
                 {
-                    builder.Append("(").Append(field).Append("<='").Append(str2).Append("'");
+                    builder.Append("(").Append(field).Append("<='").Append(escapeSqlValue(str2)).Append("'");
                     if (!str3.Equals(""))
                     {
-                        builder.Append(" and ").Append(field).Append(">='").Append(str3).Append("'");
+                        builder.Append(" and ").Append(field).Append(">='").Append(escapeSqlValue(str3)).Append("'");
                     }
                     builder.Append(")");
                 }
@@ -488,7 +488,7 @@ namespace VelnoNor
                 {
                     if (!str3.Equals(""))
                     {
-                        builder.Append(" (").Append(field).Append(">='").Append(str3).Append("'");
+                        builder.Append(" (").Append(field).Append(">='").Append(escapeSqlValue(str3)).Append("'");
                     }
                     else
                     {
@@ -515,35 +515,35 @@ namespace VelnoNor
                 }
                 if (type.Equals("String", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    return (" and " + field + ">='" + min + "' ");
+                    return (" and " + field + ">='" + escapeSqlValue(min) + "' ");
                 }
                 if (type.Equals("Integer", StringComparison.CurrentCultureIgnoreCase) || type.Equals("Size", StringComparison.CurrentCultureIgnoreCase))
                 {
                     return (" and " + field + ">=" + min + " ");
                 }
-                return (" and " + field + ">='" + min + "' ");
+                return (" and " + field + ">='" + escapeSqlValue(min) + "' ");
             }
             if (string.IsNullOrEmpty(min))
             {
                 if (type.Equals("String", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    return (" and " + field + "<='" + max + "' ");
+                    return (" and " + field + "<='" + escapeSqlValue(max) + "' ");
                 }
                 if (type.Equals("Integer", StringComparison.CurrentCultureIgnoreCase) || type.Equals("Size", StringComparison.CurrentCultureIgnoreCase))
                 {
                     return (" and " + field + "<=" + max + " ");
                 }
-                return (" and " + field + "<='" + max + "' ");
+                return (" and " + field + "<='" + escapeSqlValue(max) + "' ");
             }
             if (type.Equals("String", StringComparison.CurrentCultureIgnoreCase))
             {
-                return (" and (" + field + "<='" + max + "' and " + field + ">='" + min + "') ");
+                return (" and (" + field + "<='" + escapeSqlValue(max) + "' and " + field + ">='" + escapeSqlValue(min) + "') ");
             }
             if (type.Equals("Integer", StringComparison.CurrentCultureIgnoreCase) || type.Equals("Size", StringComparison.CurrentCultureIgnoreCase))
             {
                 return (" and (" + field + "<=" + max + " and " + field + ">=" + min + ") ");
             }
-            return (" and (" + field + "<='" + max + "' and " + field + ">='" + min + "') ");
+            return (" and (" + field + "<='" + escapeSqlValue(max) + "' and " + field + ">='" + escapeSqlValue(min) + "') ");
         }
 
         public static void setAdoDao(IAdoDao _adoDao)

@@ -232,6 +232,9 @@ namespace BackEnd.Tests
                 Assert.Null(DataPurviewHelper.checkDataPurview("admin", "Rate_FlowApply", "a", new ArrayList { cause }));
                 Assert.Equal(" and ((a.Cause='出差') or 1=0)", DataPurviewHelper.checkDataPurview(
                     new RoleList { new RoleClass { RoleCode = "user" }, new RoleClass { RoleCode = "admin" } }, "Rate_FlowApply", "a", new ArrayList { cause }));
+                // 权限值中的单引号按字面比较
+                Exec("update AD_DATAPURVIEW set VALUE='O''Neil' where ID=990500041");
+                Assert.Equal(" and (a.Cause='O''Neil')", DataPurviewHelper.checkDataPurview("user", "Rate_FlowApply", "a", new ArrayList { cause }));
             }
             finally
             {

@@ -1342,6 +1342,12 @@ namespace BackEnd.Tests
                 parameters = new object[] { "<SubStituteInfo CAInfo=\"\"><RecordId>880002181</RecordId></SubStituteInfo>" };
                 Assert.True(Run("批量取消代理", "", 0m, "", ref parameters, out message), message);
                 Assert.Equal(100000001m, Convert.ToDecimal(Scalar("select USERNAME_XID from AD_NODEUSER where ID=880002183")));
+
+                // 带数字签名的设置经验签后生效
+                string ca = System.Security.SecurityElement.Escape("<CA B64Signature=\"" + PlatformTests.SignedData + "\" B64Certificate=\"\" B64Input=\"abc中\"/>");
+                parameters = new object[] { "<SubStituteInfo CAInfo=\"" + ca + "\" SubstituteId=\"880002190\" SubstituteTime=\"\"><RecordId>880002181</RecordId></SubStituteInfo>" };
+                Assert.True(Run("批量设置代理", "", 0m, "", ref parameters, out message), message);
+                Assert.Equal(880002190m, Convert.ToDecimal(Scalar("select USERNAME_XID from AD_NODEUSER where ID=880002183")));
             }
             finally
             {

@@ -367,6 +367,62 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ExcelImportFindsTheImportSetOfACardName()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into ad_importsetline(id,cardname,sheetpointer_xid) values (991700511,'Rate_OtherApply',991700512)");
+                Assert.Equal("991700512", new NkController().ExcelImport(JObject.FromObject(new { oper = "=", values = "Rate_OtherApply" }))["Result"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_importsetline where id=991700511");
+            }
+        }
+
+        [Fact]
+        public void CompanyListOfAUserIsTheirOwnCompanyWhateverUserCodeTheySend()
+        {
+            TestApp.Start();
+            MobileTests.Request(new PanSession("svc_com", "991700522", "单位测试", "r01", "7", "测试角色", "127.0.0.1", DateTime.Now));
+            try
+            {
+                MobileTests.Exec("insert into d_organization(id,code,name,iscompany,invalid) values (991700521,'J7C','其他单位','Y','N')");
+                ArrayList list = (ArrayList)new BDAController().GetAllComporationInfoList(JObject.FromObject(new { CompanyId = "100000001", UserCode = "admin" }))["data"];
+                Assert.Equal("001", ((IDictionary)Assert.Single(list))["comcode"]);
+            }
+            finally
+            {
+                MobileTests.Exec("delete from d_organization where id=991700521");
+            }
+        }
+
+        [Fact]
+        public void ContractChangesArePairedWithRevisionsInOrderAndOneWithoutRevisionStaysListed()
+        {
+            Admin();
+            try
+            {
+                MobileTests.Exec("insert into c_contractapproval(id,billcode,createdate) values (991700532,'HT-J7-XD2',timestamp '2031-03-01'),(991700531,'HT-J7-XD1',timestamp '2031-02-01'),(991700530,'HT-J7',timestamp '2031-01-01')");
+                MobileTests.Exec("insert into c_contractaccount(id,billcode_xid) values (991700533,991700530)");
+                MobileTests.Exec("insert into ad_node(id,nodetype) values (991700534,'End')");
+                MobileTests.Exec("insert into c_contractalter(id,billcode,createdate,oldcontractcode_xid) values (991700537,'BG-3',timestamp '2031-04-01',991700533),(991700535,'BG-1',timestamp '2031-02-01',991700533),(991700536,'BG-2',timestamp '2031-03-01',991700533)");
+                MobileTests.Exec("insert into ad_checkdoc(id,doctype,documentid,nextnode_xid) values (991700538,'合同变更补充修订',991700537,991700534),(991700539,'合同变更补充修订',991700535,991700534),(991700540,'合同变更补充修订',991700536,991700534)");
+                ArrayList list = (ArrayList)new PurContractController().GetContractChangeList(JObject.FromObject(new { httzid = "991700533" }))["list"];
+                Assert.Equal(new[] { "BG-1 HT-J7-XD1", "BG-2 HT-J7-XD2", "BG-3 " }, list.Cast<IDictionary>().Select(r => r["bgdh"] + " " + r["lsdh"]));
+            }
+            finally
+            {
+                MobileTests.Exec("delete from ad_checkdoc where id between 991700538 and 991700540");
+                MobileTests.Exec("delete from c_contractalter where id between 991700535 and 991700537");
+                MobileTests.Exec("delete from ad_node where id=991700534");
+                MobileTests.Exec("delete from c_contractaccount where id=991700533");
+                MobileTests.Exec("delete from c_contractapproval where id between 991700530 and 991700532");
+            }
+        }
+
+        [Fact]
         public void PrintCountIsRecordedPerDocument()
         {
             Admin();

@@ -319,7 +319,7 @@ UpateTime,TotalNumber,AddedNumber,DisposedNumber,FoundNumber,MissedNumber,Change
         [HttpPost]
         public HybridDictionary GetAllComporationInfoList(JObject p) {
             var CompanyId = p["CompanyId"].ToString();
-            var UserCode=p["UserCode"].ToString();
+            var UserCode=RunServerFunctionObject.UserSession.User;
             var internalPanMark = " 读取当前系统中所有单位字典信息";
             var sql = "select o.ID as Com_xID,o.Code as ComCode,o.NAME as ComName from D_ORGANIZATION o where INVALID='N' and   o.ISCOMPANY='Y'  order by o.SECTORSORT ";
             if (UserCode.IndexOf("admin") == -1) {

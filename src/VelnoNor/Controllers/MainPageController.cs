@@ -1700,7 +1700,7 @@ order by lastchecktime asc", RunServerFunctionObject.CurrentUserID, SqlText(crdN
             List<VelnoNor.Models.rows> listRows = new List<VelnoNor.Models.rows>();
             VelnoNor.Models.rows rows2 = null;
 
-            if (approverID <= 0) approverID = RunServerFunctionObject.CurrentUserID;
+            approverID = RunServerFunctionObject.CurrentUserID;
             if (catalog == "mywaiting")
             {
                 if (sidx == "d.doctype")

@@ -523,12 +523,12 @@ namespace VelnoNor.Controllers
                     if (type == "0")
                     {
                         //查询预算分解表
-                        object id = RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, "select id from RATE_BUDGETRESOLVEL where sheetpointer_xid =" + decimal.Parse(docrow["Budget_xID"].ToString()));
-                        DataRow asd = GetSingeCardData("Rate_BudgetResolveL", id.ToString());
+                        object id = RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, "select id from RATE_BUDGETRESOLVEL where sheetpointer_xid =" + decimal.Parse(budgetid) + (budgetOrgId == "" ? "" : " and orgcode_xid=" + decimal.Parse(budgetOrgId)));
+                        DataRow asd = id == null ? budge : GetSingeCardData("Rate_BudgetResolveL", id.ToString());
                         if (decimal.Parse(docrow[feild].ToString()) >
                             decimal.Parse(asd[budgeField].ToString()))
                             throw
-                                new Exception(ovTitle + "【" + docrow[feild].ToString() + "】大于预算余额【" + docrow["RemainAmount"].ToString() + "】");
+                                new Exception(ovTitle + "【" + docrow[feild].ToString() + "】大于预算余额【" + asd[budgeField].ToString() + "】");
                     }
                     else
                     {

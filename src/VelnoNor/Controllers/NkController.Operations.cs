@@ -226,10 +226,13 @@ namespace VelnoNor.Controllers
             string oper = param["oper"].ToString();
             string values = param["values"].ToString();
             oper = SqlHelper.getSafeParam(oper);
-            values = SqlHelper.getSafeParam(values);
+            if (!new[] { "=", "<>", "!=", "like", "not like" }.Contains((oper ?? "").Trim().ToLower()))
+                return R.Error("比较符不正确：" + oper);
+            AlveLix.DBOperation.IPanExternalDbParameters parameters = RunServerFunctionObject.DBFunction.CreateParameters();
+            parameters.AddWithValue("values", values);
 
-            string sql = "select SHEETPOINTER_XID from ad_importsetline where cardname " + oper + " " + values;
-            object result = RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql);
+            string sql = "select SHEETPOINTER_XID from ad_importsetline where cardname " + oper + " " + RunServerFunctionObject.DBFunction.GetParameterPrefix() + "values";
+            object result = RunServerFunctionObject.DBFunction.ExecuteScalar(CommandType.Text, sql, parameters);
             string obj = Convert.ToString(result);
             return R.Success(obj);
         }

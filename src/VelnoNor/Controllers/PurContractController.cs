@@ -72,20 +72,20 @@ namespace VelnoNor.Controllers
             {
                 billcode = billcode.Split('-')[0] + "-" + billcode.Split('-')[1];
             }
-            var dt2 = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, "select * from C_ContractApproval where billcode like '%" + billcode.Replace("'", "''") + "-XD%'").Tables[0];
+            var dt2 = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, "select * from C_ContractApproval where billcode like '%" + billcode.Replace("'", "''") + "-XD%' order by id").Tables[0];
 
-            string sql = "select a.* from C_ContractAlter a,ad_checkdoc b,ad_node c where a.id=b.documentid and b.doctype='合同变更补充修订' and b.nextnode_xid=c.id and c.nodetype='End' and a.OldContractCode_xid=" + httzID;
+            string sql = "select a.* from C_ContractAlter a,ad_checkdoc b,ad_node c where a.id=b.documentid and b.doctype='合同变更补充修订' and b.nextnode_xid=c.id and c.nodetype='End' and a.OldContractCode_xid=" + httzID + " order by a.id";
             var dt = RunServerFunctionObject.DBFunction.DataSetCreate(CommandType.Text, sql).Tables[0];
             ArrayList list = new ArrayList();
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 HybridDictionary hd1 = new HybridDictionary();
-                var dr2 = dt2.Rows[i];
+                var dr2 = i < dt2.Rows.Count ? dt2.Rows[i] : null;
                 var dr = dt.Rows[i];
                 hd1.Add("bgdh", dr["billcode"].ToString());
                 hd1.Add("bgsj", dr["CreateDate"].ToDate("yyyy-MM-dd"));
-                hd1.Add("lsdh", dr2["billcode"].ToString());
-                hd1.Add("lssj", dr2["CreateDate"].ToDate("yyyy-MM-dd"));
+                hd1.Add("lsdh", dr2 == null ? "" : dr2["billcode"].ToString());
+                hd1.Add("lssj", dr2 == null ? "" : dr2["CreateDate"].ToDate("yyyy-MM-dd"));
                 list.Add(hd1);
             }
             result.Add("success", true);

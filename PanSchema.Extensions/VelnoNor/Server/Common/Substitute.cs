@@ -23,12 +23,11 @@ namespace VelnoNor.Server.Common
         {
             object[] inputParms = new object[1];
             inputParms[0] = SubstituteXml;
-            this.RunServerFunction.DBFunction.ExecTx(
+            return (bool)this.RunServerFunction.DBFunction.ExecTx(
                 delegate(object[] array)
                 {
                     return BatchSettingSubstituteImpl(inputParms);
                 }, inputParms);
-            return true;
         }
 
         /// <summary>
@@ -47,8 +46,14 @@ namespace VelnoNor.Server.Common
             
             if (caInfo != "")
             {
-                this.Message ="数字签名验证不正确!";
-                return false;
+                XmlDocument caXml = new XmlDocument();
+                caXml.LoadXml(caInfo);
+                XmlAttributeCollection ca = caXml.DocumentElement.Attributes;
+                if (!VelnoNor.CA.PanCAVerify.VerifySignedData(ca["B64Certificate"].Value, ca["B64Input"].Value, ca["B64Signature"].Value, VelnoNor.CA.CAVerifyType.PKCS7Verify))
+                {
+                    this.Message ="数字签名验证不正确!";
+                    return false;
+                }
             }
             XmlNodeList recordIdList = xmld.DocumentElement.SelectNodes("//RecordId");
 

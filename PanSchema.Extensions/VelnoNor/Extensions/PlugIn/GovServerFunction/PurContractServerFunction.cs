@@ -1071,8 +1071,9 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
                             {
                                 "合同续签",CurrentRecordID.ToString()
                             };
-                            RunServerFunction.SystemFunction
-                                  .RunExecutive("作废单据预算返还2", ref para, ref pararesult, ref errmessage);
+                            if (!RunServerFunction.SystemFunction
+                                  .RunExecutive("作废单据预算返还2", ref para, ref pararesult, ref errmessage))
+                                throw new Exception("合同续签作废单据预算返还执行失败：" + errmessage);
                             #endregion
 
                             #region  执行预算申请扣减2_程序（预算）
@@ -1081,7 +1082,8 @@ namespace VelnoNor.Extensions.PlugIn.GovServerFunction
                                    "合同审批", 
                                    api2.ID.ToString()
                                 };
-                            this.RunServerFunction.SystemFunction.RunExecutive("预算申请扣减2_程序", ref InPara, ref pararesult, ref errmessage);
+                            if (!this.RunServerFunction.SystemFunction.RunExecutive("预算申请扣减2_程序", ref InPara, ref pararesult, ref errmessage))
+                                throw new Exception("合同审批预算申请扣减执行失败：" + errmessage);
                             #endregion
                         }
                     }
