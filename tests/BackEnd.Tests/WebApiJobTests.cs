@@ -367,6 +367,23 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void DesktopListsTheSignedInUsersOwnDocumentsWhateverApproverIsAsked()
+        {
+            Admin();
+            try
+            {
+                CreateFlow();
+                Assert.Contains(new MainPageController().GetDesktop("mydoc", rows: 1000).rows, r => ((VelnoNor.Models.MyDocRows)r).checkdocid == "991700061");
+                MobileTests.Request(new PanSession("svc_desk", "991700523", "桌面测试", "r01", "7", "测试角色", "127.0.0.1", DateTime.Now));
+                Assert.DoesNotContain(new MainPageController().GetDesktop("mydoc", rows: 1000, approverID: 100000001).rows, r => ((VelnoNor.Models.MyDocRows)r).checkdocid == "991700061");
+            }
+            finally
+            {
+                DropFlow();
+            }
+        }
+
+        [Fact]
         public void ExcelImportFindsTheImportSetOfACardName()
         {
             Admin();
