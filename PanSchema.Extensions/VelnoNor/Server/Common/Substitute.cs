@@ -49,7 +49,7 @@ namespace VelnoNor.Server.Common
                 XmlDocument caXml = new XmlDocument();
                 caXml.LoadXml(caInfo);
                 XmlAttributeCollection ca = caXml.DocumentElement.Attributes;
-                if (!VelnoNor.CA.PanCAVerify.VerifySignedData(ca["B64Certificate"].Value, ca["B64Input"].Value, ca["B64Signature"].Value, VelnoNor.CA.CAVerifyType.PKCS7Verify))
+                if (!this.RunServerFunction.SystemFunction.CheckCA(ca["B64Input"].Value, ca["B64Signature"].Value, ca["B64Certificate"].Value, false))
                 {
                     this.Message ="数字签名验证不正确!";
                     return false;
